@@ -1,0 +1,20 @@
+using measure;
+using SiMoLib;
+using SiMoLib.Common;
+using SharpDX;
+using System.Drawing.Imaging;
+using System.Windows.Forms;
+
+public static class GlobalMembersPath3DForm
+{
+	/// <summary>
+	/// Same value as double.MaxValue, written out as a literal so it can be used as a constant.
+	/// </summary>
+	public const double MAXDOUBLE = 1.79769313486231E+308;
+
+	public const int MAXDIMENSION = 1000;
+
+	public const int DIMCURVES = 2000;
+
+	public const int DIMPOINTS = 4000;
+}

@@ -1,0 +1,1230 @@
+using System;
+using System.Windows.Forms;
+using MathNet.Numerics.LinearAlgebra.Double;
+using SiMoPO;
+using SiMoPoly;
+using App.Text;
+
+namespace Path3D
+{
+    public partial class Path3DForm : System.Windows.Forms.Form
+    {
+
+        /// <summary>
+        /// Costs one candidate parameter vector and returns its cost, lower being better. The
+        /// vector is read in a fixed order: via-point values, optional hybrid extras, then per-axis
+        /// offsets. When the cost beats bestCost, the parameters are copied to SavedValues and the
+        /// sampled path is written into one slot of m_pointPairs for plotting. Rejected candidates
+        /// return about 1.8E+308 instead of throwing, so the optimiser simply discards them.
+        /// </summary>
+        public double TargetFunctionEnergy(IParameterOptimization OptimizationAlgorithm)
+        {
+            // Running read position in OptimizationAlgorithm.b(); every block below advances it,
+            // so blocks must be read in this exact order.
+            int i = 0;
+            bool recalculated;
+            double cost;
+            // Via points are numbered from 1; index 0 of these arrays is not filled from the
+            // vector. Each point takes spline.A() values, then spline.A() more for the rotation
+            // splines.
+            for ( int point = 1; point <= spline.a(); point++ )
+            {
+                for ( int axis = 0; axis < spline.A(); axis++ )
+                {
+                    spline.c()[axis].b()[point] = OptimizationAlgorithm.b()[i];
+                    i = i + 1;
+                }
+                // The index advances in the loop header, so one value is used up per axis even
+                // when the switch has no case for that axis. Only axes 0 to 2 reach a rotation
+                // spline.
+                for ( int axis = 0; axis < spline.A(); i = i + 1, axis++ )
+                {
+                    switch ( axis )
+                    {
+                        case 0:
+                            spline1D_ROT_X.b()[point] = OptimizationAlgorithm.b()[i];
+                            break;
+                        case 1:
+                            spline1D_ROT_Y.b()[point] = OptimizationAlgorithm.b()[i];
+                            break;
+                        case 2:
+                            spline1D_ROT_Z.b()[point] = OptimizationAlgorithm.b()[i];
+                            break;
+                    }
+                }
+            }
+
+            recalculated = false;
+            // Only the hybrid spline types carry the extra smoothing, offset, ramp and shift
+            // parameters. For other types the vector ends after the via-point block.
+            if ( spline.B() == SplineTypes.OptimalHybrid3510 || spline.B() == SplineTypes.OptimalHybrid3530 || spline.B() == SplineTypes.OptimalHybrid3550 )
+            {
+
+                if ( m_Path )
+                {
+                    // Layout per point: smoothing distances (6 values, or 1 when
+                    // m_PTP_OneSmoothingDistance is set), then lead offsets (6, or 1 when
+                    // m_PTP_OneLeadOffset is set). Ramps follow after all points.
+                    for ( int point = 1; point <= spline.a(); point++ )
+                    {
+                        // Takes the same value as the first smoothing distance of this point,
+                        // because the index is not advanced until inside the next loop.
+                        spline.E()[point] = OptimizationAlgorithm.b()[i];
+                        for ( int axis = 0; axis < 6; axis++ )
+                        {
+                            m_PTP_SmoothingDistance[point, axis] = OptimizationAlgorithm.b()[i];
+                            i = i + 1;
+                            // In single-value mode one entry is read and copied into every row's
+                            // six columns. The break then leaves the axis loop, so only one index
+                            // is used up per point.
+                            if ( m_PTP_OneSmoothingDistance )
+                            {
+                                for ( int row = 1; row <= spline.a(); row++ )
+                                {
+                                    for ( int col = 0; col < 6; col++ )
+                                    {
+                                        // Rows of later points are overwritten with a column 0
+                                        // that may still hold an earlier value; they are filled
+                                        // correctly once their own point is read.
+                                        m_PTP_SmoothingDistance[row, col] = m_PTP_SmoothingDistance[row, 0];
+                                    }
+                                }
+                                break;
+                            }
+                        }
+                        for ( int axis = 0; axis < 6; axis++ )
+                        {
+                            m_PTP_LeadOffset[point, axis] = OptimizationAlgorithm.b()[i];
+                            i = i + 1;
+                            if ( m_PTP_OneLeadOffset )
+                            {
+                                for ( int row = 1; row <= spline.a(); row++ )
+                                {
+                                    for ( int col = 0; col < 6; col++ )
+                                    {
+                                        m_PTP_LeadOffset[row, col] = m_PTP_LeadOffset[row, 0];
+                                    }
+                                }
+                                break;
+                            }
+                        }
+                    }
+
+                    m_StartRamp = OptimizationAlgorithm.b()[i];
+                    i = i + 1;
+                    m_StopRamp = OptimizationAlgorithm.b()[i];
+                    i = i + 1;
+                }
+
+                // spline.A() trailing values are read into spline.b() and then subtracted from
+                // every via point of each axis.
+                for ( int axis = 0; axis < spline.A(); axis++ )
+                {
+                    spline.b()[axis] = OptimizationAlgorithm.b()[i];
+                    i = i + 1;
+                }
+                for ( int point = 1; point <= spline.a(); point++ )
+                {
+                    for ( int axis = 0; axis < spline.A(); axis++ )
+                    {
+                        // Subtracts after the via points were loaded above, so the result is the
+                        // via point relative to the value just read. Reordering these loops would
+                        // subtract from stale data.
+                        spline.c()[axis].b()[point] -= spline.b()[axis];
+                    }
+                }
+                if ( m_Path )
+                {
+                    // Rebuilds the dynamic move from the new ramps and offsets. recalculated then
+                    // skips the spline.Calculate() check below.
+                    createDynamicMove(true);
+                    recalculated = true;
+                }
+            }
+            var pose = new DenseVector(6);
+            var poseVelocity = new DenseVector(6);
+            var poseAcceleration = new DenseVector(6);
+            var joints = new DenseVector(6);
+            var jointVelocity = new DenseVector(6);
+            var jointAcceleration = new DenseVector(6);
+            var jointPower = new DenseVector(6);
+            int step, stepCount;
+            double moveTime;
+            double stepPower;
+            double energy;
+            double pathPower;
+            double scale;
+            // Samples run 0..4000 in steps of 10, so 401 samples, while stepCount is 400. Each
+            // sample contributes moveTime/400 seconds; with moveTime = 2 s that is 0.005 s per
+            // sample.
+            step = 10;
+            stepCount = 4000 / step;
+            moveTime = m_MoveTime;
+            stepPower = 0;
+            energy = 0;
+            pathPower = 0;
+            // spline.Calculate() returning nonzero rejects the candidate through the else branch
+            // at the end.
+            if ( recalculated || spline.Calculate() == 0 )
+            {
+                // Parameter span from the first to the last via point of axis 0. Every sample is
+                // located at NormalizedPositions[sample] * m_ParameterLength along it.
+                m_ParameterLength = spline.c()[0].B()[spline.a()] - spline.c()[0].B()[1];
+                // Seeds the second joint at pi/2 before the first inverse kinematics. robot.q is
+                // set from joints before inv_kine is called.
+                joints[1] = 1.570796326794895;
+
+                for ( int point = 1; point <= spline.a(); point++ )
+                {
+                    // The rotation splines take their parameter positions from axis 0, so all six
+                    // pose splines share the same knots before the lead offsets are added.
+                    spline1D_ROT_X.B()[point] = spline.c()[0].B()[point];
+                    spline1D_ROT_Y.B()[point] = spline1D_ROT_X.B()[point];
+                    spline1D_ROT_Z.B()[point] = spline1D_ROT_X.B()[point];
+                    for ( int axis = 0; axis < 3; axis++ )
+                    {
+                        // Lead offsets shift each axis's knot position independently. Columns 3 to
+                        // 5 shift the rotation splines.
+                        spline.c()[axis].B()[point] += m_PTP_LeadOffset[point, axis];
+                        spline.c()[axis].N()[point] = m_PTP_SmoothingDistance[point, axis];
+                    }
+                    spline1D_ROT_X.B()[point] += m_PTP_LeadOffset[point, 3];
+                    spline1D_ROT_Y.B()[point] += m_PTP_LeadOffset[point, 4];
+                    spline1D_ROT_Z.B()[point] += m_PTP_LeadOffset[point, 5];
+                    // && binds tighter than ||. This is true for OptimalHybrid3530, or for m_PTP
+                    // together with a 3550 joint spline. Otherwise the rotation smoothing comes
+                    // from spline.E().
+                    if ( spline.B() == SplineTypes.OptimalHybrid3530 || m_PTP && spline_q[0].a() == SplineTypes.OptimalHybrid3550 )
+                    {
+                        spline1D_ROT_X.N()[point] = m_PTP_SmoothingDistance[point, 3];
+                        spline1D_ROT_Y.N()[point] = m_PTP_SmoothingDistance[point, 4];
+                        spline1D_ROT_Z.N()[point] = m_PTP_SmoothingDistance[point, 5];
+                    }
+                    else
+                    {
+                        // End points keep spline.E() unchanged. Inner points are clamped to at
+                        // least 1.
+                        if ( point == 1 || point == spline.a() )
+                        {
+                            spline1D_ROT_X.N()[point] = spline.E()[point];
+                        }
+                        else
+                        {
+                            spline1D_ROT_X.N()[point] = Math.Max(spline.E()[point], 1d);
+                        }
+                        spline1D_ROT_Y.N()[point] = spline1D_ROT_X.N()[point];
+                        spline1D_ROT_Z.N()[point] = spline1D_ROT_X.N()[point];
+                    }
+                    // Builds the joint-space knots. With four or more via points, the first and
+                    // last are skipped, and via point p becomes joint knot p-1. Example: 6 via
+                    // points give joint knots 1..4 from points 2..5.
+                    if ( m_PTP )
+                    {
+                        int k = point;
+                        if ( spline.a() >= 4 )
+                        {
+                            if ( point == 1 )
+                            {
+                                // The point-1 case is skipped here, but the Cartesian smoothing
+                                // values above were already set for it.
+                                continue;
+                            }
+                            if ( point == spline.a() )
+                            {
+                                // break, not continue: the last point has no joint knot. It also
+                                // ends this loop, which has already processed this point's
+                                // Cartesian data.
+                                break;
+                            }
+                            k = point - 1;
+                        }
+                        for ( int axis = 0; axis < 6; axis++ )
+                        {
+                            // Joint knot position is the axis-0 position with the axis-0 lead
+                            // offset swapped for this axis's offset.
+                            spline_q[axis].B()[k] = spline.c()[0].B()[point] - m_PTP_LeadOffset[point, 0] + m_PTP_LeadOffset[point, axis];
+                            // Joint knot positions must strictly increase. Equal or falling
+                            // positions reject the candidate immediately, leaving the splines
+                            // partly updated for the next call.
+                            if ( spline_q[axis].B()[k] <= spline_q[axis].B()[k - 1] )
+                            {
+                                cost = 1.79769313486231E+308;
+                                return cost;
+                            }
+                            if ( spline.a() >= 4 )
+                            {
+                                // The smoothing distance of the first and last kept points is
+                                // forced equal across all axes to column 0.
+                                if ( point == 2 && axis > 0 )
+                                {
+                                    m_PTP_SmoothingDistance[point, axis] = m_PTP_SmoothingDistance[point, 0];
+                                }
+                                if ( point == spline.a() - 1 && axis > 0 )
+                                {
+                                    m_PTP_SmoothingDistance[point, axis] = m_PTP_SmoothingDistance[point, 0];
+                                }
+                            }
+                            spline_q[axis].N()[k] = m_PTP_SmoothingDistance[point, axis];
+                        }
+                        // Lowercase b() values of the Cartesian and rotation splines make up the
+                        // pose that inv_kine turns into the joint values stored at knot k.
+                        pose[0] = spline.c()[0].b()[point];
+                        pose[1] = spline.c()[1].b()[point];
+                        pose[2] = spline.c()[2].b()[point];
+                        pose[3] = spline1D_ROT_X.b()[point];
+                        pose[4] = spline1D_ROT_Y.b()[point];
+                        pose[5] = spline1D_ROT_Z.b()[point];
+                        robot.q = joints;
+                        // Each result becomes the seed for the next point, because joints is
+                        // assigned to robot.q before the call.
+                        joints = robot.inv_kine(pose);
+                        for ( int axis = 0; axis < 6; axis++ )
+                        {
+                            spline_q[axis].b()[k] = joints[axis];
+                        }
+                    }
+                }
+                // OptimalHybrid3550 sets both end values of the rotation splines to 1E+30. The
+                // other types set them to 0.
+                if ( spline.B() == SplineTypes.OptimalHybrid3550 )
+                {
+                    spline1D_ROT_X.A(1E+030);
+                    spline1D_ROT_X.a(1E+030);
+                    spline1D_ROT_Y.A(1E+030);
+                    spline1D_ROT_Y.a(1E+030);
+                    spline1D_ROT_Z.A(1E+030);
+                    spline1D_ROT_Z.a(1E+030);
+                }
+                else
+                {
+                    spline1D_ROT_X.A(0);
+                    spline1D_ROT_X.a(0);
+                    spline1D_ROT_Y.A(0);
+                    spline1D_ROT_Y.a(0);
+                    spline1D_ROT_Z.A(0);
+                    spline1D_ROT_Z.a(0);
+                }
+                spline1D_ROT_X.B(0);
+                spline1D_ROT_X.b(0);
+                spline1D_ROT_Y.B(0);
+                spline1D_ROT_Y.b(0);
+                spline1D_ROT_Z.B(0);
+                spline1D_ROT_Z.b(0);
+                for ( int axis = 0; axis < 3; axis++ )
+                {
+                    // Any Cartesian or rotation spline that fails to calculate rejects the
+                    // candidate. The rotation check uses ||, so it stops at the first failure.
+                    if ( spline.c()[axis].Calculate() != 0 )
+                    {
+                        cost = 1.79769313486231E+308;
+                        return cost;
+                    }
+                }
+                if ( spline1D_ROT_X.Calculate() != 0 || spline1D_ROT_Y.Calculate() != 0 || spline1D_ROT_Z.Calculate() != 0 )
+                {
+                    cost = 1.79769313486231E+308;
+                    return cost;
+                }
+                if ( m_PTP )
+                {
+                    // Boundary conditions for the joint splines are taken from the Cartesian path
+                    // at the edges of the blended span. The start edge is at B()[2] - E()[2]; the
+                    // end edge is at B()[n-1] + E()[n-1], with n = spline.a().
+                    if ( spline.a() >= 4 )
+                    {
+                        for ( int axis = 0; axis < 6; axis++ )
+                        {
+                            // Seed joints from the first joint knot before solving the start-edge
+                            // kinematics.
+                            joints[axis] = spline_q[axis].b()[1];
+                        }
+                        spline.c()[0].D(spline.c()[0].B()[2] - spline.E()[2]);
+                        spline.c()[1].D(spline.c()[0].B()[2] - spline.E()[2]);
+                        spline.c()[2].D(spline.c()[0].B()[2] - spline.E()[2]);
+                        spline1D_ROT_X.D(spline.c()[0].B()[2] - spline.E()[2]);
+                        spline1D_ROT_Y.D(spline.c()[0].B()[2] - spline.E()[2]);
+                        spline1D_ROT_Z.D(spline.c()[0].B()[2] - spline.E()[2]);
+                        pose[0] = spline.c()[0].H();
+                        pose[1] = spline.c()[1].H();
+                        pose[2] = spline.c()[2].H();
+                        pose[3] = spline1D_ROT_X.H();
+                        pose[4] = spline1D_ROT_Y.H();
+                        pose[5] = spline1D_ROT_Z.H();
+                        // The velocity is read at B()[1], not at the start edge where the pose was
+                        // read.
+                        spline.c()[0].D(spline.c()[0].B()[1]);
+                        spline.c()[1].D(spline.c()[0].B()[1]);
+                        spline.c()[2].D(spline.c()[0].B()[1]);
+                        spline1D_ROT_X.D(spline.c()[0].B()[1]);
+                        spline1D_ROT_Y.D(spline.c()[0].B()[1]);
+                        spline1D_ROT_Z.D(spline.c()[0].B()[1]);
+                        poseVelocity[0] = spline.c()[0].h();
+                        poseVelocity[1] = spline.c()[1].h();
+                        poseVelocity[2] = spline.c()[2].h();
+                        poseVelocity[3] = spline1D_ROT_X.h();
+                        poseVelocity[4] = spline1D_ROT_Y.h();
+                        poseVelocity[5] = spline1D_ROT_Z.h();
+                        robot.inv_kine(pose, poseVelocity, poseAcceleration, ref joints, ref jointVelocity, ref jointAcceleration);
+                        for ( int axis = 0; axis < 6; axis++ )
+                        {
+                            // 3550 joint splines take only the start velocity. Other types get an
+                            // extra knot 0, one smoothing distance before knot 1, carrying the
+                            // pose, velocity and acceleration.
+                            if ( spline_q[axis].a() == SplineTypes.OptimalHybrid3550 )
+                            {
+                                spline_q[axis].A(jointVelocity[axis]);
+                            }
+                            else
+                            {
+                                spline_q[axis].B()[0] = spline_q[axis].B()[1] - spline_q[axis].N()[1];
+                                spline_q[axis].b()[0] = joints[axis];
+                                spline_q[axis].n()[1].B(jointVelocity[axis]);
+                                spline_q[axis].n()[1].C(jointAcceleration[axis]);
+                                spline_q[axis].n()[1].D(0);
+                            }
+                        }
+                        // The end edge is seeded from the last joint knot, at index
+                        // spline_q[axis].A().
+                        for ( int axis = 0; axis < 6; axis++ )
+                        {
+                            joints[axis] = spline_q[axis].b()[spline_q[axis].A()];
+                        }
+                        spline.c()[0].D(spline.c()[0].B()[spline.a() - 1] + spline.E()[spline.a() - 1]);
+                        spline.c()[1].D(spline.c()[0].B()[spline.a() - 1] + spline.E()[spline.a() - 1]);
+                        spline.c()[2].D(spline.c()[0].B()[spline.a() - 1] + spline.E()[spline.a() - 1]);
+                        spline1D_ROT_X.D(spline.c()[0].B()[spline.a() - 1] + spline.E()[spline.a() - 1]);
+                        spline1D_ROT_Y.D(spline.c()[0].B()[spline.a() - 1] + spline.E()[spline.a() - 1]);
+                        spline1D_ROT_Z.D(spline.c()[0].B()[spline.a() - 1] + spline.E()[spline.a() - 1]);
+                        pose[0] = spline.c()[0].H();
+                        pose[1] = spline.c()[1].H();
+                        pose[2] = spline.c()[2].H();
+                        pose[3] = spline1D_ROT_X.H();
+                        pose[4] = spline1D_ROT_Y.H();
+                        pose[5] = spline1D_ROT_Z.H();
+                        poseVelocity[0] = spline.c()[0].h();
+                        poseVelocity[1] = spline.c()[1].h();
+                        poseVelocity[2] = spline.c()[2].h();
+                        poseVelocity[3] = spline1D_ROT_X.h();
+                        poseVelocity[4] = spline1D_ROT_Y.h();
+                        poseVelocity[5] = spline1D_ROT_Z.h();
+                        robot.q = joints;
+                        robot.inv_kine(pose, poseVelocity, poseAcceleration, ref joints, ref jointVelocity, ref jointAcceleration);
+                        for ( int axis = 0; axis < 6; axis++ )
+                        {
+                            if ( spline_q[axis].a() == SplineTypes.OptimalHybrid3550 )
+                            {
+                                spline_q[axis].a(jointVelocity[axis]);
+                            }
+                            else
+                            {
+                                // A knot is appended one smoothing distance past the last one,
+                                // carrying the end-edge joint state.
+                                spline_q[axis].B()[spline_q[axis].A() + 1] = spline_q[axis].B()[spline_q[axis].A()] + spline_q[axis].N()[spline_q[axis].A()];
+                                spline_q[axis].b()[spline_q[axis].A() + 1] = joints[axis];
+                                spline_q[axis].n()[spline_q[axis].A()].b(jointVelocity[axis]);
+                                spline_q[axis].n()[spline_q[axis].A()].c(jointAcceleration[axis]);
+                                spline_q[axis].n()[spline_q[axis].A()].d(0);
+                            }
+                        }
+                    }
+                    else
+                    {
+                        // With fewer than four via points, all four boundary values of the joint
+                        // splines are zero.
+                        for ( int axis = 0; axis < 6; axis++ )
+                        {
+                            spline_q[axis].A(0);
+                            spline_q[axis].B(0);
+                            spline_q[axis].a(0);
+                            spline_q[axis].b(0);
+                        }
+                    }
+                    // Only the value -2 enables automatic smoothing. Each inner joint knot's
+                    // distance is set from the change in slope between its two neighbouring
+                    // segments.
+                    if ( m_FixedRangeOrientation == -2 )
+                    {
+                        for ( int point = 1; point <= spline.a(); point++ )
+                        {
+                            int k = point;
+                            if ( spline.a() >= 4 )
+                            {
+                                if ( point == 1 )
+                                {
+                                    continue;
+                                }
+                                if ( point == spline.a() )
+                                {
+                                    break;
+                                }
+                                k = point - 1;
+                            }
+                            // Only knots 3 .. spline.a()-3 are changed, so the knots k-1 and k+1
+                            // always exist.
+                            if ( k > 2 && k < spline.a() - 2 )
+                            {
+                                for ( int axis = 0; axis < 6; axis++ )
+                                {
+                                    // Equals 0.2 / (L/T)^2 when m_FixedRangeOrientation is -2.
+                                    // Example: L = 1, T = 1 gives 0.2; a slope change of 0.4 then
+                                    // gives 0.4 / 0.2 / 2 = 1.
+                                    double curvatureScale = -0.1d * m_FixedRangeOrientation / (m_ParameterLength / moveTime * (m_ParameterLength / moveTime));
+                                    spline_q[axis].N()[k] = Math.Abs((spline_q[axis].b()[k + 1] - spline_q[axis].b()[k]) / (spline_q[axis].B()[k + 1] - spline_q[axis].B()[k]) - (spline_q[axis].b()[k] - spline_q[axis].b()[k - 1]) / (spline_q[axis].B()[k] - spline_q[axis].B()[k - 1])) / curvatureScale / 2d;
+                                    // The lower bound 0.1 keeps near-straight joint segments from
+                                    // getting a zero smoothing distance.
+                                    spline_q[axis].N()[k] = Math.Max(spline_q[axis].N()[k], 0.1d);
+                                }
+                            }
+                        }
+                    }
+                    for ( int axis = 0; axis < 6; axis++ )
+                    {
+                        // Return values are not checked here, unlike the Cartesian splines above.
+                        spline_q[axis].Calculate();
+                    }
+                }
+                if ( !m_PTP )
+                {
+                    // Without PTP, every evaluation starts inverse kinematics from the same seed.
+                    joints[1] = 1.570796326794895;
+                    robot.q = joints;
+                }
+                // First-pass cost: 100 times the parameter length plus the summed joint travel.
+                // For PTP, this total is multiplied by 100, then squared segment extrema are
+                // added. Otherwise travel is weighted by 100 and the squared peak joint velocities
+                // are added.
+                if ( FirstPassActive )
+                {
+                    cost = m_ParameterLength * 100;
+                    if ( m_PTP )
+                    {
+                        var previous = new double[6];
+                        for ( int sample = 0; sample <= 4000; sample += step )
+                        {
+                            if ( sample == 0 )
+                            {
+                                for ( int axis = 0; axis < 6; axis++ )
+                                {
+                                    spline_q[axis].D(NormalizedPositions[sample] * m_ParameterLength);
+                                    previous[axis] = spline_q[axis].H();
+                                }
+                            }
+                            else
+                            {
+                                for ( int axis = 0; axis < 6; axis++ )
+                                {
+                                    spline_q[axis].D(NormalizedPositions[sample] * m_ParameterLength);
+                                    cost += Math.Abs(spline_q[axis].H() - previous[axis]);
+                                    previous[axis] = spline_q[axis].H();
+                                }
+                            }
+                        }
+                        cost *= 100;
+                        for ( int axis = 0; axis < 6; axis++ )
+                        {
+                            spline_q[axis].EvaluateExtrema();
+                            for ( int segment = 0; segment <= spline_q[axis].G(); segment++ )
+                            {
+                                // Extrema are counted for segment 0 and for fifth-grade segments
+                                // only.
+                                if ( segment == 0 || spline_q[axis].f()[segment].A() == PolyGrades.PolyGrade_5 )
+                                {
+                                    double peak = Math.Max(Math.Abs(spline_q[axis].K()[segment]), Math.Abs(spline_q[axis].k()[segment]));
+                                    cost += peak * peak;
+                                }
+                            }
+                        }
+                    }
+                    else
+                    {
+                        var previousJoints = new double[6];
+                        var peakVelocity = new double[6];
+                        for ( int sample = 0; sample <= 4000; sample += step )
+                        {
+                            spline.c()[0].D(NormalizedPositions[sample] * m_ParameterLength);
+                            spline.c()[1].D(NormalizedPositions[sample] * m_ParameterLength);
+                            spline.c()[2].D(NormalizedPositions[sample] * m_ParameterLength);
+                            pose[0] = spline.c()[0].H();
+                            pose[1] = spline.c()[1].H();
+                            pose[2] = spline.c()[2].H();
+                            spline1D_ROT_X.D(NormalizedPositions[sample] * m_ParameterLength);
+                            pose[3] = spline1D_ROT_X.H();
+                            spline1D_ROT_Y.D(NormalizedPositions[sample] * m_ParameterLength);
+                            pose[4] = spline1D_ROT_Y.H();
+                            spline1D_ROT_Z.D(NormalizedPositions[sample] * m_ParameterLength);
+                            pose[5] = spline1D_ROT_Z.H();
+                            // Chain rule. With s = NormalizedPositions*L, ds/dt = Velocities*L/T.
+                            // Velocity is the spline slope times this; acceleration is the second
+                            // derivative times its square, plus the slope times
+                            // AccelerationProfile*L/T^2.
+                            scale = Velocities[sample] * m_ParameterLength / moveTime;
+                            poseVelocity[0] = spline.c()[0].h() * scale;
+                            poseVelocity[1] = spline.c()[1].h() * scale;
+                            poseVelocity[2] = spline.c()[2].h() * scale;
+                            poseVelocity[3] = spline1D_ROT_X.h() * scale;
+                            poseVelocity[4] = spline1D_ROT_Y.h() * scale;
+                            poseVelocity[5] = spline1D_ROT_Z.h() * scale;
+                            scale = Velocities[sample] * m_ParameterLength / moveTime;
+                            scale *= scale;
+                            poseAcceleration[0] = spline.c()[0].I() * scale;
+                            poseAcceleration[1] = spline.c()[1].I() * scale;
+                            poseAcceleration[2] = spline.c()[2].I() * scale;
+                            poseAcceleration[3] = spline1D_ROT_X.I() * scale;
+                            poseAcceleration[4] = spline1D_ROT_Y.I() * scale;
+                            poseAcceleration[5] = spline1D_ROT_Z.I() * scale;
+                            scale = AccelerationProfile[sample] * m_ParameterLength / (moveTime * moveTime);
+                            poseAcceleration[0] += spline.c()[0].h() * scale;
+                            poseAcceleration[1] += spline.c()[1].h() * scale;
+                            poseAcceleration[2] += spline.c()[2].h() * scale;
+                            poseAcceleration[3] += spline1D_ROT_X.h() * scale;
+                            poseAcceleration[4] += spline1D_ROT_Y.h() * scale;
+                            poseAcceleration[5] += spline1D_ROT_Z.h() * scale;
+                            robot.inv_kine(pose, poseVelocity, poseAcceleration, ref joints, ref jointVelocity, ref jointAcceleration);
+                            // The first sample only sets the baseline, so travel is summed over
+                            // the 400 intervals.
+                            if ( sample == 0 )
+                            {
+                                for ( int axis = 0; axis < 6; axis++ )
+                                {
+                                    previousJoints[axis] = joints[axis];
+                                    peakVelocity[axis] = Math.Abs(jointVelocity[axis]);
+                                }
+                            }
+                            else
+                            {
+                                for ( int axis = 0; axis < 6; axis++ )
+                                {
+                                    cost += 100d * Math.Abs(joints[axis] - previousJoints[axis]);
+                                    previousJoints[axis] = joints[axis];
+
+                                    if ( peakVelocity[axis] < Math.Abs(jointVelocity[axis]) )
+                                    {
+                                        peakVelocity[axis] = Math.Abs(jointVelocity[axis]);
+                                    }
+                                }
+                            }
+                        }
+                        for ( int axis = 0; axis < 6; axis++ )
+                        {
+                            cost += peakVelocity[axis] * peakVelocity[axis];
+                        }
+                    }
+                }
+                else
+                {
+                    if ( m_Energy)
+                    {
+                        for ( int sample = 0; sample <= 4000; sample += step )
+                        {
+                            // Chooses the evaluation source: Cartesian splines plus inverse
+                            // kinematics without PTP, or outside the blended span. Inside the span
+                            // the joint splines are read directly. The edges are measured relative
+                            // to via point 1, because samples start at 0.
+                            if ( !m_PTP || spline.a() >= 4 && (NormalizedPositions[sample] * m_ParameterLength < spline.c()[0].B()[2] - spline.c()[0].B()[1] - spline.E()[2] || NormalizedPositions[sample] * m_ParameterLength > spline.c()[0].B()[spline.a() - 1] - spline.c()[0].B()[1] + spline.E()[spline.a() - 1]) )
+                            {
+                                spline.c()[0].D(NormalizedPositions[sample] * m_ParameterLength);
+                                spline.c()[1].D(NormalizedPositions[sample] * m_ParameterLength);
+                                spline.c()[2].D(NormalizedPositions[sample] * m_ParameterLength);
+                                pose[0] = spline.c()[0].H();
+                                pose[1] = spline.c()[1].H();
+                                pose[2] = spline.c()[2].H();
+                                spline1D_ROT_X.D(NormalizedPositions[sample] * m_ParameterLength);
+                                pose[3] = spline1D_ROT_X.H();
+                                spline1D_ROT_Y.D(NormalizedPositions[sample] * m_ParameterLength);
+                                pose[4] = spline1D_ROT_Y.H();
+                                spline1D_ROT_Z.D(NormalizedPositions[sample] * m_ParameterLength);
+                                pose[5] = spline1D_ROT_Z.H();
+                                scale = Velocities[sample] * m_ParameterLength / moveTime;
+                                poseVelocity[0] = spline.c()[0].h() * scale;
+                                poseVelocity[1] = spline.c()[1].h() * scale;
+                                poseVelocity[2] = spline.c()[2].h() * scale;
+                                poseVelocity[3] = spline1D_ROT_X.h() * scale;
+                                poseVelocity[4] = spline1D_ROT_Y.h() * scale;
+                                poseVelocity[5] = spline1D_ROT_Z.h() * scale;
+                                scale = Velocities[sample] * m_ParameterLength / moveTime;
+                                scale *= scale;
+                                poseAcceleration[0] = spline.c()[0].I() * scale;
+                                poseAcceleration[1] = spline.c()[1].I() * scale;
+                                poseAcceleration[2] = spline.c()[2].I() * scale;
+                                poseAcceleration[3] = spline1D_ROT_X.I() * scale;
+                                poseAcceleration[4] = spline1D_ROT_Y.I() * scale;
+                                poseAcceleration[5] = spline1D_ROT_Z.I() * scale;
+                                scale = AccelerationProfile[sample] * m_ParameterLength / (moveTime * moveTime);
+                                poseAcceleration[0] += spline.c()[0].h() * scale;
+                                poseAcceleration[1] += spline.c()[1].h() * scale;
+                                poseAcceleration[2] += spline.c()[2].h() * scale;
+                                poseAcceleration[3] += spline1D_ROT_X.h() * scale;
+                                poseAcceleration[4] += spline1D_ROT_Y.h() * scale;
+                                poseAcceleration[5] += spline1D_ROT_Z.h() * scale;
+                                robot.inv_kine(pose, poseVelocity, poseAcceleration, ref joints, ref jointVelocity, ref jointAcceleration);
+                            }
+                            else
+                            {
+                                scale = Velocities[sample] * m_ParameterLength / moveTime;
+                                for ( int axis = 0; axis < 6; axis++ )
+                                {
+                                    spline_q[axis].D(NormalizedPositions[sample] * m_ParameterLength);
+                                    joints[axis] = spline_q[axis].H();
+                                    jointVelocity[axis] = spline_q[axis].h() * scale;
+                                }
+                                scale = Velocities[sample] * m_ParameterLength / moveTime;
+                                scale *= scale;
+                                for ( int axis = 0; axis < 6; axis++ )
+                                {
+                                    jointAcceleration[axis] = spline_q[axis].I() * scale;
+                                }
+                                scale = AccelerationProfile[sample] * m_ParameterLength / (moveTime * moveTime);
+                                for ( int axis = 0; axis < 6; axis++ )
+                                {
+                                    jointAcceleration[axis] += spline_q[axis].h() * scale;
+                                }
+                            }
+                            // Power per joint comes from robot.power. Only the first dof joints
+                            // are counted.
+                            jointPower = robot.power(joints, jointVelocity, jointAcceleration);
+                            stepPower = 0;
+                            for ( int axis = 0; axis < dof; axis++ )
+                            {
+                                double axisPower = jointPower[axis];
+                                // Positive power counts in full. Negative power is weighted by
+                                // m_NegativePowerRatios per joint, so a ratio of 0 ignores
+                                // regeneration.
+                                if ( axisPower > 0 )
+                                {
+                                    stepPower += axisPower;
+                                }
+                                else
+                                {
+                                    stepPower += axisPower * m_NegativePowerRatios[axis];
+                                }
+                            }
+                            // Rectangle rule over the 401 samples with dt = moveTime/400.
+                            energy += stepPower * moveTime / stepCount;
+                        }
+                        cost = energy;
+                    }
+                    else
+                    {
+                        for ( int sample = 0; sample <= 4000; sample += step )
+                        {
+                            if ( !m_PTP || spline.a() >= 4 && (NormalizedPositions[sample] * m_ParameterLength < spline.c()[0].B()[2] - spline.c()[0].B()[1] - spline.E()[2] || NormalizedPositions[sample] * m_ParameterLength > spline.c()[0].B()[spline.a() - 1] - spline.c()[0].B()[1] + spline.E()[spline.a() - 1]) )
+                            {
+                                spline.c()[0].D(NormalizedPositions[sample] * m_ParameterLength);
+                                spline.c()[1].D(NormalizedPositions[sample] * m_ParameterLength);
+                                spline.c()[2].D(NormalizedPositions[sample] * m_ParameterLength);
+                                pose[0] = spline.c()[0].H();
+                                pose[1] = spline.c()[1].H();
+                                pose[2] = spline.c()[2].H();
+                                spline1D_ROT_X.D(NormalizedPositions[sample] * m_ParameterLength);
+                                pose[3] = spline1D_ROT_X.H();
+                                spline1D_ROT_Y.D(NormalizedPositions[sample] * m_ParameterLength);
+                                pose[4] = spline1D_ROT_Y.H();
+                                spline1D_ROT_Z.D(NormalizedPositions[sample] * m_ParameterLength);
+                                pose[5] = spline1D_ROT_Z.H();
+                                scale = Velocities[sample] * m_ParameterLength / moveTime;
+                                poseVelocity[0] = spline.c()[0].h() * scale;
+                                poseVelocity[1] = spline.c()[1].h() * scale;
+                                poseVelocity[2] = spline.c()[2].h() * scale;
+                                poseVelocity[3] = spline1D_ROT_X.h() * scale;
+                                poseVelocity[4] = spline1D_ROT_Y.h() * scale;
+                                poseVelocity[5] = spline1D_ROT_Z.h() * scale;
+                                scale = Velocities[sample] * m_ParameterLength / moveTime;
+                                scale *= scale;
+                                poseAcceleration[0] = spline.c()[0].I() * scale;
+                                poseAcceleration[1] = spline.c()[1].I() * scale;
+                                poseAcceleration[2] = spline.c()[2].I() * scale;
+                                poseAcceleration[3] = spline1D_ROT_X.I() * scale;
+                                poseAcceleration[4] = spline1D_ROT_Y.I() * scale;
+                                poseAcceleration[5] = spline1D_ROT_Z.I() * scale;
+                                scale = AccelerationProfile[sample] * m_ParameterLength / (moveTime * moveTime);
+                                poseAcceleration[0] += spline.c()[0].h() * scale;
+                                poseAcceleration[1] += spline.c()[1].h() * scale;
+                                poseAcceleration[2] += spline.c()[2].h() * scale;
+                                poseAcceleration[3] += spline1D_ROT_X.h() * scale;
+                                poseAcceleration[4] += spline1D_ROT_Y.h() * scale;
+                                poseAcceleration[5] += spline1D_ROT_Z.h() * scale;
+                            }
+                            else
+                            {
+                                scale = Velocities[sample] * m_ParameterLength / moveTime;
+                                for ( int axis = 0; axis < 6; axis++ )
+                                {
+                                    spline_q[axis].D(NormalizedPositions[sample] * m_ParameterLength);
+                                    joints[axis] = spline_q[axis].H();
+                                    jointVelocity[axis] = spline_q[axis].h() * scale;
+                                }
+                                scale = Velocities[sample] * m_ParameterLength / moveTime;
+                                scale *= scale;
+                                for ( int axis = 0; axis < 6; axis++ )
+                                {
+                                    jointAcceleration[axis] = spline_q[axis].I() * scale;
+                                }
+                                scale = AccelerationProfile[sample] * m_ParameterLength / (moveTime * moveTime);
+                                for ( int axis = 0; axis < 6; axis++ )
+                                {
+                                    jointAcceleration[axis] += spline_q[axis].h() * scale;
+                                }
+                                // Inside the blended span, the pose and its derivatives come from
+                                // forward kinematics, so the path power below can use them.
+                                robot.kine(joints, jointVelocity, jointAcceleration, ref pose, ref poseVelocity, ref poseAcceleration);
+                            }
+                            pathPower = 0;
+                            // Adds gravity to the acceleration on pose index 2 before the power is
+                            // taken. Only positive totals per sample are integrated.
+                            poseAcceleration[2] += 9.81;
+                            for ( int axis = 0; axis < dof; axis++ )
+                            {
+                                scale = poseAcceleration[axis] * poseVelocity[axis];
+                                pathPower += scale;
+                            }
+                            if ( pathPower > 0 )
+                            {
+                                energy += pathPower * moveTime / stepCount;
+                            }
+                        }
+                        cost = energy;
+                    }
+                }
+            }
+            else
+            {
+                cost = 1.79769313486231E+308;
+            }
+            // Only an improvement writes the plot buffer and SavedValues. Equal costs keep the
+            // earlier result.
+            if ( cost < bestCost )
+            {
+                bestCost = cost;
+                for ( int index = 0; index < OptimizationAlgorithm.A(); index++ )
+                {
+                    SavedValues[index] = OptimizationAlgorithm.b()[index];
+                }
+                int bufferIndex;
+                // Ring of plot slots 1..1999. Slot 0 is never written here. After 1999 the next
+                // slot is 1, overwriting the oldest.
+                if ( m_DataBufferFillIndex >= 1999 )
+                {
+                    bufferIndex = 1;
+                }
+                else
+                {
+                    bufferIndex = m_DataBufferFillIndex + 1;
+                }
+                // Every sample 0..4000 is stored, not every tenth.
+                for ( int sample = 0; sample <= 4000; sample++ )
+                {
+                    if ( !m_PTP || spline.a() >= 4 && (NormalizedPositions[sample] * m_ParameterLength < spline.c()[0].B()[2] - spline.c()[0].B()[1] - spline.E()[2] || NormalizedPositions[sample] * m_ParameterLength > spline.c()[0].B()[spline.a() - 1] - spline.c()[0].B()[1] + spline.E()[spline.a() - 1]) )
+                    {
+                        spline.c()[0].D(NormalizedPositions[sample] * m_ParameterLength);
+                        spline.c()[1].D(NormalizedPositions[sample] * m_ParameterLength);
+                        spline.c()[2].D(NormalizedPositions[sample] * m_ParameterLength);
+                        // Columns 0 and 1 both hold the axis-0 pose value. Columns 2..6 hold the
+                        // rest of the pose, and 7..12 the joints.
+                        m_pointPairs[bufferIndex, sample, 0] = Convert.ToSingle(spline.c()[0].H());
+                        m_pointPairs[bufferIndex, sample, 1] = Convert.ToSingle(spline.c()[0].H());
+                        m_pointPairs[bufferIndex, sample, 2] = Convert.ToSingle(spline.c()[1].H());
+                        m_pointPairs[bufferIndex, sample, 3] = Convert.ToSingle(spline.c()[2].H());
+                        spline1D_ROT_X.D(NormalizedPositions[sample] * m_ParameterLength);
+                        m_pointPairs[bufferIndex, sample, 4] = Convert.ToSingle(spline1D_ROT_X.H());
+                        spline1D_ROT_Y.D(NormalizedPositions[sample] * m_ParameterLength);
+                        m_pointPairs[bufferIndex, sample, 5] = Convert.ToSingle(spline1D_ROT_Y.H());
+                        spline1D_ROT_Z.D(NormalizedPositions[sample] * m_ParameterLength);
+                        m_pointPairs[bufferIndex, sample, 6] = Convert.ToSingle(spline1D_ROT_Z.H());
+                        pose[0] = spline.c()[0].H();
+                        pose[1] = spline.c()[1].H();
+                        pose[2] = spline.c()[2].H();
+                        pose[3] = spline1D_ROT_X.H();
+                        pose[4] = spline1D_ROT_Y.H();
+                        pose[5] = spline1D_ROT_Z.H();
+                        joints = robot.inv_kine(pose);
+                        for ( int axis = 0; axis < 6; axis++ )
+                        {
+                            m_pointPairs[bufferIndex, sample, axis + 7] = Convert.ToSingle(joints[axis]);
+                        }
+                    }
+                    else
+                    {
+                        for ( int axis = 0; axis < 6; axis++ )
+                        {
+                            spline_q[axis].D(NormalizedPositions[sample] * m_ParameterLength);
+                            joints[axis] = spline_q[axis].H();
+                        }
+                        pose = robot.kine(joints);
+                        m_pointPairs[bufferIndex, sample, 0] = Convert.ToSingle(pose[0]);
+                        m_pointPairs[bufferIndex, sample, 1] = Convert.ToSingle(pose[0]);
+                        m_pointPairs[bufferIndex, sample, 2] = Convert.ToSingle(pose[1]);
+                        m_pointPairs[bufferIndex, sample, 3] = Convert.ToSingle(pose[2]);
+                        m_pointPairs[bufferIndex, sample, 4] = Convert.ToSingle(pose[3]);
+                        m_pointPairs[bufferIndex, sample, 5] = Convert.ToSingle(pose[4]);
+                        m_pointPairs[bufferIndex, sample, 6] = Convert.ToSingle(pose[5]);
+                        for ( int axis = 0; axis < 6; axis++ )
+                        {
+                            m_pointPairs[bufferIndex, sample, axis + 7] = Convert.ToSingle(joints[axis]);
+                        }
+                    }
+                }
+                if ( m_Energy)
+                {
+                    // Recomputes the energy of the best path so torque, velocity and power can be
+                    // stored. Each value is written into its ten sample columns so the plot has no
+                    // gaps.
+                    for ( int sample = 0; sample <= 4000; sample += step )
+                    {
+                        DenseVector torque;
+                        if ( !m_PTP || spline.a() >= 4 && (NormalizedPositions[sample] * m_ParameterLength < spline.c()[0].B()[2] - spline.c()[0].B()[1] - spline.E()[2] || NormalizedPositions[sample] * m_ParameterLength > spline.c()[0].B()[spline.a() - 1] - spline.c()[0].B()[1] + spline.E()[spline.a() - 1]) )
+                        {
+                            spline.c()[0].D(NormalizedPositions[sample] * m_ParameterLength);
+                            spline.c()[1].D(NormalizedPositions[sample] * m_ParameterLength);
+                            spline.c()[2].D(NormalizedPositions[sample] * m_ParameterLength);
+                            pose[0] = spline.c()[0].H();
+                            pose[1] = spline.c()[1].H();
+                            pose[2] = spline.c()[2].H();
+                            spline1D_ROT_X.D(NormalizedPositions[sample] * m_ParameterLength);
+                            pose[3] = spline1D_ROT_X.H();
+                            spline1D_ROT_Y.D(NormalizedPositions[sample] * m_ParameterLength);
+                            pose[4] = spline1D_ROT_Y.H();
+                            spline1D_ROT_Z.D(NormalizedPositions[sample] * m_ParameterLength);
+                            pose[5] = spline1D_ROT_Z.H();
+                            scale = Velocities[sample] * m_ParameterLength / moveTime;
+                            poseVelocity[0] = spline.c()[0].h() * scale;
+                            poseVelocity[1] = spline.c()[1].h() * scale;
+                            poseVelocity[2] = spline.c()[2].h() * scale;
+                            poseVelocity[3] = spline1D_ROT_X.h() * scale;
+                            poseVelocity[4] = spline1D_ROT_Y.h() * scale;
+                            poseVelocity[5] = spline1D_ROT_Z.h() * scale;
+                            scale = Velocities[sample] * m_ParameterLength / moveTime;
+                            scale *= scale;
+                            poseAcceleration[0] = spline.c()[0].I() * scale;
+                            poseAcceleration[1] = spline.c()[1].I() * scale;
+                            poseAcceleration[2] = spline.c()[2].I() * scale;
+                            poseAcceleration[3] = spline1D_ROT_X.I() * scale;
+                            poseAcceleration[4] = spline1D_ROT_Y.I() * scale;
+                            poseAcceleration[5] = spline1D_ROT_Z.I() * scale;
+                            scale = AccelerationProfile[sample] * m_ParameterLength / (moveTime * moveTime);
+                            poseAcceleration[0] += spline.c()[0].h() * scale;
+                            poseAcceleration[1] += spline.c()[1].h() * scale;
+                            poseAcceleration[2] += spline.c()[2].h() * scale;
+                            poseAcceleration[3] += spline1D_ROT_X.h() * scale;
+                            poseAcceleration[4] += spline1D_ROT_Y.h() * scale;
+                            poseAcceleration[5] += spline1D_ROT_Z.h() * scale;
+                            robot.inv_kine(pose, poseVelocity, poseAcceleration, ref joints, ref jointVelocity, ref jointAcceleration);
+                        }
+                        else
+                        {
+                            scale = Velocities[sample] * m_ParameterLength / moveTime;
+                            for ( int axis = 0; axis < 6; axis++ )
+                            {
+                                spline_q[axis].D(NormalizedPositions[sample] * m_ParameterLength);
+                                joints[axis] = spline_q[axis].H();
+                                jointVelocity[axis] = spline_q[axis].h() * scale;
+                            }
+                            scale = Velocities[sample] * m_ParameterLength / moveTime;
+                            scale *= scale;
+                            for ( int axis = 0; axis < 6; axis++ )
+                            {
+                                jointAcceleration[axis] = spline_q[axis].I() * scale;
+                            }
+                            scale = AccelerationProfile[sample] * m_ParameterLength / (moveTime * moveTime);
+                            for ( int axis = 0; axis < 6; axis++ )
+                            {
+                                jointAcceleration[axis] += spline_q[axis].h() * scale;
+                            }
+                        }
+                        torque = new DenseVector(6);
+                        if ( b_IsParallelRobot )
+                        {
+                            var forceIn = new DenseVector(3);
+                            var torqueIn = new DenseVector(3);
+                            var forceOut1 = new DenseVector(3);
+                            var forceOut2 = new DenseVector(3);
+                            var forceOut3 = new DenseVector(3);
+                            var forceOut4 = new DenseVector(3);
+                            var forceOut5 = new DenseVector(3);
+                            // The parallel robot uses torque_and_forces with zero external force
+                            // and torque. The output forces are not used.
+                            torque = ((SiMoRob.ParallelRobot.ParallelRobot)(object)robot).torque_and_forces(joints, jointVelocity, jointAcceleration, forceIn, torqueIn, ref forceOut1, ref forceOut2, ref forceOut3, ref forceOut4, ref forceOut5);
+                        }
+                        else
+                        {
+                            torque = robot.torque(joints, jointVelocity, jointAcceleration);
+                        }
+                        for ( int axis = 0; axis < dof; axis++ )
+                        {
+                            jointPower[axis] = torque[axis] * jointVelocity[axis];
+                        }
+                        stepPower = 0;
+                        pathPower = 0;
+                        for ( int axis = 0; axis < dof; axis++ )
+                        {
+                            // Column 14+axis holds torque and column 20+axis holds joint velocity,
+                            // for every fill sample.
+                            for ( int fill = sample; fill < sample + step && fill <= 4000; fill++ )
+                            {
+                                m_pointPairs[bufferIndex, fill, axis + 14] = Convert.ToSingle(torque[axis]);
+                                if ( Robot_OffsetPivot == 0f && axis == 0 )
+                                {
+                                    m_pointPairs[bufferIndex, fill, axis + 20] = Convert.ToSingle(jointVelocity[axis]);
+                                }
+                                else
+                                {
+                                    m_pointPairs[bufferIndex, fill, axis + 20] = Convert.ToSingle(jointVelocity[axis]);
+                                }
+                            }
+                            if ( b_IsParallelRobot )
+                            {
+                                for ( int fill = sample; fill < sample + step && fill <= 4000; fill++ )
+                                {
+                                    if ( m_Path )
+                                    {
+                                        m_pointPairs[bufferIndex, fill, axis + 7] = Convert.ToSingle(torque[axis]);
+                                    }
+                                    else if ( m_ShowAccel )
+                                    {
+                                        m_pointPairs[bufferIndex, fill, axis + 7] = Convert.ToSingle(jointAcceleration[axis]);
+                                    }
+                                    else if ( m_Energy )
+                                    {
+                                        m_pointPairs[bufferIndex, fill, axis + 7] = Convert.ToSingle(jointVelocity[axis]);
+                                    }
+                                    else
+                                    {
+                                        m_pointPairs[bufferIndex, fill, axis + 7] = Convert.ToSingle(joints[axis]);
+                                    }
+                                    // Values below 1e-10 in magnitude are stored as exactly 0.
+                                    m_pointPairs[bufferIndex, fill, axis + 7] = Math.Abs(m_pointPairs[bufferIndex, fill, axis + 7]) < 1e-10 ? 0f : m_pointPairs[bufferIndex, fill, axis + 7];
+                                }
+                            }
+                            if ( jointPower[axis] > 0 )
+                            {
+                                stepPower += jointPower[axis];
+                                if ( !b_IsParallelRobot )
+                                {
+                                    for ( int fill = sample; fill < sample + step && fill <= 4000; fill++ )
+                                    {
+                                        if ( m_Path )
+                                        {
+                                            // With Robot_OffsetPivot at 0, the plotted torque of
+                                            // joints 3 and 4 is forced to 0.
+                                            if ( Robot_OffsetPivot == 0f && (axis == 3 || axis == 4) )
+                                            {
+                                                m_pointPairs[bufferIndex, fill, axis + 7] = 0f;
+                                            }
+                                            else
+                                            {
+                                                m_pointPairs[bufferIndex, fill, axis + 7] = Convert.ToSingle(torque[axis]);
+                                            }
+                                        }
+                                        else if ( m_ShowAccel )
+                                        {
+                                            if ( Robot_OffsetPivot == 0f && axis == 0 )
+                                            {
+                                                m_pointPairs[bufferIndex, fill, axis + 7] = Convert.ToSingle(jointAcceleration[axis]);
+                                            }
+                                            else
+                                            {
+                                                m_pointPairs[bufferIndex, fill, axis + 7] = Convert.ToSingle(jointAcceleration[axis]);
+                                            }
+                                        }
+                                        else if ( Robot_OffsetPivot == 0f && axis == 0 )
+                                        {
+                                            m_pointPairs[bufferIndex, fill, axis + 7] = Convert.ToSingle(jointVelocity[axis]);
+                                        }
+                                        else
+                                        {
+                                            m_pointPairs[bufferIndex, fill, axis + 7] = Convert.ToSingle(jointVelocity[axis]);
+                                        }
+                                        m_pointPairs[bufferIndex, fill, axis + 7] = Math.Abs(m_pointPairs[bufferIndex, fill, axis + 7]) < 1e-10 ? 0f : m_pointPairs[bufferIndex, fill, axis + 7];
+                                    }
+                                }
+                            }
+                            else
+                            {
+                                stepPower += jointPower[axis] * m_NegativePowerRatios[axis];
+                                if ( !b_IsParallelRobot )
+                                {
+                                    for ( int fill = sample; fill < sample + step && fill <= 4000; fill++ )
+                                    {
+                                        if ( m_Path )
+                                        {
+                                            if ( Robot_OffsetPivot == 0f && (axis == 3 || axis == 4) )
+                                            {
+                                                m_pointPairs[bufferIndex, fill, axis + 7] = 0f;
+                                            }
+                                            else
+                                            {
+                                                m_pointPairs[bufferIndex, fill, axis + 7] = Convert.ToSingle(torque[axis]);
+                                            }
+                                        }
+                                        else if ( m_ShowAccel )
+                                        {
+                                            if ( Robot_OffsetPivot == 0f && axis == 0 )
+                                            {
+                                                m_pointPairs[bufferIndex, fill, axis + 7] = Convert.ToSingle(jointAcceleration[axis]);
+                                            }
+                                            else
+                                            {
+                                                m_pointPairs[bufferIndex, fill, axis + 7] = Convert.ToSingle(jointAcceleration[axis]);
+                                            }
+                                        }
+                                        else if ( Robot_OffsetPivot == 0f && axis == 0 )
+                                        {
+                                            m_pointPairs[bufferIndex, fill, axis + 7] = Convert.ToSingle(jointVelocity[axis]);
+                                        }
+                                        else
+                                        {
+                                            m_pointPairs[bufferIndex, fill, axis + 7] = Convert.ToSingle(jointVelocity[axis]);
+                                        }
+                                        m_pointPairs[bufferIndex, fill, axis + 7] = Math.Abs(m_pointPairs[bufferIndex, fill, axis + 7]) < 1e-10 ? 0f : m_pointPairs[bufferIndex, fill, axis + 7];
+                                    }
+                                }
+                            }
+                            pathPower += jointPower[axis];
+                        }
+                        // Same weighting and step as the scoring loop, so currentValue matches the
+                        // energy cost.
+                        energy += stepPower * moveTime / stepCount;
+                        for ( int fill = sample; fill < sample + step && fill <= 4000; fill++ )
+                        {
+                            // Column 13 holds the weighted power of each step.
+                            m_pointPairs[bufferIndex, fill, 13] = Convert.ToSingle(stepPower);
+                        }
+                    }
+                    currentValue = energy;
+                }
+                else
+                {
+                    for ( int sample = 0; sample <= 4000; sample += step )
+                    {
+                        if ( !m_PTP || spline.a() >= 4 && (NormalizedPositions[sample] * m_ParameterLength < spline.c()[0].B()[2] - spline.c()[0].B()[1] - spline.E()[2] || NormalizedPositions[sample] * m_ParameterLength > spline.c()[0].B()[spline.a() - 1] - spline.c()[0].B()[1] + spline.E()[spline.a() - 1]) )
+                        {
+                            spline.c()[0].D(NormalizedPositions[sample] * m_ParameterLength);
+                            spline.c()[1].D(NormalizedPositions[sample] * m_ParameterLength);
+                            spline.c()[2].D(NormalizedPositions[sample] * m_ParameterLength);
+                            pose[0] = spline.c()[0].H();
+                            pose[1] = spline.c()[1].H();
+                            pose[2] = spline.c()[2].H();
+                            spline1D_ROT_X.D(NormalizedPositions[sample] * m_ParameterLength);
+                            pose[3] = spline1D_ROT_X.H();
+                            spline1D_ROT_Y.D(NormalizedPositions[sample] * m_ParameterLength);
+                            pose[4] = spline1D_ROT_Y.H();
+                            spline1D_ROT_Z.D(NormalizedPositions[sample] * m_ParameterLength);
+                            pose[5] = spline1D_ROT_Z.H();
+                            scale = Velocities[sample] * m_ParameterLength / moveTime;
+                            poseVelocity[0] = spline.c()[0].h() * scale;
+                            poseVelocity[1] = spline.c()[1].h() * scale;
+                            poseVelocity[2] = spline.c()[2].h() * scale;
+                            poseVelocity[3] = spline1D_ROT_X.h() * scale;
+                            poseVelocity[4] = spline1D_ROT_Y.h() * scale;
+                            poseVelocity[5] = spline1D_ROT_Z.h() * scale;
+                            scale = Velocities[sample] * m_ParameterLength / moveTime;
+                            scale *= scale;
+                            poseAcceleration[0] = spline.c()[0].I() * scale;
+                            poseAcceleration[1] = spline.c()[1].I() * scale;
+                            poseAcceleration[2] = spline.c()[2].I() * scale;
+                            poseAcceleration[3] = spline1D_ROT_X.I() * scale;
+                            poseAcceleration[4] = spline1D_ROT_Y.I() * scale;
+                            poseAcceleration[5] = spline1D_ROT_Z.I() * scale;
+                            scale = AccelerationProfile[sample] * m_ParameterLength / (moveTime * moveTime);
+                            poseAcceleration[0] += spline.c()[0].h() * scale;
+                            poseAcceleration[1] += spline.c()[1].h() * scale;
+                            poseAcceleration[2] += spline.c()[2].h() * scale;
+                            poseAcceleration[3] += spline1D_ROT_X.h() * scale;
+                            poseAcceleration[4] += spline1D_ROT_Y.h() * scale;
+                            poseAcceleration[5] += spline1D_ROT_Z.h() * scale;
+                        }
+                        else
+                        {
+                            scale = Velocities[sample] * m_ParameterLength / moveTime;
+                            for ( int axis = 0; axis < 6; axis++ )
+                            {
+                                spline_q[axis].D(NormalizedPositions[sample] * m_ParameterLength);
+                                joints[axis] = spline_q[axis].H();
+                                jointVelocity[axis] = spline_q[axis].h() * scale;
+                            }
+                            scale = Velocities[sample] * m_ParameterLength / moveTime;
+                            scale *= scale;
+                            for ( int axis = 0; axis < 6; axis++ )
+                            {
+                                jointAcceleration[axis] = spline_q[axis].I() * scale;
+                            }
+                            scale = AccelerationProfile[sample] * m_ParameterLength / (moveTime * moveTime);
+                            for ( int axis = 0; axis < 6; axis++ )
+                            {
+                                jointAcceleration[axis] += spline_q[axis].h() * scale;
+                            }
+                            robot.kine(joints, jointVelocity, jointAcceleration, ref pose, ref poseVelocity, ref poseAcceleration);
+                        }
+                        pathPower = 0;
+                        poseAcceleration[2] += 9.81;
+                        for ( int axis = 0; axis < dof; axis++ )
+                        {
+                            scale = poseAcceleration[axis] * poseVelocity[axis];
+                            pathPower += scale;
+                        }
+                        if ( pathPower > 0 )
+                        {
+                            energy += pathPower * moveTime / stepCount;
+                        }
+                        for ( int fill = sample; fill < sample + step && fill <= 4000; fill++ )
+                        {
+                            // Column 13 holds the path power here, including negative values,
+                            // although only positive values were integrated.
+                            m_pointPairs[bufferIndex, fill, 13] = Convert.ToSingle(pathPower);
+                        }
+                    }
+                }
+                // The slot index is published only after the slot is fully written.
+                m_DataBufferFillIndex = bufferIndex;
+            }
+            evaluationCount++;
+            string unit = StringTable.StringEntry103();
+            double shownValue;
+            // In the first pass with energy, BestEnergy follows currentValue, which changes only
+            // on a bestCost improvement. That can also overwrite SavedValues.
+            if ( m_Energy && FirstPassActive )
+            {
+                if ( currentValue < BestEnergy )
+                {
+                    BestEnergy = currentValue;
+                    for ( int index = 0; index < OptimizationAlgorithm.A(); index++ )
+                    {
+                        SavedValues[index] = OptimizationAlgorithm.b()[index];
+                    }
+                }
+                shownValue = BestEnergy;
+                unit = StringTable.StringEntry044();
+            }
+            else
+            {
+                shownValue = bestCost;
+            }
+            // Graphs refresh on every second evaluation, and only when spline1D is not spline1D_Z.
+            // The status text updates on every tenth.
+            if ( !_appPaused && !ReferenceEquals(spline1D, spline1D_Z) && evaluationCount % 2 == 0 )
+            {
+                RefreshGraphs(StringTable.StringEntry097());
+            }
+            if ( evaluationCount % 10 == 0 )
+            {
+                if ( m_Energy)
+                {
+                    SetText(StringTable.StringEntry091() + shownValue + StringTable.StringEntry092() + evaluationCount + StringTable.StringEntry102() + cost + unit);
+                }
+                else if ( m_PTP )
+                {
+                    SetText(StringTable.StringEntry093() + bestCost + StringTable.StringEntry092() + evaluationCount + StringTable.StringEntry102() + cost + StringTable.StringEntry103());
+                }
+                else
+                {
+                    SetText(StringTable.StringEntry094() + bestCost + StringTable.StringEntry095() + evaluationCount + StringTable.StringEntry102() + cost);
+                }
+            }
+            // In manual mode, OptimizationAlgorithm.B(1) is called after every evaluation.
+            if ( m_OptimizationStatus == OptimizationStatus.Manual )
+            {
+                OptimizationAlgorithm.B(1);
+            }
+            return cost;
+        }
+    }
+}

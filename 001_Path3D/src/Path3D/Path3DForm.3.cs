@@ -1,0 +1,953 @@
+using System;
+using System.Windows.Forms;
+using App.Text;
+using SiMoPO;
+using SiMoPO.HC;
+using SiMoPoly;
+
+namespace Path3D
+{
+    public partial class Path3DForm : Form
+    {
+        /// <summary>
+        /// Runs one optimization pass and writes the result back into the point tables. The branch
+        /// depends on the spline type of spline1D_Z: linear, Hermite, or any other type, which is
+        /// tuned through both spline1D_Y and spline1D_Z together.
+        /// </summary>
+        public void optimizeCAM()
+        {
+            double iL;
+            // Set before any branch starts. The target functions check m_OptimizationStatus on
+            // every evaluation, so a Manual status seen there can stop the run.
+            m_OptimizationStatus = OptimizationStatus.Running;
+            if (spline1D_Z.a() == SplineTypes.Linear)
+            {
+                iL = spline1D_Y.A();
+                // Point tables are 1-based here. The loop runs from 1 through A(), so A() is the
+                // number of points and not an upper index bound.
+                for (int i = 1; i <= iL; i++)
+                {
+                    spline1D_Y.B()[i] = spline1D_Z.B()[i];
+                    spline1D_Y.b()[i] = spline1D_Z.b()[i];
+                }
+
+                spline1D_Y.Calculate();
+                IOptimization = HillClimbing;
+                IOptimization.A((byte)0);
+                // Two parameters per interior point. The first and last points are left out, so 6
+                // points give 2 * (6 - 2) = 8 parameters.
+                IOptimization.A(2 * (spline1D_Y.A() - 2));
+                IOptimization.B((byte)0);
+                HillClimbing.A(SearchTypes.Full);
+                HillClimbing.B(0);
+
+                int t = 0;
+                // Parameters are interleaved per interior point. Even slots hold the abscissa
+                // B()[i] and odd slots hold the value b()[i]. The read-back loop after Start()
+                // must keep this same order.
+                for (int i = 2; i < spline1D_Y.A(); i++)
+                {
+                    IOptimization.b()[t] = spline1D_Y.B()[i];
+                    if (m_FixedRangePoint >= 0)
+                    {
+                        // A fixed range of zero or more gives a symmetric window of plus or minus
+                        // m_FixedRangePoint around the start value. A negative fixed range
+                        // switches to the per-point m_RangePoint[i].
+                        IOptimization.C()[t] = IOptimization.b()[t] - m_FixedRangePoint;
+                        IOptimization.c()[t] = IOptimization.b()[t] + m_FixedRangePoint;
+                    }
+                    else
+                    {
+                        IOptimization.C()[t] = IOptimization.b()[t] - m_RangePoint[i];
+                        IOptimization.c()[t] = IOptimization.b()[t] + m_RangePoint[i];
+                    }
+                    IOptimization.D()[t] = 0.00000001d;
+                    if (m_FixedRangePoint < 0)
+                    {
+                        // With a negative fixed range, its magnitude is cast to int and used as
+                        // the per-parameter setting e() in place of the default 8.
+                        HillClimbing.e()[t] = -(int)m_FixedRangePoint;
+                    }
+                    else
+                    {
+                        HillClimbing.e()[t] = 8;
+                    }
+                    HillClimbing.I()[t] = 1;
+                    t++;
+
+                    // This condition repeats the outer branch, so inside this branch the else path
+                    // below never runs.
+                    if (spline1D_Z.a() == SplineTypes.Linear)
+                    {
+                        // The start value is moved by a third of the range. A point at or above
+                        // both neighbours is moved up, and any other point is moved down. With a
+                        // range of 3, a local peak of 10 starts at 11 and any other point of 10
+                        // starts at 9.
+                        if ((spline1D_Y.b()[i] >= spline1D_Y.b()[i - 1]) & (spline1D_Y.b()[i] >= spline1D_Y.b()[i + 1]))
+                        {
+                            if (m_FixedRangePoint >= 0)
+                            {
+                                // After the shift the window is built around the shifted value,
+                                // not the original one. The window is then [b + r/3 - r, b + r/3 +
+                                // r].
+                                IOptimization.b()[t] = spline1D_Y.b()[i] + m_FixedRangePoint / 3;
+                            }
+                            else
+                            {
+                                IOptimization.b()[t] = spline1D_Y.b()[i] + m_RangePoint[i] / 3;
+                            }
+                        }
+                        else if (m_FixedRangePoint >= 0)
+                        {
+                            IOptimization.b()[t] = spline1D_Y.b()[i] - m_FixedRangePoint / 3;
+                        }
+                        else
+                        {
+                            IOptimization.b()[t] = spline1D_Y.b()[i] - m_RangePoint[i] / 3;
+                        }
+                    }
+                    else
+                    {
+                        IOptimization.b()[t] = spline1D_Y.b()[i];
+                    }
+                    if (m_FixedRangePoint >= 0)
+                    {
+                        IOptimization.C()[t] = IOptimization.b()[t] - m_FixedRangePoint;
+                        IOptimization.c()[t] = IOptimization.b()[t] + m_FixedRangePoint;
+                    }
+                    else
+                    {
+                        IOptimization.C()[t] = IOptimization.b()[t] - m_RangePoint[i];
+                        IOptimization.c()[t] = IOptimization.b()[t] + m_RangePoint[i];
+                    }
+                    IOptimization.D()[t] = 0.00000001d;
+                    if (m_FixedRangePoint < 0)
+                    {
+                        HillClimbing.e()[t] = -(int)m_FixedRangePoint;
+                    }
+                    else
+                    {
+                        HillClimbing.e()[t] = 8;
+                    }
+                    HillClimbing.I()[t] = 1;
+                    t++;
+                }
+
+                IOptimization.A(TargetFunctionLSFit);
+
+
+                // These counters are reset just before Start(). The target function updates
+                // bestCost and evaluationCount on every call, so the status text afterwards
+                // reports only this run.
+                evaluationCount = 0;
+                bestCost = double.MaxValue;
+                IOptimization.Start();
+
+                // Results are read back in the same interleaved order used to load them: even
+                // slots into B(), odd slots into b().
+                t = 0;
+                for (int i = 2; i < spline1D_Y.A(); i++)
+                {
+                    spline1D_Y.B()[i] = IOptimization.H()[t];
+                    t++;
+                    spline1D_Y.b()[i] = IOptimization.H()[t];
+                    t++;
+                }
+
+                // Calculate() must run again after writing the new points, or later evaluation and
+                // the grid would use stale coefficients.
+                spline1D_Y.Calculate();
+                FillBasePointsGrid(StringTable.StringEntry104());
+                if (m_OptiCategory == OptimizationCategory.CAM)
+                {
+                    ButtonAction2.Enabled = true;
+                }
+
+                ButtonStartStop.Enabled = true;
+                SetText(StringTable.StringEntry105() + bestCost.ToString() + StringTable.StringEntry095() + evaluationCount.ToString());
+                ButtonStartStop.Text = StringTable.StringEntry106();
+            }
+            else if (spline1D_Z.a() == SplineTypes.Hermite_a_Plus | spline1D_Z.a() == SplineTypes.Hermite_c1_Plus)
+            {
+                // Fixed arrays of 100 entries. Index 0 is never used, so at most 99 extrema plus
+                // the end point fit. A curve with more sign changes than that would go past the
+                // array end.
+                double[] t = new double[100];
+                double[] s = new double[100];
+                bool[] v = new bool[100];
+                double m;
+                double l = 0d;
+                // r is the full abscissa span of spline1D_Z from its first point to its last.
+                double r = spline1D_Z.B()[spline1D_Z.A()] - spline1D_Z.B()[1];
+                int j = 1;
+                // The span is sampled at 4001 evenly spaced points. With a span of 360, the steps
+                // are 0.09 apart.
+                for (int i = 0, n = 4000; i <= n; i++)
+                {
+                    spline1D_Z.D(i * r / 4000d + spline1D_Z.B()[1]);
+                    m = spline1D_Z.h();
+                    // A change in the sign of h() between samples marks an extremum. Rising
+                    // through zero stores v = false, and falling through zero stores v = true. l
+                    // starts at 0, so the first sample with a nonzero h() is always recorded,
+                    // which captures the start point.
+                    if ((m > 0d) & (l <= 0d))
+                    {
+                        v[j] = false;
+                        t[j] = spline1D_Z.g();
+                        s[j] = spline1D_Z.H();
+                        j++;
+                    }
+                    else if ((m < 0d) & (l >= 0d))
+                    {
+                        v[j] = true;
+                        t[j] = spline1D_Z.g();
+                        s[j] = spline1D_Z.H();
+                        j++;
+                    }
+
+                    l = m;
+                }
+
+                // The end point is added only if the last extremum is not already exactly on it,
+                // so the end point is never stored twice.
+                if (t[j - 1] != spline1D_Z.B()[spline1D_Z.A()])
+                {
+                    t[j] = spline1D_Z.B()[spline1D_Z.A()];
+                    s[j] = spline1D_Z.b()[spline1D_Z.A()];
+                    j++;
+                }
+
+                // spline1D_Y is rebuilt as a linear spline with one point per recorded extremum. j
+                // was left one past the last filled index.
+                spline1D_Y.A(j - 1);
+                spline1D_Y.A(SplineTypes.Linear);
+                iL = spline1D_Y.A();
+                for (int i = 1; i <= iL; i++)
+                {
+                    spline1D_Y.B()[i] = t[i];
+                    spline1D_Y.b()[i] = s[i];
+                    if ((i > 1) & (i < spline1D_Y.A()))
+                    {
+                        // Every interior point copies N() from point 1, so all of them start from
+                        // the same value.
+                        spline1D_Y.N()[i] = spline1D_Y.N()[1];
+                    }
+
+                    // The smoothing grade list index maps onto odd PolyGrades: 0 gives 1, 1 gives
+                    // 3, 2 gives 5.
+                    spline1D_Y.n()[i].A((PolyGrades)(2 * comboBoxSmoothGrade.SelectedIndex + 1));
+                }
+
+                spline1D_Y.Calculate();
+                IOptimization = HillClimbing;
+                IOptimization.A((byte)0);
+                IOptimization.A(2 * (spline1D_Y.A() - 2));
+                IOptimization.B((byte)0);
+                HillClimbing.A(SearchTypes.Full);
+                j = 0;
+                // Parameters are again interleaved per interior point, but here they are the value
+                // b() and N(). The abscissas stay fixed.
+                for (int i = 2, loopTo = spline1D_Y.A(); i < loopTo; i++)
+                {
+                    IOptimization.b()[j] = spline1D_Y.b()[i];
+                    double rangePoint;
+                    if (m_FixedRangePoint >= 0)
+                    {
+                        rangePoint = m_FixedRangePoint;
+                    }
+                    else
+                    {
+                        rangePoint = m_RangePoint[i];
+                    }
+
+                    // The window is one-sided in the direction given by the extremum flag. When v
+                    // is true the value may only rise, by up to rangePoint. When v is false it may
+                    // only fall.
+                    if (v[i])
+                    {
+                        IOptimization.C()[j] = IOptimization.b()[j];
+                        IOptimization.c()[j] = IOptimization.b()[j] + rangePoint;
+                    }
+                    else
+                    {
+                        IOptimization.C()[j] = IOptimization.b()[j] - rangePoint;
+                        IOptimization.c()[j] = IOptimization.b()[j];
+                    }
+
+                    IOptimization.D()[j] = 0.001d;
+                    if (m_FixedRangePoint < 0)
+                    {
+                        HillClimbing.e()[j] = -(int)m_FixedRangePoint;
+                    }
+                    else
+                    {
+                        HillClimbing.e()[j] = 3;
+                    }
+
+                    j++;
+                    IOptimization.b()[j] = spline1D_Y.N()[i];
+                    // The window for N() runs from half of N below it to four times N above it.
+                    // With N = 2 the window is [1, 10]. A negative N reverses the bounds.
+                    IOptimization.C()[j] = IOptimization.b()[j] - spline1D_Y.N()[i] / 2;
+                    IOptimization.c()[j] = IOptimization.b()[j] + spline1D_Y.N()[i] * 4;
+                    IOptimization.D()[j] = 0.00000001d;
+                    if (m_FixedRangePoint < 0)
+                    {
+                        HillClimbing.e()[j] = -(int)m_FixedRangePoint;
+                    }
+                    else
+                    {
+                        HillClimbing.e()[j] = 3;
+                    }
+
+                    j++;
+                }
+
+                // TargetFunctionPTP is the cost function here. Its body is defined elsewhere in
+                // this class.
+                IOptimization.A(TargetFunctionPTP);
+                evaluationCount = 0;
+                bestCost = double.MaxValue;
+                IOptimization.Start();
+                j = 0;
+                for (int i = 2, loopTo1 = spline1D_Y.A(); i < loopTo1; i++)
+                {
+                    spline1D_Y.b()[i] = IOptimization.H()[j];
+                    j++;
+                    spline1D_Y.N()[i] = IOptimization.H()[j];
+                    j++;
+                }
+
+                spline1D_Y.Calculate();
+                FillBasePointsGrid(StringTable.StringEntry104());
+                // The spline type list is switched only after the new points are written into the
+                // grid.
+                comboBoxSplineType.SelectedItem = StringTable.StringEntry107();
+                if (m_OptiCategory == OptimizationCategory.CAM)
+                {
+                    ButtonAction2.Enabled = true;
+                }
+
+                ButtonStartStop.Enabled = true;
+                SetText(StringTable.StringEntry105() + bestCost.ToString() + StringTable.StringEntry095() + evaluationCount.ToString());
+                ButtonStartStop.Text = StringTable.StringEntry106();
+            }
+            else
+            {
+                // In this path the buffer and the best values are reset before the algorithm is
+                // chosen, so the first improving evaluation writes chart slot 1.
+                m_DataBufferFillIndex = 0;
+                evaluationCount = 0;
+                bestCost = double.MaxValue;
+                BestEnergy = double.MaxValue;
+                if (m_OpimizationType == OpimizationType.GeneticAlgorithms)
+                {
+                    IOptimization = GeneticAlgorithm;
+                }
+                else
+                {
+                    IOptimization = HillClimbing;
+                }
+
+                IOptimization.A((byte)0);
+                // Here one parameter per point covers every point of spline1D_Y. The loops below
+                // also add one parameter per point of spline1D_Z, so a total of 2 * A() parameters
+                // assumes both splines have the same number of points.
+                IOptimization.A(spline1D_Y.A() * 2);
+                IOptimization.B((byte)0);
+                if (m_OpimizationType == OpimizationType.GeneticAlgorithms)
+                {
+                    GeneticAlgorithm.b(200);
+                    GeneticAlgorithm.C(50000);
+                    GeneticAlgorithm.a(0.8d);
+                    GeneticAlgorithm.B(0.2d);
+                }
+                else
+                {
+                    HillClimbing.A(SearchTypes.Full);
+                }
+
+                int k = 0;
+                if (m_FixedRangePoint >= 0)
+                {
+                    // All Y values come first, then all Z values. TargetFunctionCAM and the
+                    // read-back after Start() depend on this order.
+                    for (int i = 1, loopTo2 = spline1D_Y.A(); i <= loopTo2; i++)
+                    {
+                        IOptimization.b()[k] = spline1D_Y.b()[i];
+                        if ((i > 1) & (i < spline1D_Y.A()))
+                        {
+                            IOptimization.C()[k] = IOptimization.b()[k] - m_FixedRangePoint;
+                            IOptimization.c()[k] = IOptimization.b()[k] + m_FixedRangePoint;
+                        }
+                        else
+                        {
+                            // The end points get a window of zero width, which pins them to their
+                            // current values.
+                            IOptimization.C()[k] = IOptimization.b()[k];
+                            IOptimization.c()[k] = IOptimization.b()[k];
+                        }
+
+                        IOptimization.D()[k] = 0.001d;
+                        if (m_OpimizationType != OpimizationType.GeneticAlgorithms)
+                        {
+                            HillClimbing.e()[k] = 3;
+                        }
+
+                        k++;
+                    }
+
+                    for (int i = 1, loopTo3 = spline1D_Z.A(); i <= loopTo3; i++)
+                    {
+                        IOptimization.b()[k] = spline1D_Z.b()[i];
+                        if ((i > 1) & (i < spline1D_Z.A()))
+                        {
+                            IOptimization.C()[k] = IOptimization.b()[k] - m_FixedRangePoint;
+                            IOptimization.c()[k] = IOptimization.b()[k] + m_FixedRangePoint;
+                        }
+                        else
+                        {
+                            IOptimization.C()[k] = IOptimization.b()[k];
+                            IOptimization.c()[k] = IOptimization.b()[k];
+                        }
+
+                        IOptimization.D()[k] = 0.001d;
+                        if (m_OpimizationType != OpimizationType.GeneticAlgorithms)
+                        {
+                            HillClimbing.e()[k] = 3;
+                        }
+
+                        k++;
+                    }
+                }
+                else
+                {
+                    // On the per-point range path the end points are not pinned. They get a window
+                    // from m_RangePoint just like the interior points.
+                    for (int i = 1, loopTo4 = spline1D_Y.A(); i <= loopTo4; i++)
+                    {
+                        IOptimization.b()[k] = spline1D_Y.b()[i];
+                        IOptimization.C()[k] = IOptimization.b()[k] - m_RangePoint[i];
+                        IOptimization.c()[k] = IOptimization.b()[k] + m_RangePoint[i];
+                        IOptimization.D()[k] = 0.001d;
+                        if (m_OpimizationType != OpimizationType.GeneticAlgorithms)
+                        {
+                            HillClimbing.e()[k] = 3;
+                        }
+
+                        k++;
+                    }
+
+                    for (int i = 1, loopTo5 = spline1D_Z.A(); i <= loopTo5; i++)
+                    {
+                        IOptimization.b()[k] = spline1D_Z.b()[i];
+                        // The Z values use the same m_RangePoint[i] indexing as the Y values, so
+                        // point i of both splines shares one range.
+                        IOptimization.C()[k] = IOptimization.b()[k] - m_RangePoint[i];
+                        IOptimization.c()[k] = IOptimization.b()[k] + m_RangePoint[i];
+                        IOptimization.D()[k] = 0.001d;
+                        if (m_OpimizationType != OpimizationType.GeneticAlgorithms)
+                        {
+                            HillClimbing.e()[k] = 3;
+                        }
+
+                        k++;
+                    }
+                }
+
+                IOptimization.A(TargetFunctionCAM);
+                IOptimization.Start();
+                k = 0;
+                for (int i = 1, loopTo6 = spline1D_Y.A(); i <= loopTo6; i++)
+                {
+                    spline1D_Y.b()[i] = IOptimization.H()[k];
+                    k++;
+                }
+
+                for (int i = 1, loopTo7 = spline1D_Z.A(); i <= loopTo7; i++)
+                {
+                    spline1D_Z.b()[i] = IOptimization.H()[k];
+                    k++;
+                }
+
+                SetText(StringTable.StringEntry105() + bestCost.ToString() + StringTable.StringEntry095() + evaluationCount.ToString());
+                FillBasePointsGrid(StringTable.StringEntry108());
+            }
+
+            m_OptimizationStatus = OptimizationStatus.Stopped;
+            SetButtonsEnabled(StringTable.StringEntry097());
+            ShowResult(StringTable.StringEntry106());
+        }
+
+        /// <summary>
+        /// Searches for the shortest feasible move time by bisection in [w/2, w]. It then steps
+        /// down in 0.01 steps from the result and finishes by backing off one step.
+        /// </summary>
+        public void optimizeSERVOsoftCAM()
+        {
+            m_OptimizationStatus = OptimizationStatus.Running;
+            int j = 0;
+            string mes = StringTable.StringEntry044();
+            double maxVelo = 0, maxAcc = 0;
+
+            double w = Convert.ToDouble(dataGridViewRamps[0, 0].Value);
+
+            // Each ramp fraction is turned into a percent threshold. A value of 0.2 gives 100 - 20
+            // = 80.
+            double upperRampIndicator = 100 - Convert.ToDouble(dataGridViewRamps[1, 0].Value) * 100;
+            double lowerRampIndicator = 100 - Convert.ToDouble(dataGridViewRamps[2, 0].Value) * 100;
+
+            double lower = w / 2.0;
+            double upper = w;
+
+            // Bisection continues until the interval is 0.01 wide or less. Starting from w = 2,
+            // the interval [1, 2] takes 7 halvings.
+            while ((upper - lower) > 0.01)
+            {
+                // When J() returns 1 the run stops. The algorithm is reset and the UI is restored
+                // before returning.
+                if (IOptimization.J() == 1)
+                {
+                    IOptimization.B((byte)0);
+                    SetButtonsEnabled(StringTable.StringEntry097());
+                    ShowResult(StringTable.StringEntry106());
+                    SetText(StringTable.StringEntry109());
+                    return;
+                }
+                ButtonCAMEvaluate();
+                if (WaitForResults(2, ref mes, ref maxVelo, ref maxAcc) == 0)
+                {
+                    j++;
+                    // The move is treated as infeasible when a peak exceeds its threshold or the
+                    // result message is StringEntry110. In that case the lower bound rises to the
+                    // time just tested.
+                    if (maxVelo > upperRampIndicator || maxAcc > lowerRampIndicator || string.Compare(mes, StringTable.StringEntry110()) == 0)
+                    {
+                        lower = Convert.ToDouble(dataGridViewRamps[0, 0].Value);
+                    }
+                    else
+                    {
+                        upper = Convert.ToDouble(dataGridViewRamps[0, 0].Value);
+                    }
+
+                    // The midpoint of the interval is written to the ramp grid. ButtonCAMEvaluate
+                    // reads the next trial time from there.
+                    dataGridViewRamps[0, 0].Value = (upper + lower) / 2d;
+                    if (mes == StringTable.StringEntry111())
+                    {
+                        mes = StringTable.StringEntry112();
+                    }
+
+                    SetText(j.ToString() + StringTable.StringEntry113() + mes + StringTable.StringEntry114() + maxVelo.ToString(StringTable.StringEntry115()) + StringTable.StringEntry116() + maxAcc.ToString(StringTable.StringEntry115()) + StringTable.StringEntry117());
+                }
+                else
+                {
+                    IOptimization.B((byte)0);
+                    SetButtonsEnabled(StringTable.StringEntry097());
+                    ShowResult(StringTable.StringEntry106());
+                    SetText(StringTable.StringEntry109());
+                    return;
+                }
+            }
+
+            // The time is truncated to two decimals so the step-down below works on a 0.01 grid.
+            upper = TruncateToDecimals(upper, 2);
+            dataGridViewRamps[0, 0].Value = upper;
+            ButtonCAMEvaluate();
+            while (WaitForResults(2, ref mes, ref maxVelo, ref maxAcc) == 0)
+            {
+                if (IOptimization.J() == 1)
+                {
+                    IOptimization.B((byte)0);
+                    SetButtonsEnabled(StringTable.StringEntry097());
+                    ShowResult(StringTable.StringEntry106());
+                    SetText(StringTable.StringEntry109());
+                    return;
+                }
+                j++;
+                if (mes == StringTable.StringEntry111())
+                {
+                    mes = StringTable.StringEntry112();
+                }
+
+                SetText(j.ToString() + StringTable.StringEntry118() + mes + StringTable.StringEntry119() + maxVelo.ToString(StringTable.StringEntry115()) + StringTable.StringEntry120() + maxAcc.ToString(StringTable.StringEntry115()) + StringTable.StringEntry121());
+                if (maxVelo > upperRampIndicator | maxAcc > lowerRampIndicator | string.Compare(mes, StringTable.StringEntry110()) == 0)
+                {
+                    break;
+                }
+
+                // The time goes down by 0.01 while each trial stays feasible. The first infeasible
+                // result breaks the loop.
+                upper -= 0.01d;
+                dataGridViewRamps[0, 0].Value = upper;
+                ButtonCAMEvaluate();
+            }
+
+            // One step is added back to return to the last time that passed, and that time is
+            // evaluated again so the grid and the status text show it.
+            upper += 0.01d;
+            dataGridViewRamps[0, 0].Value = upper;
+            ButtonCAMEvaluate();
+            if (WaitForResults(2, ref mes, ref maxVelo, ref maxAcc) == 0)
+            {
+                if (mes == StringTable.StringEntry111())
+                {
+                    mes = StringTable.StringEntry112();
+                }
+
+                SetText(j.ToString() + StringTable.StringEntry113() + mes + StringTable.StringEntry114() + maxVelo.ToString(StringTable.StringEntry115()) + StringTable.StringEntry116() + maxAcc.ToString(StringTable.StringEntry115()) + StringTable.StringEntry117());
+            }
+            else
+            {
+                SetText(StringTable.StringEntry109());
+            }
+
+            IOptimization.B((byte)0);
+            SetButtonsEnabled(StringTable.StringEntry097());
+            ShowResult(StringTable.StringEntry106());
+        }
+
+        /// <summary>
+        /// The cost function for the combined Y/Z path. It loads parameters into both splines in
+        /// the order Y then Z, and returns double.MaxValue if either spline fails to calculate.
+        /// </summary>
+        public double TargetFunctionCAM(IParameterOptimization OptimizationAlgorithm)
+        {
+            int n = 0;
+            double returnValue;
+            int iL = spline1D_Y.A();
+            for (int i = 1; i <= iL; i++)
+            {
+                spline1D_Y.b()[i] = OptimizationAlgorithm.b()[n];
+                n++;
+            }
+
+            iL = spline1D_Z.A();
+            for (int i = 1; i <= iL; i++)
+            {
+                spline1D_Z.b()[i] = OptimizationAlgorithm.b()[n];
+                n++;
+            }
+
+            // A non-short-circuit & is used, so both splines are always recalculated even when the
+            // first one fails.
+            if (spline1D_Y.Calculate() == 0 & spline1D_Z.Calculate() == 0)
+            {
+                spline1D_Y.EvaluateExtrema();
+                spline1D_Z.EvaluateExtrema();
+                returnValue = 0d;
+                iL = spline1D_Y.G();
+                for (int i = 1; i <= iL; i++)
+                {
+                    returnValue += Math.Pow(spline1D_Y.l()[i] - spline1D_Y.L()[i], 2);
+                }
+
+                iL = spline1D_Z.G();
+                for (int i = 1; i <= iL; i++)
+                {
+                    returnValue += Math.Pow(spline1D_Z.l()[i] - spline1D_Z.L()[i], 2);
+                }
+
+                // The cost is the Euclidean distance between l() and L() over all extrema of both
+                // splines, plus both l()[0] terms.
+                returnValue = Math.Sqrt(returnValue) + spline1D_Y.l()[0] + spline1D_Z.l()[0];
+            }
+            else
+            {
+                returnValue = double.MaxValue;
+            }
+
+            if (returnValue < bestCost)
+            {
+                bestCost = returnValue;
+                m_ParameterLength = spline1D_Y.B()[spline1D_Y.A()] - spline1D_Y.B()[1];
+
+                int i;
+                // Improving results fill chart slots 1 to 1999. Once slot 1999 is reached, writing
+                // wraps to slot 1 and overwrites the oldest entries. Slot 0 is never written.
+                if (m_DataBufferFillIndex >= 1999)
+                {
+                    i = 1;
+                }
+                else
+                {
+                    i = m_DataBufferFillIndex + 1;
+                }
+                double timeToMoveDistance = m_MoveTime;
+                double dataStepKA;
+                // 4001 samples, matching the NormalizedPositions, Velocities and
+                // AccelerationProfile tables, which are indexed 0 to 4000.
+                for (int ix = 0, loopTo = 4000; ix <= loopTo; ix++)
+                {
+                    spline1D_Y.D(NormalizedPositions[ix] * m_ParameterLength + spline1D_Y.B()[1]);
+                    spline1D_Z.D(spline1D_Y.g());
+                    m_pointPairs[i, ix, 0] = Convert.ToSingle(spline1D_Y.g());
+                    m_pointPairs[i, ix, 1] = Convert.ToSingle(0d);
+                    m_pointPairs[i, ix, 2] = Convert.ToSingle(spline1D_Y.H());
+                    m_pointPairs[i, ix, 3] = Convert.ToSingle(spline1D_Z.H());
+                    m_pointPairs[i, ix, 4] = Convert.ToSingle(0d);
+                    m_pointPairs[i, ix, 5] = Convert.ToSingle(0d);
+                    m_pointPairs[i, ix, 6] = Convert.ToSingle(0d);
+                    m_pointPairs[i, ix, 7] = Convert.ToSingle(0d);
+                    // The chain rule gives the second time derivative. I() is multiplied by
+                    // (v*L/T)^2, then h() is multiplied by a*L/T^2. With v = 1, L = 100 and T =
+                    // 0.5, the first factor is 200^2 = 40000.
+                    dataStepKA = Velocities[ix] * m_ParameterLength / timeToMoveDistance;
+                    dataStepKA *= dataStepKA;
+                    m_pointPairs[i, ix, 8] = Convert.ToSingle(spline1D_Y.I() * dataStepKA);
+                    dataStepKA = AccelerationProfile[ix] * m_ParameterLength / (timeToMoveDistance * timeToMoveDistance);
+                    m_pointPairs[i, ix, 8] += Convert.ToSingle(spline1D_Y.h() * dataStepKA);
+                    dataStepKA = Velocities[ix] * m_ParameterLength / timeToMoveDistance;
+                    dataStepKA *= dataStepKA;
+                    m_pointPairs[i, ix, 9] = Convert.ToSingle(spline1D_Z.I() * dataStepKA);
+                    dataStepKA = AccelerationProfile[ix] * m_ParameterLength / (timeToMoveDistance * timeToMoveDistance);
+                    m_pointPairs[i, ix, 9] += Convert.ToSingle(spline1D_Z.h() * dataStepKA);
+                    m_pointPairs[i, ix, 10] = Convert.ToSingle(0d);
+                    m_pointPairs[i, ix, 11] = Convert.ToSingle(0d);
+                    m_pointPairs[i, ix, 12] = Convert.ToSingle(0d);
+                    m_pointPairs[i, ix, 13] = Convert.ToSingle(0d);
+                }
+
+                m_DataBufferFillIndex = i;
+            }
+
+            evaluationCount++;
+            // The status text is updated only every 50 evaluations, which limits cross-thread
+            // Invoke calls.
+            if (evaluationCount % 50 == 0)
+            {
+                SetText(StringTable.StringEntry105() + bestCost.ToString() + StringTable.StringEntry095() + evaluationCount.ToString() + StringTable.StringEntry102() + returnValue.ToString());
+            }
+
+            // The Manual status tells the running algorithm to stop, through B(1), after this
+            // evaluation.
+            if (m_OptimizationStatus == OptimizationStatus.Manual)
+            {
+                OptimizationAlgorithm.B((byte)1);
+            }
+
+            return returnValue;
+        }
+
+        /// <summary>
+        /// These helpers marshal to the UI thread with Invoke, which blocks until the UI handles
+        /// the call. Any exception, for example after the form is disposed, is swallowed.
+        /// </summary>
+        public void SetText(string text)
+        {
+            try
+            {
+                if (statusStrip.InvokeRequired)
+                {
+                    SetTextDelegate SD = new SetTextDelegate(SetText);
+                    Invoke(SD, text);
+                }
+                else
+                {
+                    statusLabel.Text = text;
+                }
+            }
+            catch
+            {
+            }
+        }
+
+        public string GetText()
+        {
+            try
+            {
+                return statusLabel.Text;
+            }
+            catch
+            {
+                return StringTable.StringEntry044();
+            }
+        }
+
+        private void FillBasePointsGrid(string text)
+        {
+            try
+            {
+                if (dataGridViewBasePoints.InvokeRequired)
+                {
+                    SetTextDelegate SD = new SetTextDelegate(FillBasePointsGrid);
+                    Invoke(SD, text);
+                }
+                else if (text == StringTable.StringEntry096())
+                {
+                    // For these types the tangents are added into every point's c() values before
+                    // the grid is filled. Each call with StringEntry096 adds them again.
+                    if (spline.B() == SplineTypes.Polygon | spline.B() == SplineTypes.Linear | spline.B() == SplineTypes.Hermite_a_Plus)
+                    {
+                        for (int i = 1; i <= spline.a(); i++)
+                        {
+                            dataGridViewBasePoints[6, i - 1].Value = Convert.ToString(spline.E()[i]);
+                            for (int j = 1; j < 6; j++)
+                            {
+                                dataGridViewBasePoints[(14 + j), i - 1].Value = Convert.ToString(m_PTP_SmoothingDistance[i, j]);
+                            }
+
+                            for (int j = 0; j < 6; j++)
+                            {
+                                dataGridViewBasePoints[(9 + j), i - 1].Value = Convert.ToString(m_PTP_LeadOffset[i, j]);
+                            }
+                        }
+
+                        dataGridViewRamps[1, 0].Value = m_StartRamp;
+                        dataGridViewRamps[2, 0].Value = m_StopRamp;
+                        for (int i = 0; i < spline.A(); i++)
+                        {
+                            dataGridViewTangents[i, 0].Value = Convert.ToString(spline.b()[i]);
+                        }
+
+                        for (int i = 1; i <= spline.a(); i++)
+                        {
+                            for (int j = 0; j < spline.A(); j++)
+                            {
+                                spline.c()[j].b()[i] += spline.b()[j];
+                            }
+                        }
+                    }
+
+                    for (int i = 1; i <= spline.a(); i++)
+                    {
+                        for (int j = 0; j < spline.A(); j++)
+                        {
+                            dataGridViewBasePoints[j, i - 1].Value = Convert.ToString(spline.c()[j].b()[i]);
+                        }
+                    }
+
+                    for (int i = 1; i <= spline.a(); i++)
+                    {
+                        dataGridViewBasePoints[3, i - 1].Value = Convert.ToString(spline1D_ROT_X.b()[i]);
+                        dataGridViewBasePoints[4, i - 1].Value = Convert.ToString(spline1D_ROT_Y.b()[i]);
+                        dataGridViewBasePoints[5, i - 1].Value = Convert.ToString(spline1D_ROT_Z.b()[i]);
+                    }
+                }
+                else if (text == StringTable.StringEntry108())
+                {
+                    int iL = spline1D_Y.A();
+                    for (int i = 1; i <= iL; i++)
+                    {
+                        dataGridViewBasePoints[0, i - 1].Value = Convert.ToString(spline1D_Y.B()[i]);
+                        dataGridViewBasePoints[1, i - 1].Value = Convert.ToString(spline1D_Y.b()[i]);
+                        dataGridViewBasePoints[2, i - 1].Value = Convert.ToString(spline1D_Z.b()[i]);
+                        dataGridViewBasePoints[6, i - 1].Value = Convert.ToString(spline1D_Y.N()[i]);
+                    }
+                }
+                else if (text == StringTable.StringEntry104())
+                {
+                    int iL = spline1D_Y.A();
+                    for (int i = 1; i <= iL; i++)
+                    {
+                        dataGridViewBasePoints[0, i - 1].Value = Convert.ToString(spline1D_Y.B()[i]);
+                        dataGridViewBasePoints[1, i - 1].Value = Convert.ToString(0d);
+                        dataGridViewBasePoints[2, i - 1].Value = Convert.ToString(spline1D_Y.b()[i]);
+                        dataGridViewBasePoints[6, i - 1].Value = Convert.ToString(spline1D_Y.N()[i]);
+                    }
+                }
+            }
+            catch
+            {
+            }
+        }
+
+        private void ShowResult(string text)
+        {
+            try
+            {
+                if (ButtonStartStop.InvokeRequired)
+                {
+                    SetTextDelegate SD = new SetTextDelegate(ShowResult);
+                    Invoke(SD, text);
+                }
+                else
+                {
+                    ButtonStartStop.Text = text;
+                    if (text == StringTable.StringEntry106())
+                    {
+                        Graphs.Show();
+                        Graphs.updateCharts(false);
+                        Graphs.TopMost = true;
+                        TopMost = true;
+                    }
+                }
+            }
+            catch
+            {
+            }
+        }
+
+        private void SetButtonsEnabled(string text)
+        {
+            try
+            {
+                if (ButtonAction1.InvokeRequired)
+                {
+                    SetTextDelegate SD = new SetTextDelegate(SetButtonsEnabled);
+                    Invoke(SD, text);
+                }
+                else if (text == StringTable.StringEntry097())
+                {
+                    if (m_OptiCategory == OptimizationCategory.CAM)
+                    {
+                        ButtonAction2.Enabled = true;
+                    }
+
+                    if (m_OptiCategory == OptimizationCategory.softCAM)
+                    {
+                        ButtonAction1.Enabled = true;
+                    }
+                }
+                else
+                {
+                    if (m_OptiCategory == OptimizationCategory.CAM)
+                    {
+                        ButtonAction2.Enabled = false;
+                    }
+
+                    if (m_OptiCategory == OptimizationCategory.softCAM)
+                    {
+                        ButtonAction1.Enabled = false;
+                    }
+                }
+            }
+            catch
+            {
+            }
+        }
+
+        private void RefreshGraphs(string text)
+        {
+            try
+            {
+                if (Graphs.InvokeRequired)
+                {
+                    SetTextDelegate SD = new SetTextDelegate(RefreshGraphs);
+                    Invoke(SD, text);
+                }
+                else if (text == StringTable.StringEntry097())
+                {
+                    Graphs.updateCharts(false);
+                }
+            }
+            catch
+            {
+            }
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            // disposing is combined with a non-short-circuit &. IOptimization and Graphs are
+            // disposed on every call, whatever the value of disposing.
+            if (disposing & components is object)
+            {
+                components.Dispose();
+            }
+
+            ((IDisposable)IOptimization).Dispose();
+            Graphs.Dispose();
+            base.Dispose(disposing);
+        }
+    }
+}

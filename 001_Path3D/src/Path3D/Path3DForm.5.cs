@@ -1,0 +1,558 @@
+using System;
+using System.Windows.Forms;
+using System.Threading;
+using SiMoPO;
+using SiMoPO.HC;
+using SiMoPO.GA;
+using SiMoPoly;
+using SiMoRob;
+using License;
+using App.Text;
+
+namespace Path3D
+{
+    public partial class Path3DForm : System.Windows.Forms.Form
+    {
+        /// <summary>
+        /// Start/stop handler whose branch is chosen by the button's caption. One caption starts a
+        /// path optimization, another starts a cam optimization, and any other caption is treated
+        /// as a stop request to the running optimizer.
+        /// </summary>
+        private void OnStartButtonClick(object o, System.EventArgs p)
+        {
+            if (ButtonStartStop.Text == StringTable.StringEntry098())
+            {
+                // The base point grid keeps a trailing new-row entry, so a count of one or less
+                // means there are no data rows to optimize.
+                if (dataGridViewBasePoints.Rows.Count <= 1)
+                {
+                    return;
+                }
+                // Every check below compares against the same string entry. Each one stops the
+                // start with a message before any button or field has been changed.
+                if (this.spline1D_Y.v() == StringTable.StringEntry044())
+                {
+                    System.Windows.Forms.MessageBox.Show(StringTable.StringEntry270());
+                    return;
+                }
+                if (this.robot.LicenseKey == StringTable.StringEntry044())
+                {
+                    System.Windows.Forms.MessageBox.Show(StringTable.StringEntry271());
+                    return;
+                }
+                if (this.checkBoxGA.Checked == true)
+                {
+                    if (this.GeneticAlgorithm.k() == StringTable.StringEntry044())
+                    {
+                        System.Windows.Forms.MessageBox.Show(StringTable.StringEntry272());
+                        return;
+                    }
+                }
+                else if (this.HillClimbing.k() == StringTable.StringEntry044())
+                {
+                    System.Windows.Forms.MessageBox.Show(StringTable.StringEntry273());
+                    return;
+                }
+                // Disable the action button of the active category while the worker runs. Every
+                // early return after this point must enable it again.
+                if (this.m_OptiCategory == Path3D.Path3DForm.OptimizationCategory.CAM)
+                {
+                    this.ButtonAction2.Enabled = false;
+                }
+                if (this.m_OptiCategory == Path3D.Path3DForm.OptimizationCategory.Points)
+                {
+                    this.ButtonAction1.Enabled = false;
+                }
+                // The caption change is what routes the next click to the stop branch, so it must
+                // happen before the thread starts.
+                ButtonStartStop.Text = StringTable.StringEntry274();
+                // Movement types are numbered from one while combo indices start at zero, hence
+                // the plus one.
+                this.m_ActualMoveType = (SiMoPoly.MovementTypes)(this.comboBoxMoveType.SelectedIndex + 1);
+                this.m_MoveTime = System.Convert.ToDouble(this.dataGridViewRamps[0, 0].Value);
+                this.m_StartRamp = System.Convert.ToDouble(this.dataGridViewRamps[1, 0].Value);
+                this.m_StopRamp = System.Convert.ToDouble(this.dataGridViewRamps[2, 0].Value);
+                // A movement type other than optimized velocity needs the licence. On refusal,
+                // restore the buttons and the start caption so the form is usable again.
+                if (this.m_ActualMoveType != SiMoPoly.MovementTypes.MOVE_WITH_OPTIMIZED_VELOCITY && this.License.LicenseKey == StringTable.StringEntry044())
+                {
+                    System.Windows.Forms.MessageBox.Show(StringTable.StringEntry275());
+                    if (this.m_OptiCategory == Path3D.Path3DForm.OptimizationCategory.CAM)
+                    {
+                        this.ButtonAction2.Enabled = true;
+                    }
+                    if (this.m_OptiCategory == Path3D.Path3DForm.OptimizationCategory.Points)
+                    {
+                        this.ButtonAction1.Enabled = true;
+                    }
+                    ButtonStartStop.Enabled = true;
+                    ButtonStartStop.Text = StringTable.StringEntry098();
+                    return;
+                }
+                // The spline point count excludes the trailing new-row entry. The rotation splines
+                // share that count, so they must be sized from it before they are filled.
+                this.spline.a(dataGridViewBasePoints.Rows.Count - 1);
+                this.spline1D_ROT_X.A(dataGridViewBasePoints.Rows.Count - 1);
+                this.spline1D_ROT_Y.A(this.spline1D_ROT_X.A());
+                this.spline1D_ROT_Z.A(this.spline1D_ROT_X.A());
+                // Arrays are sized count plus one because points are stored from index one, and
+                // index zero is never written here.
+                this.m_RangePoint = new double[this.spline.a() + 1];
+                this.m_RangeOrientation = new double[this.spline.a() + 1];
+                for (short i = 1; i <= this.spline.a(); i++)
+                {
+                    // Grid columns zero to A()-1 hold the position coordinates of each base point,
+                    // and grid row i-1 maps to spline index i.
+                    for (int j2 = 0; j2 < (int)this.spline.A(); j2++)
+                    {
+                        this.spline.c()[j2].b()[(int)i] = System.Convert.ToDouble(dataGridViewBasePoints[j2, i - 1].Value);
+                    }
+                    // Column six holds the smoothing distance, which also serves as the first
+                    // entry of the per-axis smoothing table.
+                    this.spline.E()[(int)i] = System.Convert.ToDouble(dataGridViewBasePoints[6, i - 1].Value);
+                    this.m_PTP_SmoothingDistance[(int)i, 0] = this.spline.E()[(int)i];
+                    for (int k2 = 1; k2 < 6; k2++)
+                    {
+                        // Columns 15 to 19 hold the remaining per-axis smoothing distances, one
+                        // for each k2 from 1 to 5.
+                        this.m_PTP_SmoothingDistance[(int)i, k2] = System.Convert.ToDouble(dataGridViewBasePoints[14 + k2, i - 1].Value);
+                    }
+                    // A positive smoothing distance, or the tri or servo soft spline type, needs
+                    // the licence. The type tested here is the one still set from the previous
+                    // run, since the new type is only assigned further below.
+                    if (this.spline.E()[(int)i] > 0.0 || this.spline.B() == SiMoPoly.SplineTypes.TRI_POLY || this.spline.B() == SiMoPoly.SplineTypes.SERVO_SOFT_POLY)
+                    {
+                        if (this.License.LicenseKey == StringTable.StringEntry044())
+                        {
+                            System.Windows.Forms.MessageBox.Show(StringTable.StringEntry275());
+                            if (this.m_OptiCategory == Path3D.Path3DForm.OptimizationCategory.CAM)
+                            {
+                                this.ButtonAction2.Enabled = true;
+                            }
+                            if (this.m_OptiCategory == Path3D.Path3DForm.OptimizationCategory.Points)
+                            {
+                                this.ButtonAction1.Enabled = true;
+                            }
+                            ButtonStartStop.Enabled = true;
+                            SetText(StringTable.StringEntry109());
+                            ButtonStartStop.Text = StringTable.StringEntry098();
+                            return;
+                        }
+                    }
+                    this.m_RangePoint[(int)i] = System.Convert.ToDouble(dataGridViewBasePoints[7, i - 1].Value);
+                    this.m_RangeOrientation[(int)i] = System.Convert.ToDouble(dataGridViewBasePoints[8, i - 1].Value);
+                    for (int k2 = 0; k2 < 6; k2++)
+                    {
+                        // Columns 9 to 14 hold the six per-axis lead offsets of each point.
+                        this.m_PTP_LeadOffset[(int)i, k2] = System.Convert.ToDouble(dataGridViewBasePoints[9 + k2, i - 1].Value);
+                    }
+                }
+                // These sentinel values read the previous run's orientation setting, because the
+                // text box is only parsed further down. Minus four or minus five keeps individual
+                // smoothing distances per axis. Any other value copies the first column onto all
+                // axes.
+                if (this.m_FixedRangeOrientation == -4.0 || this.m_FixedRangeOrientation == -5.0)
+                {
+                    this.m_PTP_OneSmoothingDistance = false;
+                }
+                else
+                {
+                    this.m_PTP_OneSmoothingDistance = true;
+                    for (short i = 1; i <= this.spline.a(); i++)
+                    {
+                        for (int k2 = 1; k2 < 6; k2++)
+                        {
+                            this.m_PTP_SmoothingDistance[(int)i, k2] = this.m_PTP_SmoothingDistance[(int)i, 0];
+                        }
+                    }
+                }
+                // Minus three or minus five keeps individual lead offsets per axis. Any other
+                // value copies column zero onto all six axes.
+                if (this.m_FixedRangeOrientation == -3.0 || this.m_FixedRangeOrientation == -5.0)
+                {
+                    this.m_PTP_OneLeadOffset = false;
+                }
+                else
+                {
+                    this.m_PTP_OneLeadOffset = true;
+                    for (short i = 1; i <= this.spline.a(); i++)
+                    {
+                        for (int k2 = 1; k2 < 6; k2++)
+                        {
+                            this.m_PTP_LeadOffset[(int)i, k2] = this.m_PTP_LeadOffset[(int)i, 0];
+                        }
+                    }
+                }
+                for (short i = 1; i <= this.spline.a(); i++)
+                {
+                    // Columns three to five hold the X, Y and Z rotation values of each point.
+                    this.spline1D_ROT_X.b()[(int)i] = System.Convert.ToDouble(dataGridViewBasePoints[3, i - 1].Value);
+                    this.spline1D_ROT_Y.b()[(int)i] = System.Convert.ToDouble(dataGridViewBasePoints[4, i - 1].Value);
+                    this.spline1D_ROT_Z.b()[(int)i] = System.Convert.ToDouble(dataGridViewBasePoints[5, i - 1].Value);
+                }
+                for (int j2 = 0; j2 < (int)this.spline.A(); j2++)
+                {
+                    // Tangent grid row zero holds the start tangents and row one holds the end
+                    // tangents, one column per coordinate.
+                    this.spline.b()[j2] = System.Convert.ToDouble(dataGridViewTangents[j2, 0].Value);
+                    this.spline.C()[j2] = System.Convert.ToDouble(dataGridViewTangents[j2, 1].Value);
+                }
+                // SelectedItem is compared by reference with the table strings, so the combo must
+                // be filled with those same string instances. Both the C spline entry and the
+                // point-to-point entry map to C_POLY here, and point-to-point is only marked
+                // through m_PTP below.
+                if (comboBoxSplineType.SelectedItem == (object)StringTable.StringEntry107() || comboBoxSplineType.SelectedItem == (object)StringTable.StringEntry085())
+                {
+                    this.spline.A(SiMoPoly.SplineTypes.C_POLY);
+                }
+                else if (comboBoxSplineType.SelectedItem == (object)StringTable.StringEntry197())
+                {
+                    this.spline.A(SiMoPoly.SplineTypes.SIN_POLY);
+                }
+                else if (comboBoxSplineType.SelectedItem == (object)StringTable.StringEntry198())
+                {
+                    this.spline.A(SiMoPoly.SplineTypes.TRI_POLY);
+                }
+                else
+                {
+                    this.spline.A(SiMoPoly.SplineTypes.SERVO_SOFT_POLY);
+                }
+                // Must run after the spline type is set, because the servo soft check below reads
+                // that type.
+                createDynamicMove(true);
+                if (this.spline.B() == SiMoPoly.SplineTypes.SERVO_SOFT_POLY)
+                {
+                    this.checkBoxEnergy.Checked = true;
+                }
+                if (comboBoxSplineType.SelectedItem == (object)StringTable.StringEntry085())
+                {
+                    this.m_PTP = true;
+                }
+                else
+                {
+                    this.m_PTP = false;
+                }
+                // Very large values on the rotation splines act as effectively unbounded limits.
+                this.spline1D_ROT_X.A(1E+30);
+                this.spline1D_ROT_X.a(1E+30);
+                this.spline1D_ROT_Y.A(1E+30);
+                this.spline1D_ROT_Y.a(1E+30);
+                this.spline1D_ROT_Z.A(1E+30);
+                this.spline1D_ROT_Z.a(1E+30);
+                this.m_FixedRangePoint = System.Convert.ToDouble(this.textBoxDeltaRange.Text);
+                this.m_FixedRangeOrientation = System.Convert.ToDouble(this.textBoxDeltaOrientation.Text);
+                if (this.checkBoxGA.Checked == true)
+                {
+                    this.m_OpimizationType = Path3D.Path3DForm.OpimizationType.GeneticAlgorithms;
+                }
+                else
+                {
+                    this.m_OpimizationType = Path3D.Path3DForm.OpimizationType.HillClimbing;
+                }
+                // m_ShowAccel mirrors the genetic algorithm check box rather than a separate
+                // option.
+                this.m_ShowAccel = this.checkBoxGA.Checked;
+                this.m_Path = this.checkBoxPath.Checked;
+                this.m_Energy = this.checkBoxEnergy.Checked;
+                this.thread1 = new System.Threading.Thread(optimizeSpline);
+                // TrySetApartmentState returns false rather than throwing if the state cannot be
+                // set.
+                this.thread1.TrySetApartmentState(System.Threading.ApartmentState.STA);
+                this.thread1.Priority = System.Threading.ThreadPriority.AboveNormal;
+                this.thread1.Start();
+            }
+            else if (ButtonStartStop.Text == StringTable.StringEntry106())
+            {
+                if (dataGridViewBasePoints.Rows.Count <= 1)
+                {
+                    return;
+                }
+                if (this.checkBoxGA.Checked == true)
+                {
+                    if (this.GeneticAlgorithm.k() == StringTable.StringEntry044())
+                    {
+                        System.Windows.Forms.MessageBox.Show(StringTable.StringEntry276());
+                        return;
+                    }
+                }
+                else if (this.HillClimbing.k() == StringTable.StringEntry044())
+                {
+                    System.Windows.Forms.MessageBox.Show(StringTable.StringEntry273());
+                    return;
+                }
+                if (this.m_OptiCategory == Path3D.Path3DForm.OptimizationCategory.CAM)
+                {
+                    this.ButtonAction2.Enabled = false;
+                }
+                if (this.m_OptiCategory == Path3D.Path3DForm.OptimizationCategory.Points)
+                {
+                    this.ButtonAction1.Enabled = false;
+                }
+                ButtonStartStop.Text = StringTable.StringEntry274();
+                // In path mode the servo soft cam optimization starts straight away, with no
+                // movement type, licence or grid reading.
+                if (this.checkBoxPath.Checked)
+                {
+                    this.thread1 = new System.Threading.Thread(optimizeSERVOsoftCAM);
+                    this.thread1.TrySetApartmentState(System.Threading.ApartmentState.STA);
+                    this.thread1.Priority = System.Threading.ThreadPriority.Highest;
+                    this.thread1.Start();
+                    return;
+                }
+                this.m_ActualMoveType = (SiMoPoly.MovementTypes)(this.comboBoxMoveType.SelectedIndex + 1);
+                if (this.m_ActualMoveType == SiMoPoly.MovementTypes.BOUNDED_ACCEL)
+                {
+                    // For bounded acceleration, tangent grid columns one and two supply the limits
+                    // to NormMove.
+                    this.NormMove.e(System.Convert.ToDouble(this.dataGridViewTangents[1, 0].Value));
+                    this.NormMove.F(System.Convert.ToDouble(this.dataGridViewTangents[2, 0].Value));
+                }
+                this.m_MoveTime = System.Convert.ToDouble(this.dataGridViewRamps[0, 0].Value);
+                this.m_StartRamp = System.Convert.ToDouble(this.dataGridViewRamps[1, 0].Value);
+                this.m_StopRamp = System.Convert.ToDouble(this.dataGridViewRamps[2, 0].Value);
+                if (this.m_ActualMoveType != SiMoPoly.MovementTypes.MOVE_WITH_OPTIMIZED_VELOCITY && this.License.LicenseKey == StringTable.StringEntry044())
+                {
+                    System.Windows.Forms.MessageBox.Show(StringTable.StringEntry275());
+                    if (this.m_OptiCategory == Path3D.Path3DForm.OptimizationCategory.CAM)
+                    {
+                        this.ButtonAction2.Enabled = true;
+                    }
+                    if (this.m_OptiCategory == Path3D.Path3DForm.OptimizationCategory.Points)
+                    {
+                        this.ButtonAction1.Enabled = true;
+                    }
+                    ButtonStartStop.Enabled = true;
+                    SetText(StringTable.StringEntry109());
+                    ButtonStartStop.Text = StringTable.StringEntry106();
+                    return;
+                }
+                this.createDynamicMove(false);
+                // The Z spline shares the point count of the Y spline, and the loop below also
+                // gives it the same abscissae and smoothing distances. Only the ordinates come
+                // from separate columns.
+                this.spline1D_Y.A(dataGridViewBasePoints.Rows.Count - 1);
+                this.spline1D_Z.A(this.spline1D_Y.A());
+                this.m_RangePoint = new double[this.spline1D_Y.A() + 1];
+                this.m_RangeOrientation = new double[this.spline1D_Y.A() + 1];
+                for (short i = 1; i <= this.spline1D_Y.A(); i++)
+                {
+                    this.spline1D_Y.B()[(int)i] = System.Convert.ToDouble(dataGridViewBasePoints[0, i - 1].Value);
+                    this.spline1D_Y.b()[(int)i] = System.Convert.ToDouble(dataGridViewBasePoints[1, i - 1].Value);
+                    this.spline1D_Z.B()[(int)i] = this.spline1D_Y.B()[(int)i];
+                    this.spline1D_Z.b()[(int)i] = System.Convert.ToDouble(dataGridViewBasePoints[2, i - 1].Value);
+                    this.spline1D_Y.N()[(int)i] = System.Convert.ToDouble(dataGridViewBasePoints[6, i - 1].Value);
+                    this.spline1D_Z.N()[(int)i] = this.spline1D_Y.N()[(int)i];
+                    this.m_RangePoint[(int)i] = System.Convert.ToDouble(dataGridViewBasePoints[7, i - 1].Value);
+                    this.m_RangeOrientation[(int)i] = System.Convert.ToDouble(dataGridViewBasePoints[8, i - 1].Value);
+                }
+                if (comboBoxSplineType.SelectedItem == (object)StringTable.StringEntry107())
+                {
+                    this.spline1D_Y.A(SiMoPoly.SplineTypes.C_POLY);
+                    this.spline1D_Z.A(SiMoPoly.SplineTypes.C_POLY);
+                }
+                else if (comboBoxSplineType.SelectedItem == (object)StringTable.StringEntry197())
+                {
+                    this.spline1D_Y.A(SiMoPoly.SplineTypes.SIN_POLY);
+                    this.spline1D_Z.A(SiMoPoly.SplineTypes.SIN_POLY);
+                }
+                else if (comboBoxSplineType.SelectedItem == (object)StringTable.StringEntry198())
+                {
+                    this.spline1D_Y.A(SiMoPoly.SplineTypes.TRI_POLY);
+                    this.spline1D_Z.A(SiMoPoly.SplineTypes.TRI_POLY);
+                }
+                else if (comboBoxSplineType.SelectedItem == (object)StringTable.StringEntry199())
+                {
+                    this.spline1D_Y.A(SiMoPoly.SplineTypes.SERVO_SOFT_POLY);
+                    this.spline1D_Z.A(SiMoPoly.SplineTypes.SERVO_SOFT_POLY);
+                }
+                else
+                {
+                    this.spline1D_Y.A(SiMoPoly.SplineTypes.POINT_TO_POINT);
+                    this.spline1D_Z.A(SiMoPoly.SplineTypes.POINT_TO_POINT);
+                }
+                for (short i = 1; i <= this.spline1D_Y.A(); i++)
+                {
+                    // The smooth grade index maps to odd polynomial grades: index 0 gives 1, index
+                    // 1 gives 3, index 2 gives 5.
+                    this.spline1D_Y.n()[(int)i].A((SiMoPoly.PolyGrades)(2 * this.comboBoxSmoothGrade.SelectedIndex + 1));
+                    this.spline1D_Z.n()[(int)i].A((SiMoPoly.PolyGrades)(2 * this.comboBoxSmoothGrade.SelectedIndex + 1));
+                }
+                // This loop runs over segments, so it stops one short of the point count.
+                for (short i = 1; i < this.spline1D_Y.A(); i++)
+                {
+                    if (this.spline1D_Y.a() == SiMoPoly.SplineTypes.POINT_TO_POINT)
+                    {
+                        // For point-to-point, each segment reads its grade and two values per
+                        // derivative pair from columns 9 and 11 to 16 for Y, and from columns 10
+                        // and 17 to 22 for Z.
+                        this.spline1D_Y.F()[(int)i].A((SiMoPoly.PolyGrades)System.Convert.ToInt16(dataGridViewBasePoints[9, i - 1].Value));
+                        this.spline1D_Y.F()[(int)i].B(System.Convert.ToDouble(dataGridViewBasePoints[11, i - 1].Value)); this.spline1D_Y.F()[(int)i].b(System.Convert.ToDouble(dataGridViewBasePoints[12, i - 1].Value));
+                        this.spline1D_Y.F()[(int)i].C(System.Convert.ToDouble(dataGridViewBasePoints[13, i - 1].Value)); this.spline1D_Y.F()[(int)i].c(System.Convert.ToDouble(dataGridViewBasePoints[14, i - 1].Value));
+                        this.spline1D_Y.F()[(int)i].D(System.Convert.ToDouble(dataGridViewBasePoints[15, i - 1].Value)); this.spline1D_Y.F()[(int)i].d(System.Convert.ToDouble(dataGridViewBasePoints[16, i - 1].Value));
+
+                        this.spline1D_Z.F()[(int)i].A((SiMoPoly.PolyGrades)System.Convert.ToInt16(dataGridViewBasePoints[10, i - 1].Value));
+                        this.spline1D_Z.F()[(int)i].B(System.Convert.ToDouble(dataGridViewBasePoints[17, i - 1].Value)); this.spline1D_Z.F()[(int)i].b(System.Convert.ToDouble(dataGridViewBasePoints[18, i - 1].Value));
+                        this.spline1D_Z.F()[(int)i].C(System.Convert.ToDouble(dataGridViewBasePoints[19, i - 1].Value)); this.spline1D_Z.F()[(int)i].c(System.Convert.ToDouble(dataGridViewBasePoints[20, i - 1].Value));
+                        this.spline1D_Z.F()[(int)i].D(System.Convert.ToDouble(dataGridViewBasePoints[21, i - 1].Value)); this.spline1D_Z.F()[(int)i].d(System.Convert.ToDouble(dataGridViewBasePoints[22, i - 1].Value));
+                    }
+                    if (this.spline1D_Y.N()[(int)i] > 0.0 || this.spline1D_Y.a() == SiMoPoly.SplineTypes.TRI_POLY || this.spline1D_Y.a() == SiMoPoly.SplineTypes.SERVO_SOFT_POLY)
+                    {
+                        if (this.License.LicenseKey == StringTable.StringEntry044())
+                        {
+                            System.Windows.Forms.MessageBox.Show(StringTable.StringEntry275());
+                            if (this.m_OptiCategory == Path3D.Path3DForm.OptimizationCategory.CAM)
+                            {
+                                this.ButtonAction2.Enabled = true;
+                            }
+                            if (this.m_OptiCategory == Path3D.Path3DForm.OptimizationCategory.Points)
+                            {
+                                this.ButtonAction1.Enabled = true;
+                            }
+                            ButtonStartStop.Enabled = true;
+                            SetText(StringTable.StringEntry109());
+                            ButtonStartStop.Text = StringTable.StringEntry106();
+                            return;
+                        }
+                    }
+                }
+                // Boundary values come from the first grid row for the start and from row A()-2
+                // for the end. With five points, for example, the end values come from grid row 3,
+                // the last data row. This needs at least two points, which the row-count check
+                // ensures.
+                this.spline1D_Y.A(System.Convert.ToDouble(dataGridViewBasePoints[11, 0].Value)); this.spline1D_Y.B(System.Convert.ToDouble(dataGridViewBasePoints[13, 0].Value)); this.spline1D_Y.C(System.Convert.ToDouble(dataGridViewBasePoints[15, 0].Value));
+                this.spline1D_Y.a(System.Convert.ToDouble(dataGridViewBasePoints[12, this.spline1D_Y.A() - 2].Value)); this.spline1D_Y.b(System.Convert.ToDouble(dataGridViewBasePoints[14, this.spline1D_Y.A() - 2].Value)); this.spline1D_Y.c(System.Convert.ToDouble(dataGridViewBasePoints[16, this.spline1D_Y.A() - 2].Value));
+
+                this.spline1D_Z.A(System.Convert.ToDouble(dataGridViewBasePoints[17, 0].Value)); this.spline1D_Z.B(System.Convert.ToDouble(dataGridViewBasePoints[19, 0].Value)); this.spline1D_Z.C(System.Convert.ToDouble(dataGridViewBasePoints[21, 0].Value));
+                this.spline1D_Z.a(System.Convert.ToDouble(dataGridViewBasePoints[18, this.spline1D_Z.A() - 2].Value)); this.spline1D_Z.b(System.Convert.ToDouble(dataGridViewBasePoints[20, this.spline1D_Z.A() - 2].Value)); this.spline1D_Z.c(System.Convert.ToDouble(dataGridViewBasePoints[22, this.spline1D_Z.A() - 2].Value));
+
+                // Energy optimization is always switched off for the cam case.
+                this.checkBoxEnergy.Checked = false;
+                this.m_FixedRangePoint = System.Convert.ToDouble(this.textBoxDeltaRange.Text);
+                this.m_FixedRangeOrientation = System.Convert.ToDouble(this.textBoxDeltaOrientation.Text);
+                if (this.checkBoxGA.Checked == true)
+                {
+                    this.m_OpimizationType = Path3D.Path3DForm.OpimizationType.GeneticAlgorithms;
+                }
+                else
+                {
+                    this.m_OpimizationType = Path3D.Path3DForm.OpimizationType.HillClimbing;
+                }
+                this.thread1 = new System.Threading.Thread(optimizeCAM);
+                this.thread1.TrySetApartmentState(System.Threading.ApartmentState.STA);
+                this.thread1.Priority = System.Threading.ThreadPriority.Highest;
+                this.thread1.Start();
+            }
+            else
+            {
+                // Any other caption means an optimization is running, so this asks the optimizer
+                // to stop rather than starting a new run.
+                this.IOptimization.B(1);
+            }
+        }
+        private double TruncateToDecimals(double number, int decimals)
+        {
+            // Rounds toward negative infinity, not toward zero. For example, 2.567 with two
+            // decimals gives 2.56, and -2.561 gives -2.57.
+            return System.Math.Floor(number * System.Math.Pow(10, decimals)) / System.Math.Pow(10, decimals);
+        }
+        /// <summary>
+        /// Cost function for fitting the Y spline to the Z spline's points. The parameter vector
+        /// holds pairs of abscissa and ordinate for the inner points 2 to A()-1, so its length must
+        /// be 2*(A()-2). The first and last points stay fixed.
+        /// </summary>
+        public double TargetFunctionLSFit(SiMoPO.IParameterOptimization OptimizationAlgorithm)
+        {
+            int j = 0;
+            double target;
+            for (short i = 2; i < this.spline1D_Y.A(); i++)
+            {
+                this.spline1D_Y.B()[(int)i] = OptimizationAlgorithm.b()[j]; j++;
+                this.spline1D_Y.b()[(int)i] = OptimizationAlgorithm.b()[j]; j++;
+            }
+            this.spline1D_Y.Calculate();
+            target = 0.0;
+            for (short i = 2; i < this.spline1D_Y.A(); i++)
+            {
+                // Evaluate Y at Z's abscissa, so the deviation is measured at the target points.
+                this.spline1D_Y.D(this.spline1D_Z.B()[(int)i]);
+                // For C_POLY, large deviations are weighted with powers five and six. Otherwise
+                // the plain deviation and the square of the value from h() are used.
+                if (this.spline1D_Z.a() == SiMoPoly.SplineTypes.C_POLY)
+                {
+                    target += System.Math.Pow(System.Math.Abs(this.spline1D_Z.b()[(int)i] - this.spline1D_Y.H()), 5);
+                    target += System.Math.Pow(System.Math.Abs(this.spline1D_Y.h()), 6);
+                }
+                else
+                {
+                    target += System.Math.Pow(System.Math.Abs(this.spline1D_Z.b()[(int)i] - this.spline1D_Y.H()), 1);
+                    target += System.Math.Pow(System.Math.Abs(this.spline1D_Y.h()), 2);
+                }
+            }
+            // bestCost is never reset here, so it must be reinitialized before each run.
+            if (target < this.bestCost) this.bestCost = target;
+            evaluationCount++;
+            if (this._appPaused == false && this.spline1D != this.spline1D_Z)
+            {
+                // Graphs are refreshed only on every fourth evaluation, to limit UI work during
+                // the run. When paused, or when Z is the displayed spline, only the text is
+                // updated, every fiftieth evaluation.
+                if (evaluationCount % 4 == 0)
+                {
+                    RefreshGraphs(StringTable.StringEntry097());
+                    this.SetText(StringTable.StringEntry105() + this.bestCost.ToString() + StringTable.StringEntry095() + evaluationCount.ToString() + StringTable.StringEntry102() + target.ToString());
+                }
+            }
+            else
+            {
+                if (evaluationCount % 50 == 0)
+                {
+                    this.SetText(StringTable.StringEntry105() + this.bestCost.ToString() + StringTable.StringEntry095() + evaluationCount.ToString() + StringTable.StringEntry102() + target.ToString());
+                }
+            }
+            return target;
+        }
+        /// <summary>
+        /// Point-to-point cost: the parameters are pairs of ordinate and smoothing distance for the
+        /// inner points, while the abscissae stay fixed.
+        /// </summary>
+        public double TargetFunctionPTP(SiMoPO.IParameterOptimization OptimizationAlgorithm)
+        {
+            int j = 0;
+            double target;
+            for (short i = 2; i < this.spline1D_Y.A(); i++)
+            {
+                this.spline1D_Y.b()[(int)i] = OptimizationAlgorithm.b()[j]; j++;
+                this.spline1D_Y.N()[(int)i] = OptimizationAlgorithm.b()[j]; j++;
+            }
+            this.spline1D_Y.Calculate();
+            target = 0.0;
+            for (short i = 2; i < this.spline1D_Y.A(); i++)
+            {
+                this.spline1D_Y.D(this.spline1D_Y.B()[(int)i]);
+                this.spline1D_Z.D(this.spline1D_Y.B()[(int)i]);
+                target += System.Math.Abs(this.spline1D_Z.H() - this.spline1D_Y.H());
+                // The difference in the value from I() is scaled down by 1000 so that the first
+                // term dominates the cost.
+                target += (System.Math.Abs(this.spline1D_Z.I() - this.spline1D_Y.I()) / 1000);
+            }
+            if (target < this.bestCost) this.bestCost = target;
+            evaluationCount++;
+            if (this._appPaused == false && this.spline1D != this.spline1D_Z)
+            {
+                if (evaluationCount % 4 == 0)
+                {
+                    RefreshGraphs(StringTable.StringEntry097());
+                    this.SetText(StringTable.StringEntry105() + this.bestCost.ToString() + StringTable.StringEntry095() + evaluationCount.ToString() + StringTable.StringEntry102() + target.ToString());
+                }
+            }
+            else
+            {
+                if (evaluationCount % 50 == 0)
+                {
+                    this.SetText(StringTable.StringEntry105() + this.bestCost.ToString() + StringTable.StringEntry095() + evaluationCount.ToString() + StringTable.StringEntry102() + target.ToString());
+                }
+            }
+            return target;
+        }
+    }
+}

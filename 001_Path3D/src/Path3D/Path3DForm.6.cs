@@ -1,0 +1,1206 @@
+using System;
+using System.Windows.Forms;
+
+using MathNet.Numerics.LinearAlgebra.Double;
+using App.Text;
+using SiMoPoly;
+
+namespace Path3D
+{
+    public partial class Path3DForm : Form
+    {
+        /// <summary>
+        /// This is the event handler for the Manual button.
+        /// </summary>
+        /// <param name="sender">a <see cref="System.Object" /> for the sender of this event.</param>
+        /// <param name="e">a <see cref="System.EventArgs" /> object that contains the event data.</param>
+        public void ButtonManual_Click(object sender, EventArgs e)
+        {
+            int i;
+            DenseVector pose;
+            DenseVector v;
+            DenseVector a;
+            DenseVector q_last;
+            DenseVector qd;
+            DenseVector qdd;
+            DenseVector Tau_;
+            int j;
+            int ssize;
+            int steps;
+            double tm;
+            double P;
+            double factor;
+            int t1;
+
+            // A move time of -1 in the first ramp cell switches to a reset mode that only copies
+            // the base-point labels and the four colour columns into buffers for up to 12 rows and
+            // writes them back, then leaves with m_MoveTime = -1.
+            if (System.Convert.ToDouble(dataGridViewRamps[0, 0].Value) == -1.0)
+            {
+                // Clears all 12 label slots before refilling them, so rows removed since the last
+                // call do not keep old text.
+                for (i = 0; i < 12; i++)
+                {
+                    s_Numbers[i] = StringTable.StringEntry044();
+                }
+
+                // Each cell is read in its own try block, so a bad or empty cell leaves the old
+                // buffer value for that cell and does not stop the rest.
+                for (i = 0; i < dataGridViewBasePoints.Rows.Count; i++)
+                {
+                    try
+                    {
+                        s_Numbers[i] = dataGridViewBasePoints[0, i].Value.ToString();
+                    }
+                    catch
+                    {
+                        // ignored
+                    }
+
+                    try
+                    {
+                        if (dataGridViewBasePoints[3, i].Value != null)
+                        {
+                            i_NumbersRGB[i, 0] = System.Convert.ToInt16(dataGridViewBasePoints[3, i].Value);
+                        }
+                    }
+                    catch
+                    {
+                        // ignored
+                    }
+
+                    try
+                    {
+                        if (dataGridViewBasePoints[4, i].Value != null)
+                        {
+                            i_NumbersRGB[i, 1] = System.Convert.ToInt16(dataGridViewBasePoints[4, i].Value);
+                        }
+                    }
+                    catch
+                    {
+                        // ignored
+                    }
+
+                    try
+                    {
+                        if (dataGridViewBasePoints[5, i].Value != null)
+                        {
+                            i_NumbersRGB[i, 2] = System.Convert.ToInt16(dataGridViewBasePoints[5, i].Value);
+                        }
+                    }
+                    catch
+                    {
+                        // ignored
+                    }
+
+                    try
+                    {
+                        if (dataGridViewBasePoints[6, i].Value != null)
+                        {
+                            i_NumbersRGB[i, 3] = System.Convert.ToInt16(dataGridViewBasePoints[6, i].Value);
+                        }
+                    }
+                    catch
+                    {
+                        // ignored
+                    }
+                }
+
+                // Writes back at most 12 rows and skips the grid's last row.
+                for (i = 0; i < System.Math.Min(12, dataGridViewBasePoints.Rows.Count - 1); i++)
+                {
+                    for (j = 0; j < 4; j++)
+                    {
+                        dataGridViewBasePoints[3 + j, i].Value = i_NumbersRGB[i, j];
+                    }
+                }
+
+                this.m_MoveTime = -1;
+                return;
+            }
+
+            if (spline1D_Y.v() == StringTable.StringEntry044())
+            {
+                MessageBox.Show(StringTable.StringEntry270());
+                return;
+            }
+
+            if (this.robot.LicenseKey == StringTable.StringEntry044())
+            {
+                MessageBox.Show(StringTable.StringEntry271());
+                return;
+            }
+
+            // When a robot CAM file name is set, that file is loaded instead and no path is
+            // computed.
+            if (this.RobotCamFileName != StringTable.StringEntry044())
+            {
+                this.FileLoad2D(this.RobotCamFileName);
+
+                return;
+            }
+
+            // Computes only if progress display is off and the grid holds at least one data row
+            // besides its last row.
+            if ((!(this.checkBoxProgress.Checked)) && (dataGridViewBasePoints.Rows.Count > 1))
+            {
+                this.DirtyBit = true;
+
+                m_OptiCategory = OptimizationCategory.Robotic; // will be modified afterwards manually if necessary
+                SetDisplayMode();
+
+                // CAM-300
+                if (m_OptiCategory == OptimizationCategory.CAM)
+                {
+                    this.ButtonAction2.Enabled = false;
+                }
+                if (m_OptiCategory == 0)
+                {
+                    this.ButtonAction1.Enabled = false;
+                }
+                // Action buttons stay disabled while computing; every early return below turns
+                // them back on and every such return must keep doing so.
+                this.ButtonStartStop.Enabled = false;
+
+                if (comboBoxSplineType.SelectedItem == StringTable.StringEntry085())
+                {
+                    this.m_PTP = true;
+                }
+                else
+                {
+                    this.m_PTP = false;
+                }
+
+                // Move types are numbered from 1, so the combo index is shifted by one.
+                this.m_ActualMoveType =
+                    (SiMoPoly.MovementTypes) System.Convert.ToInt32(comboBoxMoveType.SelectedIndex + 1);
+                this.m_MoveTime = System.Convert.ToDouble(dataGridViewRamps[0, 0].Value);
+                this.m_StartRamp = System.Convert.ToDouble(dataGridViewRamps[1, 0].Value);
+                this.m_StopRamp = System.Convert.ToDouble(dataGridViewRamps[2, 0].Value);
+
+                //Bad License key found
+                if ((this.m_ActualMoveType != SiMoPoly.MovementTypes.FExternal_eq_F) &&
+                    (this.License.LicenseKey == StringTable.StringEntry044()))
+                {
+                    MessageBox.Show(StringTable.StringEntry275());
+
+                    // CAM-300
+                    if (m_OptiCategory == OptimizationCategory.CAM)
+                    {
+                        this.ButtonAction2.Enabled = true;
+                    }
+                    if (m_OptiCategory == 0)
+                    {
+                        this.ButtonAction1.Enabled = true;
+                    }
+                    this.ButtonStartStop.Enabled = true;
+                    this.ButtonStartStop.Text = StringTable.StringEntry098();
+                    
+                    return;
+                }
+
+                // Point count is the grid row count minus the grid's last row.
+                this.spline.a(dataGridViewBasePoints.Rows.Count - 1);
+                this.spline1D_ROT_X.A(this.spline.a());
+                this.spline1D_ROT_Y.A(this.spline.a());
+                this.spline1D_ROT_Z.A(this.spline.a());
+
+                // With 4 or more points the joint splines get two fewer points, because the first
+                // and last Cartesian points are handled as lead-in and lead-out segments below.
+                if (this.spline.a() >= 4)
+                {
+                    for (i = 0; i < 6; i++)
+                        this.spline_q[i].A(this.spline.a() - 2);
+                }
+                else
+                {
+                    for (i = 0; i < 6; i++)
+                        this.spline_q[i].A(this.spline.a());
+                }
+
+                if ((comboBoxSplineType.SelectedItem == StringTable.StringEntry107()) ||
+                    (comboBoxSplineType.SelectedItem == StringTable.StringEntry085()))
+                {
+                    this.spline.A(SiMoPoly.SplineTypes.BSpline);
+                }
+                else if (comboBoxSplineType.SelectedItem == StringTable.StringEntry197())
+                {
+                    this.spline.A(SiMoPoly.SplineTypes.ISpline);
+                }
+                else if (comboBoxSplineType.SelectedItem == StringTable.StringEntry198())
+                {
+                    this.spline.A(SiMoPoly.SplineTypes.CSpline);
+                }
+                else
+                {
+                    this.spline.A(SiMoPoly.SplineTypes.BezierSpline);
+                }
+
+                // Bezier paths always use the energy evaluation.
+                if (this.spline.B() == SiMoPoly.SplineTypes.BezierSpline)
+                {
+                    this.checkBoxEnergy.Checked = true;
+                }
+
+                this.m_Energy = this.checkBoxEnergy.Checked;
+
+                this.spline1D_ROT_X.A(SiMoPoly.SplineTypes.BSpline);
+                this.spline1D_ROT_Y.A(SiMoPoly.SplineTypes.BSpline);
+                this.spline1D_ROT_Z.A(SiMoPoly.SplineTypes.BSpline);
+                // For interpolating splines the rotation splines get 1e+30 in both A and a; other
+                // types get 0.
+                if (this.spline.B() == SiMoPoly.SplineTypes.ISpline)
+                {
+                    this.spline1D_ROT_X.A(1e+30);
+                    this.spline1D_ROT_X.a(1e+30);
+                    this.spline1D_ROT_Y.A(1e+30);
+                    this.spline1D_ROT_Y.a(1e+30);
+                    this.spline1D_ROT_Z.A(1e+30);
+                    this.spline1D_ROT_Z.a(1e+30);
+                }
+                else
+                {
+                    this.spline1D_ROT_X.A(0.0);
+                    this.spline1D_ROT_X.a(0.0);
+                    this.spline1D_ROT_Y.A(0.0);
+                    this.spline1D_ROT_Y.a(0.0);
+                    this.spline1D_ROT_Z.A(0.0);
+                    this.spline1D_ROT_Z.a(0.0);
+                }
+
+                this.spline1D_ROT_X.B(0.0);
+                this.spline1D_ROT_X.b(0.0);
+                this.spline1D_ROT_Y.B(0.0);
+                this.spline1D_ROT_Y.b(0.0);
+                this.spline1D_ROT_Z.B(0.0);
+                this.spline1D_ROT_Z.b(0.0);
+
+                // These arrays are indexed 1..point count; index 0 is unused.
+                this.m_RangePoint = new double[this.spline.a() + 1];
+                this.m_RangeOrientation = new double[this.spline.a() + 1];
+                this.m_PTP_SmoothingDistance = new double[this.spline.a() + 1, 6];
+                this.m_PTP_LeadOffset = new double[this.spline.a() + 1, 6];
+                j = 0;
+
+                for (i = 1; i <= this.spline.a(); i++)
+                {
+                    for (int k = 0; k < this.spline.A(); k++)
+                    {
+                        this.spline.c()[k].b()[i] = System.Convert.ToDouble(dataGridViewBasePoints[k, i - 1].Value);
+                    }
+
+                    this.spline.E()[i] = System.Convert.ToDouble(dataGridViewBasePoints[6, i - 1].Value);
+                    this.m_PTP_SmoothingDistance[i, 0] = this.spline.E()[i];
+
+                    for (int k = 1; k < 6; k++)
+                    {
+                        this.m_PTP_SmoothingDistance[i, k] = System.Convert.ToDouble(dataGridViewBasePoints[14 + k, i - 1].Value);
+                    }
+
+                    // A positive smoothing distance, or a C-spline or Bezier path, needs a
+                    // non-empty license key.
+                    if ((this.spline.E()[i] > 0.0) || (this.spline.B() == SiMoPoly.SplineTypes.CSpline) ||
+                        (this.spline.B() == SiMoPoly.SplineTypes.BezierSpline))
+                    {
+                        if (this.License.LicenseKey == StringTable.StringEntry044())
+                        {
+                            MessageBox.Show(StringTable.StringEntry275());
+
+                            // CAM-300
+                            if (m_OptiCategory == OptimizationCategory.CAM)
+                            {
+                                this.ButtonAction2.Enabled = true;
+                            }
+                            if (m_OptiCategory == 0)
+                            {
+                                this.ButtonAction1.Enabled = true;
+                            }
+                            this.ButtonStartStop.Enabled = true;
+                            this.SetText(StringTable.StringEntry109());
+                            this.ButtonStartStop.Text = StringTable.StringEntry098();
+                            
+                            return;
+                        }
+                    }
+
+                    //Calculate the number of points where the smoothing factors are zero.
+                    //If it happens to be equal to the number of total points indicates  
+                    //use LSPB Poly for all the Joint Trajectories.
+                    if (this.spline.E()[i] == 0.0)
+                    {
+                        j++;
+                    }
+
+                    this.m_RangePoint[i] = System.Convert.ToDouble(dataGridViewBasePoints[7, i - 1].Value);
+                    this.m_RangeOrientation[i] = System.Convert.ToDouble(dataGridViewBasePoints[8, i - 1].Value);
+
+                    for (int k = 0; k < 6; k++)
+                    {
+                        this.m_PTP_LeadOffset[i, k] = System.Convert.ToDouble(dataGridViewBasePoints[9 + k, i - 1].Value);
+                    }
+                }
+
+                if (j == this.spline.a())
+                {
+                    for (i = 0; i < 6; i++)
+                        this.spline_q[i].A(SiMoPoly.SplineTypes.ISpline);
+                }
+                else
+                {
+                    for (i = 0; i < 6; i++)
+                        this.spline_q[i].A(SiMoPoly.SplineTypes.BSpline);
+                }
+
+                // load user tangents
+                for (i = 0; i < spline.A(); i++)
+                {
+                    spline.b()[i] = Convert.ToDouble(dataGridViewTangents[i, 0].Value);
+                    spline.C()[i] = Convert.ToDouble(dataGridViewTangents[i, 1].Value);
+                }
+
+                // For B-splines the tangent values in row 0 of the tangent grid are subtracted
+                // from every point coordinate.
+                if (spline.B() == SplineTypes.BSpline)
+                {
+                    for (j = 1; j <= spline.a(); j++)
+                    {
+                        for (int k = 0; k < spline.A(); k++)
+                        {
+                            spline.c()[k].b()[j] -= spline.b()[k];
+                        }
+                    }
+                }
+                
+                // CAM-300
+                createDynamicMove(true);
+
+                pose = new DenseVector(6);
+                v = new DenseVector(6);
+                a = new DenseVector(6);
+                q_last = new DenseVector(6);
+                qd = new DenseVector(6);
+                qdd = new DenseVector(6);
+                Tau_ = new DenseVector(6);
+                // Seeds inverse kinematics with joints 1 and 2 at π/2, so the first solution is
+                // taken from this configuration.
+                q_last[1] = 1.5707963267948966;
+                q_last[2] = 1.5707963267948966;
+
+                for (i = 1; i <= this.spline.a(); i++)
+                {
+                    this.spline1D_ROT_X.B()[i] = this.spline.c()[0].B()[i];
+                    this.spline1D_ROT_Y.B()[i] = this.spline1D_ROT_X.B()[i];
+                    this.spline1D_ROT_Z.B()[i] = this.spline1D_ROT_X.B()[i];
+
+                    for (j = 0; j < 3; j++)
+                    {
+                        // Lead offsets shift each point's parameter per axis; smoothing distances
+                        // become the blend width N.
+                        this.spline.c()[j].B()[i] += this.m_PTP_LeadOffset[i, j];
+                        this.spline.c()[j].N()[i] = this.m_PTP_SmoothingDistance[i, j];
+                    }
+
+                    this.spline1D_ROT_X.B()[i] += this.m_PTP_LeadOffset[i, 3];
+                    this.spline1D_ROT_Y.B()[i] += this.m_PTP_LeadOffset[i, 4];
+                    this.spline1D_ROT_Z.B()[i] += this.m_PTP_LeadOffset[i, 5];
+                    this.spline1D_ROT_X.b()[i] = System.Convert.ToDouble(dataGridViewBasePoints[3, i - 1].Value);
+                    this.spline1D_ROT_Y.b()[i] = System.Convert.ToDouble(dataGridViewBasePoints[4, i - 1].Value);
+                    this.spline1D_ROT_Z.b()[i] = System.Convert.ToDouble(dataGridViewBasePoints[5, i - 1].Value);
+                    
+                    if ((this.spline.B() == SiMoPoly.SplineTypes.BSpline) ||
+                        ((this.m_PTP) && (this.spline_q[0].a() == SiMoPoly.SplineTypes.ISpline)))
+                    {
+                        this.spline1D_ROT_X.N()[i] = this.m_PTP_SmoothingDistance[i, 3];
+                        this.spline1D_ROT_Y.N()[i] = this.m_PTP_SmoothingDistance[i, 4];
+                        this.spline1D_ROT_Z.N()[i] = this.m_PTP_SmoothingDistance[i, 5];
+                    }
+                    else
+                    {
+                        // Outside the B-spline and all-interpolating PTP cases, inner rotation
+                        // points get a blend width of at least 1, while first and last keep their
+                        // own value.
+                        if ((i == 1) || (i == this.spline.a()))
+                        {
+                            this.spline1D_ROT_X.N()[i] = this.spline.E()[i];
+                        }
+                        else
+                        {
+                            this.spline1D_ROT_X.N()[i] = System.Math.Max(this.spline.E()[i], 1.0);
+                        }
+
+                        this.spline1D_ROT_Y.N()[i] = this.spline1D_ROT_X.N()[i];
+                        this.spline1D_ROT_Z.N()[i] = this.spline1D_ROT_X.N()[i];
+                    }
+
+                    j = i;
+
+                    // With 4 or more points, point 1 and the last point are skipped and joint knot
+                    // j is i - 1, so knots run 1..count - 2.
+                    if (this.spline.a() >= 4)
+                    {
+                        if (i == 1)
+                        {
+                            continue;
+                        }
+
+                        if (i == this.spline.a())
+                        {
+                            break;
+                        }
+
+                        j = i - 1;
+                    }
+
+                    pose[0] = this.spline.c()[0].b()[i];
+                    pose[1] = this.spline.c()[1].b()[i];
+                    pose[2] = this.spline.c()[2].b()[i];
+                    pose[3] = this.spline1D_ROT_X.b()[i];
+                    pose[4] = this.spline1D_ROT_Y.b()[i];
+                    pose[5] = this.spline1D_ROT_Z.b()[i];
+                    // Each inverse kinematics call starts from the previous solution so successive
+                    // points stay on the same configuration branch.
+                    this.robot.q = q_last;
+                    q_last = this.robot.inv_kine(pose);
+
+                    for (int k = 0; k < 6; k++)
+                    {
+                        this.spline_q[k].B()[j] = this.spline.c()[0].B()[i] - this.m_PTP_LeadOffset[i, 0] +
+                            this.m_PTP_LeadOffset[i, k];
+                        this.spline_q[k].b()[j] = q_last[k];
+                        this.spline_q[k].N()[j] = this.m_PTP_SmoothingDistance[i, k];
+
+                        // Combo index k maps to polynomial grade 2k+1; grades Four, Five and Six
+                        // set the extra flag true.
+                        this.spline_q[k].n()[j].A(
+                            (SiMoPoly.PolyGrades) (2 * comboBoxSmoothGrade.SelectedIndex + 1));
+
+                        if ((this.spline_q[k].n()[j].A() == SiMoPoly.PolyGrades.Four) ||
+                            (this.spline_q[k].n()[j].A() == SiMoPoly.PolyGrades.Five) ||
+                            (this.spline_q[k].n()[j].A() == SiMoPoly.PolyGrades.Six))
+                        {
+                            this.spline_q[k].n()[j].A(true);
+                        }
+                        else
+                        {
+                            this.spline_q[k].n()[j].A(false);
+                        }
+                    }
+                }
+
+                for (i = 0; i < 3; i++)
+                {
+                    this.spline.c()[i].Calculate();
+                }
+
+                this.spline1D_ROT_X.Calculate();
+                this.spline1D_ROT_Y.Calculate();
+                this.spline1D_ROT_Z.Calculate();
+                
+                // The joint splines' boundary velocity and acceleration are found by inverse
+                // kinematics of the Cartesian path at the edge of the first and last smoothing
+                // zones, so the joint motion joins the Cartesian lead-in and lead-out without a
+                // jump.
+                if (this.spline.a() >= 4)
+                {
+                    for (i = 0; i < 6; i++)
+                    {
+                        q_last[i] = this.spline_q[i].b()[1];
+                    }
+
+                    // Every axis is evaluated at the X spline's parameter, because all axes share
+                    // X's parameter knots.
+                    this.spline.c()[0].D(this.spline.c()[0].B()[2] - this.spline.E()[2]);
+                    this.spline.c()[1].D(this.spline.c()[0].B()[2] - this.spline.E()[2]);
+                    this.spline.c()[2].D(this.spline.c()[0].B()[2] - this.spline.E()[2]);
+                    this.spline1D_ROT_X.D(this.spline.c()[0].B()[2] - this.spline.E()[2]);
+                    this.spline1D_ROT_Y.D(this.spline.c()[0].B()[2] - this.spline.E()[2]);
+                    this.spline1D_ROT_Z.D(this.spline.c()[0].B()[2] - this.spline.E()[2]);
+                    pose[0] = this.spline.c()[0].H();
+                    pose[1] = this.spline.c()[1].H();
+                    pose[2] = this.spline.c()[2].H();
+                    pose[3] = this.spline1D_ROT_X.H();
+                    pose[4] = this.spline1D_ROT_Y.H();
+                    pose[5] = this.spline1D_ROT_Z.H();
+                    this.spline.c()[0].D(this.spline.c()[0].B()[1]);
+                    this.spline.c()[1].D(this.spline.c()[0].B()[1]);
+                    this.spline.c()[2].D(this.spline.c()[0].B()[1]);
+                    this.spline1D_ROT_X.D(this.spline.c()[0].B()[1]);
+                    this.spline1D_ROT_Y.D(this.spline.c()[0].B()[1]);
+                    this.spline1D_ROT_Z.D(this.spline.c()[0].B()[1]);
+                    v[0] = this.spline.c()[0].h();
+                    v[1] = this.spline.c()[1].h();
+                    v[2] = this.spline.c()[2].h();
+                    v[3] = this.spline1D_ROT_X.h();
+                    v[4] = this.spline1D_ROT_Y.h();
+                    v[5] = this.spline1D_ROT_Z.h();
+                    this.robot.q = q_last;
+                    this.robot.inv_kine(pose, v, a, ref q_last, ref qd, ref qdd);
+
+                    for (i = 0; i < 6; i++)
+                    {
+                        if (this.spline_q[i].a() == SiMoPoly.SplineTypes.ISpline)
+                        {
+                            this.spline_q[i].A(qd[i]);
+                        }
+                        else
+                        {
+                            // For non-interpolating splines an extra knot 0 sits one blend width
+                            // before knot 1, holding the boundary joint values, velocity and
+                            // acceleration.
+                            this.spline_q[i].B()[0] = this.spline_q[i].B()[1] - this.spline_q[i].N()[1];
+                            this.spline_q[i].b()[0] = q_last[i];
+                            this.spline_q[i].n()[1].B(qd[i]);
+                            this.spline_q[i].n()[1].C(qdd[i]);
+                            this.spline_q[i].n()[1].D(0.0);
+                        }
+                    }
+
+                    for (i = 0; i < 6; i++)
+                    {
+                        q_last[i] = this.spline_q[i].b()[this.spline_q[i].A()];
+                    }
+
+                    this.spline.c()[0].D(this.spline.c()[0].B()[this.spline.a() - 1] +
+                                         this.spline.E()[this.spline.a() - 1]);
+                    this.spline.c()[1].D(this.spline.c()[0].B()[this.spline.a() - 1] +
+                                         this.spline.E()[this.spline.a() - 1]);
+                    this.spline.c()[2].D(this.spline.c()[0].B()[this.spline.a() - 1] +
+                                         this.spline.E()[this.spline.a() - 1]);
+                    
+                   this.spline1D_ROT_X.D(this.spline.c()[0].B()[this.spline.a() - 1] +
+                                          this.spline.E()[this.spline.a() - 1]);
+                    this.spline1D_ROT_Y.D(this.spline.c()[0].B()[this.spline.a() - 1] +
+                                          this.spline.E()[this.spline.a() - 1]);
+                    this.spline1D_ROT_Z.D(this.spline.c()[0].B()[this.spline.a() - 1] +
+                                          this.spline.E()[this.spline.a() - 1]);
+                    pose[0] = this.spline.c()[0].H();
+                    pose[1] = this.spline.c()[1].H();
+                    pose[2] = this.spline.c()[2].H();
+                    pose[3] = this.spline1D_ROT_X.H();
+                    pose[4] = this.spline1D_ROT_Y.H();
+                    pose[5] = this.spline1D_ROT_Z.H();
+                    v[0] = this.spline.c()[0].h();
+                    v[1] = this.spline.c()[1].h();
+                    v[2] = this.spline.c()[2].h();
+                    v[3] = this.spline1D_ROT_X.h();
+                    v[4] = this.spline1D_ROT_Y.h();
+                    v[5] = this.spline1D_ROT_Z.h();
+                    this.robot.q = q_last;
+                    this.robot.inv_kine(pose, v, a, ref q_last, ref qd, ref qdd);
+
+                    for (i = 0; i < 6; i++)
+                    {
+                        if (this.spline_q[i].a() == SiMoPoly.SplineTypes.ISpline)
+                        {
+                            this.spline_q[i].a(qd[i]);
+                        }
+                        else
+                        {
+                            // Mirrors the start: a knot after the last one, one blend width
+                            // further on, holds the end joint state.
+                            this.spline_q[i].B()[this.spline_q[i].A() + 1] =
+                                this.spline_q[i].B()[this.spline_q[i].A()] + this.spline_q[i].N()[
+                                    this.spline_q[i].A()];
+                            this.spline_q[i].b()[this.spline_q[i].A() + 1] = q_last[i];
+                            this.spline_q[i].n()[this.spline_q[i].A()].b(qd[i]);
+                            this.spline_q[i].n()[this.spline_q[i].A()].c(qdd[i]);
+                            this.spline_q[i].n()[this.spline_q[i].A()].d(0.0);
+                        }
+                    }
+                }
+                else
+                {
+                    // With fewer than 4 points all joint boundary values are zero.
+                    for (i = 0; i < 6; i++)
+                    {
+                        this.spline_q[i].A(0.0);
+                        this.spline_q[i].B(0.0);
+                        this.spline_q[i].a(0.0);
+                        this.spline_q[i].b(0.0);
+                    }
+                }
+                
+                this.m_FixedRangeOrientation =
+                    System.Convert.ToDouble(
+                        textBoxDeltaOrientation.Text);
+
+                this.m_Path = checkBoxPath.Checked;
+                this.m_ShowAccel = checkBoxGA.Checked;
+                tm = this.m_MoveTime;
+                this.m_ParameterLength = this.spline.c()[0].B()[this.spline.a()] - this.spline.c()[0].B()[1];
+
+                // A value of -2 in the orientation box derives each inner joint blend width from
+                // the change in slope on both sides of the knot, scaled by (length/tm)², with a
+                // floor of 0.1. Only knots 3..count-3 are changed.
+                if (this.m_FixedRangeOrientation == -2)
+                {
+                    double SpeedFactor;
+                    for (i = 1; i <= this.spline.a(); i++)
+                    {
+                        j = i;
+                        if (this.spline.a() >= 4)
+                        {
+                            if (i == 1)
+                            {
+                                continue;
+                            }
+
+                            if (i == this.spline.a())
+                            {
+                                break;
+                            }
+
+                            j = i - 1;
+                        }
+
+                        if ((j > 2) && (j < this.spline.a() - 2))
+                        {
+                            for (int k = 0; k < 6; k++)
+                            {
+                                SpeedFactor = -0.1 * this.m_FixedRangeOrientation /
+                                              System.Math.Pow(this.m_ParameterLength / tm, 2.0);
+
+                                this.spline_q[k].N()[j] = System.Math.Abs(
+                                                              (this.spline_q[k].b()[j + 1] - this.spline_q[k].b()[j]) /
+                                                              (this.spline_q[k].B()[j + 1] - this.spline_q[k].B()[j]) -
+                                                              (this.spline_q[k].b()[j] - this.spline_q[k].b()[j - 1]) /
+                                                              (this.spline_q[k].B()[j] - this.spline_q[k].B()[j - 1])) /
+                                                          SpeedFactor / 2;
+                                this.spline_q[k].N()[j] = System.Math.Max(this.spline_q[k].N()[j], 0.1);
+                            }
+                        }
+                    }
+                }
+
+                for (i = 0; i < 6; i++)
+                {
+                    this.spline_q[i].Calculate();
+                }
+
+                // Samples the path at 4001 points (indices 0..4000); NormalizedPositions and
+                // m_pointPairs must hold at least 4001 entries. The parameter fed to each spline
+                // is NormalizedPositions[i] * m_ParameterLength, so a normalized 0..1 maps onto
+                // the full parameter span.
+                for (i = 0; i <= 4000; i++)
+                {
+                    // Cartesian splines are evaluated unless PTP mode is on. With PTP and at least
+                    // 4 points, only the lead-in before the second point's smoothing zone and the
+                    // lead-out after the second-to-last point's zone stay Cartesian; the middle
+                    // comes from the joint splines.
+                    if ((!(this.m_PTP)) ||
+                        ((this.spline.a() >= 4) &&
+                         (((this.NormalizedPositions[i] * this.m_ParameterLength) <
+                           (this.spline.c()[0].B()[2] - this.spline.c()[0].B()[1] - this.spline.E()[2])) ||
+                          ((this.NormalizedPositions[i] * this.m_ParameterLength) >
+                           (this.spline.c()[0].B()[this.spline.a() - 1] - this.spline.c()[0].B()[1] +
+                            this.spline.E()[this.spline.a() - 1])))))
+                    {
+                        this.spline.c()[0].D(this.NormalizedPositions[i] * this.m_ParameterLength);
+                        this.spline.c()[1].D(this.NormalizedPositions[i] * this.m_ParameterLength);
+                        this.spline.c()[2].D(this.NormalizedPositions[i] * this.m_ParameterLength);
+                        // Columns 0 and 1 both receive the X coordinate; columns 2..6 hold Y, Z
+                        // and the three rotations, 7..12 the joint values and 13 the power or
+                        // force trace.
+                        this.m_pointPairs[0, i, 0] = System.Convert.ToSingle(this.spline.c()[0].H());
+                        this.m_pointPairs[0, i, 1] = System.Convert.ToSingle(this.spline.c()[0].H());
+                        this.m_pointPairs[0, i, 2] = System.Convert.ToSingle(this.spline.c()[1].H());
+                        this.m_pointPairs[0, i, 3] = System.Convert.ToSingle(this.spline.c()[2].H());
+                        this.spline1D_ROT_X.D(this.NormalizedPositions[i] * this.m_ParameterLength);
+                        this.m_pointPairs[0, i, 4] = System.Convert.ToSingle(this.spline1D_ROT_X.H());
+                        this.spline1D_ROT_Y.D(this.NormalizedPositions[i] * this.m_ParameterLength);
+                        this.m_pointPairs[0, i, 5] = System.Convert.ToSingle(this.spline1D_ROT_Y.H());
+                        this.spline1D_ROT_Z.D(this.NormalizedPositions[i] * this.m_ParameterLength);
+                        this.m_pointPairs[0, i, 6] = System.Convert.ToSingle(this.spline1D_ROT_Z.H());
+
+                        pose[0] = this.spline.c()[0].H();
+                        pose[1] = this.spline.c()[1].H();
+                        pose[2] = this.spline.c()[2].H();
+                        pose[3] = this.spline1D_ROT_X.H();
+                        pose[4] = this.spline1D_ROT_Y.H();
+                        pose[5] = this.spline1D_ROT_Z.H();
+                        q_last = this.robot.inv_kine(pose);
+
+                        for (j = 0; j < 6; j++)
+                        {
+                            this.m_pointPairs[0, i, j + 7] = System.Convert.ToSingle(0.0);
+                            this.m_pointPairs[0, i, j + 7] = System.Convert.ToSingle(q_last[j]);
+                        }
+                    }
+                    else
+                    {
+                        for (j = 0; j < 6; j++)
+                        {
+                            this.spline_q[j].D(this.NormalizedPositions[i] * this.m_ParameterLength);
+                            q_last[j] = this.spline_q[j].H();
+                        }
+
+                        // In the joint-space branch the Cartesian pose for the chart is rebuilt by
+                        // forward kinematics from the sampled joint values.
+                        pose = this.robot.kine(q_last);
+                        this.m_pointPairs[0, i, 0] = System.Convert.ToSingle(pose[0]);
+                        this.m_pointPairs[0, i, 1] = System.Convert.ToSingle(pose[0]);
+                        this.m_pointPairs[0, i, 2] = System.Convert.ToSingle(pose[1]);
+                        this.m_pointPairs[0, i, 3] = System.Convert.ToSingle(pose[2]);
+                        this.m_pointPairs[0, i, 4] = System.Convert.ToSingle(pose[3]);
+                        this.m_pointPairs[0, i, 5] = System.Convert.ToSingle(pose[4]);
+                        this.m_pointPairs[0, i, 6] = System.Convert.ToSingle(pose[5]);
+
+                        for (j = 0; j < 6; j++)
+                        {
+                            this.m_pointPairs[0, i, j + 7] = System.Convert.ToSingle(0.0);
+                            this.m_pointPairs[0, i, j + 7] = System.Convert.ToSingle(q_last[j]);
+                        }
+                    }
+
+                    this.m_pointPairs[0, i, 13] = System.Convert.ToSingle(0.0);
+                }
+
+                // Dynamics are evaluated only every ssize samples: 4000 / 10 = 400 steps, and each
+                // result is copied into the ssize chart slots that follow it.
+                ssize = 10;
+                steps = 4000 / ssize;
+
+                P = 0.0;
+                double aj_Force = 0.0;
+                double Torque = 0.0;
+                double P2;
+
+                // Compute the robot dynamics for the trajectory - the power peaks...
+                q_last[1] = 1.570796326794895;
+                this.robot.q = q_last;
+                t1 = Environment.TickCount;
+
+                if ((this.m_Energy) || (this.m_PTP))
+                {
+                    int t2;
+                    DenseVector tau;
+
+                    if (this.m_Energy)
+                    {
+                        //Powers
+                        for (i = 0; i <= 4000; i += ssize)
+                        {
+                            if ((!this.m_PTP) ||
+                                ((this.spline.a() >= 4) &&
+                                 (((this.NormalizedPositions[i] * this.m_ParameterLength) <
+                                   (this.spline.c()[0].B()[2] - this.spline.c()[0].B()[1] - this.spline.E()[2])) ||
+                                  ((this.NormalizedPositions[i] * this.m_ParameterLength) >
+                                   (this.spline.c()[0].B()[this.spline.a() - 1] - this.spline.c()[0].B()[1] +
+                                    this.spline.E()[this.spline.a() - 1])))))
+                            {
+                                this.spline.c()[0].D((double) this.NormalizedPositions[i] * this.m_ParameterLength);
+                                this.spline.c()[1].D((double) this.NormalizedPositions[i] * this.m_ParameterLength);
+                                this.spline.c()[2].D((double) this.NormalizedPositions[i] * this.m_ParameterLength);
+                                pose[0] = this.spline.c()[0].H();
+                                pose[1] = this.spline.c()[1].H();
+                                pose[2] = this.spline.c()[2].H();
+                                this.spline1D_ROT_X.D((double) this.NormalizedPositions[i] * this.m_ParameterLength);
+                                pose[3] = this.spline1D_ROT_X.H();
+                                this.spline1D_ROT_Y.D((double) this.NormalizedPositions[i] * this.m_ParameterLength);
+                                pose[4] = this.spline1D_ROT_Y.H();
+                                this.spline1D_ROT_Z.D((double) this.NormalizedPositions[i] * this.m_ParameterLength);
+                                pose[5] = this.spline1D_ROT_Z.H();
+                                // The spline derivative is per parameter unit; multiplying by
+                                // Velocities[i] * m_ParameterLength / tm turns it into velocity
+                                // over time. Acceleration gets the second derivative times this
+                                // factor squared plus the first derivative times
+                                // AccelerationProfile scaled by 1/tm², following the chain rule.
+                                factor = (double) this.Velocities[i] * this.m_ParameterLength / (double) tm;
+
+                                v[0] = this.spline.c()[0].h() * factor;
+                                v[1] = this.spline.c()[1].h() * factor;
+                                v[2] = this.spline.c()[2].h() * factor;
+                                v[3] = this.spline1D_ROT_X.h() * factor;
+                                v[4] = this.spline1D_ROT_Y.h() * factor;
+                                v[5] = this.spline1D_ROT_Z.h() * factor;
+                                factor = (double) this.Velocities[i] * (double) this.m_ParameterLength / (double) tm;
+                                factor *= factor;
+
+                                a[0] = this.spline.c()[0].I() * factor;
+                                a[1] = this.spline.c()[1].I() * factor;
+                                a[2] = this.spline.c()[2].I() * factor;
+                                a[3] = this.spline1D_ROT_X.I() * factor;
+                                a[4] = this.spline1D_ROT_Y.I() * factor;
+                                a[5] = this.spline1D_ROT_Z.I() * factor;
+                                factor = (double) this.AccelerationProfile[i] * this.m_ParameterLength / (tm * tm);
+
+                                a[0] += this.spline.c()[0].h() * factor;
+                                a[1] += this.spline.c()[1].h() * factor;
+                                a[2] += this.spline.c()[2].h() * factor;
+                                a[3] += this.spline1D_ROT_X.h() * factor;
+                                a[4] += this.spline1D_ROT_Y.h() * factor;
+                                a[5] += this.spline1D_ROT_Z.h() * factor;
+
+                                this.robot.inv_kine(pose, v, a, ref q_last, ref qd, ref qdd);
+                            }
+                            else
+                            {
+                                factor = (double) this.Velocities[i] * this.m_ParameterLength / tm;
+                                for (j = 0; j < 6; j++)
+                                {
+                                    this.spline_q[j].D(this.NormalizedPositions[i] * (double) this.m_ParameterLength);
+                                    q_last[j] = this.spline_q[j].H();
+                                    qd[j] = this.spline_q[j].h() * factor;
+                                }
+
+                                factor *= factor;
+
+                                for (j = 0; j < 6; j++)
+                                {
+                                    qdd[j] = this.spline_q[j].I() * factor;
+                                }
+
+                                factor = (double) this.AccelerationProfile[i] * this.m_ParameterLength / (tm * tm);
+
+                                for (j = 0; j < 6; j++)
+                                {
+                                    qdd[j] += this.spline_q[j].h() * factor;
+                                }
+                            }
+
+                            tau = new DenseVector(6);
+
+                            // Parallel robots use their own torque-and-force routine; serial
+                            // robots use torque(q, qd, qdd).
+                            if (b_IsParallelRobot)
+                            {
+                                DenseVector delta = new DenseVector(3);
+                                DenseVector phip = new DenseVector(3);
+                                DenseVector deltap = new DenseVector(3);
+                                DenseVector phipp = new DenseVector(3);
+                                DenseVector deltapp = new DenseVector(3);
+                                DenseVector Torque_ = new DenseVector(3);
+                                DenseVector F = new DenseVector(3);
+
+                                tau =
+                                    ((SiMoRob.ParallelRobot.ParallelRobot) this.robot).torque_and_forces(q_last, qd, qdd, delta, phip,
+                                        ref deltap, ref phipp, ref deltapp, ref Torque_, ref F);
+                            }
+                            else
+                            {
+                                tau = this.robot.torque(q_last, qd, qdd);
+                            }
+
+                            // Joint power is torque times joint velocity for each of the dof
+                            // joints.
+                            for (int k = 0; k < dof; k++)
+                            {
+                                Tau_[k] = tau[k] * qd[k];
+                            }
+
+                            aj_Force = 0.0;
+                            Torque = 0.0;
+
+                            for (int k = 0; k < dof; k++)
+                            {
+                                for (t2 = i; t2 < i + ssize && t2 <= 4000; t2++)
+                                {
+                                    this.m_pointPairs[0, t2, k + 14] = System.Convert.ToSingle(tau[k]);
+
+                                    if (this.Robot_OffsetPivot == 0 && k == 0)
+                                    {
+                                        this.m_pointPairs[0, t2, k + 20] = System.Convert.ToSingle(qd[k]);
+                                    }
+                                    else
+                                    {
+                                        this.m_pointPairs[0, t2, k + 20] = System.Convert.ToSingle(qd[k]);
+                                    }
+                                }
+
+                                if (b_IsParallelRobot)
+                                {
+                                    for (t2 = i; t2 < i + ssize && t2 <= 4000; t2++)
+                                    {
+                                        if (m_Path)
+                                        {
+                                            this.m_pointPairs[0, t2, k + 7] = System.Convert.ToSingle(tau[k]);
+                                        }
+                                        else if (m_ShowAccel)
+                                        {
+                                            this.m_pointPairs[0, t2, k + 7] = System.Convert.ToSingle(qdd[k]);
+                                        }
+                                        else if (m_Energy)
+                                        {
+                                            this.m_pointPairs[0, t2, k + 7] = System.Convert.ToSingle(qd[k]);
+                                        }
+                                        else
+                                        {
+                                            this.m_pointPairs[0, t2, k + 7] = System.Convert.ToSingle(q_last[k]);
+                                        }
+
+                                        this.m_pointPairs[0, t2, k + 7] =
+                                            (System.Math.Abs(this.m_pointPairs[0, t2, k + 7]) <
+                                             1e-10)
+                                                ? 0
+                                                : this.m_pointPairs[0, t2, k + 7];
+                                    }
+                                }
+
+                                // Positive joint power counts in full; negative (regenerated)
+                                // power is weighted per joint by m_NegativePowerRatios before
+                                // being summed.
+                                if (Tau_[k] > 0.0)
+                                {
+                                    aj_Force += Tau_[k];
+
+                                    if (!b_IsParallelRobot)
+                                    {
+                                        for (t2 = i; t2 < i + ssize && t2 <= 4000; t2++)
+                                        {
+                                            if (m_Path)
+                                            {
+                                                // With Robot_OffsetPivot equal to 0, torque charts
+                                                // for joints 3 and 4 are set to zero.
+                                                if (Robot_OffsetPivot == 0 && (k == 3 || k == 4))
+                                                {
+                                                    m_pointPairs[0, t2, k + 7] = 0;
+                                                    continue;
+                                                }
+
+                                                m_pointPairs[0, t2, k + 7] = Convert.ToSingle(tau[k]);
+                                            }
+                                            else if (m_ShowAccel)
+                                            {
+                                                if (Robot_OffsetPivot == 0 && k == 0)
+                                                    m_pointPairs[0, t2, k + 7] = Convert.ToSingle(qdd[k]);
+                                                else
+                                                    m_pointPairs[0, t2, k + 7] = Convert.ToSingle(qdd[k]);
+                                            }
+                                            else
+                                            {
+                                                if (Robot_OffsetPivot == 0 && k == 0)
+                                                    m_pointPairs[0, t2, k + 7] = Convert.ToSingle(qd[k]);
+                                                else
+                                                    m_pointPairs[0, t2, k + 7] = Convert.ToSingle(qd[k]);
+                                            }
+
+                                            // Values below 1e-10 in magnitude are shown as exactly
+                                            // 0.
+                                            if (System.Math.Abs(m_pointPairs[0, t2, k + 7]) <
+                                                1e-10)
+                                                m_pointPairs[0, t2, k + 7] = 0;
+                                            else
+                                                m_pointPairs[0, t2, k + 7] = m_pointPairs[0, t2, k + 7];
+                                        }
+                                    }
+                                }
+                                else
+                                {
+                                    aj_Force += (Tau_[k] * m_NegativePowerRatios[k]);
+
+                                    if (!b_IsParallelRobot)
+                                    {
+                                        for (t2 = i; t2 < i + ssize && t2 <= 4000; t2++)
+                                        {
+                                            if (m_Path)
+                                            {
+                                                if (Robot_OffsetPivot == 0 && (k == 3 || k == 4))
+                                                {
+                                                    m_pointPairs[0, t2, k + 7] = 0;
+                                                    continue;
+                                                }
+
+                                                m_pointPairs[0, t2, k + 7] = Convert.ToSingle((double) tau[k]);
+                                            }
+                                            else if (m_ShowAccel)
+                                            {
+                                                if (Robot_OffsetPivot == 0 && k == 0)
+                                                    m_pointPairs[0, t2, k + 7] = Convert.ToSingle(qdd[k]);
+                                                else
+                                                    m_pointPairs[0, t2, k + 7] = Convert.ToSingle(qdd[k]);
+                                            }
+                                            else
+                                            {
+                                                if (Robot_OffsetPivot == 0 && k == 0)
+                                                    m_pointPairs[0, t2, k + 7] = Convert.ToSingle(qd[k]);
+                                                else
+                                                    m_pointPairs[0, t2, k + 7] = Convert.ToSingle(qd[k]);
+                                            }
+
+                                            if (System.Math.Abs(m_pointPairs[0, t2, k + 7]) <
+                                                1e-10)
+                                                m_pointPairs[0, t2, k + 7] = 0;
+                                            else
+                                                m_pointPairs[0, t2, k + 7] = m_pointPairs[0, t2, k + 7];
+                                        }
+                                    }
+                                }
+
+                                Torque += Tau_[k];
+                            }
+
+                            // Power is integrated as a rectangle sum: each of the 400 steps covers
+                            // tm / steps seconds, so with tm = 2 and steps = 400 each sample adds
+                            // aj_Force * 0.005.
+                            P += aj_Force * (double) tm / steps;
+
+                            for (j = i; j < i + ssize && j <= 4000; j++)
+                            {
+                                this.m_pointPairs[0, j, 13] = System.Convert.ToSingle(aj_Force);
+                            }
+                        }
+
+                        t2 = Environment.TickCount;
+                        this.SetText(System.Convert.ToString(t2 - t1) + StringTable.StringEntry277() + System.Convert.ToString(steps) +
+                                StringTable.StringEntry278() + System.Convert.ToString(P / 1.0) +
+                                StringTable.StringEntry103());
+                    }
+                    else
+                    {
+                        //Forces/Torques
+                        for (i = 0; i <= 4000; i += ssize)
+                        {
+                            if ((!(this.m_PTP)) ||
+                                ((this.spline.a() >= 4) &&
+                                 (((this.NormalizedPositions[i] * this.m_ParameterLength) <
+                                   (this.spline.c()[0].B()[2] - this.spline.c()[0].B()[1] - this.spline.E()[2])) ||
+                                  ((this.NormalizedPositions[i] * this.m_ParameterLength) >
+                                   (this.spline.c()[0].B()[this.spline.a() - 1] - this.spline.c()[0].B()[1] +
+                                    this.spline.E()[this.spline.a() - 1])))))
+                            {
+                                this.spline.c()[0].D((double) this.NormalizedPositions[i] * this.m_ParameterLength);
+                                this.spline.c()[1].D((double) this.NormalizedPositions[i] * this.m_ParameterLength);
+                                this.spline.c()[2].D((double) this.NormalizedPositions[i] * this.m_ParameterLength);
+                                pose[0] = this.spline.c()[0].H();
+                                pose[1] = this.spline.c()[1].H();
+                                pose[2] = this.spline.c()[2].H();
+                                this.spline1D_ROT_X.D((double) this.NormalizedPositions[i] * this.m_ParameterLength);
+                                pose[3] = this.spline1D_ROT_X.H();
+                                this.spline1D_ROT_Y.D((double) this.NormalizedPositions[i] * this.m_ParameterLength);
+                                pose[4] = this.spline1D_ROT_Y.H();
+                                this.spline1D_ROT_Z.D((double) this.NormalizedPositions[i] * this.m_ParameterLength);
+                                pose[5] = this.spline1D_ROT_Z.H();
+                                factor = (double) this.Velocities[i] * (double) this.m_ParameterLength / (double) tm;
+
+                                v[0] = this.spline.c()[0].h() * factor;
+                                v[1] = this.spline.c()[1].h() * factor;
+                                v[2] = this.spline.c()[2].h() * factor;
+                                v[3] = this.spline1D_ROT_X.h() * factor;
+                                v[4] = this.spline1D_ROT_Y.h() * factor;
+                                v[5] = this.spline1D_ROT_Z.h() * factor;
+                                factor *= factor;
+
+                                a[0] = this.spline.c()[0].I() * factor;
+                                a[1] = this.spline.c()[1].I() * factor;
+                                a[2] = this.spline.c()[2].I() * factor;
+                                a[3] = this.spline1D_ROT_X.I() * factor;
+                                a[4] = this.spline1D_ROT_Y.I() * factor;
+                                a[5] = this.spline1D_ROT_Z.I() * factor;
+                                factor = (double) this.AccelerationProfile[i] * this.m_ParameterLength / (tm * tm);
+
+                                a[0] += this.spline.c()[0].h() * factor;
+                                a[1] += this.spline.c()[1].h() * factor;
+                                a[2] += this.spline.c()[2].h() * factor;
+                                a[3] += this.spline1D_ROT_X.h() * factor;
+                                a[4] += this.spline1D_ROT_Y.h() * factor;
+                                a[5] += this.spline1D_ROT_Z.h() * factor;
+                            }
+                            else
+                            {
+                                factor = (double) this.Velocities[i] * this.m_ParameterLength / (double) tm;
+                                for (j = 0; j < 6; j++)
+                                {
+                                    this.spline_q[j].D((double) this.NormalizedPositions[i] * (double) this.m_ParameterLength);
+                                    q_last[j] = this.spline_q[j].H();
+                                    qd[j] = this.spline_q[j].h() * factor;
+                                }
+
+                                factor *= factor;
+
+                                for (j = 0; j < 6; j++)
+                                {
+                                    qdd[j] = this.spline_q[j].I() * factor;
+                                }
+
+                                factor = (double) this.AccelerationProfile[i] * this.m_ParameterLength / (tm * tm);
+
+                                for (j = 0; j < 6; j++)
+                                {
+                                    qdd[j] += (this.spline_q[j].h() * factor);
+                                }
+
+                                // In joint-space segments the Cartesian velocity and acceleration
+                                // come from forward kinematics so that a·v can be formed.
+                                this.robot.kine(q_last, qd, qdd, ref pose, ref v, ref a);
+
+                            }
+
+                            Torque = 0.0;
+                            // Gravity is added to the Z acceleration so the sum of a·v also counts
+                            // work lifting against gravity.
+                            a[2] += 9.81; //9.81m/s^2
+
+                            for (j = 0; j < dof; j++)
+                            {
+                                factor = a[j] * v[j];
+                                Torque += factor;
+                            }
+
+                            // Only positive total power adds to the energy sum; braking phases
+                            // contribute nothing here.
+                            if (Torque > 0.0)
+                            {
+                                P += Torque * tm / steps;
+                            }
+
+                            for (j = i; j < i + ssize && j <= 4000; j++)
+                            {
+                                this.m_pointPairs[0, j, 13] = System.Convert.ToSingle(Torque);
+                            }
+                        }
+
+                        t2 = Environment.TickCount;
+                        this.SetText(System.Convert.ToString(t2 - t1) + StringTable.StringEntry277() + System.Convert.ToString(steps) +
+                                StringTable.StringEntry279() + System.Convert.ToString(P / 1.0) +
+                                StringTable.StringEntry103());
+                    }
+                }
+                else
+                {
+                    // Without energy or PTP, the result is a geometric measure: root of the
+                    // squared differences between spline d() and D() at inner points, plus d()[0]
+                    // and the parameter span. A nonzero Calculate result reports double.MaxValue.
+                    if (this.spline.Calculate() == 0)
+                    {
+                        this.spline.EvaluateExtrema();
+                        P = 0.0;
+                        for (i = 1; i < this.spline.a(); i++)
+                        {
+                            P2 = System.Math.Pow(this.spline.d()[i] - this.spline.D()[i], 2.0);
+                            P += P2;
+                        }
+
+                        P = System.Math.Sqrt(P) + this.spline.d()[0] +
+                            (this.spline.c()[0].B()[this.spline.a()] - this.spline.c()[0].B()[1]);
+                    }
+                    else
+                    {
+                        P = double.MaxValue;
+                    }
+
+                    this.SetText(StringTable.StringEntry280() + P);
+                }
+
+                this.m_OptimizationStatus = OptimizationStatus.Manual;
+
+                if (m_OptiCategory == OptimizationCategory.CAM)
+                {
+                    this.ButtonAction2.Enabled = true;
+                }
+                if (m_OptiCategory == 0)
+                {
+                    this.ButtonAction1.Enabled = true;
+                }
+                this.ButtonStartStop.Enabled = true;
+                this.ShowResult(StringTable.StringEntry098());
+
+                // Resets the chart buffer fill index before the charts are shown and redrawn.
+                this.m_DataBufferFillIndex = 0;
+                this.Graphs.Show();
+                this.Graphs.updateCharts(false);
+                this.Graphs.TopMost = true;
+                this.TopMost = true;
+            }
+        }
+    }
+}

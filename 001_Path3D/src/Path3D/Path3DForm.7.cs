@@ -1,0 +1,726 @@
+using System;
+using System.Windows.Forms;
+
+using SiMoPoly;
+using License;
+using App.Text;
+
+namespace Path3D
+{
+	public partial class Path3DForm : System.Windows.Forms.Form
+	{
+		private void OnProgressCheckedChanged(object o, EventArgs p)
+		{
+			if (checkBoxProgress.Checked)
+			{
+				m_DisplayProgress = true;
+				// The current caption is kept here so that unchecking restores it; checking twice
+				// without unchecking would overwrite the saved caption with the progress text.
+				licenseFileName = GetText();
+				SetText(StringTable.StringEntry281());
+			}
+			else
+			{
+				// Unchecking also stops a running optimization, not only the progress display.
+				m_OptimizationStatus = OptimizationStatus.Stopped;
+				m_DisplayProgress = false;
+				SetText(licenseFileName);
+			}
+		}
+		
+		/// <summary>
+		/// Closing is cancelled and the form only hidden, so the instance and its grid contents
+		/// survive to be shown again.
+		/// </summary>
+		private void ApplyBoundaryConditions(object o, FormClosingEventArgs p)
+		{
+			p.Cancel = true;
+			this.Hide();
+		}
+		
+		/// <summary>
+		/// Nothing changes while an optimization is running; the layout switch is deferred until
+		/// the status leaves Running.
+		/// </summary>
+		public void SetDisplayMode()
+		{
+			if (m_OptiCategory == OptimizationCategory.CAM)
+			{
+				ButtonAction1.Enabled = false;
+				
+				if (m_OptimizationStatus != OptimizationStatus.Running)
+				{
+					ButtonAction1.Visible = false;
+					ButtonAction2.Visible = true;
+					ButtonAction2.Enabled = true;
+					ButtonStartStop.Text = StringTable.StringEntry106();
+					
+					// A width of 0 hides columns 3 to 5. CAM mode shows columns 20 to 22 in their
+					// place, and the non-CAM branch reverses both sets.
+					dataGridViewBasePoints.Columns[3].Width = 0;
+					dataGridViewBasePoints.Columns[4].Width = 0;
+					dataGridViewBasePoints.Columns[5].Width = 0;
+					dataGridViewBasePoints.Columns[20].Width = 50;
+					dataGridViewBasePoints.Columns[21].Width = 50;
+					dataGridViewBasePoints.Columns[22].Width = 50;
+					
+					ColumnE2.HeaderText = StringTable.StringEntry142();
+					ColumnE2.ToolTipText = StringTable.StringEntry144();
+					ColumnF2.HeaderText = StringTable.StringEntry282();
+					ColumnF2.ToolTipText = StringTable.StringEntry283();
+					ColumnG1.HeaderText = StringTable.StringEntry151();
+					ColumnG1.ToolTipText = StringTable.StringEntry152();
+					ColumnG2.HeaderText = StringTable.StringEntry153();
+					ColumnG2.ToolTipText = StringTable.StringEntry154();
+					ColumnH1.HeaderText = StringTable.StringEntry155();
+					ColumnH1.ToolTipText = StringTable.StringEntry156();
+					ColumnH2.HeaderText = StringTable.StringEntry157();
+					ColumnH2.ToolTipText = StringTable.StringEntry158();
+					ColumnI1.HeaderText = StringTable.StringEntry159();
+					ColumnI1.ToolTipText = StringTable.StringEntry160();
+					ColumnI2.HeaderText = StringTable.StringEntry161();
+					ColumnI2.ToolTipText = StringTable.StringEntry162();
+					ColumnJ1.HeaderText = StringTable.StringEntry163();
+					ColumnJ1.ToolTipText = StringTable.StringEntry164();
+					ColumnJ2.HeaderText = StringTable.StringEntry165();
+					ColumnJ2.ToolTipText = StringTable.StringEntry166();
+					ColumnK1.HeaderText = StringTable.StringEntry167();
+					ColumnK1.ToolTipText = StringTable.StringEntry168();
+					ColumnK2.HeaderText = StringTable.StringEntry169();
+					ColumnK2.ToolTipText = StringTable.StringEntry170();
+					ColumnL1.HeaderText = StringTable.StringEntry171();
+					ColumnL1.ToolTipText = StringTable.StringEntry172();
+					checkBoxEnergy.Enabled = false;
+					textBoxDeltaOrientation.Enabled = false;
+				}
+			}
+			else
+			{
+				if (m_OptimizationStatus != OptimizationStatus.Running)
+				{
+					ButtonAction1.Visible = true;
+					ButtonAction1.Enabled = true;
+					ButtonAction2.Visible = false;
+					ButtonStartStop.Text = StringTable.StringEntry098();
+					
+					ButtonAction2.Enabled = false;
+					
+					dataGridViewBasePoints.Columns[3].Width = 42;
+					dataGridViewBasePoints.Columns[4].Width = 42;
+					dataGridViewBasePoints.Columns[5].Width = 42;
+					dataGridViewBasePoints.Columns[20].Width = 0;
+					dataGridViewBasePoints.Columns[21].Width = 0;
+					dataGridViewBasePoints.Columns[22].Width = 0;
+					
+					ColumnE2.HeaderText = StringTable.StringEntry142();
+					ColumnF2.HeaderText = StringTable.StringEntry148();
+					
+					// The cast to object makes this a reference comparison, so it matches only
+					// when the selected item is the same string instance the table returns. An
+					// equal but separate string takes the other branch.
+					if (comboBoxSplineType.SelectedItem == (object) StringTable.StringEntry085())
+					{
+						ColumnF2.ToolTipText = StringTable.StringEntry150();
+						ColumnE2.ToolTipText = StringTable.StringEntry284();
+						ColumnG1.HeaderText = StringTable.StringEntry285();
+						ColumnG1.ToolTipText = StringTable.StringEntry286();
+						ColumnG2.HeaderText = StringTable.StringEntry287();
+						ColumnG2.ToolTipText = StringTable.StringEntry288();
+						ColumnH1.HeaderText = StringTable.StringEntry289();
+						ColumnH1.ToolTipText = StringTable.StringEntry290();
+						ColumnH2.HeaderText = StringTable.StringEntry291();
+						ColumnH2.ToolTipText = StringTable.StringEntry292();
+						ColumnI1.HeaderText = StringTable.StringEntry293();
+						ColumnI1.ToolTipText = StringTable.StringEntry294();
+						ColumnI2.HeaderText = StringTable.StringEntry295();
+						ColumnI2.ToolTipText = StringTable.StringEntry296();
+						ColumnJ1.HeaderText = StringTable.StringEntry297();
+						ColumnJ1.ToolTipText = StringTable.StringEntry298();
+						ColumnJ2.HeaderText = StringTable.StringEntry299();
+						ColumnJ2.ToolTipText = StringTable.StringEntry300();
+						ColumnK1.HeaderText = StringTable.StringEntry301();
+						ColumnK1.ToolTipText = StringTable.StringEntry302();
+						ColumnK2.HeaderText = StringTable.StringEntry303();
+						ColumnK2.ToolTipText = StringTable.StringEntry304();
+						ColumnL1.HeaderText = StringTable.StringEntry305();
+						ColumnL1.ToolTipText = StringTable.StringEntry306();
+					}
+					else
+					{
+						ColumnE2.ToolTipText = StringTable.StringEntry307();
+						ColumnG1.HeaderText = StringTable.StringEntry308();
+						ColumnG1.ToolTipText = StringTable.StringEntry309();
+						ColumnG2.HeaderText = StringTable.StringEntry310();
+						ColumnG2.ToolTipText = StringTable.StringEntry311();
+						ColumnH1.HeaderText = StringTable.StringEntry312();
+						ColumnH1.ToolTipText = StringTable.StringEntry313();
+						ColumnH2.HeaderText = StringTable.StringEntry314();
+						ColumnH2.ToolTipText = StringTable.StringEntry315();
+						ColumnI1.HeaderText = StringTable.StringEntry316();
+						ColumnI1.ToolTipText = StringTable.StringEntry317();
+						ColumnI2.HeaderText = StringTable.StringEntry318();
+						ColumnI2.ToolTipText = StringTable.StringEntry319();
+						ColumnJ1.HeaderText = StringTable.StringEntry320();
+						ColumnJ1.ToolTipText = StringTable.StringEntry321();
+						ColumnJ2.HeaderText = StringTable.StringEntry322();
+						ColumnJ2.ToolTipText = StringTable.StringEntry323();
+						ColumnK1.HeaderText = StringTable.StringEntry324();
+						ColumnK1.ToolTipText = StringTable.StringEntry325();
+						ColumnK2.HeaderText = StringTable.StringEntry326();
+						ColumnK2.ToolTipText = StringTable.StringEntry327();
+						ColumnL1.HeaderText = StringTable.StringEntry328();
+						ColumnL1.ToolTipText = StringTable.StringEntry329();
+					}
+					
+					dataGridViewTangents.Enabled = true;
+					checkBoxEnergy.Enabled = true;
+					textBoxDeltaOrientation.Enabled = true;
+				}
+			}
+		}
+		
+		/// <summary>
+		/// Builds the Y and Z axis data from the grids, checks the licence, recalculates the
+		/// splines and shows the graphs. Each early return restores the button states first.
+		/// </summary>
+		public void ButtonCAM_Click(object sender, System.EventArgs e)
+		{
+			// The last grid row is never read as a point (the count used below is Rows.Count - 1),
+			// so one row or fewer leaves nothing to build.
+			if (checkBoxProgress.Checked || dataGridViewBasePoints.Rows.Count <= 1)
+			{
+				return;
+			}
+			
+			DirtyBit = true;
+			
+			m_OptiCategory = OptimizationCategory.CAM;
+			
+			// Switch to CAM layout first so the button disabling below applies to the CAM set of
+			// buttons.
+			SetDisplayMode();
+			if (m_OptiCategory == OptimizationCategory.CAM)
+			{
+				ButtonAction2.Enabled = false;
+			}
+			if (m_OptiCategory == OptimizationCategory.CAM)
+			{
+				ButtonAction1.Enabled = false;
+			}
+			ButtonStartStop.Enabled = false;
+			
+			// The enum is offset by one from the combo index. The first entry maps to value 1, and
+			// no selection (index -1) maps to 0.
+			m_ActualMoveType = (MovementTypes) (comboBoxMoveType.SelectedIndex + 1);
+			if (m_ActualMoveType == MovementTypes.Linear)
+			{
+				NormMove.e(Convert.ToDouble(dataGridViewTangents[1, 0].Value));
+				NormMove.F(Convert.ToDouble(dataGridViewTangents[2, 0].Value));
+			}
+			// Move time, start ramp and stop ramp come from the first ramp row only.
+			m_MoveTime  = Convert.ToDouble(dataGridViewRamps[0, 0].Value);
+			m_StartRamp = Convert.ToDouble(dataGridViewRamps[1, 0].Value);
+			m_StopRamp  = Convert.ToDouble(dataGridViewRamps[2, 0].Value);
+			
+			// This licence check runs before createDynamicMove, so a blocked move type changes no
+			// spline data. The button states and caption set above are undone before returning.
+			if (m_ActualMoveType != MovementTypes.Cycloidial && this.License.LicenseKey == StringTable.StringEntry044())
+			{
+				MessageBox.Show(StringTable.StringEntry275());
+				if (m_OptiCategory == OptimizationCategory.CAM)
+				{
+					ButtonAction2.Enabled = true;
+				}
+				if (m_OptiCategory == OptimizationCategory.CAM)
+				{
+					ButtonAction1.Enabled = true;
+				}
+				ButtonStartStop.Enabled = true;
+				SetText(StringTable.StringEntry109());
+				ButtonStartStop.Text = StringTable.StringEntry106();
+				return;
+			}
+			
+			// The dynamic move is created before the point data is refreshed from the grid.
+			createDynamicMove(false);
+			
+			// All three axes share one point count, and X also supplies the abscissa for Y and Z.
+			// With 5 grid rows there are 4 points, k = 1..4.
+			spline1D_X.A(dataGridViewBasePoints.Rows.Count - 1);
+			spline1D_Y.A(spline1D_X.A());
+			spline1D_Z.A(spline1D_X.A());
+			// Sized count + 1 because filling starts at index 1; slot 0 stays 0.
+			m_RangePoint = new double[spline1D_Y.A() + 1];
+			m_RangeOrientation = new double[spline1D_Y.A() + 1];
+			for (int k = 1; k <= spline1D_Y.A(); k++)
+			{
+				spline1D_X.B()[k] = Convert.ToDouble(dataGridViewBasePoints[0, k - 1].Value);
+				// For X the first and second arrays get the same value, so X maps the parameter
+				// onto itself.
+				spline1D_X.b()[k] = spline1D_X.B()[k];
+				
+				spline1D_Y.B()[k] = spline1D_X.B()[k];
+				spline1D_Y.b()[k] = Convert.ToDouble(dataGridViewBasePoints[1, k - 1].Value);
+				
+				spline1D_Z.B()[k] = spline1D_X.B()[k];
+				spline1D_Z.b()[k] = Convert.ToDouble(dataGridViewBasePoints[2, k - 1].Value);
+				
+				spline1D_Y.N()[k] = Convert.ToDouble(dataGridViewBasePoints[6, k - 1].Value);
+				spline1D_Z.N()[k] = spline1D_Y.N()[k];
+				
+				m_RangePoint[k] = Convert.ToDouble(dataGridViewBasePoints[7, k - 1].Value);
+				m_RangeOrientation[k] = Convert.ToDouble(dataGridViewBasePoints[8, k - 1].Value);
+			}
+			
+			// X is always linear; only Y and Z follow the spline type chosen in the combo.
+			spline1D_X.A(SplineTypes.Linear);
+			if (comboBoxSplineType.SelectedItem == (object) StringTable.StringEntry107())
+			{
+				spline1D_Y.A(SplineTypes.Linear);
+				spline1D_Z.A(SplineTypes.Linear);
+			}
+			else if (comboBoxSplineType.SelectedItem == (object) StringTable.StringEntry197())
+			{
+				spline1D_Y.A(SplineTypes.UsrSpline);
+				spline1D_Z.A(SplineTypes.UsrSpline);
+			}
+			else if (comboBoxSplineType.SelectedItem == (object) StringTable.StringEntry198())
+			{
+				spline1D_Y.A(SplineTypes.KSpline);
+				spline1D_Z.A(SplineTypes.KSpline);
+			}
+			else if (comboBoxSplineType.SelectedItem == (object) StringTable.StringEntry199())
+			{
+				spline1D_Y.A(SplineTypes.CLSpline);
+				spline1D_Z.A(SplineTypes.CLSpline);
+			}
+			else
+			{
+				spline1D_Y.A(SplineTypes.Default);
+				spline1D_Z.A(SplineTypes.Default);
+			}
+			
+			for (int k = 1; k <= spline1D_Y.A(); k++)
+			{
+				// Only odd grades are produced: index 0, 1, 2 gives 1, 3, 5. No selection (index
+				// -1) gives -1.
+				spline1D_Y.n()[k].A((PolyGrades) (2 * comboBoxSmoothGrade.SelectedIndex + 1));
+				spline1D_Z.n()[k].A((PolyGrades) (2 * comboBoxSmoothGrade.SelectedIndex + 1));
+				// Column 8 is compared with exactly 1; any other value, including 0.5 or 2, takes
+				// the false branch. The same column also fills m_RangeOrientation above.
+				if (Convert.ToDouble(dataGridViewBasePoints[8, k - 1].Value) == 1)
+				{
+					spline1D_Y.n()[k].A(true);
+					spline1D_Z.n()[k].A(true);
+				}
+				else
+				{
+					spline1D_Y.n()[k].A(false);
+					spline1D_Z.n()[k].A(false);
+				}
+			}
+			
+			// One fewer iteration than points, one per segment between neighbouring points. Grid
+			// row k - 1 holds the data of segment k.
+			for (int k = 1; k < spline1D_Y.A(); k++)
+			{
+				if (spline1D_Y.a() == SplineTypes.Default)
+				{
+					// Per-segment values are only copied for Default splines. Columns 9 and 10
+					// hold the Y and Z grades, 11–16 the Y values and 17–22 the Z values. Columns
+					// 20–22 are the ones CAM mode shows at width 50.
+					spline1D_Y.F()[k].A((PolyGrades) (Int16) (System.Convert.ToInt16(dataGridViewBasePoints[9, k - 1].Value)));
+					spline1D_Y.F()[k].B(Convert.ToDouble(dataGridViewBasePoints[11, k - 1].Value));
+					spline1D_Y.F()[k].b(Convert.ToDouble(dataGridViewBasePoints[12, k - 1].Value));
+					spline1D_Y.F()[k].C(Convert.ToDouble(dataGridViewBasePoints[13, k - 1].Value));
+					spline1D_Y.F()[k].c(Convert.ToDouble(dataGridViewBasePoints[14, k - 1].Value));
+					spline1D_Y.F()[k].D(Convert.ToDouble(dataGridViewBasePoints[15, k - 1].Value));
+					spline1D_Y.F()[k].d(Convert.ToDouble(dataGridViewBasePoints[16, k - 1].Value));
+					
+					spline1D_Z.F()[k].A((PolyGrades) (Int16) (System.Convert.ToInt16(dataGridViewBasePoints[10, k - 1].Value)));
+					spline1D_Z.F()[k].B(Convert.ToDouble(dataGridViewBasePoints[17, k - 1].Value));
+					spline1D_Z.F()[k].b(Convert.ToDouble(dataGridViewBasePoints[18, k - 1].Value));
+					spline1D_Z.F()[k].C(Convert.ToDouble(dataGridViewBasePoints[19, k - 1].Value));
+					spline1D_Z.F()[k].c(Convert.ToDouble(dataGridViewBasePoints[20, k - 1].Value));
+					spline1D_Z.F()[k].D(Convert.ToDouble(dataGridViewBasePoints[21, k - 1].Value));
+					spline1D_Z.F()[k].d(Convert.ToDouble(dataGridViewBasePoints[22, k - 1].Value));
+					
+					if (Convert.ToDouble(dataGridViewBasePoints[8, k - 1].Value) == 1)
+					{
+						spline1D_Y.F()[k].A(true);
+						spline1D_Z.F()[k].A(true);
+					}
+					else
+					{
+						spline1D_Y.F()[k].A(false);
+						spline1D_Z.F()[k].A(false);
+					}
+				}
+				
+				// A nonzero value from column 6, or a KSpline or CLSpline type, needs a licence.
+				// This check runs after the arrays above were partly rewritten but before
+				// RecalculateSplines, so the earlier spline results stay unchanged.
+				if (spline1D_Y.N()[k] > 0 || spline1D_Y.a() == SplineTypes.KSpline || spline1D_Y.a() == SplineTypes.CLSpline)
+				{
+					if (License.LicenseKey == StringTable.StringEntry044())
+					{
+						MessageBox.Show(StringTable.StringEntry275());
+						if (m_OptiCategory == OptimizationCategory.CAM)
+						{
+							ButtonAction2.Enabled = true;
+						}
+						if (m_OptiCategory == OptimizationCategory.CAM)
+						{
+							ButtonAction1.Enabled = true;
+						}
+						ButtonStartStop.Enabled = true;
+						SetText(StringTable.StringEntry109());
+						ButtonStartStop.Text = StringTable.StringEntry106();
+						return;
+					}
+				}
+			}
+
+			// Start boundary values come from the first segment row, end values from the last
+			// segment row. With n points that row is n - 2, for example row 3 for 5 points. With a
+			// single point the index becomes -1.
+			spline1D_Y.A(Convert.ToDouble(dataGridViewBasePoints[11, 0].Value));
+			spline1D_Y.B(Convert.ToDouble(dataGridViewBasePoints[13, 0].Value));
+			spline1D_Y.C(Convert.ToDouble(dataGridViewBasePoints[15, 0].Value));
+			spline1D_Y.a(Convert.ToDouble(dataGridViewBasePoints[12, spline1D_Y.A() - 2].Value));
+			spline1D_Y.b(Convert.ToDouble(dataGridViewBasePoints[14, spline1D_Y.A() - 2].Value));
+			spline1D_Y.c(Convert.ToDouble(dataGridViewBasePoints[16, spline1D_Y.A() - 2].Value));
+			
+			spline1D_Z.A(Convert.ToDouble(dataGridViewBasePoints[17, 0].Value));
+			spline1D_Z.B(Convert.ToDouble(dataGridViewBasePoints[19, 0].Value));
+			spline1D_Z.C(Convert.ToDouble(dataGridViewBasePoints[21, 0].Value));
+			spline1D_Z.a(Convert.ToDouble(dataGridViewBasePoints[18, spline1D_Z.A() - 2].Value));
+			spline1D_Z.b(Convert.ToDouble(dataGridViewBasePoints[20, spline1D_Z.A() - 2].Value));
+			spline1D_Z.c(Convert.ToDouble(dataGridViewBasePoints[22, spline1D_Z.A() - 2].Value));
+			
+			// If the first and last column 6 values are equal and nonzero, the first branch is
+			// taken and the boundary values are not applied.
+			if (spline1D_Y.N()[1] != 0 && spline1D_Y.N()[1] == spline1D_Y.N()[spline1D_Y.A()])
+			{
+				spline1D_Y.A(true);
+			}
+			else if (spline1D_Y.C() != 0 || spline1D_Y.D() != 0 || spline1D_Y.E() != 0 ||
+			         spline1D_Y.c() != 0 || spline1D_Y.d() != 0 || spline1D_Y.e() != 0)
+			{
+				spline1D_Y.B()[0] = spline1D_Y.B()[1];
+				spline1D_Y.b()[0] = spline1D_Y.b()[1];
+				spline1D_Y.n()[1].B(spline1D_Y.C());
+				spline1D_Y.n()[1].C(spline1D_Y.D());
+				spline1D_Y.n()[1].D(spline1D_Y.E());
+				
+				spline1D_Y.B()[spline1D_Y.A() + 1] = spline1D_Y.B()[spline1D_Y.A()];
+				spline1D_Y.b()[spline1D_Y.A() + 1] = spline1D_Y.b()[spline1D_Y.A()];
+				spline1D_Y.n()[spline1D_Y.A()].b(spline1D_Y.c());
+				spline1D_Y.n()[spline1D_Y.A()].c(spline1D_Y.d());
+				spline1D_Y.n()[spline1D_Y.A()].d(spline1D_Y.e());
+				spline1D_Y.A(false);
+			}
+			else
+			{
+				spline1D_Y.A(true);
+			}
+			
+			if (spline1D_Z.N()[1] != 0 && spline1D_Z.N()[1] == spline1D_Z.N()[spline1D_Z.A()])
+			{
+				spline1D_Z.A(true);
+			}
+			else if (spline1D_Z.C() != 0 || spline1D_Z.D() != 0 || spline1D_Z.E() != 0 ||
+			         spline1D_Z.c() != 0 || spline1D_Z.d() != 0 || spline1D_Z.e() != 0)
+			{
+				spline1D_Z.B()[0] = spline1D_Z.B()[1];
+				spline1D_Z.b()[0] = spline1D_Z.b()[1];
+				spline1D_Z.n()[1].B(spline1D_Z.C());
+				spline1D_Z.n()[1].C(spline1D_Z.D());
+				spline1D_Z.n()[1].D(spline1D_Z.E());
+				
+				spline1D_Z.B()[spline1D_Z.A() + 1] = spline1D_Z.B()[spline1D_Z.A()];
+				spline1D_Z.b()[spline1D_Z.A() + 1] = spline1D_Z.b()[spline1D_Z.A()];
+				spline1D_Z.n()[spline1D_Z.A()].b(spline1D_Z.c());
+				spline1D_Z.n()[spline1D_Z.A()].c(spline1D_Z.d());
+				spline1D_Z.n()[spline1D_Z.A()].d(spline1D_Z.e());
+				spline1D_Z.A(false);
+			}
+			else
+			{
+				spline1D_Z.A(true);
+			}
+			
+			// Must follow every array and flag assignment above, since it reads them all.
+			RecalculateSplines();
+			
+			if (checkBoxPath.Checked)
+			{
+				// Passed by reference as a starting value; WaitForResults may overwrite all three
+				// values.
+				string CoilName = StringTable.StringEntry044();
+				double WireDiameter = 0;
+				double Windings = 0;
+				// Only a return of 0 shows the result values; any other return falls back to the
+				// plain status text.
+				if (WaitForResults(2, ref CoilName, ref WireDiameter, ref Windings) == 0)
+				{
+					// This one returned name is swapped for another table entry before display.
+					if (CoilName == StringTable.StringEntry111())
+					{
+						CoilName = StringTable.StringEntry112();
+					}
+					SetText(StringTable.StringEntry330() + CoilName + StringTable.StringEntry114() +
+					        WireDiameter.ToString(StringTable.StringEntry115()) + StringTable.StringEntry116() +
+					        Windings.ToString(StringTable.StringEntry115()) + StringTable.StringEntry117());
+				}
+				else
+				{
+					SetText(StringTable.StringEntry109());
+				}
+			}
+			else
+			{
+				SetText(StringTable.StringEntry109());
+			}
+			
+			// Reaching here re-enables the buttons disabled at the start, on the same conditions
+			// as the early returns.
+			if (m_OptiCategory == OptimizationCategory.CAM)
+			{
+				ButtonAction2.Enabled = true;
+			}
+			if (m_OptiCategory == OptimizationCategory.CAM)
+			{
+				ButtonAction1.Enabled = true;
+			}
+			ButtonStartStop.Enabled = true;
+			ButtonStartStop.Text = StringTable.StringEntry106();
+			
+			// Graphs is shown and refreshed before both windows are set TopMost, so neither ends
+			// up hidden behind the other.
+			Graphs.Show();
+			Graphs.updateCharts(false);
+			Graphs.TopMost = true;
+			TopMost = true;
+		}
+		
+		/// <summary>
+		/// Same data preparation as ButtonCAM_Click, but it sets neither DirtyBit nor the CAM
+		/// category, does not change the layout or disable buttons, and skips the move-type licence
+		/// check. The spline licence check below still applies.
+		/// </summary>
+		public void ButtonCAMEvaluate()
+		{
+			if (checkBoxProgress.Checked || dataGridViewBasePoints.Rows.Count <= 1)
+			{
+				return;
+			}
+			
+			m_ActualMoveType = (MovementTypes) (comboBoxMoveType.SelectedIndex + 1);
+			if (m_ActualMoveType == MovementTypes.Linear)
+			{
+				NormMove.e(Convert.ToDouble(dataGridViewTangents[1, 0].Value));
+				NormMove.F(Convert.ToDouble(dataGridViewTangents[2, 0].Value));
+			}
+			m_MoveTime  = Convert.ToDouble(dataGridViewRamps[0, 0].Value);
+			m_StartRamp = Convert.ToDouble(dataGridViewRamps[1, 0].Value);
+			m_StopRamp  = Convert.ToDouble(dataGridViewRamps[2, 0].Value);
+			
+			// As in ButtonCAM_Click, the dynamic move is created before the points are refreshed.
+			createDynamicMove(false);
+			
+			spline1D_X.A(dataGridViewBasePoints.Rows.Count - 1);
+			spline1D_Y.A(spline1D_X.A());
+			spline1D_Z.A(spline1D_X.A());
+			m_RangePoint = new double[spline1D_Y.A() + 1];
+			m_RangeOrientation = new double[spline1D_Y.A() + 1];
+			for (int k = 1; k <= spline1D_Y.A(); k++)
+			{
+				spline1D_X.B()[k] = Convert.ToDouble(dataGridViewBasePoints[0, k - 1].Value);
+				spline1D_X.b()[k] = spline1D_X.B()[k];
+				
+				spline1D_Y.B()[k] = spline1D_X.B()[k];
+				spline1D_Y.b()[k] = Convert.ToDouble(dataGridViewBasePoints[1, k - 1].Value);
+				
+				spline1D_Z.B()[k] = spline1D_X.B()[k];
+				spline1D_Z.b()[k] = Convert.ToDouble(dataGridViewBasePoints[2, k - 1].Value);
+				
+				spline1D_Y.N()[k] = Convert.ToDouble(dataGridViewBasePoints[6, k - 1].Value);
+				spline1D_Z.N()[k] = spline1D_Y.N()[k];
+				
+				m_RangePoint[k] = Convert.ToDouble(dataGridViewBasePoints[7, k - 1].Value);
+				m_RangeOrientation[k] = Convert.ToDouble(dataGridViewBasePoints[8, k - 1].Value);
+			}
+			
+			spline1D_X.A(SplineTypes.Linear);
+			if (comboBoxSplineType.SelectedItem == (object) StringTable.StringEntry107())
+			{
+				spline1D_Y.A(SplineTypes.Linear);
+				spline1D_Z.A(SplineTypes.Linear);
+			}
+			else if (comboBoxSplineType.SelectedItem == (object) StringTable.StringEntry197())
+			{
+				spline1D_Y.A(SplineTypes.UsrSpline);
+				spline1D_Z.A(SplineTypes.UsrSpline);
+			}
+			else if (comboBoxSplineType.SelectedItem == (object) StringTable.StringEntry198())
+			{
+				spline1D_Y.A(SplineTypes.KSpline);
+				spline1D_Z.A(SplineTypes.KSpline);
+			}
+			else if (comboBoxSplineType.SelectedItem == (object) StringTable.StringEntry199())
+			{
+				spline1D_Y.A(SplineTypes.CLSpline);
+				spline1D_Z.A(SplineTypes.CLSpline);
+			}
+			else
+			{
+				spline1D_Y.A(SplineTypes.Default);
+				spline1D_Z.A(SplineTypes.Default);
+			}
+			
+			for (int k = 1; k <= spline1D_Y.A(); k++)
+			{
+				spline1D_Y.n()[k].A((PolyGrades) (2 * comboBoxSmoothGrade.SelectedIndex + 1));
+				spline1D_Z.n()[k].A((PolyGrades) (2 * comboBoxSmoothGrade.SelectedIndex + 1));
+				if (Convert.ToDouble(dataGridViewBasePoints[8, k - 1].Value) == 1)
+				{
+					spline1D_Y.n()[k].A(true);
+					spline1D_Z.n()[k].A(true);
+				}
+				else
+				{
+					spline1D_Y.n()[k].A(false);
+					spline1D_Z.n()[k].A(false);
+				}
+			}
+			
+			for (int k = 1; k < spline1D_Y.A(); k++)
+			{
+				if (spline1D_Y.a() == SplineTypes.Default)
+				{
+					spline1D_Y.F()[k].A((PolyGrades) (Int16) (System.Convert.ToInt16(dataGridViewBasePoints[9, k - 1].Value)));
+					spline1D_Y.F()[k].B(Convert.ToDouble(dataGridViewBasePoints[11, k - 1].Value));
+					spline1D_Y.F()[k].b(Convert.ToDouble(dataGridViewBasePoints[12, k - 1].Value));
+					spline1D_Y.F()[k].C(Convert.ToDouble(dataGridViewBasePoints[13, k - 1].Value));
+					spline1D_Y.F()[k].c(Convert.ToDouble(dataGridViewBasePoints[14, k - 1].Value));
+					spline1D_Y.F()[k].D(Convert.ToDouble(dataGridViewBasePoints[15, k - 1].Value));
+					spline1D_Y.F()[k].d(Convert.ToDouble(dataGridViewBasePoints[16, k - 1].Value));
+					
+					spline1D_Z.F()[k].A((PolyGrades) (Int16) (System.Convert.ToInt16(dataGridViewBasePoints[10, k - 1].Value)));
+					spline1D_Z.F()[k].B(Convert.ToDouble(dataGridViewBasePoints[17, k - 1].Value));
+					spline1D_Z.F()[k].b(Convert.ToDouble(dataGridViewBasePoints[18, k - 1].Value));
+					spline1D_Z.F()[k].C(Convert.ToDouble(dataGridViewBasePoints[19, k - 1].Value));
+					spline1D_Z.F()[k].c(Convert.ToDouble(dataGridViewBasePoints[20, k - 1].Value));
+					spline1D_Z.F()[k].D(Convert.ToDouble(dataGridViewBasePoints[21, k - 1].Value));
+					spline1D_Z.F()[k].d(Convert.ToDouble(dataGridViewBasePoints[22, k - 1].Value));
+					
+					if (Convert.ToDouble(dataGridViewBasePoints[8, k - 1].Value) == 1)
+					{
+						spline1D_Y.F()[k].A(true);
+						spline1D_Z.F()[k].A(true);
+					}
+					else
+					{
+						spline1D_Y.F()[k].A(false);
+						spline1D_Z.F()[k].A(false);
+					}
+				}
+				
+				// Reached without buttons having been disabled, so the re-enabling here only
+				// resets their state.
+				if (spline1D_Y.N()[k] > 0 || spline1D_Y.a() == SplineTypes.KSpline || spline1D_Y.a() == SplineTypes.CLSpline)
+				{
+					if (License.LicenseKey == StringTable.StringEntry044())
+					{
+						MessageBox.Show(StringTable.StringEntry275());
+						if (m_OptiCategory == OptimizationCategory.CAM)
+						{
+							ButtonAction2.Enabled = true;
+						}
+						if (m_OptiCategory == OptimizationCategory.CAM)
+						{
+							ButtonAction1.Enabled = true;
+						}
+						ButtonStartStop.Enabled = true;
+						SetText(StringTable.StringEntry109());
+						ButtonStartStop.Text = StringTable.StringEntry106();
+						return;
+					}
+				}
+			}
+
+			spline1D_Y.A(Convert.ToDouble(dataGridViewBasePoints[11, 0].Value));
+			spline1D_Y.B(Convert.ToDouble(dataGridViewBasePoints[13, 0].Value));
+			spline1D_Y.C(Convert.ToDouble(dataGridViewBasePoints[15, 0].Value));
+			// Same last-segment-row rule as above: row count - 2, so 5 points read row 3.
+			spline1D_Y.a(Convert.ToDouble(dataGridViewBasePoints[12, spline1D_Y.A() - 2].Value));
+			spline1D_Y.b(Convert.ToDouble(dataGridViewBasePoints[14, spline1D_Y.A() - 2].Value));
+			spline1D_Y.c(Convert.ToDouble(dataGridViewBasePoints[16, spline1D_Y.A() - 2].Value));
+			
+			spline1D_Z.A(Convert.ToDouble(dataGridViewBasePoints[17, 0].Value));
+			spline1D_Z.B(Convert.ToDouble(dataGridViewBasePoints[19, 0].Value));
+			spline1D_Z.C(Convert.ToDouble(dataGridViewBasePoints[21, 0].Value));
+			spline1D_Z.a(Convert.ToDouble(dataGridViewBasePoints[18, spline1D_Z.A() - 2].Value));
+			spline1D_Z.b(Convert.ToDouble(dataGridViewBasePoints[20, spline1D_Z.A() - 2].Value));
+			spline1D_Z.c(Convert.ToDouble(dataGridViewBasePoints[22, spline1D_Z.A() - 2].Value));
+			
+			// Same boundary handling as ButtonCAM_Click; the two methods must stay in step.
+			if (spline1D_Y.N()[1] != 0 && spline1D_Y.N()[1] == spline1D_Y.N()[spline1D_Y.A()])
+			{
+				spline1D_Y.A(true);
+			}
+			else if (spline1D_Y.C() != 0 || spline1D_Y.D() != 0 || spline1D_Y.E() != 0 ||
+			         spline1D_Y.c() != 0 || spline1D_Y.d() != 0 || spline1D_Y.e() != 0)
+			{
+				spline1D_Y.B()[0] = spline1D_Y.B()[1];
+				spline1D_Y.b()[0] = spline1D_Y.b()[1];
+				spline1D_Y.n()[1].B(spline1D_Y.C());
+				spline1D_Y.n()[1].C(spline1D_Y.D());
+				spline1D_Y.n()[1].D(spline1D_Y.E());
+				
+				spline1D_Y.B()[spline1D_Y.A() + 1] = spline1D_Y.B()[spline1D_Y.A()];
+				spline1D_Y.b()[spline1D_Y.A() + 1] = spline1D_Y.b()[spline1D_Y.A()];
+				spline1D_Y.n()[spline1D_Y.A()].b(spline1D_Y.c());
+				spline1D_Y.n()[spline1D_Y.A()].c(spline1D_Y.d());
+				spline1D_Y.n()[spline1D_Y.A()].d(spline1D_Y.e());
+				spline1D_Y.A(false);
+			}
+			else
+			{
+				spline1D_Y.A(true);
+			}
+			
+			if (spline1D_Z.N()[1] != 0 && spline1D_Z.N()[1] == spline1D_Z.N()[spline1D_Z.A()])
+			{
+				spline1D_Z.A(true);
+			}
+			else if (spline1D_Z.C() != 0 || spline1D_Z.D() != 0 || spline1D_Z.E() != 0 ||
+			         spline1D_Z.c() != 0 || spline1D_Z.d() != 0 || spline1D_Z.e() != 0)
+			{
+				spline1D_Z.B()[0] = spline1D_Z.B()[1];
+				spline1D_Z.b()[0] = spline1D_Z.b()[1];
+				spline1D_Z.n()[1].B(spline1D_Z.C());
+				spline1D_Z.n()[1].C(spline1D_Z.D());
+				spline1D_Z.n()[1].D(spline1D_Z.E());
+				
+				spline1D_Z.B()[spline1D_Z.A() + 1] = spline1D_Z.B()[spline1D_Z.A()];
+				spline1D_Z.b()[spline1D_Z.A() + 1] = spline1D_Z.b()[spline1D_Z.A()];
+				spline1D_Z.n()[spline1D_Z.A()].b(spline1D_Z.c());
+				spline1D_Z.n()[spline1D_Z.A()].c(spline1D_Z.d());
+				spline1D_Z.n()[spline1D_Z.A()].d(spline1D_Z.e());
+				spline1D_Z.A(false);
+			}
+			else
+			{
+				spline1D_Z.A(true);
+			}
+			
+			RecalculateSplines();
+			
+			// Refreshes the charts in place instead of showing the Graphs window or changing
+			// TopMost.
+			RefreshGraphs(StringTable.StringEntry097());
+		}
+	}
+}

@@ -1,0 +1,874 @@
+using System;
+using System.Linq;
+using System.Windows.Forms;
+using App.Text;
+
+namespace Path3D
+{
+    public partial class Path3DForm : System.Windows.Forms.Form
+    {
+        public void updateDataOnPointChanged(int selectedIndex, double xValue, double yValue)
+        {
+            // The new parameter value is written to the x spline in both B() and b(), but only to
+            // B() of the y and z splines. The grid row is index-1 because spline points start at
+            // 1.
+            this.spline1D_X.B()[selectedIndex] = xValue;
+            this.spline1D_X.b()[selectedIndex] = xValue;
+            this.spline1D_Y.B()[selectedIndex] = xValue;
+            this.spline1D_Z.B()[selectedIndex] = xValue;
+            this.dataGridViewBasePoints[0, selectedIndex - 1].Value = xValue;
+
+           
+            if (this.spline1D == this.spline1D_Y)
+            {
+                this.spline1D_Y.b()[selectedIndex] = yValue;
+                this.dataGridViewBasePoints[1, selectedIndex - 1].Value = yValue;
+            }
+            else if (this.spline1D == this.spline1D_Z)
+            {
+                this.spline1D_Z.b()[selectedIndex] = yValue;
+                this.dataGridViewBasePoints[2, selectedIndex - 1].Value = yValue;
+            }
+            this.RecalculateSplines();
+        }
+
+        private void RecalculateSplines()
+        {
+
+                this.spline1D_X.Calculate();
+                this.spline1D_Y.Calculate();
+                this.spline1D_Z.Calculate();
+
+                // Parameter span from the first to the last base point; it scales the normalised
+                // samples to spline parameters.
+                m_ParameterLength = (double)spline1D_Y.B()[spline1D_Y.A()] - (double)spline1D_Y.B()[1]; // length of parameter space
+
+                double y;
+                double dt = m_MoveTime;
+                double temp = 0;
+
+                // Takes 4001 samples, so NormalizedPositions, Velocities, AccelerationProfile and
+                // m_pointPairs need at least that many entries.
+                for (int i = 0; i <= 4000; i++)
+                {
+
+#region Positions left-arm
+                    y = NormalizedPositions[i] * m_ParameterLength + (double)spline1D_Y.B()[1];
+                    spline1D_Y.D(y);
+                    spline1D_Z.D(spline1D_Y.g());
+                    
+                    m_pointPairs[0, i, 0] = Convert.ToSingle(spline1D_Y.g());  // y
+                    m_pointPairs[0, i, 1] = Convert.ToSingle(0);               // z without offset
+                    m_pointPairs[0, i, 2] = Convert.ToSingle(spline1D_Y.H());  //  y'
+                    m_pointPairs[0, i, 3] = Convert.ToSingle(spline1D_Z.H());  // z'
+                    m_pointPairs[0, i, 4] = Convert.ToSingle(0);               // a = 0 degrees
+                    m_pointPairs[0, i, 5] = Convert.ToSingle(0);               // d = 0 millimeter
+                    m_pointPairs[0, i, 6] = Convert.ToSingle(0);               // name of tool : not used until now
+                    m_pointPairs[0, i, 7] = Convert.ToSingle(0);               // basepoint : not used until now
+                    #endregion
+
+                    #region Velocities left-arm               
+                    // Chain rule: the second time derivative is f''*(ds/dt)^2 + f'*d2s/dt2, with
+                    // ds/dt = v*L/T and d2s/dt2 = a*L/T^2.
+                    temp = Velocities[i] * m_ParameterLength / dt;
+                    temp *= temp;
+
+                    m_pointPairs[0, i, 8] = Convert.ToSingle(spline1D_Y.I() * temp);
+                    temp = AccelerationProfile[i] * m_ParameterLength / (dt * dt);
+                    m_pointPairs[0, i, 8] += Convert.ToSingle(spline1D_Y.h() * temp);
+                    temp = Velocities[i] * m_ParameterLength / dt;
+                    temp *= temp;
+                    m_pointPairs[0, i, 9] = Convert.ToSingle(spline1D_Z.I() * temp);
+                    temp = AccelerationProfile[i] * m_ParameterLength / (dt * dt);
+                    m_pointPairs[0, i, 9] += Convert.ToSingle(spline1D_Z.h() * temp);              // z' and z''
+
+                    m_pointPairs[0, i, 10] = Convert.ToSingle(0);              // y''
+                    m_pointPairs[0, i, 11] = Convert.ToSingle(0);              // z'''
+                    m_pointPairs[0, i, 12] = Convert.ToSingle(0);              // Optimization Parameter 
+                    m_pointPairs[0, i, 13] = Convert.ToSingle(0);              // not used until now
+                    #endregion
+                }
+                // Manual edits mark the result as not optimised.
+                m_OptimizationStatus = OptimizationStatus.Manual;
+
+
+        }
+
+
+
+
+        public void optimizeSpline()
+        {
+            m_OptimizationStatus = OptimizationStatus.Running;
+
+            this.m_DataBufferFillIndex = 0;
+            evaluationCount = 0;
+
+            bestCost = Double.MaxValue;
+            BestEnergy = Double.MaxValue;
+
+            RunSecondPass = false;
+            FirstPassActive = false;
+
+#region fixed range for points changed to dynamic ranges
+
+            // Codes -5 and -6 request dynamic ranges. They are reset to -4 so that the teach-panel
+            // value stays the same and the code at the range setup below still treats the value as
+            // a dynamic range. -6 also requests a second pass.
+            if (m_FixedRangePoint == -5) // dynamic range for positions
+            {
+                m_FixedRangePoint = -4; // Restore m_FixedRangePoint for not changing the values of the teach panel
+                FirstPassActive = true;
+            }
+            else if (m_FixedRangePoint == -6)// dynamic range for positions and speed
+            {
+                m_FixedRangePoint = -4; // Restore m_FixedRangePoint for not changing the values of the teach panel
+                FirstPassActive = true;
+                RunSecondPass = true;
+            }
+            #endregion
+
+            #region Hill Climbing / Genetic Algortithm Settings
+            if (this.m_OpimizationType == OpimizationType.GeneticAlgorithms)
+                IOptimization = GeneticAlgorithm;
+            else
+                IOptimization = HillClimbing;
+
+            // set parameters etc.
+            IOptimization.A((byte)0);
+
+
+            // A(): NumberParameter
+            // allocate memory - only position and orientation and maybe ptp or path parameters
+            IOptimization.A((int)2 * spline.a() * spline.A());
+            if (spline.B() == SiMoPoly.SplineTypes.SplineTypes_Akima ||
+                spline.B() == SiMoPoly.SplineTypes.SplineTypes_Hermit ||
+                spline.B() == SiMoPoly.SplineTypes.SplineTypes_ParabolicRamp)
+            {
+                if (m_Path == true)
+                {
+                    if ((m_PTP_OneLeadOffset) && (m_PTP_OneSmoothingDistance))
+                        IOptimization.A(IOptimization.A() + 3 + 2 * spline.a() + 2);
+                    else if ((!m_PTP_OneLeadOffset) && (!m_PTP_OneSmoothingDistance))
+                        IOptimization.A(IOptimization.A() + 3 + 13 * spline.a() + 2);
+                    else
+                        IOptimization.A(IOptimization.A() + 3 + 7 * spline.a() + 2);
+                }
+                else
+                    IOptimization.A(IOptimization.A() + 3);
+            }
+
+
+            
+            // B(): VariableKind
+            IOptimization.B((byte)0);
+
+            // SearchTypes S_Maximum = 0, S_Minimum = 1
+            if (this.m_OpimizationType == OpimizationType.GeneticAlgorithms)
+            {
+                // Number of Individuals
+                GeneticAlgorithm.b(40);
+                GeneticAlgorithm.C(1000); // Number of Generations
+                GeneticAlgorithm.A(0d); // Inversion rate
+                GeneticAlgorithm.a(0.9);// Crossover rate
+                GeneticAlgorithm.B(0.9);// Mutation rate
+                GeneticAlgorithm.Q().a(1); // Crossover Type
+                GeneticAlgorithm.Q().a(0.001); // Mutation Rate for one gene
+
+            }
+            else
+                HillClimbing.A(SiMoPO.HC.SearchTypes.S_Minimum);
+
+
+            // check changing position
+            // V(): SearchType
+            int type;
+            int range = 0;
+            int stepx = 0;
+
+
+            if (this.m_Energy == true || this.m_PTP == true)
+            {
+                // V() - 6 - Energy or PTP
+                IOptimization.A(new SiMoPO.TargetFunctionCall(this.TargetFunctionEnergy));
+                type = 6;
+                if (this.m_Path == true)
+                {
+                    // Only dynamic-range codes between -9 and -1 become the hill-climbing range,
+                    // and the path parameters then use step code -2.
+                    if ((m_FixedRangePoint < 0) && (m_FixedRangePoint > -10)) // only if search for better path allowed
+                    {
+                        range = (int)m_FixedRangePoint;
+                        stepx = -2;
+                    }
+                }
+            }
+            else
+            {
+                // V() - 3 - trajectory
+                IOptimization.A(new SiMoPO.TargetFunctionCall(this.TargetFunction));
+
+                if (this.spline.B() == SiMoPoly.SplineTypes.SplineTypes_ParabolicRamp)
+                    type = 0;
+                else
+                    type = 3;
+            }
+
+
+
+
+
+            // create variable pointer
+            int paraind = 0;
+            // The buffer is sized from the parameter count set above, so it must be allocated
+            // after every IOptimization.A(int) call.
+            this.SavedValues = new double[this.IOptimization.A()];
+            // fill pointer array with last values
+            for (int i = 1; i <= spline.a(); i++) // base points
+            {
+                if (m_FixedRangePoint >= 0)
+                {
+                    for (int j = 0; j < spline.A(); j++)
+                    {
+                        // value
+                        this.IOptimization.b()[paraind] = this.spline.c()[j].b()[i];
+                        // The first two and last two base points have fixed bounds, so the ends of
+                        // the path never move.
+                        if (i > 2 && i < spline.a() - 1)
+                        {
+                            this.IOptimization.C()[paraind] = this.IOptimization.b()[paraind] - m_FixedRangePoint;
+                            this.IOptimization.c()[paraind] = this.IOptimization.b()[paraind] + m_FixedRangePoint;
+                        }
+                        else
+                        {
+                            this.IOptimization.C()[paraind] = this.IOptimization.b()[paraind];
+                            this.IOptimization.c()[paraind] = this.IOptimization.b()[paraind];
+                        }
+                        IOptimization.D()[paraind] = 0.001;
+
+                        // check type
+                        if (this.m_OpimizationType != OpimizationType.GeneticAlgorithms)
+                        {
+                            this.HillClimbing.F()[paraind] = type; // type
+                            this.HillClimbing.e()[paraind] = range; // stepsize/fixed position/range
+                        }
+                        paraind++;
+                    }
+                }
+                else
+                {
+                    for (int j = 0; j < spline.A(); j++)
+                    {
+                        // value
+                        this.IOptimization.b()[paraind] = this.spline.c()[j].b()[i];
+                        this.IOptimization.C()[paraind] = this.IOptimization.b()[paraind] - m_RangePoint[i];
+                        this.IOptimization.c()[paraind] = this.IOptimization.b()[paraind] + m_RangePoint[i];
+                        IOptimization.D()[paraind] = 0.001;
+
+                        // check type
+                        if (this.m_OpimizationType != OpimizationType.GeneticAlgorithms)
+                        {
+                            this.HillClimbing.F()[paraind] = type; // type
+                            this.HillClimbing.e()[paraind] = range; // stepsize/fixed position/range
+                        }
+                        paraind++;
+                    }
+                }
+
+                if (m_FixedRangeOrientation >= 0) // rotation matrix
+                {
+
+
+                    for (int j = 0; j < spline.A(); j++)
+                    {
+                        // value
+                        if (j == 0)
+                            this.IOptimization.b()[paraind] = this.spline1D_ROT_X.b()[i];
+                        else if (j == 1)
+                            this.IOptimization.b()[paraind] = this.spline1D_ROT_Y.b()[i];
+                        else if (j == 2)
+                            this.IOptimization.b()[paraind] = this.spline1D_ROT_Z.b()[i];
+
+                        if (i > 2 && i < spline.a() - 1) // base points 3 and #-2 are not changable
+                        {
+                            // The x and y orientation stay fixed unless a pivot offset exists;
+                            // only z is free.
+                            if (Robot_OffsetPivot != 0 || j == 2)// dont change [n-2]<-[n-1]->[n] of rot_x until you have a foot
+                            {
+                                this.IOptimization.C()[paraind] = this.IOptimization.b()[paraind] - m_FixedRangeOrientation;
+                                this.IOptimization.c()[paraind] = this.IOptimization.b()[paraind] + m_FixedRangeOrientation;
+                            }
+                            else
+                            {
+                                this.IOptimization.C()[paraind] = this.IOptimization.b()[paraind];
+                                this.IOptimization.c()[paraind] = this.IOptimization.b()[paraind];
+                            }
+                        }
+                        else
+                        {
+                            this.IOptimization.C()[paraind] = this.IOptimization.b()[paraind];
+                            this.IOptimization.c()[paraind] = this.IOptimization.b()[paraind];
+                        }
+                        IOptimization.D()[paraind] = 0.001;
+
+                        if (this.m_OpimizationType != OpimizationType.GeneticAlgorithms)
+                        {
+                            this.HillClimbing.F()[paraind] = type; // type
+                            this.HillClimbing.e()[paraind] = range; // stepsize/fixed position/range
+                        }
+
+                        paraind++;
+                    }
+                }
+
+                else
+                {
+                    for (int j = 0; j < spline.A(); j++)
+                    {
+                        if (j == 0)
+                            this.IOptimization.b()[paraind] = this.spline1D_ROT_X.b()[i];
+                        else if (j == 1)
+                            this.IOptimization.b()[paraind] = this.spline1D_ROT_Y.b()[i];
+                        else if (j == 2)
+                            this.IOptimization.b()[paraind] = this.spline1D_ROT_Z.b()[i];
+                        if (Robot_OffsetPivot != 0 || j == 2)// dont change [n-2]<-[n-1]->[n] of rot_x until you have a foot
+                        {
+                            this.IOptimization.C()[paraind] = this.IOptimization.b()[paraind] - m_RangeOrientation[i];
+                            this.IOptimization.c()[paraind] = this.IOptimization.b()[paraind] + m_RangeOrientation[i];
+                        }
+                        else
+                        {
+                            this.IOptimization.C()[paraind] = this.IOptimization.b()[paraind];
+                            this.IOptimization.c()[paraind] = this.IOptimization.b()[paraind];
+                        }
+                        IOptimization.D()[paraind] = 0.001;
+
+                        // type
+                        if (this.m_OpimizationType != OpimizationType.GeneticAlgorithms)
+                        {
+                            this.HillClimbing.F()[paraind] = type; // type
+                            this.HillClimbing.e()[paraind] = range; // stepsize/fixed position/range
+                        }
+
+                        paraind++;
+                    }
+                }
+            }
+            // ramps and other
+            if (spline.B() == SiMoPoly.SplineTypes.SplineTypes_Akima ||
+            spline.B() == SiMoPoly.SplineTypes.SplineTypes_Hermit ||
+            spline.B() == SiMoPoly.SplineTypes.SplineTypes_ParabolicRamp)
+            {
+                if (m_Path == true)
+
+                {
+                    for (int i = 1; i <= spline.a(); i++)
+                    {
+
+                        for (int j = 0; j < 6; j++)
+                        {
+                            // Parameters: 0 Translation vector x, 1 Translation vector y, 2 Translation vector z, 3 Orientationvector x, 4 Orientationvector y, 5 Orientationvector z
+                            this.IOptimization.b()[paraind] = m_PTP_SmoothingDistance[i, j];
+                            this.IOptimization.C()[paraind] = m_PTP_SmoothingDistance[i, j];
+                            // With code -2 the smoothing distance is fixed, because it is derived
+                            // later from curvature. Otherwise it may grow up to six times its
+                            // value but never shrink.
+                            if (m_FixedRangeOrientation == -2)
+                            {
+                                this.IOptimization.c()[paraind] = m_PTP_SmoothingDistance[i, j];
+                            }
+
+                            else
+                            {
+                                this.IOptimization.c()[paraind] = 6 * m_PTP_SmoothingDistance[i, j];
+                            }
+                            if (b_IsParallelRobot)
+                                IOptimization.D()[paraind] = 0.001;
+                            else
+                                IOptimization.D()[paraind] = 0.01;
+
+                            // check type
+                            if (this.m_OpimizationType != OpimizationType.GeneticAlgorithms)
+                            {
+                                this.HillClimbing.e()[paraind] = stepx; // stepsize/fixed position/range
+                                this.HillClimbing.F()[paraind] = type;
+                            }
+
+                            paraind++;
+                            if (this.m_PTP_OneSmoothingDistance)
+                                break;
+
+                        }
+                        for (int j = 0; j < 6; j++) // 6 Joints
+                        {
+                            this.IOptimization.b()[paraind] = (double)m_PTP_LeadOffset[i, j];
+
+                            // Lead offsets at the outer two points on each side stay fixed; inner
+                            // ones get a window that is ten times narrower for a parallel robot
+                            // and half as wide when one offset is shared.
+                            if (i > 2 && i < spline.a() - 1) // not for first 2 and last 2 base points
+                            {
+                                if (this.m_PTP_OneLeadOffset)
+                                {
+                                    if (b_IsParallelRobot)
+                                    {
+                                        this.IOptimization.C()[paraind] = m_PTP_LeadOffset[i, j] - 0.05;
+                                        this.IOptimization.c()[paraind] = m_PTP_LeadOffset[i, j] + 0.05;
+                                    }
+                                    else
+                                    {
+                                        this.IOptimization.C()[paraind] = m_PTP_LeadOffset[i, j] - 0.5;
+                                        this.IOptimization.c()[paraind] = m_PTP_LeadOffset[i, j] + 0.5;
+                                    }
+                                }
+                                else
+                                {
+                                    if (b_IsParallelRobot)
+                                    {
+                                        this.IOptimization.C()[paraind] = m_PTP_LeadOffset[i, j] - 0.025;
+                                        this.IOptimization.c()[paraind] = m_PTP_LeadOffset[i, j] + 0.025;
+                                    }
+                                    else
+                                    {
+                                        this.IOptimization.C()[paraind] = m_PTP_LeadOffset[i, j] - 0.25;
+                                        this.IOptimization.c()[paraind] = m_PTP_LeadOffset[i, j] + 0.25;
+                                    }
+                                    
+                                }
+                            }
+                            else
+                            {
+                                this.IOptimization.C()[paraind] = m_PTP_LeadOffset[i, j];
+                                this.IOptimization.c()[paraind] = m_PTP_LeadOffset[i, j];
+                            }
+                            if (b_IsParallelRobot)
+                                IOptimization.D()[paraind] = 0.001;
+                            else
+                                IOptimization.D()[paraind] = 0.01;
+
+                            // check type
+                            if (this.m_OpimizationType != OpimizationType.GeneticAlgorithms)
+                            {
+                                this.HillClimbing.e()[paraind] = stepx; // stepsize/fixed position/range
+                                this.HillClimbing.F()[paraind] = type;
+
+                            }
+                            paraind++;
+                            if (this.m_PTP_OneLeadOffset)
+                                break;
+                        }
+
+                    }
+
+                    IOptimization.b()[paraind] = m_StartRamp;
+                    // The start ramp may move up to 0.12 either way but stays inside 0.08 to 0.50;
+                    // for example a ramp of 0.15 gets the bounds 0.08 and 0.27.
+                    IOptimization.C()[paraind] = Math.Max(0.08, m_StartRamp - 0.12);
+                    IOptimization.c()[paraind] = Math.Min(m_StartRamp + 0.12, 0.50);
+                    IOptimization.D()[paraind] = 0.01;
+
+                    if (this.m_OpimizationType != OpimizationType.GeneticAlgorithms)
+                    {
+                        this.HillClimbing.e()[paraind] = stepx; // stepsize/fixed position/range
+                        this.HillClimbing.F()[paraind] = type;
+                    }
+
+                    paraind++;
+                    IOptimization.b()[paraind] = m_StopRamp;
+                    IOptimization.C()[paraind] = Math.Max(0.08, m_StopRamp - 0.12);
+                    IOptimization.c()[paraind] = Math.Min(m_StopRamp + 0.12, 0.50);
+                    IOptimization.D()[paraind] = 0.01;
+
+                    if (this.m_OpimizationType != OpimizationType.GeneticAlgorithms)
+                    {
+                        this.HillClimbing.e()[paraind] = stepx; // stepsize/fixed position/range
+                        this.HillClimbing.F()[paraind] = type;
+                    }
+
+
+                    paraind++;
+
+
+                    // Rebuilds the motion profile with the current ramps before the target
+                    // function evaluates it.
+                    this.createDynamicMove(true);
+                }
+                // fill pointer array with last values
+                for (int j = 0; j < spline.A(); j++)
+                {
+                    // value
+                    this.IOptimization.b()[paraind] = (double)spline.b()[j];
+                    this.IOptimization.C()[paraind] = this.IOptimization.b()[paraind] - spline.C()[j];
+                    this.IOptimization.c()[paraind] = this.IOptimization.b()[paraind] + spline.C()[j];
+                    IOptimization.D()[paraind] = 0.001;
+                    // check type
+                    if (this.m_OpimizationType != OpimizationType.GeneticAlgorithms)
+                    {
+                        this.HillClimbing.F()[paraind] = type; // type
+                        this.HillClimbing.e()[paraind] = range; // stepsize/fixed position/range
+                    }
+                    paraind++;
+
+                }
+            }
+
+
+	        #endregion
+
+            if (this.FirstPassActive)
+            {
+                // This reallocates the buffer so that the first pass writes its best values into a
+                // fresh array. In energy mode those values are then copied into the result and
+                // used as the start vector for the optional second pass.
+                SavedValues = new double[this.IOptimization.A()];
+                IOptimization.Start();
+
+                if (this.m_Energy && this.FirstPassActive)
+                {
+                    int ipoint = 0;
+
+                    for (; ipoint < IOptimization.A(); ipoint++)
+                    {
+                        IOptimization.H()[ipoint] = SavedValues[ipoint];
+
+                        IOptimization.b()[ipoint] = IOptimization.H()[ipoint];
+
+                    }
+                }
+
+
+                // The second pass restarts from the first-pass result, with the best cost and best
+                // energy reset, so that they do not block improvement.
+                if (this.RunSecondPass)
+                {
+                    this.FirstPassActive = false;
+                    this.bestCost = Double.MaxValue;
+                    this.BestEnergy = Double.MaxValue;
+                    IOptimization.Start();
+                }
+            }
+            else
+            {
+                IOptimization.Start();
+            }
+
+            // ergebnisse auslesen, darstellen , arrays füllen
+            paraind = 0;
+
+            // Read-back order must mirror the fill order exactly: per base point, first the
+            // position values and then the orientation values, followed by smoothing distances,
+            // lead offsets, ramps and offsets.
+            for (int i = 1; i <= spline.a(); i++)      // base points
+            {
+                for (int j = 0; j < this.spline.A(); j++)   // x, y, z
+                {
+                    this.spline.c()[j].b()[i] = (double)IOptimization.H()[paraind];
+                    paraind++;
+                }
+                for (int j = 0; j < this.spline.A(); j++, paraind++)
+                {
+                    if (j == 0)
+                    {
+                        spline1D_ROT_X.b()[i] = (double)IOptimization.H()[paraind];
+                    }
+                    else if (j == 1)
+                    {
+                        spline1D_ROT_Y.b()[i] = (double)IOptimization.H()[paraind];
+                    }
+                    else if (j == 2)
+                    {
+                        spline1D_ROT_Z.b()[i] = (double)IOptimization.H()[paraind];
+                    }
+                }
+            }
+            // einlesen der parameter für ptp und path
+            if (this.spline.B() == SiMoPoly.SplineTypes.SplineTypes_Akima ||
+                this.spline.B() == SiMoPoly.SplineTypes.SplineTypes_Hermit ||
+                this.spline.B() == SiMoPoly.SplineTypes.SplineTypes_ParabolicRamp)
+            {
+                if (m_Path == true)
+                {
+
+                    for (int i = 1; i <= spline.a(); i++)      // base points
+                    {
+                        // This reads the same slot as the first smoothing distance without
+                        // advancing paraind, so the spline distance of a base point takes the
+                        // value of its first smoothing parameter.
+                        spline.E()[i] = (double)IOptimization.H()[paraind];
+                        for (int j = 0; j < 6; j++)        // Each 6 Joints
+                        {
+                            m_PTP_SmoothingDistance[i, j] = (double)IOptimization.H()[paraind];
+                            paraind++;
+                            // With one shared smoothing distance only one slot per base point was
+                            // written, so component 0 is copied to all six and the joint loop
+                            // stops after consuming one slot.
+                            if (this.m_PTP_OneSmoothingDistance)
+                            {
+                                for (int k1 = 1; k1 <= spline.a(); k1++)
+                                {
+                                    for (int k2 = 0; k2 < 6; k2++)
+                                    {
+                                        m_PTP_SmoothingDistance[k1, k2] = m_PTP_SmoothingDistance[k1, 0];
+                                    }
+                                }
+                                break;
+                            }
+
+                            else if (m_PTP == true && spline.a() >= 4) // smoothing distance of start and stop position are irrelevant
+                            {
+                                if (i == 2 && j > 0)
+                                {
+                                    m_PTP_SmoothingDistance[i, j] = m_PTP_SmoothingDistance[i, 0];
+                                }
+                                else if (i == spline.a() - 1 && j > 0)
+                                {
+                                    m_PTP_SmoothingDistance[i, j] = m_PTP_SmoothingDistance[i, 0];
+                                }
+
+                            }
+                        }
+
+                        for (int j = 0; j < 6; j++) // 6 Joints
+                        {
+
+                            // Parameters: 0 Translation vector x, 1 Translation vector y, 2 Translation vector z, 3 Orientationvector x, 4 Orientationvector y, 5 Orientationvector z
+                            m_PTP_LeadOffset[i, j] = (double)IOptimization.H()[paraind];
+                            paraind++;
+
+                            if (this.m_PTP_OneLeadOffset)
+                            {
+                                for (int k1 = 1; k1 <= spline.a(); k1++)
+                                {
+                                    for (int k2 = 0; k2 < 6; k2++)
+                                    {
+                                        m_PTP_LeadOffset[k1, k2] = m_PTP_LeadOffset[k1, 0];
+                                    }
+                                }
+                                break;
+                            }
+                        }
+                    }
+
+                    // The ramps are read back into fields rather than into a spline because they
+                    // apply to the whole move; this read order must match the fill order, ramp
+                    // start first and then stop.
+                    m_StartRamp = (double)IOptimization.H()[paraind]; // get ramp and set it here, because global and not in optimization
+                    paraind++;
+                    m_StopRamp = (double)IOptimization.H()[paraind];
+                    paraind++;
+                    this.createDynamicMove(true);
+                }
+                // get values
+                for (int j = 0; j < spline.A(); j++)
+                {
+                    spline.b()[j] = (double)IOptimization.H()[paraind];
+                    paraind++;
+                }
+
+                // adapt values
+                for (int i = 1; i <= spline.a(); i++) // base points
+                {
+                    for (int j = 0; j < spline.A(); j++)
+                    {
+                        // Shifts every base point by the optimised per-axis offset, which was
+                        // appended last in the parameter vector.
+                        spline.c()[j].b()[i] -= spline.b()[j];
+                    }
+                }
+
+            }
+            spline.Calculate();
+
+            for (int i = 1; i <= spline.a(); i++)
+            {
+
+                // Every orientation spline reuses the parameter values of the x position spline,
+                // so all curves share one parameter axis before the lead offsets are added.
+                spline1D_ROT_X.B()[i] = spline.c()[0].B()[i];
+                spline1D_ROT_Y.B()[i] = spline1D_ROT_X.B()[i];
+                spline1D_ROT_Z.B()[i] = spline1D_ROT_X.B()[i];
+
+                for (int j = 0; j < 3; j++)
+                {
+                    // Adds the lead offset to each axis parameter, so a point on the axis is
+                    // reached earlier or later than its base position.
+                    spline.c()[j].B()[i] = spline.c()[j].B()[i] + m_PTP_LeadOffset[i, j];
+                    spline.c()[j].N()[i] = m_PTP_SmoothingDistance[i, j];
+                }
+                spline1D_ROT_X.B()[i] += m_PTP_LeadOffset[i, 3];
+                spline1D_ROT_Y.B()[i] += m_PTP_LeadOffset[i, 4];
+                spline1D_ROT_Z.B()[i] += m_PTP_LeadOffset[i, 5];
+                if (spline.B() == SiMoPoly.SplineTypes.SplineTypes_Hermit
+                    || m_PTP && spline_q[0].a() == SiMoPoly.SplineTypes.SplineTypes_ParabolicRamp)
+                {
+                    spline1D_ROT_X.N()[i] = m_PTP_SmoothingDistance[i, 3];
+                    spline1D_ROT_Y.N()[i] = m_PTP_SmoothingDistance[i, 4];
+                    spline1D_ROT_Z.N()[i] = m_PTP_SmoothingDistance[i, 5];
+                }
+                else
+                {
+                    // The first and last points keep their raw spline distance; inner points are
+                    // held at 1.0 or more for orientation.
+                    if (i == 1 || i == spline.a())
+                        spline1D_ROT_X.N()[i] = spline.E()[i];
+                    else
+                        spline1D_ROT_X.N()[i] = Math.Max(spline.E()[i], 1.0);
+                    // spline distance for orientation
+                    spline1D_ROT_Y.N()[i] = spline1D_ROT_X.N()[i];
+                    spline1D_ROT_Z.N()[i] = spline1D_ROT_X.N()[i];
+                }
+            }
+
+            for (int i = 0; i < 3; i++)
+            {
+                spline.c()[i].Calculate();
+            }
+            spline1D_ROT_X.Calculate();
+            spline1D_ROT_Y.Calculate();
+            spline1D_ROT_Z.Calculate();
+
+            if (m_PTP == true)
+            {
+                if (this.m_PTP_OneSmoothingDistance)
+                {
+                    for (int k1 = 1; k1 <= spline.a(); k1++)
+                    {
+                        for (int k2 = 1; k2 < 6; k2++)
+                        {
+                            m_PTP_SmoothingDistance[k1, k2] = m_PTP_SmoothingDistance[k1, 0];
+                        }
+                    }
+                }
+                if (this.m_PTP_OneLeadOffset)
+                {
+                    for (int k1 = 1; k1 <= spline.a(); k1++)
+                    {
+                        for (int k2 = 1; k2 < 6; k2++)
+                        {
+                            m_PTP_LeadOffset[k1, k2] = m_PTP_LeadOffset[k1, 0];
+                        }
+                    }
+                }
+
+
+                MathNet.Numerics.LinearAlgebra.Double.DenseVector v_w = new MathNet.Numerics.LinearAlgebra.Double.DenseVector(6);
+                MathNet.Numerics.LinearAlgebra.Double.DenseVector q = new MathNet.Numerics.LinearAlgebra.Double.DenseVector(6);
+
+                // The starting guess for inverse kinematics sets joint 1 to 90 degrees, and each
+                // solution seeds the next point so that neighbouring points stay on the same
+                // configuration branch.
+                q[1] = Math.PI / 2; // start value of q1 for the inverse kinematics
+                for (int i = 1; i <= spline.a(); i++)
+                {
+                    paraind = i;
+                    // With four or more points the first and last base points are skipped and the
+                    // rest are shifted down by one, so joint-spline index k maps to base point
+                    // k+1.
+                    if (spline.a() >= 4) // not to calculate start and end position for PTP with ranges
+                    {
+                        if (i == 1)
+                        {
+                            continue;
+                        }
+                        if (i == spline.a()) // there is no interest in the last optimized point
+                        {
+                            break;
+                        }
+                        paraind = i - 1;
+                    }
+                    for (int j = 0; j < 6; j++)
+                    {
+                        // The joint parameter takes the path parameter without the common lead
+                        // offset of component 0 and adds the offset of that joint.
+                        spline_q[j].B()[paraind] = spline.c()[0].B()[i] - m_PTP_LeadOffset[i, 0] + m_PTP_LeadOffset[i, j];
+                        spline_q[j].N()[paraind] = m_PTP_SmoothingDistance[i, j];
+                    }
+
+
+                    v_w[0] = spline.c()[0].b()[i];
+                    v_w[1] = spline.c()[1].b()[i];
+                    v_w[2] = spline.c()[2].b()[i];
+                    v_w[3] = spline1D_ROT_X.b()[i];
+                    v_w[4] = spline1D_ROT_Y.b()[i];
+                    v_w[5] = spline1D_ROT_Z.b()[i];
+                    robot.q = q;
+                    q = robot.inv_kine(v_w);
+
+                    for (int j = 0; j < 6; j++)
+                    {
+                        spline_q[j].b()[paraind] = q[j];
+                    }
+
+                }
+                // A value of -2 acts as a flag that turns on the automatic per-joint smoothing
+                // from curvature and leaves the smoothing distances fixed elsewhere. The -0.10 *
+                // -2 factor makes dddq positive, so it scales the allowed joint acceleration by
+                // the squared mean parameter speed.
+                if (this.m_FixedRangeOrientation == -2)
+                {
+                    double time = this.m_MoveTime;
+                    m_ParameterLength = (double)spline.c()[0].B()[spline.a()] - (double)spline.c()[0].B()[1]; // length of parameter space
+
+                    for (int i = 1; i <= spline.a(); i++)
+                    {
+                        paraind = i;
+                        if (spline.a() >= 4) // not to calculate start and end position for PTP with ranges
+                        {
+                            if (i == 1)
+                            {
+                                continue;
+                            }
+                            if (i == spline.a()) // there is no interest in the last optimized point
+                            {
+                                break;
+                            }
+                            paraind = i - 1;
+                        }
+
+                        // Only inner joint points get this, because paraind-1 and paraind+1 must
+                        // both exist.
+                        if (paraind > 2 && paraind < spline.a()-2)
+                        {
+                            for (int j = 0; j < 6; j++)
+                            {
+                                double dddq = -0.10 * m_FixedRangeOrientation / (m_ParameterLength / time * (m_ParameterLength / time));
+
+                                // Half of the slope change divided by dddq is used as the
+                                // smoothing distance; for example a slope change of 0.4 with dddq
+                                // 0.2 gives 1.0. The value is clamped to at least 0.1.
+                                spline_q[j].N()[(paraind)] = Math.Abs(((spline_q[j].b()[paraind + 1] - spline_q[j].b()[paraind]) / (spline_q[j].B()[paraind + 1] - spline_q[j].B()[paraind]) -
+                                                                       (spline_q[j].b()[(paraind)] - spline_q[j].b()[(paraind) - 1]) / (spline_q[j].B()[(paraind)] - spline_q[j].B()[(paraind) - 1])) / dddq) / 2;
+                                spline_q[j].N()[(paraind)] = Math.Max(spline_q[j].N()[(paraind)], 0.1);
+                            }
+                        }
+                    }
+                }
+                for (int j = 0; j < 6; j++)
+                {
+                    spline_q[j].Calculate();
+                }
+
+            }
+
+            // With an energy first pass the energy figure is reported; otherwise the cost is
+            // reported.
+            double energiemin = 0;
+            if (this.m_Energy == true && FirstPassActive)
+                energiemin = BestEnergy;
+            else
+                energiemin = bestCost;
+
+            if (m_Energy)
+                SetText(StringTable.StringEntry091() + energiemin.ToString() + StringTable.StringEntry092() + evaluationCount.ToString());
+            else if (m_PTP)
+                SetText(StringTable.StringEntry093() + bestCost.ToString() + StringTable.StringEntry092() + evaluationCount.ToString());
+            else
+                SetText(StringTable.StringEntry094() + bestCost.ToString() + StringTable.StringEntry095() + evaluationCount.ToString());
+
+            this.FillBasePointsGrid(StringTable.StringEntry096());
+            this.m_OptimizationStatus=OptimizationStatus.Stopped;
+            SetButtonsEnabled(StringTable.StringEntry097());
+            ShowResult(StringTable.StringEntry098());
+        }
+    }
+}

@@ -1,0 +1,713 @@
+using System;
+using System.Windows.Forms;
+using MathNet.Numerics.LinearAlgebra.Double;
+using MathNet.Numerics.LinearAlgebra;
+using App.Text;
+
+namespace Path3D
+{
+    public partial class Path3DForm : Form
+    {
+        public void ButtonManualRemote()
+        {
+            // A ramp time of -1 does not run a calculation. It refreshes the point labels and the
+            // four values in columns 3 to 6, sets m_MoveTime to -1 and returns.
+            if (Convert.ToDouble(dataGridViewRamps[0, 0].Value) == -1)
+            {
+                for (int i = 0; i < 12; i++)
+                    s_Numbers[i] = StringTable.StringEntry044();
+                for (int i = 0; i < dataGridViewBasePoints.Rows.Count; i++)
+                {
+                    try { s_Numbers[i] = dataGridViewBasePoints[0, i].Value.ToString(); }
+                    catch { }
+                    try { if (dataGridViewBasePoints[3, i].Value != null) i_NumbersRGB[i, 0] = Convert.ToInt16(dataGridViewBasePoints[3, i].Value); }
+                    catch { }
+                    try { if (dataGridViewBasePoints[4, i].Value != null) i_NumbersRGB[i, 1] = Convert.ToInt16(dataGridViewBasePoints[4, i].Value); }
+                    catch { }
+                    try { if (dataGridViewBasePoints[5, i].Value != null) i_NumbersRGB[i, 2] = Convert.ToInt16(dataGridViewBasePoints[5, i].Value); }
+                    catch { }
+                    try { if (dataGridViewBasePoints[6, i].Value != null) i_NumbersRGB[i, 3] = Convert.ToInt16(dataGridViewBasePoints[6, i].Value); }
+                    catch { }
+                }
+                // Only Rows.Count - 1 rows are written back, capped at 12, which matches the rows
+                // read as waypoints further down.
+                for (int i = 0; i < Math.Min(12, dataGridViewBasePoints.Rows.Count - 1); i++)
+                    for (int ii = 0; ii < 4; ii++)
+                        dataGridViewBasePoints[3 + ii, i].Value = i_NumbersRGB[i, ii];
+                m_MoveTime = -1;
+                return;
+            }
+            // Both key checks come before any button is disabled, so an early return here leaves
+            // the form usable.
+            if (spline1D_Y.LicenseKey() == StringTable.StringEntry044())
+            {
+                MessageBox.Show(StringTable.StringEntry270());
+                return;
+            }
+            if (robot.LicenseKey == StringTable.StringEntry044())
+            {
+                MessageBox.Show(StringTable.StringEntry271());
+                return;
+            }
+            // At least two grid rows are needed, because one row is excluded from the waypoint
+            // count below.
+            if (dataGridViewBasePoints.Rows.Count <= 1) return;
+            m_OptiCategory = OptimizationCategory.Robotic;
+            SetDisplayMode();
+            // The category was just set to Robotic, so only ButtonAction1 is disabled here. The
+            // same buttons are enabled again at the end of the method.
+            if (m_OptiCategory == OptimizationCategory.CAM)
+                ButtonAction2.Enabled = false;
+            if (m_OptiCategory == OptimizationCategory.Robotic)
+                ButtonAction1.Enabled = false;
+            ButtonStartStop.Enabled = false;
+            if (comboBoxSplineType.SelectedItem == (object)StringTable.StringEntry085()) m_PTP = true;
+            else m_PTP = false;
+            // The move type enum is offset by one from the combo box index.
+            m_ActualMoveType = (SiMoPoly.MovementTypes)(comboBoxMoveType.SelectedIndex + 1);
+            m_MoveTime = Convert.ToDouble(dataGridViewRamps[0, 0].Value);
+            m_StartRamp = Convert.ToDouble(dataGridViewRamps[1, 0].Value);
+            m_StopRamp = Convert.ToDouble(dataGridViewRamps[2, 0].Value);
+
+            #region initialization of fundamental splines
+
+            // Waypoints are stored 1-based: slot 1 is the first grid row and slot CountX is the
+            // last. The arrays allocated below are sized CountX + 1 so that these indices fit.
+            spline.CountX(dataGridViewBasePoints.Rows.Count - 1);
+            spline1D_ROT_X.CountX(spline.CountX());
+            spline1D_ROT_Y.CountX(spline.CountX());
+            spline1D_ROT_Z.CountX(spline.CountX());
+            // With four or more waypoints the joint splines leave out the first and last waypoint,
+            // so they have CountX - 2 points. Their ends are set instead by the velocity and
+            // acceleration boundary values computed after the Cartesian splines.
+            if (spline.CountX() >= 4)
+                for (int i = 0; i < 6; i++) spline_q[i].CountX(spline.CountX() - 2);
+            else
+                for (int i = 0; i < 6; i++) spline_q[i].CountX(spline.CountX());
+            if (comboBoxSplineType.SelectedItem == (object)StringTable.StringEntry107() || comboBoxSplineType.SelectedItem == (object)StringTable.StringEntry085()) spline.InterpolationType(SiMoPoly.SplineTypes.LIN);
+            else if (comboBoxSplineType.SelectedItem == (object)StringTable.StringEntry197()) spline.InterpolationType(SiMoPoly.SplineTypes.PSPL);
+            else if (comboBoxSplineType.SelectedItem == (object)StringTable.StringEntry198()) spline.InterpolationType(SiMoPoly.SplineTypes.BLND);
+            else spline.InterpolationType(SiMoPoly.SplineTypes.SPL);
+            createDynamicMove(true);
+            // SPL interpolation always forces energy evaluation, whatever the checkbox held
+            // before.
+            if (spline.InterpolationType() == SiMoPoly.SplineTypes.SPL) checkBoxEnergy.Checked = true;
+            m_Energy = checkBoxEnergy.Checked;
+            spline1D_ROT_X.InterpolationType(SiMoPoly.SplineTypes.LIN);
+            spline1D_ROT_Y.InterpolationType(SiMoPoly.SplineTypes.LIN);
+            spline1D_ROT_Z.InterpolationType(SiMoPoly.SplineTypes.LIN);
+            // Only PSPL gets the 1e+30 start and end derivatives. Every other type uses zero end
+            // slopes for the rotation splines.
+            if (spline.InterpolationType() == SiMoPoly.SplineTypes.PSPL)
+            {
+                spline1D_ROT_X.StartDerivative(((1e+30)));
+                spline1D_ROT_X.EndDerivative(((1e+30)));
+                spline1D_ROT_Y.StartDerivative(((1e+30)));
+                spline1D_ROT_Y.EndDerivative(((1e+30)));
+                spline1D_ROT_Z.StartDerivative(((1e+30)));
+                spline1D_ROT_Z.EndDerivative(((1e+30)));
+            }
+            else
+            {
+                spline1D_ROT_X.StartDerivative(0);
+                spline1D_ROT_X.EndDerivative(0);
+                spline1D_ROT_Y.StartDerivative(0);
+                spline1D_ROT_Y.EndDerivative(0);
+                spline1D_ROT_Z.StartDerivative(0);
+                spline1D_ROT_Z.EndDerivative(0);
+            }
+            spline1D_ROT_X.StartSecondDerivative(0);
+            spline1D_ROT_X.EndSecondDerivative(0);
+            spline1D_ROT_Y.StartSecondDerivative(0);
+            spline1D_ROT_Y.EndSecondDerivative(0);
+            spline1D_ROT_Z.StartSecondDerivative(0);
+            spline1D_ROT_Z.EndSecondDerivative(0);
+
+            m_RangePoint = new double[spline.CountX() + 1];
+            m_RangeOrientation = new double[spline.CountX() + 1];
+            m_PTP_SmoothingDistance = new double[spline.CountX() + 1, 6];
+            m_PTP_LeadOffset = new double[spline.CountX() + 1, 6];
+            int ctPTP = 0;
+            for (int i = 1; i <= spline.CountX(); i++)
+            {
+                for (int ii = 0; ii < spline.CountPoly(); ii++)
+                {
+                    // Grid columns 0 to CountPoly-1 hold the position values of each waypoint.
+                    // Column 6 holds the main smoothing distance, and columns 15 to 19 hold the
+                    // smoothing distances for axes 1 to 5.
+                    spline.polyX()[ii].Values()[i] = Convert.ToDouble(dataGridViewBasePoints[ii, i - 1].Value);
+                }
+                spline.SmoothingDistance()[i] = Convert.ToDouble(dataGridViewBasePoints[6, i - 1].Value);
+                m_PTP_SmoothingDistance[i, 0] = spline.SmoothingDistance()[i];
+                for (int ii = 1; ii < 6; ii++)
+                {
+                    m_PTP_SmoothingDistance[i, ii] = Convert.ToDouble(dataGridViewBasePoints[14 + ii, i - 1].Value);
+                }
+                // ctPTP counts waypoints with zero smoothing. When every waypoint has zero
+                // smoothing, the joint splines switch to PSPL below.
+                if (spline.SmoothingDistance()[i] == 0) ctPTP++;
+                m_RangePoint[i] = Convert.ToDouble(dataGridViewBasePoints[7, i - 1].Value);
+                m_RangeOrientation[i] = Convert.ToDouble(dataGridViewBasePoints[8, i - 1].Value);
+                // Columns 9 to 14 hold one lead offset per axis: three Cartesian axes, then the
+                // three rotations.
+                for (int ii = 0; ii < 6; ii++)
+                    m_PTP_LeadOffset[i, ii] = Convert.ToDouble(dataGridViewBasePoints[9 + ii, i - 1].Value);
+            }
+            if (ctPTP == spline.CountX())
+                for (int i = 0; i < 6; i++) spline_q[i].InterpolationType(SiMoPoly.SplineTypes.PSPL);
+            else
+                for (int i = 0; i < 6; i++) spline_q[i].InterpolationType(SiMoPoly.SplineTypes.LIN);
+
+            for (int ii = 0; ii < spline.CountPoly(); ii++)
+            {
+                spline.StartTangent()[ii] = Convert.ToDouble(dataGridViewTangents[ii, 0].Value);
+                spline.EndTangent()[ii] = Convert.ToDouble(dataGridViewTangents[ii, 1].Value);
+            }
+            // For LIN, the start tangent values are subtracted from every waypoint before the
+            // spline is calculated.
+            if (spline.InterpolationType() == SiMoPoly.SplineTypes.LIN)
+            {
+                for (int i = 1; i <= spline.CountX(); i++)
+                {
+                    for (int ii = 0; ii < spline.CountPoly(); ii++)
+                    {
+                        spline.polyX()[ii].Values()[i] -= spline.StartTangent()[ii];
+                    }
+                }
+            }
+            // This first Calculate fills the Base() parameter values, which the loop below copies
+            // and shifts.
+            spline.Calculate();
+            #endregion initialization of fundamental splines
+            #region definition of PTP items
+            DenseVector pt = new DenseVector(6);
+            DenseVector vt = new DenseVector(6);
+            DenseVector at = new DenseVector(6);
+            DenseVector q = new DenseVector(6);
+            DenseVector v = new DenseVector(6);
+            DenseVector a = new DenseVector(6);
+            DenseVector power = new DenseVector(6);
+            // q is the starting guess for the first inverse kinematics call. Each later call is
+            // seeded with the previous solution through robot.q, so the branch chosen depends on
+            // the order in which waypoints are processed.
+            q[1] = Math.PI / 2;
+            double r;
+            int idx;
+            for (int i = 1; i <= spline.CountX(); i++)
+            {
+                #region calculation of basic function samples for all three curves and additional rotation axis interpolation points
+                // The rotation splines share the parameter of polyX[0], taken before its lead
+                // offset is added. Each one then gets its own offset from columns 3 to 5.
+                spline1D_ROT_X.Base()[i] = spline.polyX()[0].Base()[i];
+                spline1D_ROT_Y.Base()[i] = spline1D_ROT_X.Base()[i];
+                spline1D_ROT_Z.Base()[i] = spline1D_ROT_X.Base()[i];
+                for (int ii = 0; ii < 3; ii++)
+                {
+                    // Lead offsets shift each axis's knot along the parameter. This happens after
+                    // the first Calculate, so the recalculation below uses the shifted knots.
+                    spline.polyX()[ii].Base()[i] += m_PTP_LeadOffset[i, ii];
+                    spline.polyX()[ii].SmoothingDistance()[i] = m_PTP_SmoothingDistance[i, ii];
+                }
+                spline1D_ROT_X.Base()[i] += m_PTP_LeadOffset[i, 3];
+                spline1D_ROT_Y.Base()[i] += m_PTP_LeadOffset[i, 4];
+                spline1D_ROT_Z.Base()[i] += m_PTP_LeadOffset[i, 5];
+                spline1D_ROT_X.Values()[i] = Convert.ToDouble(dataGridViewBasePoints[3, i - 1].Value);
+                spline1D_ROT_Y.Values()[i] = Convert.ToDouble(dataGridViewBasePoints[4, i - 1].Value);
+                spline1D_ROT_Z.Values()[i] = Convert.ToDouble(dataGridViewBasePoints[5, i - 1].Value);
+                if (spline.InterpolationType() == SiMoPoly.SplineTypes.LIN
+                    || (m_PTP
+                    && spline_q[0].InterpolationType() == SiMoPoly.SplineTypes.PSPL))
+                {
+                    spline1D_ROT_X.SmoothingDistance()[i] = m_PTP_SmoothingDistance[i, 3];
+                    spline1D_ROT_Y.SmoothingDistance()[i] = m_PTP_SmoothingDistance[i, 4];
+                    spline1D_ROT_Z.SmoothingDistance()[i] = m_PTP_SmoothingDistance[i, 5];
+                }
+                else
+                {
+                    // In the blended case, inner waypoints get a rotation smoothing of at least 1.
+                    // The first and last waypoints keep their own value, which may be 0.
+                    if (i == 1 || i == spline.CountX())
+                        spline1D_ROT_X.SmoothingDistance()[i] = spline.SmoothingDistance()[i];
+                    else
+                        spline1D_ROT_X.SmoothingDistance()[i] = Math.Max(spline.SmoothingDistance()[i], 1);
+                    spline1D_ROT_Y.SmoothingDistance()[i] = spline1D_ROT_X.SmoothingDistance()[i];
+                    spline1D_ROT_Z.SmoothingDistance()[i] = spline1D_ROT_X.SmoothingDistance()[i];
+                }
+                idx = i;
+                // With four or more waypoints the first and last waypoints are skipped for the
+                // joint splines, and idx moves down by one. For example, with CountX = 6,
+                // waypoints 2 to 5 fill joint slots 1 to 4.
+                if (spline.CountX() >= 4)
+                {
+                    if (i == 1) continue;
+                    if (i == spline.CountX()) break;
+                    idx = i - 1;
+                }
+                pt[0] = spline.polyX()[0].Values()[i];
+                pt[1] = spline.polyX()[1].Values()[i];
+                pt[2] = spline.polyX()[2].Values()[i];
+                pt[3] = spline1D_ROT_X.Values()[i];
+                pt[4] = spline1D_ROT_Y.Values()[i];
+                pt[5] = spline1D_ROT_Z.Values()[i];
+                robot.q = q;
+                q = robot.inv_kine(pt);
+                for (int iii = 0; iii < 6; iii++)
+                {
+                    // This removes the X lead offset again and adds the offset for this joint, so
+                    // each joint knot is the unshifted parameter plus its own lead offset.
+                    spline_q[iii].Base()[idx] = spline.polyX()[0].Base()[i] - m_PTP_LeadOffset[i, 0] + m_PTP_LeadOffset[i, iii];
+                    spline_q[iii].Values()[idx] = q[iii];
+                    spline_q[iii].SmoothingDistance()[idx] = m_PTP_SmoothingDistance[i, iii];
+                    // Combo index k selects polynomial grade 2k+1. Slope enforcement is turned on
+                    // only for PQ7, PQ9 and PQ11.
+                    spline_q[iii].polynomial()[idx].InterpolationType((SiMoPoly.PolyGrades)(comboBoxSmoothGrade.SelectedIndex * 2 + 1));
+                    if (spline_q[iii].polynomial()[idx].InterpolationType() == SiMoPoly.PolyGrades.PQ7
+                        || spline_q[iii].polynomial()[idx].InterpolationType() == SiMoPoly.PolyGrades.PQ9
+                        || spline_q[iii].polynomial()[idx].InterpolationType() == SiMoPoly.PolyGrades.PQ11
+                        ) spline_q[iii].polynomial()[idx].Enforce_Slope(true);
+                    else
+                        spline_q[iii].polynomial()[idx].Enforce_Slope(false);
+                }
+
+                #endregion calculation of basic function samples for all three curves and additional rotation axis interpolation points
+            }
+            // The Cartesian and rotation splines must be recalculated here because their knots and
+            // smoothing changed in the loop. The boundary evaluations below read these new curves.
+            for (int iii = 0; iii < 3; iii++)
+                spline.polyX()[iii].Calculate();
+            spline1D_ROT_X.Calculate();
+            spline1D_ROT_Y.Calculate();
+            spline1D_ROT_Z.Calculate();
+            if (spline.CountX() >= 4)
+            {
+                // The seed is the joint solution at the first joint knot. The pose is taken where
+                // smoothing around waypoint 2 begins, while the derivatives are read at the
+                // parameter of waypoint 1.
+                for (int i = 0; i < 6; i++) q[i] = spline_q[i].Values()[1];
+                spline.polyX()[0].Evaluate(spline.polyX()[0].Base()[2] - spline.SmoothingDistance()[2]);
+                spline.polyX()[1].Evaluate(spline.polyX()[0].Base()[2] - spline.SmoothingDistance()[2]);
+                spline.polyX()[2].Evaluate(spline.polyX()[0].Base()[2] - spline.SmoothingDistance()[2]);
+                spline1D_ROT_X.Evaluate(spline.polyX()[0].Base()[2] - spline.SmoothingDistance()[2]);
+                spline1D_ROT_Y.Evaluate(spline.polyX()[0].Base()[2] - spline.SmoothingDistance()[2]);
+                spline1D_ROT_Z.Evaluate(spline.polyX()[0].Base()[2] - spline.SmoothingDistance()[2]);
+                pt[0] = spline.polyX()[0].Value();
+                pt[1] = spline.polyX()[1].Value();
+                pt[2] = spline.polyX()[2].Value();
+                pt[3] = spline1D_ROT_X.Value();
+                pt[4] = spline1D_ROT_Y.Value();
+                pt[5] = spline1D_ROT_Z.Value();
+                spline.polyX()[0].Evaluate(spline.polyX()[0].Base()[1]);
+                spline.polyX()[1].Evaluate(spline.polyX()[0].Base()[1]);
+                spline.polyX()[2].Evaluate(spline.polyX()[0].Base()[1]);
+                spline1D_ROT_X.Evaluate(spline.polyX()[0].Base()[1]);
+                spline1D_ROT_Y.Evaluate(spline.polyX()[0].Base()[1]);
+                spline1D_ROT_Z.Evaluate(spline.polyX()[0].Base()[1]);
+                vt[0] = spline.polyX()[0].FirstDerivative();
+                vt[1] = spline.polyX()[1].FirstDerivative();
+                vt[2] = spline.polyX()[2].FirstDerivative();
+                vt[3] = spline1D_ROT_X.FirstDerivative();
+                vt[4] = spline1D_ROT_Y.FirstDerivative();
+                vt[5] = spline1D_ROT_Z.FirstDerivative();
+                robot.q = q;
+                // at is still all zeros here, so only q and v come from the Cartesian state. The
+                // acceleration result is passed on as the start acceleration.
+                robot.inv_kine(pt, vt, at, ref q, ref v, ref a);
+                for (int i = 0; i < 6; i++)
+                {
+                    if (spline_q[i].InterpolationType() == SiMoPoly.SplineTypes.PSPL)
+                    {
+                        spline_q[i].StartDerivative(v[i]);
+                    }
+                    else
+                    {
+                        // For non-PSPL joint splines, an extra knot 0 is placed one smoothing
+                        // distance before knot 1, holding the joint value at the start of the
+                        // blend. Velocity and acceleration are matched there, and jerk is set to
+                        // zero.
+                        spline_q[i].Base()[0] = spline_q[i].Base()[1] - spline_q[i].SmoothingDistance()[1];
+                        spline_q[i].Values()[0] = q[i];
+                        spline_q[i].polynomial()[1].StartVelocity(v[i]);
+                        spline_q[i].polynomial()[1].StartAcceleration(a[i]);
+                        spline_q[i].polynomial()[1].StartJerk(0);
+                    }
+                }
+                // The seed for the end condition is the last joint knot. The pose and derivatives
+                // are taken where smoothing around waypoint CountX-1 ends.
+                for (int i = 0; i < 6; i++)
+                {
+                    q[i] = spline_q[i].Values()[spline_q[i].CountX()];
+                }
+                spline.polyX()[0].Evaluate(spline.polyX()[0].Base()[spline.CountX() - 1] + spline.SmoothingDistance()[spline.CountX() - 1]);
+                spline.polyX()[1].Evaluate(spline.polyX()[0].Base()[spline.CountX() - 1] + spline.SmoothingDistance()[spline.CountX() - 1]);
+                spline.polyX()[2].Evaluate(spline.polyX()[0].Base()[spline.CountX() - 1] + spline.SmoothingDistance()[spline.CountX() - 1]);
+                spline1D_ROT_X.Evaluate(spline.polyX()[0].Base()[spline.CountX() - 1] + spline.SmoothingDistance()[spline.CountX() - 1]);
+                spline1D_ROT_Y.Evaluate(spline.polyX()[0].Base()[spline.CountX() - 1] + spline.SmoothingDistance()[spline.CountX() - 1]);
+                spline1D_ROT_Z.Evaluate(spline.polyX()[0].Base()[spline.CountX() - 1] + spline.SmoothingDistance()[spline.CountX() - 1]);
+                pt[0] = spline.polyX()[0].Value();
+                pt[1] = spline.polyX()[1].Value();
+                pt[2] = spline.polyX()[2].Value();
+                pt[3] = spline1D_ROT_X.Value();
+                pt[4] = spline1D_ROT_Y.Value();
+                pt[5] = spline1D_ROT_Z.Value();
+                vt[0] = spline.polyX()[0].FirstDerivative();
+                vt[1] = spline.polyX()[1].FirstDerivative();
+                vt[2] = spline.polyX()[2].FirstDerivative();
+                vt[3] = spline1D_ROT_X.FirstDerivative();
+                vt[4] = spline1D_ROT_Y.FirstDerivative();
+                vt[5] = spline1D_ROT_Z.FirstDerivative();
+                robot.q = q;
+                robot.inv_kine(pt, vt, at, ref q, ref v, ref a);
+                for (int i = 0; i < 6; i++)
+                {
+                    if (spline_q[i].InterpolationType() == SiMoPoly.SplineTypes.PSPL)
+                    {
+                        spline_q[i].EndDerivative(v[i]);
+                    }
+                    else
+                    {
+                        // This mirrors the start: an extra knot CountX+1 is placed one smoothing
+                        // distance after the last joint knot.
+                        spline_q[i].Base()[spline_q[i].CountX() + 1] = spline_q[i].Base()[spline_q[i].CountX()] + spline_q[i].SmoothingDistance()[spline_q[i].CountX()];
+                        spline_q[i].Values()[spline_q[i].CountX() + 1] = q[i];
+                        spline_q[i].polynomial()[spline_q[i].CountX()].EndVelocity(v[i]);
+                        spline_q[i].polynomial()[spline_q[i].CountX()].EndAcceleration(a[i]);
+                        spline_q[i].polynomial()[spline_q[i].CountX()].EndJerk(0);
+                    }
+                }
+            }
+            else
+            {
+                // With fewer than four waypoints every waypoint is a joint knot, and the path
+                // starts and ends at rest.
+                for (int i = 0; i < 6; i++)
+                {
+                    spline_q[i].StartDerivative(0);
+                    spline_q[i].StartSecondDerivative(0);
+                    spline_q[i].EndDerivative(0);
+                    spline_q[i].EndSecondDerivative(0);
+                }
+            }
+            #endregion definition of PTP items
+
+            // A value of -2 switches to automatic joint smoothing, sized from the change in slope
+            // at each knot.
+            m_FixedRangeOrientation = Convert.ToDouble(textBoxDeltaOrientation.Text);
+            // profile generation of all three curves
+            r = m_MoveTime;
+            // The parameter length is measured from waypoint 1 to waypoint CountX. Samples use
+            // NormalizedPositions[i] times this length, so they are measured from waypoint 1's
+            // parameter.
+            m_ParameterLength = (double)spline.polyX()[0].Base()[spline.CountX()] - (double)spline.polyX()[0].Base()[1];
+            if (m_FixedRangeOrientation == -2)
+            {
+                for (int i = 1; i <= spline.CountX(); i++)
+                {
+                    idx = i;
+                    if (spline.CountX() >= 4)
+                    {
+                        if (i == 1) continue;
+                        if (i == spline.CountX()) break;
+                        idx = i - 1;
+                    }
+                    // Only joint knots 3 to CountX-3 are resized. Knots near the ends keep their
+                    // grid values.
+                    if (idx > 2 && idx < spline.CountX() - 2)
+                    {
+                        for (int ii = 0; ii < 6; ii++)
+                        {
+                            // Example: with a parameter length of 100 and r = 10, SpeedFactor is
+                            // 0.2 / 100 = 0.002. A slope change of 0.5 then gives 0.5 / 0.002 / 2
+                            // = 125, and the floor on the next line is 0.1.
+                            double SpeedFactor = -0.1 * m_FixedRangeOrientation / (m_ParameterLength / r * (m_ParameterLength / r));
+                            spline_q[ii].SmoothingDistance()[idx] = Math.Abs((spline_q[ii].Values()[idx + 1] - spline_q[ii].Values()[idx]) / (spline_q[ii].Base()[idx + 1] - spline_q[ii].Base()[idx])
+                                - (spline_q[ii].Values()[idx] - spline_q[ii].Values()[idx - 1]) / (spline_q[ii].Base()[idx] - spline_q[ii].Base()[idx - 1])) / SpeedFactor / 2;
+                            spline_q[ii].SmoothingDistance()[idx] = Math.Max(spline_q[ii].SmoothingDistance()[idx], 0.1);
+                        }
+                    }
+                }
+            }
+            for (int i = 0; i < 6; i++)
+            {
+                spline_q[i].Calculate();
+            }
+            for (int i = 0; i <= 4000; i++)
+            {
+                // Without PTP, points come from the Cartesian splines. With PTP they come from the
+                // joint splines, except that with four or more waypoints the Cartesian splines are
+                // used outside the first and last blend zones. In PTP mode with fewer than four
+                // waypoints, the joint splines are always used.
+                if (!m_PTP || (spline.CountX() >= 4 && (NormalizedPositions[i] * m_ParameterLength < spline.polyX()[0].Base()[2] - spline.polyX()[0].Base()[1] - spline.SmoothingDistance()[2] || NormalizedPositions[i] * m_ParameterLength > spline.polyX()[0].Base()[spline.CountX() - 1] - spline.polyX()[0].Base()[1] + spline.SmoothingDistance()[spline.CountX() - 1])))
+                {
+                    for (int ii = 0; ii < 3; ii++)
+                    {
+                        spline.polyX()[ii].Evaluate(NormalizedPositions[i] * m_ParameterLength);
+                    }
+                    // Columns 0 and 1 both hold X. Columns 2 and 3 hold Y and Z, 4 to 6 the
+                    // rotations, 7 to 12 the per-joint values, and 13 the total.
+                    m_pointPairs[0, i, 0] = Convert.ToSingle(spline.polyX()[0].Value());
+                    m_pointPairs[0, i, 1] = Convert.ToSingle(spline.polyX()[0].Value());
+                    m_pointPairs[0, i, 2] = Convert.ToSingle(spline.polyX()[1].Value());
+                    m_pointPairs[0, i, 3] = Convert.ToSingle(spline.polyX()[2].Value());
+
+                    spline1D_ROT_X.Evaluate(NormalizedPositions[i] * m_ParameterLength);
+                    m_pointPairs[0, i, 4] = Convert.ToSingle(spline1D_ROT_X.Value());
+                    spline1D_ROT_Y.Evaluate(NormalizedPositions[i] * m_ParameterLength);
+                    m_pointPairs[0, i, 5] = Convert.ToSingle(spline1D_ROT_Y.Value());
+                    spline1D_ROT_Z.Evaluate(NormalizedPositions[i] * m_ParameterLength);
+                    m_pointPairs[0, i, 6] = Convert.ToSingle(spline1D_ROT_Z.Value());
+                    pt[0] = spline.polyX()[0].Value();
+                    pt[1] = spline.polyX()[1].Value();
+                    pt[2] = spline.polyX()[2].Value();
+                    pt[3] = spline1D_ROT_X.Value();
+                    pt[4] = spline1D_ROT_Y.Value();
+                    pt[5] = spline1D_ROT_Z.Value();
+                    // This call only advances the IK seed. Joint columns stay zero on this branch.
+                    q = robot.inv_kine(pt);
+                    for (int ii = 0; ii < 6; ii++)
+                        m_pointPairs[0, i, ii + 7] = Convert.ToSingle(0);
+                }
+                else
+                {
+                    for (int ii = 0; ii < 6; ii++)
+                    {
+                        spline_q[ii].Evaluate(NormalizedPositions[i] * m_ParameterLength);
+                        q[ii] = spline_q[ii].Value();
+                    }
+                    pt = robot.kine(q);
+                    m_pointPairs[0, i, 0] = Convert.ToSingle(pt[0]);
+                    m_pointPairs[0, i, 1] = Convert.ToSingle(pt[0]);
+                    m_pointPairs[0, i, 2] = Convert.ToSingle(pt[1]);
+                    m_pointPairs[0, i, 3] = Convert.ToSingle(pt[2]);
+                    m_pointPairs[0, i, 4] = Convert.ToSingle(pt[3]);
+                    m_pointPairs[0, i, 5] = Convert.ToSingle(pt[4]);
+                    m_pointPairs[0, i, 6] = Convert.ToSingle(pt[5]);
+                    for (int ii = 0; ii < 6; ii++)
+                        m_pointPairs[0, i, ii + 7] = Convert.ToSingle(q[ii]);
+                }
+                m_pointPairs[0, i, 13] = Convert.ToSingle(0);
+            }
+            // Every tenth sample is evaluated, giving 400 intervals of duration r / 400. Each
+            // result is copied into the next ten samples, up to index 4000, so the plotted arrays
+            // stay fully filled.
+            int j = 10, jj = 4000 / j;
+            double Work = 0, B = 0, T = 0, F = 0;
+            // The IK seed is reset to the same start pose used before the waypoint loop.
+            q[1] = 1.570796326794895;
+            robot.q = q;
+            int LTime = System.Environment.TickCount;
+            if (m_Energy || m_PTP )
+            {
+                if (m_Energy)
+                {
+                    for (int i = 0; i <= 4000; i += j) // calculate position and power values for ROBOTs physical speed
+                    {
+                        if (!m_PTP || (spline.CountX() >= 4 && (NormalizedPositions[i] * m_ParameterLength < spline.polyX()[0].Base()[2] - spline.polyX()[0].Base()[1] - spline.SmoothingDistance()[2] || NormalizedPositions[i] * m_ParameterLength > spline.polyX()[0].Base()[spline.CountX() - 1] - spline.polyX()[0].Base()[1] + spline.SmoothingDistance()[spline.CountX() - 1])))
+                        {
+                            for (int ii = 0; ii < 3; ii++)
+                            {
+                                spline.polyX()[ii].Evaluate(NormalizedPositions[i] * m_ParameterLength);
+                                pt[ii] = spline.polyX()[ii].Value();
+                            }
+                            spline1D_ROT_X.Evaluate(NormalizedPositions[i] * m_ParameterLength);
+                            pt[3] = spline1D_ROT_X.Value();
+                            spline1D_ROT_Y.Evaluate(NormalizedPositions[i] * m_ParameterLength);
+                            pt[4] = spline1D_ROT_Y.Value();
+                            spline1D_ROT_Z.Evaluate(NormalizedPositions[i] * m_ParameterLength);
+                            pt[5] = spline1D_ROT_Z.Value();
+                            // Chain rule from the path parameter to time. Velocity is the
+                            // derivative times Velocities[i]·L/r. Acceleration is the second
+                            // derivative times that factor squared, plus the first derivative
+                            // times AccelerationProfile[i]·L/r².
+                            F = Velocities[i] * m_ParameterLength / r;
+                            for (int ii = 0; ii < 3; ii++)
+                                vt[ii] = spline.polyX()[ii].FirstDerivative() * F;
+                            vt[3] = spline1D_ROT_X.FirstDerivative() * F;
+                            vt[4] = spline1D_ROT_Y.FirstDerivative() * F;
+                            vt[5] = spline1D_ROT_Z.FirstDerivative() * F;
+                            F = Velocities[i] * m_ParameterLength / r;
+                            F *= F;
+                            for (int ii = 0; ii < 3; ii++)
+                                at[ii] = spline.polyX()[ii].SecondDerivative() * F;
+                            at[3] = spline1D_ROT_X.SecondDerivative() * F;
+                            at[4] = spline1D_ROT_Y.SecondDerivative() * F;
+                            at[5] = spline1D_ROT_Z.SecondDerivative() * F;
+                            F = AccelerationProfile[i] * m_ParameterLength / (r * r);
+                            for (int ii = 0; ii < 3; ii++)
+                                at[ii] += spline.polyX()[ii].FirstDerivative() * F;
+                            at[3] += spline1D_ROT_X.FirstDerivative() * F;
+                            at[4] += spline1D_ROT_Y.FirstDerivative() * F;
+                            at[5] += spline1D_ROT_Z.FirstDerivative() * F;
+                            robot.inv_kine(pt, vt, at, ref q, ref v, ref a);
+                        }
+                        else
+                        {
+                            F = Velocities[i] * m_ParameterLength / r;
+                            for (int ii = 0; ii < 6; ii++)
+                            {
+                                spline_q[ii].Evaluate(NormalizedPositions[i] * m_ParameterLength);
+                                q[ii] = spline_q[ii].Value();
+                                v[ii] = spline_q[ii].FirstDerivative() * F;
+                            }
+                            F *= F;
+                            for (int ii = 0; ii < 6; ii++)
+                                a[ii] = spline_q[ii].SecondDerivative() * F;
+                            F = AccelerationProfile[i] * m_ParameterLength / (r * r);
+                            for (int ii = 0; ii < 6; ii++)
+                                a[ii] += spline_q[ii].FirstDerivative() * F;
+                        }
+                        // Power is per joint. Negative power is counted only after scaling by
+                        // m_NegativePowerRatios for that joint.
+                        power = robot.power(q, v, a);
+                        B = 0;
+                        for (int ii = 0; ii < dof; ii++)
+                        {
+                            if (power[ii] > 0)
+                            {
+                                B += power[ii];
+                                for (int jjj = i; (jjj < i + j) && (jjj <= 4000); jjj++)
+                                {
+                                    m_pointPairs[0, jjj, ii + 7] =
+                                        Convert.ToSingle(power[ii]);
+                                }
+                            }
+                            else
+                            {
+                                B += power[ii] * m_NegativePowerRatios[ii];
+                                for (int jjj = i; (jjj < i + j) && (jjj <= 4000); jjj++)
+                                {
+                                    m_pointPairs[0, jjj, ii + 7] =
+                                        Convert.ToSingle(power[ii] * m_NegativePowerRatios[ii]);
+                                }
+                            }
+                        }
+                        // Work is a rectangle-rule sum. For example, r = 2 with a constant B of 50
+                        // gives 400 · 50 · 2 / 400 = 100.
+                        Work += B * r / jj;
+                        for (int jjj = i;
+                            (jjj < i + j) && (jjj <= 4000);
+                            jjj++)
+                        {
+                            m_pointPairs[0, jjj, 13] =
+                                Convert.ToSingle(B);
+                        }
+                    }
+                    int LTime2 = System.Environment.TickCount;
+                    SetText((LTime2 - LTime).ToString() + StringTable.StringEntry277() + jj + StringTable.StringEntry278() +
+                            (Work / 1.0).ToString() + StringTable.StringEntry103());
+                }
+                else
+                {
+                    for (int i = 0; i <= 4000; i += j) // calculate position and power values for ROBOTs physical speed
+                    {
+                        if (!m_PTP || (spline.CountX() >= 4 && (NormalizedPositions[i] * m_ParameterLength < spline.polyX()[0].Base()[2] - spline.polyX()[0].Base()[1] - spline.SmoothingDistance()[2] || NormalizedPositions[i] * m_ParameterLength > spline.polyX()[0].Base()[spline.CountX() - 1] - spline.polyX()[0].Base()[1] + spline.SmoothingDistance()[spline.CountX() - 1])))
+                        {
+                            for (int ii = 0; ii < 3; ii++)
+                            {
+                                spline.polyX()[ii].Evaluate(NormalizedPositions[i] * m_ParameterLength);
+                                pt[ii] = spline.polyX()[ii].Value();
+                            }
+                            spline1D_ROT_X.Evaluate(NormalizedPositions[i] * m_ParameterLength);
+                            pt[3] = spline1D_ROT_X.Value();
+                            spline1D_ROT_Y.Evaluate(NormalizedPositions[i] * m_ParameterLength);
+                            pt[4] = spline1D_ROT_Y.Value();
+                            spline1D_ROT_Z.Evaluate(NormalizedPositions[i] * m_ParameterLength);
+                            pt[5] = spline1D_ROT_Z.Value();
+                            F = Velocities[i] * m_ParameterLength / r;
+                            for (int ii = 0; ii < 3; ii++)
+                                vt[ii] = spline.polyX()[ii].FirstDerivative() * F;
+                            vt[3] = spline1D_ROT_X.FirstDerivative() * F;
+                            vt[4] = spline1D_ROT_Y.FirstDerivative() * F;
+                            vt[5] = spline1D_ROT_Z.FirstDerivative() * F;
+                            F = Velocities[i] * m_ParameterLength / r;
+                            F *= F;
+                            for (int ii = 0; ii < 3; ii++)
+                                at[ii] = spline.polyX()[ii].SecondDerivative() * F;
+                            at[3] = spline1D_ROT_X.SecondDerivative() * F;
+                            at[4] = spline1D_ROT_Y.SecondDerivative() * F;
+                            at[5] = spline1D_ROT_Z.SecondDerivative() * F;
+                            F = AccelerationProfile[i] * m_ParameterLength / (r * r);
+                            for (int ii = 0; ii < 3; ii++)
+                                at[ii] += spline.polyX()[ii].FirstDerivative() * F;
+                            at[3] += spline1D_ROT_X.FirstDerivative() * F;
+                            at[4] += spline1D_ROT_Y.FirstDerivative() * F;
+                            at[5] += spline1D_ROT_Z.FirstDerivative() * F;
+                        }
+                        else
+                        {
+                            F = Velocities[i] * m_ParameterLength / r;
+                            for (int ii = 0; ii < 6; ii++)
+                            {
+                                spline_q[ii].Evaluate(NormalizedPositions[i] * m_ParameterLength);
+                                q[ii] = spline_q[ii].Value();
+                                v[ii] = spline_q[ii].FirstDerivative() * F;
+                            }
+                            F *= F;
+                            for (int ii = 0; ii < 6; ii++)
+                                a[ii] = spline_q[ii].SecondDerivative() * F;
+                            F = AccelerationProfile[i] * m_ParameterLength / (r * r);
+                            for (int ii = 0; ii < 6; ii++)
+                                a[ii] += spline_q[ii].FirstDerivative() * F;
+                            // In joint mode the Cartesian state is rebuilt by forward kinematics,
+                            // so both branches end with pt, vt and at filled.
+                            robot.kine(q, v, a, ref pt, ref vt, ref at);
+                        }
+
+                        T = 0;
+                        // Gravity is added to the Z acceleration before acceleration times
+                        // velocity is summed. Only positive totals add to Work.
+                        at[2] += 9.81; // gravity
+                        for (int ii = 0; ii < dof; ii++)
+                        {
+                            F = at[ii] * vt[ii];
+                            T += F;
+                            for (int jjj = i; (jjj < i + j) && (jjj <= 4000); jjj++)
+                            {
+                                m_pointPairs[0, jjj, ii + 7] = Convert.ToSingle(F);
+                            }
+                        }
+                        if (T > 0) Work += T * r / jj;
+                        for (int jjj = i; (jjj < i + j) && (jjj <= 4000); jjj++)
+                        {
+                            m_pointPairs[0, jjj, 13] =
+                                Convert.ToSingle(T);
+                        }
+                    }
+                    int LTime2 = System.Environment.TickCount;
+                    SetText((LTime2 - LTime).ToString() + StringTable.StringEntry277() + jj + StringTable.StringEntry279() +
+                            (Work / 1.0).ToString());
+                }
+            }
+            else
+            {
+                // Without energy or PTP, the cost is a timing cost. A nonzero return from
+                // Calculate makes it double.MaxValue.
+                if (spline.Calculate() == 0)
+                {
+                    spline.EvaluateExtrema();
+                    Work = 0;
+                    for (int i = 1; i < spline.CountX(); i++)
+                    {
+                        Work +=
+                            Math.Pow(spline.TriggerCost()[i] -
+                                     spline.BestTriggerCost()[i], 2);
+                    }
+                    // The cost is the root of the summed squared differences from the best trigger
+                    // costs, plus TriggerCost[0] and the parameter length.
+                    Work = Math.Sqrt(Work) + spline.TriggerCost()[0] + (spline.polyX()[0].Base()[spline.CountX()] - spline.polyX()[0].Base()[1]);
+                }
+                else Work = double.MaxValue;
+                SetText(
+                    StringTable.StringEntry280() + Work.ToString());
+            }
+            // The status is set and buttons are enabled again only after a full run. Early returns
+            // above leave them unchanged.
+            m_OptimizationStatus = OptimizationStatus.Manual;
+            if (m_OptiCategory == OptimizationCategory.CAM)
+                ButtonAction2.Enabled = true;
+            if (m_OptiCategory == OptimizationCategory.Robotic)
+                ButtonAction1.Enabled = true;
+            ButtonStartStop.Enabled = true;
+            ShowResult(StringTable.StringEntry098());
+        }
+    }
+}

@@ -1,0 +1,857 @@
+using System;
+using System.Windows.Forms;
+using App.Text;
+using MathNet.Numerics.LinearAlgebra;
+using MathNet.Numerics.LinearAlgebra.Double;
+using SiMoPO;
+using SiMoPO.GA;
+using SiMoPO.HC;
+using SiMoPoly;
+using SiMoRob;
+
+namespace Path3D
+{
+	public partial class Path3DForm : Form
+	{
+		/// <summary>
+		/// Builds the parameter vector, bounds and step sizes for the selected optimizer from the
+		/// current spline, orientation splines, smoothing distances, lead offsets and ramps. Its
+		/// layout must match the order in which TargetFunction and resultsSplineRemote read the
+		/// vector back.
+		/// </summary>
+		public void optimizeSplineRemote()
+		{
+			this.m_OptimizationStatus = OptimizationStatus.Running;
+			this.m_DataBufferFillIndex = 0;
+			this.evaluationCount = 0;
+			this.bestCost = double.MaxValue;
+			if (this.m_OpimizationType == OpimizationType.GeneticAlgorithms)
+			{
+				this.IOptimization = this.GeneticAlgorithm;
+			}
+			else
+			{
+				this.IOptimization = this.HillClimbing;
+			}
+			this.IOptimization.A((byte)0);
+			// Each base point contributes A() position values and A() orientation values, hence
+			// the factor 2. For example 8 points and 3 axes give 48 parameters before any path
+			// extras.
+			this.IOptimization.A(this.spline.a() * this.spline.A() * 2);
+			if (this.spline.B() == SplineTypes.CubicC2 || this.spline.B() == SplineTypes.CubicG2 || this.spline.B() == SplineTypes.Hermite)
+			{
+				if (this.m_Path)
+				{
+					// The path extras per point are one or six smoothing distances and one or six
+					// lead offsets, plus two ramps and three spline offsets. Both flags set gives
+					// 2 per point, neither gives 12, which with the 3 offsets and 2 ramps makes 3
+					// + 13a + 2 in total.
+					if (this.m_PTP_OneLeadOffset && this.m_PTP_OneSmoothingDistance)
+					{
+						this.IOptimization.A(this.IOptimization.A() + (3 + 2 * this.spline.a() + 2));
+					}
+					else if (!this.m_PTP_OneLeadOffset && !this.m_PTP_OneSmoothingDistance)
+					{
+						this.IOptimization.A(this.IOptimization.A() + (3 + 13 * this.spline.a() + 2));
+					}
+					else
+					{
+						this.IOptimization.A(this.IOptimization.A() + (3 + 7 * this.spline.a() + 2));
+					}
+				}
+				else
+				{
+					// Without path extras only the A() spline offsets, assumed to be three here,
+					// are appended.
+					this.IOptimization.A(this.IOptimization.A() + 3);
+				}
+			}
+			this.IOptimization.B((byte)0);
+			if (this.m_OpimizationType == OpimizationType.GeneticAlgorithms)
+			{
+				this.GeneticAlgorithm.b(10);
+				this.GeneticAlgorithm.C(1000);
+				this.GeneticAlgorithm.A(0.0);
+				this.GeneticAlgorithm.a(0.0);
+				this.GeneticAlgorithm.B(0.8);
+				this.GeneticAlgorithm.Q().a((byte)1);
+				this.GeneticAlgorithm.Q().a(0.001);
+			}
+			else
+			{
+				this.HillClimbing.A(SearchTypes.RestartN);
+			}
+			// num is written into HillClimbing.F and num2 into HillClimbing.e for every parameter.
+			// fixedRange replaces num2 only for the smoothing, lead and ramp parameters.
+			int num;
+			int num2 = num = 0;
+			int fixedRange = 0;
+			if (this.m_Energy || this.m_PTP)
+			{
+				this.IOptimization.A(new TargetFunctionCall(this.TargetFunctionEnergy));
+				num = 6;
+				// A negative m_FixedRangePoint between -10 and 0 is truncated into num2 and
+				// switches fixedRange to -2 for the path extras. It also sends the position bounds
+				// below to the per-point m_RangePoint table.
+				if (this.m_Path && this.m_FixedRangePoint < 0.0 && this.m_FixedRangePoint > -10.0)
+				{
+					num2 = (int)this.m_FixedRangePoint;
+					fixedRange = -2;
+				}
+			}
+			else
+			{
+				this.IOptimization.A(new TargetFunctionCall(this.TargetFunction));
+				if (this.spline.B() == SplineTypes.Hermite)
+				{
+					num = 0;
+				}
+				else
+				{
+					num = 3;
+				}
+			}
+			int num3 = 0;
+			// Base points are indexed from 1 to a(), so a() is the last valid index.
+			for (int i = 1; i <= this.spline.a(); i++)
+			{
+				if (this.m_FixedRangePoint >= 0.0)
+				{
+					for (int j = 0; j < this.spline.A(); j++)
+					{
+						this.IOptimization.b()[num3] = this.spline.c()[j].b()[i];
+						// The first two and last two points get equal lower and upper bounds,
+						// which pins them. Only interior points can move by plus or minus
+						// m_FixedRangePoint.
+						if (i > 2 && i < this.spline.a() - 1)
+						{
+							this.IOptimization.C()[num3] = this.IOptimization.b()[num3] - this.m_FixedRangePoint;
+							this.IOptimization.c()[num3] = this.IOptimization.b()[num3] + this.m_FixedRangePoint;
+						}
+						else
+						{
+							this.IOptimization.C()[num3] = this.IOptimization.b()[num3];
+							this.IOptimization.c()[num3] = this.IOptimization.b()[num3];
+						}
+						this.IOptimization.D()[num3] = 0.001;
+						if (this.m_OpimizationType != OpimizationType.GeneticAlgorithms)
+						{
+							this.HillClimbing.F()[num3] = num;
+							this.HillClimbing.e()[num3] = num2;
+						}
+						num3++;
+					}
+				}
+				else
+				{
+					for (int k = 0; k < this.spline.A(); k++)
+					{
+						this.IOptimization.b()[num3] = this.spline.c()[k].b()[i];
+						this.IOptimization.C()[num3] = this.IOptimization.b()[num3] - this.m_RangePoint[i];
+						this.IOptimization.c()[num3] = this.IOptimization.b()[num3] + this.m_RangePoint[i];
+						this.IOptimization.D()[num3] = 0.001;
+						if (this.m_OpimizationType != OpimizationType.GeneticAlgorithms)
+						{
+							this.HillClimbing.F()[num3] = num;
+							this.HillClimbing.e()[num3] = num2;
+						}
+						num3++;
+					}
+				}
+				if (this.m_FixedRangeOrientation >= 0.0)
+				{
+					for (int l = 0; l < this.spline.A(); l++)
+					{
+						// The switch fills only axes 0 to 2. If A() were larger, the extra slots
+						// would keep whatever value they held before.
+						switch (l)
+						{
+						case 0:
+							this.IOptimization.b()[num3] = this.spline1D_ROT_X.b()[i];
+							break;
+						case 1:
+							this.IOptimization.b()[num3] = this.spline1D_ROT_Y.b()[i];
+							break;
+						case 2:
+							this.IOptimization.b()[num3] = this.spline1D_ROT_Z.b()[i];
+							break;
+						}
+						if (i > 2 && i < this.spline.a() - 1)
+						{
+							this.IOptimization.C()[num3] = this.IOptimization.b()[num3] - this.m_FixedRangeOrientation;
+							this.IOptimization.c()[num3] = this.IOptimization.b()[num3] + this.m_FixedRangeOrientation;
+						}
+						else
+						{
+							this.IOptimization.C()[num3] = this.IOptimization.b()[num3];
+							this.IOptimization.c()[num3] = this.IOptimization.b()[num3];
+						}
+						this.IOptimization.D()[num3] = 0.001;
+						if (this.m_OpimizationType != OpimizationType.GeneticAlgorithms)
+						{
+							this.HillClimbing.F()[num3] = num;
+							this.HillClimbing.e()[num3] = num2;
+						}
+						num3++;
+					}
+				}
+				else
+				{
+					for (int m = 0; m < this.spline.A(); m++)
+					{
+						switch (m)
+						{
+						case 0:
+							this.IOptimization.b()[num3] = this.spline1D_ROT_X.b()[i];
+							break;
+						case 1:
+							this.IOptimization.b()[num3] = this.spline1D_ROT_Y.b()[i];
+							break;
+						case 2:
+							this.IOptimization.b()[num3] = this.spline1D_ROT_Z.b()[i];
+							break;
+						}
+						this.IOptimization.C()[num3] = this.IOptimization.b()[num3] - this.m_RangeOrientation[i];
+						this.IOptimization.c()[num3] = this.IOptimization.b()[num3] + this.m_RangeOrientation[i];
+						this.IOptimization.D()[num3] = 0.001;
+						if (this.m_OpimizationType != OpimizationType.GeneticAlgorithms)
+						{
+							this.HillClimbing.F()[num3] = num;
+							this.HillClimbing.e()[num3] = num2;
+						}
+						num3++;
+					}
+				}
+			}
+			if (this.spline.B() == SplineTypes.CubicC2 || this.spline.B() == SplineTypes.CubicG2 || this.spline.B() == SplineTypes.Hermite)
+			{
+				if (this.m_Path)
+				{
+					for (int i = 1; i <= this.spline.a(); i++)
+					{
+						for (int n = 0; n < 6; n++)
+						{
+							this.IOptimization.b()[num3] = this.m_PTP_SmoothingDistance[i, n];
+							this.IOptimization.C()[num3] = this.m_PTP_SmoothingDistance[i, n];
+							// A value of -2.0 pins the smoothing distance at its current value.
+							// Otherwise it may grow up to six times its current value but never
+							// shrink below it.
+							if (this.m_FixedRangeOrientation == -2.0)
+							{
+								this.IOptimization.c()[num3] = this.m_PTP_SmoothingDistance[i, n];
+							}
+							else
+							{
+								this.IOptimization.c()[num3] = 6.0 * this.m_PTP_SmoothingDistance[i, n];
+							}
+							if (this.b_IsParallelRobot)
+							{
+								this.IOptimization.D()[num3] = 0.001;
+							}
+							else
+							{
+								this.IOptimization.D()[num3] = 0.01;
+							}
+							if (this.m_OpimizationType != OpimizationType.GeneticAlgorithms)
+							{
+								this.HillClimbing.F()[num3] = num;
+								this.HillClimbing.e()[num3] = fixedRange;
+							}
+							num3++;
+							// With a single shared smoothing distance, only the first of the six
+							// axis slots enters the vector.
+							if (this.m_PTP_OneSmoothingDistance)
+							{
+								break;
+							}
+						}
+						for (int num4 = 0; num4 < 6; num4++)
+						{
+							this.IOptimization.b()[num3] = this.m_PTP_LeadOffset[i, num4];
+							// Lead offsets of interior points may shift by plus or minus 0.25.
+							// Offsets of the two end points at each side are pinned.
+							if (i > 2 && i < this.spline.a() - 1)
+							{
+								this.IOptimization.C()[num3] = this.m_PTP_LeadOffset[i, num4] - 0.25;
+								this.IOptimization.c()[num3] = this.m_PTP_LeadOffset[i, num4] + 0.25;
+							}
+							else
+							{
+								this.IOptimization.C()[num3] = this.m_PTP_LeadOffset[i, num4];
+								this.IOptimization.c()[num3] = this.m_PTP_LeadOffset[i, num4];
+							}
+							if (this.b_IsParallelRobot)
+							{
+								this.IOptimization.D()[num3] = 0.001;
+							}
+							else
+							{
+								this.IOptimization.D()[num3] = 0.01;
+							}
+							if (this.m_OpimizationType != OpimizationType.GeneticAlgorithms)
+							{
+								this.HillClimbing.F()[num3] = num;
+								this.HillClimbing.e()[num3] = fixedRange;
+							}
+							num3++;
+							if (this.m_PTP_OneLeadOffset)
+							{
+								break;
+							}
+						}
+					}
+					this.IOptimization.b()[num3] = this.m_StartRamp;
+					// Ramps move at most 0.12 from their current value and stay within 0.08 to
+					// 0.5. For example a start ramp of 0.15 gets the range 0.08 to 0.27.
+					this.IOptimization.C()[num3] = Math.Max(0.08, this.m_StartRamp - 0.12);
+                    this.IOptimization.c()[num3] = Math.Min(this.m_StartRamp + 0.12, 0.5);
+					this.IOptimization.D()[num3] = 0.01;
+					if (this.m_OpimizationType != OpimizationType.GeneticAlgorithms)
+					{
+						this.HillClimbing.F()[num3] = num;
+						this.HillClimbing.e()[num3] = fixedRange;
+					}
+					num3++;
+					this.IOptimization.b()[num3] = this.m_StopRamp;
+                    this.IOptimization.C()[num3] = Math.Max(0.08, this.m_StopRamp - 0.12);
+                    this.IOptimization.c()[num3] = Math.Min(this.m_StopRamp + 0.12, 0.5);
+					this.IOptimization.D()[num3] = 0.01;
+					if (this.m_OpimizationType != OpimizationType.GeneticAlgorithms)
+					{
+						this.HillClimbing.F()[num3] = num;
+						this.HillClimbing.e()[num3] = fixedRange;
+					}
+					num3++;
+					// The dynamic move is rebuilt from the current ramps and smoothing values
+					// before the optimizer starts.
+					this.createDynamicMove(true);
+				}
+				// The spline offsets come last and are bounded by plus or minus spline.C().
+				for (int i2 = 0; i2 < this.spline.A(); i2++)
+				{
+					this.IOptimization.b()[num3] = this.spline.b()[i2];
+					this.IOptimization.C()[num3] = this.IOptimization.b()[num3] - this.spline.C()[i2];
+					this.IOptimization.c()[num3] = this.IOptimization.b()[num3] + this.spline.C()[i2];
+					this.IOptimization.D()[num3] = 0.001;
+					if (this.m_OpimizationType != OpimizationType.GeneticAlgorithms)
+					{
+						this.HillClimbing.F()[num3] = num;
+						this.HillClimbing.e()[num3] = num2;
+					}
+					num3++;
+				}
+			}
+			// num3 is reused here as the count of parameters whose bounds are equal, that is, the
+			// pinned ones. The message reports the total, the pinned count and the free count.
+			num3 = 0;
+			for (int i2 = 0; i2 < this.IOptimization.A(); i2++)
+			{
+				if (this.IOptimization.C()[i2] == this.IOptimization.c()[i2])
+				{
+					num3++;
+				}
+			}
+			MessageBox.Show(this.IOptimization.A().ToString() + StringTable.StringEntry099() + num3.ToString() + StringTable.StringEntry100() + (this.IOptimization.A() - num3).ToString() + StringTable.StringEntry101());
+		}
+
+		/// <summary>
+		/// Writes the optimizer's best vector back in the same order optimizeSplineRemote laid it
+		/// out. It then recomputes the Cartesian and joint splines and resets the UI to stopped.
+		/// </summary>
+		public void resultsSplineRemote()
+		{
+			int num = 0;
+			for (int i = 1; i <= this.spline.a(); i++)
+			{
+				for (int j = 0; j < this.spline.A(); j++)
+				{
+					this.spline.c()[j].b()[i] = this.IOptimization.b()[num];
+					num++;
+				}
+				int axis = 0;
+				while (axis < this.spline.A())
+				{
+					switch (axis)
+					{
+					case 0:
+						this.spline1D_ROT_X.b()[i] = this.IOptimization.b()[num];
+						break;
+					case 1:
+						this.spline1D_ROT_Y.b()[i] = this.IOptimization.b()[num];
+						break;
+					case 2:
+						this.spline1D_ROT_Z.b()[i] = this.IOptimization.b()[num];
+						break;
+					}
+					axis++;
+					num++;
+				}
+			}
+			if (this.spline.B() == SplineTypes.CubicC2 || this.spline.B() == SplineTypes.CubicG2 || this.spline.B() == SplineTypes.Hermite)
+			{
+				if (this.m_Path)
+				{
+					for (int i = 1; i <= this.spline.a(); i++)
+					{
+						// E()[i] takes the first smoothing value of the point, which is read again
+						// by the following loop.
+						this.spline.E()[i] = this.IOptimization.b()[num];
+						for (int k = 0; k < 6; k++)
+						{
+							this.m_PTP_SmoothingDistance[i, k] = this.IOptimization.b()[num];
+							num++;
+							if (this.m_PTP_OneSmoothingDistance)
+							{
+								break;
+							}
+							// This copy is overwritten on the next pass, since num has already
+							// advanced. It only holds for the last k, and a later assignment in
+							// the loop replaces it.
+							if (this.m_PTP && this.spline.a() >= 4)
+							{
+								if (i == 2 && k > 0)
+								{
+									this.m_PTP_SmoothingDistance[i, k] = this.m_PTP_SmoothingDistance[i, 0];
+								}
+								if (i == this.spline.a() - 1 && k > 0)
+								{
+									this.m_PTP_SmoothingDistance[i, k] = this.m_PTP_SmoothingDistance[i, 0];
+								}
+							}
+						}
+						for (int l = 0; l < 6; l++)
+						{
+							this.m_PTP_LeadOffset[i, l] = this.IOptimization.b()[num];
+							num++;
+							if (this.m_PTP_OneLeadOffset)
+							{
+								break;
+							}
+						}
+					}
+					this.m_StartRamp = this.IOptimization.b()[num];
+					num++;
+					this.m_StopRamp = this.IOptimization.b()[num];
+					num++;
+                    this.createDynamicMove(true);
+                }
+				for (int i2 = 0; i2 < this.spline.A(); i2++)
+				{
+					this.spline.b()[i2] = this.IOptimization.b()[num];
+					num++;
+				}
+				for (int i = 1; i <= this.spline.a(); i++)
+				{
+					for (int j = 0; j < this.spline.A(); j++)
+					{
+						ISpline1D spline1D = this.spline.c()[j];
+						// Stored base points are kept relative to the offsets, so each offset is
+						// subtracted after the absolute values are written.
+						spline1D.b()[i] -= this.spline.b()[j];
+					}
+				}
+			}
+            // Recalculating first refreshes the B() values, which are copied to the orientation
+            // splines before the lead offsets are added.
+            this.spline.Calculate();
+            for (int i = 1; i <= this.spline.a(); i++)
+			{
+				this.spline1D_ROT_X.B()[i] = this.spline.c()[0].B()[i];
+				this.spline1D_ROT_Y.B()[i] = this.spline1D_ROT_X.B()[i];
+				this.spline1D_ROT_Z.B()[i] = this.spline1D_ROT_X.B()[i];
+				for (int j = 0; j < 3; j++)
+				{
+					this.spline.c()[j].B()[i] += this.m_PTP_LeadOffset[i, j];
+					this.spline.c()[j].N()[i] = this.m_PTP_SmoothingDistance[i, j];
+				}
+				this.spline1D_ROT_X.B()[i] += this.m_PTP_LeadOffset[i, 3];
+				this.spline1D_ROT_Y.B()[i] += this.m_PTP_LeadOffset[i, 4];
+				this.spline1D_ROT_Z.B()[i] += this.m_PTP_LeadOffset[i, 5];
+				// When the orientation splines have no own smoothing values, interior points use
+				// the position smoothing value with a floor of 1.0. End points keep their raw
+				// value.
+				if (this.spline.B() == SplineTypes.CubicG2 || (this.m_PTP && this.spline_q[0].a() == SplineTypes.Hermite))
+				{
+					this.spline1D_ROT_X.N()[i] = this.m_PTP_SmoothingDistance[i, 3];
+					this.spline1D_ROT_Y.N()[i] = this.m_PTP_SmoothingDistance[i, 4];
+					this.spline1D_ROT_Z.N()[i] = this.m_PTP_SmoothingDistance[i, 5];
+				}
+				else
+				{
+					if (i == 1 || i == this.spline.a())
+					{
+						this.spline1D_ROT_X.N()[i] = this.spline.E()[i];
+					}
+					else
+					{
+						this.spline1D_ROT_X.N()[i] = Math.Max(this.spline.E()[i], 1.0);
+					}
+					this.spline1D_ROT_Y.N()[i] = this.spline1D_ROT_X.N()[i];
+					this.spline1D_ROT_Z.N()[i] = this.spline1D_ROT_X.N()[i];
+				}
+			}
+			for (int j = 0; j < 3; j++)
+			{
+				this.spline.c()[j].Calculate();
+			}
+			this.spline1D_ROT_X.Calculate();
+			this.spline1D_ROT_Y.Calculate();
+			this.spline1D_ROT_Z.Calculate();
+			// In PTP mode the single shared values are spread to all six axes first, because the
+			// joint splines below read every axis.
+			if (this.m_PTP)
+			{
+				if (this.m_PTP_OneSmoothingDistance)
+				{
+					for (int i = 1; i <= this.spline.a(); i++)
+					{
+						for (int m = 1; m < 6; m++)
+						{
+							this.m_PTP_SmoothingDistance[i, m] = this.m_PTP_SmoothingDistance[i, 0];
+						}
+					}
+				}
+				if (this.m_PTP_OneLeadOffset)
+				{
+					for (int i = 1; i <= this.spline.a(); i++)
+					{
+						for (int n = 1; n < 6; n++)
+						{
+							this.m_PTP_LeadOffset[i, n] = this.m_PTP_LeadOffset[i, 0];
+						}
+					}
+				}
+				var vector = new DenseVector(6);
+				var vector2 = new DenseVector(6);
+				// Axis 1 starts at pi/2 as the inverse kinematics seed. Each solution then seeds
+				// the next point, keeping consecutive solutions on the same branch.
+				vector2[1] = 1.5707963267948966;
+				for (int i = 1; i <= this.spline.a(); i++)
+				{
+					num = i;
+					// With four or more points, the first and last points are skipped and indices
+					// shift down by one. For example 6 points fill joint indices 1 to 4.
+					if (this.spline.a() >= 4)
+					{
+						if (i == 1)
+						{
+							continue;
+						}
+						if (i == this.spline.a())
+						{
+							break;
+						}
+						num = i - 1;
+					}
+					for (int k = 0; k < 6; k++)
+					{
+						// The parameter of axis k is the point's parameter with the axis 0 lead
+						// offset replaced by that of axis k.
+						this.spline_q[k].B()[num] = this.spline.c()[0].B()[i] - this.m_PTP_LeadOffset[i, 0] + this.m_PTP_LeadOffset[i, k];
+						this.spline_q[k].N()[num] = this.m_PTP_SmoothingDistance[i, k];
+					}
+					vector[0] = this.spline.c()[0].b()[i];
+					vector[1] = this.spline.c()[1].b()[i];
+					vector[2] = this.spline.c()[2].b()[i];
+					vector[3] = this.spline1D_ROT_X.b()[i];
+					vector[4] = this.spline1D_ROT_Y.b()[i];
+					vector[5] = this.spline1D_ROT_Z.b()[i];
+					this.robot.q = vector2;
+					vector2 = this.robot.inv_kine(vector);
+					for (int l = 0; l < 6; l++)
+					{
+						this.spline_q[l].b()[num] = vector2[l];
+					}
+				}
+				if (this.m_FixedRangeOrientation == -2.0)
+				{
+					double moveTime = this.m_MoveTime;
+					this.m_ParameterLength = (double)this.spline.c()[0].B()[this.spline.a()] - (double)this.spline.c()[0].B()[1];
+					for (int i = 1; i <= this.spline.a(); i++)
+					{
+						num = i;
+						if (this.spline.a() >= 4)
+						{
+							if (i == 1)
+							{
+								continue;
+							}
+							if (i == this.spline.a())
+							{
+								break;
+							}
+							num = i - 1;
+						}
+						if (num > 2 && num < this.spline.a() - 2)
+						{
+							for (int num2 = 0; num2 < 6; num2++)
+							{
+								// The smoothing distance scales with the change in joint slope at
+								// the point, divided by a factor built from -0.1 times
+								// m_FixedRangeOrientation and the squared mean speed (length over
+								// move time). When the mode is -2.0, that factor is 0.2 divided by
+								// the squared speed. Results are floored at 0.1.
+								double num3 = -0.1 * this.m_FixedRangeOrientation / (this.m_ParameterLength / moveTime * (this.m_ParameterLength / moveTime));
+								this.spline_q[num2].N()[num] = Math.Abs((this.spline_q[num2].b()[num + 1] - this.spline_q[num2].b()[num]) / (this.spline_q[num2].B()[num + 1] - this.spline_q[num2].B()[num]) - (this.spline_q[num2].b()[num] - this.spline_q[num2].b()[num - 1]) / (this.spline_q[num2].B()[num] - this.spline_q[num2].B()[num - 1])) / num3 / 2.0;
+								this.spline_q[num2].N()[num] = Math.Max(this.spline_q[num2].N()[num], 0.1);
+							}
+						}
+					}
+				}
+				for (int i = 0; i < 6; i++)
+				{
+					this.spline_q[i].Calculate();
+				}
+			}
+			if (this.m_Energy)
+			{
+				this.SetText(StringTable.StringEntry091() + this.bestCost.ToString() + StringTable.StringEntry092() + this.evaluationCount.ToString());
+			}
+            else if (this.m_PTP)
+            {
+                this.SetText(StringTable.StringEntry093() + this.bestCost.ToString() + StringTable.StringEntry092() + this.evaluationCount.ToString());
+            }
+            else
+			{
+				this.SetText(StringTable.StringEntry094() + this.bestCost.ToString() + StringTable.StringEntry095() + this.evaluationCount.ToString());
+			}
+			this.FillBasePointsGrid(StringTable.StringEntry096());
+			this.m_OptimizationStatus = OptimizationStatus.Stopped;
+			this.SetButtonsEnabled(StringTable.StringEntry097());
+			this.ShowResult(StringTable.StringEntry098());
+		}
+
+		/// <summary>
+		/// Cost function called by the optimizer. It loads the candidate into the splines, scores
+		/// it, and when the score beats bestCost it samples 4001 points into the display buffer.
+		/// </summary>
+		public double TargetFunction(IParameterOptimization OptimizationAlgorithm)
+		{
+			int num = 0;
+			for (int i = 1; i <= this.spline.a(); i++)
+			{
+				for (int j = 0; j < this.spline.A(); j++)
+				{
+					this.spline.c()[j].b()[i] = OptimizationAlgorithm.b()[num];
+					num++;
+				}
+				int axis = 0;
+				while (axis < this.spline.A())
+				{
+					switch (axis)
+					{
+					case 0:
+						this.spline1D_ROT_X.b()[i] = OptimizationAlgorithm.b()[num];
+						break;
+					case 1:
+						this.spline1D_ROT_Y.b()[i] = OptimizationAlgorithm.b()[num];
+						break;
+					case 2:
+						this.spline1D_ROT_Z.b()[i] = OptimizationAlgorithm.b()[num];
+						break;
+					}
+					axis++;
+					num++;
+				}
+			}
+			bool flag = false;
+			if (this.spline.B() == SplineTypes.CubicC2 || this.spline.B() == SplineTypes.CubicG2 || this.spline.B() == SplineTypes.Hermite)
+			{
+				if (this.m_Path)
+				{
+					for (int i = 1; i <= this.spline.a(); i++)
+					{
+						// Here only one smoothing value per point is read, with no lead offsets.
+						// The indices after this loop therefore do not line up with the layout
+						// built in optimizeSplineRemote when the path extras hold more than these
+						// values.
+						this.spline.E()[i] = OptimizationAlgorithm.b()[num];
+						num++;
+					}
+					this.m_StartRamp = OptimizationAlgorithm.b()[num];
+					num++;
+					this.m_StopRamp = OptimizationAlgorithm.b()[num];
+					num++;
+				}
+				for (int j = 0; j < this.spline.A(); j++)
+				{
+					this.spline.b()[j] = OptimizationAlgorithm.b()[num];
+					num++;
+				}
+				for (int i = 1; i <= this.spline.a(); i++)
+				{
+					for (int j = 0; j < this.spline.A(); j++)
+					{
+						ISpline1D spline1D = this.spline.c()[j];
+						spline1D.b()[i] -= this.spline.b()[j];
+					}
+				}
+                if (this.m_Path)
+				{
+					this.createDynamicMove(true);
+					flag = true;
+				}
+			}
+			double num2;
+			// In path mode spline.Calculate is skipped because createDynamicMove already ran.
+			// Otherwise, a nonzero result marks the candidate infeasible, and it gets cost
+			// MaxValue.
+			if (flag || this.spline.Calculate() == 0)
+			{
+				this.spline.EvaluateExtrema();
+				num2 = 0.0;
+				for (int i = 1; i < this.spline.a(); i++)
+				{
+					num2 += Math.Pow(this.spline.d()[i] - this.spline.D()[i], 2.0);
+				}
+				// The cost is the root of the summed squared differences between d() and D() over
+				// points 1 to a()-1, plus d()[0], plus the parameter length.
+				num2 = Math.Sqrt(num2) + this.spline.d()[0] + (this.spline.c()[0].B()[this.spline.a()] - this.spline.c()[0].B()[1]);
+			}
+			else
+			{
+				num2 = double.MaxValue;
+			}
+			if (num2 < this.bestCost)
+			{
+				this.bestCost = num2;
+				this.m_ParameterLength = (double)this.spline.c()[0].B()[this.spline.a()] - (double)this.spline.c()[0].B()[1];
+				int num3;
+				// The buffer holds slots 1 to 1999. Filling wraps back to slot 1, and slot 0 is
+				// never written.
+				if (this.m_DataBufferFillIndex >= 1999)
+				{
+					num3 = 1;
+				}
+				else
+				{
+					num3 = this.m_DataBufferFillIndex + 1;
+				}
+				for (int i = 1; i <= this.spline.a(); i++)
+				{
+					this.spline1D_ROT_X.B()[i] = this.spline.c()[0].B()[i];
+					this.spline1D_ROT_Y.B()[i] = this.spline1D_ROT_X.B()[i];
+					this.spline1D_ROT_Z.B()[i] = this.spline1D_ROT_X.B()[i];
+					for (int j = 0; j < 3; j++)
+					{
+						this.spline.c()[j].B()[i] += this.m_PTP_LeadOffset[i, j];
+						this.spline.c()[j].N()[i] = this.m_PTP_SmoothingDistance[i, j];
+					}
+					this.spline1D_ROT_X.B()[i] += this.m_PTP_LeadOffset[i, 3];
+					this.spline1D_ROT_Y.B()[i] += this.m_PTP_LeadOffset[i, 4];
+					this.spline1D_ROT_Z.B()[i] += this.m_PTP_LeadOffset[i, 5];
+					if (this.spline.B() == SplineTypes.CubicG2 || (this.m_PTP && this.spline_q[0].a() == SplineTypes.Hermite))
+					{
+						this.spline1D_ROT_X.N()[i] = this.m_PTP_SmoothingDistance[i, 3];
+						this.spline1D_ROT_Y.N()[i] = this.m_PTP_SmoothingDistance[i, 4];
+						this.spline1D_ROT_Z.N()[i] = this.m_PTP_SmoothingDistance[i, 5];
+					}
+					else
+					{
+						if (i == 1 || i == this.spline.a())
+						{
+							this.spline1D_ROT_X.N()[i] = this.spline.E()[i];
+						}
+						else
+						{
+							this.spline1D_ROT_X.N()[i] = Math.Max(this.spline.E()[i], 1.0);
+						}
+						this.spline1D_ROT_Y.N()[i] = this.spline1D_ROT_X.N()[i];
+						this.spline1D_ROT_Z.N()[i] = this.spline1D_ROT_X.N()[i];
+					}
+				}
+				// Hermite orientation splines get boundary values of 1e30, while the other spline
+				// types get 0.
+				if (this.spline.B() == SplineTypes.Hermite)
+				{
+					this.spline1D_ROT_X.A(1E+30);
+					this.spline1D_ROT_X.a(1E+30);
+					this.spline1D_ROT_Y.A(1E+30);
+					this.spline1D_ROT_Y.a(1E+30);
+					this.spline1D_ROT_Z.A(1E+30);
+					this.spline1D_ROT_Z.a(1E+30);
+				}
+				else
+				{
+					this.spline1D_ROT_X.A(0.0);
+					this.spline1D_ROT_X.a(0.0);
+					this.spline1D_ROT_Y.A(0.0);
+					this.spline1D_ROT_Y.a(0.0);
+					this.spline1D_ROT_Z.A(0.0);
+					this.spline1D_ROT_Z.a(0.0);
+				}
+				this.spline1D_ROT_X.B(0.0);
+				this.spline1D_ROT_X.b(0.0);
+				this.spline1D_ROT_Y.B(0.0);
+				this.spline1D_ROT_Y.b(0.0);
+				this.spline1D_ROT_Z.B(0.0);
+				this.spline1D_ROT_Z.b(0.0);
+				for (int j = 0; j < 3; j++)
+				{
+					// Any spline that fails to calculate rejects the candidate with cost MaxValue.
+					// This happens after bestCost has already been updated.
+					if (this.spline.c()[j].Calculate() != 0)
+					{
+						num2 = double.MaxValue;
+						return num2;
+					}
+				}
+				if (this.spline1D_ROT_X.Calculate() != 0 || this.spline1D_ROT_Y.Calculate() != 0 || this.spline1D_ROT_Z.Calculate() != 0)
+				{
+					num2 = double.MaxValue;
+					return num2;
+				}
+				var vector = new DenseVector(6);
+				var vector2 = new DenseVector(6);
+				for (int k = 0; k <= 4000; k++)
+				{
+					this.spline.c()[0].D(this.NormalizedPositions[k] * this.m_ParameterLength);
+					this.spline.c()[1].D(this.NormalizedPositions[k] * this.m_ParameterLength);
+					this.spline.c()[2].D(this.NormalizedPositions[k] * this.m_ParameterLength);
+					// Columns 0 and 1 both hold x. Columns 2 to 6 hold y, z and the three
+					// orientations, columns 7 to 12 the six joints, and column 13 is zero.
+					this.m_pointPairs[num3, k, 0] = Convert.ToSingle(this.spline.c()[0].H());
+					this.m_pointPairs[num3, k, 1] = Convert.ToSingle(this.spline.c()[0].H());
+					this.m_pointPairs[num3, k, 2] = Convert.ToSingle(this.spline.c()[1].H());
+					this.m_pointPairs[num3, k, 3] = Convert.ToSingle(this.spline.c()[2].H());
+					this.spline1D_ROT_X.D(this.NormalizedPositions[k] * this.m_ParameterLength);
+					this.m_pointPairs[num3, k, 4] = Convert.ToSingle(this.spline1D_ROT_X.H());
+					this.spline1D_ROT_Y.D(this.NormalizedPositions[k] * this.m_ParameterLength);
+					this.m_pointPairs[num3, k, 5] = Convert.ToSingle(this.spline1D_ROT_Y.H());
+					this.spline1D_ROT_Z.D(this.NormalizedPositions[k] * this.m_ParameterLength);
+					this.m_pointPairs[num3, k, 6] = Convert.ToSingle(this.spline1D_ROT_Z.H());
+					vector[0] = this.spline.c()[0].H();
+					vector[1] = this.spline.c()[1].H();
+					vector[2] = this.spline.c()[2].H();
+					vector[3] = this.spline1D_ROT_X.H();
+					vector[4] = this.spline1D_ROT_Y.H();
+					vector[5] = this.spline1D_ROT_Z.H();
+					vector2 = this.robot.inv_kine(vector);
+					for (int l = 0; l < 6; l++)
+					{
+						this.m_pointPairs[num3, k, l + 7] = Convert.ToSingle(vector2[l]);
+					}
+					this.m_pointPairs[num3, k, 13] = Convert.ToSingle(0.0);
+				}
+				// The slot index is published only after the whole slot is written, so readers of
+				// m_DataBufferFillIndex see complete rows.
+				this.m_DataBufferFillIndex = num3;
+			}
+			this.evaluationCount++;
+			if (!this._appPaused && this.spline1D != this.spline1D_Z && this.evaluationCount % 2 == 0)
+			{
+				this.RefreshGraphs(StringTable.StringEntry097());
+			}
+			if (this.evaluationCount % 10 == 0)
+			{
+				this.SetText(StringTable.StringEntry094() + this.bestCost.ToString() + StringTable.StringEntry095() + this.evaluationCount.ToString() + StringTable.StringEntry102() + num2.ToString());
+			}
+			if (this.m_OptimizationStatus == OptimizationStatus.Manual)
+			{
+				// Manual status signals the optimizer through B(1).
+				OptimizationAlgorithm.B((byte)1);
+			}
+			return num2;
+		}
+	}
+}

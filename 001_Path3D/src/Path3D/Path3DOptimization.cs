@@ -1,0 +1,20 @@
+using SiMoLib;
+using SiMoLib.Common;
+using SharpDX;
+
+namespace Path3D
+{
+	public enum OptimizationCategory
+	{
+		Robotic,
+		CAM
+	}
+
+	public enum OptimizationStatus
+	{
+		NoOpti,
+		Manual,
+		Running,
+		Stopped
+	}
+}

@@ -1,0 +1,1227 @@
+using System;
+using System.Threading;
+
+/// <summary>
+/// Drives the search: each enabled variable is normalised to [0,1], the session evolves genes in
+/// that space, and the best genes are mapped back onto the caller's bounds and step grid.
+/// </summary>
+internal sealed class Optimizer : IDriver, IAdvancedDriver, IDisposable
+{
+
+    /// <summary>
+    /// The finaliser only sets the stop request through Dispose(false); it releases nothing.
+    /// </summary>
+    ~Optimizer()
+    {
+        Dispose(false);
+    }
+
+    public void Dispose()
+    {
+        Dispose(true);
+    }
+
+    /// <summary>
+    /// Capacity is at least 1, so every per-variable array exists even when num is 0 or negative.
+    /// Every variable starts enabled, with zero value, zero bounds and zero step.
+    /// </summary>
+    public Optimizer(int num)
+    {
+        num = Math.Max(1, num);
+        this.capacity = num;
+        this.activeCount = this.capacity;
+        this.values = new double[this.capacity];
+        this.lowerBounds = new double[this.capacity];
+        this.upperBounds = new double[this.capacity];
+        this.steps = new double[this.capacity];
+        this.enabled = new byte[this.capacity];
+        this.markers = new byte[this.capacity];
+        this.initialValues = new double[this.capacity];
+        this.changed = new byte[this.capacity];
+        int i = 0;
+        while (i < this.capacity)
+        {
+            this.values[i] = 0.0;
+            this.lowerBounds[i] = 0.0;
+            this.upperBounds[i] = 0.0;
+            this.steps[i] = 0.0;
+            this.enabled[i] = 1;
+            this.markers[i] = 0;
+            this.initialValues[i] = 0.0;
+            this.changed[i] = 0;
+            i++;
+        }
+
+        // These defaults are what the Parameters host starts with before a caller changes them.
+        this.parameters = new Optimizer.ParameterHost(this);
+        this.parameters.Index = 5;
+        this.parameters.Flag = 0;
+        this.parameters.Time = 1E-05;
+        this.parameters.Status = 0;
+        this.parameters.Value = 1E-05;
+    }
+
+    /// <summary>
+    /// Returns 0 when the search runs to the end or is stopped. Exceptions propagate to the Run
+    /// methods, which turn them into codes. Only enabled variables are written back to values;
+    /// disabled ones keep their input.
+    /// </summary>
+    private int Optimize(ref byte sense, ref int count, double[] values, double[] lowerBounds, double[] upperBounds, double[] steps, byte[] enabled, byte[] markers, double[] positions, byte[] changed, ref byte primary, ref byte stop, ref byte pause, ValueFactory evaluate, int populationSize, int maxIterations, double crossoverRate, double mutationRate, SampleRecord record)
+    {
+        this.problem = new OptimizationProblem();
+        this.problem.ObjectiveFunction = evaluate;
+        this.problem.ObjectiveMode = ObjectiveKind.Single;
+        this.problem.VariableCount = count;
+        this.problem.VariableKinds = new VariableKind[this.problem.VariableCount];
+        this.problem.VariableRanges = new double[this.problem.VariableCount, 2];
+        this.problem.EnabledFlags = enabled;
+        this.problem.VariableValues = values;
+        this.problem.LowerBounds = lowerBounds;
+        this.problem.UpperBounds = upperBounds;
+        this.problem.Steps = steps;
+        this.problem.Seed = populationSize;
+        // Generation is the population scaled by (1 - gain). For example, 100 * (1 - 0.99) = 1.
+        // Step alignment below runs only while Generation is above 0.
+        this.problem.Generation = (int)((double)this.problem.Seed * (1.0 - this.gain));
+        // Below gain 1, truncation could still give 0, so Generation is raised to at least 1. At
+        // gain 1 it stays 0 and step alignment is skipped.
+        if (this.gain < 1.0)
+        {
+            this.problem.Generation = Math.Max(1, this.problem.Generation);
+        }
+
+        int num = 0;
+        while (num < this.problem.VariableCount)
+        {
+            if (enabled[num] > 0)
+            {
+                this.problem.VariableKinds[num] = VariableKind.Active;
+                this.problem.VariableRanges[num, 0] = 0.0;
+                this.problem.VariableRanges[num, 1] = 1.0;
+                // A variable is treated as stepped when its step holds a whole number.
+                if (this.problem.Generation > 0 && (int)steps[num] == steps[num])
+                {
+                    // Step offset of the start value from the lower bound. A fraction means the
+                    // start is off the grid.
+                    double num2 = (this.problem.VariableValues[num] - this.problem.LowerBounds[num]) / this.problem.Steps[num];
+                    if ((int)num2 != num2)
+                    {
+                        // The lower bound moves up by the remainder so that the start value falls
+                        // on the grid. For lower 0, step 2 and value 5, the remainder is 1 and the
+                        // new lower bound is 1.
+                        if (this.problem.VariableValues[num] - this.problem.LowerBounds[num] > this.problem.Steps[num])
+                        {
+                            double num3 = this.problem.VariableValues[num] - this.problem.LowerBounds[num];
+                            double num4 = this.problem.Steps[num];
+                            // Remainder that keeps the sign of num3, matching the C# % operator on
+                            // doubles.
+                            double num5 = (Math.Abs(num3) - Math.Abs(num4) * Math.Floor(Math.Abs(num3) / Math.Abs(num4))) * (double)Math.Sign(num3);
+                            this.problem.LowerBounds[num] += num5;
+                        }
+                        else
+                        {
+                            // Within one step of the bound, the start value itself becomes the
+                            // lower bound. Lower 0, step 3, value 2 gives lower 2.
+                            this.problem.LowerBounds[num] = this.problem.VariableValues[num];
+                        }
+
+                        // Writes the moved bound back to the caller's array, so the adjusted bound
+                        // is visible after the run.
+                        lowerBounds[num] = this.problem.LowerBounds[num];
+                    }
+                }
+            }
+            else
+            {
+                this.problem.VariableKinds[num] = VariableKind.Fixed;
+                this.problem.VariableRanges[num, 0] = 0.0;
+                this.problem.VariableRanges[num, 1] = 1.0;
+            }
+
+            num++;
+        }
+
+        // A single objective. ObjectiveCount follows PopulationSize, so the senses array has one
+        // entry.
+        this.problem.PopulationSize = 1;
+        this.problem.ObjectiveCount = this.problem.PopulationSize;
+        this.problem.OptimizationSenses = new Constraint[this.problem.ObjectiveCount];
+        num = 0;
+        while (num < this.problem.ObjectiveCount)
+        {
+            // Any nonzero sense byte means maximise; zero means minimise.
+            if (sense > 0)
+            {
+                this.problem.OptimizationSenses[num] = Constraint.Maximize;
+            }
+            else
+            {
+                this.problem.OptimizationSenses[num] = Constraint.Minimize;
+            }
+            num++;
+        }
+
+        this.problem.ConstraintCount = 0;
+        this.problem.AuxiliaryCount = this.problem.ConstraintCount;
+        this.problem.EvaluationCount = maxIterations;
+        this.problem.Radius = 0.9;
+        this.problem.Evaluation = EvaluationKind.Sequential;
+        this.problem.Weights = null;
+        this.problem.Mutation = ComparerKind.Default;
+        this.problem.Indices = new int[1];
+        this.problem.Indices[0] = 2;
+        this.problem.CrossoverRate = crossoverRate;
+        this.problem.Selection = BoundsMode.Reflect;
+        this.problem.DistributionIndices = new double[2];
+        this.problem.DistributionIndices[0] = 0.5;
+        this.problem.DistributionIndices[1] = 10.0;
+        this.problem.Tolerance = mutationRate;
+        this.problem.Encoding = EncodingKind.Real;
+        this.problem.Cache = new double[this.problem.VariableCount];
+        num = 0;
+        while (num < this.problem.VariableCount)
+        {
+            // 5% of the normalised range, so 0.05 for every variable, because all ranges are
+            // [0,1].
+            this.problem.Cache[num] = 0.05 * (this.problem.VariableRanges[num, 1] - this.problem.VariableRanges[num, 0]);
+            num++;
+        }
+
+        this.problem.Replacement = ReplacementOperator.Generational;
+        this.problem.Comparison = BoundaryMode.None;
+        this.problem.Initializer = LocalSearchKind.None;
+        // One auxiliary operator per enabled option. Migration always comes before Restart, and
+        // Bias[i] pairs with AuxiliaryOperators[i].
+        this.problem.ParentCount = 0;
+        if (record.Flag > 0)
+        {
+            this.problem.ParentCount++;
+        }
+
+        if (record.Status > 0)
+        {
+            this.problem.ParentCount++;
+        }
+
+        if (this.problem.ParentCount > 0)
+        {
+            this.problem.ArchiveSize = record.Index;
+            this.problem.AuxiliaryOperators = new AuxiliaryOperator[this.problem.ParentCount];
+            this.problem.Bias = new double[this.problem.ParentCount];
+            num = 0;
+            if (record.Flag > 0)
+            {
+                this.problem.AuxiliaryOperators[num] = AuxiliaryOperator.Migration;
+                this.problem.Bias[num] = record.Time;
+                num++;
+            }
+
+            if (record.Status > 0)
+            {
+                this.problem.AuxiliaryOperators[num] = AuxiliaryOperator.Restart;
+                this.problem.Bias[num] = record.Value;
+                num++;
+            }
+        }
+
+        num = 0;
+        while (num < this.problem.VariableCount)
+        {
+            if (enabled[num] > 0)
+            {
+                // Normalise the start position into [0,1]. Lower 10, upper 20 and position 15 give
+                // 0.5. A zero or inverted range maps to 0 instead of dividing.
+                if (this.problem.UpperBounds[num] - this.problem.LowerBounds[num] > 0.0)
+                {
+                    positions[num] = (positions[num] - this.problem.LowerBounds[num]) / (this.problem.UpperBounds[num] - this.problem.LowerBounds[num]);
+                }
+                else
+                {
+                    positions[num] = 0.0;
+                }
+            }
+
+            num++;
+        }
+
+        // The session starts from the normalised positions. The same array is overwritten below
+        // with decoded values.
+        SearchSession session = new SearchSession(ref this.problem, positions);
+        if (this.problem.ObjectiveMode == ObjectiveKind.Single)
+        {
+            Solution solution = new Solution(ref this.problem);
+            solution = session.vg();
+            solution.Evaluate(ref this.problem);
+            double best = solution.GetRankValue();
+            num = 0;
+            while (num < this.problem.VariableCount)
+            {
+                if (enabled[num] > 0)
+                {
+                    if ((int)this.problem.Steps[num] == this.problem.Steps[num])
+                    {
+                        // Stepped decode. The grid has (range / step + 1) points, and the gene
+                        // picks one by truncation. Lower 0, upper 10, step 2 gives 6 points: gene
+                        // 0.5 maps to point 3, which is 6. Gene 1.0 maps to 12, which the clamp
+                        // below brings back to 10.
+                        positions[num] = (int)(((this.problem.UpperBounds[num] - this.problem.LowerBounds[num]) / this.problem.Steps[num] + 1.0) * solution.GetGene(num)) * this.problem.Steps[num] + this.problem.LowerBounds[num];
+                    }
+                    else
+                    {
+                        positions[num] = (this.problem.UpperBounds[num] - this.problem.LowerBounds[num]) * solution.GetGene(num) + this.problem.LowerBounds[num];
+                    }
+
+                    // Clamping both ends keeps every decoded value inside the current bounds,
+                    // including the grid overshoot at gene 1.0.
+                    if (positions[num] > this.problem.UpperBounds[num])
+                    {
+                        positions[num] = this.problem.UpperBounds[num];
+                    }
+
+                    if (positions[num] < this.problem.LowerBounds[num])
+                    {
+                        positions[num] = this.problem.LowerBounds[num];
+                    }
+                }
+                num++;
+            }
+
+            // Each further result replaces positions only when its rank value is strictly larger.
+            // Ties keep the earlier positions.
+            while (session.dj())
+            {
+                solution = session.vg();
+                solution.Evaluate(ref this.problem);
+                double current = solution.GetRankValue();
+                if (current > best)
+                {
+                    best = current;
+                    num = 0;
+                    while (num < this.problem.VariableCount)
+                    {
+                        if (enabled[num] > 0)
+                        {
+                            if ((int)this.problem.Steps[num] == this.problem.Steps[num])
+                            {
+                                positions[num] = (int)(((this.problem.UpperBounds[num] - this.problem.LowerBounds[num]) / this.problem.Steps[num] + 1.0) * solution.GetGene(num)) * this.problem.Steps[num] + this.problem.LowerBounds[num];
+                            }
+                            else
+                            {
+                                positions[num] = (this.problem.UpperBounds[num] - this.problem.LowerBounds[num]) * solution.GetGene(num) + this.problem.LowerBounds[num];
+                            }
+
+                            if (positions[num] > this.problem.UpperBounds[num])
+                            {
+                                positions[num] = this.problem.UpperBounds[num];
+                            }
+
+                            if (positions[num] < this.problem.LowerBounds[num])
+                            {
+                                positions[num] = this.problem.LowerBounds[num];
+                            }
+                        }
+                        num++;
+                    }
+                }
+
+                // A pause request also sets stop, so once the pause is cleared the loop ends
+                // instead of resuming. The wait polls once a second on the calling thread.
+                if (pause > 0)
+                {
+                    stop = 1;
+                    while (pause > 0)
+                    {
+                        Thread.Sleep(1000);
+                    }
+                }
+
+                if (stop > 0)
+                {
+                    break;
+                }
+            }
+        }
+        else
+        {
+            while (session.dk())
+            {
+            }
+        }
+
+        num = 0;
+        while (num < this.problem.VariableCount)
+        {
+            if (enabled[num] > 0)
+            {
+                values[num] = positions[num];
+            }
+            num++;
+        }
+
+        return 0;
+    }
+
+    /// <summary>
+    /// Only raises the stop request, so a search in progress ends at its next stop check. A second
+    /// call does nothing.
+    /// </summary>
+    protected void Dispose(bool disposing)
+    {
+        if (!this.disposed)
+        {
+            this.stopRequested = 1;
+            this.disposed = true;
+        }
+    }
+
+    public int ActiveCount
+    {
+        get
+        {
+            return this.activeCount;
+        }
+        set
+        {
+            // Capped at capacity, so values above it are reduced. Run checks this too.
+            this.activeCount = Math.Min(value, this.capacity);
+        }
+    }
+
+    public int MinimumCount
+    {
+        get
+        {
+            return this.minimumCount;
+        }
+        set
+        {
+            // Negative values become 0.
+            this.minimumCount = Math.Max(0, value);
+        }
+    }
+
+    public byte Status
+    {
+        get
+        {
+            return this.status;
+        }
+        set
+        {
+            this.status = value;
+        }
+    }
+
+    public double[] Values
+    {
+        get
+        {
+            return this.values;
+        }
+    }
+
+    public double[] LowerBounds
+    {
+        get
+        {
+            return this.lowerBounds;
+        }
+    }
+
+    public double[] UpperBounds
+    {
+        get
+        {
+            return this.upperBounds;
+        }
+    }
+
+    /// <summary>
+    /// Returns the step array; a step holding a whole number makes that variable stepped.
+    /// </summary>
+    public double[] ScoreHigh
+    {
+        get
+        {
+            return this.steps;
+        }
+    }
+
+    public byte[] EnabledFlags
+    {
+        get
+        {
+            return this.enabled;
+        }
+    }
+
+    public double[] InitialValues
+    {
+        get
+        {
+            return this.initialValues;
+        }
+    }
+
+    public double Score
+    {
+        get
+        {
+            return this.score;
+        }
+    }
+
+    public double GetGain()
+    {
+        return this.gain;
+    }
+
+    /// <summary>
+    /// Clamped to [0,1]. Gain sets the Generation fraction in Optimize, (1 - gain) of the
+    /// population.
+    /// </summary>
+    public void SetGain(double num)
+    {
+        this.gain = num;
+        if (this.gain < 0.0)
+        {
+            this.gain = 0.0;
+            return;
+        }
+        if (this.gain > 1.0)
+        {
+            this.gain = 1.0;
+        }
+    }
+
+    public byte PrimaryFlag
+    {
+        get
+        {
+            return this.primaryFlag;
+        }
+        set
+        {
+            this.primaryFlag = value;
+        }
+    }
+
+    /// <summary>
+    /// Nonzero asks a running search to stop. Dispose also sets it.
+    /// </summary>
+    public byte Select
+    {
+        get
+        {
+            return this.stopRequested;
+        }
+        set
+        {
+            this.stopRequested = value;
+        }
+    }
+
+    /// <summary>
+    /// Nonzero holds a running search in a one-second sleep loop and marks it to stop.
+    /// </summary>
+    public byte Reset
+    {
+        get
+        {
+            return this.pauseRequested;
+        }
+        set
+        {
+            this.pauseRequested = value;
+        }
+    }
+
+    private double Evaluate()
+    {
+        return this.objective.Invoke(this);
+    }
+
+    public DriverAction Objective
+    {
+        get
+        {
+            return this.objective;
+        }
+        set
+        {
+            this.objective = value;
+        }
+    }
+
+    /// <summary>
+    /// Reading the name also marks the class activated. Name, activation and resolved key are
+    /// static, so they are shared by every instance.
+    /// </summary>
+    public string Name
+    {
+        get
+        {
+            this.Activate();
+            return Optimizer.name;
+        }
+        set
+        {
+            // An empty value clears the name and the activation.
+            if (value == string.Empty)
+            {
+                Optimizer.name = string.Empty;
+                Optimizer.activated = false;
+                return;
+            }
+            string resolved = StringResolver.dy(1, value, ref Optimizer.resolvedKey);
+            // When resolution yields an empty string, the previous name and activation are kept.
+            if (resolved != string.Empty)
+            {
+                Optimizer.name = resolved;
+                Optimizer.activated = true;
+            }
+        }
+    }
+
+    /// <summary>
+    /// Always returns true; the first call sets the shared activated flag.
+    /// </summary>
+    private bool Activate()
+    {
+        if (!Optimizer.activated)
+        {
+            Optimizer.activated = true;
+        }
+        return true;
+    }
+
+    /// <summary>
+    /// Always returns true; the first call sets the shared validated flag.
+    /// </summary>
+    private bool Validate()
+    {
+        if (!Optimizer.validated)
+        {
+            Optimizer.validated = true;
+        }
+        return true;
+    }
+
+    public int PopulationSize
+    {
+        get
+        {
+            return this.populationSize;
+        }
+        // Kept even and at least 2. For example, 7 becomes 6 and 1 becomes 2.
+        set
+        {
+            this.populationSize = value;
+            if (this.populationSize < 2)
+            {
+                this.populationSize = 2;
+            }
+
+            if (this.populationSize % 2 != 0)
+            {
+                this.populationSize--;
+            }
+        }
+    }
+
+    public int MaxIterations
+    {
+        get
+        {
+            return this.maxIterations;
+        }
+        // At least 1.
+        set
+        {
+            this.maxIterations = value;
+            if (this.maxIterations < 1)
+            {
+                this.maxIterations = 1;
+            }
+        }
+    }
+
+    public double CrossoverRate
+    {
+        get
+        {
+            return this.crossoverRate;
+        }
+        // Clamped to [0,1].
+        set
+        {
+            this.crossoverRate = value;
+            if (this.crossoverRate < 0.0)
+            {
+                this.crossoverRate = 0.0;
+                return;
+            }
+            if (this.crossoverRate > 1.0)
+            {
+                this.crossoverRate = 1.0;
+            }
+        }
+    }
+
+    public double MutationRate
+    {
+        get
+        {
+            return this.mutationRate;
+        }
+        // Clamped to [0,1].
+        set
+        {
+            this.mutationRate = value;
+            if (this.mutationRate < 0.0)
+            {
+                this.mutationRate = 0.0;
+                return;
+            }
+            if (this.mutationRate > 1.0)
+            {
+                this.mutationRate = 1.0;
+            }
+        }
+    }
+
+    public byte Mode()
+    {
+        return this.mode;
+    }
+
+    /// <summary>
+    /// Reallocates the history as population by active count only when both are positive; otherwise
+    /// the old array stays. The mode is stored in either case.
+    /// </summary>
+    public void ResizeHistory(byte value)
+    {
+        if (this.PopulationSize > 0 && this.activeCount > 0)
+        {
+            this.history = new double[this.PopulationSize, this.activeCount];
+        }
+        this.mode = value;
+    }
+
+    public double[,] History()
+    {
+        return this.history;
+    }
+
+    public IParameterSink Parameters
+    {
+        get
+        {
+            return this.parameters;
+        }
+    }
+
+    /// <summary>
+    /// Codes: 0 success, -2 no objective, -3 active count above capacity, -4 already running, -101
+    /// arithmetic failure, -100 any other exception.
+    /// </summary>
+    public int Run()
+    {
+        if (!this.Activate())
+        {
+            return -1;
+        }
+        if (this.objective == null)
+        {
+            return -2;
+        }
+        if (this.activeCount > this.capacity)
+        {
+            return -3;
+        }
+        // Guards against re-entry. The flag is cleared on every exit path below.
+        if (this.running == 1)
+        {
+            return -4;
+        }
+        this.running = 1;
+        int num = 0;
+        while (num < this.capacity)
+        {
+            // Each value is clamped to the upper bound first, then the lower bound. If lower
+            // exceeds upper, the lower bound wins.
+            this.values[num] = Math.Min(this.values[num], this.upperBounds[num]);
+            this.values[num] = Math.Max(this.values[num], this.lowerBounds[num]);
+            // initialValues is passed to Optimize as the positions array, so after the run it
+            // holds the decoded result, not the start.
+            this.initialValues[num] = this.values[num];
+            num++;
+        }
+
+        int result;
+        try
+        {
+            int num2 = this.Optimize(ref this.status, ref this.activeCount, this.values, this.lowerBounds, this.upperBounds, this.steps, this.enabled, this.markers, this.initialValues, this.changed, ref this.primaryFlag, ref this.stopRequested, ref this.pauseRequested, new ValueFactory(this.Evaluate), this.populationSize, this.maxIterations, this.crossoverRate, this.mutationRate, this.record);
+            if (num2 == 0)
+            {
+                // The score is taken by one more objective call on the final values, only on
+                // success.
+                this.score = this.Evaluate();
+            }
+            this.running = 0;
+            result = num2;
+        }
+        catch (ArithmeticException arithmeticException)
+        {
+            this.running = 0;
+            Console.WriteLine(StringDecoder.LookupString(-468483583), arithmeticException.ToString());
+            result = -101;
+        }
+        catch (Exception exception)
+        {
+            this.running = 0;
+            Console.WriteLine(StringDecoder.LookupString(-468474824), exception.ToString());
+            result = -100;
+        }
+        return result;
+    }
+
+    public byte Running
+    {
+        get
+        {
+            return this.running;
+        }
+    }
+
+    /// <summary>
+    /// The same as Run, but for caller-owned arrays, callback and flags. The parameters are copied
+    /// into the record before the running check, so they stay stored even when -4 is returned.
+    /// </summary>
+    public int RunWithParameters(ref byte sense, ref int count, double[] values, double[] lowerBounds, double[] upperBounds, double[] steps, byte[] enabled, byte[] markers, double[] positions, byte[] changed, ref byte primary, ref byte stop, ref byte pause, ValueFactory evaluate, int populationSize, int maxIterations, double crossoverRate, double mutationRate, IParameterSink parameters)
+    {
+        if (!this.Activate())
+        {
+            return -1;
+        }
+        this.record.Status = parameters.Status;
+        this.record.Flag = parameters.Flag;
+        this.record.Index = parameters.Index;
+        this.record.Value = parameters.Value;
+        this.record.Time = parameters.Time;
+        if (this.running == 1)
+        {
+            return -4;
+        }
+        this.running = 1;
+        int result;
+        try
+        {
+            int num = this.Optimize(ref sense, ref count, values, lowerBounds, upperBounds, steps, enabled, markers, positions, changed, ref primary, ref stop, ref pause, evaluate, populationSize, maxIterations, crossoverRate, mutationRate, this.record);
+            if (num == 0)
+            {
+                // The score comes from the caller's callback after the final values are written.
+                this.score = evaluate.Invoke();
+            }
+            this.running = 0;
+            result = num;
+        }
+        catch (ArithmeticException arithmeticException)
+        {
+            this.running = 0;
+            Console.WriteLine(StringDecoder.LookupString(-468483583), arithmeticException.ToString());
+            result = -101;
+        }
+        catch (Exception exception)
+        {
+            this.running = 0;
+            Console.WriteLine(StringDecoder.LookupString(-468474824), exception.ToString());
+            result = -100;
+        }
+        return result;
+    }
+
+    /// <summary>
+    /// An adaptive loop that restarts the session from the best genes until improvement stalls.
+    /// There is no running-flag check, so it can start while another run is marked running.
+    /// </summary>
+    public int RunAdaptive(ref byte sense, ref int count, double[] values, double[] lowerBounds, double[] upperBounds, double[] steps, byte[] enabled, byte[] markers, double[] positions, byte[] changed, ref byte primary, ref byte stop, ref byte pause, ValueFactory evaluate, int populationSize, int maxIterations, double crossoverRate, double mutationRate, IParameterSink parameters)
+    {
+        if (!Optimizer.activated)
+        {
+            if (!this.Validate() && !this.Activate())
+            {
+                return -1;
+            }
+        }
+        else if (!Optimizer.validated && !this.Activate() && !this.Validate())
+        {
+            return -1;
+        }
+        this.record.Status = parameters.Status;
+        this.record.Flag = parameters.Flag;
+        this.record.Index = parameters.Index;
+        this.record.Value = parameters.Value;
+        this.record.Time = parameters.Time;
+        int result;
+        try
+        {
+            this.problem = new OptimizationProblem();
+            this.problem.ObjectiveFunction = evaluate;
+            this.problem.ObjectiveMode = ObjectiveKind.Single;
+            this.problem.VariableCount = count;
+            this.problem.VariableKinds = new VariableKind[this.problem.VariableCount];
+            this.problem.VariableRanges = new double[this.problem.VariableCount, 2];
+            this.problem.EnabledFlags = enabled;
+            this.problem.VariableValues = values;
+            this.problem.LowerBounds = lowerBounds;
+            this.problem.UpperBounds = upperBounds;
+            this.problem.Steps = steps;
+            int num = 0;
+            while (num < this.problem.VariableCount)
+            {
+                if (enabled[num] > 0)
+                {
+                    this.problem.VariableKinds[num] = VariableKind.Active;
+                    this.problem.VariableRanges[num, 0] = 0.0;
+                    this.problem.VariableRanges[num, 1] = 1.0;
+                }
+                else
+                {
+                    this.problem.VariableKinds[num] = VariableKind.Fixed;
+                    this.problem.VariableRanges[num, 0] = 0.0;
+                    // Disabled variables still get the unit range so that every gene shares one
+                    // scale.
+                    this.problem.VariableRanges[num, 1] = 1.0;
+                }
+
+                num++;
+            }
+
+            this.problem.PopulationSize = 1;
+            this.problem.ObjectiveCount = this.problem.PopulationSize;
+            this.problem.OptimizationSenses = new Constraint[this.problem.ObjectiveCount];
+            num = 0;
+            while (num < this.problem.ObjectiveCount)
+            {
+                if (sense > 0)
+                {
+                    this.problem.OptimizationSenses[num] = Constraint.Maximize;
+                }
+                else
+                {
+                    this.problem.OptimizationSenses[num] = Constraint.Minimize;
+                }
+                num++;
+            }
+
+            this.problem.ConstraintCount = 0;
+            this.problem.AuxiliaryCount = this.problem.ConstraintCount;
+            // The population is also used as Generation, so no step alignment happens in this
+            // mode.
+            this.problem.Seed = populationSize;
+            this.problem.EvaluationCount = maxIterations;
+            this.problem.Radius = 0.9;
+            this.problem.Evaluation = EvaluationKind.Sequential;
+            this.problem.Weights = null;
+            this.problem.Mutation = ComparerKind.Crowding;
+            this.problem.Indices = new int[1];
+            this.problem.Indices[0] = 3;
+            this.problem.CrossoverRate = crossoverRate;
+            this.problem.Selection = BoundsMode.Clamp;
+            this.problem.DistributionIndices = new double[1];
+            this.problem.DistributionIndices[0] = 0.5;
+            this.problem.Tolerance = mutationRate;
+            this.problem.Encoding = EncodingKind.Real;
+            this.problem.Cache = new double[this.problem.VariableCount];
+            num = 0;
+            while (num < this.problem.VariableCount)
+            {
+                // 1% of the normalised range, so 0.01 per variable: finer than in Optimize.
+                this.problem.Cache[num] = 0.01 * (this.problem.VariableRanges[num, 1] - this.problem.VariableRanges[num, 0]);
+                num++;
+            }
+
+            this.problem.Replacement = ReplacementOperator.Generational;
+            this.problem.Comparison = BoundaryMode.None;
+            this.problem.Initializer = LocalSearchKind.None;
+            this.problem.ParentCount = 0;
+            if (parameters.Flag > 0)
+            {
+                this.problem.ParentCount++;
+            }
+
+            if (parameters.Status > 0)
+            {
+                this.problem.ParentCount++;
+            }
+
+            if (this.problem.ParentCount > 0)
+            {
+                this.problem.ArchiveSize = parameters.Index;
+                this.problem.AuxiliaryOperators = new AuxiliaryOperator[this.problem.ParentCount];
+                this.problem.Bias = new double[this.problem.ParentCount];
+                num = 0;
+                if (parameters.Flag > 0)
+                {
+                    this.problem.AuxiliaryOperators[num] = AuxiliaryOperator.Migration;
+                    this.problem.Bias[num] = parameters.Time;
+                    num++;
+                }
+
+                if (parameters.Status > 0)
+                {
+                    this.problem.AuxiliaryOperators[num] = AuxiliaryOperator.Restart;
+                    this.problem.Bias[num] = parameters.Value;
+                    num++;
+                }
+            }
+
+            num = 0;
+            while (num < this.problem.VariableCount)
+            {
+                if (enabled[num] > 0)
+                {
+                    if (this.problem.UpperBounds[num] - this.problem.LowerBounds[num] > 0.0)
+                    {
+                        positions[num] = (positions[num] - this.problem.LowerBounds[num]) / (this.problem.UpperBounds[num] - this.problem.LowerBounds[num]);
+                    }
+                    else
+                    {
+                        positions[num] = 0.0;
+                    }
+                }
+
+                num++;
+            }
+
+            this.problem.Generation = this.problem.Seed;
+            double best;
+            double current;
+            double previous;
+
+            SearchSession session = new SearchSession(ref this.problem, positions);
+            if (this.problem.ObjectiveMode == ObjectiveKind.Single)
+            {
+                Solution solution = new Solution(ref this.problem);
+                // Starts false; it is set after the first stalled pass.
+                bool restart = false;
+                solution = session.vg();
+                solution.Evaluate(ref this.problem);
+                best = solution.GetRankValue();
+                previous = best;
+                // One pass per outer iteration. A pause sets stop, so the loop leaves after the
+                // current pass.
+                while (stop < 1)
+                {
+                    if (pause > 0)
+                    {
+                        stop = 1;
+                        while (pause > 0)
+                        {
+                            Thread.Sleep(1000);
+                        }
+                    }
+
+                    while (session.dj())
+                    {
+                        solution = session.vg();
+                        solution.Evaluate(ref this.problem);
+                        current = solution.GetRankValue();
+                        if (current > best)
+                        {
+                            best = current;
+                            num = 0;
+                            while (num < this.problem.VariableCount)
+                            {
+                                if (enabled[num] > 0)
+                                {
+                                    // In this loop positions hold raw genes in [0,1]; decoding
+                                    // happens once at the end.
+                                    positions[num] = solution.GetGene(num);
+                                }
+                                num++;
+                            }
+                        }
+
+                        if (stop > 0)
+                        {
+                            break;
+                        }
+
+                        // While restart is on, each step reseeds the session from the best genes,
+                        // keeping the session value read before the reseed.
+                        if (restart)
+                        {
+                            num = session.vi();
+                            session.di(positions);
+                            session.dk(num);
+                        }
+                    }
+
+                    // Relative change between passes. Previous 100 and best 99.9 give 0.001, which
+                    // counts as a stall because it is under 0.0025.
+                    double num4 = (previous - best) / previous;
+                    if (num4 < 0.0025)
+                    {
+                        // Escalation. The first stall turns restart on, the next raises tolerance
+                        // to 0.2, and a stall after that ends the loop.
+                        if (this.problem.Tolerance == 0.2 && restart)
+                        {
+                            break;
+                        }
+                        if (restart)
+                        {
+                            this.problem.Tolerance = 0.2;
+                            // Small problems, population at most 20 and at most 200 evaluations,
+                            // turn restart back off after the tolerance rises.
+                            if (this.problem.Seed <= 20 && this.problem.EvaluationCount <= 200)
+                            {
+                                restart = false;
+                            }
+                        }
+                        else
+                        {
+                            restart = true;
+                        }
+                    }
+
+                    previous = best;
+                    // The next pass starts from the best genes so far.
+                    session.di(positions);
+                }
+            }
+
+            num = 0;
+            while (num < this.problem.VariableCount)
+            {
+                if (enabled[num] > 0)
+                {
+                    if ((int)this.problem.Steps[num] == this.problem.Steps[num])
+                    {
+                        // The same stepped decode and clamp as in Optimize, applied once to the
+                        // final genes.
+                        values[num] = (int)(((this.problem.UpperBounds[num] - this.problem.LowerBounds[num]) / this.problem.Steps[num] + 1.0) * positions[num]) * this.problem.Steps[num] + this.problem.LowerBounds[num];
+                    }
+                    else
+                    {
+                        values[num] = (this.problem.UpperBounds[num] - this.problem.LowerBounds[num]) * positions[num] + this.problem.LowerBounds[num];
+                    }
+
+                    if (values[num] > this.problem.UpperBounds[num])
+                    {
+                        values[num] = this.problem.UpperBounds[num];
+                    }
+
+                    if (values[num] < this.problem.LowerBounds[num])
+                    {
+                        values[num] = this.problem.LowerBounds[num];
+                    }
+
+                    // VariableValues is the values array, so positions end up equal to the decoded
+                    // values.
+                    positions[num] = this.problem.VariableValues[num];
+                }
+                num++;
+            }
+
+            this.running = 0;
+            result = 0;
+        }
+        catch (ArithmeticException arithmeticException)
+        {
+            this.running = 0;
+            Console.WriteLine(StringDecoder.LookupString(-468483583), arithmeticException.ToString());
+            result = -101;
+        }
+        catch (Exception exception)
+        {
+            this.running = 0;
+            Console.WriteLine(StringDecoder.LookupString(-468474824), exception.ToString());
+            result = -100;
+        }
+        return result;
+    }
+
+    private bool disposed;
+
+    private OptimizationProblem problem;
+
+    private SampleRecord record;
+
+    private int capacity;
+
+    private int activeCount;
+
+    private int minimumCount;
+
+    private double[] values;
+
+    private double[] lowerBounds;
+
+    private double[] upperBounds;
+
+    private double[] steps;
+
+    private byte[] enabled;
+
+    private byte[] markers;
+
+    private double[] initialValues;
+
+    private double score;
+
+    private byte[] changed;
+
+    private byte primaryFlag;
+
+    private byte stopRequested;
+
+    private byte pauseRequested;
+
+    private DriverAction objective;
+
+    private byte mode;
+
+    private double[,] history;
+
+    private Optimizer.ParameterHost parameters;
+
+    private byte running;
+
+    /// <summary>
+    /// Nonzero means maximise; it is passed to Optimize as the sense.
+    /// </summary>
+    private byte status = 1;
+
+    /// <summary>
+    /// With the default population of 100, gain 0.99 gives a Generation of 1.
+    /// </summary>
+    private double gain = 0.99;
+
+    private int populationSize = 100;
+
+    private int maxIterations = 120;
+
+    private double crossoverRate = 0.9;
+
+    private double mutationRate = 0.1;
+
+    private static bool activated = false;
+
+    private static bool validated = false;
+
+    private static string name = string.Empty;
+
+    private static string resolvedKey = string.Empty;
+
+    private sealed class ParameterHost : IParameterSink
+    {
+        public ParameterHost(Optimizer optimizer)
+        {
+            this.owner = optimizer;
+        }
+
+        private readonly Optimizer owner;
+    }
+}

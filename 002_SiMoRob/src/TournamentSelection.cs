@@ -1,0 +1,54 @@
+using System;
+
+public sealed class TournamentSelection : SelectionOperator
+{
+    private int tournamentSize;
+    /// <summary>
+    /// Constructor: a is the number of competitors per tournament
+    /// </summary>
+    public TournamentSelection(int a, Population m) : base(m)
+    {
+        tournamentSize = a;
+    }
+    public override void Select(ref OptimizationProblem a, int[] f)
+    {
+        int i, j, k;
+        int count = 0;
+        int first, second;
+        int[] order = new int[Context.Settings.Seed];
+        int[] winners = new int[Context.Settings.Seed];
+        for (i = 0; i < Context.Settings.Seed; i++)
+        {
+            order[i] = i;
+        }
+        // Runs tournamentSize rounds, each producing Seed / tournamentSize winners, giving about
+        // Seed picks in total.
+        for (i = 0; i < tournamentSize; i++)
+        {
+            Context.Settings.Random.Shuffle(order, Context.Settings.Seed);
+            j = 0;
+            while (j < Context.Settings.Seed)
+            {
+                first = order[j];
+                for (k = 1; k < tournamentSize; k++)
+                {
+                    // Reads order[j + k], so Seed should be a multiple of tournamentSize to stay
+                    // in bounds.
+                    second = order[j + k];
+                    if (Compare(ref a, Context.GetSolution(first), Context.GetSolution(second)) != 0)
+                        winners[count] = first;
+                    else
+                        winners[count] = second;
+                    // The winner carries forward and meets the next competitor.
+                    first = winners[count];
+                }
+                count++;
+                j += tournamentSize;
+            }
+        }
+        for (i = 0; i < Context.Settings.Seed; i++)
+        {
+            f[i] = winners[i];
+        }
+    }
+}

@@ -1,0 +1,12 @@
+public sealed class ProtectionSettings
+{
+    public ProtectionSettings()
+    {
+    }
+
+    private static bool registered = false;
+
+    private static string registeredName = string.Empty;
+
+    private static string registrationKey = string.Empty;
+}
