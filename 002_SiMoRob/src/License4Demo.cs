@@ -66,6 +66,8 @@ public sealed class SearchSession
         private int optimization_count;
     }
 
+namespace License
+{
 public sealed class DefaultSettings
 {
     public DefaultSettings ()
@@ -75,6 +77,31 @@ public sealed class DefaultSettings
     private static bool checked_serial = false;
     private static string valid_serial_number = string.Empty;
     private static string last_chekced_serial = string.Empty;
+
+    /// <summary>
+    /// The base licence key, checked like the other modules' keys: an empty key clears it, and a
+    /// refused key keeps the previous state.
+    /// </summary>
+    public string LicenseKey
+    {
+        get { return valid_serial_number; }
+        set
+        {
+            if ( value == string.Empty )
+            {
+                valid_serial_number = string.Empty;
+                checked_serial = false;
+                return;
+            }
+            string result = StringResolver.dy ( 7, value, ref last_chekced_serial );
+            if ( result != string.Empty )
+            {
+                valid_serial_number = result;
+                checked_serial = true;
+            }
+        }
+    }
+}
 }
 
 internal sealed partial class StringResolver

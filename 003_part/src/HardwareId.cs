@@ -2,6 +2,7 @@ using System;
 using System.Text;
 using System.Security.Cryptography;
 using System.Management;
+using Part.Text;
 
 /* this class is used for creating a hardwarekey or a systemkey */
 public sealed class HardwareId

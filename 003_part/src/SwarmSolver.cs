@@ -1,5 +1,6 @@
 using System;
 using System.Threading;
+using Part.Text;
 
 /* this class is used for parameter optimization using a simple genetical algorithm */
 

@@ -1,5 +1,6 @@
 using System;
 using System.Text;
+using Part.Text;
 
 /* this class reads/writes (encrypted) registry entries containing the demo expiration date */
 internal sealed class TrialLicense
