@@ -6,7 +6,7 @@ namespace SiMoRob
     //
     // Clase Robot: Brazo robotico del SiMoRob
     //
-    public sealed class Robot : RobotDH
+    public sealed class Robot : RobotDH, IRobot
     {
         /// <summary>
         /// These three fields are static, so every Robot instance shares one key state and setting
@@ -63,6 +63,16 @@ namespace SiMoRob
                 _auth = true;
             }
         }
+
+        // IRobot: the program's names for the members below. Setting q moves the links.
+        public MathNet.Numerics.LinearAlgebra.Double.DenseVector q { get { return get_q(); } set { set_q(value); } }
+        public string LicenseKey { get { return GetStatus(); } set { SetKey(value); } }
+        public MathNet.Numerics.LinearAlgebra.Double.DenseVector kine(MathNet.Numerics.LinearAlgebra.Double.DenseVector q) { return ComputeTaskState(q); }
+        public int kine(MathNet.Numerics.LinearAlgebra.Double.DenseVector q, MathNet.Numerics.LinearAlgebra.Double.DenseVector qd, MathNet.Numerics.LinearAlgebra.Double.DenseVector qdd, ref MathNet.Numerics.LinearAlgebra.Double.DenseVector X, ref MathNet.Numerics.LinearAlgebra.Double.DenseVector XP, ref MathNet.Numerics.LinearAlgebra.Double.DenseVector XPP) { return ComputeTaskKinematics(q, qd, qdd, ref X, ref XP, ref XPP); }
+        public MathNet.Numerics.LinearAlgebra.Double.DenseVector inv_kine(MathNet.Numerics.LinearAlgebra.Double.DenseVector pose) { return InverseKinematics(pose); }
+        public int inv_kine(MathNet.Numerics.LinearAlgebra.Double.DenseVector pose, MathNet.Numerics.LinearAlgebra.Double.DenseVector v, MathNet.Numerics.LinearAlgebra.Double.DenseVector a, ref MathNet.Numerics.LinearAlgebra.Double.DenseVector q, ref MathNet.Numerics.LinearAlgebra.Double.DenseVector qd, ref MathNet.Numerics.LinearAlgebra.Double.DenseVector qdd) { return ResolveJointRates(pose, v, a, ref q, ref qd, ref qdd); }
+        public MathNet.Numerics.LinearAlgebra.Double.DenseVector torque(MathNet.Numerics.LinearAlgebra.Double.DenseVector q, MathNet.Numerics.LinearAlgebra.Double.DenseVector qd, MathNet.Numerics.LinearAlgebra.Double.DenseVector qdd) { return ComputeInverseDynamicsB(q, qd, qdd); }
+        public MathNet.Numerics.LinearAlgebra.Double.DenseVector power(MathNet.Numerics.LinearAlgebra.Double.DenseVector q, MathNet.Numerics.LinearAlgebra.Double.DenseVector qd, MathNet.Numerics.LinearAlgebra.Double.DenseVector qdd) { return ComputeInverseDynamics(q, qd, qdd); }
 
         public Robot(
             MathNet.Numerics.LinearAlgebra.Double.DenseMatrix L,
