@@ -260,18 +260,6 @@ namespace SiMoRob
             DenseMatrix Rend = new DenseMatrix(3, 3);
             Rend = (DenseMatrix)Tobj.SubMatrix(0, 3, 0, 3);
 
-            // Flags hold the signs of the flange x and y taken before the wrist offset is removed:
-            // 1 for non-negative, 0 for negative.
-            double flipThetaOne = 1, flipThetaTwo = 1;
-            if (wcsOrigin[0] < 0)
-            {
-                flipThetaOne = 0;
-            }
-            if (wcsOrigin[1] < 0)
-            {
-                flipThetaTwo = 0;
-            }
-
             try
             {
                 double[] q = new double[7]; //STAUBLI,Kuka采用的DH参数构型不一样的原因，多加了一个0
@@ -303,6 +291,18 @@ namespace SiMoRob
                     rzn = z * (DenseVector)(rVec * vec).Normalize(2.0);
                     wcsOrigin[0] = rzn[0];
                     wcsOrigin[1] = rzn[1];
+                }
+
+                // Flags hold the signs of the wrist centre's x and y, the point joint 1 turns to:
+                // 1 for non-negative, 0 for negative.
+                double flipThetaOne = 1, flipThetaTwo = 1;
+                if (wcsOrigin[0] < 0)
+                {
+                    flipThetaOne = 0;
+                }
+                if (wcsOrigin[1] < 0)
+                {
+                    flipThetaTwo = 0;
                 }
 
                 // A wrist centre on the base z axis gives 0/0 = NaN, which triggers the fallback.
