@@ -4,7 +4,8 @@ namespace App.Text
 	/// Stands in for the program's hidden texts, whose encoded data is not in the sources. Each
 	/// entry answers a neutral token, its own name, and always the same instance, because combo
 	/// items are compared by reference. 044 is the program's empty (unset) value; 016, 045 and 115
-	/// are number formats and stay empty, so the default format is used.
+	/// are number formats and stay empty, so the default format is used; 041, the chart cursor's
+	/// start position, is parsed as a number and answers 0.
 	/// </summary>
 	public static class StringTable
 	{
@@ -49,7 +50,7 @@ namespace App.Text
 		public static string StringEntry038() { return "StringEntry038"; }
 		public static string StringEntry039() { return "StringEntry039"; }
 		public static string StringEntry040() { return "StringEntry040"; }
-		public static string StringEntry041() { return "StringEntry041"; }
+		public static string StringEntry041() { return "0"; }
 		public static string StringEntry042() { return "StringEntry042"; }
 		public static string StringEntry043() { return "StringEntry043"; }
 		public static string StringEntry044() { return string.Empty; }
