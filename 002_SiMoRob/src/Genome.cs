@@ -1,4 +1,5 @@
 using System;
+using Type = VariableKind;
 
 /// <summary>
 /// The gene values of a single candidate solution, optionally divided into blocks.

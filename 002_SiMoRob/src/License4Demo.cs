@@ -1,6 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Threading;
+using IDriver = SiMoPO.IParameterOptimization;
+using IFullDriver = SiMoPO.HC.IHillClimbing;
+using DriverAction = SiMoPO.TargetFunctionCall;
+using SearchMode = SiMoPO.HC.SearchTypes;
 
 public sealed class SearchSession
 {
@@ -52,7 +56,206 @@ public sealed class SearchSession
             ( (RankedPopulation)optimization_object ).AssignCrowdingDistances ( 0 );
         }
     }
+
+    /// <summary>
+    /// Runs the session on a population that is built already; SearchContext (003) passes its own.
+    /// </summary>
+    internal SearchSession ( OptimizationProblem opt, Population population )
+    {
+        optvector = opt;
+        iteration_num = 0;
+        management_step = optvector.Seed;
+        reset_iteration_count = 0;
+        optimization_object = population;
+    }
+
+    /// <summary>
+    /// A copy of the best solution of the current generation, so that later generations leave it
+    /// as it is.
+    /// </summary>
+    public Solution vg ( )
+    {
+        return new Solution ( ref optvector, optimization_object.GetBestSolution() );
+    }
+
+    /// <summary>
+    /// Breeds one generation of the single-objective population. Returns false, and breeds
+    /// nothing, once EvaluationCount generations have run.
+    /// </summary>
+    public bool dj ( )
+    {
+        if ( iteration_num >= optvector.EvaluationCount )
+        {
+            return false;
+        }
+
+        Population population = optimization_object;
+        population.ComputeAssignments();
+        // The parents are copied, so crossover and mutation leave the solutions they came from.
+        for ( int i = 0; i < optvector.Seed; i++ )
+        {
+            population.Candidates[i] = new Solution ( ref optvector, population.Solutions[population.Assignments[i]] );
+        }
+
+        population.CrossoverPairs();
+        population.ApplyFixedVariables();
+        population.EvaluateCandidates();
+        population.ApplyLocalSearch();
+        // As in the Population constructor: rank values from the objectives, statistics (which
+        // also pick the best candidate), and fitness in place of rank values where the selection
+        // or the sharing needs it, before the survivors are chosen.
+        population.UpdateValueStatistics();
+        population.ApplySenseToCandidates();
+        population.UpdateMetricStatistics();
+        if ( optvector.Mutation == ComparerKind.Systematic || optvector.Mutation == ComparerKind.RouletteWheel || optvector.Evaluation == EvaluationKind.Sharing )
+        {
+            population.AssignFitness();
+            if ( optvector.Evaluation == EvaluationKind.Sharing )
+            {
+                population.ApplyFitnessSharing();
+            }
+            population.UpdateMetricStatistics();
+        }
+        population.SelectSurvivors();
+
+        iteration_num++;
+        if ( optvector.ParentCount > 0 && optvector.ArchiveSize > 0 && iteration_num % optvector.ArchiveSize == 0 )
+        {
+            ApplyAuxiliaryOperators ( population );
+        }
+        return true;
+    }
+
+    /// <summary>
+    /// Each auxiliary operator compares the population with its Bias. Migration fixes every
+    /// variable whose genes all lie within Bias of the best solution's, so that mutation moves only
+    /// the others. Restart redraws every variable, keeping the best solution, when the best rank
+    /// value has risen by no more than Bias since the previous check.
+    /// </summary>
+    private void ApplyAuxiliaryOperators ( Population population )
+    {
+        Solution best = population.GetBestSolution();
+        for ( int k = 0; k < optvector.ParentCount; k++ )
+        {
+            if ( optvector.AuxiliaryOperators[k] == AuxiliaryOperator.Migration )
+            {
+                for ( int v = 0; v < optvector.VariableCount; v++ )
+                {
+                    int i = 0;
+                    while ( i < optvector.Seed && Math.Abs ( population.Solutions[i].GetGenePlain ( v ) - best.GetGenePlain ( v ) ) <= optvector.Bias[k] )
+                    {
+                        i++;
+                    }
+                    if ( i == optvector.Seed )
+                    {
+                        population.FixVariable ( v );
+                    }
+                }
+            }
+            else if ( optvector.AuxiliaryOperators[k] == AuxiliaryOperator.Restart )
+            {
+                double rank = best.GetRankValue();
+                if ( rank - restart_rank <= optvector.Bias[k] )
+                {
+                    best = new Solution ( ref optvector, best );
+                    for ( int v = 0; v < optvector.VariableCount; v++ )
+                    {
+                        population.UnfixVariable ( v );
+                    }
+                    population.Solutions[0] = best;
+                    population.BestSolution = best;
+                    population.EvaluateSolutions();
+                    population.ApplySenseToSolutions();
+                }
+                restart_rank = rank;
+            }
+        }
+    }
+
+    /// <summary>
+    /// Breeds one generation of the multi-objective population: parents and offspring are pooled
+    /// and sorted into Pareto fronts, and whole fronts survive, the last one cut by crowding
+    /// distance. Returns false, and breeds nothing, once EvaluationCount generations have run.
+    /// </summary>
+    public bool dk ( )
+    {
+        if ( iteration_num >= optvector.EvaluationCount )
+        {
+            return false;
+        }
+
+        RankedPopulation population = (RankedPopulation)optimization_object;
+        int size = optvector.Seed;
+        population.ComputeAssignments();
+        population.Candidates = new RankedSolution[size];
+        for ( int i = 0; i < size; i++ )
+        {
+            population.Candidates[i] = new RankedSolution ( ref optvector, population.Solutions[population.Assignments[i]] );
+        }
+
+        population.CrossoverPairs();
+        population.ApplyFixedVariables();
+        population.EvaluateCandidates();
+        population.NegateValues ( 1 );
+        for ( int i = 0; i < size; i++ )
+        {
+            population.CombinedSolutions[i] = (RankedSolution)population.Solutions[i];
+            population.CombinedSolutions[size + i] = (RankedSolution)population.Candidates[i];
+        }
+        population.AssignDominanceRanks ( 2 );
+        population.AssignCrowdingDistances ( 2 );
+
+        RankedSolution[] survivors = new RankedSolution[size];
+        double[] distances = new double[2 * size];
+        int count = 0;
+        for ( int front = 0; count < size; front++ )
+        {
+            int[] members = new int[population.FrontSizes[front]];
+            for ( int k = 0; k < members.Length; k++ )
+            {
+                members[k] = population.FrontMembers[front, k];
+                distances[members[k]] = population.CombinedSolutions[members[k]].GetCrowdingDistance();
+            }
+            // Ascending by distance, so the most spread-out members are taken from the end.
+            population.SortIndicesByValue ( distances, members, 0, members.Length );
+            for ( int k = members.Length - 1; k >= 0 && count < size; k-- )
+            {
+                survivors[count++] = new RankedSolution ( ref optvector, population.CombinedSolutions[members[k]] );
+            }
+        }
+        population.Solutions = survivors;
+        population.AssignDominanceRanks ( 0 );
+        population.AssignCrowdingDistances ( 0 );
+        population.ComputeValueStatistics ( 0 );
+        population.ComputeMetricStatistics ( 0 );
+        iteration_num++;
+        return true;
+    }
+
+    /// <summary>
+    /// The generation count; RunAdaptive reads it before a reseed and sets it back with dk(int).
+    /// </summary>
+    public int vi ( )
+    {
+        return iteration_num;
+    }
+
+    public void dk ( int generation )
+    {
+        iteration_num = generation;
+    }
+
+    /// <summary>
+    /// Reseeds the population from the given genes (the first Generation solutions take them) and
+    /// counts the generations from 0 again.
+    /// </summary>
+    public void di ( double[] genes )
+    {
+        optimization_object = new Population ( ref optvector, genes );
+        iteration_num = 0;
+    }
     
+        private double restart_rank = double.NegativeInfinity;
         private int iteration_num;
         private int management_step;
         private int reset_iteration_count;
@@ -1004,6 +1207,27 @@ internal sealed class PatternSearch : IFullDriver, IDriver, IDisposable
     {
         get { return opt_exec_state; }
     }
+
+    // The program's and the runners' names for the members above.
+    int IDriver.Run() { return Optimize(); }
+    void IDriver.A(byte a) { Status = a; }
+    void IDriver.A(int a) { ActiveCount = a; }
+    int IDriver.A() { return ActiveCount; }
+    void IDriver.A(DriverAction a) { Objective = a; }
+    void IDriver.B(byte a) { Select = a; }
+    byte IDriver.J() { return Select; }
+    double[] IDriver.b() { return Values; }
+    double[] IDriver.C() { return LowerBounds; }
+    double[] IDriver.c() { return UpperBounds; }
+    double[] IDriver.D() { return Steps; }
+    double[] IDriver.H() { return History; }
+    int IDriver.Start() { return Optimize(); }
+    string IDriver.k() { return Name; }
+    void IFullDriver.A(SearchMode a) { Mode = a; }
+    void IFullDriver.B(int a) { RestartCount = a; }
+    int[] IFullDriver.e() { return StepDivisions; }
+    int[] IFullDriver.F() { return StepLevels; }
+    byte[] IFullDriver.I() { return LogScaleFlags; }
 
     /// <summary>
     /// This overload runs on the caller's arrays and sampler rather than on the instance's own

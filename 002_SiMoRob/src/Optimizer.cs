@@ -1,5 +1,8 @@
 using System;
 using System.Threading;
+using IDriver = SiMoPO.IParameterOptimization;
+using IAdvancedDriver = SiMoPO.GA.IGeneticAlgorithm;
+using DriverAction = SiMoPO.TargetFunctionCall;
 
 /// <summary>
 /// Drives the search: each enabled variable is normalised to [0,1], the session evolves genes in
@@ -1143,6 +1146,30 @@ internal sealed class Optimizer : IDriver, IAdvancedDriver, IDisposable
         return result;
     }
 
+    // The program's and the runners' names for the members above.
+    int IDriver.Optimize() { return this.Run(); }
+    void IDriver.A(byte a) { this.Status = a; }
+    void IDriver.A(int a) { this.ActiveCount = a; }
+    int IDriver.A() { return this.ActiveCount; }
+    void IDriver.A(DriverAction a) { this.Objective = a; }
+    void IDriver.B(byte a) { this.Select = a; }
+    byte IDriver.J() { return this.Select; }
+    double[] IDriver.b() { return this.Values; }
+    double[] IDriver.C() { return this.LowerBounds; }
+    double[] IDriver.c() { return this.UpperBounds; }
+    double[] IDriver.D() { return this.ScoreHigh; }
+    double[] IDriver.H() { return this.InitialValues; }
+    int IDriver.Start() { return this.Run(); }
+    string IDriver.k() { return this.Name; }
+    void IAdvancedDriver.b(int a) { this.PopulationSize = a; }
+    void IAdvancedDriver.C(int a) { this.MaxIterations = a; }
+    void IAdvancedDriver.A(double a) { this.SetGain(a); }
+    void IAdvancedDriver.a(double a) { this.CrossoverRate = a; }
+    void IAdvancedDriver.B(double a) { this.MutationRate = a; }
+    IParameterSink IAdvancedDriver.Q() { return this.Parameters; }
+    void IAdvancedDriver.SetIndex(int a) { this.MinimumCount = a; }
+    int IAdvancedDriver.Simulate() { return this.Run(); }
+
     private bool disposed;
 
     private OptimizationProblem problem;
@@ -1223,5 +1250,15 @@ internal sealed class Optimizer : IDriver, IAdvancedDriver, IDisposable
         }
 
         private readonly Optimizer owner;
+
+        // Each setting is a field of the owner's record, which Run passes to the search.
+        public int Index { get { return this.owner.record.Index; } set { this.owner.record.Index = value; } }
+        public byte Flag { get { return this.owner.record.Flag; } set { this.owner.record.Flag = value; } }
+        public double Time { get { return this.owner.record.Time; } set { this.owner.record.Time = value; } }
+        public byte Status { get { return this.owner.record.Status; } set { this.owner.record.Status = value; } }
+        public double Value { get { return this.owner.record.Value; } set { this.owner.record.Value = value; } }
+        public void a(int a) { this.Index = a; }
+        public void a(byte a) { this.Flag = a; }
+        public void a(double a) { this.Time = a; }
     }
 }

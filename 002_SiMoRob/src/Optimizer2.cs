@@ -487,6 +487,11 @@ internal sealed class Optimizer2 : IBinaryWriter, IDisposable
         get { return this.running; }
     }
 
+    // The runners' names for Solve and Score.
+    double IBinaryWriter.IsRunning() { return this.Solve(); }
+    double IBinaryWriter.Optimize() { return this.Solve(); }
+    double IBinaryWriter.__ne0c45f6d6f16af666d24adab() { return this.Score; }
+
     /// <summary>
     /// assignment and residues must hold at least the constructor's maxCount entries, since all of
     /// them are reset to -1 first.

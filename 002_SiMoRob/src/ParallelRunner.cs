@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Threading;
+using IDriver = SiMoPO.IParameterOptimization;
+using IAdvancedDriver = SiMoPO.GA.IGeneticAlgorithm;
 
 public sealed class ParallelRunner
 {

@@ -123,4 +123,9 @@ public sealed class RandomSampler // RAmdom NUMber Generator for Algorithmic-use
             shuffleStart += shuffleStep;
         }
     }
+    // The genome and population code call the draws above by these names.
+    public double sq(double a, double b) { return NextRange(a, b); }
+    public int sq(int a, int b) { return NextInt(a, b); }
+    public bool sq(double m) { return NextBernoulli(m); }
+    public double xo() { return NextUniform(); }
 }

@@ -14,15 +14,21 @@ public interface IKeyResolver
 /// </summary>
 public interface IBinaryWriter : IDisposable
 {
-    void ActiveCount(int a);
-    void Threshold(double a);
-    void Values(double[] a);
-    void Mode(byte a);
-    void EscribirVarInt(byte a);
-    void Push(byte a);
-    void Label(string a);
-    void EscribirVarInt(int a);
-    void EscribirVarInt(double a);
+    int ActiveCount { get; set; }
+    double Threshold { get; set; }
+    double[] Values { get; set; }
+    byte Mode { get; set; }
+    byte Abort { get; set; }
+    byte Push { get; set; }
+    string Label { get; set; }
+    int GroupSize { get; set; }
+    double RatioLimit { get; set; }
+    // The runners start a run and read its score under these names (BestOfRunner) and as
+    // Optimize and Score (SolverPool, whose ISolver is this interface).
+    double IsRunning();
+    double __ne0c45f6d6f16af666d24adab();
+    double Optimize();
+    double Score { get; }
 }
 
 public interface IJacobianSolver
@@ -37,24 +43,38 @@ public interface IJacobianSolver
     void Solve(string a);
 }
 
-public interface IDriver : IDisposable
+namespace SiMoPO
 {
-    void Status(byte a);
-    void ActiveCount(int a);
-    void MinimumCount(int a);
-    void PrimaryFlag(byte a);
-    void Select(byte a);
-    void Reset(byte a);
-    void Name(string a);
-    void Objective(DriverAction a);
+/// <summary>
+/// The optimizer as the program and its target functions see it; the library files call it IDriver.
+/// </summary>
+public partial interface IParameterOptimization : IDisposable
+{
+    byte Status { get; set; }
+    int ActiveCount { get; set; }
+    int MinimumCount { get; set; }
+    byte PrimaryFlag { get; set; }
+    byte Select { get; set; }
+    byte Reset { get; set; }
+    string Name { get; set; }
+    TargetFunctionCall Objective { get; set; }
+    // The runners start a run under the name each class gives it.
+    int Run();
+    int Optimize();
+}
 }
 
-public interface IAdvancedDriver : IDriver, IDisposable
+namespace SiMoPO.GA
 {
-    void PopulationSize(int a);
-    void MaxIterations(int a);
-    void CrossoverRate(double a);
-    void MutationRate(double a);
+/// <summary>
+/// The genetic algorithm; the library files call it IAdvancedDriver.
+/// </summary>
+public partial interface IGeneticAlgorithm : IParameterOptimization, IDisposable
+{
+    int PopulationSize { get; set; }
+    int MaxIterations { get; set; }
+    double CrossoverRate { get; set; }
+    double MutationRate { get; set; }
     double GetGain();
     void SetGain(double a);
     /// <summary>
@@ -64,14 +84,15 @@ public interface IAdvancedDriver : IDriver, IDisposable
     int RunWithParameters(ref byte a, ref int b, double[] c, double[] d, double[] e, double[] f, byte[] g, byte[] h, double[] i, byte[] j, ref byte k, ref byte l, ref byte m, ValueFactory n, int o, int p, double q, double r, IParameterSink s);
     int RunAdaptive(ref byte a, ref int b, double[] c, double[] d, double[] e, double[] f, byte[] g, byte[] h, double[] i, byte[] j, ref byte k, ref byte l, ref byte m, ValueFactory n, int o, int p, double q, double r, IParameterSink s);
 }
+}
 
-public interface IParameterSink
+public partial interface IParameterSink
 {
-    void Set(int a);
-    void Set(byte a);
-    void Set(double a);
-    void Adjust(byte a);
-    void Adjust(double a);
+    int Index { get; set; }
+    byte Flag { get; set; }
+    double Time { get; set; }
+    byte Status { get; set; }
+    double Value { get; set; }
 }
 
 /// <summary>
@@ -88,16 +109,26 @@ internal struct SampleRecord
 
 public delegate double ValueFactory();
 
-public interface IFullDriver : IDriver, IDisposable
+namespace SiMoPO.HC
 {
-    void Configure(int a);
-    void Configure(SearchMode a);
-    int Configure(ref byte a, ref int b, double[] c, double[] d, double[] e, double[] f, byte[] g, byte[] h, double[] i, byte[] j, ref byte k, ref byte l, ref byte m, Sampler n, SearchMode o, int p);
-    void Configure(string a);
+/// <summary>
+/// The hill climbing; the library files call it IFullDriver.
+/// </summary>
+public partial interface IHillClimbing : IParameterOptimization, IDisposable
+{
+    int RestartCount { get; set; }
+    SearchTypes Mode { get; set; }
+    int Optimize(ref byte a, ref int b, double[] c, double[] d, double[] e, double[] f, byte[] g, byte[] h, double[] i, byte[] j, ref byte k, ref byte l, ref byte m, Sampler n, SearchTypes o, int p);
+    string HardwareName { get; set; }
+}
 }
 
 public delegate double Sampler();
+namespace SiMoPO
+{
 /// <summary>
-/// DriverAction computes a score from the driver passed to it.
+/// A target function computes a score from the optimizer passed to it; the library files call it
+/// DriverAction.
 /// </summary>
-public delegate double DriverAction(IDriver p);
+public delegate double TargetFunctionCall(IParameterOptimization p);
+}
