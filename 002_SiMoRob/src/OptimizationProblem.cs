@@ -441,6 +441,41 @@ public class Solution
         }
     }
 
+    // SwarmSolver (003) builds and reads a result under these names.
+    public Solution(ref SearchConfig config) : this(ref config.Problem)
+    {
+    }
+
+    public void Decode(ref SearchConfig config)
+    {
+        Evaluate(ref config.Problem);
+    }
+
+    public double GetValue(int index)
+    {
+        return GetGene(index);
+    }
+
+    public double GetFitness()
+    {
+        return GetRankValue();
+    }
+
+    public int GetGroupCount()
+    {
+        return GetGeneCount();
+    }
+
+    public double GetGroupFitness(int index)
+    {
+        return GetGeneScaled(index);
+    }
+
+    public int GetGroupEnd(int index)
+    {
+        return GetGeneIndex(index);
+    }
+
     public void SetGenes(ref OptimizationProblem problem, double[] genes)
     {
         for (int index = 0; index < problem.VariableCount; index++)

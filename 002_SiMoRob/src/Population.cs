@@ -389,6 +389,12 @@ public class Population
             this.UpdateMetricStatistics();
         }
     }
+    /// <summary>
+    /// The same population built from the problem a SearchConfig (003) holds.
+    /// </summary>
+    public Population(ref SearchConfig config, double[] initialGenes) : this(ref config.Problem, initialGenes)
+    {
+    }
     public int GetIterationCount()
     {
         return this.IterationCount;
@@ -1684,6 +1690,15 @@ public sealed class RankedPopulation : Population
                 }
             }
         }
+    }
+    // SearchContext (003) calls the ranking and the crowding step by these names.
+    public void SetGeneration(int source)
+    {
+        this.AssignDominanceRanks(source);
+    }
+    public void SetStall(int source)
+    {
+        this.AssignCrowdingDistances(source);
     }
     public double GetSolutionObjective(int index)
     {

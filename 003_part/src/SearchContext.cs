@@ -1,3 +1,8 @@
+using SearchMode = ObjectiveKind;
+using ClassicSampler = Population;
+using ExtendedSampler = RankedPopulation;
+using SearchResult = Solution;
+
 /* this class drives a single search run */
 public sealed class SearchContext
 {
@@ -21,6 +26,7 @@ public sealed class SearchContext
             ((ExtendedSampler)this.sampler).SetGeneration(0);
             ((ExtendedSampler)this.sampler).SetStall(0);
         }
+        this.session = new SearchSession(this.config.Problem, this.sampler);
     }
 
     public SearchContext(ref SearchConfig config, double[] items)
@@ -43,10 +49,63 @@ public sealed class SearchContext
             ((ExtendedSampler)this.sampler).SetGeneration(0);
             ((ExtendedSampler)this.sampler).SetStall(0);
         }
+        this.session = new SearchSession(this.config.Problem, this.sampler);
+    }
+
+    /* the steps of the search are those of SearchSession, run on this context's sampler */
+    private SearchSession session;
+
+    public SearchResult NextResult()
+    {
+        return this.session.vg();
+    }
+
+    public bool Advance()
+    {
+        return this.session.dj();
+    }
+
+    public bool Refine()
+    {
+        return this.session.dk();
     }
 
     private int generation, populationSize, evaluationCount;
     private ClassicSampler sampler;
     private SearchConfig config;
     private int bestIndex, worstIndex, parentIndex, childIndex, mutationIndex, restartIndex;
+}
+
+/* the settings of a search under the names these files give them; each one is a field of the
+   OptimizationProblem that the search runs on */
+public sealed class SearchConfig
+{
+    public OptimizationProblem Problem = new OptimizationProblem();
+
+    public SearchMode Mode { get { return this.Problem.ObjectiveMode; } set { this.Problem.ObjectiveMode = value; } }
+    public int VariableCount { get { return this.Problem.VariableCount; } set { this.Problem.VariableCount = value; } }
+    public double Limit { get { return this.Problem.PenaltyWeight; } set { this.Problem.PenaltyWeight = value; } }
+    public VariableKind[] VariableKinds { get { return this.Problem.VariableKinds; } set { this.Problem.VariableKinds = value; } }
+    public double[,] Bounds { get { return this.Problem.VariableRanges; } set { this.Problem.VariableRanges = value; } }
+    public int ConstraintCount { get { return this.Problem.PopulationSize; } set { this.Problem.PopulationSize = value; } }
+    public int ConstraintCapacity { get { return this.Problem.ObjectiveCount; } set { this.Problem.ObjectiveCount = value; } }
+    public Constraint[] Constraints { get { return this.Problem.OptimizationSenses; } set { this.Problem.OptimizationSenses = value; } }
+    public int EqualityCount { get { return this.Problem.ConstraintCount; } set { this.Problem.ConstraintCount = value; } }
+    public int EqualityCapacity { get { return this.Problem.AuxiliaryCount; } set { this.Problem.AuxiliaryCount = value; } }
+    public int PopulationSize { get { return this.Problem.Seed; } set { this.Problem.Seed = value; } }
+    public int MaxGenerations { get { return this.Problem.EvaluationCount; } set { this.Problem.EvaluationCount = value; } }
+    public double CrossoverRate { get { return this.Problem.Radius; } set { this.Problem.Radius = value; } }
+    public EvaluationKind Termination { get { return this.Problem.Evaluation; } set { this.Problem.Evaluation = value; } }
+    public ComparerKind Scaling { get { return this.Problem.Mutation; } set { this.Problem.Mutation = value; } }
+    public int[] StopParameters { get { return this.Problem.Indices; } set { this.Problem.Indices = value; } }
+    public double Tolerance { get { return this.Problem.CrossoverRate; } set { this.Problem.CrossoverRate = value; } }
+    public BoundsMode Selection { get { return this.Problem.Selection; } set { this.Problem.Selection = value; } }
+    public double[] SelectionParameters { get { return this.Problem.DistributionIndices; } set { this.Problem.DistributionIndices = value; } }
+    public double MutationRate { get { return this.Problem.Tolerance; } set { this.Problem.Tolerance = value; } }
+    public EncodingKind Crossover { get { return this.Problem.Encoding; } set { this.Problem.Encoding = value; } }
+    public ReplacementOperator Replacement { get { return this.Problem.Replacement; } set { this.Problem.Replacement = value; } }
+    public BoundaryMode Elitism { get { return this.Problem.Comparison; } set { this.Problem.Comparison = value; } }
+    public LocalSearchKind Initialization { get { return this.Problem.Initializer; } set { this.Problem.Initializer = value; } }
+    public int Seed { get { return this.Problem.ParentCount; } set { this.Problem.ParentCount = value; } }
+    public int OffspringCount { get { return this.Problem.Generation; } set { this.Problem.Generation = value; } }
 }

@@ -1,4 +1,5 @@
 using System;
+using ISolver = IBinaryWriter;
 
 /* This class is used for performing timeconsuming optimizations (threaded). */
 public sealed class SolverPool

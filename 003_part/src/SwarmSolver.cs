@@ -1,6 +1,16 @@
 using System;
 using System.Threading;
 using Part.Text;
+using ISolver = IBinaryWriter;
+using SearchMode = ObjectiveKind;
+using SearchResult = Solution;
+using StopRule = EvaluationKind;
+using ScalingMode = ComparerKind;
+using SelectionMode = BoundsMode;
+using CrossoverKind = EncodingKind;
+using ReplaceRule = ReplacementOperator;
+using ElitismMode = BoundaryMode;
+using InitMode = LocalSearchKind;
 
 /* this class is used for parameter optimization using a simple genetical algorithm */
 
@@ -532,6 +542,17 @@ internal sealed class SwarmSolver : ISolver, IDisposable
             Console.WriteLine(StringTable.Get(1194993691), e.ToString()); this.state = 0; return -100;
         }
     }
+
+    /* the same settings and calls under the names of ISolver (IBinaryWriter) */
+    int ISolver.ActiveCount { get { return this.Count; } set { this.Count = value; } }
+    byte ISolver.Mode { get { return this.PauseFlag; } set { this.PauseFlag = value; } }
+    byte ISolver.Abort { get { return this.AbortFlag; } set { this.AbortFlag = value; } }
+    byte ISolver.Push { get { return this.RestartFlag; } set { this.RestartFlag = value; } }
+    string ISolver.Label { get { return this.RegisteredName; } set { this.RegisteredName = value; } }
+    int ISolver.GroupSize { get { return this.Generations; } set { this.Generations = value; } }
+    double ISolver.RatioLimit { get { return this.Precision; } set { this.Precision = value; } }
+    double ISolver.IsRunning() { return this.Optimize(); }
+    double ISolver.__ne0c45f6d6f16af666d24adab() { return this.Score; }
 
     /* returns state of optimization: 0 = optimization not running (ready); 1 = optimization running */
 

@@ -1,4 +1,7 @@
 using System;
+using IWorker = SiMoPO.GA.IGeneticAlgorithm;
+using Worker = Optimizer;
+using IIndexed = SiMoPO.GA.IGeneticAlgorithm;
 
 /* This class is used for performing timeconsuming simulations (threaded). */
 public sealed class WorkerPool

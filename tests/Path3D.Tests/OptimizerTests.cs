@@ -1,0 +1,271 @@
+using System;
+using System.Linq;
+using SiMoPO;
+using SiMoPO.GA;
+using SiMoPO.HC;
+using Xunit;
+
+namespace Path3D.Tests
+{
+    /// <summary>
+    /// The optimizers as Path3DForm drives them: the short member names on IParameterOptimization,
+    /// a target function that reads b() and returns a cost, and the result read back from H().
+    /// </summary>
+    public class OptimizerTests
+    {
+        // The capacity the program gives both optimizers (GlobalMembersPath3DForm.MAXDIMENSION).
+        const int Capacity = 1000;
+
+        // A bowl whose minimum, 0, lies at (3, -2, 1); a fourth parameter, if any, is not used.
+        static readonly double[] Minimum = { 3, -2, 1 };
+
+        static double Bowl(IParameterOptimization p)
+        {
+            double sum = 0;
+            for (int i = 0; i < Minimum.Length; i++)
+            {
+                sum += (p.b()[i] - Minimum[i]) * (p.b()[i] - Minimum[i]);
+            }
+            return sum;
+        }
+
+        // The program's order: minimise, parameter count, clear the stop flag, target function, then
+        // per parameter the start value, the bounds and the step.
+        static void SetUp(IParameterOptimization o, TargetFunctionCall target, int count, double step)
+        {
+            o.A((byte)0);
+            o.A(count);
+            o.B((byte)0);
+            o.A(target);
+            for (int i = 0; i < count; i++)
+            {
+                o.b()[i] = 0;
+                o.C()[i] = -10;
+                o.c()[i] = 10;
+                o.D()[i] = step;
+            }
+        }
+
+        static IGeneticAlgorithm GeneticAlgorithm(int generations)
+        {
+            IGeneticAlgorithm ga = ParallelRunner.CreateWorker(Capacity);
+            ga.b(40);
+            ga.C(generations);
+            ga.A(0d);
+            ga.a(0.9);
+            ga.B(0.9);
+            return ga;
+        }
+
+        static IHillClimbing HillClimbing()
+        {
+            IHillClimbing hc = OptimizerRunner.CreateOptimizer(Capacity);
+            hc.A(SearchTypes.Full);
+            return hc;
+        }
+
+        static void AssertAtMinimum(IParameterOptimization o, double tolerance)
+        {
+            for (int i = 0; i < Minimum.Length; i++)
+            {
+                Assert.InRange(o.H()[i], Minimum[i] - tolerance, Minimum[i] + tolerance);
+            }
+        }
+
+        static void AssertFindsTheMinimum(IParameterOptimization o, double tolerance)
+        {
+            SetUp(o, Bowl, 3, 0.001);
+            Assert.Equal(0, o.Start());
+            AssertAtMinimum(o, tolerance);
+        }
+
+        [Fact]
+        public void HillClimbingFindsTheMinimumInsideTheBounds()
+        {
+            IHillClimbing hc = HillClimbing();
+            for (int i = 0; i < 3; i++)
+            {
+                hc.e()[i] = 8;
+            }
+
+            AssertFindsTheMinimum(hc, 1e-9);
+        }
+
+        [Fact]
+        public void HillClimbingStopsWhenTheTargetFunctionAsksIt()
+        {
+            IHillClimbing hc = HillClimbing();
+            int calls = 0;
+            SetUp(hc, p => { if (++calls == 5) p.B(1); return Bowl(p); }, 3, 0.001);
+            for (int i = 0; i < 3; i++)
+            {
+                hc.F()[i] = 6;
+            }
+
+            Assert.Equal(0, hc.Start());
+            // The probe that asked stops the walk; only the final evaluation of the result follows.
+            Assert.Equal(6, calls);
+            Assert.Equal(1, hc.J());
+        }
+
+        [Fact]
+        public void PinnedParametersStayWhereTheyAre()
+        {
+            IHillClimbing hc = HillClimbing();
+            IGeneticAlgorithm ga = GeneticAlgorithm(100);
+            hc.F()[0] = hc.F()[1] = hc.F()[2] = 3;
+            foreach (IParameterOptimization o in new IParameterOptimization[] { hc, ga })
+            {
+                SetUp(o, Bowl, 3, 0.001);
+                o.C()[1] = o.c()[1] = 5;
+
+                Assert.Equal(0, o.Start());
+                Assert.Equal(5, o.H()[1]);
+                Assert.Equal(5, o.b()[1]);
+            }
+        }
+
+        [Fact]
+        public void NamesStayEmptyAndKeysAreRefused()
+        {
+            foreach (IParameterOptimization o in new IParameterOptimization[] { GeneticAlgorithm(1), HillClimbing() })
+            {
+                Assert.Equal(string.Empty, o.k());
+                o.Name = "0123-4567-89AB-CDEF";
+                Assert.Equal(string.Empty, o.k());
+            }
+        }
+
+        [Fact]
+        public void GeneticAlgorithmFindsTheMinimumInsideTheBounds()
+        {
+            // optimizeSpline's settings.
+            IGeneticAlgorithm ga = GeneticAlgorithm(1000);
+            ga.Q().a(1);
+            ga.Q().a(0.001);
+
+            AssertFindsTheMinimum(ga, 0.2);
+        }
+
+        [Fact]
+        public void GeneticAlgorithmStopsWhenTheTargetFunctionAsksIt()
+        {
+            IGeneticAlgorithm ga = GeneticAlgorithm(1000);
+            int calls = 0;
+            SetUp(ga, p => { if (++calls == 200) p.B(1); return Bowl(p); }, 3, 0.001);
+
+            Assert.Equal(0, ga.Start());
+            // The generation under way is finished (40 candidates and its best), then the result
+            // is evaluated once; a whole run takes some 41000 calls.
+            Assert.InRange(calls, 200, 242);
+            Assert.Equal(1, ga.J());
+        }
+
+        [Fact]
+        public void RestartLetsAStalledGeneticAlgorithmGoOnFromItsBest()
+        {
+            // Without mutation and from a random start the population closes in early, often a unit
+            // or more away from the minimum. Restart (with Migration, as _public.cs sets it) redraws
+            // it whenever the best stalls, keeping the best, which goes on to the minimum.
+            IGeneticAlgorithm ga = GeneticAlgorithm(1000);
+            ga.A(1.0);
+            ga.B(0.0);
+            ga.Q().a((byte)1);
+            ga.Q().a(0.001);
+            ga.Q().Status = 1;
+
+            AssertFindsTheMinimum(ga, 0.01);
+        }
+
+        [Fact]
+        public void AdaptiveRunReseedsFromTheBestUntilItStalls()
+        {
+            IGeneticAlgorithm ga = GeneticAlgorithm(1);
+            double[] x = new double[3], lower = { -10, -10, -10 }, upper = { 10, 10, 10 }, step = { 0.001, 0.001, 0.001 };
+            double[] positions = new double[3];
+            byte[] enabled = { 1, 1, 1 };
+            byte sense = 0, primary = 0, stop = 0, pause = 0;
+            int count = 3;
+            // The minimum is 1, not 0: the stall test divides by the previous best.
+            ValueFactory cost = () => 1 + (x[0] - 3) * (x[0] - 3) + (x[1] + 2) * (x[1] + 2) + (x[2] - 1) * (x[2] - 1);
+
+            Assert.Equal(0, ga.RunAdaptive(ref sense, ref count, x, lower, upper, step, enabled, new byte[3], positions, new byte[3], ref primary, ref stop, ref pause, cost, 20, 50, 0.9, 0.5, ga.Q()));
+            for (int i = 0; i < 3; i++)
+            {
+                Assert.InRange(x[i], Minimum[i] - 0.05, Minimum[i] + 0.05);
+            }
+        }
+
+        [Fact]
+        public void RunsAnswerTheirErrorCodesAndRunAgainAfterwards()
+        {
+            foreach (IParameterOptimization o in new IParameterOptimization[] { GeneticAlgorithm(10), HillClimbing() })
+            {
+                SetUp(o, null, 3, 0.001);
+                Assert.Equal(-2, o.Start());
+
+                int inner = 0;
+                o.A(p => { if (inner == 0) inner = p.Start(); return Bowl(p); });
+                Assert.Equal(0, o.Start());
+                Assert.Equal(-4, inner);
+
+                o.A(p => 1 / (int)(p.b()[0] - p.b()[0]));
+                Assert.Equal(-101, o.Start());
+                o.A(p => { throw new InvalidOperationException(); });
+                Assert.Equal(-100, o.Start());
+
+                o.A(Bowl);
+                Assert.Equal(0, o.Start());
+            }
+        }
+
+        [Fact]
+        public void RunnersRunEveryOptimizerTheyHold()
+        {
+            IParameterOptimization[] all = ParallelRunner.CreateWorkers(2, Capacity).Cast<IParameterOptimization>()
+                .Concat(OptimizerRunner.CreateOptimizers(2, Capacity))
+                .Concat(WorkerPool.CreateWorkers(1, Capacity)).ToArray();
+            foreach (IParameterOptimization o in all)
+            {
+                SetUp(o, Bowl, 3, 0.001);
+            }
+
+            ParallelRunner.RunAll(all.Take(2).Cast<IGeneticAlgorithm>().ToArray(), null);
+            OptimizerRunner.RunAll(all.Skip(2).Take(2).Cast<IHillClimbing>().ToArray(), null);
+            WorkerPool.RunAll(all.Skip(4).Cast<IGeneticAlgorithm>().ToArray(), null);
+            foreach (IParameterOptimization o in all)
+            {
+                AssertAtMinimum(o, 0.05);
+            }
+        }
+
+        [Fact]
+        public void BestOfRunnerReturnsTheBestOfItsRuns()
+        {
+            // Six 6s leave 4 free in each bin of 10; the other two sets fill their bins exactly.
+            double[][] items =
+            {
+                new double[] { 6, 6, 6, 6, 6, 6 },
+                new double[] { 6, 5, 3, 2, 4, 5, 7, 8, 1, 9, 4.5, 5.5 },
+                new double[] { 2, 9, 3.5, 7, 6.5, 8, 1, 3 },
+            };
+            IBinaryWriter[] solvers = { BestOfRunner.CreateSolver(20), SolverPool.CreateSolver(20), BestOfRunner.CreateSolver(20) };
+            for (int s = 0; s < solvers.Length; s++)
+            {
+                solvers[s].ActiveCount = items[s].Length;
+                solvers[s].Threshold = 10;
+                items[s].CopyTo(solvers[s].Values, 0);
+            }
+
+            Assert.Same(solvers[1], BestOfRunner.RunBest(solvers, null));
+            Assert.True(solvers[0].Score > 0);
+            Assert.Equal(0, solvers[1].Score);
+            Assert.Equal(0, solvers[2].Score);
+            var packed = (Optimizer2)solvers[2];
+            for (int bin = 0; bin < packed.ResultCount; bin++)
+            {
+                Assert.Equal(10, Enumerable.Range(0, items[2].Length).Where(i => packed.Assignments[i] == bin).Sum(i => items[2][i]));
+            }
+        }
+    }
+}
