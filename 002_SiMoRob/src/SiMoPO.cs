@@ -37,7 +37,9 @@ public partial interface IGeneticAlgorithm
     void C(int a);
     /// <summary>Share of the population drawn at random instead of from the start point (SetGain).</summary>
     void A(double a);
+    /// <summary>Crossover rate (CrossoverRate).</summary>
     void a(double a);
+    /// <summary>Mutation rate, the chance that a gene is moved (MutationRate).</summary>
     void B(double a);
     /// <summary>The auxiliary-operator settings (Parameters).</summary>
     IParameterSink Q();
@@ -77,7 +79,8 @@ public partial interface IHillClimbing
 
 public partial interface IParameterSink
 {
-    // The program's names for the Index, Flag and Time setters.
+    // The program's names for the Index, Flag and Time setters: a(1) sets Index, a((byte)1) sets
+    // Flag (Migration on), a(0.001) sets Time (Migration's threshold).
     void a(int a);
     void a(byte a);
     void a(double a);
