@@ -1,6 +1,3 @@
-using measure;
-using SiMoLib;
-using SiMoLib.Common;
 using SharpDX;
 using System.Drawing.Imaging;
 using System.Windows.Forms;

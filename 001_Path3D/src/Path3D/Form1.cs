@@ -8,7 +8,6 @@ using System.Collections.Generic;
 using LanvaNor;
 using SharpDX;
 using SharpDX.DXGI;
-using Device = SharpDX.Direct3D12.Device;
 using DX12GameProgramming;
 using SharpDX.Direct3D; using System.Drawing;
 

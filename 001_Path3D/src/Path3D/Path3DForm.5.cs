@@ -55,11 +55,11 @@ namespace Path3D
                 }
                 // Disable the action button of the active category while the worker runs. Every
                 // early return after this point must enable it again.
-                if (this.m_OptiCategory == Path3D.Path3DForm.OptimizationCategory.CAM)
+                if (this.m_OptiCategory == OptimizationCategory.CAM)
                 {
                     this.ButtonAction2.Enabled = false;
                 }
-                if (this.m_OptiCategory == Path3D.Path3DForm.OptimizationCategory.Points)
+                if (this.m_OptiCategory == OptimizationCategory.Points)
                 {
                     this.ButtonAction1.Enabled = false;
                 }
@@ -77,11 +77,11 @@ namespace Path3D
                 if (this.m_ActualMoveType != SiMoPoly.MovementTypes.MOVE_WITH_OPTIMIZED_VELOCITY && this.License.LicenseKey == StringTable.StringEntry044())
                 {
                     System.Windows.Forms.MessageBox.Show(StringTable.StringEntry275());
-                    if (this.m_OptiCategory == Path3D.Path3DForm.OptimizationCategory.CAM)
+                    if (this.m_OptiCategory == OptimizationCategory.CAM)
                     {
                         this.ButtonAction2.Enabled = true;
                     }
-                    if (this.m_OptiCategory == Path3D.Path3DForm.OptimizationCategory.Points)
+                    if (this.m_OptiCategory == OptimizationCategory.Points)
                     {
                         this.ButtonAction1.Enabled = true;
                     }
@@ -125,11 +125,11 @@ namespace Path3D
                         if (this.License.LicenseKey == StringTable.StringEntry044())
                         {
                             System.Windows.Forms.MessageBox.Show(StringTable.StringEntry275());
-                            if (this.m_OptiCategory == Path3D.Path3DForm.OptimizationCategory.CAM)
+                            if (this.m_OptiCategory == OptimizationCategory.CAM)
                             {
                                 this.ButtonAction2.Enabled = true;
                             }
-                            if (this.m_OptiCategory == Path3D.Path3DForm.OptimizationCategory.Points)
+                            if (this.m_OptiCategory == OptimizationCategory.Points)
                             {
                                 this.ButtonAction1.Enabled = true;
                             }
@@ -280,11 +280,11 @@ namespace Path3D
                     System.Windows.Forms.MessageBox.Show(StringTable.StringEntry273());
                     return;
                 }
-                if (this.m_OptiCategory == Path3D.Path3DForm.OptimizationCategory.CAM)
+                if (this.m_OptiCategory == OptimizationCategory.CAM)
                 {
                     this.ButtonAction2.Enabled = false;
                 }
-                if (this.m_OptiCategory == Path3D.Path3DForm.OptimizationCategory.Points)
+                if (this.m_OptiCategory == OptimizationCategory.Points)
                 {
                     this.ButtonAction1.Enabled = false;
                 }
@@ -313,11 +313,11 @@ namespace Path3D
                 if (this.m_ActualMoveType != SiMoPoly.MovementTypes.MOVE_WITH_OPTIMIZED_VELOCITY && this.License.LicenseKey == StringTable.StringEntry044())
                 {
                     System.Windows.Forms.MessageBox.Show(StringTable.StringEntry275());
-                    if (this.m_OptiCategory == Path3D.Path3DForm.OptimizationCategory.CAM)
+                    if (this.m_OptiCategory == OptimizationCategory.CAM)
                     {
                         this.ButtonAction2.Enabled = true;
                     }
-                    if (this.m_OptiCategory == Path3D.Path3DForm.OptimizationCategory.Points)
+                    if (this.m_OptiCategory == OptimizationCategory.Points)
                     {
                         this.ButtonAction1.Enabled = true;
                     }
@@ -400,11 +400,11 @@ namespace Path3D
                         if (this.License.LicenseKey == StringTable.StringEntry044())
                         {
                             System.Windows.Forms.MessageBox.Show(StringTable.StringEntry275());
-                            if (this.m_OptiCategory == Path3D.Path3DForm.OptimizationCategory.CAM)
+                            if (this.m_OptiCategory == OptimizationCategory.CAM)
                             {
                                 this.ButtonAction2.Enabled = true;
                             }
-                            if (this.m_OptiCategory == Path3D.Path3DForm.OptimizationCategory.Points)
+                            if (this.m_OptiCategory == OptimizationCategory.Points)
                             {
                                 this.ButtonAction1.Enabled = true;
                             }

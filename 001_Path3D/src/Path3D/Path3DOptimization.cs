@@ -1,5 +1,3 @@
-using SiMoLib;
-using SiMoLib.Common;
 using SharpDX;
 
 namespace Path3D
@@ -7,7 +5,10 @@ namespace Path3D
 	public enum OptimizationCategory
 	{
 		Robotic,
-		CAM
+		CAM,
+		// The other files' names for the robotic (point path) category.
+		Points = Robotic,
+		softCAM = Robotic
 	}
 
 	public enum OptimizationStatus

@@ -123,10 +123,11 @@ namespace App.Legs
 
         public void UpdatePose()
         {
-            // Heading must come first, because the target point is rotated by it.
+            // The anchor comes first, because the heading points at it, and the heading before
+            // the target point, which is rotated by it.
+            ComputeAnchorPoint();
             ComputeHeading();
             ComputeTargetPoint();
-            ComputeAnchorPoint();
             float along;
             float across;
             float distance = ComputeAnchorDistance();
