@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using AnalysisKind = SiMoPoly.SplineTypes;
 
 internal sealed class CurveBounds : IIndexedStore
 {
@@ -772,4 +773,30 @@ internal sealed class CurveBounds : IIndexedStore
 
         return true;
     }
+
+    // The program's short names and the names of Path3DForm_Events.cs for the members above.
+    public int a() { return this.PointCount(); }
+    public void a(int a) { this.SelectIndex(a); }
+    public int A() { return this.SeriesCount(); }
+    public void A(AnalysisKind a) { this.Reset(a); }
+    public AnalysisKind B() { return this.Kind(); }
+    public double[] b() { return this.StartValues(); }
+    public double[] C() { return this.EndValues(); }
+    public IIntegrator[] c() { return this.Integrators(); }
+    public double[] D() { return this.LowerBounds(); }
+    public double[] d() { return this.Samples(); }
+    public double[] E() { return this.Weights(); }
+    public int Calculate() { return this.Prepare(); }
+    public bool EvaluateExtrema() { return this.ComputeBounds(); }
+    public int CountX() { return this.PointCount(); }
+    public void CountX(int a) { this.SelectIndex(a); }
+    public int CountPoly() { return this.SeriesCount(); }
+    public void InterpolationType(AnalysisKind a) { this.Reset(a); }
+    public AnalysisKind InterpolationType() { return this.Kind(); }
+    public double[] StartTangent() { return this.StartValues(); }
+    public double[] EndTangent() { return this.EndValues(); }
+    public IIntegrator[] polyX() { return this.Integrators(); }
+    public double[] BestTriggerCost() { return this.LowerBounds(); }
+    public double[] TriggerCost() { return this.Samples(); }
+    public double[] SmoothingDistance() { return this.Weights(); }
 }

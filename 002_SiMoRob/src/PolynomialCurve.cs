@@ -1,4 +1,5 @@
 using System;
+using CurveOrder = SiMoPoly.PolyGrades;
 
 /// <summary>
 /// Motion curve over [0, span]: coefficients[k] multiplies position^k, with index 0 an offset that
@@ -1514,4 +1515,32 @@ internal sealed class PolynomialCurve : IDataSource {
 		}
 		return 0;
 	}
+
+	// The program's short names, the names of Path3DForm_Events.cs and the names CurveBounds
+	// calls, for the members above.
+	public void A(CurveOrder a) { LoadModel(a); }
+	public CurveOrder A() { return LoadModel(); }
+	public void A(bool a) { LoadFlag(a); }
+	public void B(double a) { OffsetValue(a); }
+	public void b(double a) { GainValue(a); }
+	public void C(double a) { BiasValue(a); }
+	public void c(double a) { LimitValue(a); }
+	public void D(double a) { Tolerance(a); }
+	public void d(double a) { Threshold(a); }
+	public void InterpolationType(CurveOrder a) { LoadModel(a); }
+	public CurveOrder InterpolationType() { return LoadModel(); }
+	public void Enforce_Slope(bool a) { LoadFlag(a); }
+	public void StartVelocity(double a) { OffsetValue(a); }
+	public void EndVelocity(double a) { GainValue(a); }
+	public void StartAcceleration(double a) { BiasValue(a); }
+	public void EndAcceleration(double a) { LimitValue(a); }
+	public void StartJerk(double a) { Tolerance(a); }
+	public void EndJerk(double a) { Threshold(a); }
+	public double[] Vector() { return LoadVector(); }
+	public bool BuildStack() { return ComputeStateAtPoint(); }
+	public bool FindExtremum() { return ComputeValueRange(); }
+	public string Name() { return Caption(); }
+	public double Bias() { return BiasValue(); }
+	public double Limit() { return LimitValue(); }
+	public double Scalar() { return LoadScalar(); }
 }

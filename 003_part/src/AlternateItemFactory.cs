@@ -1,4 +1,6 @@
 using System;
+using AlternateItem = IIndexedStore;
+using AlternateStandardItem = CurveBounds;
 
 /// <summary>
 /// Creates AlternateItem objects backed by AlternateStandardItem.

@@ -1,4 +1,6 @@
 using System;
+using Item = IIntegrator;
+using StandardItem = Individual;
 
 /// <summary>
 /// Creates Item objects backed by StandardItem.
