@@ -282,6 +282,7 @@ internal sealed class CurveBounds : IIndexedStore
                         if (this.weights[k] > (double) 0.0)
                         {
                             polynomial.LoadVector(this.integrators[0].AdvanceSegments()[k].Vector());
+                            polynomial.LoadScalar(this.integrators[0].AdvanceSegments()[k].Scalar());
                             // Each segment is evaluated as the sum over axes of (2c2 + 6c3·t +
                             // 12c4·t² + 20c5·t³)², which is the squared second derivative.
                             // Squaring it gives the coefficients 4c2², 24c2c3, 48c2c4+36c3²,
@@ -353,6 +354,7 @@ internal sealed class CurveBounds : IIndexedStore
                         if (this.weights[i] > (double) 0.0)
                         {
                             polynomial.LoadVector(this.integrators[0].AdvanceSegments()[i].Vector());
+                            polynomial.LoadScalar(this.integrators[0].AdvanceSegments()[i].Scalar());
                             polynomial.Vector()[0] = (double)4.0*Math.Pow(this.integrators[0].AdvanceSegments()[i].Vector()[2], (double)2.0) + (double)4.0*Math.Pow(this.integrators[1].AdvanceSegments()[i].Vector()[2], (double)2.0) + (double)4.0*Math.Pow(this.integrators[2].AdvanceSegments()[i].Vector()[2], (double)2.0);
                             polynomial.Vector()[1] = (double)24.0 * this.integrators[0].AdvanceSegments()[i].Vector()[2] * this.integrators[0].AdvanceSegments()[i].Vector()[3] + (double)24.0 * this.integrators[1].AdvanceSegments()[i].Vector()[2] * this.integrators[1].AdvanceSegments()[i].Vector()[3] + (double)24.0 * this.integrators[2].AdvanceSegments()[i].Vector()[2] * this.integrators[2].AdvanceSegments()[i].Vector()[3];
                             polynomial.Vector()[2] = (double)48.0 * this.integrators[0].AdvanceSegments()[i].Vector()[2] * this.integrators[0].AdvanceSegments()[i].Vector()[4] + (double)36.0 * Math.Pow(this.integrators[0].AdvanceSegments()[i].Vector()[3], (double)2.0) + (double)48.0 * this.integrators[1].AdvanceSegments()[i].Vector()[2] * this.integrators[1].AdvanceSegments()[i].Vector()[4] + (double)36.0 * Math.Pow(this.integrators[1].AdvanceSegments()[i].Vector()[3], (double)2.0) + (double)48.0 * this.integrators[2].AdvanceSegments()[i].Vector()[2] * this.integrators[2].AdvanceSegments()[i].Vector()[4] + (double)36.0 * Math.Pow(this.integrators[2].AdvanceSegments()[i].Vector()[3], (double)2.0);
@@ -442,8 +444,9 @@ internal sealed class CurveBounds : IIndexedStore
                         {
                             // The value at the vertex is A - B²/(4C), with A = 4Σc2². Example:
                             // A=4, B=-8, C=4 gives 4 - 64/16 = 0. A negative result comes only
-                            // from rounding, and it is dropped.
+                            // from rounding where the curvature vanishes, so it counts as 0.
                             double peak = (double)-1.0 / quadratic * Math.Pow(linear, (double)2.0) / (double)4.0 + (double)4.0 * Math.Pow(c0[2], (double)2.0) + (double)4.0 * Math.Pow(c1[2], (double)2.0);
+                            peak = Math.Max((double)0.0, peak);
                             if (peak >= (double)0.0)
                             {
                                 peak = Math.Sqrt(peak);
@@ -492,6 +495,7 @@ internal sealed class CurveBounds : IIndexedStore
                         if ((double)-0.5 * linear / quadratic < this.integrators[0].StepSegments()[j].Scalar())
                         {
                             double peak = (double)-1.0 / quadratic * Math.Pow(linear, (double)2.0) / (double)4.0 + (double)4.0 * Math.Pow(c0[2], (double)2.0) + (double)4.0 * Math.Pow(c1[2], (double)2.0) + (double)4.0 * Math.Pow(c2[2], (double)2.0);
+                            peak = Math.Max((double)0.0, peak);
                             if (peak >= (double)0.0)
                             {
                                 peak = Math.Sqrt(peak);
@@ -545,6 +549,7 @@ internal sealed class CurveBounds : IIndexedStore
 
                         // 'Rechenstack'
                         polynomial.LoadVector(this.integrators[0].StepSegments()[j].Vector());
+                        polynomial.LoadScalar(this.integrators[0].StepSegments()[j].Scalar());
 
                         polynomial.Vector()[0] = 4.0 * Math.Pow(this.integrators[0].StepSegments()[j].Vector()[2], 2.0) + 4.0 * Math.Pow(this.integrators[1].StepSegments()[j].Vector()[2], 2.0);
                         polynomial.Vector()[1] = 24.0 * this.integrators[0].StepSegments()[j].Vector()[2] * this.integrators[0].StepSegments()[j].Vector()[3] + 24.0 * this.integrators[1].StepSegments()[j].Vector()[2] * this.integrators[1].StepSegments()[j].Vector()[3];
@@ -600,6 +605,7 @@ internal sealed class CurveBounds : IIndexedStore
 
                         // 'Rechenstack'
                         polynomial.LoadVector(this.integrators[0].StepSegments()[j].Vector());
+                        polynomial.LoadScalar(this.integrators[0].StepSegments()[j].Scalar());
 
                         polynomial.Vector()[0] = 4.0 * Math.Pow(this.integrators[0].StepSegments()[j].Vector()[2], 2.0) + 4.0 * Math.Pow(this.integrators[1].StepSegments()[j].Vector()[2], 2.0) + 4.0 * Math.Pow(this.integrators[2].StepSegments()[j].Vector()[2], 2.0);
                         polynomial.Vector()[1] = 24.0 * this.integrators[0].StepSegments()[j].Vector()[2] * this.integrators[0].StepSegments()[j].Vector()[3] + 24.0 * this.integrators[1].StepSegments()[j].Vector()[2] * this.integrators[1].StepSegments()[j].Vector()[3] + 24.0 * this.integrators[2].StepSegments()[j].Vector()[2] * this.integrators[2].StepSegments()[j].Vector()[3];
@@ -660,6 +666,7 @@ internal sealed class CurveBounds : IIndexedStore
                         double[] c1 = this.integrators[1].StepSegments()[j].Vector();
 
                         polynomial.LoadVector(c0);
+                        polynomial.LoadScalar(this.integrators[0].StepSegments()[j].Scalar());
                         polynomial.Vector()[0] = (double)4.0 * Math.Pow(c0[2], (double)2.0) + (double)4.0 * Math.Pow(c1[2], (double)2.0);
                         polynomial.Vector()[1] = (double)24.0 * c0[2] * c0[3] + (double)24.0 * c1[2] * c1[3];
                         polynomial.Vector()[2] = (double)48.0 * c0[2] * c0[4] + (double)36.0 * Math.Pow(c0[3], (double)2.0) + (double)48.0 * c1[2] * c1[4] + (double)36.0 * Math.Pow(c1[3], (double)2.0);
@@ -707,6 +714,7 @@ internal sealed class CurveBounds : IIndexedStore
                         double[] c2 = this.integrators[2].StepSegments()[j].Vector();
 
                         polynomial.LoadVector(c0);
+                        polynomial.LoadScalar(this.integrators[0].StepSegments()[j].Scalar());
                         polynomial.Vector()[0] = (double)4.0 * Math.Pow(c0[2], (double)2.0) + (double)4.0 * Math.Pow(c1[2], (double)2.0) + (double)4.0 * Math.Pow(c2[2], (double)2.0);
                         polynomial.Vector()[1] = (double)24.0 * c0[2] * c0[3] + (double)24.0 * c1[2] * c1[3] + (double)24.0 * c2[2] * c2[3];
                         polynomial.Vector()[2] = (double)48.0 * c0[2] * c0[4] + (double)36.0 * Math.Pow(c0[3], (double)2.0) + (double)48.0 * c1[2] * c1[4] + (double)36.0 * Math.Pow(c1[3], (double)2.0) + (double)48.0 * c2[2] * c2[4] + (double)36.0 * Math.Pow(c2[3], (double)2.0);

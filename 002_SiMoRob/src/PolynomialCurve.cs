@@ -132,7 +132,7 @@ internal sealed class PolynomialCurve : IDataSource {
 	}
 
 	public void LoadVector(double[] a) {
-		coefficients = a;
+		coefficients = (double[])a.Clone();
 	}
 
 	public double LoadScalar() {
@@ -869,11 +869,11 @@ internal sealed class PolynomialCurve : IDataSource {
 					currentVelocity = state[1] * x11 / 2.0 / span + v1;
 				}
 				x2 = span * span;
-				// Each derivative of the normalized law is scaled by x11/2 and divided by one more
-				// power of span, following the chain rule for position/span.
-				currentAcceleration = state[2] * x11 / 2.0 / x2;
+				// Each derivative of the normalized law is scaled by x11 and by 0.5/span once per
+				// order, following the chain rule for the argument position/span*0.5.
+				currentAcceleration = state[2] * x11 / 4.0 / x2;
 				x3 = x2 * span;
-				currentJerk = state[3] * x11 / 2.0 / x3;
+				currentJerk = state[3] * x11 / 8.0 / x3;
 				break;
 			}
 			case CurveOrder.Undecic:
