@@ -70,12 +70,13 @@ internal sealed class Individual : IIntegrator
         PolyGrades.MotionLaw8, PolyGrades.MotionLaw9,
     };
 
-    // Velocity ramps of the polynomial laws, coefficients of tau^0, tau^1, ...
-    private static readonly double[] parabolaRamp = { 0.0, 1.0 };
-    private static readonly double[] cubicParabolaRamp = { 0.0, 0.0, 1.0 };
-    private static readonly double[] polynomial7Ramp = RampPower(3);
-    private static readonly double[] polynomial9Ramp = RampPower(4);
-    private static readonly double[] polynomial11Ramp = RampPower(5);
+    // Velocity ramps of the polynomial laws by law number, coefficients of t^0, t^1, ...:
+    // quadratic parabola (3), cubic parabola (4), polynomials 4-5-6-7 (5), 5-6-7-8-9 (6) and
+    // 6-7-8-9-10-11 (9).
+    private static readonly double[][] polynomialRamps =
+    {
+        null, null, null, new[] { 0.0, 1.0 }, new[] { 0.0, 0.0, 1.0 }, RampPower(3), RampPower(4), null, null, RampPower(5),
+    };
 
     /// <summary>
     /// Two points, so that the curve key (segment 0) exists before the caller sets a count.
@@ -86,7 +87,7 @@ internal sealed class Individual : IIntegrator
     }
 
     /// <summary>
-    /// Sets the point count. The arrays keep what they held (3.cs copies N()[1] after a new count)
+    /// Sets the point count. The arrays keep what they held (the program reads N()[1] after a new count)
     /// and the polynomials keep their grades and end values; new blends start quintic. The extra
     /// knots 0 and n + 1 are unset on every call, so only a caller that places them again uses
     /// them.
@@ -688,34 +689,17 @@ internal sealed class Individual : IIntegrator
     /// </summary>
     private static void Ramp(SolverMethod law, double t, out double total, out double r, out double r1, out double r2)
     {
+        double[] polynomial = polynomialRamps[(int)law];
+        if (polynomial != null)
+        {
+            PolynomialRamp(polynomial, t, out total, out r, out r1, out r2);
+            return;
+        }
         switch (law)
         {
-            case SolverMethod.MotionLaw1:
-                // Cycloid.
-                total = t / 2.0 - Math.Sin(Math.PI * t) / (2.0 * Math.PI);
-                r = (1.0 - Math.Cos(Math.PI * t)) / 2.0;
-                r1 = Math.PI / 2.0 * Math.Sin(Math.PI * t);
-                r2 = Math.PI * Math.PI / 2.0 * Math.Cos(Math.PI * t);
-                break;
             case SolverMethod.MotionLaw2:
                 // Modified trapezoid.
                 Pulse(true, t, out total, out r, out r1, out r2);
-                break;
-            case SolverMethod.MotionLaw3:
-                // Quadratic parabola.
-                PolynomialRamp(parabolaRamp, t, out total, out r, out r1, out r2);
-                break;
-            case SolverMethod.MotionLaw4:
-                // Cubic parabola.
-                PolynomialRamp(cubicParabolaRamp, t, out total, out r, out r1, out r2);
-                break;
-            case SolverMethod.MotionLaw5:
-                // Polynomial 4-5-6-7.
-                PolynomialRamp(polynomial7Ramp, t, out total, out r, out r1, out r2);
-                break;
-            case SolverMethod.MotionLaw6:
-                // Polynomial 5-6-7-8-9.
-                PolynomialRamp(polynomial9Ramp, t, out total, out r, out r1, out r2);
                 break;
             case SolverMethod.MotionLaw7:
                 // Trapezoidal acceleration.
@@ -729,8 +713,11 @@ internal sealed class Individual : IIntegrator
                 r2 = 2.0 * Math.PI * Math.Sin(2.0 * Math.PI * t);
                 break;
             default:
-                // Polynomial 6-7-8-9-10-11.
-                PolynomialRamp(polynomial11Ramp, t, out total, out r, out r1, out r2);
+                // Cycloid (MotionLaw1).
+                total = t / 2.0 - Math.Sin(Math.PI * t) / (2.0 * Math.PI);
+                r = (1.0 - Math.Cos(Math.PI * t)) / 2.0;
+                r1 = Math.PI / 2.0 * Math.Sin(Math.PI * t);
+                r2 = Math.PI * Math.PI / 2.0 * Math.Cos(Math.PI * t);
                 break;
         }
     }
@@ -745,22 +732,31 @@ internal sealed class Individual : IIntegrator
         bool mirrored = t > 0.5;
         double u = mirrored ? 1.0 - t : t;
         double w = 2.0 * Math.PI;
-        double scale = sine ? w / (Math.PI + 2.0) : 4.0 / 3.0;
-        if (u <= 0.25)
+        // The constant acceleration k is what makes the ramp end at 1.
+        double k = sine ? w / (Math.PI + 2.0) : 4.0 / 3.0;
+        if (u > 0.25)
         {
-            total = sine ? scale * (u - Math.Sin(w * u) / w) / w : 2.0 * scale * u * u * u / 3.0;
-            r = sine ? scale * (1.0 - Math.Cos(w * u)) / w : 2.0 * scale * u * u;
-            r1 = sine ? scale * Math.Sin(w * u) : 4.0 * scale * u;
-            r2 = sine ? scale * w * Math.Cos(w * u) : 4.0 * scale;
+            // Constant part, from the rise's ramp and integral at 1/4.
+            double v = u - 0.25;
+            double rampAtQuarter = sine ? k / w : k / 8.0;
+            total = (sine ? k * (0.25 - 1.0 / w) / w : k / 96.0) + rampAtQuarter * v + k * v * v / 2.0;
+            r = rampAtQuarter + k * v;
+            r1 = k;
+            r2 = 0.0;
+        }
+        else if (sine)
+        {
+            total = k * (u - Math.Sin(w * u) / w) / w;
+            r = k * (1.0 - Math.Cos(w * u)) / w;
+            r1 = k * Math.Sin(w * u);
+            r2 = k * w * Math.Cos(w * u);
         }
         else
         {
-            double v = u - 0.25;
-            double rise = sine ? 1.0 / w : 0.125;
-            total = scale * ((sine ? (0.25 - 1.0 / w) / w : 1.0 / 96.0) + rise * v + v * v / 2.0);
-            r = scale * (rise + v);
-            r1 = scale;
-            r2 = 0.0;
+            total = 2.0 * k * u * u * u / 3.0;
+            r = 2.0 * k * u * u;
+            r1 = 4.0 * k * u;
+            r2 = 4.0 * k;
         }
         if (mirrored)
         {

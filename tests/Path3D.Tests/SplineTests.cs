@@ -249,6 +249,187 @@ namespace Path3D.Tests
         }
 
         [Fact]
+        public void PolygonEndsFollowTheEndMode()
+        {
+            double[] knots = { 0.0, 2.0, 4.0, 6.0 }, points = { 0.0, 2.0, 2.0, 0.0 };
+            // Own ends without wrapping: the start blend leaves knot 1 at the start slope, an
+            // unset end slope keeps the last line straight.
+            IIntegrator spline = Spline(SplineTypes.LIN, knots, points, new[] { 1.0, 0.5, 0.5, 0.8 });
+            spline.A(true);
+            spline.A(0.0);
+            spline.a(1e30);
+            Assert.Equal(0, spline.Calculate());
+            AssertClose(new[] { 0.0, 0.0 }, At(spline, 0.0), 1e-9);
+            AssertClose(new[] { 1.0, 1.0, 0.0 }, At(spline, 1.0), 1e-9);
+            AssertClose(new[] { 0.5, -1.0, 0.0 }, At(spline, 5.5), 1e-9);
+
+            // Equal first and last distances wrap round: last line into the first.
+            spline.N()[4] = 1.0;
+            Assert.Equal(0, spline.Calculate());
+            AssertClose(new[] { 1.0, -1.0 }, At(spline, -1.0), 1e-9);
+            AssertClose(new[] { 0.0 }, new[] { At(spline, 0.0)[1] }, 1e-9);
+            AssertClose(new[] { 1.0, 1.0 }, At(spline, 7.0), 1e-9);
+
+            // Extra knots: the start blend runs from knot 0 with the values set on n()[1].
+            spline.A(false);
+            spline.B()[0] = -1.0;
+            spline.b()[0] = 0.5;
+            spline.n()[1].StartVelocity(0.25);
+            spline.n()[1].StartAcceleration(0.0);
+            spline.n()[1].StartJerk(0.0);
+            Assert.Equal(0, spline.Calculate());
+            AssertClose(new[] { 0.5, 0.25, 0.0 }, At(spline, -1.0), 1e-9);
+            AssertClose(new[] { 1.0, 1.0 }, At(spline, 1.0), 1e-9);
+            // A new point count forgets the extra knots again.
+            spline.A(4);
+            Assert.Equal(0, spline.Calculate());
+            AssertClose(new[] { 0.0, 0.0 }, At(spline, 0.0), 1e-9);
+        }
+
+        [Theory]
+        [InlineData(SplineTypes.PSPL)]
+        [InlineData(SplineTypes.BLND)]
+        [InlineData(SplineTypes.SPL)]
+        public void InterpolatingSplineTakesItsEndConditionsInTurnAndNaturalOnesWhenUnset(SplineTypes type)
+        {
+            IIntegrator spline = Spline(type, Knots, Points, null);
+            spline.A(0.5);
+            spline.a(-0.5);
+            spline.B(0.2);
+            spline.b(-0.3);
+            Assert.Equal(0, spline.Calculate());
+            double[] first = At(spline, 0.0), last = At(spline, 6.0);
+            Assert.Equal(new[] { 0.5, -0.5 }, new[] { Math.Round(first[1], 9), Math.Round(last[1], 9) });
+            // Cubic: slopes only; quartic: also the start's second derivative; quintic: both.
+            Assert.Equal(type != SplineTypes.PSPL, Math.Abs(first[2] - 0.2) < 1e-9);
+            Assert.Equal(type == SplineTypes.SPL, Math.Abs(last[2] + 0.3) < 1e-9);
+
+            spline.A(1e30);
+            spline.a(1e30);
+            spline.B(1e30);
+            spline.b(1e30);
+            Assert.Equal(0, spline.Calculate());
+            int natural = type == SplineTypes.PSPL ? 2 : 3;
+            Assert.Equal(0.0, At(spline, 0.0)[natural], 9);
+            Assert.Equal(0.0, At(spline, 6.0)[natural], 9);
+        }
+
+        [Fact]
+        public void CalculateReportsWhatItCannotBuild()
+        {
+            IIntegrator spline = Spline(SplineTypes.PSPL, new[] { 1.0 }, new[] { 1.0 }, null);
+            Assert.Equal(-1, spline.Calculate());
+            Assert.False(spline.EvaluateExtrema());
+            spline = Spline(SplineTypes.SPL, new[] { 0.0, 1.0, 1.0 }, Points, null);
+            Assert.Equal(-2, spline.Calculate());
+            spline = Spline(SplineTypes.POINT_TO_POINT, new[] { 0.0, 1.0 }, Points, null);
+            spline.F()[1].A((PolyGrades)0);
+            Assert.Equal(-4, spline.Calculate());
+            // Two conditions on the same value make the fit singular; the coefficients stay.
+            double[] x = { 0, 0, 0 }, target = { 0, 1, 2 }, coef = { 7, 7 };
+            int[] order = { 0, 0, 0 };
+            Assert.True(spline.Integrate(1, ref x, ref order, ref target, ref coef) < 0);
+            Assert.Equal(new[] { 7.0, 7.0 }, coef);
+        }
+
+        [Theory]
+        [InlineData(PolyGrades.PQ9)]
+        [InlineData(PolyGrades.PQ11)]
+        public void PeakConstrainedGradeFitsItsEndConditions(PolyGrades grade)
+        {
+            // With the flag set the grade is fitted through Integrate(n, ...) with zero jerk and
+            // fourth derivative at the acceleration peak; the end conditions still hold.
+            IDataSource curve = SolverFactory.Create();
+            curve.A(grade);
+            curve.A(true);
+            curve.LoadScalar(2.0);
+            curve.ScaleFactor(3.0);
+            curve.B(0.5);
+            curve.b(1.0);
+            curve.C(0.0);
+            curve.c(0.5);
+            curve.D(0.0);
+            curve.d(0.0);
+            curve.Ratio(0.0);
+            AssertClose(new[] { 0.0, 0.5, 0.0, 0.0 }, new[] { curve.ElapsedTime(), curve.TotalValue(), curve.PeakValue(), curve.MeanValue() }, 1e-9);
+            curve.Ratio(2.0);
+            AssertClose(new[] { 3.0, 1.0, 0.5, 0.0 }, new[] { curve.ElapsedTime(), curve.TotalValue(), curve.PeakValue(), curve.MeanValue() }, 1e-7);
+            Assert.NotEqual(0.0, curve.Vector()[grade == PolyGrades.PQ9 ? 9 : 11]);
+        }
+
+        [Theory]
+        [InlineData(MovementTypes.LinearGrade)]
+        [InlineData(MovementTypes.QuinticGrade)]
+        [InlineData(MovementTypes.Cycloidial)]
+        [InlineData(MovementTypes.UndecicGrade)]
+        [InlineData(MovementTypes.TrapezoidalAcceleration)]
+        [InlineData(MovementTypes.BOUNDED_ACCEL)]
+        public void NormalisedMoveRunsFromZeroToOneOverItsRamps(MovementTypes type)
+        {
+            IIntegrator move = IndividualFactory.CreateIndividual();
+            move.Step(type);
+            move.Phase(0.2);
+            move.Acceleration(0.3);
+            double[] state = new double[4];
+            Func<double, double[]> at = t => { move.Integrate(t, ref state); return (double[])state.Clone(); };
+            Assert.Equal(0.0, at(0.0)[0], 12);
+            Assert.Equal(1.0, at(1.0)[0], 12);
+            Assert.Equal(1.0 / (1.0 - 0.25), at(0.5)[1], 12);
+            Assert.Equal(at(0.5)[1], move.Velocity(), 12);
+            if (type != MovementTypes.LinearGrade)
+                AssertClose(new[] { 0.0, 0.0 }, new[] { at(0.0)[1], at(1.0)[1] }, 1e-9);
+            for (double t = 0.04; t < 1.0; t += 0.1)
+                AssertDerivatives(at, t, 1e-5);
+
+            // The bounded move takes its ramps from the limits: e^2 / (F + e^2) each.
+            move.e(1.5);
+            move.F(10.0);
+            double ramp = 2.25 / 12.25;
+            Assert.Equal(type == MovementTypes.BOUNDED_ACCEL ? 1.0 / (1.0 - ramp) : 1.0 / (1.0 - 0.25), move.Velocity(), 12);
+        }
+
+        [Theory]
+        [InlineData(SplineTypes.PSPL, PolyGrades.Quintic)]
+        [InlineData(SplineTypes.LIN, PolyGrades.Quintic)]
+        [InlineData(SplineTypes.LIN, PolyGrades.MotionLaw2)]
+        [InlineData(SplineTypes.POINT_TO_POINT, PolyGrades.PQ7)]
+        public void ExtremaBoundTheSecondDerivativeOfEachSegment(SplineTypes type, PolyGrades grade)
+        {
+            double[] widths = { 0.0, 0.4, 0.6, 0.5, 0.0 };
+            IIntegrator spline = Spline(type, Knots, Points, widths);
+            for (int k = 0; k < Knots.Length; k++)
+            {
+                spline.n()[k + 1].A(grade);
+                spline.F()[k].A(grade);
+            }
+            Assert.Equal(0, spline.Calculate());
+            Assert.True(spline.EvaluateExtrema());
+            Assert.Equal(Knots.Length - 1, spline.G());
+            double least = double.MaxValue, greatest = double.MinValue;
+            for (int k = 1; k <= spline.G(); k++)
+            {
+                // A polygon's blend counts for the segments on both its sides.
+                double from = Knots[k - 1], to = Knots[k];
+                if (type == SplineTypes.LIN)
+                {
+                    from -= widths[k - 1];
+                    to += widths[k];
+                }
+                double low = double.MaxValue, high = double.MinValue;
+                for (double x = from; x <= to - 1e-9; x += (to - from) / 500)
+                {
+                    low = Math.Min(low, At(spline, x)[2]);
+                    high = Math.Max(high, At(spline, x)[2]);
+                }
+                Assert.Equal(low, spline.K()[k], 1);
+                Assert.Equal(high, spline.l()[k], 1);
+                least = Math.Min(least, low);
+                greatest = Math.Max(greatest, high);
+            }
+            AssertClose(new[] { least, greatest }, new[] { spline.L()[0], spline.k()[0] }, 0.05);
+        }
+
+        [Fact]
         public void UnsetCurveKeyAnswersEmpty()
         {
             ISpline1D spline = IndividualFactory.CreateIndividual();
