@@ -87,10 +87,10 @@ internal sealed class Individual : IIntegrator
     }
 
     /// <summary>
-    /// Sets the point count. The arrays keep what they held (the program reads N()[1] after a new count)
-    /// and the polynomials keep their grades and end values; new blends start quintic. The extra
-    /// knots 0 and n + 1 are unset on every call, so only a caller that places them again uses
-    /// them.
+    /// Sets the point count. The arrays keep what they held (the program reads N()[1] after a new
+    /// count) and the polynomials keep their grades and end values; new blends start quintic. The
+    /// extra knots 0 and n + 1 are unset on every call, so only a caller that places them again
+    /// uses them.
     /// </summary>
     public void CountX(int a)
     {
