@@ -1,0 +1,440 @@
+using System;
+using System.Reflection;
+using SiMoPoly;
+using Xunit;
+
+namespace Path3D.Tests
+{
+    // One class, so the tests that set the shared curve key never run beside the one that reads it.
+    public class SplineTests
+    {
+        private static readonly double[] Knots = { 0.0, 1.0, 2.5, 4.0, 6.0 };
+        private static readonly double[] Points = { 0.0, 2.0, 1.0, 3.0, 3.5 };
+
+        private static IIntegrator Spline(SplineTypes type, double[] knots, double[] points, double[] widths)
+        {
+            IIntegrator spline = IndividualFactory.CreateIndividual();
+            spline.A(knots.Length);
+            spline.A(type);
+            for (int k = 1; k <= knots.Length; k++)
+            {
+                spline.B()[k] = knots[k - 1];
+                spline.b()[k] = points[k - 1];
+                spline.N()[k] = widths == null ? 0.0 : widths[k - 1];
+            }
+            return spline;
+        }
+
+        private static double[] At(ISpline1D spline, double x)
+        {
+            spline.D(x);
+            return new[] { spline.H(), spline.h(), spline.I(), spline.i() };
+        }
+
+        // Each derivative against the central difference of the one below it.
+        private static void AssertDerivatives(Func<double, double[]> f, double x, double tolerance)
+        {
+            const double step = 1e-5;
+            double[] below = f(x - step), above = f(x + step), here = f(x);
+            for (int order = 1; order <= 3; order++)
+                Assert.True(Math.Abs((above[order - 1] - below[order - 1]) / (2 * step) - here[order]) <= tolerance * (1 + Math.Abs(here[order])),
+                    "order " + order + " at " + x + ": " + here[order] + " vs " + (above[order - 1] - below[order - 1]) / (2 * step));
+        }
+
+        private static void AssertClose(double[] expected, double[] actual, double tolerance)
+        {
+            for (int i = 0; i < expected.Length; i++)
+                Assert.True(Math.Abs(expected[i] - actual[i]) <= tolerance, "[" + i + "] " + expected[i] + " vs " + actual[i]);
+        }
+
+        private static void SetCurveKey(string key)
+        {
+            typeof(PolynomialCurve).GetField("caption", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, key);
+        }
+
+        [Theory]
+        [InlineData(SplineTypes.LIN)]
+        [InlineData(SplineTypes.PSPL)]
+        [InlineData(SplineTypes.BLND)]
+        [InlineData(SplineTypes.SPL)]
+        [InlineData(SplineTypes.POINT_TO_POINT)]
+        public void EachSplineTypePassesThroughItsKnotsWithDerivativesAgreeingWithDifferences(SplineTypes type)
+        {
+            // The polygon blends only at knot 3, so it passes through the other knots.
+            IIntegrator spline = Spline(type, Knots, Points, new[] { 0.0, 0.0, 0.5, 0.0, 0.0 });
+            spline.A(0.0);
+            spline.a(0.0);
+            spline.B(0.0);
+            spline.b(0.0);
+            Assert.Equal(0, spline.Calculate());
+            for (int k = 1; k <= Knots.Length; k++)
+            {
+                if (k == 3 && type == SplineTypes.LIN)
+                    continue;
+                spline.D(Knots[k - 1]);
+                Assert.Equal(Points[k - 1], spline.H(), 9);
+                Assert.Equal(Knots[k - 1], spline.g());
+            }
+            for (double x = 0.13; x < 6.0; x += 0.31)
+                AssertDerivatives(t => At(spline, t), x, 1e-5);
+        }
+
+        [Fact]
+        public void BlendedPolygonKeepsTheStraightSegmentsOutsideTheSmoothingDistance()
+        {
+            double[] widths = { 0.0, 0.3, 0.6, 0.5, 0.0 };
+            IIntegrator spline = Spline(SplineTypes.LIN, Knots, Points, widths);
+            Assert.Equal(0, spline.Calculate());
+            for (int k = 1; k < Knots.Length; k++)
+            {
+                double slope = (Points[k] - Points[k - 1]) / (Knots[k] - Knots[k - 1]);
+                for (double x = Knots[k - 1] + widths[k - 1]; x <= Knots[k] - widths[k]; x += 0.05)
+                {
+                    double[] state = At(spline, x);
+                    Assert.Equal(Points[k - 1] + slope * (x - Knots[k - 1]), state[0], 9);
+                    Assert.Equal(slope, state[1], 9);
+                    Assert.Equal(0.0, state[2], 9);
+                }
+            }
+            // Inside a blend the corner is cut: at knot 3 the curve leaves the polygon.
+            Assert.NotEqual(Points[2], At(spline, Knots[2])[0], 3);
+            for (double x = 0.705; x < 5.0; x += 0.11)
+                AssertDerivatives(t => At(spline, t), x, 1e-5);
+        }
+
+        [Fact]
+        public void PointToPointSegmentMeetsTheBoundaryValuesGivenToIt()
+        {
+            IIntegrator spline = Spline(SplineTypes.POINT_TO_POINT, new[] { 0.0, 2.0, 3.0 }, new[] { 1.0, 4.0, 4.0 }, null);
+            IDataSource segment = spline.F()[1];
+            segment.A(PolyGrades.PQ7);
+            segment.B(0.5);
+            segment.b(2.0);
+            segment.C(-1.0);
+            segment.c(0.25);
+            segment.D(3.0);
+            segment.d(-2.0);
+            Assert.Equal(0, spline.Calculate());
+            double[] first = At(spline, 0.0), last = At(spline, 2.0 - 1e-12);
+            AssertClose(new[] { 1.0, 0.5, -1.0, 3.0 }, first, 1e-6);
+            AssertClose(new[] { 4.0, 2.0, 0.25, -2.0 }, last, 1e-6);
+        }
+
+        public static TheoryData<PolyGrades> Grades()
+        {
+            var data = new TheoryData<PolyGrades>();
+            for (int grade = 1; grade <= 29; grade += 2)
+                data.Add((PolyGrades)grade);
+            return data;
+        }
+
+        [Theory]
+        [MemberData(nameof(Grades))]
+        public void EachGradeRunsFromZeroToOneWithTheEndConditionsItPromises(PolyGrades grade)
+        {
+            // A ramp from rest to velocity 2 over [0, 1]: its mean velocity covers the rise of 1.
+            IDataSource ramp = SolverFactory.Create();
+            ramp.A(grade);
+            ramp.LoadScalar(1.0);
+            ramp.ScaleFactor(1.0);
+            ramp.StartVelocity(0.0);
+            ramp.EndVelocity(2.0);
+            Func<double, double[]> at = t =>
+            {
+                ramp.Ratio(t);
+                return new[] { ramp.ElapsedTime(), ramp.TotalValue(), ramp.PeakValue(), ramp.MeanValue() };
+            };
+            Assert.Equal(0.0, at(0.0)[0], 9);
+            Assert.Equal(1.0, at(1.0)[0], 9);
+            if (grade != PolyGrades.Linear)
+            {
+                Assert.Equal(0.0, at(0.0)[1], 9);
+                Assert.Equal(2.0, at(1.0)[1], 9);
+            }
+            if (grade >= PolyGrades.Quintic && grade <= PolyGrades.Undecic)
+            {
+                Assert.Equal(0.0, at(0.0)[2], 9);
+                Assert.Equal(0.0, at(1.0)[2], 9);
+            }
+            if (grade >= PolyGrades.Septic && grade <= PolyGrades.Undecic)
+                Assert.Equal(0.0, at(1.0)[3], 9);
+            for (double t = 0.03; t < 1.0; t += 0.07)
+                AssertDerivatives(at, t, 1e-5);
+
+            if (grade < PolyGrades.MotionLaw1)
+                return;
+            // The law itself: 0 to 1 at rest, 1/2 in the middle, and none equal to another.
+            IIntegrator law = IndividualFactory.CreateIndividual();
+            law.Step((SolverMethod)(((int)grade - 11) / 2));
+            double[] state = new double[4];
+            Func<double, double[]> of = t => { law.Integrate(t, ref state); return (double[])state.Clone(); };
+            AssertClose(new[] { 0.0, 0.0 }, new[] { of(0.0)[0], of(0.0)[1] }, 1e-12);
+            AssertClose(new[] { 1.0, 0.0 }, new[] { of(1.0)[0], of(1.0)[1] }, 1e-12);
+            Assert.Equal(0.5, of(0.5)[0], 12);
+            for (double t = 0.03; t < 1.0; t += 0.07)
+                AssertDerivatives(of, t, 1e-5);
+            for (int other = 1; other <= 9; other++)
+            {
+                IIntegrator next = IndividualFactory.CreateIndividual();
+                next.Step((SolverMethod)other);
+                double[] nextState = new double[4];
+                next.Integrate(0.2, ref nextState);
+                Assert.True(other == ((int)grade - 11) / 2 || Math.Abs(nextState[0] - of(0.2)[0]) > 1e-4);
+            }
+        }
+
+        [Theory]
+        [InlineData(SplineTypes.CSP_C2, 0.8)]
+        [InlineData(SplineTypes.PSPL, 0.0)]
+        [InlineData(SplineTypes.BLND, 0.0)]
+        [InlineData(SplineTypes.SPL, 0.0)]
+        public void ThreeAxisPathComputesWithCalculateAndEvaluateExtrema(SplineTypes type, double width)
+        {
+            IIndexedStore spline = AltIndividualFactory.CreateAltIndividual();
+            spline.Reset(3);
+            spline.a(4);
+            spline.A(type);
+            double[,] points = { { 0, 0, 0 }, { 3, 4, 0 }, { 3, 4, 6 }, { 8, 4, 6 } };
+            for (int j = 1; j <= 4; j++)
+            {
+                for (int axis = 0; axis < 3; axis++)
+                    spline.c()[axis].b()[j] = points[j - 1, axis];
+                spline.E()[j] = j == 1 || j == 4 ? 0.0 : width;
+            }
+            for (int axis = 0; axis < 3; axis++)
+            {
+                spline.b()[axis] = axis == 0 ? 1.0 : 0.0;
+                spline.C()[axis] = axis == 0 ? 1.0 : 0.0;
+            }
+            Assert.Equal(0, spline.Calculate());
+            // Chord-length knots.
+            Assert.Equal(new[] { 0.0, 5.0, 11.0, 16.0 }, new[] { spline.c()[0].B()[1], spline.c()[1].B()[2], spline.c()[2].B()[3], spline.c()[0].B()[4] });
+
+            SetCurveKey("test");
+            try
+            {
+                Assert.True(spline.EvaluateExtrema());
+            }
+            finally
+            {
+                SetCurveKey(string.Empty);
+            }
+            // The bounds are the least and greatest curvature vector length, sampled here.
+            double greatest = 0.0;
+            for (int j = 1; j < 4; j++)
+            {
+                double low = double.MaxValue, high = 0.0;
+                double from = spline.c()[0].B()[j], to = spline.c()[0].B()[j + 1];
+                if (type == SplineTypes.CSP_C2)
+                {
+                    // Only the blend at each inner knot counts, under that knot's index.
+                    if (j == 1)
+                        continue;
+                    from -= width;
+                    to = from + 2 * width;
+                }
+                for (double s = from; s <= to; s += (to - from) / 400)
+                {
+                    double norm = 0.0;
+                    for (int axis = 0; axis < 3; axis++)
+                        norm += Math.Pow(At(spline.c()[axis], s)[2], 2);
+                    low = Math.Min(low, Math.Sqrt(norm));
+                    high = Math.Max(high, Math.Sqrt(norm));
+                }
+                Assert.Equal(high, spline.d()[j], 2);
+                Assert.Equal(low, spline.D()[j], 2);
+                greatest = Math.Max(greatest, high);
+            }
+            Assert.Equal(greatest, spline.d()[0], 2);
+        }
+
+        [Fact]
+        public void PolygonEndsFollowTheEndMode()
+        {
+            double[] knots = { 0.0, 2.0, 4.0, 6.0 }, points = { 0.0, 2.0, 2.0, 0.0 };
+            // Own ends without wrapping: the start blend leaves knot 1 at the start slope, an
+            // unset end slope keeps the last line straight.
+            IIntegrator spline = Spline(SplineTypes.LIN, knots, points, new[] { 1.0, 0.5, 0.5, 0.8 });
+            spline.A(true);
+            spline.A(0.0);
+            spline.a(1e30);
+            Assert.Equal(0, spline.Calculate());
+            AssertClose(new[] { 0.0, 0.0 }, At(spline, 0.0), 1e-9);
+            AssertClose(new[] { 1.0, 1.0, 0.0 }, At(spline, 1.0), 1e-9);
+            AssertClose(new[] { 0.5, -1.0, 0.0 }, At(spline, 5.5), 1e-9);
+
+            // Equal first and last distances wrap round: last line into the first.
+            spline.N()[4] = 1.0;
+            Assert.Equal(0, spline.Calculate());
+            AssertClose(new[] { 1.0, -1.0 }, At(spline, -1.0), 1e-9);
+            AssertClose(new[] { 0.0 }, new[] { At(spline, 0.0)[1] }, 1e-9);
+            AssertClose(new[] { 1.0, 1.0 }, At(spline, 7.0), 1e-9);
+
+            // Extra knots: the start blend runs from knot 0 with the values set on n()[1].
+            spline.A(false);
+            spline.B()[0] = -1.0;
+            spline.b()[0] = 0.5;
+            spline.n()[1].StartVelocity(0.25);
+            spline.n()[1].StartAcceleration(0.0);
+            spline.n()[1].StartJerk(0.0);
+            Assert.Equal(0, spline.Calculate());
+            AssertClose(new[] { 0.5, 0.25, 0.0 }, At(spline, -1.0), 1e-9);
+            AssertClose(new[] { 1.0, 1.0 }, At(spline, 1.0), 1e-9);
+            // A new point count forgets the extra knots again.
+            spline.A(4);
+            Assert.Equal(0, spline.Calculate());
+            AssertClose(new[] { 0.0, 0.0 }, At(spline, 0.0), 1e-9);
+        }
+
+        [Theory]
+        [InlineData(SplineTypes.PSPL)]
+        [InlineData(SplineTypes.BLND)]
+        [InlineData(SplineTypes.SPL)]
+        public void InterpolatingSplineTakesItsEndConditionsInTurnAndNaturalOnesWhenUnset(SplineTypes type)
+        {
+            IIntegrator spline = Spline(type, Knots, Points, null);
+            spline.A(0.5);
+            spline.a(-0.5);
+            spline.B(0.2);
+            spline.b(-0.3);
+            Assert.Equal(0, spline.Calculate());
+            double[] first = At(spline, 0.0), last = At(spline, 6.0);
+            Assert.Equal(new[] { 0.5, -0.5 }, new[] { Math.Round(first[1], 9), Math.Round(last[1], 9) });
+            // Cubic: slopes only; quartic: also the start's second derivative; quintic: both.
+            Assert.Equal(type != SplineTypes.PSPL, Math.Abs(first[2] - 0.2) < 1e-9);
+            Assert.Equal(type == SplineTypes.SPL, Math.Abs(last[2] + 0.3) < 1e-9);
+
+            spline.A(1e30);
+            spline.a(1e30);
+            spline.B(1e30);
+            spline.b(1e30);
+            Assert.Equal(0, spline.Calculate());
+            int natural = type == SplineTypes.PSPL ? 2 : 3;
+            Assert.Equal(0.0, At(spline, 0.0)[natural], 9);
+            Assert.Equal(0.0, At(spline, 6.0)[natural], 9);
+        }
+
+        [Fact]
+        public void CalculateReportsWhatItCannotBuild()
+        {
+            IIntegrator spline = Spline(SplineTypes.PSPL, new[] { 1.0 }, new[] { 1.0 }, null);
+            Assert.Equal(-1, spline.Calculate());
+            Assert.False(spline.EvaluateExtrema());
+            spline = Spline(SplineTypes.SPL, new[] { 0.0, 1.0, 1.0 }, Points, null);
+            Assert.Equal(-2, spline.Calculate());
+            spline = Spline(SplineTypes.POINT_TO_POINT, new[] { 0.0, 1.0 }, Points, null);
+            spline.F()[1].A((PolyGrades)0);
+            Assert.Equal(-4, spline.Calculate());
+            // Two conditions on the same value make the fit singular; the coefficients stay.
+            double[] x = { 0, 0, 0 }, target = { 0, 1, 2 }, coef = { 7, 7 };
+            int[] order = { 0, 0, 0 };
+            Assert.True(spline.Integrate(1, ref x, ref order, ref target, ref coef) < 0);
+            Assert.Equal(new[] { 7.0, 7.0 }, coef);
+        }
+
+        [Theory]
+        [InlineData(PolyGrades.PQ9)]
+        [InlineData(PolyGrades.PQ11)]
+        public void PeakConstrainedGradeFitsItsEndConditions(PolyGrades grade)
+        {
+            // With the flag set the grade is fitted through Integrate(n, ...) with zero jerk and
+            // fourth derivative at the acceleration peak; the end conditions still hold.
+            IDataSource curve = SolverFactory.Create();
+            curve.A(grade);
+            curve.A(true);
+            curve.LoadScalar(2.0);
+            curve.ScaleFactor(3.0);
+            curve.B(0.5);
+            curve.b(1.0);
+            curve.C(0.0);
+            curve.c(0.5);
+            curve.D(0.0);
+            curve.d(0.0);
+            curve.Ratio(0.0);
+            AssertClose(new[] { 0.0, 0.5, 0.0, 0.0 }, new[] { curve.ElapsedTime(), curve.TotalValue(), curve.PeakValue(), curve.MeanValue() }, 1e-9);
+            curve.Ratio(2.0);
+            AssertClose(new[] { 3.0, 1.0, 0.5, 0.0 }, new[] { curve.ElapsedTime(), curve.TotalValue(), curve.PeakValue(), curve.MeanValue() }, 1e-7);
+            Assert.NotEqual(0.0, curve.Vector()[grade == PolyGrades.PQ9 ? 9 : 11]);
+        }
+
+        [Theory]
+        [InlineData(MovementTypes.LinearGrade)]
+        [InlineData(MovementTypes.QuinticGrade)]
+        [InlineData(MovementTypes.Cycloidial)]
+        [InlineData(MovementTypes.UndecicGrade)]
+        [InlineData(MovementTypes.TrapezoidalAcceleration)]
+        [InlineData(MovementTypes.BOUNDED_ACCEL)]
+        public void NormalisedMoveRunsFromZeroToOneOverItsRamps(MovementTypes type)
+        {
+            IIntegrator move = IndividualFactory.CreateIndividual();
+            move.Step(type);
+            move.Phase(0.2);
+            move.Acceleration(0.3);
+            double[] state = new double[4];
+            Func<double, double[]> at = t => { move.Integrate(t, ref state); return (double[])state.Clone(); };
+            Assert.Equal(0.0, at(0.0)[0], 12);
+            Assert.Equal(1.0, at(1.0)[0], 12);
+            Assert.Equal(1.0 / (1.0 - 0.25), at(0.5)[1], 12);
+            Assert.Equal(at(0.5)[1], move.Velocity(), 12);
+            if (type != MovementTypes.LinearGrade)
+                AssertClose(new[] { 0.0, 0.0 }, new[] { at(0.0)[1], at(1.0)[1] }, 1e-9);
+            for (double t = 0.04; t < 1.0; t += 0.1)
+                AssertDerivatives(at, t, 1e-5);
+
+            // The bounded move takes its ramps from the limits: e^2 / (F + e^2) each.
+            move.e(1.5);
+            move.F(10.0);
+            double ramp = 2.25 / 12.25;
+            Assert.Equal(type == MovementTypes.BOUNDED_ACCEL ? 1.0 / (1.0 - ramp) : 1.0 / (1.0 - 0.25), move.Velocity(), 12);
+        }
+
+        [Theory]
+        [InlineData(SplineTypes.PSPL, PolyGrades.Quintic)]
+        [InlineData(SplineTypes.LIN, PolyGrades.Quintic)]
+        [InlineData(SplineTypes.LIN, PolyGrades.MotionLaw2)]
+        [InlineData(SplineTypes.POINT_TO_POINT, PolyGrades.PQ7)]
+        public void ExtremaBoundTheSecondDerivativeOfEachSegment(SplineTypes type, PolyGrades grade)
+        {
+            double[] widths = { 0.0, 0.4, 0.6, 0.5, 0.0 };
+            IIntegrator spline = Spline(type, Knots, Points, widths);
+            for (int k = 0; k < Knots.Length; k++)
+            {
+                spline.n()[k + 1].A(grade);
+                spline.F()[k].A(grade);
+            }
+            Assert.Equal(0, spline.Calculate());
+            Assert.True(spline.EvaluateExtrema());
+            Assert.Equal(Knots.Length - 1, spline.G());
+            double least = double.MaxValue, greatest = double.MinValue;
+            for (int k = 1; k <= spline.G(); k++)
+            {
+                // A polygon's blend counts for the segments on both its sides.
+                double from = Knots[k - 1], to = Knots[k];
+                if (type == SplineTypes.LIN)
+                {
+                    from -= widths[k - 1];
+                    to += widths[k];
+                }
+                double low = double.MaxValue, high = double.MinValue;
+                for (double x = from; x <= to - 1e-9; x += (to - from) / 500)
+                {
+                    low = Math.Min(low, At(spline, x)[2]);
+                    high = Math.Max(high, At(spline, x)[2]);
+                }
+                Assert.Equal(low, spline.K()[k], 1);
+                Assert.Equal(high, spline.l()[k], 1);
+                least = Math.Min(least, low);
+                greatest = Math.Max(greatest, high);
+            }
+            AssertClose(new[] { least, greatest }, new[] { spline.L()[0], spline.k()[0] }, 0.05);
+        }
+
+        [Fact]
+        public void UnsetCurveKeyAnswersEmpty()
+        {
+            ISpline1D spline = IndividualFactory.CreateIndividual();
+            Assert.Equal(string.Empty, spline.v());
+            Assert.Equal(string.Empty, spline.LicenseKey());
+        }
+    }
+}
