@@ -61,6 +61,24 @@ namespace LanvaNor
 			return Path3DDialog.IOptimization.c()[Id];
 		}
 
+		/// <summary>
+		/// Prepares a run driven from outside: Path lets the optimizer move the path parameters
+		/// (smoothing, lead offsets, ramps), and Smooth takes the orientation box's codes (-3 lead
+		/// offsets per axis, -4 smoothing per axis, -5 both, otherwise one value for all axes). The
+		/// path is computed from the grid and the parameter vector laid out, for GetOptiPara,
+		/// TargetFunctionEnergy and SetResults.
+		/// </summary>
+		public void SetPathAndSmoothOptions(int Path, int Smooth)
+		{
+			Path3DDialog.m_Path = Path != 0;
+			Path3DDialog.m_PTP_OneSmoothingDistance = Smooth != -4 && Smooth != -5;
+			Path3DDialog.m_PTP_OneLeadOffset = Smooth != -3 && Smooth != -5;
+			Path3DDialog.m_FixedRangePoint = Convert.ToDouble(Path3DDialog.textBoxDeltaRange.Text);
+			Path3DDialog.m_OpimizationType = Path3DDialog.checkBoxGA.Checked ? Path3DForm.OpimizationType.GeneticAlgorithms : Path3DForm.OpimizationType.HillClimbing;
+			Path3DDialog.ButtonManualRemote();
+			Path3DDialog.optimizeSplineRemote();
+		}
+
 		public void SetResults()
 		{
 			Path3DDialog.resultsSplineRemote();

@@ -1,5 +1,6 @@
 using System;
 using System.Windows.Forms;
+using MathNet.Numerics.LinearAlgebra.Double;
 using App.Text;
 using SiMoPoly;
 
@@ -8,52 +9,52 @@ namespace Path3D
 	public partial class Path3DForm : Form
 	{
 		private System.ComponentModel.IContainer components;
-		private System.Windows.Forms.Button ButtonAction1;
-		private System.Windows.Forms.Button ButtonAction2;
-		private System.Windows.Forms.Button ButtonStartStop;
-		private System.Windows.Forms.ComboBox comboBoxMoveType;
-		private System.Windows.Forms.ComboBox comboBoxSmoothGrade;
-		private System.Windows.Forms.ComboBox comboBoxSplineType;
-		private System.Windows.Forms.ContextMenuStrip ContextMenuGrid;
+		internal System.Windows.Forms.Button ButtonAction1;
+		internal System.Windows.Forms.Button ButtonAction2;
+		internal System.Windows.Forms.Button ButtonStartStop;
+		internal System.Windows.Forms.ComboBox comboBoxMoveType;
+		internal System.Windows.Forms.ComboBox comboBoxSmoothGrade;
+		internal System.Windows.Forms.ComboBox comboBoxSplineType;
+		internal System.Windows.Forms.ContextMenuStrip ContextMenuGrid;
 		public System.Windows.Forms.DataGridView dataGridViewBasePoints;
-		private System.Windows.Forms.DataGridViewTextBoxColumn ColumnE1;
-		private System.Windows.Forms.DataGridViewTextBoxColumn ColumnF1;
-		private System.Windows.Forms.DataGridViewTextBoxColumn ColumnG1;
-		private System.Windows.Forms.DataGridViewTextBoxColumn ColumnG2;
-		private System.Windows.Forms.DataGridViewTextBoxColumn ColumnH1;
-		private System.Windows.Forms.DataGridViewTextBoxColumn ColumnH2;
-		private System.Windows.Forms.DataGridViewTextBoxColumn ColumnI1;
-		private System.Windows.Forms.DataGridViewTextBoxColumn ColumnI2;
-		private System.Windows.Forms.DataGridViewTextBoxColumn ColumnJ1;
-		private System.Windows.Forms.DataGridViewTextBoxColumn ColumnJ2;
-		private System.Windows.Forms.DataGridViewTextBoxColumn ColumnK1;
-		private System.Windows.Forms.DataGridViewTextBoxColumn ColumnK2;
-		private System.Windows.Forms.DataGridViewTextBoxColumn ColumnL1;
-		private System.Windows.Forms.DataGridViewTextBoxColumn ColumnL2;
-		private System.Windows.Forms.DataGridViewTextBoxColumn ColumnM1;
-		private System.Windows.Forms.DataGridViewTextBoxColumn ColumnM2;
-		private System.Windows.Forms.DataGridViewTextBoxColumn ColumnN1;
-		private System.Windows.Forms.DataGridViewTextBoxColumn ColumnN2;
-		private System.Windows.Forms.DataGridViewTextBoxColumn ColumnO;
-		private System.Windows.Forms.DataGridViewTextBoxColumn ColumnR;
-		private System.Windows.Forms.DataGridViewTextBoxColumn ColumnT;
-		private System.Windows.Forms.DataGridViewTextBoxColumn ColumnU;
-		private System.Windows.Forms.DataGridViewTextBoxColumn ColumnV;
-		private System.Windows.Forms.DataGridViewTextBoxColumn ColumnW;
-		private System.Windows.Forms.DataGridViewTextBoxColumn ColumnX;
-		private System.Windows.Forms.DataGridViewTextBoxColumn ColumnY;
-		private System.Windows.Forms.Label LabelInfo1;
-		private System.Windows.Forms.Label LabelInfo2;
-		private System.Windows.Forms.Label LabelInfo3;
-		private System.Windows.Forms.Label LabelStatusInfo;
-		private System.Windows.Forms.StatusStrip statusStrip;
-		private System.Windows.Forms.TextBox textBoxDeltaOrientation;
-		private System.Windows.Forms.TextBox textBoxDeltaRange;
-		private System.Windows.Forms.ToolStripMenuItem MenuItemClear;
-		private System.Windows.Forms.ToolStripMenuItem MenuItemCopy;
-		private System.Windows.Forms.ToolStripMenuItem MenuItemPaste;
-		private System.Windows.Forms.ToolStripSeparator MenuSeparator;
-		private System.Windows.Forms.ToolStripStatusLabel statusLabel;
+		internal System.Windows.Forms.DataGridViewTextBoxColumn ColumnE1;
+		internal System.Windows.Forms.DataGridViewTextBoxColumn ColumnF1;
+		internal System.Windows.Forms.DataGridViewTextBoxColumn ColumnG1;
+		internal System.Windows.Forms.DataGridViewTextBoxColumn ColumnG2;
+		internal System.Windows.Forms.DataGridViewTextBoxColumn ColumnH1;
+		internal System.Windows.Forms.DataGridViewTextBoxColumn ColumnH2;
+		internal System.Windows.Forms.DataGridViewTextBoxColumn ColumnI1;
+		internal System.Windows.Forms.DataGridViewTextBoxColumn ColumnI2;
+		internal System.Windows.Forms.DataGridViewTextBoxColumn ColumnJ1;
+		internal System.Windows.Forms.DataGridViewTextBoxColumn ColumnJ2;
+		internal System.Windows.Forms.DataGridViewTextBoxColumn ColumnK1;
+		internal System.Windows.Forms.DataGridViewTextBoxColumn ColumnK2;
+		internal System.Windows.Forms.DataGridViewTextBoxColumn ColumnL1;
+		internal System.Windows.Forms.DataGridViewTextBoxColumn ColumnL2;
+		internal System.Windows.Forms.DataGridViewTextBoxColumn ColumnM1;
+		internal System.Windows.Forms.DataGridViewTextBoxColumn ColumnM2;
+		internal System.Windows.Forms.DataGridViewTextBoxColumn ColumnN1;
+		internal System.Windows.Forms.DataGridViewTextBoxColumn ColumnN2;
+		internal System.Windows.Forms.DataGridViewTextBoxColumn ColumnO;
+		internal System.Windows.Forms.DataGridViewTextBoxColumn ColumnR;
+		internal System.Windows.Forms.DataGridViewTextBoxColumn ColumnT;
+		internal System.Windows.Forms.DataGridViewTextBoxColumn ColumnU;
+		internal System.Windows.Forms.DataGridViewTextBoxColumn ColumnV;
+		internal System.Windows.Forms.DataGridViewTextBoxColumn ColumnW;
+		internal System.Windows.Forms.DataGridViewTextBoxColumn ColumnX;
+		internal System.Windows.Forms.DataGridViewTextBoxColumn ColumnY;
+		internal System.Windows.Forms.Label LabelInfo1;
+		internal System.Windows.Forms.Label LabelInfo2;
+		internal System.Windows.Forms.Label LabelInfo3;
+		internal System.Windows.Forms.Label LabelStatusInfo;
+		internal System.Windows.Forms.StatusStrip statusStrip;
+		internal System.Windows.Forms.TextBox textBoxDeltaOrientation;
+		internal System.Windows.Forms.TextBox textBoxDeltaRange;
+		internal System.Windows.Forms.ToolStripMenuItem MenuItemClear;
+		internal System.Windows.Forms.ToolStripMenuItem MenuItemCopy;
+		internal System.Windows.Forms.ToolStripMenuItem MenuItemPaste;
+		internal System.Windows.Forms.ToolStripSeparator MenuSeparator;
+		internal System.Windows.Forms.ToolStripStatusLabel statusLabel;
 
 		public LanvaNor.LanvaNormizer Parent_LanvaNormizer;
 		public bool DirtyBit;
@@ -75,7 +76,7 @@ namespace Path3D
 		internal ISpline1D[] spline_q;
 		// The normalised move law and its profile over 4001 samples: position, velocity,
 		// acceleration and jerk.
-		internal ISpline1D NormMove;
+		internal IIntegrator NormMove;
 		public double[] NormalizedPositions;
 		public double[] Velocities;
 		public double[] AccelerationProfile;
@@ -151,7 +152,7 @@ namespace Path3D
 
 			// A default arm, so the licence checks and the robot paths find one before a robot
 			// configuration is loaded.
-			robot = new SiMoRob.Robot(DefaultRobotLinks(), new MathNet.Numerics.LinearAlgebra.Double.DenseMatrix(6, 4));
+			robot = new SiMoRob.Robot(DefaultRobotLinks(), new DenseMatrix(6, 4));
 			dof = 6;
 			RobotCamFileName = StringTable.StringEntry044();
 
@@ -164,8 +165,75 @@ namespace Path3D
 			textBoxDeltaRange.Text = "0";
 			textBoxDeltaOrientation.Text = "0";
 			Text = "CAM0";
+			SetDisplayMode();
 
 			Graphs = new GraphsForm(this);
+		}
+
+		/// <summary>
+		/// A PUMA-like arm in the layout new Robot(L, E) reads, one row per link: joint type, theta,
+		/// d, a, alpha, offset, mass, centre of mass, inertia (xx, xy, xz, yy, yz, zz), immobile.
+		/// </summary>
+		private static DenseMatrix DefaultRobotLinks()
+		{
+			double h = Math.PI / 2;
+			return DenseMatrix.OfArray(new double[,] {
+				{ 0, 0, 0.6, 0, h, 0, 10, 0, 0, 0, 0.35, 0, 0, 0.35, 0, 0.35, 0 },
+				{ 0, 0, 0, 0.4318, 0, 0, 17.4, -0.2159, 0, 0, 0.13, 0, 0, 0.524, 0, 0.539, 0 },
+				{ 0, 0, 0.15005, 0.0203, -h, 0, 4.8, 0, 0, 0.07, 0.066, 0, 0, 0.086, 0, 0.0125, 0 },
+				{ 0, 0, 0.4318, 0, h, 0, 0.82, 0, 0.019, 0, 0.0018, 0, 0, 0.0013, 0, 0.0018, 0 },
+				{ 0, 0, 0, 0, -h, 0, 0.34, 0, 0, 0, 0.0003, 0, 0, 0.0004, 0, 0.0003, 0 },
+				{ 0, 0, 0.1, 0, 0, 0, 0.09, 0, 0, 0.032, 0.00015, 0, 0, 0.00015, 0, 0.00004, 0 } });
+		}
+
+		/// <summary>
+		/// Fills the normalised profile (position, velocity, acceleration and jerk over the samples)
+		/// from the movement type and the ramps. The robotic callers change the path's smoothing or
+		/// offsets before they call it, so with bPath it also rebuilds the path.
+		/// </summary>
+		public void createDynamicMove(bool bPath)
+		{
+			NormMove.Step(m_ActualMoveType);
+			NormMove.Phase(m_StartRamp);
+			NormMove.Acceleration(m_StopRamp);
+			double[] state = new double[4];
+			for (int i = 0; i <= GlobalMembersPath3DForm.DIMPOINTS; i++)
+			{
+				NormMove.Integrate((double)i / GlobalMembersPath3DForm.DIMPOINTS, ref state);
+				NormalizedPositions[i] = state[0];
+				Velocities[i] = state[1];
+				AccelerationProfile[i] = state[2];
+				m_j[i] = state[3];
+			}
+			if (bPath)
+			{
+				spline.Calculate();
+			}
+		}
+
+		/// <summary>
+		/// The knot of the curve shown in Graphs nearest to x (1..A()).
+		/// </summary>
+		public void getPointIndex(ref int index, double x)
+		{
+			index = 1;
+			for (int i = 2; i <= spline1D.A(); i++)
+			{
+				if (Math.Abs(spline1D.B()[i] - x) < Math.Abs(spline1D.B()[index] - x))
+				{
+					index = i;
+				}
+			}
+		}
+
+		public bool IsRobotic()
+		{
+			return m_OptiCategory != OptimizationCategory.CAM;
+		}
+
+		private void RefreshStatusBar(object sender, EventArgs e)
+		{
+			statusStrip.Refresh();
 		}
 	}
 }

@@ -297,11 +297,11 @@ namespace Path3D
                 }
                 else
                 {
-                    spline1D_ROT_X.A(0);
+                    spline1D_ROT_X.A(0.0);
                     spline1D_ROT_X.a(0);
-                    spline1D_ROT_Y.A(0);
+                    spline1D_ROT_Y.A(0.0);
                     spline1D_ROT_Y.a(0);
-                    spline1D_ROT_Z.A(0);
+                    spline1D_ROT_Z.A(0.0);
                     spline1D_ROT_Z.a(0);
                 }
                 spline1D_ROT_X.B(0);
@@ -433,7 +433,7 @@ namespace Path3D
                         // splines are zero.
                         for ( int axis = 0; axis < 6; axis++ )
                         {
-                            spline_q[axis].A(0);
+                            spline_q[axis].A(0.0);
                             spline_q[axis].B(0);
                             spline_q[axis].a(0);
                             spline_q[axis].b(0);

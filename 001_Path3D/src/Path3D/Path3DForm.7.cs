@@ -55,14 +55,18 @@ namespace Path3D
 					ButtonAction2.Enabled = true;
 					ButtonStartStop.Text = StringTable.StringEntry106();
 					
-					// A width of 0 hides columns 3 to 5. CAM mode shows columns 20 to 22 in their
-					// place, and the non-CAM branch reverses both sets.
-					dataGridViewBasePoints.Columns[3].Width = 0;
-					dataGridViewBasePoints.Columns[4].Width = 0;
-					dataGridViewBasePoints.Columns[5].Width = 0;
+					// Columns 3 to 5 are hidden (the grid refuses a width below a column's minimum)
+					// and CAM mode shows columns 20 to 22 in their place; the non-CAM branch
+					// reverses both sets.
+					dataGridViewBasePoints.Columns[3].Visible = false;
+					dataGridViewBasePoints.Columns[4].Visible = false;
+					dataGridViewBasePoints.Columns[5].Visible = false;
 					dataGridViewBasePoints.Columns[20].Width = 50;
 					dataGridViewBasePoints.Columns[21].Width = 50;
 					dataGridViewBasePoints.Columns[22].Width = 50;
+					dataGridViewBasePoints.Columns[20].Visible = true;
+					dataGridViewBasePoints.Columns[21].Visible = true;
+					dataGridViewBasePoints.Columns[22].Visible = true;
 					
 					ColumnE2.HeaderText = StringTable.StringEntry142();
 					ColumnE2.ToolTipText = StringTable.StringEntry144();
@@ -108,9 +112,12 @@ namespace Path3D
 					dataGridViewBasePoints.Columns[3].Width = 42;
 					dataGridViewBasePoints.Columns[4].Width = 42;
 					dataGridViewBasePoints.Columns[5].Width = 42;
-					dataGridViewBasePoints.Columns[20].Width = 0;
-					dataGridViewBasePoints.Columns[21].Width = 0;
-					dataGridViewBasePoints.Columns[22].Width = 0;
+					dataGridViewBasePoints.Columns[3].Visible = true;
+					dataGridViewBasePoints.Columns[4].Visible = true;
+					dataGridViewBasePoints.Columns[5].Visible = true;
+					dataGridViewBasePoints.Columns[20].Visible = false;
+					dataGridViewBasePoints.Columns[21].Visible = false;
+					dataGridViewBasePoints.Columns[22].Visible = false;
 					
 					ColumnE2.HeaderText = StringTable.StringEntry142();
 					ColumnF2.HeaderText = StringTable.StringEntry148();
