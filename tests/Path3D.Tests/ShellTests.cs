@@ -1,7 +1,11 @@
 using System;
+using System.Reflection;
 using System.Windows.Forms.DataVisualization.Charting;
 using LanvaNor;
 using Xunit;
+
+// The program's forms and the libraries' key state are shared; the tests take turns.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace Path3D.Tests
 {
@@ -36,6 +40,212 @@ namespace Path3D.Tests
             return doc;
         }
 
+        /// <summary>
+        /// Puts the curve and robot libraries in the state a refused key never reaches, for the
+        /// code behind the program's licence checks, and takes it back afterwards.
+        /// </summary>
+        sealed class BehindTheKeyCheck : IDisposable
+        {
+            static readonly FieldInfo Caption = typeof(PolynomialCurve).GetField("caption", BindingFlags.NonPublic | BindingFlags.Static);
+            static readonly FieldInfo RobotId = typeof(SiMoRob.Robot).GetField("_id", BindingFlags.NonPublic | BindingFlags.Static);
+            static readonly FieldInfo GaName = typeof(Optimizer).GetField("name", BindingFlags.NonPublic | BindingFlags.Static);
+            static readonly FieldInfo HcName = typeof(PatternSearch).GetField("___serial_number", BindingFlags.NonPublic | BindingFlags.Static);
+
+            public BehindTheKeyCheck()
+            {
+                Caption.SetValue(null, "test");
+                RobotId.SetValue(null, "test");
+                GaName.SetValue(null, "test");
+                HcName.SetValue(null, "test");
+            }
+
+            public void Dispose()
+            {
+                Caption.SetValue(null, string.Empty);
+                RobotId.SetValue(null, string.Empty);
+                GaName.SetValue(null, string.Empty);
+                HcName.SetValue(null, string.Empty);
+                typeof(SiMoRob.Robot).GetField("_auth", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+            }
+        }
+
+        /// <summary>
+        /// Runs a job that shows message boxes, answers each with OK, and returns their texts.
+        /// </summary>
+        static System.Collections.Generic.List<string> AnsweringMessages(Action job)
+        {
+            var texts = new System.Collections.Generic.List<string>();
+            var timer = new System.Windows.Forms.Timer { Interval = 50 };
+            timer.Tick += (sender, e) =>
+            {
+                foreach (System.Windows.Forms.Form open in System.Windows.Forms.Application.OpenForms)
+                {
+                    if (open.GetType().Name == "MessageBoxForm")
+                    {
+                        texts.Add((string)open.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(open));
+                        open.Close();
+                        return;
+                    }
+                }
+            };
+            timer.Start();
+            try { job(); }
+            finally { timer.Dispose(); }
+            return texts;
+        }
+
+        // Four points a PUMA-like arm reaches, in metres, tool pointing down.
+        static readonly double[,] PathPoints = { { 0.5, -0.2, 0.3 }, { 0.52, -0.1, 0.32 }, { 0.55, 0, 0.35 }, { 0.5, 0.15, 0.4 }, { 0.47, 0.25, 0.38 }, { 0.45, 0.3, 0.35 } };
+
+        static LanvaNormizer RoboticDocument()
+        {
+            var doc = new LanvaNormizer();
+            Path3DForm form = doc.Path3DDialog;
+            form.dataGridViewBasePoints.Rows.Add(PathPoints.GetLength(0));
+            for (int row = 0; row < PathPoints.GetLength(0); row++)
+            {
+                for (int col = 0; col < 3; col++)
+                {
+                    form.dataGridViewBasePoints[col, row].Value = PathPoints[row, col];
+                }
+                form.dataGridViewBasePoints[4, row].Value = Math.PI;
+            }
+            form.dataGridViewRamps[0, 0].Value = 2.0;
+            form.dataGridViewRamps[1, 0].Value = 0.3;
+            form.dataGridViewRamps[2, 0].Value = 0.3;
+            form.comboBoxMoveType.SelectedIndex = (int)SiMoPoly.MovementTypes.Cycloidial - 1;
+            return doc;
+        }
+
+        // The cost the Manual button reports after its caption.
+        static double ManualCost(Path3DForm form)
+        {
+            form.ButtonManual_Click(null, EventArgs.Empty);
+            return Convert.ToDouble(form.GetText().Substring(App.Text.StringTable.StringEntry280().Length));
+        }
+
+        [Fact]
+        public void ManualComputesTheRobotPath()
+        {
+            using (new BehindTheKeyCheck())
+            using (LanvaNormizer doc = RoboticDocument())
+            {
+                Path3DForm form = doc.Path3DDialog;
+                Assert.InRange(ManualCost(form), 0, 10);
+                Assert.Equal(OptimizationStatus.Manual, form.m_OptimizationStatus);
+
+                // The path runs from the first point to the last, and at every sample the joint
+                // angles put the arm on it.
+                Assert.Equal(0.5f, doc.GetPointValue(0, 0, 1), 4);
+                Assert.Equal(0.35f, doc.GetPointValue(0, 4000, 3), 4);
+                for (int i = 0; i <= 4000; i += 500)
+                {
+                    var q = new MathNet.Numerics.LinearAlgebra.Double.DenseVector(6);
+                    for (int j = 0; j < 6; j++) q[j] = doc.GetPointValue(0, i, 7 + j);
+                    var pose = form.robot.kine(q);
+                    for (int j = 0; j < 3; j++) Assert.Equal(doc.GetPointValue(0, i, 1 + j), pose[j], 3);
+                }
+            }
+        }
+
+        // Runs the Start button's job to its end, pumping the messages the worker sends.
+        static void StartAndWait(Path3DForm form)
+        {
+            form.Show();
+            form.ButtonStartStop.PerformClick();
+            while (form.thread1.IsAlive)
+            {
+                System.Windows.Forms.Application.DoEvents();
+                System.Threading.Thread.Sleep(5);
+            }
+        }
+
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void StartOptimizesThePathAndWritesItBack(bool geneticAlgorithm)
+        {
+            using (new BehindTheKeyCheck())
+            using (LanvaNormizer doc = RoboticDocument())
+            {
+                Path3DForm form = doc.Path3DDialog;
+                double manual = ManualCost(form);
+                form.textBoxDeltaRange.Text = "0.02";
+                form.checkBoxGA.Checked = geneticAlgorithm;
+                StartAndWait(form);
+
+                Assert.True(form.bestCost < manual - 0.01);
+                Assert.Equal(App.Text.StringTable.StringEntry098(), form.ButtonStartStop.Text);
+                // The two points at each end are pinned; the inner ones moved within the range.
+                int moved = 0;
+                for (int row = 0; row < PathPoints.GetLength(0); row++)
+                {
+                    for (int col = 0; col < 3; col++)
+                    {
+                        double value = Convert.ToDouble(form.dataGridViewBasePoints[col, row].Value);
+                        double shift = Math.Abs(value - PathPoints[row, col]);
+                        Assert.InRange(shift, 0, row < 2 || row > 3 ? 1e-12 : 0.02 + 1e-9);
+                        if (shift > 1e-6) moved++;
+                    }
+                }
+                Assert.True(moved > 0);
+            }
+        }
+
+        [Fact]
+        public void StopEndsARunningOptimization()
+        {
+            using (new BehindTheKeyCheck())
+            using (LanvaNormizer doc = RoboticDocument())
+            {
+                Path3DForm form = doc.Path3DDialog;
+                ManualCost(form);
+                form.textBoxDeltaRange.Text = "0.02";
+                form.checkBoxGA.Checked = true;
+                form.Show();
+                form.ButtonStartStop.PerformClick();
+                while (form.evaluationCount < 500)
+                {
+                    System.Windows.Forms.Application.DoEvents();
+                }
+                form.ButtonStartStop.PerformClick();
+                while (form.thread1.IsAlive)
+                {
+                    System.Windows.Forms.Application.DoEvents();
+                }
+                // A whole run of the genetic algorithm takes about 40000 evaluations.
+                Assert.InRange(form.evaluationCount, 500, 2000);
+                Assert.Equal(OptimizationStatus.Stopped, form.m_OptimizationStatus);
+            }
+        }
+
+        [Fact]
+        public void RemoteClientOptimizesThroughTheDocument()
+        {
+            using (new BehindTheKeyCheck())
+            using (LanvaNormizer doc = RoboticDocument())
+            {
+                doc.Path3DDialog.textBoxDeltaRange.Text = "0.02";
+                AnsweringMessages(() => doc.SetPathAndSmoothOptions(0, 0));
+
+                // Positions and orientations of six points and the three path offsets.
+                Assert.Equal(6 * 3 * 2 + 3, doc.Dimension);
+                for (int id = 0; id < doc.Dimension; id++)
+                {
+                    Assert.InRange(doc.GetOptiPara(id), doc.GetOptiParaMin(id), doc.GetOptiParaMax(id));
+                }
+                double before = doc.TargetFunctionEnergy();
+                // Point 3's y, moved to the top of its range.
+                int id3 = 2 * 3 * 2 + 1;
+                Assert.Equal(0.02, doc.GetOptiParaMax(id3) - doc.GetOptiPara(id3), 9);
+                doc.SetOptiPara(id3, doc.GetOptiParaMax(id3));
+                Assert.NotEqual(before, doc.TargetFunctionEnergy());
+                doc.SetResults();
+                Assert.Equal(0.02, Convert.ToDouble(doc.Path3DDialog.dataGridViewBasePoints[1, 2].Value), 9);
+                Assert.Same(doc.Path3DDialog.m_pointPairs, doc.Points);
+            }
+        }
+
         [Fact]
         public void CamButtonComputesThePlanAndDrawsIt()
         {
@@ -54,6 +264,67 @@ namespace Path3D.Tests
 
                 Chart position = (Chart)typeof(GraphsForm).GetField("chart1", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(form.Graphs);
                 Assert.True(position.Series[0].Points.Count > 0);
+            }
+        }
+        [Fact]
+        public void DraggingAKnotMovesThePoint()
+        {
+            using (LanvaNormizer doc = CamDocument())
+            {
+                Path3DForm form = doc.Path3DDialog;
+                form.ButtonCAM_Click(null, EventArgs.Empty);
+                form.spline1D = form.spline1D_Y;
+
+                // Graphs asks for the knot nearest to where the mouse went down.
+                int knot = 0;
+                form.getPointIndex(ref knot, 57);
+                Assert.Equal(3, knot);
+                form.updateDataOnPointChanged(knot, 55, 40);
+
+                Assert.Equal(55.0, Convert.ToDouble(form.dataGridViewBasePoints[0, 2].Value));
+                Assert.Equal(40.0, Convert.ToDouble(form.dataGridViewBasePoints[1, 2].Value));
+                float peak = 0;
+                for (int i = 0; i <= 4000; i++) peak = Math.Max(peak, doc.GetPointValue(0, i, 2));
+                Assert.InRange(peak, 39.9f, 40f);
+            }
+        }
+
+        [Fact]
+        public void PasteFillsTheGrid()
+        {
+            using (LanvaNormizer doc = CamDocument())
+            {
+                Path3DForm form = doc.Path3DDialog;
+                form.Show();
+                System.Windows.Forms.Clipboard.SetText("7\t8\n9\t10\n");
+                form.dataGridViewBasePoints.CurrentCell = form.dataGridViewBasePoints[1, 1];
+                form.MenuItemPaste.PerformClick();
+
+                Assert.Equal("7", form.dataGridViewBasePoints[1, 1].Value);
+                Assert.Equal("8", form.dataGridViewBasePoints[2, 1].Value);
+                Assert.Equal("9", form.dataGridViewBasePoints[1, 2].Value);
+                Assert.Equal("10", form.dataGridViewBasePoints[2, 2].Value);
+                Assert.Equal(CamPoints.GetLength(0) + 1, form.dataGridViewBasePoints.Rows.Count);
+            }
+        }
+
+        [Fact]
+        public void ManualAndStartRefuseWithoutKeys()
+        {
+            using (LanvaNormizer doc = RoboticDocument())
+            {
+                Path3DForm form = doc.Path3DDialog;
+                form.Show();
+                var shown = AnsweringMessages(() =>
+                {
+                    form.ButtonAction1.PerformClick();
+                    form.ButtonStartStop.PerformClick();
+                });
+
+                string curveKeyMissing = App.Text.StringTable.StringEntry270();
+                Assert.Equal(new[] { curveKeyMissing, curveKeyMissing }, shown);
+                Assert.Null(form.thread1);
+                Assert.Equal(0f, doc.GetPointValue(0, 4000, 1));
             }
         }
     }
