@@ -288,21 +288,7 @@ public sealed class DefaultSettings
     public string LicenseKey
     {
         get { return valid_serial_number; }
-        set
-        {
-            if ( value == string.Empty )
-            {
-                valid_serial_number = string.Empty;
-                checked_serial = false;
-                return;
-            }
-            string result = StringResolver.dy ( 7, value, ref last_chekced_serial );
-            if ( result != string.Empty )
-            {
-                valid_serial_number = result;
-                checked_serial = true;
-            }
-        }
+        set { StringResolver.SetKey ( 7, value, ref valid_serial_number, ref checked_serial, ref last_chekced_serial ); }
     }
 }
 }
@@ -311,6 +297,27 @@ internal sealed partial class StringResolver
 {
     public StringResolver()
     {
+    }
+
+    /// <summary>
+    /// The setter of the key holders DefaultSettings and ExportDefaults: an empty key clears the
+    /// holder; any other key is checked under the holder's index, and a refused key keeps the
+    /// previous state.
+    /// </summary>
+    internal static void SetKey ( int module, string key, ref string valid, ref bool isChecked, ref string state )
+    {
+        if ( key == string.Empty )
+        {
+            valid = string.Empty;
+            isChecked = false;
+            return;
+        }
+        string result = dy ( module, key, ref state );
+        if ( result != string.Empty )
+        {
+            valid = result;
+            isChecked = true;
+        }
     }
 }
 
@@ -323,6 +330,16 @@ public sealed class ExportDefaults
     private static bool checked_serial = false;
     private static string valid_serial_number = string.Empty;
     private static string last_chekced_serial = string.Empty;
+
+    /// <summary>
+    /// The 3D viewer's licence key (LanvaNormizer holds this class for the viewer), checked like
+    /// the base key under its own index.
+    /// </summary>
+    public string LicenseKey
+    {
+        get { return valid_serial_number; }
+        set { StringResolver.SetKey ( 8, value, ref valid_serial_number, ref checked_serial, ref last_chekced_serial ); }
+    }
 }
 
 public sealed class ProductInfo

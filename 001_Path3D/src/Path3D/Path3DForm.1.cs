@@ -154,20 +154,35 @@ namespace Path3D
 			// configuration is loaded.
 			robot = new SiMoRob.Robot(DefaultRobotLinks(), new DenseMatrix(6, 4));
 			dof = 6;
-			RobotCamFileName = StringTable.StringEntry044();
+			SetDocumentDefaults();
 
+			Graphs = new GraphsForm(this);
+		}
+
+		/// <summary>
+		/// An untitled document ("CAM0"): no base points, one empty ramps row and two empty tangents
+		/// rows (the code indexes them without adding any), the first entry of each combo, zero
+		/// deviations, no options and no robot CAM plan. The category is the caller's.
+		/// </summary>
+		internal void SetDocumentDefaults()
+		{
+			RobotCamFileName = StringTable.StringEntry044();
+			dataGridViewBasePoints.Rows.Clear();
+			dataGridViewRamps.Rows.Clear();
 			dataGridViewRamps.Rows.Add();
+			dataGridViewTangents.Rows.Clear();
 			dataGridViewTangents.Rows.Add();
 			dataGridViewTangents.Rows.Add();
 			comboBoxSplineType.SelectedIndex = 0;
 			comboBoxMoveType.SelectedIndex = 0;
 			comboBoxSmoothGrade.SelectedIndex = 0;
+			checkBoxGA.Checked = false;
+			checkBoxEnergy.Checked = false;
+			checkBoxPath.Checked = false;
 			textBoxDeltaRange.Text = "0";
 			textBoxDeltaOrientation.Text = "0";
 			Text = "CAM0";
 			SetDisplayMode();
-
-			Graphs = new GraphsForm(this);
 		}
 
 		/// <summary>
