@@ -60,10 +60,10 @@ namespace LanvaNor
 		}
 
 		/// <summary>
-		/// Reads a document written by FileWrite: the settings row, then the grids, then the robot
-		/// configuration and robot CAM plan it names (relative names are taken from the
-		/// document's folder). The caption becomes the full path, which WaitForResults writes
-		/// CAM.xml beside.
+		/// Reads a document written by FileWrite: the settings row, the grids, the robot CAM plan it
+		/// names (which the Manual button then loads) and, last, the robot configuration it names;
+		/// relative names are taken from the document's folder. The caption becomes the full path,
+		/// which WaitForResults writes CAM.xml beside.
 		/// </summary>
 		public void FileOpenWithFileName(string FileName)
 		{
@@ -87,10 +87,6 @@ namespace LanvaNor
 				FillGrid(Path3DDialog.dataGridViewBasePoints, document.Tables["BasePoints"]);
 				FillGrid(Path3DDialog.dataGridViewRamps, document.Tables["Ramps"]);
 				FillGrid(Path3DDialog.dataGridViewTangents, document.Tables["Tangents"]);
-				if (settings["RobotConfig"].ToString() != StringTable.StringEntry044())
-				{
-					LoadRobotConfig(Path.Combine(folder, settings["RobotConfig"].ToString()));
-				}
 				Path3DDialog.RobotCamFileName = StringTable.StringEntry044();
 				if (settings["RobotCam"].ToString() != StringTable.StringEntry044())
 				{
@@ -100,10 +96,15 @@ namespace LanvaNor
 				Path3DDialog.m_DataBufferFillIndex = 0;
 				Path3DDialog.SetDisplayMode();
 				Path3DDialog.DirtyBit = false;
+				// Last, so that the document stays open when its arm can't be read.
+				if (settings["RobotConfig"].ToString() != StringTable.StringEntry044())
+				{
+					LoadRobotConfig(Path.Combine(folder, settings["RobotConfig"].ToString()));
+				}
 			}
 			catch (Exception e)
 			{
-				MessageBox.Show(e.Message, FileName);
+				CouldNot("read", FileName, e);
 			}
 		}
 
@@ -226,7 +227,7 @@ namespace LanvaNor
 			}
 			catch (Exception e)
 			{
-				MessageBox.Show(e.Message, FileName);
+				CouldNot("write", FileName, e);
 			}
 		}
 
@@ -248,7 +249,7 @@ namespace LanvaNor
 			}
 			catch (Exception e)
 			{
-				MessageBox.Show(e.Message, FileName);
+				CouldNot("read", FileName, e);
 				return false;
 			}
 		}
@@ -267,7 +268,7 @@ namespace LanvaNor
 			}
 			catch (Exception e)
 			{
-				MessageBox.Show(e.Message, FileName);
+				CouldNot("read", FileName, e);
 				return false;
 			}
 		}
@@ -286,8 +287,7 @@ namespace LanvaNor
 			DataRow geometry = config.Tables["Geometry"].Rows[0];
 			DenseMatrix L = ReadMatrix(config.Tables["Link"], LinkColumns);
 			DenseMatrix ratios = ReadMatrix(motors, new[] { "NegativePowerRatio" });
-			SiMoRob.Robot robot = new SiMoRob.Robot(L, ReadMatrix(motors, MotorColumns));
-			Path3DDialog.robot = robot;
+			Path3DDialog.robot = new SiMoRob.Robot(L, ReadMatrix(motors, MotorColumns));
 			Path3DDialog.dof = L.RowCount;
 			// Robot(L, E) is a serial arm; the sources hold no parallel model to build.
 			Path3DDialog.b_IsParallelRobot = Path3DDialog.robot is SiMoRob.ParallelRobot.ParallelRobot;
@@ -344,7 +344,7 @@ namespace LanvaNor
 			}
 			catch (Exception e)
 			{
-				MessageBox.Show(e.Message, FileName);
+				CouldNot("read", FileName, e);
 			}
 		}
 
@@ -382,7 +382,7 @@ namespace LanvaNor
 			}
 			catch (Exception e) when (!quiet)
 			{
-				MessageBox.Show(e.Message, Path);
+				CouldNot("write", Path, e);
 			}
 		}
 
@@ -401,7 +401,7 @@ namespace LanvaNor
 			{
 				return plan.Replace("_camsource.xml", "_quat_" + axis + ".xml");
 			}
-			string stem = plan.EndsWith("_a.xml") ? plan.Substring(0, plan.Length - 6) : plan.Substring(0, plan.Length - 4);
+			string stem = plan.EndsWith("_a.xml") ? plan.Substring(0, plan.Length - 6) : Path.ChangeExtension(plan, null);
 			return stem + "_q" + (axis + 1) + ".xml";
 		}
 
@@ -417,7 +417,7 @@ namespace LanvaNor
 			plan.Tables.Add("CAMPlan").Columns.Add("APPLICATION");
 			plan.Tables["CAMPlan"].Rows.Add(camApplication);
 			plan.Tables.Add("CAMHeader").Columns.Add("MOVING_TIME");
-			plan.Tables["CAMHeader"].Rows.Add(Short(D.m_MoveTime));
+			plan.Tables["CAMHeader"].Rows.Add(XmlConvert.ToString(D.m_MoveTime));
 			DataTable law = plan.Tables.Add("CAMLawPath");
 			foreach (string column in new[] { "CAM_status", "TimeAngle", "Data0", "Data1", "Data2" })
 			{
@@ -452,7 +452,7 @@ namespace LanvaNor
 			catch (Exception)
 			{
 				// No browser (none is installed, or none is registered for HTML): say where it is.
-				MessageBox.Show(page, "Help");
+				MessageBox.Show("The help page is " + page, "Help");
 			}
 		}
 
@@ -543,6 +543,11 @@ namespace LanvaNor
 			AppInfo.ProductName = program.Name;
 			AppInfo.ProductVersion = program.Version.ToString();
 			MessageBox.Show(AppInfo.ProductName + " " + AppInfo.ProductVersion, "About");
+		}
+
+		private static void CouldNot(string verb, string FileName, Exception e)
+		{
+			MessageBox.Show("Could not " + verb + " " + FileName + ": " + e.Message);
 		}
 
 		private static string OpenFileName(string filter)
