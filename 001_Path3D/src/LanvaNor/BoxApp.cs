@@ -64,6 +64,9 @@ namespace LanvaNor
 			}
 		}
 
+		/// <summary>
+		/// Keys act on release (KeyUp); a pressed key changes nothing yet.
+		/// </summary>
 		public void KeyDown(Keys key)
 		{
 		}
