@@ -18,26 +18,41 @@ namespace Path3D.Tests
         // A CAM plan: master X from 0 to 100, Y rising and falling, Z flat, no smoothing.
         static readonly double[,] CamPoints = { { 0, 0, 0 }, { 30, 20, 0 }, { 60, 35, 0 }, { 100, 0, 0 } };
 
-        static LanvaNormizer CamDocument()
+        // A document with the points in the first three grid columns, a 2 s move with the given
+        // ramps, and the cycloidal move, the one move type that needs no licence.
+        static LanvaNormizer Document(double[,] points, double ramp)
         {
             var doc = new LanvaNormizer();
             Path3DForm form = doc.Path3DDialog;
-            form.m_OptiCategory = OptimizationCategory.CAM;
-            form.SetDisplayMode();
-            form.dataGridViewBasePoints.Rows.Add(CamPoints.GetLength(0));
-            for (int row = 0; row < CamPoints.GetLength(0); row++)
+            form.dataGridViewBasePoints.Rows.Add(points.GetLength(0));
+            for (int row = 0; row < points.GetLength(0); row++)
             {
                 for (int col = 0; col < 3; col++)
                 {
-                    form.dataGridViewBasePoints[col, row].Value = CamPoints[row, col];
+                    form.dataGridViewBasePoints[col, row].Value = points[row, col];
                 }
             }
             form.dataGridViewRamps[0, 0].Value = 2.0;
-            form.dataGridViewRamps[1, 0].Value = 0.5;
-            form.dataGridViewRamps[2, 0].Value = 0.5;
-            // The cycloidal move, the one move type that needs no licence.
+            form.dataGridViewRamps[1, 0].Value = ramp;
+            form.dataGridViewRamps[2, 0].Value = ramp;
             form.comboBoxMoveType.SelectedIndex = (int)SiMoPoly.MovementTypes.Cycloidial - 1;
             return doc;
+        }
+
+        static LanvaNormizer CamDocument()
+        {
+            LanvaNormizer doc = Document(CamPoints, 0.5);
+            doc.Path3DDialog.m_OptiCategory = OptimizationCategory.CAM;
+            doc.Path3DDialog.SetDisplayMode();
+            return doc;
+        }
+
+        // The highest follower position the CAM result reaches.
+        static float Peak(LanvaNormizer doc)
+        {
+            float peak = 0;
+            for (int i = 0; i <= 4000; i++) peak = Math.Max(peak, doc.GetPointValue(0, i, 2));
+            return peak;
         }
 
         /// <summary>
@@ -94,26 +109,16 @@ namespace Path3D.Tests
             return texts;
         }
 
-        // Four points a PUMA-like arm reaches, in metres, tool pointing down.
+        // Six points a PUMA-like arm reaches, in metres, tool pointing down.
         static readonly double[,] PathPoints = { { 0.5, -0.2, 0.3 }, { 0.52, -0.1, 0.32 }, { 0.55, 0, 0.35 }, { 0.5, 0.15, 0.4 }, { 0.47, 0.25, 0.38 }, { 0.45, 0.3, 0.35 } };
 
         static LanvaNormizer RoboticDocument()
         {
-            var doc = new LanvaNormizer();
-            Path3DForm form = doc.Path3DDialog;
-            form.dataGridViewBasePoints.Rows.Add(PathPoints.GetLength(0));
+            LanvaNormizer doc = Document(PathPoints, 0.3);
             for (int row = 0; row < PathPoints.GetLength(0); row++)
             {
-                for (int col = 0; col < 3; col++)
-                {
-                    form.dataGridViewBasePoints[col, row].Value = PathPoints[row, col];
-                }
-                form.dataGridViewBasePoints[4, row].Value = Math.PI;
+                doc.Path3DDialog.dataGridViewBasePoints[4, row].Value = Math.PI;
             }
-            form.dataGridViewRamps[0, 0].Value = 2.0;
-            form.dataGridViewRamps[1, 0].Value = 0.3;
-            form.dataGridViewRamps[2, 0].Value = 0.3;
-            form.comboBoxMoveType.SelectedIndex = (int)SiMoPoly.MovementTypes.Cycloidial - 1;
             return doc;
         }
 
@@ -148,16 +153,22 @@ namespace Path3D.Tests
             }
         }
 
-        // Runs the Start button's job to its end, pumping the messages the worker sends.
-        static void StartAndWait(Path3DForm form)
+        // Pumps the messages the worker sends while the test waits for it.
+        static void PumpWhile(Func<bool> busy)
         {
-            form.Show();
-            form.ButtonStartStop.PerformClick();
-            while (form.thread1.IsAlive)
+            while (busy())
             {
                 System.Windows.Forms.Application.DoEvents();
                 System.Threading.Thread.Sleep(5);
             }
+        }
+
+        // Runs the Start button's job to its end.
+        static void StartAndWait(Path3DForm form)
+        {
+            form.Show();
+            form.ButtonStartStop.PerformClick();
+            PumpWhile(() => form.thread1.IsAlive);
         }
 
         [Theory]
@@ -204,15 +215,9 @@ namespace Path3D.Tests
                 form.checkBoxGA.Checked = true;
                 form.Show();
                 form.ButtonStartStop.PerformClick();
-                while (form.evaluationCount < 500)
-                {
-                    System.Windows.Forms.Application.DoEvents();
-                }
+                PumpWhile(() => form.evaluationCount < 500);
                 form.ButtonStartStop.PerformClick();
-                while (form.thread1.IsAlive)
-                {
-                    System.Windows.Forms.Application.DoEvents();
-                }
+                PumpWhile(() => form.thread1.IsAlive);
                 // A whole run of the genetic algorithm takes about 40000 evaluations.
                 Assert.InRange(form.evaluationCount, 500, 2000);
                 Assert.Equal(OptimizationStatus.Stopped, form.m_OptimizationStatus);
@@ -258,9 +263,7 @@ namespace Path3D.Tests
                 Assert.Equal(0f, doc.GetPointValue(0, 0, 0), 3);
                 Assert.Equal(100f, doc.GetPointValue(0, 4000, 0), 3);
                 Assert.Equal(0f, doc.GetPointValue(0, 4000, 2), 3);
-                float peak = 0;
-                for (int i = 0; i <= 4000; i++) peak = Math.Max(peak, doc.GetPointValue(0, i, 2));
-                Assert.InRange(peak, 34.9f, 36f);
+                Assert.InRange(Peak(doc), 34.9f, 36f);
 
                 Chart position = (Chart)typeof(GraphsForm).GetField("chart1", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(form.Graphs);
                 Assert.True(position.Series[0].Points.Count > 0);
@@ -283,9 +286,7 @@ namespace Path3D.Tests
 
                 Assert.Equal(55.0, Convert.ToDouble(form.dataGridViewBasePoints[0, 2].Value));
                 Assert.Equal(40.0, Convert.ToDouble(form.dataGridViewBasePoints[1, 2].Value));
-                float peak = 0;
-                for (int i = 0; i <= 4000; i++) peak = Math.Max(peak, doc.GetPointValue(0, i, 2));
-                Assert.InRange(peak, 39.9f, 40f);
+                Assert.InRange(Peak(doc), 39.9f, 40f);
             }
         }
 
