@@ -53,14 +53,14 @@ namespace LanvaNor
 		}
 
 		/// <summary>
-		/// Escape toggles the pause; the dialog reads the same flag to skip graph refreshes.
+		/// Escape toggles the pause; the host hands the flag on to the dialog, which then skips
+		/// graph refreshes.
 		/// </summary>
 		public void KeyUp(Keys key)
 		{
 			if (key == Keys.Escape)
 			{
 				_appPaused = !_appPaused;
-				mainForm.Path3DDialog._appPaused = _appPaused;
 			}
 		}
 

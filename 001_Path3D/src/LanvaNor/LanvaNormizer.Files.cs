@@ -52,11 +52,7 @@ namespace LanvaNor
 
 		public void FileOpen()
 		{
-			string FileName = OpenFileName(XmlFilter);
-			if (FileName != null)
-			{
-				FileOpenWithFileName(FileName);
-			}
+			OpenAndRead(FileOpenWithFileName);
 		}
 
 		/// <summary>
@@ -237,40 +233,12 @@ namespace LanvaNor
 		/// </summary>
 		public bool FileOpenRobotCam()
 		{
-			string FileName = OpenFileName(XmlFilter);
-			if (FileName == null)
-			{
-				return false;
-			}
-			try
-			{
-				Path3DDialog.FileLoad2D(FileName);
-				return true;
-			}
-			catch (Exception e)
-			{
-				CouldNot("read", FileName, e);
-				return false;
-			}
+			return OpenAndRead(Path3DDialog.FileLoad2D);
 		}
 
 		public bool FileOpenRobotConfig()
 		{
-			string FileName = OpenFileName(XmlFilter);
-			if (FileName == null)
-			{
-				return false;
-			}
-			try
-			{
-				LoadRobotConfig(FileName);
-				return true;
-			}
-			catch (Exception e)
-			{
-				CouldNot("read", FileName, e);
-				return false;
-			}
+			return OpenAndRead(LoadRobotConfig);
 		}
 
 		/// <summary>
@@ -290,7 +258,7 @@ namespace LanvaNor
 			Path3DDialog.robot = new SiMoRob.Robot(L, ReadMatrix(motors, MotorColumns));
 			Path3DDialog.dof = L.RowCount;
 			// Robot(L, E) is a serial arm; the sources hold no parallel model to build.
-			Path3DDialog.b_IsParallelRobot = Path3DDialog.robot is SiMoRob.ParallelRobot.ParallelRobot;
+			Path3DDialog.b_IsParallelRobot = false;
 			for (int i = 0; i < Math.Min(ratios.RowCount, Path3DDialog.m_NegativePowerRatios.Length); i++)
 			{
 				Path3DDialog.m_NegativePowerRatios[i] = ratios[i, 0];
@@ -331,21 +299,12 @@ namespace LanvaNor
 		/// </summary>
 		public void FileOpenJetControlMCConfig()
 		{
-			string FileName = OpenFileName(XmlFilter);
-			if (FileName == null)
-			{
-				return;
-			}
-			try
+			OpenAndRead(FileName =>
 			{
 				DataSet config = new DataSet();
 				config.ReadXml(FileName);
 				camApplication = config.Tables["CAMPlan"].Rows[0]["APPLICATION"].ToString();
-			}
-			catch (Exception e)
-			{
-				CouldNot("read", FileName, e);
-			}
+			});
 		}
 
 		public void FileExportCAM()
@@ -550,12 +509,31 @@ namespace LanvaNor
 			MessageBox.Show("Could not " + verb + " " + FileName + ": " + e.Message);
 		}
 
-		private static string OpenFileName(string filter)
+		/// <summary>
+		/// Asks for an XML file and hands it to read; false when none is chosen or read throws,
+		/// which the user is told.
+		/// </summary>
+		private static bool OpenAndRead(Action<string> read)
 		{
+			string FileName;
 			using (OpenFileDialog dialog = new OpenFileDialog())
 			{
-				dialog.Filter = filter;
-				return dialog.ShowDialog() == DialogResult.OK ? dialog.FileName : null;
+				dialog.Filter = XmlFilter;
+				if (dialog.ShowDialog() != DialogResult.OK)
+				{
+					return false;
+				}
+				FileName = dialog.FileName;
+			}
+			try
+			{
+				read(FileName);
+				return true;
+			}
+			catch (Exception e)
+			{
+				CouldNot("read", FileName, e);
+				return false;
 			}
 		}
 	}
