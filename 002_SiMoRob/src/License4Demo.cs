@@ -101,21 +101,7 @@ public sealed class SearchSession
         population.ApplyFixedVariables();
         population.EvaluateCandidates();
         population.ApplyLocalSearch();
-        // As in the Population constructor: rank values from the objectives, statistics (which
-        // also pick the best candidate), and fitness in place of rank values where the selection
-        // or the sharing needs it, before the survivors are chosen.
-        population.UpdateValueStatistics();
-        population.ApplySenseToCandidates();
-        population.UpdateMetricStatistics();
-        if ( optvector.Mutation == ComparerKind.Systematic || optvector.Mutation == ComparerKind.RouletteWheel || optvector.Evaluation == EvaluationKind.Sharing )
-        {
-            population.AssignFitness();
-            if ( optvector.Evaluation == EvaluationKind.Sharing )
-            {
-                population.ApplyFitnessSharing();
-            }
-            population.UpdateMetricStatistics();
-        }
+        population.RankCandidates();
         population.SelectSurvivors();
 
         iteration_num++;

@@ -170,22 +170,7 @@ public class Population
                         throw new Exception(StringDecoder.LookupString(-468483729));
                     }
             }
-            // Order matters: objective statistics come first, then rank values are set from
-            // objectives, and only then are rank statistics taken.
-            this.UpdateValueStatistics();
-            this.ApplySenseToCandidates();
-            this.UpdateMetricStatistics();
-            // Systematic and roulette selection and fitness sharing need rank values turned into
-            // fitness first. Statistics are then recomputed on the rescaled values.
-            if (this.Settings.Mutation == ComparerKind.Systematic || this.Settings.Mutation == ComparerKind.RouletteWheel || this.Settings.Evaluation == EvaluationKind.Sharing)
-            {
-                this.AssignFitness();
-                if (this.Settings.Evaluation == EvaluationKind.Sharing)
-                {
-                    this.ApplyFitnessSharing();
-                }
-                this.UpdateMetricStatistics();
-            }
+            this.RankCandidates();
             // Survivors are chosen after the statistics, so BestSolution refers to a candidate
             // from before selection.
             this.SelectSurvivors();
@@ -361,18 +346,7 @@ public class Population
                         throw new Exception(StringDecoder.LookupString(-468483729));
                     }
             }
-            this.UpdateValueStatistics();
-            this.ApplySenseToCandidates();
-            this.UpdateMetricStatistics();
-            if (this.Settings.Mutation == ComparerKind.Systematic || this.Settings.Mutation == ComparerKind.RouletteWheel || this.Settings.Evaluation == EvaluationKind.Sharing)
-            {
-                this.AssignFitness();
-                if (this.Settings.Evaluation == EvaluationKind.Sharing)
-                {
-                    this.ApplyFitnessSharing();
-                }
-                this.UpdateMetricStatistics();
-            }
+            this.RankCandidates();
             // The seeded solutions are evaluated and ranked, then copied by reference into
             // Candidates. Solutions and Candidates then share the same objects until
             // SelectSurvivors rebuilds Solutions.
@@ -778,6 +752,29 @@ public class Population
                 this.Solutions = merged;
                 merged = null;
             }
+        }
+    }
+    /// <summary>
+    /// Ranks the evaluated candidates before the survivors are chosen, as the constructors and
+    /// every generation (SearchSession.dj) do.
+    /// </summary>
+    public void RankCandidates()
+    {
+        // Order matters: objective statistics come first, then rank values are set from
+        // objectives, and only then are rank statistics taken.
+        this.UpdateValueStatistics();
+        this.ApplySenseToCandidates();
+        this.UpdateMetricStatistics();
+        // Systematic and roulette selection and fitness sharing need rank values turned into
+        // fitness first. Statistics are then recomputed on the rescaled values.
+        if (this.Settings.Mutation == ComparerKind.Systematic || this.Settings.Mutation == ComparerKind.RouletteWheel || this.Settings.Evaluation == EvaluationKind.Sharing)
+        {
+            this.AssignFitness();
+            if (this.Settings.Evaluation == EvaluationKind.Sharing)
+            {
+                this.ApplyFitnessSharing();
+            }
+            this.UpdateMetricStatistics();
         }
     }
     public void ApplySenseToCandidates()
