@@ -447,18 +447,15 @@ internal sealed class CurveBounds : IIndexedStore
                             // from rounding where the curvature vanishes, so it counts as 0.
                             double peak = (double)-1.0 / quadratic * Math.Pow(linear, (double)2.0) / (double)4.0 + (double)4.0 * Math.Pow(c0[2], (double)2.0) + (double)4.0 * Math.Pow(c1[2], (double)2.0);
                             peak = Math.Max((double)0.0, peak);
-                            if (peak >= (double)0.0)
-                            {
-                                peak = Math.Sqrt(peak);
-                                if (peak < this.lowerBounds[j])
-                                    this.lowerBounds[j] = peak;
-                                if (peak > this.upperBounds[j])
-                                    this.upperBounds[j] = peak;
-                                if (peak < this.lowerBounds[0])
-                                    this.lowerBounds[0] = peak;
-                                if (peak > this.upperBounds[0])
-                                    this.upperBounds[0] = peak;
-                            }
+                            peak = Math.Sqrt(peak);
+                            if (peak < this.lowerBounds[j])
+                                this.lowerBounds[j] = peak;
+                            if (peak > this.upperBounds[j])
+                                this.upperBounds[j] = peak;
+                            if (peak < this.lowerBounds[0])
+                                this.lowerBounds[0] = peak;
+                            if (peak > this.upperBounds[0])
+                                this.upperBounds[0] = peak;
                         }
 
                         // The magnitude at the segment end completes the three candidates for the
@@ -496,18 +493,15 @@ internal sealed class CurveBounds : IIndexedStore
                         {
                             double peak = (double)-1.0 / quadratic * Math.Pow(linear, (double)2.0) / (double)4.0 + (double)4.0 * Math.Pow(c0[2], (double)2.0) + (double)4.0 * Math.Pow(c1[2], (double)2.0) + (double)4.0 * Math.Pow(c2[2], (double)2.0);
                             peak = Math.Max((double)0.0, peak);
-                            if (peak >= (double)0.0)
-                            {
-                                peak = Math.Sqrt(peak);
-                                if (peak < this.lowerBounds[j])
-                                    this.lowerBounds[j] = peak;
-                                if (peak > this.upperBounds[j])
-                                    this.upperBounds[j] = peak;
-                                if (peak < this.lowerBounds[0])
-                                    this.lowerBounds[0] = peak;
-                                if (peak > this.upperBounds[0])
-                                    this.upperBounds[0] = peak;
-                            }
+                            peak = Math.Sqrt(peak);
+                            if (peak < this.lowerBounds[j])
+                                this.lowerBounds[j] = peak;
+                            if (peak > this.upperBounds[j])
+                                this.upperBounds[j] = peak;
+                            if (peak < this.lowerBounds[0])
+                                this.lowerBounds[0] = peak;
+                            if (peak > this.upperBounds[0])
+                                this.upperBounds[0] = peak;
                         }
 
                         double edge = Math.Sqrt(Math.Pow(this.integrators[0].StepSegments()[j].Limit(), (double)2.0) + Math.Pow(this.integrators[1].StepSegments()[j].Limit(), (double)2.0) + Math.Pow(this.integrators[2].StepSegments()[j].Limit(), (double)2.0));

@@ -811,8 +811,7 @@ internal sealed class Individual : IIntegrator
         double[,] rhs = new double[n + 2, 2];
         for (int row = 1; row <= n + 1; row++)
         {
-            for (int k = order[row]; k <= n; k++)
-                matrix[row, k + 1] = Falling(k, order[row]) * Math.Pow(x[row], k - order[row]);
+            Derivative(matrix, row, 1, n, order[row], x[row], 1.0);
             rhs[row, 1] = target[row];
         }
         int status = SolverFactory2.Create().Solve(n + 1, ref matrix, 1, ref rhs);
