@@ -923,6 +923,37 @@ namespace SiMoRob
         }
 
         /// <summary>
+        /// Per joint i: ½·m·v·v + ½·w·I·w of link i (v of its centre of mass) plus ½·Im·(Gr·qd)²
+        /// of its rotor, at the current joint positions. The velocities follow the forward pass
+        /// of the Newton-Euler recursion, from a base at rest.
+        /// </summary>
+        public override DenseVector kinetic_energy(DenseVector qd)
+        {
+            DenseVector E = new DenseVector(dof);
+            DenseVector wi = new DenseVector(3);
+            DenseVector vi = new DenseVector(3);
+            for (int i = 1; i <= dof; i++)
+            {
+                Link l = links[i - 1];
+                DenseMatrix Ri = (DenseMatrix)l.R.Transpose();
+                if (l.joint_type == 0)
+                {
+                    wi = Ri * (wi + z0 * qd[i - 1]);
+                    vi = Ri * vi;
+                }
+                else
+                {
+                    wi = Ri * wi;
+                    vi = Ri * (vi + z0 * qd[i - 1]);
+                }
+                vi = vi + CrossProduct(wi, link_origin(i));
+                DenseVector vc = vi + CrossProduct(wi, l.r);
+                E[i - 1] = 0.5 * (l.m * vc.DotProduct(vc) + wi.DotProduct(l.I * wi) + l.Im * l.Gr * l.Gr * qd[i - 1] * qd[i - 1]);
+            }
+            return E;
+        }
+
+        /// <summary>
         /// Both inputs must have at least three entries. Only the first three are used.
         /// </summary>
         public DenseVector CrossProduct(DenseVector a, DenseVector b)

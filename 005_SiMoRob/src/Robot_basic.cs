@@ -226,7 +226,7 @@ namespace SiMoRob
         }
 
         // Origin of frame i seen from frame i-1, in frame i's axes: [a, d sin(alpha), d cos(alpha)].
-        private DenseVector link_origin(int i)
+        protected DenseVector link_origin(int i)
         {
             return (DenseVector)links[i - 1].R.TransposeThisAndMultiply(links[i - 1].p);
         }
@@ -347,12 +347,6 @@ namespace SiMoRob
             return DenseVector.OfArray(new[] { S[2, 1], S[0, 2], S[1, 0] });
         }
 
-        // S(v)·x = v × x.
-        private static DenseMatrix skew(DenseVector v)
-        {
-            return DenseMatrix.OfArray(new[,] { { 0, -v[2], v[1] }, { v[2], 0, -v[0] }, { -v[1], v[0], 0 } });
-        }
-
         public int get_available_dof()
         {
             return get_available_dof(dof);
@@ -377,38 +371,6 @@ namespace SiMoRob
         public void error(string msg)
         {
             throw new ArgumentException(msg);
-        }
-
-        /// <summary>
-        /// Per joint i: ½·m·v·v + ½·w·I·w of link i (v of its centre of mass) plus ½·Im·(Gr·qd)²
-        /// of its rotor, at the current joint positions. The velocities follow the forward pass
-        /// of the Newton-Euler recursion, from a base at rest.
-        /// </summary>
-        public override DenseVector kinetic_energy(DenseVector qd)
-        {
-            DenseVector E = new DenseVector(dof);
-            DenseVector wi = new DenseVector(3);
-            DenseVector vi = new DenseVector(3);
-            for (int i = 1; i <= dof; i++)
-            {
-                Link l = links[i - 1];
-                DenseMatrix Ri = (DenseMatrix)l.R.Transpose();
-                if (l.joint_type == 0)
-                {
-                    wi = Ri * (wi + z0 * qd[i - 1]);
-                    vi = Ri * vi;
-                }
-                else
-                {
-                    wi = Ri * wi;
-                    vi = Ri * (vi + z0 * qd[i - 1]);
-                }
-                DenseMatrix W = skew(wi);
-                vi = vi + W * link_origin(i);
-                DenseVector vc = vi + W * l.r;
-                E[i - 1] = 0.5 * (l.m * vc.DotProduct(vc) + wi.DotProduct(l.I * wi) + l.Im * l.Gr * l.Gr * qd[i - 1] * qd[i - 1]);
-            }
-            return E;
         }
     }
 }
