@@ -59,7 +59,7 @@ namespace Path3D.Tests
         /// Puts the curve and robot libraries in the state a refused key never reaches, for the
         /// code behind the program's licence checks, and takes it back afterwards.
         /// </summary>
-        sealed class BehindTheKeyCheck : IDisposable
+        internal sealed class BehindTheKeyCheck : IDisposable
         {
             static readonly FieldInfo Caption = typeof(PolynomialCurve).GetField("caption", BindingFlags.NonPublic | BindingFlags.Static);
             static readonly FieldInfo RobotId = typeof(SiMoRob.Robot).GetField("_id", BindingFlags.NonPublic | BindingFlags.Static);

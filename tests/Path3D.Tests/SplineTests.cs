@@ -1,5 +1,4 @@
 using System;
-using System.Reflection;
 using SiMoPoly;
 using Xunit;
 
@@ -45,11 +44,6 @@ namespace Path3D.Tests
         {
             for (int i = 0; i < expected.Length; i++)
                 Assert.True(Math.Abs(expected[i] - actual[i]) <= tolerance, "[" + i + "] " + expected[i] + " vs " + actual[i]);
-        }
-
-        private static void SetCurveKey(string key)
-        {
-            typeof(PolynomialCurve).GetField("caption", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, key);
         }
 
         [Theory]
@@ -210,14 +204,9 @@ namespace Path3D.Tests
             // Chord-length knots.
             Assert.Equal(new[] { 0.0, 5.0, 11.0, 16.0 }, new[] { spline.c()[0].B()[1], spline.c()[1].B()[2], spline.c()[2].B()[3], spline.c()[0].B()[4] });
 
-            SetCurveKey("test");
-            try
+            using (new ShellTests.BehindTheKeyCheck())
             {
                 Assert.True(spline.EvaluateExtrema());
-            }
-            finally
-            {
-                SetCurveKey(string.Empty);
             }
             // The bounds are the least and greatest curvature vector length, sampled here.
             double greatest = 0.0;
