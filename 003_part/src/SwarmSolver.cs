@@ -288,7 +288,6 @@ internal sealed class SwarmSolver : ISolver, IDisposable
             {
                 if (holdRequest > 0)
                 {
-                    stopRequest = 1;
                     while (holdRequest > 0) Thread.Sleep(1000);
                 }
 
@@ -460,7 +459,7 @@ internal sealed class SwarmSolver : ISolver, IDisposable
                 /* check if count of individuals which have to be optimized lt one subgroup, if yes, stop algorithm */
                 if (remaining < subsetSize || finishRequest > 0)
                 {
-                    if (finishRequest > 0) finalPasses = 1;
+                    if (finishRequest > 0 && finalPasses > 1) finalPasses = 1;
 
                     if (finalPasses != 0)
                     {
@@ -473,6 +472,8 @@ internal sealed class SwarmSolver : ISolver, IDisposable
                     }
                 }
             } while (abortRequest <= 0);
+
+            resultCount = acceptedTotal;
         }
         else
         {
@@ -569,7 +570,7 @@ internal sealed class SwarmSolver : ISolver, IDisposable
     {
         int i;
 
-        for (i = 0; i < this.capacity; i++)
+        for (i = 0; i < itemCount; i++)
         {
             memberships[i] = -1;
             results[i] = -1;

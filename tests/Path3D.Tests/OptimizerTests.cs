@@ -1,5 +1,7 @@
 using System;
 using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
 using SiMoPO;
 using SiMoPO.GA;
 using SiMoPO.HC;
@@ -266,6 +268,45 @@ namespace Path3D.Tests
             {
                 Assert.Equal(10, Enumerable.Range(0, items[2].Length).Where(i => packed.Assignments[i] == bin).Sum(i => items[2][i]));
             }
+        }
+
+        // Six 6s in bins of 10 for SolverPool's solver: a finish request ends the run, a pause lets it go
+        // on, and Evaluate fills arrays as long as the items it is given.
+        [Fact]
+        public void BinSolverEndsOnFinishGoesOnAfterAPauseAndFillsArraysOfItsItems()
+        {
+            double[] sixes = { 6, 6, 6, 6, 6, 6 };
+            var finished = (SwarmSolver)SolverPool.CreateSolver(20);
+            var paused = (SwarmSolver)SolverPool.CreateSolver(20);
+            foreach (SwarmSolver s in new[] { finished, paused })
+            {
+                s.Count = sixes.Length;
+                s.Threshold = 10;
+                sixes.CopyTo(s.Values, 0);
+            }
+
+            finished.PauseFlag = 1;
+            Task<double> run = Task.Run(() => finished.Optimize());
+            bool ended = run.Wait(TimeSpan.FromSeconds(60));
+            finished.AbortFlag = 1;
+            Assert.True(ended);
+
+            paused.RestartFlag = 1;
+            run = Task.Run(() => paused.Optimize());
+            Thread.Sleep(1500);
+            paused.RestartFlag = 0;
+            run.Wait();
+            Assert.Equal(0, paused.AbortFlag);
+            Assert.Equal(sixes.Length, paused.GroupCount);
+            Assert.All(paused.Groups.Take(sixes.Length), g => Assert.InRange(g, 0, sixes.Length - 1));
+
+            int count = sixes.Length, groupCount = 0;
+            double limit = 10;
+            int[] memberships = new int[count];
+            byte finish = 0, abort = 0, hold = 0;
+            finished.Evaluate(ref count, ref limit, sixes, ref groupCount, memberships, new double[count], ref finish, ref abort, ref hold);
+            Assert.Equal(sixes.Length, groupCount);
+            Assert.DoesNotContain(-1, memberships);
         }
     }
 }
