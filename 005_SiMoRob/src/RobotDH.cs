@@ -19,9 +19,17 @@ namespace SiMoRob
             {
                 case EnumRobotType.PUMA:
                 {
-                    // This result is returned as is, without the NaN check used by the other
-                    // layouts.
-                    return inv_kin_PUMA(Tobj, ref converge);
+                    // A copy, since inv_kin_PUMA shifts its target to the wrist centre and the
+                    // fallback needs the flange pose.
+                    inv_q = inv_kin_PUMA((DenseMatrix)Tobj.Clone(), ref converge);
+                    for (int ii = 0; ii < dof; ii++)
+                    {
+                        if (double.IsNaN(inv_q[ii]))
+                        {
+                            return base.inv_kin(Tobj, mj, endlink, ref converge);
+                        }
+                    }
+                    return inv_q;
                 }
 
                 case EnumRobotType.KUKA:
@@ -422,8 +430,7 @@ namespace SiMoRob
 
             DenseMatrix R_03 = new DenseMatrix(3, 3);
             R_03 = (DenseMatrix)Tobj.SubMatrix(0, 3, 0, 3);
-            // Asin returns only [-π/2, π/2]. A tool yaw of 2.0 yields π-2.0 ≈ 1.14.
-            double fRz = Math.Asin(R_03[1, 0]);
+            double fRz = Math.Atan2(R_03[1, 0], R_03[0, 0]);
 
             try
             {
@@ -820,6 +827,11 @@ namespace SiMoRob
                 // pp多维一致，旋转向量的叉乘等于线速度
                 pp[ii] = pp[ii - 1] + CrossProduct(R[ii] * w[ii], R[ii - 1] * links[ii - 1].p);      /* d(p_i)/dt = d(p_i-1)/dt + omega_i */
                                                                                                       // 相当于对向量p_i求微分
+                if (links[ii - 1].get_joint_type() != 0)
+                {
+                    // A sliding joint adds its own rate along its axis.
+                    pp[ii] += R[ii - 1] * z0 * qp[ii - 1];
+                }
             }
             #endregion
 
@@ -856,7 +868,12 @@ namespace SiMoRob
                 }
                 else
                 {
-                    J[0, jj - 1] = J[1, jj - 1] = J[2, jj - 1] = J[3, jj - 1] = J[4, jj - 1] = J[5, jj - 1] = 0;
+                    // A sliding axis turns with the links before it: its linear rows are ω × z.
+                    p_z = CrossProduct(R[ii - 1] * w[ii - 1], (DenseVector)R[ii - 1].Column(2));
+                    J[0, jj - 1] = p_z[0];
+                    J[1, jj - 1] = p_z[1];
+                    J[2, jj - 1] = p_z[2];
+                    J[3, jj - 1] = J[4, jj - 1] = J[5, jj - 1] = 0;
                 }
                 jj++;
                 ii++;

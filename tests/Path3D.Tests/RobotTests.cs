@@ -82,12 +82,13 @@ namespace Path3D.Tests
 
         // The second KUKA pose tilts the tool so the flange and the wrist centre lie on either side
         // of the y axis; joint 1 turns to the wrist centre. The immobile SCARA joints 4 and 5 get
-        // values the links must ignore.
+        // values the links must ignore; the second SCARA pose turns the tool's yaw past π/2.
         [Theory]
         [InlineData("puma", EnumRobotType.PUMA, 0.3, 0.4, -0.5, 0.6, 1.0, -0.7)]
         [InlineData("kuka", EnumRobotType.KUKA, 0.3, 0.4, -0.5, 0.6, 1.0, -0.7)]
         [InlineData("kuka", EnumRobotType.KUKA, 1.4, -0.3, 0.0, -1.4, 1.7, -0.4)]
         [InlineData("scara", EnumRobotType.BuS_SCARA, 0.3, 0.4, 1.1, 0.7, -0.4, 0.5)]
+        [InlineData("scara", EnumRobotType.BuS_SCARA, 0.3, 1.2, 1.1, 0.7, -0.4, -0.2)]
         public void ForwardThenInverseKinematicsReturnsTheJoints(string arm, EnumRobotType type, params double[] joints)
         {
             var L = arm == "puma" ? Puma() : arm == "kuka" ? Kuka() : Scara();
@@ -277,6 +278,13 @@ namespace Path3D.Tests
             // Out of reach: the seed comes back.
             robot.set_q(seed);
             qi = robot.inv_kin(GlobalMembersHomogen.trans(V(5, 0, 0.675)), 0, 6, ref converge);
+            Assert.False(converge);
+            Assert.Equal(seed, qi);
+
+            // The PUMA solver falls back the same way.
+            robot = new RobotDH(Puma(), Motors());
+            robot.set_q(seed);
+            qi = robot.inv_kin(GlobalMembersHomogen.trans(V(5, 0, 0.6)), 0, 6, ref converge);
             Assert.False(converge);
             Assert.Equal(seed, qi);
         }
