@@ -111,8 +111,9 @@ namespace HostingWfInWPF
             {
                 app.Run();
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                MessageBox.Show(ex.Message);
             }
         }
         private void New(object sender, RoutedEventArgs e)
