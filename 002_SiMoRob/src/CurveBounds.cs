@@ -184,6 +184,7 @@ internal sealed class CurveBounds : IIndexedStore
         {
             // The first knot is fixed at zero so that the chord-length sum starts from the origin.
             this.integrators[i].StepValues()[1] = (double)0.0;
+            this.integrators[i].GravityValues()[1] = this.weights[1];
             if (this.startValues[i] < (double)1.0E+30)
                 r2 += this.startValues[i]*this.startValues[i];
 
@@ -437,10 +438,11 @@ internal sealed class CurveBounds : IIndexedStore
                         double linear = (double)24.0 * c0[2] * c0[3] + (double)24.0 * c1[2] * c1[3];
                         double quadratic = (double)36.0 * Math.Pow(c0[3], (double)2.0) + (double)36.0 * Math.Pow(c1[3], (double)2.0);
                         // The vertex of q(t) = A + B·t + C·t² lies at t = -B/(2C). It is only
-                        // considered when it lies before the segment length returned by Scalar().
-                        // If C is zero the division gives an infinity or NaN instead of throwing,
-                        // and the comparison then decides whether the vertex is skipped.
-                        if ((double)-0.5 * linear / quadratic < this.integrators[0].StepSegments()[j].Scalar())
+                        // considered when it lies inside the segment, after 0 and before the
+                        // segment length returned by Scalar(). If C is zero the division gives an
+                        // infinity or NaN instead of throwing, and the comparisons then decide
+                        // whether the vertex is skipped.
+                        if ((double)-0.5 * linear / quadratic > (double)0.0 && (double)-0.5 * linear / quadratic < this.integrators[0].StepSegments()[j].Scalar())
                         {
                             // The value at the vertex is A - B²/(4C), with A = 4Σc2². Example:
                             // A=4, B=-8, C=4 gives 4 - 64/16 = 0. A negative result comes only
@@ -489,7 +491,7 @@ internal sealed class CurveBounds : IIndexedStore
 
                         double linear = (double)24.0 * c0[2] * c0[3] + (double)24.0 * c1[2] * c1[3] + (double)24.0 * c2[2] * c2[3];
                         double quadratic = (double)36.0 * Math.Pow(c0[3], (double)2.0) + (double)36.0 * Math.Pow(c1[3], (double)2.0) + (double)36.0 * Math.Pow(c2[3], (double)2.0);
-                        if ((double)-0.5 * linear / quadratic < this.integrators[0].StepSegments()[j].Scalar())
+                        if ((double)-0.5 * linear / quadratic > (double)0.0 && (double)-0.5 * linear / quadratic < this.integrators[0].StepSegments()[j].Scalar())
                         {
                             double peak = (double)-1.0 / quadratic * Math.Pow(linear, (double)2.0) / (double)4.0 + (double)4.0 * Math.Pow(c0[2], (double)2.0) + (double)4.0 * Math.Pow(c1[2], (double)2.0) + (double)4.0 * Math.Pow(c2[2], (double)2.0);
                             peak = Math.Max((double)0.0, peak);

@@ -237,6 +237,71 @@ namespace Path3D.Tests
             Assert.Equal(greatest, spline.d()[0], 2);
         }
 
+        [Theory]
+        [InlineData(2)]
+        [InlineData(3)]
+        public void CubicPathBoundsAreTheCurvatureFoundOnEachSegment(int axes)
+        {
+            // The curvature grows along the last segment, so its least value is at its start.
+            IIndexedStore spline = AltIndividualFactory.CreateAltIndividual();
+            spline.Reset(axes);
+            spline.a(4);
+            spline.A(SplineTypes.PSPL);
+            double[,] points = { { 0, 0, 0 }, { 2, 4, 1 }, { 3, 3, 1 }, { 5, 2, 1 } };
+            for (int j = 1; j <= 4; j++)
+                for (int axis = 0; axis < axes; axis++)
+                    spline.c()[axis].b()[j] = points[j - 1, axis];
+            for (int axis = 0; axis < axes; axis++)
+            {
+                spline.b()[axis] = axis == 0 ? 1.0 : 0.0;
+                spline.C()[axis] = axis == 0 ? 1.0 : 0.0;
+            }
+            Assert.Equal(0, spline.Calculate());
+            using (new ShellTests.BehindTheKeyCheck())
+            {
+                Assert.True(spline.EvaluateExtrema());
+            }
+            double least = double.MaxValue;
+            for (int j = 1; j < 4; j++)
+            {
+                double low = double.MaxValue, high = 0.0;
+                double from = spline.c()[0].B()[j], to = spline.c()[0].B()[j + 1];
+                for (double s = from; s <= to; s += (to - from) / 400)
+                {
+                    double norm = 0.0;
+                    for (int axis = 0; axis < axes; axis++)
+                        norm += Math.Pow(At(spline.c()[axis], s)[2], 2);
+                    low = Math.Min(low, Math.Sqrt(norm));
+                    high = Math.Max(high, Math.Sqrt(norm));
+                }
+                Assert.Equal(low, spline.D()[j], 2);
+                Assert.Equal(high, spline.d()[j], 2);
+                least = Math.Min(least, low);
+            }
+            Assert.Equal(least, spline.D()[0], 2);
+        }
+
+        [Fact]
+        public void PolygonPathStartsAlongItsStartTangentOverTheFirstSmoothingDistance()
+        {
+            IIndexedStore spline = AltIndividualFactory.CreateAltIndividual();
+            spline.a(3);
+            spline.A(SplineTypes.LIN);
+            double[,] points = { { 0, 0 }, { 3, 4 }, { 6, 0 } };
+            for (int j = 1; j <= 3; j++)
+            {
+                spline.c()[0].b()[j] = points[j - 1, 0];
+                spline.c()[1].b()[j] = points[j - 1, 1];
+                spline.E()[j] = 1.0;
+            }
+            spline.b()[0] = 1.0;
+            spline.b()[1] = 0.0;
+            Assert.Equal(0, spline.Calculate());
+            // The start blend leaves the first point along (1, 0), not along the first line.
+            Assert.Equal(0.0, At(spline.c()[1], 0.0)[1], 9);
+            Assert.Equal(0.8, At(spline.c()[1], 1.5)[1], 9);
+        }
+
         [Fact]
         public void PolygonEndsFollowTheEndMode()
         {
