@@ -638,13 +638,15 @@ internal sealed class PolynomialCurve : IDataSource {
 						coefficients[11] = 0.0;
 					}
 					// The jerk is not an input on this path. It is read back from the fitted curve
-					// at both ends, and this moves position to span as a side effect.
+					// at both ends, and then the position set before is restored.
+					double savedPosition = position;
 					position = 0.0;
 					EvaluateAtPosition();
 					j0 = currentJerk;
 					position = span;
 					EvaluateAtPosition();
 					j1 = currentJerk;
+					position = savedPosition;
 					autoUpdate = savedAutoUpdate;
 				} else {
 					coefficients[1] = v0;

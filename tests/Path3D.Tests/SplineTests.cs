@@ -411,6 +411,28 @@ namespace Path3D.Tests
             Assert.NotEqual(0.0, curve.Vector()[grade == PolyGrades.PQ9 ? 9 : 11]);
         }
 
+        [Fact]
+        public void PeakConstrainedSepticIsEvaluatedWhereItIsAsked()
+        {
+            // Building the septic reads its end jerks back; the position asked for still counts.
+            IDataSource curve = SolverFactory.Create();
+            curve.A(PolyGrades.PQ7);
+            curve.A(true);
+            curve.LoadScalar(2.0);
+            curve.ScaleFactor(3.0);
+            curve.B(0.5);
+            curve.b(1.0);
+            curve.c(0.5);
+            Func<double, double[]> at = t =>
+            {
+                curve.Ratio(t);
+                return new[] { curve.ElapsedTime(), curve.TotalValue(), curve.PeakValue(), curve.MeanValue() };
+            };
+            AssertClose(new[] { 0.0, 0.5, 0.0 }, at(0.0), 1e-9);
+            for (double t = 0.1; t < 2.0; t += 0.3)
+                AssertDerivatives(at, t, 1e-5);
+        }
+
         [Theory]
         [InlineData(MovementTypes.LinearGrade)]
         [InlineData(MovementTypes.QuinticGrade)]
