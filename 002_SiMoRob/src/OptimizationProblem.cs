@@ -1117,7 +1117,7 @@ internal sealed class FtpClient
         }
         catch (System.Net.WebException error)
         {
-            System.Net.FtpStatusCode statusCode = ((System.Net.FtpWebResponse) error.Response).StatusCode;
+            System.Net.FtpStatusCode? statusCode = ((System.Net.FtpWebResponse) error.Response)?.StatusCode;
             return false;
         }
         // The response is closed only on success. On the failure path it is left to the exception.
@@ -1176,7 +1176,7 @@ internal sealed class FtpClient
             request.UseBinary = true;
             request.UsePassive = true;
             request.KeepAlive = true;
-            request.Method = System.Net.WebRequestMethods.Ftp.MakeDirectory;
+            request.Method = System.Net.WebRequestMethods.Ftp.DeleteFile;
             response = (System.Net.FtpWebResponse) request.GetResponse();
             response.Close();
             request = null;
@@ -1235,7 +1235,7 @@ internal sealed class FtpClient
         request.UseBinary = true;
         request.UsePassive = true;
         request.KeepAlive = true;
-        request.Method = System.Net.WebRequestMethods.Ftp.GetFileSize;
+        request.Method = System.Net.WebRequestMethods.Ftp.DownloadFile;
         response = (System.Net.FtpWebResponse) request.GetResponse();
         stream = response.GetResponseStream();
 
@@ -1267,7 +1267,7 @@ internal sealed class FtpClient
         request.UseBinary = true;
         request.UsePassive = true;
         request.KeepAlive = true;
-        request.Method = System.Net.WebRequestMethods.Ftp.PrintWorkingDirectory;
+        request.Method = System.Net.WebRequestMethods.Ftp.DownloadFile;
         response = (System.Net.FtpWebResponse) request.GetResponse();
         stream = response.GetResponseStream();
         System.IO.StreamReader reader = new System.IO.StreamReader(stream);
