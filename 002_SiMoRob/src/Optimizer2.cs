@@ -264,11 +264,9 @@ internal sealed class Optimizer2 : IBinaryWriter, IDisposable
             best = bestSolution.GetRankValue();
             while (session.dj())
             {
-                // While paused, stop is set to 1, so once the pause ends this call leaves the loop
-                // after the next candidate and returns its best so far.
+                // While paused, the search waits and then goes on; only stop ends it early.
                 if (pause > 0)
                 {
-                    stop = 1;
                     while (pause > 0)
                     {
                         System.Threading.Thread.Sleep(0x3e8);
@@ -414,7 +412,8 @@ internal sealed class Optimizer2 : IBinaryWriter, IDisposable
                 {
                     // Bin indices in the final output continue after bins accepted in earlier
                     // passes (placedBins).
-                    if (((passResidues[bin] / binCapacity) <= this.ratioLimit) || (passesLeft == 0))
+                    // A stopped run takes every bin of its last pass, so no item is left unplaced.
+                    if (((passResidues[bin] / binCapacity) <= this.ratioLimit) || (passesLeft == 0) || (stop > 0))
                     {
                         residues[placedBins + accepted] = passResidues[bin];
                         for (item = 0; item < remaining; item++)
@@ -445,7 +444,7 @@ internal sealed class Optimizer2 : IBinaryWriter, IDisposable
                 {
                     if (finish > 0)
                     {
-                        passesLeft = 1;
+                        passesLeft = Math.Min(passesLeft, 1);
                     }
                     if (passesLeft != 0)
                     {
@@ -459,6 +458,7 @@ internal sealed class Optimizer2 : IBinaryWriter, IDisposable
                 }
             }
             while (stop <= 0);
+            groupCount = placedBins;
         }
         else
         {
@@ -526,7 +526,7 @@ internal sealed class Optimizer2 : IBinaryWriter, IDisposable
             this.Assignments[i] = -1;
             this.Results[i] = -1.0;
         }
-        if (((this.activeCount < 1) || (this.activeCount > this.maxCount)) || (this.threshold <= 0.0))
+        if (((this.activeCount < 1) || (this.activeCount > this.maxCount) || (this.activeCount > this.values.Length)) || (this.threshold <= 0.0))
         {
             this.running = 0;
             return -2.0;

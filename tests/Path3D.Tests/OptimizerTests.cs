@@ -1,5 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
 using SiMoPO;
 using SiMoPO.GA;
 using SiMoPO.HC;
@@ -266,6 +269,67 @@ namespace Path3D.Tests
             {
                 Assert.Equal(10, Enumerable.Range(0, items[2].Length).Where(i => packed.Assignments[i] == bin).Sum(i => items[2][i]));
             }
+        }
+
+        // The bin solver's items, with bins of 10.
+        static Optimizer2 BinSolver(params double[] items)
+        {
+            var solver = new Optimizer2(20);
+            solver.ActiveCount = items.Length;
+            solver.Threshold = 10;
+            items.CopyTo(solver.Values, 0);
+            return solver;
+        }
+
+        static void AssertEveryItemInABin(Optimizer2 solver, int count)
+        {
+            for (int i = 0; i < count; i++)
+            {
+                Assert.InRange(solver.Assignments[i], 0, solver.ResultCount - 1);
+            }
+        }
+
+        [Fact]
+        public void GroupedRunEndsWhenAskedToFinish()
+        {
+            Optimizer2 solver = BinSolver(2, 9, 3.5, 7, 6.5, 8, 1, 3);
+            solver.Mode = 1;
+
+            Task<double> run = Task.Run(() => solver.Solve());
+            bool ended = run.Wait(TimeSpan.FromSeconds(30));
+            // Ends a run that goes on, so that the test does not hang.
+            solver.Abort = 1;
+            run.Wait();
+            Assert.True(ended);
+            AssertEveryItemInABin(solver, 8);
+        }
+
+        [Fact]
+        public void StoppedGroupedRunStillPlacesEveryItem()
+        {
+            // No bin of six 6s is full enough for an early pass; a stopped run takes them all,
+            // from both chunks of three.
+            Optimizer2 solver = BinSolver(6, 6, 6, 6, 6, 6);
+            solver.GroupSize = 3;
+            solver.Abort = 1;
+
+            Assert.True(solver.Solve() > 0);
+            Assert.Equal(6, solver.ResultCount);
+            AssertEveryItemInABin(solver, 6);
+        }
+
+        [Fact]
+        public void PausedGroupedRunGoesOnAfterThePause()
+        {
+            Optimizer2 solver = BinSolver(2, 9, 3.5, 7, 6.5, 8, 1, 3);
+            solver.Push = 1;
+
+            Task<double> run = Task.Run(() => solver.Solve());
+            Thread.Sleep(200);
+            solver.Push = 0;
+            Assert.Equal(0, run.Result);
+            Assert.Equal(0, solver.Abort);
+            AssertEveryItemInABin(solver, 8);
         }
     }
 }
