@@ -101,8 +101,9 @@ internal sealed class Optimizer : IDriver, IAdvancedDriver, IDisposable
                 this.problem.VariableKinds[num] = VariableKind.Active;
                 this.problem.VariableRanges[num, 0] = 0.0;
                 this.problem.VariableRanges[num, 1] = 1.0;
-                // A variable is treated as stepped when its step holds a whole number.
-                if (this.problem.Generation > 0 && (int)steps[num] == steps[num])
+                // A variable is treated as stepped when its step holds a whole number other than
+                // zero; a zero step is no grid.
+                if (this.problem.Generation > 0 && steps[num] != 0.0 && (int)steps[num] == steps[num])
                 {
                     // Step offset of the start value from the lower bound. A fraction means the
                     // start is off the grid.
@@ -261,7 +262,7 @@ internal sealed class Optimizer : IDriver, IAdvancedDriver, IDisposable
             {
                 if (enabled[num] > 0)
                 {
-                    if ((int)this.problem.Steps[num] == this.problem.Steps[num])
+                    if (this.problem.Steps[num] != 0.0 && (int)this.problem.Steps[num] == this.problem.Steps[num])
                     {
                         // Stepped decode. The grid has (range / step + 1) points, and the gene
                         // picks one by truncation. Lower 0, upper 10, step 2 gives 6 points: gene
@@ -304,7 +305,7 @@ internal sealed class Optimizer : IDriver, IAdvancedDriver, IDisposable
                     {
                         if (enabled[num] > 0)
                         {
-                            if ((int)this.problem.Steps[num] == this.problem.Steps[num])
+                            if (this.problem.Steps[num] != 0.0 && (int)this.problem.Steps[num] == this.problem.Steps[num])
                             {
                                 positions[num] = (int)(((this.problem.UpperBounds[num] - this.problem.LowerBounds[num]) / this.problem.Steps[num] + 1.0) * solution.GetGene(num)) * this.problem.Steps[num] + this.problem.LowerBounds[num];
                             }
@@ -846,7 +847,8 @@ internal sealed class Optimizer : IDriver, IAdvancedDriver, IDisposable
 
     /// <summary>
     /// An adaptive loop that restarts the session from the best genes until improvement stalls.
-    /// There is no running-flag check, so it can start while another run is marked running.
+    /// There is no running-flag check, so it can start while another run is marked running; it
+    /// leaves that run's flag as it is.
     /// </summary>
     public int RunAdaptive(ref byte sense, ref int count, double[] values, double[] lowerBounds, double[] upperBounds, double[] steps, byte[] enabled, byte[] markers, double[] positions, byte[] changed, ref byte primary, ref byte stop, ref byte pause, ValueFactory evaluate, int populationSize, int maxIterations, double crossoverRate, double mutationRate, IParameterSink parameters)
     {
@@ -1062,10 +1064,11 @@ internal sealed class Optimizer : IDriver, IAdvancedDriver, IDisposable
                         }
                     }
 
-                    // Relative change between passes. Previous 100 and best 99.9 give 0.001, which
-                    // counts as a stall because it is under 0.0025.
-                    double num4 = (previous - best) / previous;
-                    if (num4 < 0.0025)
+                    // Relative gain between passes; rank values grow as they improve. Previous -100
+                    // and best -99.9 give 0.001, which counts as a stall because it is under
+                    // 0.0025, as does no change from 0 (0 / 0).
+                    double num4 = (best - previous) / Math.Abs(previous);
+                    if (num4 < 0.0025 || double.IsNaN(num4))
                     {
                         // Escalation. The first stall turns restart on, the next raises tolerance
                         // to 0.2, and a stall after that ends the loop.
@@ -1100,7 +1103,7 @@ internal sealed class Optimizer : IDriver, IAdvancedDriver, IDisposable
             {
                 if (enabled[num] > 0)
                 {
-                    if ((int)this.problem.Steps[num] == this.problem.Steps[num])
+                    if (this.problem.Steps[num] != 0.0 && (int)this.problem.Steps[num] == this.problem.Steps[num])
                     {
                         // The same stepped decode and clamp as in Optimize, applied once to the
                         // final genes.
@@ -1128,18 +1131,15 @@ internal sealed class Optimizer : IDriver, IAdvancedDriver, IDisposable
                 num++;
             }
 
-            this.running = 0;
             result = 0;
         }
         catch (ArithmeticException arithmeticException)
         {
-            this.running = 0;
             Console.WriteLine(StringDecoder.LookupString(-468483583), arithmeticException.ToString());
             result = -101;
         }
         catch (Exception exception)
         {
-            this.running = 0;
             Console.WriteLine(StringDecoder.LookupString(-468474824), exception.ToString());
             result = -100;
         }

@@ -331,5 +331,64 @@ namespace Path3D.Tests
             Assert.Equal(0, solver.Abort);
             AssertEveryItemInABin(solver, 8);
         }
+
+        [Fact]
+        public void AZeroStepLeavesTheBoundsAndIsNoGrid()
+        {
+            // Step 0 is the default of every parameter. Without mutation the population stays at
+            // the start, so the result is the start value.
+            IGeneticAlgorithm ga = GeneticAlgorithm(10);
+            ga.B(0.0);
+            SetUp(ga, Bowl, 3, 0);
+
+            Assert.Equal(0, ga.Start());
+            for (int i = 0; i < 3; i++)
+            {
+                Assert.Equal(-10, ga.C()[i]);
+                Assert.Equal(0, ga.H()[i], 9);
+            }
+        }
+
+        // RunAdaptive on the bowl's bounds from the origin; the cost reads the values the run sets.
+        static int RunAdaptive(byte sense, Func<double[], double> cost, int populationSize, int generations, double[] x, ref byte stop)
+        {
+            IGeneticAlgorithm ga = GeneticAlgorithm(1);
+            double[] lower = { -10, -10, -10 }, upper = { 10, 10, 10 }, step = { 0.001, 0.001, 0.001 };
+            byte[] enabled = { 1, 1, 1 };
+            byte primary = 0, pause = 0;
+            int count = 3;
+            return ga.RunAdaptive(ref sense, ref count, x, lower, upper, step, enabled, new byte[3], new double[3], new byte[3], ref primary, ref stop, ref pause, () => cost(x), populationSize, generations, 0.9, 0.5, ga.Q());
+        }
+
+        static double Bowl(double[] x)
+        {
+            return (x[0] - 3) * (x[0] - 3) + (x[1] + 2) * (x[1] + 2) + (x[2] - 1) * (x[2] - 1);
+        }
+
+        [Fact]
+        public void AdaptiveRunGoesOnWhileAMaximumImproves()
+        {
+            // Maximised, the rank value rises as the run improves; each pass here is two generations.
+            double[] x = new double[3];
+            byte stop = 0;
+
+            Assert.Equal(0, RunAdaptive(1, v => 1 / (1 + Bowl(v)), 20, 2, x, ref stop));
+            for (int i = 0; i < 3; i++)
+            {
+                Assert.InRange(x[i], Minimum[i] - 0.05, Minimum[i] + 0.05);
+            }
+        }
+
+        [Fact]
+        public void AdaptiveRunEndsWhenABestOfZeroStalls()
+        {
+            double[] x = new double[3];
+            byte stop = 0;
+            int calls = 0;
+
+            // A run that does not end by itself is stopped here after some 200 passes.
+            Assert.Equal(0, RunAdaptive(0, v => { if (++calls == 20000) stop = 1; return 0; }, 10, 10, x, ref stop));
+            Assert.Equal(0, stop);
+        }
     }
 }
