@@ -50,9 +50,8 @@ public sealed class Genome {
         for (int i = 0; i < problem.VariableCount; i++) {
             genes[i] = problem.Random.sq(problem.VariableRanges[i, 0], problem.VariableRanges[i, 1]);
             if (problem.VariableKinds[i] == Type.Integer) {
-                // Rounds half up for non-negative values, but the int cast truncates toward zero,
-                // so negatives round toward zero.
-                genes[i] = (int)(genes[i] + 0.5);
+                // Rounds half up, negative values too.
+                genes[i] = Math.Floor(genes[i] + 0.5);
             }
         }
     }
@@ -63,9 +62,15 @@ public sealed class Genome {
     /// <param name="problem">The optimization problem.</param>
     /// <param name="x">The genome to copy.</param>
     public Genome(ref OptimizationProblem problem, Genome x) {
-        // Block data is not copied here; only the gene values are.
+        // Block data is copied with the genes, so the copy can be partitioned and copied into.
         genes = new double[problem.VariableCount];
         for (int i = 0; i < problem.VariableCount; i++) { genes[i] = x.GetGene(i); }
+        if (problem.Encoding == EncodingKind.PD) {
+            blockCount = x.blockCount;
+            blockRemaining = (double[])x.blockRemaining.Clone();
+            blockDensity = (double[])x.blockDensity.Clone();
+            blockEnd = (int[])x.blockEnd.Clone();
+        }
     }
 
     /// <summary>
@@ -136,7 +141,7 @@ public sealed class Genome {
             if (problem.Random.sq(problem.Tolerance)) {
                 genes[i] = problem.Random.sq(problem.VariableRanges[i, 0], problem.VariableRanges[i, 1]);
                 if (problem.VariableKinds[i] == Type.Integer) {
-                    genes[i] = (int)(genes[i] + 0.5);
+                    genes[i] = Math.Floor(genes[i] + 0.5);
                 }
             }
         }
@@ -157,7 +162,7 @@ public sealed class Genome {
                     // Rounding happens before clamping, so an integer gene still ends up inside
                     // its bounds.
                     if (problem.VariableKinds[i] == Type.Integer) {
-                        genes[i] = (int)(genes[i] + 0.5);
+                        genes[i] = Math.Floor(genes[i] + 0.5);
                     }
                     if (genes[i] > problem.VariableRanges[i, 1]) {
                         genes[i] = problem.VariableRanges[i, 1];
@@ -231,7 +236,7 @@ public sealed class Genome {
                         genes[i] = problem.Random.sq(u, v);
                     }
                     if (problem.VariableKinds[i] == Type.Integer) {
-                        genes[i] = (int)(genes[i] + 0.5);
+                        genes[i] = Math.Floor(genes[i] + 0.5);
                     }
                     // The clamps catch overshoot from delta and from integer rounding.
                     if (genes[i] > problem.VariableRanges[i, 1]) {
@@ -292,7 +297,7 @@ public sealed class Genome {
         }
 
         if (problem.VariableKinds[f] == Type.Integer) {
-            genes[f] = (int)(genes[f] + 0.5);
+            genes[f] = Math.Floor(genes[f] + 0.5);
         }
 
         // An out-of-range result is redrawn uniformly rather than clamped to the nearest bound.
@@ -384,8 +389,13 @@ public sealed class Genome {
             // blockEnd is recorded.
             if (d > problem.PenaltyWeight) {
                 // After j-- the loop's j++ starts the next block at the gene that overflowed. A
-                // single gene larger than PenaltyWeight would loop forever.
-                j--;
+                // single gene larger than PenaltyWeight has no block to go back to: it forms one
+                // by itself, over-full by its excess.
+                if (delta != 0.0) {
+                    j--;
+                } else {
+                    delta = d;
+                }
                 blockEnd[i] = j;
                 // blockRemaining is the unused capacity. With PenaltyWeight = 10 and genes 4, 5,
                 // 3, the first block holds 4 and 5, ends at index 1 and has 10 - 9 = 1 remaining.
@@ -407,7 +417,7 @@ public sealed class Genome {
         d = 0.0;
 
         for (i = 0; i < blockCount; i++) {
-            if (blockRemaining[i] != 0.0) {
+            if (blockRemaining[i] > 0.0) {
                 // Blocks with no remaining capacity add nothing to m and get zero density, so they
                 // cannot be chosen for a swap.
                 m += Math.Sqrt(blockRemaining[i] / problem.PenaltyWeight) + 1.0 / blockCount;
@@ -439,7 +449,7 @@ public sealed class Genome {
         for (i = 0; i < problem.VariableCount; i++) { genes[i] = f.genes[i]; }
 
         // Block data is copied only for the PD encoding; this genome must have its block arrays
-        // allocated, which the copy constructor does not do.
+        // allocated, as both constructors do for it.
         if (problem.Encoding == EncodingKind.PD) {
             blockCount = f.blockCount;
             for (i = 0; i < blockCount; i++) {

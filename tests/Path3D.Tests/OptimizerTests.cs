@@ -390,5 +390,42 @@ namespace Path3D.Tests
             Assert.Equal(0, RunAdaptive(0, v => { if (++calls == 20000) stop = 1; return 0; }, 10, 10, x, ref stop));
             Assert.Equal(0, stop);
         }
+
+        [Fact]
+        public void AnItemLargerThanTheBinsGetsABinOfItsOwn()
+        {
+            // Run, unlike Solve, takes such an item; the others still pack into two full bins.
+            double[] items = { 12, 6, 7, 4, 3 };
+            var solver = new Optimizer2(20);
+            int count = items.Length, bins = 0;
+            double capacity = 10;
+            int[] assignment = new int[20];
+            double[] residues = new double[20];
+            byte finish = 0, stop = 0, pause = 0;
+
+            solver.Run(ref count, ref capacity, items, ref bins, assignment, residues, ref finish, ref stop, ref pause);
+            Assert.Equal(3, bins);
+            Assert.Equal(1, assignment.Take(5).Count(b => b == assignment[0]));
+        }
+
+        [Fact]
+        public void ACopiedGenomeKeepsItsBlocks()
+        {
+            // Genes 4, 5, 3 and 6 in blocks of 10: {4, 5} and {3, 6}.
+            var p = new OptimizationProblem
+            {
+                VariableCount = 4,
+                PenaltyWeight = 10,
+                Encoding = EncodingKind.PD,
+                VariableKinds = new[] { VariableKind.Real, VariableKind.Real, VariableKind.Real, VariableKind.Real },
+                VariableRanges = new double[,] { { 4, 4 }, { 5, 5 }, { 3, 3 }, { 6, 6 } },
+            };
+            var genome = new Genome(ref p);
+            double density = genome.PartitionIntoBlocks(ref p);
+
+            var copy = new Genome(ref p, genome);
+            Assert.Equal(2, copy.GetBlockCount());
+            Assert.Equal(density, copy.PartitionIntoBlocks(ref p));
+        }
     }
 }
