@@ -45,6 +45,9 @@ public class Population
         }
         else 
         {
+            // The ranked steps cast these arrays to RankedSolution[], so they are made as such.
+            this.Solutions = new RankedSolution[this.Settings.Seed];
+            this.Candidates = new RankedSolution[this.Settings.Seed];
             this.BestSolution = new RankedSolution(ref this.Settings);
             for (int i = 0; i < this.Settings.Seed; i++)
             {
@@ -216,6 +219,8 @@ public class Population
         }
         else
         {
+            this.Solutions = new RankedSolution[this.Settings.Seed];
+            this.Candidates = new RankedSolution[this.Settings.Seed];
             for (int i = 0; i < this.Settings.Seed; i++)
             {
                 this.Solutions[i] = (Solution)(new RankedSolution(ref this.Settings));
@@ -549,9 +554,9 @@ public class Population
     }
     public void CrossoverPairs()
     {
-        // Pairs neighbours (0,1), (2,3) and so on. With an odd Seed, the last pair reads
-        // Candidates[Seed], past the end of the array.
-        for (int i = 0; i < this.Settings.Seed; i += 2)
+        // Pairs neighbours (0,1), (2,3) and so on. With an odd Seed, the last candidate has no
+        // partner and is left as it is.
+        for (int i = 0; i + 1 < this.Settings.Seed; i += 2)
         {
             if (this.Settings.Random.sq(this.Settings.CrossoverRate))
             {
@@ -630,8 +635,9 @@ public class Population
                     position = (int)Settings.Random.sq(0d, (double)(2 * Settings.Seed));
                     if (position < Settings.Seed)
                     {
-                        // A draw against itself counts as a win, because of the <= comparison.
-                        if (Solutions[i].GetRankValue() <= Solutions[position].GetRankValue())
+                        // Larger rank values are better. A draw against itself counts as a win,
+                        // because of the >= comparison.
+                        if (Solutions[i].GetRankValue() >= Solutions[position].GetRankValue())
                         {
                             wins++;
                         }
@@ -639,7 +645,7 @@ public class Population
                     else
                     {
                         position = position - Settings.Seed;
-                        if (Solutions[i].GetRankValue() <= Candidates[position].GetRankValue())
+                        if (Solutions[i].GetRankValue() >= Candidates[position].GetRankValue())
                         {
                             wins++;
                         }
@@ -656,7 +662,7 @@ public class Population
                     position = (int)Settings.Random.sq(0d, (double)(2 * Settings.Seed));
                     if (position < Settings.Seed)
                     {
-                        if (Candidates[i].GetRankValue() <= Solutions[position].GetRankValue())
+                        if (Candidates[i].GetRankValue() >= Solutions[position].GetRankValue())
                         {
                             wins++;
                         }
@@ -664,7 +670,7 @@ public class Population
                     else
                     {
                         position = position - Settings.Seed;
-                        if (Candidates[i].GetRankValue() <= Candidates[position].GetRankValue())
+                        if (Candidates[i].GetRankValue() >= Candidates[position].GetRankValue())
                         {
                             wins++;
                         }
@@ -1032,11 +1038,15 @@ public class Population
                             double divisor = scale * deviation;
                             fitness = (this.Candidates[i].GetRankValue() - this.MeanMetric[0] + divisor) / divisor;
                         }
-                        else
+                        else if (this.MeanMetric[0] != 0)
                         {
                             // Near-zero spread uses (r+mean)/(2*mean), which is 1 at the mean.
-                            // This divides by zero when the mean is 0.
                             fitness = (this.Candidates[i].GetRankValue() + this.MeanMetric[0]) / (2 * this.MeanMetric[0]);
+                        }
+                        else
+                        {
+                            // With no spread and a mean of 0, every candidate is at the mean.
+                            fitness = 1;
                         }
                         // Negative fitness is replaced by the small positive value 0.1, not by 0.
                         if (fitness < 0)
@@ -1159,9 +1169,8 @@ public class Population
         // and reused for both members.
         double[] sharing = new double[this.Settings.Seed * (this.Settings.Seed - 1) / 2];
         int pairIndex = 0;
-        // The last candidate (i = Seed-1) is never visited by this loop, so its rank value is left
-        // unshared.
-        for (int i = 0; i < this.Settings.Seed - 1; i++)
+        // The last candidate (i = Seed-1) has no pairs left to compute, only stored ones to add.
+        for (int i = 0; i < this.Settings.Seed; i++)
         {
             // Starts at 1 so that a candidate counts itself and the divisor below is never zero.
             double nicheCount = 1;

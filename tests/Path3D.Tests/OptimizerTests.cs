@@ -427,5 +427,96 @@ namespace Path3D.Tests
             Assert.Equal(2, copy.GetBlockCount());
             Assert.Equal(density, copy.PartitionIntoBlocks(ref p));
         }
+
+        [Fact]
+        public void AdaptiveRunTakesAnOddPopulation()
+        {
+            double[] x = new double[3];
+            byte stop = 0;
+
+            Assert.Equal(0, RunAdaptive(0, v => 1 + Bowl(v), 21, 20, x, ref stop));
+        }
+
+        // A problem set up as the genetic algorithm sets up its own: three genes in [0, 1] that
+        // stand for -10 to 10, minimising the cost of the decoded values.
+        static OptimizationProblem Problem(int size, Func<double[], double> cost)
+        {
+            double[] values = new double[3];
+            return new OptimizationProblem
+            {
+                ObjectiveFunction = () => cost(values),
+                ObjectiveMode = ObjectiveKind.Single,
+                VariableCount = 3,
+                VariableKinds = new[] { VariableKind.Active, VariableKind.Active, VariableKind.Active },
+                VariableRanges = new double[,] { { 0, 1 }, { 0, 1 }, { 0, 1 } },
+                EnabledFlags = new byte[] { 1, 1, 1 },
+                VariableValues = values,
+                LowerBounds = new double[] { -10, -10, -10 },
+                UpperBounds = new double[] { 10, 10, 10 },
+                Steps = new double[] { 0.001, 0.001, 0.001 },
+                Seed = size,
+                Generation = size,
+                PopulationSize = 1,
+                ObjectiveCount = 1,
+                OptimizationSenses = new Constraint[1],
+                Radius = 0.9,
+                Indices = new[] { 2 },
+                CrossoverRate = 0.9,
+                Selection = BoundsMode.Reflect,
+                DistributionIndices = new[] { 0.5, 10 },
+                Tolerance = 0.1,
+                Encoding = EncodingKind.Real,
+                Cache = new[] { 0.05, 0.05, 0.05 },
+            };
+        }
+
+        [Fact]
+        public void StochasticSurvivorsAreTheBetterHalf()
+        {
+            OptimizationProblem p = Problem(10, Bowl);
+            p.Evaluation = EvaluationKind.Stochastic;
+            p.Encoding = EncodingKind.Stochastic;
+            var population = new Population(ref p, new[] { 0.5, 0.5, 0.5 });
+            // The new population's candidates are its solutions, so the solutions are copied.
+            for (int i = 0; i < 10; i++)
+            {
+                population.Solutions[i] = new Solution(ref p, population.Solutions[i]);
+                population.Solutions[i].SetRankValue(ref p, -100);
+                population.Candidates[i].SetRankValue(ref p, 0);
+            }
+
+            population.SelectSurvivors();
+            // Every candidate wins all its games; a solution wins only those against solutions.
+            Assert.True(population.Solutions.Count(s => s != null && s.GetRankValue() == 0) >= 8);
+        }
+
+        [Fact]
+        public void FitnessSharingDividesEveryCandidate()
+        {
+            // Four equal candidates share one niche, so each keeps a quarter of its fitness.
+            OptimizationProblem p = Problem(4, Bowl);
+            p.Weights = new[] { 1.0, 1.0 };
+            var population = new Population(ref p, new[] { 0.5, 0.5, 0.5 });
+            foreach (Solution candidate in population.Candidates)
+            {
+                candidate.SetRankValue(ref p, 8);
+            }
+
+            population.ApplyFitnessSharing();
+            Assert.All(population.Candidates, c => Assert.Equal(2, c.GetRankValue()));
+        }
+
+        [Fact]
+        public void SigmaScalingOfEqualRanksOfZeroGivesOne()
+        {
+            // The cost is 0 at the start, so every candidate ranks 0.
+            OptimizationProblem p = Problem(4, Bowl);
+            p.Replacement = ReplacementOperator.SigmaScaling;
+            p.Fitness = new[] { 2.0 };
+            var population = new Population(ref p, new[] { 0.65, 0.4, 0.55 });
+
+            population.AssignFitness();
+            Assert.All(population.Candidates, c => Assert.Equal(1, c.GetRankValue()));
+        }
     }
 }
