@@ -74,6 +74,9 @@ public sealed class SimplexOptimizer : OptimizerBase
         {
             if (vertices[0].IsBetter(ref Problem, vertices[i], vertices[best]))
                 best = i;
+            // Vertex 1 is already worst or next-worst from the seeding above.
+            if (i == 1)
+                continue;
             if (!vertices[0].IsBetter(ref Problem, vertices[i], vertices[worst]))
             {
                 nextWorst = worst;
@@ -92,7 +95,7 @@ public sealed class SimplexOptimizer : OptimizerBase
     {
         int o, j;
         double s, r;
-        double q = 2d;
+        double q = 1d;
         // Convergence speed
         s = (1d-alpha)/(1d*problemDim);
         r = s-alpha;
@@ -104,7 +107,7 @@ public sealed class SimplexOptimizer : OptimizerBase
             {
                 val = storedVariables[j++]*s-vertices[worst].GetGenePlain(o)*r;
                 // Variable kind 0 is rounded half up, then clamped into its range.
-                if (Problem.VariableKinds[o]==0) val = (int)(val+0.5);
+                if (Problem.VariableKinds[o]==0) val = Math.Floor(val+0.5);
                 if (val>Problem.VariableRanges[o, 1]) val = Problem.VariableRanges[o, 1];
                 else if (val<Problem.VariableRanges[o, 0]) val = Problem.VariableRanges[o, 0];
                 c.SetGene(o, val);
@@ -117,17 +120,21 @@ public sealed class SimplexOptimizer : OptimizerBase
             }
         }
         c.Evaluate(ref Problem);
-        // The returned factor tells Optimize the next move: 2 expands, 0.5 contracts, and 0
-        // shrinks toward the best.
+        // The returned factor tells Optimize the next move: 2 expands, 0.5 contracts, 0 shrinks
+        // toward the best, and 1 keeps the trial as it stands.
         if (c.IsBetter(ref Problem, c, vertices[best])) // x1 is better than x0 : Expansion
             q = 2d;
         else if (c.IsBetter(ref Problem, vertices[nextWorst], c) && alpha != 0.5)  // x_t < x0 < x1: Contraction
             q = 0.5;
         else if (!c.IsBetter(ref Problem, c, vertices[worst]) && alpha == 0.5)
             q = 0d;
-        // The trial replaces the worst vertex only when it improves on it.
+        // The trial replaces the worst vertex only when it improves on it. The vertex is a copy,
+        // since c is reused for the next trial, and the sums follow the new vertex.
         if(c.IsBetter(ref Problem, c, vertices[worst]))
-            vertices[worst] = c;
+        {
+            vertices[worst] = new Solution(ref Problem, c);
+            SumVertices();
+        }
 
         return q;
     }
@@ -147,13 +154,12 @@ public sealed class SimplexOptimizer : OptimizerBase
             if (mask[o] > 0) problemDim--;
         }
         vertexCount = problemDim + 1;
-        vertices[0] = a;
+        vertices[0] = new Solution(ref Problem, a);
         j = 1;
         for (o=0; o<Problem.VariableCount; o++)
         {
-            // Every vertex slot is assigned the same reference a, so changes to one vertex affect
-            // all of them.
-            vertices[j] = a;
+            // Each vertex is a copy of a, which the free variable o then moves.
+            vertices[j] = new Solution(ref Problem, a);
             if (mask[o] == 0)
             {
                 vertices[j].ResizeGenome(ref Problem, o);
@@ -169,9 +175,8 @@ public sealed class SimplexOptimizer : OptimizerBase
             // avoids division by zero when both values are 0.
             if (2d*Math.Abs(vertices[worst].GetObjective()-vertices[best].GetObjective())/(Math.Abs(vertices[worst].GetObjective())+Math.Abs(vertices[best].GetObjective())+1e-10) < Problem.Precision || iteration > maxEvaluations)
             {
-                // Assigning to f changes only the local parameter, so the caller sees results only
-                // through the shared Solution objects.
-                f = vertices[best];
+                // The best vertex is copied into the caller's f.
+                f.CopyFrom(ref Problem, vertices[best]);
                 break;
             }
             iteration += 2;
@@ -192,7 +197,7 @@ public sealed class SimplexOptimizer : OptimizerBase
                             for (j=0; j<Problem.VariableCount; j++)
                             {
                                 val = 0.5*(vertices[o].GetGenePlain(j)+vertices[best].GetGenePlain(j));
-                                if (Problem.VariableKinds[j]==0) val = (int)(val+0.5);
+                                if (Problem.VariableKinds[j]==0) val = Math.Floor(val+0.5);
                                 if (val>Problem.VariableRanges[j, 1]) val = Problem.VariableRanges[j, 1];
                                 else if (val<Problem.VariableRanges[j, 0]) val = Problem.VariableRanges[j, 0];
                                 vertices[o].SetGene(j, val);

@@ -518,5 +518,25 @@ namespace Path3D.Tests
             population.AssignFitness();
             Assert.All(population.Candidates, c => Assert.Equal(1, c.GetRankValue()));
         }
+
+        [Fact]
+        public void SimplexLocalSearchHandsBackTheMinimum()
+        {
+            // Every candidate is searched and keeps the result whole. The cost is 1 at the
+            // minimum, so the stop test on the relative spread can be met.
+            OptimizationProblem p = Problem(2, v => 1 + Bowl(v));
+            p.Initializer = LocalSearchKind.Simplex;
+            p.ScaleFactor = 1;
+            p.MutationRate = 1;
+            p.MaxIterations = 5000;
+            p.Precision = 1e-12;
+            var population = new Population(ref p, new[] { 0.5, 0.5, 0.5 });
+
+            population.ApplyLocalSearch();
+            for (int i = 0; i < 3; i++)
+            {
+                Assert.InRange(20 * population.Candidates[0].GetGene(i) - 10, Minimum[i] - 0.001, Minimum[i] + 0.001);
+            }
+        }
     }
 }
