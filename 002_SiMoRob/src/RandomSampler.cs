@@ -71,9 +71,9 @@ public sealed class RandomSampler // RAmdom NUMber Generator for Algorithmic-use
     /// </summary>
     public int NextInt(int a, int b)
     {
-        // Truncation toward zero gives values in [a, b) when a <= b; for example NextInt(0, 5)
-        // yields 0 to 4.
-        return (int)(a+(b-a)*NextUniform());
+        // Rounding down gives values in [a, b) when a <= b, negative ones too; for example
+        // NextInt(0, 5) yields 0 to 4.
+        return (int)Math.Floor(a+(b-a)*NextUniform());
     }
     /// <summary>
     /// Normal deviate scaled by the given standard deviation
@@ -113,9 +113,9 @@ public sealed class RandomSampler // RAmdom NUMber Generator for Algorithmic-use
         shuffleCount = (s-shuffleStart+shuffleStep)/shuffleStep;
         while(shuffleCount > 0)
         {
-            // Picks a position from shuffleStart to s, then swaps it into place, as in a
-            // Fisher-Yates pass.
-            shuffleIndex = (int)((s-shuffleStart)*NextUniform()+shuffleStart);
+            // Picks a position from shuffleStart to s, both included, then swaps it into place, as
+            // in a Fisher-Yates pass.
+            shuffleIndex = (int)((s-shuffleStart+1)*NextUniform()+shuffleStart);
             shuffleTemp = rows[shuffleIndex-1];
             rows[shuffleIndex-1] = rows[shuffleStart-1];
             rows[shuffleStart-1] = shuffleTemp;

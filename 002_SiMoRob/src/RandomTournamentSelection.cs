@@ -19,6 +19,8 @@ public sealed class RandomTournamentSelection : SelectionOperator
             // Entrants are drawn with replacement across tournaments; only consecutive opponents
             // are kept distinct.
             first = Context.Settings.Random.NextInt(0, Context.Settings.Seed);
+            // A tournamentSize of 1 holds no contest, so the drawn entrant is the winner.
+            winners[i] = first;
             for (j = 1; j < tournamentSize; j++)
             {
                 do
@@ -29,7 +31,6 @@ public sealed class RandomTournamentSelection : SelectionOperator
                     winners[i] = first;
                 else
                     winners[i] = second;
-                // A tournamentSize of 1 holds no contest, so winners[i] stays 0.
                 first = winners[i];
             }
         }

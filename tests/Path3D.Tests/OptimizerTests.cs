@@ -538,5 +538,24 @@ namespace Path3D.Tests
                 Assert.InRange(20 * population.Candidates[0].GetGene(i) - 10, Minimum[i] - 0.001, Minimum[i] + 0.001);
             }
         }
+
+        [Fact]
+        public void ShuffleMovesTheLastEntryToo()
+        {
+            var random = new RandomSampler(1);
+            int moved = 0;
+            for (int n = 0; n < 100; n++)
+            {
+                int[] rows = { 0, 1, 2 };
+                random.Shuffle(rows, 3);
+                if (rows[2] != 2)
+                {
+                    moved++;
+                }
+            }
+
+            // Two times in three.
+            Assert.InRange(moved, 40, 90);
+        }
     }
 }
