@@ -1347,6 +1347,7 @@ internal sealed class PatternSearch : IFullDriver, IDriver, IDisposable
         for ( j = 0; j < count; j++ )
         {
             start_values[j] = values[j];
+            base_steps[j] = steps[j];
             prefer_up[j] = true;
         }
 
@@ -1376,9 +1377,12 @@ internal sealed class PatternSearch : IFullDriver, IDriver, IDisposable
         // gives one run.
         for ( int restart = 0; restart <= restart_limit; restart++ )
         {
+            // The step ladder leaves its last step in steps, so every restart starts again from
+            // the caller's steps.
             for ( j = 0; j < count; j++ )
             {
                 values[j] = start_values[j];
+                steps[j] = base_steps[j];
             }
 
             #region choosing the start point
@@ -2016,11 +2020,13 @@ internal sealed class PatternSearch : IFullDriver, IDriver, IDisposable
             }
         }
 
-        // On normal completion, values and result both hold the best point over all restarts.
+        // On normal completion, values and result both hold the best point over all restarts, and
+        // steps holds the caller's steps again.
         for ( j = 0; j < count; j++ )
         {
             result[j] = round_params[1, j];
             values[j] = result[j];
+            steps[j] = base_steps[j];
         }
 
         return 0;

@@ -557,5 +557,41 @@ namespace Path3D.Tests
             // Two times in three.
             Assert.InRange(moved, 40, 90);
         }
+
+        [Fact]
+        public void HillClimbingRestartsProbeWithTheCallersSteps()
+        {
+            // A negative division on the log scale ends each ladder at 2^2 times the step, 0.004.
+            // Each restart starts with an evaluation that asks for its start to be accepted.
+            IHillClimbing hc = HillClimbing();
+            hc.B(3);
+            var finest = new List<double>();
+            double last = 0;
+            SetUp(hc, p =>
+            {
+                if (p.PrimaryFlag == 1)
+                {
+                    finest.Add(1);
+                    p.PrimaryFlag = 0;
+                }
+                else if (p.b()[0] != last)
+                {
+                    finest[finest.Count - 1] = Math.Min(finest[finest.Count - 1], Math.Abs(p.b()[0] - last));
+                }
+                last = p.b()[0];
+                return Bowl(p);
+            }, 3, 0.001);
+            for (int i = 0; i < 3; i++)
+            {
+                hc.e()[i] = -2;
+                hc.F()[i] = 6;
+                ((PatternSearch)hc).RandomStartFlags[i] = 1;
+            }
+
+            Assert.Equal(0, hc.Start());
+            Assert.Equal(4, finest.Count);
+            Assert.All(finest, step => Assert.True(step < 0.005));
+            Assert.Equal(0.001, hc.D()[0]);
+        }
     }
 }
