@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
@@ -307,6 +308,329 @@ namespace Path3D.Tests
             finished.Evaluate(ref count, ref limit, sixes, ref groupCount, memberships, new double[count], ref finish, ref abort, ref hold);
             Assert.Equal(sixes.Length, groupCount);
             Assert.DoesNotContain(-1, memberships);
+        }
+
+        // The bin solver's items, with bins of 10.
+        static Optimizer2 BinSolver(params double[] items)
+        {
+            var solver = new Optimizer2(20);
+            solver.ActiveCount = items.Length;
+            solver.Threshold = 10;
+            items.CopyTo(solver.Values, 0);
+            return solver;
+        }
+
+        static void AssertEveryItemInABin(Optimizer2 solver, int count)
+        {
+            for (int i = 0; i < count; i++)
+            {
+                Assert.InRange(solver.Assignments[i], 0, solver.ResultCount - 1);
+            }
+        }
+
+        [Fact]
+        public void GroupedRunEndsWhenAskedToFinish()
+        {
+            Optimizer2 solver = BinSolver(2, 9, 3.5, 7, 6.5, 8, 1, 3);
+            solver.Mode = 1;
+
+            Task<double> run = Task.Run(() => solver.Solve());
+            bool ended = run.Wait(TimeSpan.FromSeconds(30));
+            // Ends a run that goes on, so that the test does not hang.
+            solver.Abort = 1;
+            run.Wait();
+            Assert.True(ended);
+            AssertEveryItemInABin(solver, 8);
+        }
+
+        [Fact]
+        public void StoppedGroupedRunStillPlacesEveryItem()
+        {
+            // No bin of six 6s is full enough for an early pass; a stopped run takes them all,
+            // from both chunks of three.
+            Optimizer2 solver = BinSolver(6, 6, 6, 6, 6, 6);
+            solver.GroupSize = 3;
+            solver.Abort = 1;
+
+            Assert.True(solver.Solve() > 0);
+            Assert.Equal(6, solver.ResultCount);
+            AssertEveryItemInABin(solver, 6);
+        }
+
+        [Fact]
+        public void PausedGroupedRunGoesOnAfterThePause()
+        {
+            Optimizer2 solver = BinSolver(2, 9, 3.5, 7, 6.5, 8, 1, 3);
+            solver.Push = 1;
+
+            Task<double> run = Task.Run(() => solver.Solve());
+            Thread.Sleep(200);
+            solver.Push = 0;
+            Assert.Equal(0, run.Result);
+            Assert.Equal(0, solver.Abort);
+            AssertEveryItemInABin(solver, 8);
+        }
+
+        [Fact]
+        public void AZeroStepLeavesTheBoundsAndIsNoGrid()
+        {
+            // Step 0 is the default of every parameter. Without mutation the population stays at
+            // the start, so the result is the start value.
+            IGeneticAlgorithm ga = GeneticAlgorithm(10);
+            ga.B(0.0);
+            SetUp(ga, Bowl, 3, 0);
+
+            Assert.Equal(0, ga.Start());
+            for (int i = 0; i < 3; i++)
+            {
+                Assert.Equal(-10, ga.C()[i]);
+                Assert.Equal(0, ga.H()[i], 9);
+            }
+        }
+
+        // RunAdaptive on the bowl's bounds from the origin; the cost reads the values the run sets.
+        static int RunAdaptive(byte sense, Func<double[], double> cost, int populationSize, int generations, double[] x, ref byte stop)
+        {
+            IGeneticAlgorithm ga = GeneticAlgorithm(1);
+            double[] lower = { -10, -10, -10 }, upper = { 10, 10, 10 }, step = { 0.001, 0.001, 0.001 };
+            byte[] enabled = { 1, 1, 1 };
+            byte primary = 0, pause = 0;
+            int count = 3;
+            return ga.RunAdaptive(ref sense, ref count, x, lower, upper, step, enabled, new byte[3], new double[3], new byte[3], ref primary, ref stop, ref pause, () => cost(x), populationSize, generations, 0.9, 0.5, ga.Q());
+        }
+
+        static double Bowl(double[] x)
+        {
+            return (x[0] - 3) * (x[0] - 3) + (x[1] + 2) * (x[1] + 2) + (x[2] - 1) * (x[2] - 1);
+        }
+
+        [Fact]
+        public void AdaptiveRunGoesOnWhileAMaximumImproves()
+        {
+            // Maximised, the rank value rises as the run improves; each pass here is two generations.
+            double[] x = new double[3];
+            byte stop = 0;
+
+            Assert.Equal(0, RunAdaptive(1, v => 1 / (1 + Bowl(v)), 20, 2, x, ref stop));
+            for (int i = 0; i < 3; i++)
+            {
+                Assert.InRange(x[i], Minimum[i] - 0.05, Minimum[i] + 0.05);
+            }
+        }
+
+        [Fact]
+        public void AdaptiveRunEndsWhenABestOfZeroStalls()
+        {
+            double[] x = new double[3];
+            byte stop = 0;
+            int calls = 0;
+
+            // A run that does not end by itself is stopped here after some 200 passes.
+            Assert.Equal(0, RunAdaptive(0, v => { if (++calls == 20000) stop = 1; return 0; }, 10, 10, x, ref stop));
+            Assert.Equal(0, stop);
+        }
+
+        [Fact]
+        public void AnItemLargerThanTheBinsGetsABinOfItsOwn()
+        {
+            // Run, unlike Solve, takes such an item; the others still pack into two full bins.
+            double[] items = { 12, 6, 7, 4, 3 };
+            var solver = new Optimizer2(20);
+            int count = items.Length, bins = 0;
+            double capacity = 10;
+            int[] assignment = new int[20];
+            double[] residues = new double[20];
+            byte finish = 0, stop = 0, pause = 0;
+
+            solver.Run(ref count, ref capacity, items, ref bins, assignment, residues, ref finish, ref stop, ref pause);
+            Assert.Equal(3, bins);
+            Assert.Equal(1, assignment.Take(5).Count(b => b == assignment[0]));
+        }
+
+        [Fact]
+        public void ACopiedGenomeKeepsItsBlocks()
+        {
+            // Genes 4, 5, 3 and 6 in blocks of 10: {4, 5} and {3, 6}.
+            var p = new OptimizationProblem
+            {
+                VariableCount = 4,
+                PenaltyWeight = 10,
+                Encoding = EncodingKind.PD,
+                VariableKinds = new[] { VariableKind.Real, VariableKind.Real, VariableKind.Real, VariableKind.Real },
+                VariableRanges = new double[,] { { 4, 4 }, { 5, 5 }, { 3, 3 }, { 6, 6 } },
+            };
+            var genome = new Genome(ref p);
+            double density = genome.PartitionIntoBlocks(ref p);
+
+            var copy = new Genome(ref p, genome);
+            Assert.Equal(2, copy.GetBlockCount());
+            Assert.Equal(density, copy.PartitionIntoBlocks(ref p));
+        }
+
+        [Fact]
+        public void AdaptiveRunTakesAnOddPopulation()
+        {
+            double[] x = new double[3];
+            byte stop = 0;
+
+            Assert.Equal(0, RunAdaptive(0, v => 1 + Bowl(v), 21, 20, x, ref stop));
+        }
+
+        // A problem set up as the genetic algorithm sets up its own: three genes in [0, 1] that
+        // stand for -10 to 10, minimising the cost of the decoded values.
+        static OptimizationProblem Problem(int size, Func<double[], double> cost)
+        {
+            double[] values = new double[3];
+            return new OptimizationProblem
+            {
+                ObjectiveFunction = () => cost(values),
+                ObjectiveMode = ObjectiveKind.Single,
+                VariableCount = 3,
+                VariableKinds = new[] { VariableKind.Active, VariableKind.Active, VariableKind.Active },
+                VariableRanges = new double[,] { { 0, 1 }, { 0, 1 }, { 0, 1 } },
+                EnabledFlags = new byte[] { 1, 1, 1 },
+                VariableValues = values,
+                LowerBounds = new double[] { -10, -10, -10 },
+                UpperBounds = new double[] { 10, 10, 10 },
+                Steps = new double[] { 0.001, 0.001, 0.001 },
+                Seed = size,
+                Generation = size,
+                PopulationSize = 1,
+                ObjectiveCount = 1,
+                OptimizationSenses = new Constraint[1],
+                Radius = 0.9,
+                Indices = new[] { 2 },
+                CrossoverRate = 0.9,
+                Selection = BoundsMode.Reflect,
+                DistributionIndices = new[] { 0.5, 10 },
+                Tolerance = 0.1,
+                Encoding = EncodingKind.Real,
+                Cache = new[] { 0.05, 0.05, 0.05 },
+            };
+        }
+
+        [Fact]
+        public void StochasticSurvivorsAreTheBetterHalf()
+        {
+            OptimizationProblem p = Problem(10, Bowl);
+            p.Evaluation = EvaluationKind.Stochastic;
+            p.Encoding = EncodingKind.Stochastic;
+            var population = new Population(ref p, new[] { 0.5, 0.5, 0.5 });
+            // The new population's candidates are its solutions, so the solutions are copied.
+            for (int i = 0; i < 10; i++)
+            {
+                population.Solutions[i] = new Solution(ref p, population.Solutions[i]);
+                population.Solutions[i].SetRankValue(ref p, -100);
+                population.Candidates[i].SetRankValue(ref p, 0);
+            }
+
+            population.SelectSurvivors();
+            // Every candidate wins all its games; a solution wins only those against solutions.
+            Assert.True(population.Solutions.Count(s => s != null && s.GetRankValue() == 0) >= 8);
+        }
+
+        [Fact]
+        public void FitnessSharingDividesEveryCandidate()
+        {
+            // Four equal candidates share one niche, so each keeps a quarter of its fitness.
+            OptimizationProblem p = Problem(4, Bowl);
+            p.Weights = new[] { 1.0, 1.0 };
+            var population = new Population(ref p, new[] { 0.5, 0.5, 0.5 });
+            foreach (Solution candidate in population.Candidates)
+            {
+                candidate.SetRankValue(ref p, 8);
+            }
+
+            population.ApplyFitnessSharing();
+            Assert.All(population.Candidates, c => Assert.Equal(2, c.GetRankValue()));
+        }
+
+        [Fact]
+        public void SigmaScalingOfEqualRanksOfZeroGivesOne()
+        {
+            // The cost is 0 at the start, so every candidate ranks 0.
+            OptimizationProblem p = Problem(4, Bowl);
+            p.Replacement = ReplacementOperator.SigmaScaling;
+            p.Fitness = new[] { 2.0 };
+            var population = new Population(ref p, new[] { 0.65, 0.4, 0.55 });
+
+            population.AssignFitness();
+            Assert.All(population.Candidates, c => Assert.Equal(1, c.GetRankValue()));
+        }
+
+        [Fact]
+        public void SimplexLocalSearchHandsBackTheMinimum()
+        {
+            // Every candidate is searched and keeps the result whole. The cost is 1 at the
+            // minimum, so the stop test on the relative spread can be met.
+            OptimizationProblem p = Problem(2, v => 1 + Bowl(v));
+            p.Initializer = LocalSearchKind.Simplex;
+            p.ScaleFactor = 1;
+            p.MutationRate = 1;
+            p.MaxIterations = 5000;
+            p.Precision = 1e-12;
+            var population = new Population(ref p, new[] { 0.5, 0.5, 0.5 });
+
+            population.ApplyLocalSearch();
+            for (int i = 0; i < 3; i++)
+            {
+                Assert.InRange(20 * population.Candidates[0].GetGene(i) - 10, Minimum[i] - 0.001, Minimum[i] + 0.001);
+            }
+        }
+
+        [Fact]
+        public void ShuffleMovesTheLastEntryToo()
+        {
+            var random = new RandomSampler(1);
+            int moved = 0;
+            for (int n = 0; n < 100; n++)
+            {
+                int[] rows = { 0, 1, 2 };
+                random.Shuffle(rows, 3);
+                if (rows[2] != 2)
+                {
+                    moved++;
+                }
+            }
+
+            // Two times in three.
+            Assert.InRange(moved, 40, 90);
+        }
+
+        [Fact]
+        public void HillClimbingRestartsProbeWithTheCallersSteps()
+        {
+            // A negative division on the log scale ends each ladder at 2^2 times the step, 0.004.
+            // Each restart starts with an evaluation that asks for its start to be accepted.
+            IHillClimbing hc = HillClimbing();
+            hc.B(3);
+            var finest = new List<double>();
+            double last = 0;
+            SetUp(hc, p =>
+            {
+                if (p.PrimaryFlag == 1)
+                {
+                    finest.Add(1);
+                    p.PrimaryFlag = 0;
+                }
+                else if (p.b()[0] != last)
+                {
+                    finest[finest.Count - 1] = Math.Min(finest[finest.Count - 1], Math.Abs(p.b()[0] - last));
+                }
+                last = p.b()[0];
+                return Bowl(p);
+            }, 3, 0.001);
+            for (int i = 0; i < 3; i++)
+            {
+                hc.e()[i] = -2;
+                hc.F()[i] = 6;
+                ((PatternSearch)hc).RandomStartFlags[i] = 1;
+            }
+
+            Assert.Equal(0, hc.Start());
+            Assert.Equal(4, finest.Count);
+            Assert.All(finest, step => Assert.True(step < 0.005));
+            Assert.Equal(0.001, hc.D()[0]);
         }
     }
 }
