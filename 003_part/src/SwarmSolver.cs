@@ -459,7 +459,7 @@ internal sealed class SwarmSolver : ISolver, IDisposable
                 /* check if count of individuals which have to be optimized lt one subgroup, if yes, stop algorithm */
                 if (remaining < subsetSize || finishRequest > 0)
                 {
-                    if (finishRequest > 0 && finalPasses > 1) finalPasses = 1;
+                    if (finishRequest > 0) finalPasses = Math.Min(finalPasses, 1);
 
                     if (finalPasses != 0)
                     {
