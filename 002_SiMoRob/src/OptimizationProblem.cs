@@ -119,9 +119,9 @@ public sealed class OptimizationProblem
             // Variables whose flag is zero keep whatever value VariableValues already holds.
             if (EnabledFlags[index] > 0)
             {
-                // A step whose value is a whole number selects grid snapping. Any other step maps
-                // the gene linearly across the range.
-                if ((int) Steps[index] == Steps[index])
+                // A step whose value is a whole number other than zero selects grid snapping. Any
+                // other step maps the gene linearly across the range.
+                if (Steps[index] != 0 && (int) Steps[index] == Steps[index])
                 {
                     // Integral steps snap the gene onto a grid of (range/step + 1) slots. With
                     // lower 0, upper 10, step 2 there are 6 slots, and gene 0.5 gives (int)3 * 2 +
@@ -387,9 +387,8 @@ public class Solution
         double value = problem.Random.NextRange(problem.VariableRanges[index, 0], problem.VariableRanges[index, 1]);
         if (problem.VariableKinds[index] == VariableKind.Integer)
         {
-            // The same truncation rule applies here: adding 0.5 rounds to nearest only for values
-            // that are not negative.
-            value = (int) (value + 0.5);
+            // Rounds half up, negative values too.
+            value = Math.Floor(value + 0.5);
         }
         Genome.SetGene(index, value);
     }

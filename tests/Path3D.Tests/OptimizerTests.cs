@@ -375,12 +375,15 @@ namespace Path3D.Tests
         public void AZeroStepLeavesTheBoundsAndIsNoGrid()
         {
             // Step 0 is the default of every parameter. Without mutation the population stays at
-            // the start, so the result is the start value.
+            // the start, so the result is the start value; the target function sees the
+            // population's values, not the lower bound.
             IGeneticAlgorithm ga = GeneticAlgorithm(10);
             ga.B(0.0);
-            SetUp(ga, Bowl, 3, 0);
+            double lowest = double.MaxValue;
+            SetUp(ga, p => { lowest = Math.Min(lowest, p.b()[0]); return Bowl(p); }, 3, 0);
 
             Assert.Equal(0, ga.Start());
+            Assert.True(lowest > -10);
             for (int i = 0; i < 3; i++)
             {
                 Assert.Equal(-10, ga.C()[i]);
