@@ -1015,6 +1015,16 @@ internal sealed class Optimizer : IDriver, IAdvancedDriver, IDisposable
                 solution.Evaluate(ref this.problem);
                 best = solution.GetRankValue();
                 previous = best;
+                // The first solution's genes stand until a later one beats them.
+                num = 0;
+                while (num < this.problem.VariableCount)
+                {
+                    if (enabled[num] > 0)
+                    {
+                        positions[num] = solution.GetGene(num);
+                    }
+                    num++;
+                }
                 // One pass per outer iteration. A pause sets stop, so the loop leaves after the
                 // current pass.
                 while (stop < 1)
