@@ -281,6 +281,29 @@ namespace Path3D.Tests
             Assert.Equal(seed, qi);
         }
 
+        // The 3D view's leg: links 3 and 1 share a force of 8 as offsets -6 and -2, and the pivot
+        // sits 5 along +X from the base, a heading of a quarter turn.
+        [Fact]
+        public void LegPoseFollowsTheBaseFromTheFirstUpdate()
+        {
+            var leg = new App.Legs.LegSolver();
+            leg.SetFrontLength(3);
+            leg.SetRearLength(1);
+            leg.SetTotalForce(8);
+            leg.SetStepOffset(1, 0);
+            leg.Initialize();
+            leg.SetBasePosition(new SharpDX.Vector3(5, 0, 0));
+            leg.ComputeSurfaceNormal(SharpDX.Vector3.Zero);
+            leg.UpdatePose();
+
+            Assert.Equal(H, leg.GetHeading(), 5);
+            // The step offset turns with the heading: forward is -Z at a quarter turn.
+            Assert.Equal(-1, leg.GetTargetPoint().Z, 5);
+            // Each tip stands its offset away from the foot, on opposite sides.
+            Assert.Equal(6, SharpDX.Vector3.Distance(leg.GetFrontTip(), leg.GetFootPoint()), 4);
+            Assert.Equal(8, SharpDX.Vector3.Distance(leg.GetFrontTip(), leg.GetRearTip()), 4);
+        }
+
         [Fact]
         public void IndexErrorsStopWithTheirText()
         {

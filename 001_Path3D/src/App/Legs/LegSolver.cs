@@ -177,8 +177,6 @@ namespace App.Legs
             frontVector.Y = 0f;
             frontVector.Z = 0f;
             frontVector.Y = frontVector.Y;
-            frontVector.X = headingSin * frontVector.Z;
-            frontVector.Z = headingCos * frontVector.Z;
             Vector4 front = new Vector4(frontVector.X, frontVector.Y, frontVector.Z, 0f);
             front = Vector4.Transform(front, Matrix.RotationY(offsetAngle));
             front = Vector4.Transform(front, Matrix.RotationY(heading));
