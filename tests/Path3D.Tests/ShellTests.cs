@@ -270,6 +270,28 @@ namespace Path3D.Tests
             }
         }
         [Fact]
+        public void CamJobsLeaveASinglePointAlone()
+        {
+            using (new BehindTheKeyCheck())
+            using (LanvaNormizer doc = Document(new double[,] { { 0, 0, 0 } }, 0.5))
+            {
+                Path3DForm form = doc.Path3DDialog;
+                form.m_OptiCategory = OptimizationCategory.CAM;
+                form.SetDisplayMode();
+                form.Show();
+                form.ButtonCAM_Click(null, EventArgs.Empty);
+                form.ButtonCAMEvaluate();
+                form.ButtonStartStop.PerformClick();
+
+                // Nothing ran, and the buttons wait for a second point.
+                Assert.Null(form.thread1);
+                Assert.True(form.ButtonAction2.Enabled);
+                Assert.True(form.ButtonStartStop.Enabled);
+                Assert.Equal(App.Text.StringTable.StringEntry106(), form.ButtonStartStop.Text);
+            }
+        }
+
+        [Fact]
         public void DraggingAKnotMovesThePoint()
         {
             using (LanvaNormizer doc = CamDocument())

@@ -263,7 +263,8 @@ namespace Path3D
             }
             else if (ButtonStartStop.Text == StringTable.StringEntry106())
             {
-                if (dataGridViewBasePoints.Rows.Count <= 1)
+                // A cam needs two points: the boundary rows below are the first and the last.
+                if (dataGridViewBasePoints.Rows.Count <= 2)
                 {
                     return;
                 }

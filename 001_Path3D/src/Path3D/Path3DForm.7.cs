@@ -193,8 +193,8 @@ namespace Path3D
 		public void ButtonCAM_Click(object sender, System.EventArgs e)
 		{
 			// The last grid row is never read as a point (the count used below is Rows.Count - 1),
-			// so one row or fewer leaves nothing to build.
-			if (checkBoxProgress.Checked || dataGridViewBasePoints.Rows.Count <= 1)
+			// and a plan needs two points, so two rows or fewer leave nothing to build.
+			if (checkBoxProgress.Checked || dataGridViewBasePoints.Rows.Count <= 2)
 			{
 				return;
 			}
@@ -389,8 +389,7 @@ namespace Path3D
 			}
 
 			// Start boundary values come from the first segment row, end values from the last
-			// segment row. With n points that row is n - 2, for example row 3 for 5 points. With a
-			// single point the index becomes -1.
+			// segment row. With n points that row is n - 2, for example row 3 for 5 points.
 			spline1D_Y.A(Convert.ToDouble(dataGridViewBasePoints[11, 0].Value));
 			spline1D_Y.B(Convert.ToDouble(dataGridViewBasePoints[13, 0].Value));
 			spline1D_Y.C(Convert.ToDouble(dataGridViewBasePoints[15, 0].Value));
@@ -518,7 +517,7 @@ namespace Path3D
 		/// </summary>
 		public void ButtonCAMEvaluate()
 		{
-			if (checkBoxProgress.Checked || dataGridViewBasePoints.Rows.Count <= 1)
+			if (checkBoxProgress.Checked || dataGridViewBasePoints.Rows.Count <= 2)
 			{
 				return;
 			}
