@@ -291,6 +291,35 @@ namespace Path3D.Tests
             }
         }
 
+        // The cam optimization runs on the worker; the controls it sets at its end must change on
+        // the window's thread. Linear cams fit Y to Z's points, the others Z's extrema.
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void CamOptimizationSetsTheControlsOnTheWindowThread(bool extrema)
+        {
+            using (new BehindTheKeyCheck())
+            using (LanvaNormizer doc = Document(new double[,] { { 0, 0, 0 }, { 30, 0, 20 }, { 60, 0, 35 }, { 100, 0, 0 } }, 0.5))
+            {
+                Path3DForm form = doc.Path3DDialog;
+                form.m_OptiCategory = OptimizationCategory.CAM;
+                form.SetDisplayMode();
+                if (extrema) form.comboBoxSplineType.SelectedItem = App.Text.StringTable.StringEntry197();
+                form.ButtonCAM_Click(null, EventArgs.Empty);
+                var window = System.Threading.Thread.CurrentThread;
+                bool elsewhere = false;
+                EventHandler changed = (sender, e) => elsewhere |= System.Threading.Thread.CurrentThread != window;
+                form.ButtonAction2.EnabledChanged += changed;
+                form.ButtonStartStop.TextChanged += changed;
+                form.comboBoxSplineType.SelectedIndexChanged += changed;
+                StartAndWait(form);
+
+                Assert.False(elsewhere);
+                Assert.True(form.ButtonAction2.Enabled);
+                Assert.Equal(App.Text.StringTable.StringEntry106(), form.ButtonStartStop.Text);
+            }
+        }
+
         [Fact]
         public void DraggingAKnotMovesThePoint()
         {

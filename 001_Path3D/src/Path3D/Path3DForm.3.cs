@@ -158,14 +158,18 @@ namespace Path3D
                 // the grid would use stale coefficients.
                 spline1D_Y.Calculate();
                 FillBasePointsGrid(StringTable.StringEntry104());
-                if (m_OptiCategory == OptimizationCategory.CAM)
+                // This runs on the worker thread, so the controls are set on the window's thread.
+                Invoke((MethodInvoker)delegate
                 {
-                    ButtonAction2.Enabled = true;
-                }
+                    if (m_OptiCategory == OptimizationCategory.CAM)
+                    {
+                        ButtonAction2.Enabled = true;
+                    }
 
-                ButtonStartStop.Enabled = true;
-                SetText(StringTable.StringEntry105() + bestCost.ToString() + StringTable.StringEntry095() + evaluationCount.ToString());
-                ButtonStartStop.Text = StringTable.StringEntry106();
+                    ButtonStartStop.Enabled = true;
+                    SetText(StringTable.StringEntry105() + bestCost.ToString() + StringTable.StringEntry095() + evaluationCount.ToString());
+                    ButtonStartStop.Text = StringTable.StringEntry106();
+                });
             }
             else if (spline1D_Z.a() == SplineTypes.Hermite_a_Plus | spline1D_Z.a() == SplineTypes.Hermite_c1_Plus)
             {
@@ -321,16 +325,19 @@ namespace Path3D
                 spline1D_Y.Calculate();
                 FillBasePointsGrid(StringTable.StringEntry104());
                 // The spline type list is switched only after the new points are written into the
-                // grid.
-                comboBoxSplineType.SelectedItem = StringTable.StringEntry107();
-                if (m_OptiCategory == OptimizationCategory.CAM)
+                // grid, and like the buttons on the window's thread.
+                Invoke((MethodInvoker)delegate
                 {
-                    ButtonAction2.Enabled = true;
-                }
+                    comboBoxSplineType.SelectedItem = StringTable.StringEntry107();
+                    if (m_OptiCategory == OptimizationCategory.CAM)
+                    {
+                        ButtonAction2.Enabled = true;
+                    }
 
-                ButtonStartStop.Enabled = true;
-                SetText(StringTable.StringEntry105() + bestCost.ToString() + StringTable.StringEntry095() + evaluationCount.ToString());
-                ButtonStartStop.Text = StringTable.StringEntry106();
+                    ButtonStartStop.Enabled = true;
+                    SetText(StringTable.StringEntry105() + bestCost.ToString() + StringTable.StringEntry095() + evaluationCount.ToString());
+                    ButtonStartStop.Text = StringTable.StringEntry106();
+                });
             }
             else
             {
