@@ -153,6 +153,48 @@ namespace Path3D.Tests
             }
         }
 
+        // Point to point with smoothing: the joint curves take over from the Cartesian lead-in where
+        // waypoint 2's smoothing begins, and the arm keeps the lead-in's speed there (the path
+        // parameter is the chord length, so the lead-in moves one unit of path per unit).
+        static void AssertSteadyHandOver(Path3DForm form, int slot)
+        {
+            double[] positions = form.NormalizedPositions;
+            double length = form.m_ParameterLength;
+            double handOver = form.spline.c()[0].B()[2] - form.spline.c()[0].B()[1] - form.spline.E()[2];
+            int first = 0;
+            while (positions[first] * length < handOver) first++;
+            for (int i = first; i < first + 3; i++)
+            {
+                double step = 0;
+                for (int col = 1; col <= 3; col++) step += Math.Pow(form.m_pointPairs[slot, i + 1, col] - form.m_pointPairs[slot, i, col], 2);
+                Assert.InRange(Math.Sqrt(step) / ((positions[i + 1] - positions[i]) * length), 0.95, 1.05);
+            }
+        }
+
+        [Fact]
+        public void JointCurvesTakeOverAtTheLeadInSpeed()
+        {
+            using (new BehindTheKeyCheck())
+            using (LanvaNormizer doc = RoboticDocument())
+            {
+                Path3DForm form = doc.Path3DDialog;
+                for (int row = 0; row < PathPoints.GetLength(0); row++)
+                {
+                    form.dataGridViewBasePoints[6, row].Value = 0.02;
+                    for (int col = 15; col < 20; col++) form.dataGridViewBasePoints[col, row].Value = 0.02;
+                }
+                form.comboBoxSplineType.SelectedItem = App.Text.StringTable.StringEntry085();
+                form.comboBoxSmoothGrade.SelectedIndex = 2;
+                form.textBoxDeltaRange.Text = "0.02";
+                AnsweringMessages(() => doc.SetPathAndSmoothOptions(0, 0));
+                AssertSteadyHandOver(form, 0);
+
+                // The remote client's cost function draws its candidate into the next slot.
+                doc.TargetFunctionEnergy();
+                AssertSteadyHandOver(form, form.m_DataBufferFillIndex);
+            }
+        }
+
         // Pumps the messages the worker sends while the test waits for it.
         static void PumpWhile(Func<bool> busy)
         {

@@ -350,14 +350,13 @@ namespace Path3D
                         pose[3] = spline1D_ROT_X.H();
                         pose[4] = spline1D_ROT_Y.H();
                         pose[5] = spline1D_ROT_Z.H();
-                        // The velocity is read at B()[1], not at the start edge where the pose was
-                        // read.
-                        spline.c()[0].D(spline.c()[0].B()[1]);
-                        spline.c()[1].D(spline.c()[0].B()[1]);
-                        spline.c()[2].D(spline.c()[0].B()[1]);
-                        spline1D_ROT_X.D(spline.c()[0].B()[1]);
-                        spline1D_ROT_Y.D(spline.c()[0].B()[1]);
-                        spline1D_ROT_Z.D(spline.c()[0].B()[1]);
+                        // The velocity is read at the same start edge.
+                        spline.c()[0].D(spline.c()[0].B()[2] - spline.E()[2]);
+                        spline.c()[1].D(spline.c()[0].B()[2] - spline.E()[2]);
+                        spline.c()[2].D(spline.c()[0].B()[2] - spline.E()[2]);
+                        spline1D_ROT_X.D(spline.c()[0].B()[2] - spline.E()[2]);
+                        spline1D_ROT_Y.D(spline.c()[0].B()[2] - spline.E()[2]);
+                        spline1D_ROT_Z.D(spline.c()[0].B()[2] - spline.E()[2]);
                         poseVelocity[0] = spline.c()[0].h();
                         poseVelocity[1] = spline.c()[1].h();
                         poseVelocity[2] = spline.c()[2].h();

@@ -521,12 +521,12 @@ namespace Path3D
                     pose[3] = this.spline1D_ROT_X.H();
                     pose[4] = this.spline1D_ROT_Y.H();
                     pose[5] = this.spline1D_ROT_Z.H();
-                    this.spline.c()[0].D(this.spline.c()[0].B()[1]);
-                    this.spline.c()[1].D(this.spline.c()[0].B()[1]);
-                    this.spline.c()[2].D(this.spline.c()[0].B()[1]);
-                    this.spline1D_ROT_X.D(this.spline.c()[0].B()[1]);
-                    this.spline1D_ROT_Y.D(this.spline.c()[0].B()[1]);
-                    this.spline1D_ROT_Z.D(this.spline.c()[0].B()[1]);
+                    this.spline.c()[0].D(this.spline.c()[0].B()[2] - this.spline.E()[2]);
+                    this.spline.c()[1].D(this.spline.c()[0].B()[2] - this.spline.E()[2]);
+                    this.spline.c()[2].D(this.spline.c()[0].B()[2] - this.spline.E()[2]);
+                    this.spline1D_ROT_X.D(this.spline.c()[0].B()[2] - this.spline.E()[2]);
+                    this.spline1D_ROT_Y.D(this.spline.c()[0].B()[2] - this.spline.E()[2]);
+                    this.spline1D_ROT_Z.D(this.spline.c()[0].B()[2] - this.spline.E()[2]);
                     v[0] = this.spline.c()[0].h();
                     v[1] = this.spline.c()[1].h();
                     v[2] = this.spline.c()[2].h();

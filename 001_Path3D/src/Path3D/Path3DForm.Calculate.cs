@@ -317,14 +317,13 @@ namespace Path3D
                         JointPos[3] = spline1D_ROT_X.H();
                         JointPos[4] = spline1D_ROT_Y.H();
                         JointPos[5] = spline1D_ROT_Z.H();
-                        // Velocity is taken at the first knot, not at the hand-over point, so the
-                        // position and velocity here come from different parameters.
-                        spline.c()[0].D(spline.c()[0].B()[1]);
-                        spline.c()[1].D(spline.c()[0].B()[1]);
-                        spline.c()[2].D(spline.c()[0].B()[1]);
-                        spline1D_ROT_X.D(spline.c()[0].B()[1]);
-                        spline1D_ROT_Y.D(spline.c()[0].B()[1]);
-                        spline1D_ROT_Z.D(spline.c()[0].B()[1]);
+                        // The velocity is taken at the same hand-over point.
+                        spline.c()[0].D(System.Convert.ToDouble(spline.c()[0].B()[2]) - spline.E()[2]);
+                        spline.c()[1].D(System.Convert.ToDouble(spline.c()[0].B()[2]) - spline.E()[2]);
+                        spline.c()[2].D(System.Convert.ToDouble(spline.c()[0].B()[2]) - spline.E()[2]);
+                        spline1D_ROT_X.D(System.Convert.ToDouble(spline.c()[0].B()[2]) - spline.E()[2]);
+                        spline1D_ROT_Y.D(System.Convert.ToDouble(spline.c()[0].B()[2]) - spline.E()[2]);
+                        spline1D_ROT_Z.D(System.Convert.ToDouble(spline.c()[0].B()[2]) - spline.E()[2]);
                         JointVel[0] = spline.c()[0].h();
                         JointVel[1] = spline.c()[1].h();
                         JointVel[2] = spline.c()[2].h();

@@ -280,9 +280,8 @@ namespace Path3D
             spline1D_ROT_Z.Calculate();
             if (spline.CountX() >= 4)
             {
-                // The seed is the joint solution at the first joint knot. The pose is taken where
-                // smoothing around waypoint 2 begins, while the derivatives are read at the
-                // parameter of waypoint 1.
+                // The seed is the joint solution at the first joint knot. The pose and derivatives
+                // are taken where smoothing around waypoint 2 begins.
                 for (int i = 0; i < 6; i++) q[i] = spline_q[i].Values()[1];
                 spline.polyX()[0].Evaluate(spline.polyX()[0].Base()[2] - spline.SmoothingDistance()[2]);
                 spline.polyX()[1].Evaluate(spline.polyX()[0].Base()[2] - spline.SmoothingDistance()[2]);
@@ -296,12 +295,12 @@ namespace Path3D
                 pt[3] = spline1D_ROT_X.Value();
                 pt[4] = spline1D_ROT_Y.Value();
                 pt[5] = spline1D_ROT_Z.Value();
-                spline.polyX()[0].Evaluate(spline.polyX()[0].Base()[1]);
-                spline.polyX()[1].Evaluate(spline.polyX()[0].Base()[1]);
-                spline.polyX()[2].Evaluate(spline.polyX()[0].Base()[1]);
-                spline1D_ROT_X.Evaluate(spline.polyX()[0].Base()[1]);
-                spline1D_ROT_Y.Evaluate(spline.polyX()[0].Base()[1]);
-                spline1D_ROT_Z.Evaluate(spline.polyX()[0].Base()[1]);
+                spline.polyX()[0].Evaluate(spline.polyX()[0].Base()[2] - spline.SmoothingDistance()[2]);
+                spline.polyX()[1].Evaluate(spline.polyX()[0].Base()[2] - spline.SmoothingDistance()[2]);
+                spline.polyX()[2].Evaluate(spline.polyX()[0].Base()[2] - spline.SmoothingDistance()[2]);
+                spline1D_ROT_X.Evaluate(spline.polyX()[0].Base()[2] - spline.SmoothingDistance()[2]);
+                spline1D_ROT_Y.Evaluate(spline.polyX()[0].Base()[2] - spline.SmoothingDistance()[2]);
+                spline1D_ROT_Z.Evaluate(spline.polyX()[0].Base()[2] - spline.SmoothingDistance()[2]);
                 vt[0] = spline.polyX()[0].FirstDerivative();
                 vt[1] = spline.polyX()[1].FirstDerivative();
                 vt[2] = spline.polyX()[2].FirstDerivative();
