@@ -246,6 +246,26 @@ namespace Path3D.Tests
         }
 
         [Fact]
+        public void StartKeepsPerAxisSmoothingTheOrientationBoxAsksFor()
+        {
+            using (new BehindTheKeyCheck())
+            using (LanvaNormizer doc = RoboticDocument())
+            {
+                Path3DForm form = doc.Path3DDialog;
+                for (int row = 0; row < PathPoints.GetLength(0); row++)
+                {
+                    for (int col = 15; col < 20; col++) form.dataGridViewBasePoints[col, row].Value = 0.01;
+                }
+                // -5: each axis keeps its own smoothing distance and lead offset.
+                form.textBoxDeltaOrientation.Text = "-5";
+                form.textBoxDeltaRange.Text = "0.02";
+                StartAndWait(form);
+
+                Assert.Equal("0.01", form.dataGridViewBasePoints[15, 2].Value);
+            }
+        }
+
+        [Fact]
         public void StopEndsARunningOptimization()
         {
             using (new BehindTheKeyCheck())

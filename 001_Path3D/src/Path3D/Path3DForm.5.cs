@@ -147,10 +147,10 @@ namespace Path3D
                         this.m_PTP_LeadOffset[(int)i, k2] = System.Convert.ToDouble(dataGridViewBasePoints[9 + k2, i - 1].Value);
                     }
                 }
-                // These sentinel values read the previous run's orientation setting, because the
-                // text box is only parsed further down. Minus four or minus five keeps individual
-                // smoothing distances per axis. Any other value copies the first column onto all
-                // axes.
+                // The orientation box also holds these sentinel values. Minus four or minus five
+                // keeps individual smoothing distances per axis. Any other value copies the first
+                // column onto all axes.
+                this.m_FixedRangeOrientation = System.Convert.ToDouble(this.textBoxDeltaOrientation.Text);
                 if (this.m_FixedRangeOrientation == -4.0 || this.m_FixedRangeOrientation == -5.0)
                 {
                     this.m_PTP_OneSmoothingDistance = false;
@@ -240,7 +240,6 @@ namespace Path3D
                 this.spline1D_ROT_Z.A(1E+30);
                 this.spline1D_ROT_Z.a(1E+30);
                 this.m_FixedRangePoint = System.Convert.ToDouble(this.textBoxDeltaRange.Text);
-                this.m_FixedRangeOrientation = System.Convert.ToDouble(this.textBoxDeltaOrientation.Text);
                 if (this.checkBoxGA.Checked == true)
                 {
                     this.m_OpimizationType = Path3D.Path3DForm.OpimizationType.GeneticAlgorithms;
