@@ -422,6 +422,35 @@ namespace Path3D.Tests
             }
         }
 
+        // An entry that is no number stops the job, and the buttons stay usable to correct it.
+        [Theory]
+        [InlineData("Manual")]
+        [InlineData("Remote")]
+        [InlineData("CAM")]
+        [InlineData("Start")]
+        public void AnEntryThatIsNoNumberLeavesTheButtonsUsable(string job)
+        {
+            using (new BehindTheKeyCheck())
+            using (LanvaNormizer doc = job == "CAM" ? CamDocument() : RoboticDocument())
+            {
+                Path3DForm form = doc.Path3DDialog;
+                if (job == "Manual") form.textBoxDeltaOrientation.Text = "x";
+                else form.dataGridViewBasePoints[7, 1].Value = "x";
+                Action run;
+                if (job == "Manual") run = () => form.ButtonManual_Click(null, EventArgs.Empty);
+                else if (job == "Remote") run = form.ButtonManualRemote;
+                else if (job == "CAM") run = () => form.ButtonCAM_Click(null, EventArgs.Empty);
+                else run = form.ButtonStartStop.PerformClick;
+                form.Show();
+                Assert.Throws<FormatException>(run);
+
+                Assert.True(job == "CAM" ? form.ButtonAction2.Enabled : form.ButtonAction1.Enabled);
+                Assert.True(form.ButtonStartStop.Enabled);
+                // The next click on Start starts a job rather than stopping one.
+                Assert.NotEqual(App.Text.StringTable.StringEntry274(), form.ButtonStartStop.Text);
+            }
+        }
+
         [Fact]
         public void ManualAndStartRefuseWithoutKeys()
         {

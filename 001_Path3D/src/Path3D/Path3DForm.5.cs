@@ -53,19 +53,6 @@ namespace Path3D
                     System.Windows.Forms.MessageBox.Show(StringTable.StringEntry273());
                     return;
                 }
-                // Disable the action button of the active category while the worker runs. Every
-                // early return after this point must enable it again.
-                if (this.m_OptiCategory == OptimizationCategory.CAM)
-                {
-                    this.ButtonAction2.Enabled = false;
-                }
-                if (this.m_OptiCategory == OptimizationCategory.Points)
-                {
-                    this.ButtonAction1.Enabled = false;
-                }
-                // The caption change is what routes the next click to the stop branch, so it must
-                // happen before the thread starts.
-                ButtonStartStop.Text = StringTable.StringEntry274();
                 // Movement types are numbered from one while combo indices start at zero, hence
                 // the plus one.
                 this.m_ActualMoveType = (SiMoPoly.MovementTypes)(this.comboBoxMoveType.SelectedIndex + 1);
@@ -253,6 +240,19 @@ namespace Path3D
                 this.m_ShowAccel = this.checkBoxGA.Checked;
                 this.m_Path = this.checkBoxPath.Checked;
                 this.m_Energy = this.checkBoxEnergy.Checked;
+                // Disable the action button of the active category while the worker runs, once
+                // every entry has been read, so an entry that is no number leaves it usable.
+                if (this.m_OptiCategory == OptimizationCategory.CAM)
+                {
+                    this.ButtonAction2.Enabled = false;
+                }
+                if (this.m_OptiCategory == OptimizationCategory.Points)
+                {
+                    this.ButtonAction1.Enabled = false;
+                }
+                // The caption change is what routes the next click to the stop branch, so it must
+                // happen before the thread starts.
+                ButtonStartStop.Text = StringTable.StringEntry274();
                 this.thread1 = new System.Threading.Thread(optimizeSpline);
                 // TrySetApartmentState returns false rather than throwing if the state cannot be
                 // set.

@@ -149,19 +149,6 @@ namespace Path3D
                 m_OptiCategory = OptimizationCategory.Robotic; // will be modified afterwards manually if necessary
                 SetDisplayMode();
 
-                // CAM-300
-                if (m_OptiCategory == OptimizationCategory.CAM)
-                {
-                    this.ButtonAction2.Enabled = false;
-                }
-                if (m_OptiCategory == 0)
-                {
-                    this.ButtonAction1.Enabled = false;
-                }
-                // Action buttons stay disabled while computing; every early return below turns
-                // them back on and every such return must keep doing so.
-                this.ButtonStartStop.Enabled = false;
-
                 if (comboBoxSplineType.SelectedItem == StringTable.StringEntry085())
                 {
                     this.m_PTP = true;
@@ -623,6 +610,19 @@ namespace Path3D
                 this.m_FixedRangeOrientation =
                     System.Convert.ToDouble(
                         textBoxDeltaOrientation.Text);
+
+                // CAM-300
+                if (m_OptiCategory == OptimizationCategory.CAM)
+                {
+                    this.ButtonAction2.Enabled = false;
+                }
+                if (m_OptiCategory == 0)
+                {
+                    this.ButtonAction1.Enabled = false;
+                }
+                // Action buttons stay disabled while computing. They are disabled only once every
+                // entry has been read, so an entry that is no number leaves them usable.
+                this.ButtonStartStop.Enabled = false;
 
                 this.m_Path = checkBoxPath.Checked;
                 this.m_ShowAccel = checkBoxGA.Checked;

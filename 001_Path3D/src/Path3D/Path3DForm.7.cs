@@ -206,15 +206,6 @@ namespace Path3D
 			// Switch to CAM layout first so the button disabling below applies to the CAM set of
 			// buttons.
 			SetDisplayMode();
-			if (m_OptiCategory == OptimizationCategory.CAM)
-			{
-				ButtonAction2.Enabled = false;
-			}
-			if (m_OptiCategory == OptimizationCategory.CAM)
-			{
-				ButtonAction1.Enabled = false;
-			}
-			ButtonStartStop.Enabled = false;
 			
 			// The enum is offset by one from the combo index. The first entry maps to value 1, and
 			// no selection (index -1) maps to 0.
@@ -230,7 +221,7 @@ namespace Path3D
 			m_StopRamp  = Convert.ToDouble(dataGridViewRamps[2, 0].Value);
 			
 			// This licence check runs before createDynamicMove, so a blocked move type changes no
-			// spline data. The button states and caption set above are undone before returning.
+			// spline data. The buttons and caption are reset before returning.
 			if (m_ActualMoveType != MovementTypes.Cycloidial && this.License.LicenseKey == StringTable.StringEntry044())
 			{
 				MessageBox.Show(StringTable.StringEntry275());
@@ -403,6 +394,17 @@ namespace Path3D
 			spline1D_Z.a(Convert.ToDouble(dataGridViewBasePoints[18, spline1D_Z.A() - 2].Value));
 			spline1D_Z.b(Convert.ToDouble(dataGridViewBasePoints[20, spline1D_Z.A() - 2].Value));
 			spline1D_Z.c(Convert.ToDouble(dataGridViewBasePoints[22, spline1D_Z.A() - 2].Value));
+			// The buttons are disabled only once every entry has been read, so an entry that is no
+			// number leaves them usable.
+			if (m_OptiCategory == OptimizationCategory.CAM)
+			{
+				ButtonAction2.Enabled = false;
+			}
+			if (m_OptiCategory == OptimizationCategory.CAM)
+			{
+				ButtonAction1.Enabled = false;
+			}
+			ButtonStartStop.Enabled = false;
 			
 			// If the first and last column 6 values are equal and nonzero, the first branch is
 			// taken and the boundary values are not applied.
@@ -489,8 +491,8 @@ namespace Path3D
 				SetText(StringTable.StringEntry109());
 			}
 			
-			// Reaching here re-enables the buttons disabled at the start, on the same conditions
-			// as the early returns.
+			// Reaching here re-enables the buttons disabled above, on the same conditions as the
+			// early returns.
 			if (m_OptiCategory == OptimizationCategory.CAM)
 			{
 				ButtonAction2.Enabled = true;

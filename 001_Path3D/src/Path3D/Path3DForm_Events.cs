@@ -54,13 +54,6 @@ namespace Path3D
             if (dataGridViewBasePoints.Rows.Count <= 1) return;
             m_OptiCategory = OptimizationCategory.Robotic;
             SetDisplayMode();
-            // The category was just set to Robotic, so only ButtonAction1 is disabled here. The
-            // same buttons are enabled again at the end of the method.
-            if (m_OptiCategory == OptimizationCategory.CAM)
-                ButtonAction2.Enabled = false;
-            if (m_OptiCategory == OptimizationCategory.Robotic)
-                ButtonAction1.Enabled = false;
-            ButtonStartStop.Enabled = false;
             if (comboBoxSplineType.SelectedItem == (object)StringTable.StringEntry085()) m_PTP = true;
             else m_PTP = false;
             // The move type enum is offset by one from the combo box index.
@@ -391,6 +384,13 @@ namespace Path3D
             // A value of -2 switches to automatic joint smoothing, sized from the change in slope
             // at each knot.
             m_FixedRangeOrientation = Convert.ToDouble(textBoxDeltaOrientation.Text);
+            // The category was set to Robotic, so only ButtonAction1 is disabled here, once every
+            // entry has been read. The same buttons are enabled again at the end of the method.
+            if (m_OptiCategory == OptimizationCategory.CAM)
+                ButtonAction2.Enabled = false;
+            if (m_OptiCategory == OptimizationCategory.Robotic)
+                ButtonAction1.Enabled = false;
+            ButtonStartStop.Enabled = false;
             // profile generation of all three curves
             r = m_MoveTime;
             // The parameter length is measured from waypoint 1 to waypoint CountX. Samples use
