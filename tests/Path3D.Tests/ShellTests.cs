@@ -314,6 +314,24 @@ namespace Path3D.Tests
         }
 
         [Fact]
+        public void PathCostReadsTheRampsWhereTheLayoutPutsThem()
+        {
+            using (new BehindTheKeyCheck())
+            using (LanvaNormizer doc = RoboticDocument())
+            {
+                Path3DForm form = doc.Path3DDialog;
+                form.textBoxDeltaRange.Text = "0.02";
+                // The path parameters with a smoothing distance and a lead offset per axis, scored
+                // by the plain cost (no energy, no point to point).
+                AnsweringMessages(() => doc.SetPathAndSmoothOptions(1, -5));
+                form.IOptimization.Objective(form.IOptimization);
+
+                Assert.Equal(0.3, form.m_StartRamp);
+                Assert.Equal(0.3, form.m_StopRamp);
+            }
+        }
+
+        [Fact]
         public void CamButtonComputesThePlanAndDrawsIt()
         {
             using (LanvaNormizer doc = CamDocument())

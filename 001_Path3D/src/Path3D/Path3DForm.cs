@@ -150,7 +150,7 @@ namespace Path3D
                     if ((m_PTP_OneLeadOffset) && (m_PTP_OneSmoothingDistance))
                         IOptimization.A(IOptimization.A() + 3 + 2 * spline.a() + 2);
                     else if ((!m_PTP_OneLeadOffset) && (!m_PTP_OneSmoothingDistance))
-                        IOptimization.A(IOptimization.A() + 3 + 13 * spline.a() + 2);
+                        IOptimization.A(IOptimization.A() + 3 + 12 * spline.a() + 2);
                     else
                         IOptimization.A(IOptimization.A() + 3 + 7 * spline.a() + 2);
                 }

@@ -45,14 +45,14 @@ namespace Path3D
 					// The path extras per point are one or six smoothing distances and one or six
 					// lead offsets, plus two ramps and three spline offsets. Both flags set gives
 					// 2 per point, neither gives 12, which with the 3 offsets and 2 ramps makes 3
-					// + 13a + 2 in total.
+					// + 12a + 2 in total.
 					if (this.m_PTP_OneLeadOffset && this.m_PTP_OneSmoothingDistance)
 					{
 						this.IOptimization.A(this.IOptimization.A() + (3 + 2 * this.spline.a() + 2));
 					}
 					else if (!this.m_PTP_OneLeadOffset && !this.m_PTP_OneSmoothingDistance)
 					{
-						this.IOptimization.A(this.IOptimization.A() + (3 + 13 * this.spline.a() + 2));
+						this.IOptimization.A(this.IOptimization.A() + (3 + 12 * this.spline.a() + 2));
 					}
 					else
 					{
@@ -661,12 +661,20 @@ namespace Path3D
 				{
 					for (int i = 1; i <= this.spline.a(); i++)
 					{
-						// Here only one smoothing value per point is read, with no lead offsets.
-						// The indices after this loop therefore do not line up with the layout
-						// built in optimizeSplineRemote when the path extras hold more than these
-						// values.
+						// Each point holds one or six smoothing distances and then one or six lead
+						// offsets, as optimizeSplineRemote lays them out; a single value serves all
+						// six axes.
 						this.spline.E()[i] = OptimizationAlgorithm.b()[num];
-						num++;
+						for (int n = 0; n < 6; n++)
+						{
+							this.m_PTP_SmoothingDistance[i, n] = OptimizationAlgorithm.b()[this.m_PTP_OneSmoothingDistance ? num : num + n];
+						}
+						num += this.m_PTP_OneSmoothingDistance ? 1 : 6;
+						for (int n = 0; n < 6; n++)
+						{
+							this.m_PTP_LeadOffset[i, n] = OptimizationAlgorithm.b()[this.m_PTP_OneLeadOffset ? num : num + n];
+						}
+						num += this.m_PTP_OneLeadOffset ? 1 : 6;
 					}
 					this.m_StartRamp = OptimizationAlgorithm.b()[num];
 					num++;
