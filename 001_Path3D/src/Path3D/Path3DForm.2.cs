@@ -866,7 +866,8 @@ namespace Path3D
                 {
                     // Recomputes the energy of the best path so torque, velocity and power can be
                     // stored. Each value is written into its ten sample columns so the plot has no
-                    // gaps.
+                    // gaps. The sum starts again, as the scoring pass already used it.
+                    energy = 0;
                     for ( int sample = 0; sample <= 4000; sample += step )
                     {
                         DenseVector torque;

@@ -312,10 +312,8 @@ namespace Path3D
                         {
                             if (bInput && m_Energy && this.Robot_OffsetPivot == 0)
                             {
-                                // This copies the reference, not the vector, so setting element 0
-                                // also zeroes Velocities_C[0]. Power, the velocity columns and the
-                                // displayed velocity for axis 0 then see zero too.
-                                var Velocities_CC = Velocities_C;
+                                // A copy, so only the kinetic energy sees axis 0 at rest.
+                                var Velocities_CC = (DenseVector)Velocities_C.Clone();
                                 Velocities_CC[0] = 0;
                                 Energy = ((SiMoRob.SerialRobot.SerialRobot)this.robot).kinetic_energy(Velocities_CC);
                             }

@@ -436,10 +436,14 @@ namespace Path3D
                             }
                         }
                     }
-                    // The return codes of the joint curves are not checked here, unlike the
-                    // Cartesian ones.
+                    // A joint curve that fails to compute rejects the candidate, as the Cartesian
+                    // ones do.
                     for (i = 0; i < 6; i++)
-                        spline_q[i].Calculate();
+                        if (spline_q[i].Calculate() != 0)
+                        {
+                            q = double.MaxValue;
+                            return q;
+                        }
                 }
                 if (!m_PTP)
                 {

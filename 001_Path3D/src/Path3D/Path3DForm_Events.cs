@@ -491,6 +491,7 @@ namespace Path3D
             int j = 10, jj = 4000 / j;
             double Work = 0, B = 0, T = 0, F = 0;
             // The IK seed is reset to the same start pose used before the waypoint loop.
+            q.Clear();
             q[1] = 1.570796326794895;
             robot.q = q;
             int LTime = System.Environment.TickCount;

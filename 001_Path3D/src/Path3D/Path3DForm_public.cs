@@ -722,7 +722,6 @@ namespace Path3D
 			}
 			if (num2 < this.bestCost)
 			{
-				this.bestCost = num2;
 				this.m_ParameterLength = (double)this.spline.c()[0].B()[this.spline.a()] - (double)this.spline.c()[0].B()[1];
 				int num3;
 				// The buffer holds slots 1 to 1999. Filling wraps back to slot 1, and slot 0 is
@@ -796,8 +795,8 @@ namespace Path3D
 				this.spline1D_ROT_Z.b(0.0);
 				for (int j = 0; j < 3; j++)
 				{
-					// Any spline that fails to calculate rejects the candidate with cost MaxValue.
-					// This happens after bestCost has already been updated.
+					// Any spline that fails to calculate rejects the candidate with cost MaxValue,
+					// before bestCost takes its cost.
 					if (this.spline.c()[j].Calculate() != 0)
 					{
 						num2 = double.MaxValue;
@@ -809,6 +808,7 @@ namespace Path3D
 					num2 = double.MaxValue;
 					return num2;
 				}
+				this.bestCost = num2;
 				var vector = new DenseVector(6);
 				var vector2 = new DenseVector(6);
 				for (int k = 0; k <= 4000; k++)
