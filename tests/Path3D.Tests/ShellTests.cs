@@ -153,6 +153,48 @@ namespace Path3D.Tests
             }
         }
 
+        // Point to point with smoothing: the joint curves take over from the Cartesian lead-in where
+        // waypoint 2's smoothing begins, and the arm keeps the lead-in's speed there (the path
+        // parameter is the chord length, so the lead-in moves one unit of path per unit).
+        static void AssertSteadyHandOver(Path3DForm form, int slot)
+        {
+            double[] positions = form.NormalizedPositions;
+            double length = form.m_ParameterLength;
+            double handOver = form.spline.c()[0].B()[2] - form.spline.c()[0].B()[1] - form.spline.E()[2];
+            int first = 0;
+            while (positions[first] * length < handOver) first++;
+            for (int i = first; i < first + 3; i++)
+            {
+                double step = 0;
+                for (int col = 1; col <= 3; col++) step += Math.Pow(form.m_pointPairs[slot, i + 1, col] - form.m_pointPairs[slot, i, col], 2);
+                Assert.InRange(Math.Sqrt(step) / ((positions[i + 1] - positions[i]) * length), 0.95, 1.05);
+            }
+        }
+
+        [Fact]
+        public void JointCurvesTakeOverAtTheLeadInSpeed()
+        {
+            using (new BehindTheKeyCheck())
+            using (LanvaNormizer doc = RoboticDocument())
+            {
+                Path3DForm form = doc.Path3DDialog;
+                for (int row = 0; row < PathPoints.GetLength(0); row++)
+                {
+                    form.dataGridViewBasePoints[6, row].Value = 0.02;
+                    for (int col = 15; col < 20; col++) form.dataGridViewBasePoints[col, row].Value = 0.02;
+                }
+                form.comboBoxSplineType.SelectedItem = App.Text.StringTable.StringEntry085();
+                form.comboBoxSmoothGrade.SelectedIndex = 2;
+                form.textBoxDeltaRange.Text = "0.02";
+                AnsweringMessages(() => doc.SetPathAndSmoothOptions(0, 0));
+                AssertSteadyHandOver(form, 0);
+
+                // The remote client's cost function draws its candidate into the next slot.
+                doc.TargetFunctionEnergy();
+                AssertSteadyHandOver(form, form.m_DataBufferFillIndex);
+            }
+        }
+
         // Pumps the messages the worker sends while the test waits for it.
         static void PumpWhile(Func<bool> busy)
         {
@@ -200,6 +242,26 @@ namespace Path3D.Tests
                     }
                 }
                 Assert.True(moved > 0);
+            }
+        }
+
+        [Fact]
+        public void StartKeepsPerAxisSmoothingTheOrientationBoxAsksFor()
+        {
+            using (new BehindTheKeyCheck())
+            using (LanvaNormizer doc = RoboticDocument())
+            {
+                Path3DForm form = doc.Path3DDialog;
+                for (int row = 0; row < PathPoints.GetLength(0); row++)
+                {
+                    for (int col = 15; col < 20; col++) form.dataGridViewBasePoints[col, row].Value = 0.01;
+                }
+                // -5: each axis keeps its own smoothing distance and lead offset.
+                form.textBoxDeltaOrientation.Text = "-5";
+                form.textBoxDeltaRange.Text = "0.02";
+                StartAndWait(form);
+
+                Assert.Equal("0.01", form.dataGridViewBasePoints[15, 2].Value);
             }
         }
 
@@ -252,6 +314,24 @@ namespace Path3D.Tests
         }
 
         [Fact]
+        public void PathCostReadsTheRampsWhereTheLayoutPutsThem()
+        {
+            using (new BehindTheKeyCheck())
+            using (LanvaNormizer doc = RoboticDocument())
+            {
+                Path3DForm form = doc.Path3DDialog;
+                form.textBoxDeltaRange.Text = "0.02";
+                // The path parameters with a smoothing distance and a lead offset per axis, scored
+                // by the plain cost (no energy, no point to point).
+                AnsweringMessages(() => doc.SetPathAndSmoothOptions(1, -5));
+                form.IOptimization.Objective(form.IOptimization);
+
+                Assert.Equal(0.3, form.m_StartRamp);
+                Assert.Equal(0.3, form.m_StopRamp);
+            }
+        }
+
+        [Fact]
         public void CamButtonComputesThePlanAndDrawsIt()
         {
             using (LanvaNormizer doc = CamDocument())
@@ -269,6 +349,57 @@ namespace Path3D.Tests
                 Assert.True(position.Series[0].Points.Count > 0);
             }
         }
+        [Fact]
+        public void CamJobsLeaveASinglePointAlone()
+        {
+            using (new BehindTheKeyCheck())
+            using (LanvaNormizer doc = Document(new double[,] { { 0, 0, 0 } }, 0.5))
+            {
+                Path3DForm form = doc.Path3DDialog;
+                form.m_OptiCategory = OptimizationCategory.CAM;
+                form.SetDisplayMode();
+                form.Show();
+                form.ButtonCAM_Click(null, EventArgs.Empty);
+                form.ButtonCAMEvaluate();
+                form.ButtonStartStop.PerformClick();
+
+                // Nothing ran, and the buttons wait for a second point.
+                Assert.Null(form.thread1);
+                Assert.True(form.ButtonAction2.Enabled);
+                Assert.True(form.ButtonStartStop.Enabled);
+                Assert.Equal(App.Text.StringTable.StringEntry106(), form.ButtonStartStop.Text);
+            }
+        }
+
+        // The cam optimization runs on the worker; the controls it sets at its end must change on
+        // the window's thread. Linear cams fit Y to Z's points, the others Z's extrema.
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void CamOptimizationSetsTheControlsOnTheWindowThread(bool extrema)
+        {
+            using (new BehindTheKeyCheck())
+            using (LanvaNormizer doc = Document(new double[,] { { 0, 0, 0 }, { 30, 0, 20 }, { 60, 0, 35 }, { 100, 0, 0 } }, 0.5))
+            {
+                Path3DForm form = doc.Path3DDialog;
+                form.m_OptiCategory = OptimizationCategory.CAM;
+                form.SetDisplayMode();
+                if (extrema) form.comboBoxSplineType.SelectedItem = App.Text.StringTable.StringEntry197();
+                form.ButtonCAM_Click(null, EventArgs.Empty);
+                var window = System.Threading.Thread.CurrentThread;
+                bool elsewhere = false;
+                EventHandler changed = (sender, e) => elsewhere |= System.Threading.Thread.CurrentThread != window;
+                form.ButtonAction2.EnabledChanged += changed;
+                form.ButtonStartStop.TextChanged += changed;
+                form.comboBoxSplineType.SelectedIndexChanged += changed;
+                StartAndWait(form);
+
+                Assert.False(elsewhere);
+                Assert.True(form.ButtonAction2.Enabled);
+                Assert.Equal(App.Text.StringTable.StringEntry106(), form.ButtonStartStop.Text);
+            }
+        }
+
         [Fact]
         public void DraggingAKnotMovesThePoint()
         {
@@ -306,6 +437,35 @@ namespace Path3D.Tests
                 Assert.Equal("9", form.dataGridViewBasePoints[1, 2].Value);
                 Assert.Equal("10", form.dataGridViewBasePoints[2, 2].Value);
                 Assert.Equal(CamPoints.GetLength(0) + 1, form.dataGridViewBasePoints.Rows.Count);
+            }
+        }
+
+        // An entry that is no number stops the job, and the buttons stay usable to correct it.
+        [Theory]
+        [InlineData("Manual")]
+        [InlineData("Remote")]
+        [InlineData("CAM")]
+        [InlineData("Start")]
+        public void AnEntryThatIsNoNumberLeavesTheButtonsUsable(string job)
+        {
+            using (new BehindTheKeyCheck())
+            using (LanvaNormizer doc = job == "CAM" ? CamDocument() : RoboticDocument())
+            {
+                Path3DForm form = doc.Path3DDialog;
+                if (job == "Manual") form.textBoxDeltaOrientation.Text = "x";
+                else form.dataGridViewBasePoints[7, 1].Value = "x";
+                Action run;
+                if (job == "Manual") run = () => form.ButtonManual_Click(null, EventArgs.Empty);
+                else if (job == "Remote") run = form.ButtonManualRemote;
+                else if (job == "CAM") run = () => form.ButtonCAM_Click(null, EventArgs.Empty);
+                else run = form.ButtonStartStop.PerformClick;
+                form.Show();
+                Assert.Throws<FormatException>(run);
+
+                Assert.True(job == "CAM" ? form.ButtonAction2.Enabled : form.ButtonAction1.Enabled);
+                Assert.True(form.ButtonStartStop.Enabled);
+                // The next click on Start starts a job rather than stopping one.
+                Assert.NotEqual(App.Text.StringTable.StringEntry274(), form.ButtonStartStop.Text);
             }
         }
 

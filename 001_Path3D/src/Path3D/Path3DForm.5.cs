@@ -53,19 +53,6 @@ namespace Path3D
                     System.Windows.Forms.MessageBox.Show(StringTable.StringEntry273());
                     return;
                 }
-                // Disable the action button of the active category while the worker runs. Every
-                // early return after this point must enable it again.
-                if (this.m_OptiCategory == OptimizationCategory.CAM)
-                {
-                    this.ButtonAction2.Enabled = false;
-                }
-                if (this.m_OptiCategory == OptimizationCategory.Points)
-                {
-                    this.ButtonAction1.Enabled = false;
-                }
-                // The caption change is what routes the next click to the stop branch, so it must
-                // happen before the thread starts.
-                ButtonStartStop.Text = StringTable.StringEntry274();
                 // Movement types are numbered from one while combo indices start at zero, hence
                 // the plus one.
                 this.m_ActualMoveType = (SiMoPoly.MovementTypes)(this.comboBoxMoveType.SelectedIndex + 1);
@@ -147,10 +134,10 @@ namespace Path3D
                         this.m_PTP_LeadOffset[(int)i, k2] = System.Convert.ToDouble(dataGridViewBasePoints[9 + k2, i - 1].Value);
                     }
                 }
-                // These sentinel values read the previous run's orientation setting, because the
-                // text box is only parsed further down. Minus four or minus five keeps individual
-                // smoothing distances per axis. Any other value copies the first column onto all
-                // axes.
+                // The orientation box also holds these sentinel values. Minus four or minus five
+                // keeps individual smoothing distances per axis. Any other value copies the first
+                // column onto all axes.
+                this.m_FixedRangeOrientation = System.Convert.ToDouble(this.textBoxDeltaOrientation.Text);
                 if (this.m_FixedRangeOrientation == -4.0 || this.m_FixedRangeOrientation == -5.0)
                 {
                     this.m_PTP_OneSmoothingDistance = false;
@@ -240,7 +227,6 @@ namespace Path3D
                 this.spline1D_ROT_Z.A(1E+30);
                 this.spline1D_ROT_Z.a(1E+30);
                 this.m_FixedRangePoint = System.Convert.ToDouble(this.textBoxDeltaRange.Text);
-                this.m_FixedRangeOrientation = System.Convert.ToDouble(this.textBoxDeltaOrientation.Text);
                 if (this.checkBoxGA.Checked == true)
                 {
                     this.m_OpimizationType = Path3D.Path3DForm.OpimizationType.GeneticAlgorithms;
@@ -254,6 +240,19 @@ namespace Path3D
                 this.m_ShowAccel = this.checkBoxGA.Checked;
                 this.m_Path = this.checkBoxPath.Checked;
                 this.m_Energy = this.checkBoxEnergy.Checked;
+                // Disable the action button of the active category while the worker runs, once
+                // every entry has been read, so an entry that is no number leaves it usable.
+                if (this.m_OptiCategory == OptimizationCategory.CAM)
+                {
+                    this.ButtonAction2.Enabled = false;
+                }
+                if (this.m_OptiCategory == OptimizationCategory.Points)
+                {
+                    this.ButtonAction1.Enabled = false;
+                }
+                // The caption change is what routes the next click to the stop branch, so it must
+                // happen before the thread starts.
+                ButtonStartStop.Text = StringTable.StringEntry274();
                 this.thread1 = new System.Threading.Thread(optimizeSpline);
                 // TrySetApartmentState returns false rather than throwing if the state cannot be
                 // set.
@@ -263,7 +262,8 @@ namespace Path3D
             }
             else if (ButtonStartStop.Text == StringTable.StringEntry106())
             {
-                if (dataGridViewBasePoints.Rows.Count <= 1)
+                // A cam needs two points: the boundary rows below are the first and the last.
+                if (dataGridViewBasePoints.Rows.Count <= 2)
                 {
                     return;
                 }

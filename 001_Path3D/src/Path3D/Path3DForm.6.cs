@@ -149,19 +149,6 @@ namespace Path3D
                 m_OptiCategory = OptimizationCategory.Robotic; // will be modified afterwards manually if necessary
                 SetDisplayMode();
 
-                // CAM-300
-                if (m_OptiCategory == OptimizationCategory.CAM)
-                {
-                    this.ButtonAction2.Enabled = false;
-                }
-                if (m_OptiCategory == 0)
-                {
-                    this.ButtonAction1.Enabled = false;
-                }
-                // Action buttons stay disabled while computing; every early return below turns
-                // them back on and every such return must keep doing so.
-                this.ButtonStartStop.Enabled = false;
-
                 if (comboBoxSplineType.SelectedItem == StringTable.StringEntry085())
                 {
                     this.m_PTP = true;
@@ -521,12 +508,12 @@ namespace Path3D
                     pose[3] = this.spline1D_ROT_X.H();
                     pose[4] = this.spline1D_ROT_Y.H();
                     pose[5] = this.spline1D_ROT_Z.H();
-                    this.spline.c()[0].D(this.spline.c()[0].B()[1]);
-                    this.spline.c()[1].D(this.spline.c()[0].B()[1]);
-                    this.spline.c()[2].D(this.spline.c()[0].B()[1]);
-                    this.spline1D_ROT_X.D(this.spline.c()[0].B()[1]);
-                    this.spline1D_ROT_Y.D(this.spline.c()[0].B()[1]);
-                    this.spline1D_ROT_Z.D(this.spline.c()[0].B()[1]);
+                    this.spline.c()[0].D(this.spline.c()[0].B()[2] - this.spline.E()[2]);
+                    this.spline.c()[1].D(this.spline.c()[0].B()[2] - this.spline.E()[2]);
+                    this.spline.c()[2].D(this.spline.c()[0].B()[2] - this.spline.E()[2]);
+                    this.spline1D_ROT_X.D(this.spline.c()[0].B()[2] - this.spline.E()[2]);
+                    this.spline1D_ROT_Y.D(this.spline.c()[0].B()[2] - this.spline.E()[2]);
+                    this.spline1D_ROT_Z.D(this.spline.c()[0].B()[2] - this.spline.E()[2]);
                     v[0] = this.spline.c()[0].h();
                     v[1] = this.spline.c()[1].h();
                     v[2] = this.spline.c()[2].h();
@@ -623,6 +610,19 @@ namespace Path3D
                 this.m_FixedRangeOrientation =
                     System.Convert.ToDouble(
                         textBoxDeltaOrientation.Text);
+
+                // CAM-300
+                if (m_OptiCategory == OptimizationCategory.CAM)
+                {
+                    this.ButtonAction2.Enabled = false;
+                }
+                if (m_OptiCategory == 0)
+                {
+                    this.ButtonAction1.Enabled = false;
+                }
+                // Action buttons stay disabled while computing. They are disabled only once every
+                // entry has been read, so an entry that is no number leaves them usable.
+                this.ButtonStartStop.Enabled = false;
 
                 this.m_Path = checkBoxPath.Checked;
                 this.m_ShowAccel = checkBoxGA.Checked;

@@ -193,8 +193,8 @@ namespace Path3D
 		public void ButtonCAM_Click(object sender, System.EventArgs e)
 		{
 			// The last grid row is never read as a point (the count used below is Rows.Count - 1),
-			// so one row or fewer leaves nothing to build.
-			if (checkBoxProgress.Checked || dataGridViewBasePoints.Rows.Count <= 1)
+			// and a plan needs two points, so two rows or fewer leave nothing to build.
+			if (checkBoxProgress.Checked || dataGridViewBasePoints.Rows.Count <= 2)
 			{
 				return;
 			}
@@ -206,15 +206,6 @@ namespace Path3D
 			// Switch to CAM layout first so the button disabling below applies to the CAM set of
 			// buttons.
 			SetDisplayMode();
-			if (m_OptiCategory == OptimizationCategory.CAM)
-			{
-				ButtonAction2.Enabled = false;
-			}
-			if (m_OptiCategory == OptimizationCategory.CAM)
-			{
-				ButtonAction1.Enabled = false;
-			}
-			ButtonStartStop.Enabled = false;
 			
 			// The enum is offset by one from the combo index. The first entry maps to value 1, and
 			// no selection (index -1) maps to 0.
@@ -230,7 +221,7 @@ namespace Path3D
 			m_StopRamp  = Convert.ToDouble(dataGridViewRamps[2, 0].Value);
 			
 			// This licence check runs before createDynamicMove, so a blocked move type changes no
-			// spline data. The button states and caption set above are undone before returning.
+			// spline data. The buttons and caption are reset before returning.
 			if (m_ActualMoveType != MovementTypes.Cycloidial && this.License.LicenseKey == StringTable.StringEntry044())
 			{
 				MessageBox.Show(StringTable.StringEntry275());
@@ -389,8 +380,7 @@ namespace Path3D
 			}
 
 			// Start boundary values come from the first segment row, end values from the last
-			// segment row. With n points that row is n - 2, for example row 3 for 5 points. With a
-			// single point the index becomes -1.
+			// segment row. With n points that row is n - 2, for example row 3 for 5 points.
 			spline1D_Y.A(Convert.ToDouble(dataGridViewBasePoints[11, 0].Value));
 			spline1D_Y.B(Convert.ToDouble(dataGridViewBasePoints[13, 0].Value));
 			spline1D_Y.C(Convert.ToDouble(dataGridViewBasePoints[15, 0].Value));
@@ -404,6 +394,17 @@ namespace Path3D
 			spline1D_Z.a(Convert.ToDouble(dataGridViewBasePoints[18, spline1D_Z.A() - 2].Value));
 			spline1D_Z.b(Convert.ToDouble(dataGridViewBasePoints[20, spline1D_Z.A() - 2].Value));
 			spline1D_Z.c(Convert.ToDouble(dataGridViewBasePoints[22, spline1D_Z.A() - 2].Value));
+			// The buttons are disabled only once every entry has been read, so an entry that is no
+			// number leaves them usable.
+			if (m_OptiCategory == OptimizationCategory.CAM)
+			{
+				ButtonAction2.Enabled = false;
+			}
+			if (m_OptiCategory == OptimizationCategory.CAM)
+			{
+				ButtonAction1.Enabled = false;
+			}
+			ButtonStartStop.Enabled = false;
 			
 			// If the first and last column 6 values are equal and nonzero, the first branch is
 			// taken and the boundary values are not applied.
@@ -490,8 +491,8 @@ namespace Path3D
 				SetText(StringTable.StringEntry109());
 			}
 			
-			// Reaching here re-enables the buttons disabled at the start, on the same conditions
-			// as the early returns.
+			// Reaching here re-enables the buttons disabled above, on the same conditions as the
+			// early returns.
 			if (m_OptiCategory == OptimizationCategory.CAM)
 			{
 				ButtonAction2.Enabled = true;
@@ -518,7 +519,7 @@ namespace Path3D
 		/// </summary>
 		public void ButtonCAMEvaluate()
 		{
-			if (checkBoxProgress.Checked || dataGridViewBasePoints.Rows.Count <= 1)
+			if (checkBoxProgress.Checked || dataGridViewBasePoints.Rows.Count <= 2)
 			{
 				return;
 			}

@@ -54,13 +54,6 @@ namespace Path3D
             if (dataGridViewBasePoints.Rows.Count <= 1) return;
             m_OptiCategory = OptimizationCategory.Robotic;
             SetDisplayMode();
-            // The category was just set to Robotic, so only ButtonAction1 is disabled here. The
-            // same buttons are enabled again at the end of the method.
-            if (m_OptiCategory == OptimizationCategory.CAM)
-                ButtonAction2.Enabled = false;
-            if (m_OptiCategory == OptimizationCategory.Robotic)
-                ButtonAction1.Enabled = false;
-            ButtonStartStop.Enabled = false;
             if (comboBoxSplineType.SelectedItem == (object)StringTable.StringEntry085()) m_PTP = true;
             else m_PTP = false;
             // The move type enum is offset by one from the combo box index.
@@ -280,9 +273,8 @@ namespace Path3D
             spline1D_ROT_Z.Calculate();
             if (spline.CountX() >= 4)
             {
-                // The seed is the joint solution at the first joint knot. The pose is taken where
-                // smoothing around waypoint 2 begins, while the derivatives are read at the
-                // parameter of waypoint 1.
+                // The seed is the joint solution at the first joint knot. The pose and derivatives
+                // are taken where smoothing around waypoint 2 begins.
                 for (int i = 0; i < 6; i++) q[i] = spline_q[i].Values()[1];
                 spline.polyX()[0].Evaluate(spline.polyX()[0].Base()[2] - spline.SmoothingDistance()[2]);
                 spline.polyX()[1].Evaluate(spline.polyX()[0].Base()[2] - spline.SmoothingDistance()[2]);
@@ -296,12 +288,12 @@ namespace Path3D
                 pt[3] = spline1D_ROT_X.Value();
                 pt[4] = spline1D_ROT_Y.Value();
                 pt[5] = spline1D_ROT_Z.Value();
-                spline.polyX()[0].Evaluate(spline.polyX()[0].Base()[1]);
-                spline.polyX()[1].Evaluate(spline.polyX()[0].Base()[1]);
-                spline.polyX()[2].Evaluate(spline.polyX()[0].Base()[1]);
-                spline1D_ROT_X.Evaluate(spline.polyX()[0].Base()[1]);
-                spline1D_ROT_Y.Evaluate(spline.polyX()[0].Base()[1]);
-                spline1D_ROT_Z.Evaluate(spline.polyX()[0].Base()[1]);
+                spline.polyX()[0].Evaluate(spline.polyX()[0].Base()[2] - spline.SmoothingDistance()[2]);
+                spline.polyX()[1].Evaluate(spline.polyX()[0].Base()[2] - spline.SmoothingDistance()[2]);
+                spline.polyX()[2].Evaluate(spline.polyX()[0].Base()[2] - spline.SmoothingDistance()[2]);
+                spline1D_ROT_X.Evaluate(spline.polyX()[0].Base()[2] - spline.SmoothingDistance()[2]);
+                spline1D_ROT_Y.Evaluate(spline.polyX()[0].Base()[2] - spline.SmoothingDistance()[2]);
+                spline1D_ROT_Z.Evaluate(spline.polyX()[0].Base()[2] - spline.SmoothingDistance()[2]);
                 vt[0] = spline.polyX()[0].FirstDerivative();
                 vt[1] = spline.polyX()[1].FirstDerivative();
                 vt[2] = spline.polyX()[2].FirstDerivative();
@@ -392,6 +384,13 @@ namespace Path3D
             // A value of -2 switches to automatic joint smoothing, sized from the change in slope
             // at each knot.
             m_FixedRangeOrientation = Convert.ToDouble(textBoxDeltaOrientation.Text);
+            // The category was set to Robotic, so only ButtonAction1 is disabled here, once every
+            // entry has been read. The same buttons are enabled again at the end of the method.
+            if (m_OptiCategory == OptimizationCategory.CAM)
+                ButtonAction2.Enabled = false;
+            if (m_OptiCategory == OptimizationCategory.Robotic)
+                ButtonAction1.Enabled = false;
+            ButtonStartStop.Enabled = false;
             // profile generation of all three curves
             r = m_MoveTime;
             // The parameter length is measured from waypoint 1 to waypoint CountX. Samples use
@@ -492,6 +491,7 @@ namespace Path3D
             int j = 10, jj = 4000 / j;
             double Work = 0, B = 0, T = 0, F = 0;
             // The IK seed is reset to the same start pose used before the waypoint loop.
+            q.Clear();
             q[1] = 1.570796326794895;
             robot.q = q;
             int LTime = System.Environment.TickCount;

@@ -45,14 +45,14 @@ namespace Path3D
 					// The path extras per point are one or six smoothing distances and one or six
 					// lead offsets, plus two ramps and three spline offsets. Both flags set gives
 					// 2 per point, neither gives 12, which with the 3 offsets and 2 ramps makes 3
-					// + 13a + 2 in total.
+					// + 12a + 2 in total.
 					if (this.m_PTP_OneLeadOffset && this.m_PTP_OneSmoothingDistance)
 					{
 						this.IOptimization.A(this.IOptimization.A() + (3 + 2 * this.spline.a() + 2));
 					}
 					else if (!this.m_PTP_OneLeadOffset && !this.m_PTP_OneSmoothingDistance)
 					{
-						this.IOptimization.A(this.IOptimization.A() + (3 + 13 * this.spline.a() + 2));
+						this.IOptimization.A(this.IOptimization.A() + (3 + 12 * this.spline.a() + 2));
 					}
 					else
 					{
@@ -661,12 +661,20 @@ namespace Path3D
 				{
 					for (int i = 1; i <= this.spline.a(); i++)
 					{
-						// Here only one smoothing value per point is read, with no lead offsets.
-						// The indices after this loop therefore do not line up with the layout
-						// built in optimizeSplineRemote when the path extras hold more than these
-						// values.
+						// Each point holds one or six smoothing distances and then one or six lead
+						// offsets, as optimizeSplineRemote lays them out; a single value serves all
+						// six axes.
 						this.spline.E()[i] = OptimizationAlgorithm.b()[num];
-						num++;
+						for (int n = 0; n < 6; n++)
+						{
+							this.m_PTP_SmoothingDistance[i, n] = OptimizationAlgorithm.b()[this.m_PTP_OneSmoothingDistance ? num : num + n];
+						}
+						num += this.m_PTP_OneSmoothingDistance ? 1 : 6;
+						for (int n = 0; n < 6; n++)
+						{
+							this.m_PTP_LeadOffset[i, n] = OptimizationAlgorithm.b()[this.m_PTP_OneLeadOffset ? num : num + n];
+						}
+						num += this.m_PTP_OneLeadOffset ? 1 : 6;
 					}
 					this.m_StartRamp = OptimizationAlgorithm.b()[num];
 					num++;
@@ -714,7 +722,6 @@ namespace Path3D
 			}
 			if (num2 < this.bestCost)
 			{
-				this.bestCost = num2;
 				this.m_ParameterLength = (double)this.spline.c()[0].B()[this.spline.a()] - (double)this.spline.c()[0].B()[1];
 				int num3;
 				// The buffer holds slots 1 to 1999. Filling wraps back to slot 1, and slot 0 is
@@ -788,8 +795,8 @@ namespace Path3D
 				this.spline1D_ROT_Z.b(0.0);
 				for (int j = 0; j < 3; j++)
 				{
-					// Any spline that fails to calculate rejects the candidate with cost MaxValue.
-					// This happens after bestCost has already been updated.
+					// Any spline that fails to calculate rejects the candidate with cost MaxValue,
+					// before bestCost takes its cost.
 					if (this.spline.c()[j].Calculate() != 0)
 					{
 						num2 = double.MaxValue;
@@ -801,6 +808,7 @@ namespace Path3D
 					num2 = double.MaxValue;
 					return num2;
 				}
+				this.bestCost = num2;
 				var vector = new DenseVector(6);
 				var vector2 = new DenseVector(6);
 				for (int k = 0; k <= 4000; k++)
