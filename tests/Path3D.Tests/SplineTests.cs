@@ -30,6 +30,21 @@ namespace Path3D.Tests
             return new[] { spline.H(), spline.h(), spline.I(), spline.i() };
         }
 
+        // The least and greatest curvature vector length over [from, to], sampled.
+        private static void CurvatureRange(IIndexedStore spline, int axes, double from, double to, out double low, out double high)
+        {
+            low = double.MaxValue;
+            high = 0.0;
+            for (double s = from; s <= to; s += (to - from) / 400)
+            {
+                double norm = 0.0;
+                for (int axis = 0; axis < axes; axis++)
+                    norm += Math.Pow(At(spline.c()[axis], s)[2], 2);
+                low = Math.Min(low, Math.Sqrt(norm));
+                high = Math.Max(high, Math.Sqrt(norm));
+            }
+        }
+
         // Each derivative against the central difference of the one below it.
         private static void AssertDerivatives(Func<double, double[]> f, double x, double tolerance)
         {
@@ -212,7 +227,7 @@ namespace Path3D.Tests
             double greatest = 0.0;
             for (int j = 1; j < 4; j++)
             {
-                double low = double.MaxValue, high = 0.0;
+                double low, high;
                 double from = spline.c()[0].B()[j], to = spline.c()[0].B()[j + 1];
                 if (type == SplineTypes.CSP_C2)
                 {
@@ -222,14 +237,7 @@ namespace Path3D.Tests
                     from -= width;
                     to = from + 2 * width;
                 }
-                for (double s = from; s <= to; s += (to - from) / 400)
-                {
-                    double norm = 0.0;
-                    for (int axis = 0; axis < 3; axis++)
-                        norm += Math.Pow(At(spline.c()[axis], s)[2], 2);
-                    low = Math.Min(low, Math.Sqrt(norm));
-                    high = Math.Max(high, Math.Sqrt(norm));
-                }
+                CurvatureRange(spline, 3, from, to, out low, out high);
                 Assert.Equal(high, spline.d()[j], 2);
                 Assert.Equal(low, spline.D()[j], 2);
                 greatest = Math.Max(greatest, high);
@@ -264,16 +272,9 @@ namespace Path3D.Tests
             double least = double.MaxValue;
             for (int j = 1; j < 4; j++)
             {
-                double low = double.MaxValue, high = 0.0;
+                double low, high;
                 double from = spline.c()[0].B()[j], to = spline.c()[0].B()[j + 1];
-                for (double s = from; s <= to; s += (to - from) / 400)
-                {
-                    double norm = 0.0;
-                    for (int axis = 0; axis < axes; axis++)
-                        norm += Math.Pow(At(spline.c()[axis], s)[2], 2);
-                    low = Math.Min(low, Math.Sqrt(norm));
-                    high = Math.Max(high, Math.Sqrt(norm));
-                }
+                CurvatureRange(spline, axes, from, to, out low, out high);
                 Assert.Equal(low, spline.D()[j], 2);
                 Assert.Equal(high, spline.d()[j], 2);
                 least = Math.Min(least, low);
