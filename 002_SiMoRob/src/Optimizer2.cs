@@ -452,7 +452,6 @@ internal sealed class Optimizer2 : IBinaryWriter, IDisposable
                     }
                     else
                     {
-                        groupCount = placedBins;
                         break;
                     }
                 }

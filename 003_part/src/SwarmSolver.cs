@@ -467,7 +467,6 @@ internal sealed class SwarmSolver : ISolver, IDisposable
                     }
                     else
                     {
-                        resultCount = acceptedTotal;
                         break;
                     }
                 }
