@@ -90,7 +90,7 @@ namespace Path3D
                 {
                     // Grid columns zero to A()-1 hold the position coordinates of each base point,
                     // and grid row i-1 maps to spline index i.
-                    for (int j2 = 0; j2 < (int)this.spline.A(); j2++)
+                    for (int j2 = 0; j2 < this.spline.A(); j2++)
                     {
                         this.spline.c()[j2].b()[(int)i] = System.Convert.ToDouble(dataGridViewBasePoints[j2, i - 1].Value);
                     }
@@ -177,7 +177,7 @@ namespace Path3D
                     this.spline1D_ROT_Y.b()[(int)i] = System.Convert.ToDouble(dataGridViewBasePoints[4, i - 1].Value);
                     this.spline1D_ROT_Z.b()[(int)i] = System.Convert.ToDouble(dataGridViewBasePoints[5, i - 1].Value);
                 }
-                for (int j2 = 0; j2 < (int)this.spline.A(); j2++)
+                for (int j2 = 0; j2 < this.spline.A(); j2++)
                 {
                     // Tangent grid row zero holds the start tangents and row one holds the end
                     // tangents, one column per coordinate.

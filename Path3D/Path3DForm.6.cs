@@ -788,24 +788,24 @@ namespace Path3D
                                    (this.spline.c()[0].B()[this.spline.a() - 1] - this.spline.c()[0].B()[1] +
                                     this.spline.E()[this.spline.a() - 1])))))
                             {
-                                this.spline.c()[0].D((double) this.NormalizedPositions[i] * this.m_ParameterLength);
-                                this.spline.c()[1].D((double) this.NormalizedPositions[i] * this.m_ParameterLength);
-                                this.spline.c()[2].D((double) this.NormalizedPositions[i] * this.m_ParameterLength);
+                                this.spline.c()[0].D(this.NormalizedPositions[i] * this.m_ParameterLength);
+                                this.spline.c()[1].D(this.NormalizedPositions[i] * this.m_ParameterLength);
+                                this.spline.c()[2].D(this.NormalizedPositions[i] * this.m_ParameterLength);
                                 pose[0] = this.spline.c()[0].H();
                                 pose[1] = this.spline.c()[1].H();
                                 pose[2] = this.spline.c()[2].H();
-                                this.spline1D_ROT_X.D((double) this.NormalizedPositions[i] * this.m_ParameterLength);
+                                this.spline1D_ROT_X.D(this.NormalizedPositions[i] * this.m_ParameterLength);
                                 pose[3] = this.spline1D_ROT_X.H();
-                                this.spline1D_ROT_Y.D((double) this.NormalizedPositions[i] * this.m_ParameterLength);
+                                this.spline1D_ROT_Y.D(this.NormalizedPositions[i] * this.m_ParameterLength);
                                 pose[4] = this.spline1D_ROT_Y.H();
-                                this.spline1D_ROT_Z.D((double) this.NormalizedPositions[i] * this.m_ParameterLength);
+                                this.spline1D_ROT_Z.D(this.NormalizedPositions[i] * this.m_ParameterLength);
                                 pose[5] = this.spline1D_ROT_Z.H();
                                 // The spline derivative is per parameter unit; multiplying by
                                 // Velocities[i] * m_ParameterLength / tm turns it into velocity
                                 // over time. Acceleration gets the second derivative times this
                                 // factor squared plus the first derivative times
                                 // AccelerationProfile scaled by 1/tm², following the chain rule.
-                                factor = (double) this.Velocities[i] * this.m_ParameterLength / (double) tm;
+                                factor = this.Velocities[i] * this.m_ParameterLength / tm;
 
                                 v[0] = this.spline.c()[0].h() * factor;
                                 v[1] = this.spline.c()[1].h() * factor;
@@ -813,7 +813,7 @@ namespace Path3D
                                 v[3] = this.spline1D_ROT_X.h() * factor;
                                 v[4] = this.spline1D_ROT_Y.h() * factor;
                                 v[5] = this.spline1D_ROT_Z.h() * factor;
-                                factor = (double) this.Velocities[i] * (double) this.m_ParameterLength / (double) tm;
+                                factor = this.Velocities[i] * this.m_ParameterLength / tm;
                                 factor *= factor;
 
                                 a[0] = this.spline.c()[0].I() * factor;
@@ -822,7 +822,7 @@ namespace Path3D
                                 a[3] = this.spline1D_ROT_X.I() * factor;
                                 a[4] = this.spline1D_ROT_Y.I() * factor;
                                 a[5] = this.spline1D_ROT_Z.I() * factor;
-                                factor = (double) this.AccelerationProfile[i] * this.m_ParameterLength / (tm * tm);
+                                factor = this.AccelerationProfile[i] * this.m_ParameterLength / (tm * tm);
 
                                 a[0] += this.spline.c()[0].h() * factor;
                                 a[1] += this.spline.c()[1].h() * factor;
@@ -835,10 +835,10 @@ namespace Path3D
                             }
                             else
                             {
-                                factor = (double) this.Velocities[i] * this.m_ParameterLength / tm;
+                                factor = this.Velocities[i] * this.m_ParameterLength / tm;
                                 for (j = 0; j < 6; j++)
                                 {
-                                    this.spline_q[j].D(this.NormalizedPositions[i] * (double) this.m_ParameterLength);
+                                    this.spline_q[j].D(this.NormalizedPositions[i] * this.m_ParameterLength);
                                     q_last[j] = this.spline_q[j].H();
                                     qd[j] = this.spline_q[j].h() * factor;
                                 }
@@ -850,7 +850,7 @@ namespace Path3D
                                     qdd[j] = this.spline_q[j].I() * factor;
                                 }
 
-                                factor = (double) this.AccelerationProfile[i] * this.m_ParameterLength / (tm * tm);
+                                factor = this.AccelerationProfile[i] * this.m_ParameterLength / (tm * tm);
 
                                 for (j = 0; j < 6; j++)
                                 {
@@ -1000,7 +1000,7 @@ namespace Path3D
                                                     continue;
                                                 }
 
-                                                m_pointPairs[0, t2, k + 7] = Convert.ToSingle((double) tau[k]);
+                                                m_pointPairs[0, t2, k + 7] = Convert.ToSingle(tau[k]);
                                             }
                                             else if (m_ShowAccel)
                                             {
@@ -1032,7 +1032,7 @@ namespace Path3D
                             // Power is integrated as a rectangle sum: each of the 400 steps covers
                             // tm / steps seconds, so with tm = 2 and steps = 400 each sample adds
                             // aj_Force * 0.005.
-                            P += aj_Force * (double) tm / steps;
+                            P += aj_Force * tm / steps;
 
                             for (j = i; j < i + ssize && j <= 4000; j++)
                             {
@@ -1058,19 +1058,19 @@ namespace Path3D
                                    (this.spline.c()[0].B()[this.spline.a() - 1] - this.spline.c()[0].B()[1] +
                                     this.spline.E()[this.spline.a() - 1])))))
                             {
-                                this.spline.c()[0].D((double) this.NormalizedPositions[i] * this.m_ParameterLength);
-                                this.spline.c()[1].D((double) this.NormalizedPositions[i] * this.m_ParameterLength);
-                                this.spline.c()[2].D((double) this.NormalizedPositions[i] * this.m_ParameterLength);
+                                this.spline.c()[0].D(this.NormalizedPositions[i] * this.m_ParameterLength);
+                                this.spline.c()[1].D(this.NormalizedPositions[i] * this.m_ParameterLength);
+                                this.spline.c()[2].D(this.NormalizedPositions[i] * this.m_ParameterLength);
                                 pose[0] = this.spline.c()[0].H();
                                 pose[1] = this.spline.c()[1].H();
                                 pose[2] = this.spline.c()[2].H();
-                                this.spline1D_ROT_X.D((double) this.NormalizedPositions[i] * this.m_ParameterLength);
+                                this.spline1D_ROT_X.D(this.NormalizedPositions[i] * this.m_ParameterLength);
                                 pose[3] = this.spline1D_ROT_X.H();
-                                this.spline1D_ROT_Y.D((double) this.NormalizedPositions[i] * this.m_ParameterLength);
+                                this.spline1D_ROT_Y.D(this.NormalizedPositions[i] * this.m_ParameterLength);
                                 pose[4] = this.spline1D_ROT_Y.H();
-                                this.spline1D_ROT_Z.D((double) this.NormalizedPositions[i] * this.m_ParameterLength);
+                                this.spline1D_ROT_Z.D(this.NormalizedPositions[i] * this.m_ParameterLength);
                                 pose[5] = this.spline1D_ROT_Z.H();
-                                factor = (double) this.Velocities[i] * (double) this.m_ParameterLength / (double) tm;
+                                factor = this.Velocities[i] * this.m_ParameterLength / tm;
 
                                 v[0] = this.spline.c()[0].h() * factor;
                                 v[1] = this.spline.c()[1].h() * factor;
@@ -1086,7 +1086,7 @@ namespace Path3D
                                 a[3] = this.spline1D_ROT_X.I() * factor;
                                 a[4] = this.spline1D_ROT_Y.I() * factor;
                                 a[5] = this.spline1D_ROT_Z.I() * factor;
-                                factor = (double) this.AccelerationProfile[i] * this.m_ParameterLength / (tm * tm);
+                                factor = this.AccelerationProfile[i] * this.m_ParameterLength / (tm * tm);
 
                                 a[0] += this.spline.c()[0].h() * factor;
                                 a[1] += this.spline.c()[1].h() * factor;
@@ -1097,10 +1097,10 @@ namespace Path3D
                             }
                             else
                             {
-                                factor = (double) this.Velocities[i] * this.m_ParameterLength / (double) tm;
+                                factor = this.Velocities[i] * this.m_ParameterLength / tm;
                                 for (j = 0; j < 6; j++)
                                 {
-                                    this.spline_q[j].D((double) this.NormalizedPositions[i] * (double) this.m_ParameterLength);
+                                    this.spline_q[j].D(this.NormalizedPositions[i] * this.m_ParameterLength);
                                     q_last[j] = this.spline_q[j].H();
                                     qd[j] = this.spline_q[j].h() * factor;
                                 }
@@ -1112,7 +1112,7 @@ namespace Path3D
                                     qdd[j] = this.spline_q[j].I() * factor;
                                 }
 
-                                factor = (double) this.AccelerationProfile[i] * this.m_ParameterLength / (tm * tm);
+                                factor = this.AccelerationProfile[i] * this.m_ParameterLength / (tm * tm);
 
                                 for (j = 0; j < 6; j++)
                                 {

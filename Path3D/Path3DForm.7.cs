@@ -327,7 +327,7 @@ namespace Path3D
 					// Per-segment values are only copied for Default splines. Columns 9 and 10
 					// hold the Y and Z grades, 11–16 the Y values and 17–22 the Z values. Columns
 					// 20–22 are the ones CAM mode shows at width 50.
-					spline1D_Y.F()[k].A((PolyGrades) (Int16) (System.Convert.ToInt16(dataGridViewBasePoints[9, k - 1].Value)));
+					spline1D_Y.F()[k].A((PolyGrades) (System.Convert.ToInt16(dataGridViewBasePoints[9, k - 1].Value)));
 					spline1D_Y.F()[k].B(Convert.ToDouble(dataGridViewBasePoints[11, k - 1].Value));
 					spline1D_Y.F()[k].b(Convert.ToDouble(dataGridViewBasePoints[12, k - 1].Value));
 					spline1D_Y.F()[k].C(Convert.ToDouble(dataGridViewBasePoints[13, k - 1].Value));
@@ -335,7 +335,7 @@ namespace Path3D
 					spline1D_Y.F()[k].D(Convert.ToDouble(dataGridViewBasePoints[15, k - 1].Value));
 					spline1D_Y.F()[k].d(Convert.ToDouble(dataGridViewBasePoints[16, k - 1].Value));
 					
-					spline1D_Z.F()[k].A((PolyGrades) (Int16) (System.Convert.ToInt16(dataGridViewBasePoints[10, k - 1].Value)));
+					spline1D_Z.F()[k].A((PolyGrades) (System.Convert.ToInt16(dataGridViewBasePoints[10, k - 1].Value)));
 					spline1D_Z.F()[k].B(Convert.ToDouble(dataGridViewBasePoints[17, k - 1].Value));
 					spline1D_Z.F()[k].b(Convert.ToDouble(dataGridViewBasePoints[18, k - 1].Value));
 					spline1D_Z.F()[k].C(Convert.ToDouble(dataGridViewBasePoints[19, k - 1].Value));
@@ -607,7 +607,7 @@ namespace Path3D
 			{
 				if (spline1D_Y.a() == SplineTypes.Default)
 				{
-					spline1D_Y.F()[k].A((PolyGrades) (Int16) (System.Convert.ToInt16(dataGridViewBasePoints[9, k - 1].Value)));
+					spline1D_Y.F()[k].A((PolyGrades) (System.Convert.ToInt16(dataGridViewBasePoints[9, k - 1].Value)));
 					spline1D_Y.F()[k].B(Convert.ToDouble(dataGridViewBasePoints[11, k - 1].Value));
 					spline1D_Y.F()[k].b(Convert.ToDouble(dataGridViewBasePoints[12, k - 1].Value));
 					spline1D_Y.F()[k].C(Convert.ToDouble(dataGridViewBasePoints[13, k - 1].Value));
@@ -615,7 +615,7 @@ namespace Path3D
 					spline1D_Y.F()[k].D(Convert.ToDouble(dataGridViewBasePoints[15, k - 1].Value));
 					spline1D_Y.F()[k].d(Convert.ToDouble(dataGridViewBasePoints[16, k - 1].Value));
 					
-					spline1D_Z.F()[k].A((PolyGrades) (Int16) (System.Convert.ToInt16(dataGridViewBasePoints[10, k - 1].Value)));
+					spline1D_Z.F()[k].A((PolyGrades) (System.Convert.ToInt16(dataGridViewBasePoints[10, k - 1].Value)));
 					spline1D_Z.F()[k].B(Convert.ToDouble(dataGridViewBasePoints[17, k - 1].Value));
 					spline1D_Z.F()[k].b(Convert.ToDouble(dataGridViewBasePoints[18, k - 1].Value));
 					spline1D_Z.F()[k].C(Convert.ToDouble(dataGridViewBasePoints[19, k - 1].Value));

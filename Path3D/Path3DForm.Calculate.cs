@@ -156,7 +156,7 @@ namespace Path3D
             {
                 // The parameter length is taken from the first curve's knot span, from the first
                 // knot to the last one.
-                m_ParameterLength = System.Convert.ToDouble(spline.c()[0].B()[spline.a()]) - System.Convert.ToDouble(spline.c()[0].B()[1]);
+                m_ParameterLength = spline.c()[0].B()[spline.a()] - spline.c()[0].B()[1];
                 // Joint 2 is seeded at 90 degrees (pi/2 rad) as the starting guess for the first
                 // inverse kinematics call.
                 static_JointPos[1] = 90.0 / 180.0 * Math.PI;
@@ -210,7 +210,7 @@ namespace Path3D
                         }
                         for (i = 0; i < 6; i++)
                         {
-                            spline_q[i].B()[iLin] = System.Convert.ToDouble(spline.c()[0].B()[iCoefficients]) - m_PTP_LeadOffset[iCoefficients, 0] + m_PTP_LeadOffset[iCoefficients, i];
+                            spline_q[i].B()[iLin] = spline.c()[0].B()[iCoefficients] - m_PTP_LeadOffset[iCoefficients, 0] + m_PTP_LeadOffset[iCoefficients, i];
                             // Knots of a joint curve must strictly increase; if they do not, the
                             // candidate is rejected with double.MaxValue. When iLin is 0 this
                             // reads index -1, so the B() array has to allow that index.
@@ -305,12 +305,12 @@ namespace Path3D
                             static_JointPos[i] = spline_q[i].b()[1];
                         // The Cartesian curves are evaluated at the second knot minus its
                         // smoothing distance to find the hand-over point into joint space.
-                        spline.c()[0].D(System.Convert.ToDouble(spline.c()[0].B()[2]) - spline.E()[2]);
-                        spline.c()[1].D(System.Convert.ToDouble(spline.c()[0].B()[2]) - spline.E()[2]);
-                        spline.c()[2].D(System.Convert.ToDouble(spline.c()[0].B()[2]) - spline.E()[2]);
-                        spline1D_ROT_X.D(System.Convert.ToDouble(spline.c()[0].B()[2]) - spline.E()[2]);
-                        spline1D_ROT_Y.D(System.Convert.ToDouble(spline.c()[0].B()[2]) - spline.E()[2]);
-                        spline1D_ROT_Z.D(System.Convert.ToDouble(spline.c()[0].B()[2]) - spline.E()[2]);
+                        spline.c()[0].D(spline.c()[0].B()[2] - spline.E()[2]);
+                        spline.c()[1].D(spline.c()[0].B()[2] - spline.E()[2]);
+                        spline.c()[2].D(spline.c()[0].B()[2] - spline.E()[2]);
+                        spline1D_ROT_X.D(spline.c()[0].B()[2] - spline.E()[2]);
+                        spline1D_ROT_Y.D(spline.c()[0].B()[2] - spline.E()[2]);
+                        spline1D_ROT_Z.D(spline.c()[0].B()[2] - spline.E()[2]);
                         JointPos[0] = spline.c()[0].H();
                         JointPos[1] = spline.c()[1].H();
                         JointPos[2] = spline.c()[2].H();
@@ -318,12 +318,12 @@ namespace Path3D
                         JointPos[4] = spline1D_ROT_Y.H();
                         JointPos[5] = spline1D_ROT_Z.H();
                         // The velocity is taken at the same hand-over point.
-                        spline.c()[0].D(System.Convert.ToDouble(spline.c()[0].B()[2]) - spline.E()[2]);
-                        spline.c()[1].D(System.Convert.ToDouble(spline.c()[0].B()[2]) - spline.E()[2]);
-                        spline.c()[2].D(System.Convert.ToDouble(spline.c()[0].B()[2]) - spline.E()[2]);
-                        spline1D_ROT_X.D(System.Convert.ToDouble(spline.c()[0].B()[2]) - spline.E()[2]);
-                        spline1D_ROT_Y.D(System.Convert.ToDouble(spline.c()[0].B()[2]) - spline.E()[2]);
-                        spline1D_ROT_Z.D(System.Convert.ToDouble(spline.c()[0].B()[2]) - spline.E()[2]);
+                        spline.c()[0].D(spline.c()[0].B()[2] - spline.E()[2]);
+                        spline.c()[1].D(spline.c()[0].B()[2] - spline.E()[2]);
+                        spline.c()[2].D(spline.c()[0].B()[2] - spline.E()[2]);
+                        spline1D_ROT_X.D(spline.c()[0].B()[2] - spline.E()[2]);
+                        spline1D_ROT_Y.D(spline.c()[0].B()[2] - spline.E()[2]);
+                        spline1D_ROT_Z.D(spline.c()[0].B()[2] - spline.E()[2]);
                         JointVel[0] = spline.c()[0].h();
                         JointVel[1] = spline.c()[1].h();
                         JointVel[2] = spline.c()[2].h();
@@ -344,7 +344,7 @@ namespace Path3D
                                 // For the other spline types an extra knot is placed one smoothing
                                 // distance before knot 1, with the Cartesian end state as its
                                 // value.
-                                spline_q[i].B()[0] = System.Convert.ToDouble(spline_q[i].B()[1]) - spline_q[i].N()[1];
+                                spline_q[i].B()[0] = spline_q[i].B()[1] - spline_q[i].N()[1];
                                 spline_q[i].b()[0] = static_JointPos[i];
                                 spline_q[i].n()[1].B(Dummy[i]);
                                 spline_q[i].n()[1].C(XDiff[i]);
@@ -355,12 +355,12 @@ namespace Path3D
                             static_JointPos[i] = spline_q[i].b()[spline_q[i].A()];
                         // The exit side mirrors the entry: second-to-last knot plus its smoothing
                         // distance.
-                        spline.c()[0].D(System.Convert.ToDouble(spline.c()[0].B()[spline.a() - 1]) + spline.E()[spline.a() - 1]);
-                        spline.c()[1].D(System.Convert.ToDouble(spline.c()[0].B()[spline.a() - 1]) + spline.E()[spline.a() - 1]);
-                        spline.c()[2].D(System.Convert.ToDouble(spline.c()[0].B()[spline.a() - 1]) + spline.E()[spline.a() - 1]);
-                        spline1D_ROT_X.D(System.Convert.ToDouble(spline.c()[0].B()[spline.a() - 1]) + spline.E()[spline.a() - 1]);
-                        spline1D_ROT_Y.D(System.Convert.ToDouble(spline.c()[0].B()[spline.a() - 1]) + spline.E()[spline.a() - 1]);
-                        spline1D_ROT_Z.D(System.Convert.ToDouble(spline.c()[0].B()[spline.a() - 1]) + spline.E()[spline.a() - 1]);
+                        spline.c()[0].D(spline.c()[0].B()[spline.a() - 1] + spline.E()[spline.a() - 1]);
+                        spline.c()[1].D(spline.c()[0].B()[spline.a() - 1] + spline.E()[spline.a() - 1]);
+                        spline.c()[2].D(spline.c()[0].B()[spline.a() - 1] + spline.E()[spline.a() - 1]);
+                        spline1D_ROT_X.D(spline.c()[0].B()[spline.a() - 1] + spline.E()[spline.a() - 1]);
+                        spline1D_ROT_Y.D(spline.c()[0].B()[spline.a() - 1] + spline.E()[spline.a() - 1]);
+                        spline1D_ROT_Z.D(spline.c()[0].B()[spline.a() - 1] + spline.E()[spline.a() - 1]);
                         JointPos[0] = spline.c()[0].H();
                         JointPos[1] = spline.c()[1].H();
                         JointPos[2] = spline.c()[2].H();
@@ -385,7 +385,7 @@ namespace Path3D
                             {
                                 // The matching extra knot goes one smoothing distance after the
                                 // last joint knot.
-                                spline_q[i].B()[spline_q[i].A() + 1] = System.Convert.ToDouble(spline_q[i].B()[spline_q[i].A()]) + spline_q[i].N()[spline_q[i].A()];
+                                spline_q[i].B()[spline_q[i].A() + 1] = spline_q[i].B()[spline_q[i].A()] + spline_q[i].N()[spline_q[i].A()];
                                 spline_q[i].b()[spline_q[i].A() + 1] = static_JointPos[i];
                                 spline_q[i].n()[spline_q[i].A()].b(Dummy[i]);
                                 spline_q[i].n()[spline_q[i].A()].c(XDiff[i]);
@@ -460,7 +460,7 @@ namespace Path3D
                         // Samples outside the joint-space section (or every sample when not in PTP
                         // mode) come from the Cartesian curves; samples inside it come from the
                         // joint curves.
-                        if (!m_PTP || (spline.a() >= 4 && (NormalizedPositions[iSamp] * m_ParameterLength < System.Convert.ToDouble(spline.c()[0].B()[2]) - System.Convert.ToDouble(spline.c()[0].B()[1]) - spline.E()[2] || NormalizedPositions[iSamp] * m_ParameterLength > System.Convert.ToDouble(spline.c()[0].B()[spline.a() - 1]) - System.Convert.ToDouble(spline.c()[0].B()[1]) + spline.E()[spline.a() - 1])))
+                        if (!m_PTP || (spline.a() >= 4 && (NormalizedPositions[iSamp] * m_ParameterLength < spline.c()[0].B()[2] - spline.c()[0].B()[1] - spline.E()[2] || NormalizedPositions[iSamp] * m_ParameterLength > spline.c()[0].B()[spline.a() - 1] - spline.c()[0].B()[1] + spline.E()[spline.a() - 1])))
                         {
                             spline.c()[0].D(NormalizedPositions[iSamp] * m_ParameterLength);
                             spline.c()[1].D(NormalizedPositions[iSamp] * m_ParameterLength);
@@ -549,7 +549,7 @@ namespace Path3D
                     int iSamp = 0;
                     while(iSamp <= 4000)
                     {
-                        if (!m_PTP || (spline.a() >= 4 && (NormalizedPositions[iSamp] * m_ParameterLength < System.Convert.ToDouble(spline.c()[0].B()[2]) - System.Convert.ToDouble(spline.c()[0].B()[1]) - spline.E()[2] || NormalizedPositions[iSamp] * m_ParameterLength > System.Convert.ToDouble(spline.c()[0].B()[spline.a() - 1]) - System.Convert.ToDouble(spline.c()[0].B()[1]) + spline.E()[spline.a() - 1])))
+                        if (!m_PTP || (spline.a() >= 4 && (NormalizedPositions[iSamp] * m_ParameterLength < spline.c()[0].B()[2] - spline.c()[0].B()[1] - spline.E()[2] || NormalizedPositions[iSamp] * m_ParameterLength > spline.c()[0].B()[spline.a() - 1] - spline.c()[0].B()[1] + spline.E()[spline.a() - 1])))
                         {
                             spline.c()[0].D(NormalizedPositions[iSamp] * m_ParameterLength);
                             spline.c()[1].D(NormalizedPositions[iSamp] * m_ParameterLength);
@@ -638,7 +638,7 @@ namespace Path3D
                 // Every one of the 4001 samples is stored, not only every iConst-th one.
                 for (int iSamp = 0; iSamp <= 4000; iSamp++)
                 {
-                    if (!m_PTP || (spline.a() >= 4 && (NormalizedPositions[iSamp] * m_ParameterLength < System.Convert.ToDouble(spline.c()[0].B()[2]) - System.Convert.ToDouble(spline.c()[0].B()[1]) - spline.E()[2] || NormalizedPositions[iSamp] * m_ParameterLength > System.Convert.ToDouble(spline.c()[0].B()[spline.a() - 1]) - System.Convert.ToDouble(spline.c()[0].B()[1]) + spline.E()[spline.a() - 1])))
+                    if (!m_PTP || (spline.a() >= 4 && (NormalizedPositions[iSamp] * m_ParameterLength < spline.c()[0].B()[2] - spline.c()[0].B()[1] - spline.E()[2] || NormalizedPositions[iSamp] * m_ParameterLength > spline.c()[0].B()[spline.a() - 1] - spline.c()[0].B()[1] + spline.E()[spline.a() - 1])))
                     {
                         spline.c()[0].D(NormalizedPositions[iSamp] * m_ParameterLength);
                         spline.c()[1].D(NormalizedPositions[iSamp] * m_ParameterLength);
@@ -689,7 +689,7 @@ namespace Path3D
                     int iSamp = 0;
                     while(iSamp <= 4000) //Energy
                     {
-                        if (!m_PTP || (spline.a() >= 4 && (NormalizedPositions[iSamp] * m_ParameterLength < System.Convert.ToDouble(spline.c()[0].B()[2]) - System.Convert.ToDouble(spline.c()[0].B()[1]) - spline.E()[2] || NormalizedPositions[iSamp] * m_ParameterLength > System.Convert.ToDouble(spline.c()[0].B()[spline.a() - 1]) - System.Convert.ToDouble(spline.c()[0].B()[1]) + spline.E()[spline.a() - 1])))
+                        if (!m_PTP || (spline.a() >= 4 && (NormalizedPositions[iSamp] * m_ParameterLength < spline.c()[0].B()[2] - spline.c()[0].B()[1] - spline.E()[2] || NormalizedPositions[iSamp] * m_ParameterLength > spline.c()[0].B()[spline.a() - 1] - spline.c()[0].B()[1] + spline.E()[spline.a() - 1])))
                         {
                             spline.c()[0].D(NormalizedPositions[iSamp] * m_ParameterLength);
                             spline.c()[1].D(NormalizedPositions[iSamp] * m_ParameterLength);
@@ -777,7 +777,7 @@ namespace Path3D
                     int iSamp = 0;
                     while (iSamp <= 4000) //Power
                     {
-                        if (!m_PTP || (spline.a() >= 4 && (NormalizedPositions[iSamp] * m_ParameterLength < System.Convert.ToDouble(spline.c()[0].B()[2]) - System.Convert.ToDouble(spline.c()[0].B()[1]) - spline.E()[2] || NormalizedPositions[iSamp] * m_ParameterLength > System.Convert.ToDouble(spline.c()[0].B()[spline.a() - 1]) - System.Convert.ToDouble(spline.c()[0].B()[1]) + spline.E()[spline.a() - 1])))
+                        if (!m_PTP || (spline.a() >= 4 && (NormalizedPositions[iSamp] * m_ParameterLength < spline.c()[0].B()[2] - spline.c()[0].B()[1] - spline.E()[2] || NormalizedPositions[iSamp] * m_ParameterLength > spline.c()[0].B()[spline.a() - 1] - spline.c()[0].B()[1] + spline.E()[spline.a() - 1])))
                         {
                             spline.c()[0].D(NormalizedPositions[iSamp] * m_ParameterLength);
                             spline.c()[1].D(NormalizedPositions[iSamp] * m_ParameterLength);

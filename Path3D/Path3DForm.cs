@@ -41,7 +41,7 @@ namespace Path3D
 
                 // Parameter span from the first to the last base point; it scales the normalised
                 // samples to spline parameters.
-                m_ParameterLength = (double)spline1D_Y.B()[spline1D_Y.A()] - (double)spline1D_Y.B()[1]; // length of parameter space
+                m_ParameterLength = spline1D_Y.B()[spline1D_Y.A()] - spline1D_Y.B()[1]; // length of parameter space
 
                 double y;
                 double dt = m_MoveTime;
@@ -53,7 +53,7 @@ namespace Path3D
                 {
 
 #region Positions left-arm
-                    y = NormalizedPositions[i] * m_ParameterLength + (double)spline1D_Y.B()[1];
+                    y = NormalizedPositions[i] * m_ParameterLength + spline1D_Y.B()[1];
                     spline1D_Y.D(y);
                     spline1D_Z.D(spline1D_Y.g());
                     
@@ -401,7 +401,7 @@ namespace Path3D
                         }
                         for (int j = 0; j < 6; j++) // 6 Joints
                         {
-                            this.IOptimization.b()[paraind] = (double)m_PTP_LeadOffset[i, j];
+                            this.IOptimization.b()[paraind] = m_PTP_LeadOffset[i, j];
 
                             // Lead offsets at the outer two points on each side stay fixed; inner
                             // ones get a window that is ten times narrower for a parallel robot
@@ -497,7 +497,7 @@ namespace Path3D
                 for (int j = 0; j < spline.A(); j++)
                 {
                     // value
-                    this.IOptimization.b()[paraind] = (double)spline.b()[j];
+                    this.IOptimization.b()[paraind] = spline.b()[j];
                     this.IOptimization.C()[paraind] = this.IOptimization.b()[paraind] - spline.C()[j];
                     this.IOptimization.c()[paraind] = this.IOptimization.b()[paraind] + spline.C()[j];
                     IOptimization.D()[paraind] = 0.001;
@@ -562,22 +562,22 @@ namespace Path3D
             {
                 for (int j = 0; j < this.spline.A(); j++)   // x, y, z
                 {
-                    this.spline.c()[j].b()[i] = (double)IOptimization.H()[paraind];
+                    this.spline.c()[j].b()[i] = IOptimization.H()[paraind];
                     paraind++;
                 }
                 for (int j = 0; j < this.spline.A(); j++, paraind++)
                 {
                     if (j == 0)
                     {
-                        spline1D_ROT_X.b()[i] = (double)IOptimization.H()[paraind];
+                        spline1D_ROT_X.b()[i] = IOptimization.H()[paraind];
                     }
                     else if (j == 1)
                     {
-                        spline1D_ROT_Y.b()[i] = (double)IOptimization.H()[paraind];
+                        spline1D_ROT_Y.b()[i] = IOptimization.H()[paraind];
                     }
                     else if (j == 2)
                     {
-                        spline1D_ROT_Z.b()[i] = (double)IOptimization.H()[paraind];
+                        spline1D_ROT_Z.b()[i] = IOptimization.H()[paraind];
                     }
                 }
             }
@@ -594,10 +594,10 @@ namespace Path3D
                         // This reads the same slot as the first smoothing distance without
                         // advancing paraind, so the spline distance of a base point takes the
                         // value of its first smoothing parameter.
-                        spline.E()[i] = (double)IOptimization.H()[paraind];
+                        spline.E()[i] = IOptimization.H()[paraind];
                         for (int j = 0; j < 6; j++)        // Each 6 Joints
                         {
-                            m_PTP_SmoothingDistance[i, j] = (double)IOptimization.H()[paraind];
+                            m_PTP_SmoothingDistance[i, j] = IOptimization.H()[paraind];
                             paraind++;
                             // With one shared smoothing distance only one slot per base point was
                             // written, so component 0 is copied to all six and the joint loop
@@ -632,7 +632,7 @@ namespace Path3D
                         {
 
                             // Parameters: 0 Translation vector x, 1 Translation vector y, 2 Translation vector z, 3 Orientationvector x, 4 Orientationvector y, 5 Orientationvector z
-                            m_PTP_LeadOffset[i, j] = (double)IOptimization.H()[paraind];
+                            m_PTP_LeadOffset[i, j] = IOptimization.H()[paraind];
                             paraind++;
 
                             if (this.m_PTP_OneLeadOffset)
@@ -652,16 +652,16 @@ namespace Path3D
                     // The ramps are read back into fields rather than into a spline because they
                     // apply to the whole move; this read order must match the fill order, ramp
                     // start first and then stop.
-                    m_StartRamp = (double)IOptimization.H()[paraind]; // get ramp and set it here, because global and not in optimization
+                    m_StartRamp = IOptimization.H()[paraind]; // get ramp and set it here, because global and not in optimization
                     paraind++;
-                    m_StopRamp = (double)IOptimization.H()[paraind];
+                    m_StopRamp = IOptimization.H()[paraind];
                     paraind++;
                     this.createDynamicMove(true);
                 }
                 // get values
                 for (int j = 0; j < spline.A(); j++)
                 {
-                    spline.b()[j] = (double)IOptimization.H()[paraind];
+                    spline.b()[j] = IOptimization.H()[paraind];
                     paraind++;
                 }
 
@@ -807,7 +807,7 @@ namespace Path3D
                 if (this.m_FixedRangeOrientation == -2)
                 {
                     double time = this.m_MoveTime;
-                    m_ParameterLength = (double)spline.c()[0].B()[spline.a()] - (double)spline.c()[0].B()[1]; // length of parameter space
+                    m_ParameterLength = spline.c()[0].B()[spline.a()] - spline.c()[0].B()[1]; // length of parameter space
 
                     for (int i = 1; i <= spline.a(); i++)
                     {

@@ -396,7 +396,7 @@ namespace Path3D
             // The parameter length is measured from waypoint 1 to waypoint CountX. Samples use
             // NormalizedPositions[i] times this length, so they are measured from waypoint 1's
             // parameter.
-            m_ParameterLength = (double)spline.polyX()[0].Base()[spline.CountX()] - (double)spline.polyX()[0].Base()[1];
+            m_ParameterLength = spline.polyX()[0].Base()[spline.CountX()] - spline.polyX()[0].Base()[1];
             if (m_FixedRangeOrientation == -2)
             {
                 for (int i = 1; i <= spline.CountX(); i++)

@@ -566,7 +566,7 @@ namespace Path3D
 				if (this.m_FixedRangeOrientation == -2.0)
 				{
 					double moveTime = this.m_MoveTime;
-					this.m_ParameterLength = (double)this.spline.c()[0].B()[this.spline.a()] - (double)this.spline.c()[0].B()[1];
+					this.m_ParameterLength = this.spline.c()[0].B()[this.spline.a()] - this.spline.c()[0].B()[1];
 					for (int i = 1; i <= this.spline.a(); i++)
 					{
 						num = i;
@@ -722,7 +722,7 @@ namespace Path3D
 			}
 			if (num2 < this.bestCost)
 			{
-				this.m_ParameterLength = (double)this.spline.c()[0].B()[this.spline.a()] - (double)this.spline.c()[0].B()[1];
+				this.m_ParameterLength = this.spline.c()[0].B()[this.spline.a()] - this.spline.c()[0].B()[1];
 				int num3;
 				// The buffer holds slots 1 to 1999. Filling wraps back to slot 1, and slot 0 is
 				// never written.
