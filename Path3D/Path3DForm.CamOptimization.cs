@@ -901,7 +901,7 @@ namespace Path3D
                         ButtonAction2.Enabled = true;
                     }
 
-                    if (m_OptiCategory == OptimizationCategory.softCAM)
+                    if (m_OptiCategory == OptimizationCategory.Robotic)
                     {
                         ButtonAction1.Enabled = true;
                     }
@@ -913,7 +913,7 @@ namespace Path3D
                         ButtonAction2.Enabled = false;
                     }
 
-                    if (m_OptiCategory == OptimizationCategory.softCAM)
+                    if (m_OptiCategory == OptimizationCategory.Robotic)
                     {
                         ButtonAction1.Enabled = false;
                     }

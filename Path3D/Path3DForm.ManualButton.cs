@@ -176,7 +176,7 @@ namespace Path3D
                     {
                         this.ButtonAction2.Enabled = true;
                     }
-                    if (m_OptiCategory == 0)
+                    if (m_OptiCategory == OptimizationCategory.Robotic)
                     {
                         this.ButtonAction1.Enabled = true;
                     }
@@ -298,7 +298,7 @@ namespace Path3D
                             {
                                 this.ButtonAction2.Enabled = true;
                             }
-                            if (m_OptiCategory == 0)
+                            if (m_OptiCategory == OptimizationCategory.Robotic)
                             {
                                 this.ButtonAction1.Enabled = true;
                             }
@@ -616,7 +616,7 @@ namespace Path3D
                 {
                     this.ButtonAction2.Enabled = false;
                 }
-                if (m_OptiCategory == 0)
+                if (m_OptiCategory == OptimizationCategory.Robotic)
                 {
                     this.ButtonAction1.Enabled = false;
                 }
@@ -1187,7 +1187,7 @@ namespace Path3D
                 {
                     this.ButtonAction2.Enabled = true;
                 }
-                if (m_OptiCategory == 0)
+                if (m_OptiCategory == OptimizationCategory.Robotic)
                 {
                     this.ButtonAction1.Enabled = true;
                 }

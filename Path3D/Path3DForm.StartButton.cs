@@ -68,7 +68,7 @@ namespace Path3D
                     {
                         this.ButtonAction2.Enabled = true;
                     }
-                    if (this.m_OptiCategory == OptimizationCategory.Points)
+                    if (this.m_OptiCategory == OptimizationCategory.Robotic)
                     {
                         this.ButtonAction1.Enabled = true;
                     }
@@ -116,7 +116,7 @@ namespace Path3D
                             {
                                 this.ButtonAction2.Enabled = true;
                             }
-                            if (this.m_OptiCategory == OptimizationCategory.Points)
+                            if (this.m_OptiCategory == OptimizationCategory.Robotic)
                             {
                                 this.ButtonAction1.Enabled = true;
                             }
@@ -246,7 +246,7 @@ namespace Path3D
                 {
                     this.ButtonAction2.Enabled = false;
                 }
-                if (this.m_OptiCategory == OptimizationCategory.Points)
+                if (this.m_OptiCategory == OptimizationCategory.Robotic)
                 {
                     this.ButtonAction1.Enabled = false;
                 }
@@ -284,7 +284,7 @@ namespace Path3D
                 {
                     this.ButtonAction2.Enabled = false;
                 }
-                if (this.m_OptiCategory == OptimizationCategory.Points)
+                if (this.m_OptiCategory == OptimizationCategory.Robotic)
                 {
                     this.ButtonAction1.Enabled = false;
                 }
@@ -317,7 +317,7 @@ namespace Path3D
                     {
                         this.ButtonAction2.Enabled = true;
                     }
-                    if (this.m_OptiCategory == OptimizationCategory.Points)
+                    if (this.m_OptiCategory == OptimizationCategory.Robotic)
                     {
                         this.ButtonAction1.Enabled = true;
                     }
@@ -404,7 +404,7 @@ namespace Path3D
                             {
                                 this.ButtonAction2.Enabled = true;
                             }
-                            if (this.m_OptiCategory == OptimizationCategory.Points)
+                            if (this.m_OptiCategory == OptimizationCategory.Robotic)
                             {
                                 this.ButtonAction1.Enabled = true;
                             }

@@ -5,10 +5,7 @@ namespace Path3D
 	public enum OptimizationCategory
 	{
 		Robotic,
-		CAM,
-		// The other files' names for the robotic (point path) category.
-		Points = Robotic,
-		softCAM = Robotic
+		CAM
 	}
 
 	public enum OptimizationStatus
