@@ -13,7 +13,7 @@ namespace LanvaNor
 	/// </summary>
 	public class BoxApp : D3DApp
 	{
-		public LanvaNormizer mainForm;
+		public LanvaNormizer Document;
 
 		private LegSolver legSolver = new LegSolver();
 		private Stopwatch clock = Stopwatch.StartNew();
@@ -21,7 +21,7 @@ namespace LanvaNor
 		public BoxApp(IntPtr hInstance)
 			: base(hInstance)
 		{
-			mainForm = new LanvaNormizer();
+			Document = new LanvaNormizer();
 		}
 
 		/// <summary>
@@ -43,12 +43,12 @@ namespace LanvaNor
 		/// </summary>
 		public void loadRobot()
 		{
-			legSolver.SetFrontLength(mainForm.Robot_Length1);
-			legSolver.SetRearLength(mainForm.Robot_Length2);
-			legSolver.SetClearance(mainForm.Robot_LengthToolVector);
-			legSolver.SetPivotPosition(new Vector3(mainForm.Robot_origin_x, mainForm.Robot_origin_y, mainForm.Robot_origin_z));
-			legSolver.SetStepOffset(mainForm.Robot_BaseEccentricityX, mainForm.Robot_BaseEccentricityZ);
-			legSolver.SetTotalForce(mainForm.Robot_OffsetPivot);
+			legSolver.SetFrontLength(Document.Robot_Length1);
+			legSolver.SetRearLength(Document.Robot_Length2);
+			legSolver.SetClearance(Document.Robot_LengthToolVector);
+			legSolver.SetPivotPosition(new Vector3(Document.Robot_origin_x, Document.Robot_origin_y, Document.Robot_origin_z));
+			legSolver.SetStepOffset(Document.Robot_BaseEccentricityX, Document.Robot_BaseEccentricityZ);
+			legSolver.SetTotalOffset(Document.Robot_OffsetPivot);
 			legSolver.Initialize();
 		}
 
@@ -77,14 +77,14 @@ namespace LanvaNor
 		/// </summary>
 		protected override void Update()
 		{
-			float runtime = mainForm.m_Runtime;
+			float runtime = Document.m_Runtime;
 			if (!legSolver.IsInitialized || runtime <= 0)
 			{
 				return;
 			}
 			int sample = (int)(clock.Elapsed.TotalSeconds % runtime / runtime * 4000);
-			int curve = mainForm.m_DataBufferFillIndex;
-			float[,,] points = mainForm.Points;
+			int curve = Document.m_DataBufferFillIndex;
+			float[,,] points = Document.Points;
 			legSolver.SetBasePosition(new Vector3(points[curve, sample, 1], points[curve, sample, 2], points[curve, sample, 3]));
 			legSolver.ComputeSurfaceNormal(new Vector3(points[curve, sample, 4], points[curve, sample, 5], points[curve, sample, 6]));
 			legSolver.UpdatePose();

@@ -12,7 +12,7 @@ namespace LanvaNor
 	public partial class LanvaNormizer : Component, ILanvaNor
 	{
 		public Path3DForm Path3DDialog;
-		public string sStartupArgs;
+		public string StartupFileName;
 
 		// Arm geometry of the loaded robot configuration, read by the 3D view.
 		private float robotLength1, robotLength2, robotLengthToolVector;
@@ -74,7 +74,7 @@ namespace LanvaNor
 			Path3DDialog.m_PTP_OneSmoothingDistance = Smooth != -4 && Smooth != -5;
 			Path3DDialog.m_PTP_OneLeadOffset = Smooth != -3 && Smooth != -5;
 			Path3DDialog.m_FixedRangePoint = Convert.ToDouble(Path3DDialog.textBoxDeltaRange.Text);
-			Path3DDialog.m_OpimizationType = Path3DDialog.checkBoxGA.Checked ? Path3DForm.OpimizationType.GeneticAlgorithms : Path3DForm.OpimizationType.HillClimbing;
+			Path3DDialog.m_OptimizationType = Path3DDialog.checkBoxGA.Checked ? Path3DForm.OptimizationType.GeneticAlgorithms : Path3DForm.OptimizationType.HillClimbing;
 			Path3DDialog.ButtonManualRemote();
 			Path3DDialog.optimizeSplineRemote();
 		}

@@ -11,7 +11,7 @@ using SharpDX.DXGI;
 using DX12GameProgramming;
 using SharpDX.Direct3D; using System.Drawing;
 
-public static class GlobalMembersDemo
+public static class Program
 {
 	/// <summary>
 	/// Process entry point. STAThread is required because Windows Forms and its common dialogs need
@@ -23,7 +23,7 @@ public static class GlobalMembersDemo
 {
 	System.Windows.Forms.Application.EnableVisualStyles();
 	System.Windows.Forms.Application.SetCompatibleTextRenderingDefault(false);
-	System.Windows.Forms.Application.Run((System.Windows.Forms.Form)new Path3D.Form1());
+	System.Windows.Forms.Application.Run(new Path3D.Form1());
 }
 
 	}
@@ -54,7 +54,7 @@ namespace Path3D
 		
 		#region Fields
 
-		private LanvaNormizer optimizer;
+		private LanvaNormizer document;
 		private BoxApp boxApp;
 		private System.ComponentModel.IContainer components;
 		private System.Windows.Forms.Button openFileButton;
@@ -74,9 +74,9 @@ namespace Path3D
 			// The form is shown before the render app is built, so the window exists while
 			// rendering starts.
 			this.boxApp = new BoxApp(Process.GetCurrentProcess().Handle);
-			// The button handlers call into this optimizer, so it must be assigned before any
+			// The button handlers call into this document, so it must be assigned before any
 			// click can arrive.
-			this.optimizer = boxApp.mainForm;
+			this.document = boxApp.Document;
 			this.boxApp.Initialize();
 			// Run is called from the constructor, so the form is only returned once it finishes.
 			this.boxApp.Run();
@@ -88,17 +88,17 @@ namespace Path3D
 
 		private void OnOpenFileClick(object sender, System.EventArgs e)
 		{
-			optimizer.FileOpen();
+			document.FileOpen();
 		}
 
 		private void OnShowComDialogClick(object sender, System.EventArgs e)
 		{ 
-			optimizer.ShowCOMDialog();
+			document.ShowCOMDialog();
 		}
 
 		private void OnOpenRobotConfigClick(object sender, System.EventArgs e)
 		{
-			optimizer.FileOpenRobotConfig();
+			document.FileOpenRobotConfig();
 		}
 
 		protected override void Dispose(bool disposing)
@@ -125,7 +125,7 @@ namespace Path3D
 			this.robotConfigButton = new System.Windows.Forms.Button();
 			this.SuspendLayout();
 			// 
-			// b1
+			// openFileButton
 			// 
 			this.openFileButton.Location = new System.Drawing.Point(12, 46);
 			this.openFileButton.Name = App.Text.StringTable.StringEntry000();
@@ -135,7 +135,7 @@ namespace Path3D
 			this.openFileButton.UseVisualStyleBackColor = true;
 			this.openFileButton.Click += new System.EventHandler(this.OnOpenFileClick);
 			// 
-			// b2
+			// comDialogButton
 			// 
 			this.comDialogButton.Location = new System.Drawing.Point(12, 17);
 			this.comDialogButton.Name = App.Text.StringTable.StringEntry002();
@@ -145,7 +145,7 @@ namespace Path3D
 			this.comDialogButton.UseVisualStyleBackColor = true;
 			this.comDialogButton.Click += new System.EventHandler(this.OnShowComDialogClick);
 			// 
-			// b3
+			// robotConfigButton
 			// 
 			this.robotConfigButton.Location = new System.Drawing.Point(12, 76);
 			this.robotConfigButton.Name = App.Text.StringTable.StringEntry004();
@@ -155,7 +155,7 @@ namespace Path3D
 			this.robotConfigButton.UseVisualStyleBackColor = true;
 			this.robotConfigButton.Click += new System.EventHandler(this.OnOpenRobotConfigClick);
 			// 
-			// v
+			// Form1
 			// 
 			this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
 			this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;

@@ -42,7 +42,7 @@ namespace Path3D
 
 		private RadioButton zRadioButton;
 
-		public Path3DForm Data;
+		public Path3DForm PathDialog;
 
 		private bool rescaleAxes = true;
 
@@ -82,7 +82,7 @@ namespace Path3D
 
 		public GraphsForm(Path3DForm Path3DDialog)
 		{
-			Data = Path3DDialog;
+			PathDialog = Path3DDialog;
 			InitializeComponent();
 			base.Icon = Icon.ExtractAssociatedIcon(Application.ExecutablePath);
 		}
@@ -471,7 +471,7 @@ namespace Path3D
 			// Knots can only be dragged in position-axis mode and while no optimisation is
 			// running. In time mode the knot series is not rebuilt, so a hit is not mapped to a
 			// knot.
-			if (Data.m_OptimizationStatus != OptimizationStatus.Running && xAxisLabel.Text == StringTable.StringEntry028() && hitTestResult.ChartElementType == ChartElementType.DataPoint && hitTestResult.Series == chart1.Series[1])
+			if (PathDialog.m_OptimizationStatus != OptimizationStatus.Running && xAxisLabel.Text == StringTable.StringEntry028() && hitTestResult.ChartElementType == ChartElementType.DataPoint && hitTestResult.Series == chart1.Series[1])
 			{
 				draggedPoint = (DataPoint)hitTestResult.Object;
 				draggedPoint.IsValueShownAsLabel = true;
@@ -490,7 +490,7 @@ namespace Path3D
 				xValue = Math.Max(xValue, chart1.ChartAreas[StringTable.StringEntry010()].AxisX.Minimum);
 				// The index of the knot nearest the pressed X is resolved once, at press time.
 				// Later moves reuse it even if the pointer passes other knots.
-				Data.getPointIndex(ref draggedPointIndex, xValue);
+				PathDialog.getPointIndex(ref draggedPointIndex, xValue);
 			}
 			else
 			{
@@ -506,27 +506,27 @@ namespace Path3D
 		{
 			if (knotIndex == 1)
 			{
-				if (position > Data.spline1D.B()[knotIndex + 1] - minKnotSpacing)
+				if (position > PathDialog.spline1D.B()[knotIndex + 1] - minKnotSpacing)
 				{
-					position = Data.spline1D.B()[knotIndex + 1] - minKnotSpacing;
+					position = PathDialog.spline1D.B()[knotIndex + 1] - minKnotSpacing;
 				}
 			}
-			else if (knotIndex == Data.spline1D.A())
+			else if (knotIndex == PathDialog.spline1D.A())
 			{
-				if (position < Data.spline1D.B()[knotIndex - 1] + minKnotSpacing)
+				if (position < PathDialog.spline1D.B()[knotIndex - 1] + minKnotSpacing)
 				{
-					position = Data.spline1D.B()[knotIndex - 1] + minKnotSpacing;
+					position = PathDialog.spline1D.B()[knotIndex - 1] + minKnotSpacing;
 				}
 			}
 			else
 			{
-				if (position > Data.spline1D.B()[knotIndex + 1] - minKnotSpacing)
+				if (position > PathDialog.spline1D.B()[knotIndex + 1] - minKnotSpacing)
 				{
-					position = Data.spline1D.B()[knotIndex + 1] - minKnotSpacing;
+					position = PathDialog.spline1D.B()[knotIndex + 1] - minKnotSpacing;
 				}
-				if (position < Data.spline1D.B()[knotIndex - 1] + minKnotSpacing)
+				if (position < PathDialog.spline1D.B()[knotIndex - 1] + minKnotSpacing)
 				{
-					position = Data.spline1D.B()[knotIndex - 1] + minKnotSpacing;
+					position = PathDialog.spline1D.B()[knotIndex - 1] + minKnotSpacing;
 				}
 			}
 		}
@@ -555,10 +555,10 @@ namespace Path3D
 				double yValue;
 				// For the X spline, the knot's value is forced onto the curve at the new abscissa,
 				// so only horizontal moves take effect. The other splines take Y from the mouse.
-				if (Data.spline1D == Data.spline1D_X)
+				if (PathDialog.spline1D == PathDialog.spline1D_X)
 				{
-					Data.spline1D.D(xValue);
-					yValue = Data.spline1D.H();
+					PathDialog.spline1D.D(xValue);
+					yValue = PathDialog.spline1D.H();
 				}
 				else
 				{
@@ -577,7 +577,7 @@ namespace Path3D
 					yValue = Math.Max(yValue, chart1.ChartAreas[StringTable.StringEntry010()].AxisY.Minimum);
 				}
 				draggedPoint.YValues[0] = yValue;
-				Data.updateDataOnPointChanged(draggedPointIndex, xValue, yValue);
+				PathDialog.updateDataOnPointChanged(draggedPointIndex, xValue, yValue);
 				// The next updateCharts keeps the axes fixed while dragging.
 				rescaleAxes = false;
 				updateCharts(false);
@@ -614,7 +614,7 @@ namespace Path3D
 		{
 			if (e.Axis.AxisName == AxisName.X)
 			{
-				Chart2_CursorSetPosition(e.NewPosition);
+				SetCursorPosition(e.NewPosition);
 			}
 		}
 
@@ -622,7 +622,7 @@ namespace Path3D
 		{
 			if (e.Axis.AxisName == AxisName.X)
 			{
-				Chart2_CursorSetPosition(e.NewPosition);
+				SetCursorPosition(e.NewPosition);
 			}
 		}
 
@@ -630,7 +630,7 @@ namespace Path3D
 		{
 			if (bTime)
 			{
-				double moveTime = Data.m_MoveTime;
+				double moveTime = PathDialog.m_MoveTime;
 				position = Math.Min(position, moveTime);
 				position = Math.Max(0.0, position);
 				// Position is scaled onto a table of 4000 samples. For moveTime 2.0 and position
@@ -638,38 +638,38 @@ namespace Path3D
 				// sampled array must hold at least 4001 entries.
 				int sampleIndex = (int)(position / moveTime * 4000.0);
 				double term = 0.0;
-				if (Data.m_OptiCategory == OptimizationCategory.CAM)
+				if (PathDialog.m_OptiCategory == OptimizationCategory.CAM)
 				{
 					// Chain rule through the path parameter. Normalized progress times
 					// m_ParameterLength, offset by the first knot, gives the spline argument. The
 					// derivatives of the spline are then scaled by the time derivatives of that
 					// parameter.
-					Data.spline1D.D(Data.NormalizedPositions[sampleIndex] * Data.m_ParameterLength + Data.spline1D.B()[1]);
-					pXt = Data.spline1D.H();
+					PathDialog.spline1D.D(PathDialog.NormalizedPositions[sampleIndex] * PathDialog.m_ParameterLength + PathDialog.spline1D.B()[1]);
+					pXt = PathDialog.spline1D.H();
 					// dx/dt = x'(s) * ds/dt, where ds/dt is the normalized velocity times
 					// m_ParameterLength / moveTime.
-					term = Data.Velocities[sampleIndex] * Data.m_ParameterLength / moveTime;
-					term = Data.spline1D.h() * term;
+					term = PathDialog.Velocities[sampleIndex] * PathDialog.m_ParameterLength / moveTime;
+					term = PathDialog.spline1D.h() * term;
 					p1v = term;
-					term = Data.Velocities[sampleIndex] * Data.m_ParameterLength / moveTime;
+					term = PathDialog.Velocities[sampleIndex] * PathDialog.m_ParameterLength / moveTime;
 					term *= term;
 					// d²x/dt² = x''(s) * (ds/dt)² + x'(s) * d²s/dt². The first term is built here
 					// and the second is added below.
-					double sum = Data.spline1D.I() * term;
-					term = Data.AccelerationProfile[sampleIndex] * Data.m_ParameterLength / (moveTime * moveTime);
-					sum += Data.spline1D.h() * term;
+					double sum = PathDialog.spline1D.I() * term;
+					term = PathDialog.AccelerationProfile[sampleIndex] * PathDialog.m_ParameterLength / (moveTime * moveTime);
+					sum += PathDialog.spline1D.h() * term;
 					p2a = sum;
 					if (jerkLabel.Text == StringTable.StringEntry043() || jerkLabel.Text == StringTable.StringEntry025())
 					{
-						term = Data.Velocities[sampleIndex] * Data.m_ParameterLength / moveTime;
-						sum = Data.AccelerationProfile[sampleIndex] * Data.m_ParameterLength / (moveTime * moveTime);
+						term = PathDialog.Velocities[sampleIndex] * PathDialog.m_ParameterLength / moveTime;
+						sum = PathDialog.AccelerationProfile[sampleIndex] * PathDialog.m_ParameterLength / (moveTime * moveTime);
 						// Third-derivative chain rule: 3 * x''(s) * ds/dt * d²s/dt² + x'''(s) *
 						// (ds/dt)³ + x'(s) * d³s/dt³.
-						sum = 3.0 * term * sum * Data.spline1D.I();
+						sum = 3.0 * term * sum * PathDialog.spline1D.I();
 						term = term * term * term;
-						sum += Data.spline1D.i() * term;
-						term = Data.m_j[sampleIndex] * Data.m_ParameterLength / (moveTime * moveTime * moveTime);
-						sum += Data.spline1D.h() * term;
+						sum += PathDialog.spline1D.i() * term;
+						term = PathDialog.JerkProfile[sampleIndex] * PathDialog.m_ParameterLength / (moveTime * moveTime * moveTime);
+						sum += PathDialog.spline1D.h() * term;
 						p321jav = sum;
 					}
 					else
@@ -684,18 +684,18 @@ namespace Path3D
 					// Outside CAM, values come from the active buffer of m_pointPairs. Slot 13 is
 					// position. Slots 7–9 hold the three derivative values unless the Y spline is
 					// active, in which case slots 10–12 are used.
-					pXt = Data.m_pointPairs[Data.m_DataBufferFillIndex, sampleIndex, 13];
-					if (Data.spline1D != Data.spline1D_Y)
+					pXt = PathDialog.m_pointPairs[PathDialog.m_DataBufferFillIndex, sampleIndex, 13];
+					if (PathDialog.spline1D != PathDialog.spline1D_Y)
 					{
-						p1v = Data.m_pointPairs[Data.m_DataBufferFillIndex, sampleIndex, 7];
-						p2a = Data.m_pointPairs[Data.m_DataBufferFillIndex, sampleIndex, 8];
-						p321jav = Data.m_pointPairs[Data.m_DataBufferFillIndex, sampleIndex, 9];
+						p1v = PathDialog.m_pointPairs[PathDialog.m_DataBufferFillIndex, sampleIndex, 7];
+						p2a = PathDialog.m_pointPairs[PathDialog.m_DataBufferFillIndex, sampleIndex, 8];
+						p321jav = PathDialog.m_pointPairs[PathDialog.m_DataBufferFillIndex, sampleIndex, 9];
 					}
 					else
 					{
-						p1v = Data.m_pointPairs[Data.m_DataBufferFillIndex, sampleIndex, 10];
-						p2a = Data.m_pointPairs[Data.m_DataBufferFillIndex, sampleIndex, 11];
-						p321jav = Data.m_pointPairs[Data.m_DataBufferFillIndex, sampleIndex, 12];
+						p1v = PathDialog.m_pointPairs[PathDialog.m_DataBufferFillIndex, sampleIndex, 10];
+						p2a = PathDialog.m_pointPairs[PathDialog.m_DataBufferFillIndex, sampleIndex, 11];
+						p321jav = PathDialog.m_pointPairs[PathDialog.m_DataBufferFillIndex, sampleIndex, 12];
 					}
 				}
 				// ChartIndex maps the position onto the plotted point count. For 400 points,
@@ -707,15 +707,15 @@ namespace Path3D
 			{
 				// In position mode the cursor is clamped to the knot span B()[1]..B()[A()]. Knot
 				// arrays are used 1-based throughout this class.
-				position = Math.Min(position, Data.spline1D.B()[Data.spline1D.A()]);
-				position = Math.Max(Data.spline1D.B()[1], position);
-				Data.spline1D.D(position);
-				pXt = Data.spline1D.H();
-				p1v = Data.spline1D.h();
-				p2a = Data.spline1D.I();
+				position = Math.Min(position, PathDialog.spline1D.B()[PathDialog.spline1D.A()]);
+				position = Math.Max(PathDialog.spline1D.B()[1], position);
+				PathDialog.spline1D.D(position);
+				pXt = PathDialog.spline1D.H();
+				p1v = PathDialog.spline1D.h();
+				p2a = PathDialog.spline1D.I();
 				if (jerkLabel.Text == StringTable.StringEntry043() || jerkLabel.Text == StringTable.StringEntry025())
 				{
-					p321jav = Data.spline1D.i();
+					p321jav = PathDialog.spline1D.i();
 				}
 				else
 				{
@@ -723,13 +723,13 @@ namespace Path3D
 				}
 				// g() is read after D(position). The ratio places the evaluated abscissa within
 				// the knot span. A span of zero width would divide by zero.
-				ChartIndex = (int)((double)NoDataPoints * (Data.spline1D.g() - Data.spline1D.B()[1]) / (Data.spline1D.B()[Data.spline1D.A()] - Data.spline1D.B()[1]));
+				ChartIndex = (int)((double)NoDataPoints * (PathDialog.spline1D.g() - PathDialog.spline1D.B()[1]) / (PathDialog.spline1D.B()[PathDialog.spline1D.A()] - PathDialog.spline1D.B()[1]));
 			}
 			ChartIndex = Math.Max(0, ChartIndex);
 			ChartIndex = Math.Min(ChartIndex, NoDataPoints);
 		}
 
-		public void Chart2_CursorSetPosition(double position)
+		public void SetCursorPosition(double position)
 		{
 			// The charting control reports NaN when the cursor is cleared, so there is nothing to
 			// show.
@@ -751,11 +751,11 @@ namespace Path3D
 			// position was clamped by reference in getChartData, so the cursor and text box show
 			// the clamped value, not the requested one.
 			chart2.ChartAreas[0].CursorX.Position = position;
-			cursorTextBox.Text = ToString(position);
-			positionTextBox.Text = ToString(pXt);
+			cursorTextBox.Text = FormatValue(position);
+			positionTextBox.Text = FormatValue(pXt);
 			if (showVelocity)
 			{
-				velocityTextBox.Text = ToString(p1v);
+				velocityTextBox.Text = FormatValue(p1v);
 			}
 			else
 			{
@@ -763,7 +763,7 @@ namespace Path3D
 			}
 			if (showAcceleration)
 			{
-				accelerationTextBox.Text = ToString(p2a);
+				accelerationTextBox.Text = FormatValue(p2a);
 			}
 			else
 			{
@@ -771,7 +771,7 @@ namespace Path3D
 			}
 			if (showJerk)
 			{
-				jerkTextBox.Text = ToString(p321jav);
+				jerkTextBox.Text = FormatValue(p321jav);
 			}
 			else
 			{
@@ -779,7 +779,7 @@ namespace Path3D
 			}
 		}
 
-		public string ToString(double value)
+		public string FormatValue(double value)
 		{
 			// Zero gets the default format, so tiny values already flushed to 0.0 print as a plain
 			// "0".
@@ -792,8 +792,8 @@ namespace Path3D
 
 		public void updateCharts(bool m_Loop = false)
 		{
-			Data.spline1D.Calculate();
-			double moveTime = Data.m_MoveTime;
+			PathDialog.spline1D.Calculate();
+			double moveTime = PathDialog.m_MoveTime;
 			chart1.Series[0].Points.Clear();
 			double time;
 			int knot;
@@ -803,7 +803,7 @@ namespace Path3D
 			if (rescaleAxes)
 			{
 				chart1.Series[1].Points.Clear();
-				if (Data.m_OptiCategory == OptimizationCategory.CAM)
+				if (PathDialog.m_OptiCategory == OptimizationCategory.CAM)
 				{
 					if (xAxisLabel.Text == StringTable.StringEntry028())
 					{
@@ -817,9 +817,9 @@ namespace Path3D
 						{
 							jerkLabel.Text = StringTable.StringEntry048();
 						}
-						for (knot = 1; knot <= Data.spline1D.A(); knot++)
+						for (knot = 1; knot <= PathDialog.spline1D.A(); knot++)
 						{
-							chart1.Series[1].Points.Add(new DataPoint(Data.spline1D.B()[knot], Data.spline1D.b()[knot]));
+							chart1.Series[1].Points.Add(new DataPoint(PathDialog.spline1D.B()[knot], PathDialog.spline1D.b()[knot]));
 						}
 					}
 					else
@@ -848,7 +848,7 @@ namespace Path3D
 					{
 						chart1.ChartAreas[0].AxisY.Title = StringTable.StringEntry053();
 					}
-					if (Data.spline1D != Data.spline1D_Y)
+					if (PathDialog.spline1D != PathDialog.spline1D_Y)
 					{
 						velocityLabel.Text = StringTable.StringEntry019();
 						accelerationLabel.Text = StringTable.StringEntry022();
@@ -878,22 +878,22 @@ namespace Path3D
 				time = (double)i / 4000.0 * moveTime;
 				// Every branch below reads h(), I(), i() and g(), so the spline is evaluated once
 				// per sample here, before any series is filled.
-				Data.spline1D.D(Data.NormalizedPositions[i] * Data.m_ParameterLength + Data.spline1D.B()[1]);
+				PathDialog.spline1D.D(PathDialog.NormalizedPositions[i] * PathDialog.m_ParameterLength + PathDialog.spline1D.B()[1]);
 				if (xAxisLabel.Text == StringTable.StringEntry028())
 				{
-					xPlot = Data.spline1D.g();
-					yPlot = Data.spline1D.H();
+					xPlot = PathDialog.spline1D.g();
+					yPlot = PathDialog.spline1D.H();
 				}
 				else
 				{
 					xPlot = time;
-					yPlot = Data.spline1D.H();
+					yPlot = PathDialog.spline1D.H();
 				}
-				if (Data.m_OptiCategory == OptimizationCategory.CAM)
+				if (PathDialog.m_OptiCategory == OptimizationCategory.CAM)
 				{
 					chart1.Series[0].Points.Add(new DataPoint(xPlot, yPlot));
 				}
-				else if (double.IsNaN(Data.m_pointPairs[Data.m_DataBufferFillIndex, i, 13]))
+				else if (double.IsNaN(PathDialog.m_pointPairs[PathDialog.m_DataBufferFillIndex, i, 13]))
 				{
 					// A NaN sample in the point buffer is plotted as 0 rather than left out, which
 					// keeps every series the same length.
@@ -901,15 +901,15 @@ namespace Path3D
 				}
 				else
 				{
-					chart1.Series[0].Points.Add(new DataPoint(time, Data.m_pointPairs[Data.m_DataBufferFillIndex, i, 13]));
+					chart1.Series[0].Points.Add(new DataPoint(time, PathDialog.m_pointPairs[PathDialog.m_DataBufferFillIndex, i, 13]));
 				}
-				term = Data.Velocities[i] * Data.m_ParameterLength / moveTime;
-				term = Data.spline1D.h() * term;
+				term = PathDialog.Velocities[i] * PathDialog.m_ParameterLength / moveTime;
+				term = PathDialog.spline1D.h() * term;
 				velocity = term;
 				if (xAxisLabel.Text == StringTable.StringEntry028())
 				{
-					xPlot = Data.spline1D.g();
-					yPlot = Data.spline1D.h();
+					xPlot = PathDialog.spline1D.g();
+					yPlot = PathDialog.spline1D.h();
 				}
 				else
 				{
@@ -924,33 +924,33 @@ namespace Path3D
 				}
 				if (showVelocity)
 				{
-					if (Data.m_OptiCategory == OptimizationCategory.CAM)
+					if (PathDialog.m_OptiCategory == OptimizationCategory.CAM)
 					{
 						chart2.Series[0].Points.Add(new DataPoint(xPlot, yPlot));
 					}
-					else if (double.IsNaN(Data.m_pointPairs[Data.m_DataBufferFillIndex, i, 13]))
+					else if (double.IsNaN(PathDialog.m_pointPairs[PathDialog.m_DataBufferFillIndex, i, 13]))
 					{
 						chart2.Series[0].Points.Add(new DataPoint(time, 0.0));
 					}
-					else if (Data.spline1D != Data.spline1D_Y)
+					else if (PathDialog.spline1D != PathDialog.spline1D_Y)
 					{
-						chart2.Series[0].Points.Add(new DataPoint(time, Data.m_pointPairs[Data.m_DataBufferFillIndex, i, 7]));
+						chart2.Series[0].Points.Add(new DataPoint(time, PathDialog.m_pointPairs[PathDialog.m_DataBufferFillIndex, i, 7]));
 					}
 					else
 					{
-						chart2.Series[0].Points.Add(new DataPoint(time, Data.m_pointPairs[Data.m_DataBufferFillIndex, i, 10]));
+						chart2.Series[0].Points.Add(new DataPoint(time, PathDialog.m_pointPairs[PathDialog.m_DataBufferFillIndex, i, 10]));
 					}
 				}
-				term = Data.Velocities[i] * Data.m_ParameterLength / moveTime;
+				term = PathDialog.Velocities[i] * PathDialog.m_ParameterLength / moveTime;
 				term *= term;
-				double sum = Data.spline1D.I() * term;
-				term = Data.AccelerationProfile[i] * Data.m_ParameterLength / (moveTime * moveTime);
-				sum += Data.spline1D.h() * term;
+				double sum = PathDialog.spline1D.I() * term;
+				term = PathDialog.AccelerationProfile[i] * PathDialog.m_ParameterLength / (moveTime * moveTime);
+				sum += PathDialog.spline1D.h() * term;
 				acceleration = sum;
 				if (xAxisLabel.Text == StringTable.StringEntry028())
 				{
-					xPlot = Data.spline1D.g();
-					yPlot = Data.spline1D.I();
+					xPlot = PathDialog.spline1D.g();
+					yPlot = PathDialog.spline1D.I();
 				}
 				else
 				{
@@ -963,36 +963,36 @@ namespace Path3D
 				}
 				if (showAcceleration)
 				{
-					if (Data.m_OptiCategory == OptimizationCategory.CAM)
+					if (PathDialog.m_OptiCategory == OptimizationCategory.CAM)
 					{
 						chart2.Series[1].Points.Add(new DataPoint(xPlot, yPlot));
 					}
-					else if (double.IsNaN(Data.m_pointPairs[Data.m_DataBufferFillIndex, i, 13]))
+					else if (double.IsNaN(PathDialog.m_pointPairs[PathDialog.m_DataBufferFillIndex, i, 13]))
 					{
 						chart2.Series[1].Points.Add(new DataPoint(time, 0.0));
 					}
-					else if (Data.spline1D != Data.spline1D_Y)
+					else if (PathDialog.spline1D != PathDialog.spline1D_Y)
 					{
-						chart2.Series[1].Points.Add(new DataPoint(time, Data.m_pointPairs[Data.m_DataBufferFillIndex, i, 8]));
+						chart2.Series[1].Points.Add(new DataPoint(time, PathDialog.m_pointPairs[PathDialog.m_DataBufferFillIndex, i, 8]));
 					}
 					else
 					{
-						chart2.Series[1].Points.Add(new DataPoint(time, Data.m_pointPairs[Data.m_DataBufferFillIndex, i, 11]));
+						chart2.Series[1].Points.Add(new DataPoint(time, PathDialog.m_pointPairs[PathDialog.m_DataBufferFillIndex, i, 11]));
 					}
 				}
 				if (jerkLabel.Text == StringTable.StringEntry043() || jerkLabel.Text == StringTable.StringEntry025())
 				{
-					term = Data.Velocities[i] * Data.m_ParameterLength / moveTime;
-					sum = Data.AccelerationProfile[i] * Data.m_ParameterLength / (moveTime * moveTime);
-					sum = 3.0 * term * sum * Data.spline1D.I();
+					term = PathDialog.Velocities[i] * PathDialog.m_ParameterLength / moveTime;
+					sum = PathDialog.AccelerationProfile[i] * PathDialog.m_ParameterLength / (moveTime * moveTime);
+					sum = 3.0 * term * sum * PathDialog.spline1D.I();
 					term = term * term * term;
-					sum += Data.spline1D.i() * term;
-					term = Data.m_j[i] * Data.m_ParameterLength / (moveTime * moveTime * moveTime);
-					sum += Data.spline1D.h() * term;
+					sum += PathDialog.spline1D.i() * term;
+					term = PathDialog.JerkProfile[i] * PathDialog.m_ParameterLength / (moveTime * moveTime * moveTime);
+					sum += PathDialog.spline1D.h() * term;
 					if (xAxisLabel.Text == StringTable.StringEntry028())
 					{
-						xPlot = Data.spline1D.g();
-						yPlot = Data.spline1D.i();
+						xPlot = PathDialog.spline1D.g();
+						yPlot = PathDialog.spline1D.i();
 					}
 					else
 					{
@@ -1005,21 +1005,21 @@ namespace Path3D
 					}
 					if (showJerk)
 					{
-						if (Data.m_OptiCategory == OptimizationCategory.CAM)
+						if (PathDialog.m_OptiCategory == OptimizationCategory.CAM)
 						{
 							chart2.Series[2].Points.Add(new DataPoint(xPlot, yPlot));
 						}
-						else if (double.IsNaN(Data.m_pointPairs[Data.m_DataBufferFillIndex, i, 13]))
+						else if (double.IsNaN(PathDialog.m_pointPairs[PathDialog.m_DataBufferFillIndex, i, 13]))
 						{
 							chart2.Series[2].Points.Add(new DataPoint(time, 0.0));
 						}
-						else if (Data.spline1D != Data.spline1D_Y)
+						else if (PathDialog.spline1D != PathDialog.spline1D_Y)
 						{
-							chart2.Series[2].Points.Add(new DataPoint(time, Data.m_pointPairs[Data.m_DataBufferFillIndex, i, 9]));
+							chart2.Series[2].Points.Add(new DataPoint(time, PathDialog.m_pointPairs[PathDialog.m_DataBufferFillIndex, i, 9]));
 						}
 						else
 						{
-							chart2.Series[2].Points.Add(new DataPoint(time, Data.m_pointPairs[Data.m_DataBufferFillIndex, i, 12]));
+							chart2.Series[2].Points.Add(new DataPoint(time, PathDialog.m_pointPairs[PathDialog.m_DataBufferFillIndex, i, 12]));
 						}
 					}
 				}
@@ -1029,8 +1029,8 @@ namespace Path3D
 					// getChartData's fallback.
 					if (xAxisLabel.Text == StringTable.StringEntry028())
 					{
-						xPlot = Data.spline1D.g();
-						yPlot = Data.spline1D.h() * Data.spline1D.I();
+						xPlot = PathDialog.spline1D.g();
+						yPlot = PathDialog.spline1D.h() * PathDialog.spline1D.I();
 					}
 					else
 					{
@@ -1043,21 +1043,21 @@ namespace Path3D
 					}
 					if (showJerk)
 					{
-						if (Data.m_OptiCategory == OptimizationCategory.CAM)
+						if (PathDialog.m_OptiCategory == OptimizationCategory.CAM)
 						{
 							chart2.Series[2].Points.Add(new DataPoint(xPlot, yPlot));
 						}
-						else if (double.IsNaN(Data.m_pointPairs[Data.m_DataBufferFillIndex, i, 13]))
+						else if (double.IsNaN(PathDialog.m_pointPairs[PathDialog.m_DataBufferFillIndex, i, 13]))
 						{
 							chart2.Series[2].Points.Add(new DataPoint(time, 0.0));
 						}
-						else if (Data.spline1D != Data.spline1D_Y)
+						else if (PathDialog.spline1D != PathDialog.spline1D_Y)
 						{
-							chart2.Series[2].Points.Add(new DataPoint(time, Data.m_pointPairs[Data.m_DataBufferFillIndex, i, 9]));
+							chart2.Series[2].Points.Add(new DataPoint(time, PathDialog.m_pointPairs[PathDialog.m_DataBufferFillIndex, i, 9]));
 						}
 						else
 						{
-							chart2.Series[2].Points.Add(new DataPoint(time, Data.m_pointPairs[Data.m_DataBufferFillIndex, i, 12]));
+							chart2.Series[2].Points.Add(new DataPoint(time, PathDialog.m_pointPairs[PathDialog.m_DataBufferFillIndex, i, 12]));
 						}
 					}
 				}
@@ -1066,10 +1066,10 @@ namespace Path3D
 			{
 				if (xAxisLabel.Text == StringTable.StringEntry028())
 				{
-					chart1.ChartAreas[0].AxisX.Minimum = Data.spline1D.B()[1];
-					chart1.ChartAreas[0].AxisX.Maximum = Data.spline1D.B()[Data.spline1D.A()];
-					chart2.ChartAreas[0].AxisX.Minimum = Data.spline1D.B()[1];
-					chart2.ChartAreas[0].AxisX.Maximum = Data.spline1D.B()[Data.spline1D.A()];
+					chart1.ChartAreas[0].AxisX.Minimum = PathDialog.spline1D.B()[1];
+					chart1.ChartAreas[0].AxisX.Maximum = PathDialog.spline1D.B()[PathDialog.spline1D.A()];
+					chart2.ChartAreas[0].AxisX.Minimum = PathDialog.spline1D.B()[1];
+					chart2.ChartAreas[0].AxisX.Maximum = PathDialog.spline1D.B()[PathDialog.spline1D.A()];
 				}
 				else
 				{
@@ -1151,21 +1151,21 @@ namespace Path3D
 			chart2.Invalidate();
 			try
 			{
-				if (Data.m_OptiCategory == OptimizationCategory.CAM)
+				if (PathDialog.m_OptiCategory == OptimizationCategory.CAM)
 				{
 					xRadioButton.Text = StringTable.StringEntry028();
 					yRadioButton.Text = StringTable.StringEntry031();
 					zRadioButton.Text = StringTable.StringEntry033();
 				}
-				else if (Data.checkBoxEnergy.Checked)
+				else if (PathDialog.checkBoxEnergy.Checked)
 				{
-					if (Data.checkBoxPath.Checked)
+					if (PathDialog.checkBoxPath.Checked)
 					{
 						xRadioButton.Text = StringTable.StringEntry056();
 						yRadioButton.Text = StringTable.StringEntry057();
 						zRadioButton.Text = StringTable.StringEntry058();
 					}
-					else if (Data.checkBoxGA.Checked)
+					else if (PathDialog.checkBoxGA.Checked)
 					{
 						xRadioButton.Text = StringTable.StringEntry059();
 						yRadioButton.Text = StringTable.StringEntry060();
@@ -1195,11 +1195,11 @@ namespace Path3D
 			{
 				// Re-applies the typed cursor value, so the readouts follow the recomputed curves.
 				// Text that does not parse falls back to the chart cursor.
-				Chart2_CursorSetPosition(Convert.ToDouble(cursorTextBox.Text));
+				SetCursorPosition(Convert.ToDouble(cursorTextBox.Text));
 			}
 			catch (Exception ex2)
 			{
-				cursorTextBox.Text = ToString(chart2.ChartAreas[0].CursorX.Position);
+				cursorTextBox.Text = FormatValue(chart2.ChartAreas[0].CursorX.Position);
 				MessageBox.Show(ex2.Message);
 			}
 		}
@@ -1208,7 +1208,7 @@ namespace Path3D
 		{
 			if (xRadioButton.Checked)
 			{
-				Data.spline1D = Data.spline1D_X;
+				PathDialog.spline1D = PathDialog.spline1D_X;
 				chart1.ChartAreas[0].AxisY.Title = StringTable.StringEntry028();
 				chart1.ChartAreas[0].AxisY.TitleAlignment = StringAlignment.Center;
 				chart1.ChartAreas[0].AxisY.TextOrientation = TextOrientation.Stacked;
@@ -1220,7 +1220,7 @@ namespace Path3D
 		{
 			if (yRadioButton.Checked)
 			{
-				Data.spline1D = Data.spline1D_Y;
+				PathDialog.spline1D = PathDialog.spline1D_Y;
 				chart1.ChartAreas[0].AxisY.Title = StringTable.StringEntry031();
 				chart1.ChartAreas[0].AxisY.TitleAlignment = StringAlignment.Center;
 				chart1.ChartAreas[0].AxisY.TextOrientation = TextOrientation.Stacked;
@@ -1232,7 +1232,7 @@ namespace Path3D
 		{
 			if (zRadioButton.Checked)
 			{
-				Data.spline1D = Data.spline1D_Z;
+				PathDialog.spline1D = PathDialog.spline1D_Z;
 				chart1.ChartAreas[0].AxisY.Title = StringTable.StringEntry033();
 				chart1.ChartAreas[0].AxisY.TitleAlignment = StringAlignment.Center;
 				chart1.ChartAreas[0].AxisY.TextOrientation = TextOrientation.Stacked;
@@ -1267,11 +1267,11 @@ namespace Path3D
 			{
 				try
 				{
-					Chart2_CursorSetPosition(Convert.ToDouble(cursorTextBox.Text));
+					SetCursorPosition(Convert.ToDouble(cursorTextBox.Text));
 				}
 				catch (Exception ex)
 				{
-					cursorTextBox.Text = ToString(chart2.ChartAreas[0].CursorX.Position);
+					cursorTextBox.Text = FormatValue(chart2.ChartAreas[0].CursorX.Position);
 					MessageBox.Show(ex.Message);
 				}
 			}
@@ -1315,7 +1315,7 @@ namespace Path3D
 			// click only toggles whether jerk is shown.
 			if (e.Button == MouseButtons.Right)
 			{
-				if (Data.m_OptiCategory == OptimizationCategory.CAM)
+				if (PathDialog.m_OptiCategory == OptimizationCategory.CAM)
 				{
 					if (jerkLabel.Text == StringTable.StringEntry043())
 					{
@@ -1372,7 +1372,7 @@ namespace Path3D
 					jerkLabel.Text = StringTable.StringEntry047();
 				}
 			}
-			else if (Data.m_OptiCategory == OptimizationCategory.CAM)
+			else if (PathDialog.m_OptiCategory == OptimizationCategory.CAM)
 			{
 				xAxisLabel.Text = StringTable.StringEntry028();
 				velocityLabel.Text = StringTable.StringEntry019();

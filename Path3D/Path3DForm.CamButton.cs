@@ -16,7 +16,7 @@ namespace Path3D
 				m_DisplayProgress = true;
 				// The current caption is kept here so that unchecking restores it; checking twice
 				// without unchecking would overwrite the saved caption with the progress text.
-				licenseFileName = GetText();
+				savedStatusText = GetText();
 				SetText(StringTable.StringEntry281());
 			}
 			else
@@ -24,7 +24,7 @@ namespace Path3D
 				// Unchecking also stops a running optimization, not only the progress display.
 				m_OptimizationStatus = OptimizationStatus.Stopped;
 				m_DisplayProgress = false;
-				SetText(licenseFileName);
+				SetText(savedStatusText);
 			}
 		}
 		
@@ -32,7 +32,7 @@ namespace Path3D
 		/// Closing is cancelled and the form only hidden, so the instance and its grid contents
 		/// survive to be shown again.
 		/// </summary>
-		private void ApplyBoundaryConditions(object o, FormClosingEventArgs p)
+		private void HideInsteadOfClosing(object o, FormClosingEventArgs p)
 		{
 			p.Cancel = true;
 			this.Hide();

@@ -347,7 +347,7 @@ namespace Path3D
                 evaluationCount = 0;
                 bestCost = double.MaxValue;
                 BestEnergy = double.MaxValue;
-                if (m_OpimizationType == OpimizationType.GeneticAlgorithms)
+                if (m_OptimizationType == OptimizationType.GeneticAlgorithms)
                 {
                     IOptimization = GeneticAlgorithm;
                 }
@@ -362,7 +362,7 @@ namespace Path3D
                 // assumes both splines have the same number of points.
                 IOptimization.A(spline1D_Y.A() * 2);
                 IOptimization.B((byte)0);
-                if (m_OpimizationType == OpimizationType.GeneticAlgorithms)
+                if (m_OptimizationType == OptimizationType.GeneticAlgorithms)
                 {
                     GeneticAlgorithm.b(200);
                     GeneticAlgorithm.C(50000);
@@ -396,7 +396,7 @@ namespace Path3D
                         }
 
                         IOptimization.D()[k] = 0.001d;
-                        if (m_OpimizationType != OpimizationType.GeneticAlgorithms)
+                        if (m_OptimizationType != OptimizationType.GeneticAlgorithms)
                         {
                             HillClimbing.e()[k] = 3;
                         }
@@ -419,7 +419,7 @@ namespace Path3D
                         }
 
                         IOptimization.D()[k] = 0.001d;
-                        if (m_OpimizationType != OpimizationType.GeneticAlgorithms)
+                        if (m_OptimizationType != OptimizationType.GeneticAlgorithms)
                         {
                             HillClimbing.e()[k] = 3;
                         }
@@ -437,7 +437,7 @@ namespace Path3D
                         IOptimization.C()[k] = IOptimization.b()[k] - m_RangePoint[i];
                         IOptimization.c()[k] = IOptimization.b()[k] + m_RangePoint[i];
                         IOptimization.D()[k] = 0.001d;
-                        if (m_OpimizationType != OpimizationType.GeneticAlgorithms)
+                        if (m_OptimizationType != OptimizationType.GeneticAlgorithms)
                         {
                             HillClimbing.e()[k] = 3;
                         }
@@ -453,7 +453,7 @@ namespace Path3D
                         IOptimization.C()[k] = IOptimization.b()[k] - m_RangePoint[i];
                         IOptimization.c()[k] = IOptimization.b()[k] + m_RangePoint[i];
                         IOptimization.D()[k] = 0.001d;
-                        if (m_OpimizationType != OpimizationType.GeneticAlgorithms)
+                        if (m_OptimizationType != OptimizationType.GeneticAlgorithms)
                         {
                             HillClimbing.e()[k] = 3;
                         }

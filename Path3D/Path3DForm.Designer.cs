@@ -40,7 +40,7 @@ namespace Path3D {
             this.MenuItemCopy = new System.Windows.Forms.ToolStripMenuItem();
             this.MenuItemPaste = new System.Windows.Forms.ToolStripMenuItem();
             this.MenuSeparator = new System.Windows.Forms.ToolStripSeparator();
-            this.MenuItemClear = new System.Windows.Forms.ToolStripMenuItem();
+            this.MenuItemInsertRow = new System.Windows.Forms.ToolStripMenuItem();
             this.dataGridViewTangents = new System.Windows.Forms.DataGridView();
             this.ColumnR = new System.Windows.Forms.DataGridViewTextBoxColumn();
             this.ColumnT = new System.Windows.Forms.DataGridViewTextBoxColumn();
@@ -332,7 +332,7 @@ namespace Path3D {
             this.MenuItemCopy,
             this.MenuItemPaste,
             this.MenuSeparator,
-            this.MenuItemClear});
+            this.MenuItemInsertRow});
             this.ContextMenuGrid.Name = StringTable.StringEntry179();
             this.ContextMenuGrid.Size = new System.Drawing.Size(210, 76);
             // 
@@ -355,12 +355,12 @@ namespace Path3D {
             this.MenuSeparator.Name = StringTable.StringEntry184();
             this.MenuSeparator.Size = new System.Drawing.Size(206, 6);
             // 
-            // MenuItemClear
+            // MenuItemInsertRow
             // 
-            this.MenuItemClear.Name = StringTable.StringEntry185();
-            this.MenuItemClear.Size = new System.Drawing.Size(209, 22);
-            this.MenuItemClear.Text = StringTable.StringEntry186();
-            this.MenuItemClear.Click += new System.EventHandler(this.InsertRow);
+            this.MenuItemInsertRow.Name = StringTable.StringEntry185();
+            this.MenuItemInsertRow.Size = new System.Drawing.Size(209, 22);
+            this.MenuItemInsertRow.Text = StringTable.StringEntry186();
+            this.MenuItemInsertRow.Click += new System.EventHandler(this.InsertRow);
             // 
             // dataGridViewTangents
             // 
@@ -610,7 +610,7 @@ namespace Path3D {
             this.Controls.Add(this.ButtonStartStop);
             this.Name = StringTable.StringEntry239();
             this.Text = StringTable.StringEntry003();
-            this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.ApplyBoundaryConditions);
+            this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.HideInsteadOfClosing);
             this.Load += new System.EventHandler(this.SetupToolTips);
             this.statusStrip.ResumeLayout(false);
             this.statusStrip.PerformLayout();

@@ -14,7 +14,7 @@ namespace Path3D
 {
     public partial class Path3DForm : Form
     {
-        public enum OpimizationType { GeneticAlgorithms = 1, HillClimbing };
+        public enum OptimizationType { GeneticAlgorithms = 1, HillClimbing };
 
         /// <summary>
         /// Returns 0 when a new result file was read, otherwise -1; any exception is written to the

@@ -25,7 +25,7 @@ namespace Path3D
 			this.m_DataBufferFillIndex = 0;
 			this.evaluationCount = 0;
 			this.bestCost = double.MaxValue;
-			if (this.m_OpimizationType == OpimizationType.GeneticAlgorithms)
+			if (this.m_OptimizationType == OptimizationType.GeneticAlgorithms)
 			{
 				this.IOptimization = this.GeneticAlgorithm;
 			}
@@ -67,7 +67,7 @@ namespace Path3D
 				}
 			}
 			this.IOptimization.B((byte)0);
-			if (this.m_OpimizationType == OpimizationType.GeneticAlgorithms)
+			if (this.m_OptimizationType == OptimizationType.GeneticAlgorithms)
 			{
 				this.GeneticAlgorithm.b(10);
 				this.GeneticAlgorithm.C(1000);
@@ -134,7 +134,7 @@ namespace Path3D
 							this.IOptimization.c()[num3] = this.IOptimization.b()[num3];
 						}
 						this.IOptimization.D()[num3] = 0.001;
-						if (this.m_OpimizationType != OpimizationType.GeneticAlgorithms)
+						if (this.m_OptimizationType != OptimizationType.GeneticAlgorithms)
 						{
 							this.HillClimbing.F()[num3] = num;
 							this.HillClimbing.e()[num3] = num2;
@@ -150,7 +150,7 @@ namespace Path3D
 						this.IOptimization.C()[num3] = this.IOptimization.b()[num3] - this.m_RangePoint[i];
 						this.IOptimization.c()[num3] = this.IOptimization.b()[num3] + this.m_RangePoint[i];
 						this.IOptimization.D()[num3] = 0.001;
-						if (this.m_OpimizationType != OpimizationType.GeneticAlgorithms)
+						if (this.m_OptimizationType != OptimizationType.GeneticAlgorithms)
 						{
 							this.HillClimbing.F()[num3] = num;
 							this.HillClimbing.e()[num3] = num2;
@@ -187,7 +187,7 @@ namespace Path3D
 							this.IOptimization.c()[num3] = this.IOptimization.b()[num3];
 						}
 						this.IOptimization.D()[num3] = 0.001;
-						if (this.m_OpimizationType != OpimizationType.GeneticAlgorithms)
+						if (this.m_OptimizationType != OptimizationType.GeneticAlgorithms)
 						{
 							this.HillClimbing.F()[num3] = num;
 							this.HillClimbing.e()[num3] = num2;
@@ -214,7 +214,7 @@ namespace Path3D
 						this.IOptimization.C()[num3] = this.IOptimization.b()[num3] - this.m_RangeOrientation[i];
 						this.IOptimization.c()[num3] = this.IOptimization.b()[num3] + this.m_RangeOrientation[i];
 						this.IOptimization.D()[num3] = 0.001;
-						if (this.m_OpimizationType != OpimizationType.GeneticAlgorithms)
+						if (this.m_OptimizationType != OptimizationType.GeneticAlgorithms)
 						{
 							this.HillClimbing.F()[num3] = num;
 							this.HillClimbing.e()[num3] = num2;
@@ -252,7 +252,7 @@ namespace Path3D
 							{
 								this.IOptimization.D()[num3] = 0.01;
 							}
-							if (this.m_OpimizationType != OpimizationType.GeneticAlgorithms)
+							if (this.m_OptimizationType != OptimizationType.GeneticAlgorithms)
 							{
 								this.HillClimbing.F()[num3] = num;
 								this.HillClimbing.e()[num3] = fixedRange;
@@ -288,7 +288,7 @@ namespace Path3D
 							{
 								this.IOptimization.D()[num3] = 0.01;
 							}
-							if (this.m_OpimizationType != OpimizationType.GeneticAlgorithms)
+							if (this.m_OptimizationType != OptimizationType.GeneticAlgorithms)
 							{
 								this.HillClimbing.F()[num3] = num;
 								this.HillClimbing.e()[num3] = fixedRange;
@@ -306,7 +306,7 @@ namespace Path3D
 					this.IOptimization.C()[num3] = Math.Max(0.08, this.m_StartRamp - 0.12);
                     this.IOptimization.c()[num3] = Math.Min(this.m_StartRamp + 0.12, 0.5);
 					this.IOptimization.D()[num3] = 0.01;
-					if (this.m_OpimizationType != OpimizationType.GeneticAlgorithms)
+					if (this.m_OptimizationType != OptimizationType.GeneticAlgorithms)
 					{
 						this.HillClimbing.F()[num3] = num;
 						this.HillClimbing.e()[num3] = fixedRange;
@@ -316,7 +316,7 @@ namespace Path3D
                     this.IOptimization.C()[num3] = Math.Max(0.08, this.m_StopRamp - 0.12);
                     this.IOptimization.c()[num3] = Math.Min(this.m_StopRamp + 0.12, 0.5);
 					this.IOptimization.D()[num3] = 0.01;
-					if (this.m_OpimizationType != OpimizationType.GeneticAlgorithms)
+					if (this.m_OptimizationType != OptimizationType.GeneticAlgorithms)
 					{
 						this.HillClimbing.F()[num3] = num;
 						this.HillClimbing.e()[num3] = fixedRange;
@@ -333,7 +333,7 @@ namespace Path3D
 					this.IOptimization.C()[num3] = this.IOptimization.b()[num3] - this.spline.C()[i2];
 					this.IOptimization.c()[num3] = this.IOptimization.b()[num3] + this.spline.C()[i2];
 					this.IOptimization.D()[num3] = 0.001;
-					if (this.m_OpimizationType != OpimizationType.GeneticAlgorithms)
+					if (this.m_OptimizationType != OptimizationType.GeneticAlgorithms)
 					{
 						this.HillClimbing.F()[num3] = num;
 						this.HillClimbing.e()[num3] = num2;

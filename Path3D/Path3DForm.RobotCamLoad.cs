@@ -52,7 +52,7 @@ namespace Path3D
             string File;
             System.Data.DataSet dataSet = new System.Data.DataSet();
             dataSet.ReadXml(FileName);
-            Graphs.Data.m_OptiCategory = OptimizationCategory.Robotic;
+            Graphs.PathDialog.m_OptiCategory = OptimizationCategory.Robotic;
             m_Path = checkBoxPath.Checked;
             m_ShowAccel = checkBoxGA.Checked;
             m_Energy = checkBoxEnergy.Checked;

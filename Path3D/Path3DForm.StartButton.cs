@@ -229,11 +229,11 @@ namespace Path3D
                 this.m_FixedRangePoint = System.Convert.ToDouble(this.textBoxDeltaRange.Text);
                 if (this.checkBoxGA.Checked == true)
                 {
-                    this.m_OpimizationType = Path3D.Path3DForm.OpimizationType.GeneticAlgorithms;
+                    this.m_OptimizationType = Path3D.Path3DForm.OptimizationType.GeneticAlgorithms;
                 }
                 else
                 {
-                    this.m_OpimizationType = Path3D.Path3DForm.OpimizationType.HillClimbing;
+                    this.m_OptimizationType = Path3D.Path3DForm.OptimizationType.HillClimbing;
                 }
                 // m_ShowAccel mirrors the genetic algorithm check box rather than a separate
                 // option.
@@ -253,12 +253,12 @@ namespace Path3D
                 // The caption change is what routes the next click to the stop branch, so it must
                 // happen before the thread starts.
                 ButtonStartStop.Text = StringTable.StringEntry274();
-                this.thread1 = new System.Threading.Thread(optimizeSpline);
+                this.optimizerThread = new System.Threading.Thread(optimizeSpline);
                 // TrySetApartmentState returns false rather than throwing if the state cannot be
                 // set.
-                this.thread1.TrySetApartmentState(System.Threading.ApartmentState.STA);
-                this.thread1.Priority = System.Threading.ThreadPriority.AboveNormal;
-                this.thread1.Start();
+                this.optimizerThread.TrySetApartmentState(System.Threading.ApartmentState.STA);
+                this.optimizerThread.Priority = System.Threading.ThreadPriority.AboveNormal;
+                this.optimizerThread.Start();
             }
             else if (ButtonStartStop.Text == StringTable.StringEntry106())
             {
@@ -293,10 +293,10 @@ namespace Path3D
                 // movement type, licence or grid reading.
                 if (this.checkBoxPath.Checked)
                 {
-                    this.thread1 = new System.Threading.Thread(optimizeSERVOsoftCAM);
-                    this.thread1.TrySetApartmentState(System.Threading.ApartmentState.STA);
-                    this.thread1.Priority = System.Threading.ThreadPriority.Highest;
-                    this.thread1.Start();
+                    this.optimizerThread = new System.Threading.Thread(optimizeSERVOsoftCAM);
+                    this.optimizerThread.TrySetApartmentState(System.Threading.ApartmentState.STA);
+                    this.optimizerThread.Priority = System.Threading.ThreadPriority.Highest;
+                    this.optimizerThread.Start();
                     return;
                 }
                 this.m_ActualMoveType = (SiMoPoly.MovementTypes)(this.comboBoxMoveType.SelectedIndex + 1);
@@ -431,16 +431,16 @@ namespace Path3D
                 this.m_FixedRangeOrientation = System.Convert.ToDouble(this.textBoxDeltaOrientation.Text);
                 if (this.checkBoxGA.Checked == true)
                 {
-                    this.m_OpimizationType = Path3D.Path3DForm.OpimizationType.GeneticAlgorithms;
+                    this.m_OptimizationType = Path3D.Path3DForm.OptimizationType.GeneticAlgorithms;
                 }
                 else
                 {
-                    this.m_OpimizationType = Path3D.Path3DForm.OpimizationType.HillClimbing;
+                    this.m_OptimizationType = Path3D.Path3DForm.OptimizationType.HillClimbing;
                 }
-                this.thread1 = new System.Threading.Thread(optimizeCAM);
-                this.thread1.TrySetApartmentState(System.Threading.ApartmentState.STA);
-                this.thread1.Priority = System.Threading.ThreadPriority.Highest;
-                this.thread1.Start();
+                this.optimizerThread = new System.Threading.Thread(optimizeCAM);
+                this.optimizerThread.TrySetApartmentState(System.Threading.ApartmentState.STA);
+                this.optimizerThread.Priority = System.Threading.ThreadPriority.Highest;
+                this.optimizerThread.Start();
             }
             else
             {

@@ -50,7 +50,7 @@ namespace Path3D
 		internal System.Windows.Forms.StatusStrip statusStrip;
 		internal System.Windows.Forms.TextBox textBoxDeltaOrientation;
 		internal System.Windows.Forms.TextBox textBoxDeltaRange;
-		internal System.Windows.Forms.ToolStripMenuItem MenuItemClear;
+		internal System.Windows.Forms.ToolStripMenuItem MenuItemInsertRow;
 		internal System.Windows.Forms.ToolStripMenuItem MenuItemCopy;
 		internal System.Windows.Forms.ToolStripMenuItem MenuItemPaste;
 		internal System.Windows.Forms.ToolStripSeparator MenuSeparator;
@@ -61,7 +61,7 @@ namespace Path3D
 		public bool _appPaused;
 		public bool m_DisplayProgress;
 		// The status text saved while the progress display replaces it.
-		private string licenseFileName;
+		private string savedStatusText;
 
 		// The path (one spline per axis), the CAM curves (X is the master), the curve Graphs shows,
 		// the orientation splines and the joint splines.
@@ -80,7 +80,7 @@ namespace Path3D
 		public double[] NormalizedPositions;
 		public double[] Velocities;
 		public double[] AccelerationProfile;
-		public double[] m_j;
+		public double[] JerkProfile;
 		public double m_ParameterLength;
 		internal double m_StartRamp;
 		internal double m_StopRamp;
@@ -99,11 +99,11 @@ namespace Path3D
 		public SiMoPO.IParameterOptimization IOptimization;
 		internal SiMoPO.GA.IGeneticAlgorithm GeneticAlgorithm = ParallelRunner.CreateWorker(GlobalMembersPath3DForm.MAXDIMENSION);
 		internal SiMoPO.HC.IHillClimbing HillClimbing = OptimizerRunner.CreateOptimizer(GlobalMembersPath3DForm.MAXDIMENSION);
-		internal OpimizationType m_OpimizationType;
-		internal System.Threading.Thread thread1;
+		internal OptimizationType m_OptimizationType;
+		internal System.Threading.Thread optimizerThread;
 		internal double bestCost;
 		internal double BestEnergy;
-		internal double currentValue;
+		internal double bestCandidateEnergy;
 		internal int evaluationCount;
 		internal double[] SavedValues;
 		internal bool FirstPassActive;
@@ -123,7 +123,7 @@ namespace Path3D
 			NormalizedPositions = new double[GlobalMembersPath3DForm.DIMPOINTS + 1];
 			Velocities = new double[GlobalMembersPath3DForm.DIMPOINTS + 1];
 			AccelerationProfile = new double[GlobalMembersPath3DForm.DIMPOINTS + 1];
-			m_j = new double[GlobalMembersPath3DForm.DIMPOINTS + 1];
+			JerkProfile = new double[GlobalMembersPath3DForm.DIMPOINTS + 1];
 			m_PTP_SmoothingDistance = new double[GlobalMembersPath3DForm.MAXDIMENSION + 1, 6];
 			m_PTP_LeadOffset = new double[GlobalMembersPath3DForm.MAXDIMENSION + 1, 6];
 			m_RangePoint = new double[GlobalMembersPath3DForm.MAXDIMENSION + 1];
@@ -218,7 +218,7 @@ namespace Path3D
 				NormalizedPositions[i] = state[0];
 				Velocities[i] = state[1];
 				AccelerationProfile[i] = state[2];
-				m_j[i] = state[3];
+				JerkProfile[i] = state[3];
 			}
 			if (bPath)
 			{

@@ -1080,7 +1080,7 @@ namespace Path3D
                             }
                             pathPower += jointPower[axis];
                         }
-                        // Same weighting and step as the scoring loop, so currentValue matches the
+                        // Same weighting and step as the scoring loop, so bestCandidateEnergy matches the
                         // energy cost.
                         energy += stepPower * moveTime / stepCount;
                         for ( int fill = sample; fill < sample + step && fill <= 4000; fill++ )
@@ -1089,7 +1089,7 @@ namespace Path3D
                             m_pointPairs[bufferIndex, fill, 13] = Convert.ToSingle(stepPower);
                         }
                     }
-                    currentValue = energy;
+                    bestCandidateEnergy = energy;
                 }
                 else
                 {
@@ -1179,13 +1179,13 @@ namespace Path3D
             evaluationCount++;
             string unit = StringTable.StringEntry103();
             double shownValue;
-            // In the first pass with energy, BestEnergy follows currentValue, which changes only
+            // In the first pass with energy, BestEnergy follows bestCandidateEnergy, which changes only
             // on a bestCost improvement. That can also overwrite SavedValues.
             if ( m_Energy && FirstPassActive )
             {
-                if ( currentValue < BestEnergy )
+                if ( bestCandidateEnergy < BestEnergy )
                 {
-                    BestEnergy = currentValue;
+                    BestEnergy = bestCandidateEnergy;
                     for ( int index = 0; index < OptimizationAlgorithm.A(); index++ )
                     {
                         SavedValues[index] = OptimizationAlgorithm.b()[index];

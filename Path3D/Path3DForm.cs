@@ -129,7 +129,7 @@ namespace Path3D
             #endregion
 
             #region Hill Climbing / Genetic Algortithm Settings
-            if (this.m_OpimizationType == OpimizationType.GeneticAlgorithms)
+            if (this.m_OptimizationType == OptimizationType.GeneticAlgorithms)
                 IOptimization = GeneticAlgorithm;
             else
                 IOptimization = HillClimbing;
@@ -164,7 +164,7 @@ namespace Path3D
             IOptimization.B((byte)0);
 
             // SearchTypes S_Maximum = 0, S_Minimum = 1
-            if (this.m_OpimizationType == OpimizationType.GeneticAlgorithms)
+            if (this.m_OptimizationType == OptimizationType.GeneticAlgorithms)
             {
                 // Number of Individuals
                 GeneticAlgorithm.b(40);
@@ -247,7 +247,7 @@ namespace Path3D
                         IOptimization.D()[paraind] = 0.001;
 
                         // check type
-                        if (this.m_OpimizationType != OpimizationType.GeneticAlgorithms)
+                        if (this.m_OptimizationType != OptimizationType.GeneticAlgorithms)
                         {
                             this.HillClimbing.F()[paraind] = type; // type
                             this.HillClimbing.e()[paraind] = range; // stepsize/fixed position/range
@@ -266,7 +266,7 @@ namespace Path3D
                         IOptimization.D()[paraind] = 0.001;
 
                         // check type
-                        if (this.m_OpimizationType != OpimizationType.GeneticAlgorithms)
+                        if (this.m_OptimizationType != OptimizationType.GeneticAlgorithms)
                         {
                             this.HillClimbing.F()[paraind] = type; // type
                             this.HillClimbing.e()[paraind] = range; // stepsize/fixed position/range
@@ -311,7 +311,7 @@ namespace Path3D
                         }
                         IOptimization.D()[paraind] = 0.001;
 
-                        if (this.m_OpimizationType != OpimizationType.GeneticAlgorithms)
+                        if (this.m_OptimizationType != OptimizationType.GeneticAlgorithms)
                         {
                             this.HillClimbing.F()[paraind] = type; // type
                             this.HillClimbing.e()[paraind] = range; // stepsize/fixed position/range
@@ -344,7 +344,7 @@ namespace Path3D
                         IOptimization.D()[paraind] = 0.001;
 
                         // type
-                        if (this.m_OpimizationType != OpimizationType.GeneticAlgorithms)
+                        if (this.m_OptimizationType != OptimizationType.GeneticAlgorithms)
                         {
                             this.HillClimbing.F()[paraind] = type; // type
                             this.HillClimbing.e()[paraind] = range; // stepsize/fixed position/range
@@ -388,7 +388,7 @@ namespace Path3D
                                 IOptimization.D()[paraind] = 0.01;
 
                             // check type
-                            if (this.m_OpimizationType != OpimizationType.GeneticAlgorithms)
+                            if (this.m_OptimizationType != OptimizationType.GeneticAlgorithms)
                             {
                                 this.HillClimbing.e()[paraind] = stepx; // stepsize/fixed position/range
                                 this.HillClimbing.F()[paraind] = type;
@@ -447,7 +447,7 @@ namespace Path3D
                                 IOptimization.D()[paraind] = 0.01;
 
                             // check type
-                            if (this.m_OpimizationType != OpimizationType.GeneticAlgorithms)
+                            if (this.m_OptimizationType != OptimizationType.GeneticAlgorithms)
                             {
                                 this.HillClimbing.e()[paraind] = stepx; // stepsize/fixed position/range
                                 this.HillClimbing.F()[paraind] = type;
@@ -467,7 +467,7 @@ namespace Path3D
                     IOptimization.c()[paraind] = Math.Min(m_StartRamp + 0.12, 0.50);
                     IOptimization.D()[paraind] = 0.01;
 
-                    if (this.m_OpimizationType != OpimizationType.GeneticAlgorithms)
+                    if (this.m_OptimizationType != OptimizationType.GeneticAlgorithms)
                     {
                         this.HillClimbing.e()[paraind] = stepx; // stepsize/fixed position/range
                         this.HillClimbing.F()[paraind] = type;
@@ -479,7 +479,7 @@ namespace Path3D
                     IOptimization.c()[paraind] = Math.Min(m_StopRamp + 0.12, 0.50);
                     IOptimization.D()[paraind] = 0.01;
 
-                    if (this.m_OpimizationType != OpimizationType.GeneticAlgorithms)
+                    if (this.m_OptimizationType != OptimizationType.GeneticAlgorithms)
                     {
                         this.HillClimbing.e()[paraind] = stepx; // stepsize/fixed position/range
                         this.HillClimbing.F()[paraind] = type;
@@ -502,7 +502,7 @@ namespace Path3D
                     this.IOptimization.c()[paraind] = this.IOptimization.b()[paraind] + spline.C()[j];
                     IOptimization.D()[paraind] = 0.001;
                     // check type
-                    if (this.m_OpimizationType != OpimizationType.GeneticAlgorithms)
+                    if (this.m_OptimizationType != OptimizationType.GeneticAlgorithms)
                     {
                         this.HillClimbing.F()[paraind] = type; // type
                         this.HillClimbing.e()[paraind] = range; // stepsize/fixed position/range

@@ -14,7 +14,7 @@ namespace App.Legs
         private SharpDX.Vector3 frontTip;
         private SharpDX.Vector3 rearTip;
         private SharpDX.Vector3 pivotPosition;
-        private float totalForce;
+        private float totalOffset;
         private float frontOffset;
         private float rearOffset;
         private float clearance;
@@ -64,14 +64,14 @@ namespace App.Legs
             pivotPosition = value;
         }
 
-        public void SetTotalForce(float value)
+        public void SetTotalOffset(float value)
         {
-            totalForce = value;
+            totalOffset = value;
         }
 
-        public float GetTotalForce()
+        public float GetTotalOffset()
         {
-            return totalForce;
+            return totalOffset;
         }
 
         public void SetStepOffset(float forward, float side)
@@ -110,7 +110,7 @@ namespace App.Legs
 
         /// <summary>
         /// Offsets must be computed before reaches, because the reaches read them. Call this again
-        /// after changing lengths or force.
+        /// after changing lengths or the total offset.
         /// </summary>
         public void Initialize()
         {
@@ -257,15 +257,15 @@ namespace App.Legs
 
         private void ComputeFrontOffset()
         {
-            // The force is split in proportion to segment length, and the two offsets always sum
-            // to -totalForce. With lengths 3 and 1 and force 8, the offsets are -6 and -2. A zero
+            // The total offset is split in proportion to segment length, and the two offsets always sum
+            // to -totalOffset. With lengths 3 and 1 and a total of 8, the offsets are -6 and -2. A zero
             // total length divides by zero.
-            frontOffset = frontLength / (frontLength + rearLength) * -totalForce;
+            frontOffset = frontLength / (frontLength + rearLength) * -totalOffset;
         }
 
         private void ComputeRearOffset()
         {
-            rearOffset = rearLength / (frontLength + rearLength) * -totalForce;
+            rearOffset = rearLength / (frontLength + rearLength) * -totalOffset;
         }
 
         private void ComputeAnchorPoint()

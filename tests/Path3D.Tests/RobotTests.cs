@@ -289,7 +289,7 @@ namespace Path3D.Tests
             Assert.Equal(seed, qi);
         }
 
-        // The 3D view's leg: links 3 and 1 share a force of 8 as offsets -6 and -2, and the pivot
+        // The 3D view's leg: links 3 and 1 share a total offset of 8 as offsets -6 and -2, and the pivot
         // sits 5 along +X from the base, a heading of a quarter turn.
         [Fact]
         public void LegPoseFollowsTheBaseFromTheFirstUpdate()
@@ -297,7 +297,7 @@ namespace Path3D.Tests
             var leg = new App.Legs.LegSolver();
             leg.SetFrontLength(3);
             leg.SetRearLength(1);
-            leg.SetTotalForce(8);
+            leg.SetTotalOffset(8);
             leg.SetStepOffset(1, 0);
             leg.Initialize();
             leg.SetBasePosition(new SharpDX.Vector3(5, 0, 0));

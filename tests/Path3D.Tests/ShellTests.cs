@@ -210,7 +210,7 @@ namespace Path3D.Tests
         {
             form.Show();
             form.ButtonStartStop.PerformClick();
-            PumpWhile(() => form.thread1.IsAlive);
+            PumpWhile(() => form.optimizerThread.IsAlive);
         }
 
         [Theory]
@@ -279,7 +279,7 @@ namespace Path3D.Tests
                 form.ButtonStartStop.PerformClick();
                 PumpWhile(() => form.evaluationCount < 500);
                 form.ButtonStartStop.PerformClick();
-                PumpWhile(() => form.thread1.IsAlive);
+                PumpWhile(() => form.optimizerThread.IsAlive);
                 // A whole run of the genetic algorithm takes about 40000 evaluations.
                 Assert.InRange(form.evaluationCount, 500, 2000);
                 Assert.Equal(OptimizationStatus.Stopped, form.m_OptimizationStatus);
@@ -364,7 +364,7 @@ namespace Path3D.Tests
                 form.ButtonStartStop.PerformClick();
 
                 // Nothing ran, and the buttons wait for a second point.
-                Assert.Null(form.thread1);
+                Assert.Null(form.optimizerThread);
                 Assert.True(form.ButtonAction2.Enabled);
                 Assert.True(form.ButtonStartStop.Enabled);
                 Assert.Equal(App.Text.StringTable.StringEntry106(), form.ButtonStartStop.Text);
@@ -484,7 +484,7 @@ namespace Path3D.Tests
 
                 string curveKeyMissing = App.Text.StringTable.StringEntry270();
                 Assert.Equal(new[] { curveKeyMissing, curveKeyMissing }, shown);
-                Assert.Null(form.thread1);
+                Assert.Null(form.optimizerThread);
                 Assert.Equal(0f, doc.GetPointValue(0, 4000, 1));
             }
         }

@@ -32,7 +32,7 @@ namespace HostingWfInWPF
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
             app = new LanvaNor.BoxApp(System.Diagnostics.Process.GetCurrentProcess().Handle);
-            mainForm = app.mainForm;
+            mainForm = app.Document;
 
             // Set the dialog as the content of the Windows Forms host control.
             System.Windows.Forms.Integration.WindowsFormsHost host1 = new System.Windows.Forms.Integration.WindowsFormsHost();
@@ -78,8 +78,8 @@ namespace HostingWfInWPF
             // Open the file given at startup
             if (sFilename != StringTable.GetText0())
             {
-                mainForm.sStartupArgs = sFilename;
-                mainForm.FileOpenWithFileName(mainForm.sStartupArgs);
+                mainForm.StartupFileName = sFilename;
+                mainForm.FileOpenWithFileName(mainForm.StartupFileName);
                 Title = mainForm.Path3DDialog.Text;
                 if (mainForm.Path3DDialog.IsRobotic())
                 {
