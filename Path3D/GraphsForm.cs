@@ -790,7 +790,7 @@ namespace Path3D
 			return value.ToString(StringTable.StringEntry045());
 		}
 
-		public void updateCharts(bool m_Loop = false)
+		public void updateCharts(bool inputEnergy = false)
 		{
 			PathDialog.spline1D.Calculate();
 			double moveTime = PathDialog.m_MoveTime;
@@ -840,7 +840,7 @@ namespace Path3D
 				{
 					xAxisLabel.Text = StringTable.StringEntry051();
 					chart1.ChartAreas[0].AxisX.Title = StringTable.StringEntry051();
-					if (m_Loop)
+					if (inputEnergy)
 					{
 						chart1.ChartAreas[0].AxisY.Title = StringTable.StringEntry052();
 					}

@@ -9,7 +9,7 @@ namespace Path3D
 {
 	public partial class Path3DForm : System.Windows.Forms.Form
 	{
-		private void OnProgressCheckedChanged(object o, EventArgs p)
+		private void OnProgressCheckedChanged(object sender, EventArgs e)
 		{
 			if (checkBoxProgress.Checked)
 			{
@@ -32,9 +32,9 @@ namespace Path3D
 		/// Closing is cancelled and the form only hidden, so the instance and its grid contents
 		/// survive to be shown again.
 		/// </summary>
-		private void HideInsteadOfClosing(object o, FormClosingEventArgs p)
+		private void HideInsteadOfClosing(object sender, FormClosingEventArgs e)
 		{
-			p.Cancel = true;
+			e.Cancel = true;
 			this.Hide();
 		}
 		
@@ -465,21 +465,21 @@ namespace Path3D
 			{
 				// Passed by reference as a starting value; WaitForResults may overwrite all three
 				// values.
-				string CoilName = StringTable.StringEntry044();
-				double WireDiameter = 0;
-				double Windings = 0;
+				string comment = StringTable.StringEntry044();
+				double maxForce = 0;
+				double runTime = 0;
 				// Only a return of 0 shows the result values; any other return falls back to the
 				// plain status text.
-				if (WaitForResults(2, ref CoilName, ref WireDiameter, ref Windings) == 0)
+				if (WaitForResults(2, ref comment, ref maxForce, ref runTime) == 0)
 				{
 					// This one returned name is swapped for another table entry before display.
-					if (CoilName == StringTable.StringEntry111())
+					if (comment == StringTable.StringEntry111())
 					{
-						CoilName = StringTable.StringEntry112();
+						comment = StringTable.StringEntry112();
 					}
-					SetText(StringTable.StringEntry330() + CoilName + StringTable.StringEntry114() +
-					        WireDiameter.ToString(StringTable.StringEntry115()) + StringTable.StringEntry116() +
-					        Windings.ToString(StringTable.StringEntry115()) + StringTable.StringEntry117());
+					SetText(StringTable.StringEntry330() + comment + StringTable.StringEntry114() +
+					        maxForce.ToString(StringTable.StringEntry115()) + StringTable.StringEntry116() +
+					        runTime.ToString(StringTable.StringEntry115()) + StringTable.StringEntry117());
 				}
 				else
 				{

@@ -41,39 +41,39 @@ namespace Path3D
                 HillClimbing.A(SearchTypes.Full);
                 HillClimbing.B(0);
 
-                int t = 0;
+                int paramIndex = 0;
                 // Parameters are interleaved per interior point. Even slots hold the abscissa
                 // B()[i] and odd slots hold the value b()[i]. The read-back loop after Start()
                 // must keep this same order.
                 for (int i = 2; i < spline1D_Y.A(); i++)
                 {
-                    IOptimization.b()[t] = spline1D_Y.B()[i];
+                    IOptimization.b()[paramIndex] = spline1D_Y.B()[i];
                     if (m_FixedRangePoint >= 0)
                     {
                         // A fixed range of zero or more gives a symmetric window of plus or minus
                         // m_FixedRangePoint around the start value. A negative fixed range
                         // switches to the per-point m_RangePoint[i].
-                        IOptimization.C()[t] = IOptimization.b()[t] - m_FixedRangePoint;
-                        IOptimization.c()[t] = IOptimization.b()[t] + m_FixedRangePoint;
+                        IOptimization.C()[paramIndex] = IOptimization.b()[paramIndex] - m_FixedRangePoint;
+                        IOptimization.c()[paramIndex] = IOptimization.b()[paramIndex] + m_FixedRangePoint;
                     }
                     else
                     {
-                        IOptimization.C()[t] = IOptimization.b()[t] - m_RangePoint[i];
-                        IOptimization.c()[t] = IOptimization.b()[t] + m_RangePoint[i];
+                        IOptimization.C()[paramIndex] = IOptimization.b()[paramIndex] - m_RangePoint[i];
+                        IOptimization.c()[paramIndex] = IOptimization.b()[paramIndex] + m_RangePoint[i];
                     }
-                    IOptimization.D()[t] = 0.00000001d;
+                    IOptimization.D()[paramIndex] = 0.00000001d;
                     if (m_FixedRangePoint < 0)
                     {
                         // With a negative fixed range, its magnitude is cast to int and used as
                         // the per-parameter setting e() in place of the default 8.
-                        HillClimbing.e()[t] = -(int)m_FixedRangePoint;
+                        HillClimbing.e()[paramIndex] = -(int)m_FixedRangePoint;
                     }
                     else
                     {
-                        HillClimbing.e()[t] = 8;
+                        HillClimbing.e()[paramIndex] = 8;
                     }
-                    HillClimbing.I()[t] = 1;
-                    t++;
+                    HillClimbing.I()[paramIndex] = 1;
+                    paramIndex++;
 
                     // This condition repeats the outer branch, so inside this branch the else path
                     // below never runs.
@@ -90,47 +90,47 @@ namespace Path3D
                                 // After the shift the window is built around the shifted value,
                                 // not the original one. The window is then [b + r/3 - r, b + r/3 +
                                 // r].
-                                IOptimization.b()[t] = spline1D_Y.b()[i] + m_FixedRangePoint / 3;
+                                IOptimization.b()[paramIndex] = spline1D_Y.b()[i] + m_FixedRangePoint / 3;
                             }
                             else
                             {
-                                IOptimization.b()[t] = spline1D_Y.b()[i] + m_RangePoint[i] / 3;
+                                IOptimization.b()[paramIndex] = spline1D_Y.b()[i] + m_RangePoint[i] / 3;
                             }
                         }
                         else if (m_FixedRangePoint >= 0)
                         {
-                            IOptimization.b()[t] = spline1D_Y.b()[i] - m_FixedRangePoint / 3;
+                            IOptimization.b()[paramIndex] = spline1D_Y.b()[i] - m_FixedRangePoint / 3;
                         }
                         else
                         {
-                            IOptimization.b()[t] = spline1D_Y.b()[i] - m_RangePoint[i] / 3;
+                            IOptimization.b()[paramIndex] = spline1D_Y.b()[i] - m_RangePoint[i] / 3;
                         }
                     }
                     else
                     {
-                        IOptimization.b()[t] = spline1D_Y.b()[i];
+                        IOptimization.b()[paramIndex] = spline1D_Y.b()[i];
                     }
                     if (m_FixedRangePoint >= 0)
                     {
-                        IOptimization.C()[t] = IOptimization.b()[t] - m_FixedRangePoint;
-                        IOptimization.c()[t] = IOptimization.b()[t] + m_FixedRangePoint;
+                        IOptimization.C()[paramIndex] = IOptimization.b()[paramIndex] - m_FixedRangePoint;
+                        IOptimization.c()[paramIndex] = IOptimization.b()[paramIndex] + m_FixedRangePoint;
                     }
                     else
                     {
-                        IOptimization.C()[t] = IOptimization.b()[t] - m_RangePoint[i];
-                        IOptimization.c()[t] = IOptimization.b()[t] + m_RangePoint[i];
+                        IOptimization.C()[paramIndex] = IOptimization.b()[paramIndex] - m_RangePoint[i];
+                        IOptimization.c()[paramIndex] = IOptimization.b()[paramIndex] + m_RangePoint[i];
                     }
-                    IOptimization.D()[t] = 0.00000001d;
+                    IOptimization.D()[paramIndex] = 0.00000001d;
                     if (m_FixedRangePoint < 0)
                     {
-                        HillClimbing.e()[t] = -(int)m_FixedRangePoint;
+                        HillClimbing.e()[paramIndex] = -(int)m_FixedRangePoint;
                     }
                     else
                     {
-                        HillClimbing.e()[t] = 8;
+                        HillClimbing.e()[paramIndex] = 8;
                     }
-                    HillClimbing.I()[t] = 1;
-                    t++;
+                    HillClimbing.I()[paramIndex] = 1;
+                    paramIndex++;
                 }
 
                 IOptimization.A(TargetFunctionLSFit);
@@ -145,13 +145,13 @@ namespace Path3D
 
                 // Results are read back in the same interleaved order used to load them: even
                 // slots into B(), odd slots into b().
-                t = 0;
+                paramIndex = 0;
                 for (int i = 2; i < spline1D_Y.A(); i++)
                 {
-                    spline1D_Y.B()[i] = IOptimization.H()[t];
-                    t++;
-                    spline1D_Y.b()[i] = IOptimization.H()[t];
-                    t++;
+                    spline1D_Y.B()[i] = IOptimization.H()[paramIndex];
+                    paramIndex++;
+                    spline1D_Y.b()[i] = IOptimization.H()[paramIndex];
+                    paramIndex++;
                 }
 
                 // Calculate() must run again after writing the new points, or later evaluation and
@@ -176,48 +176,48 @@ namespace Path3D
                 // Fixed arrays of 100 entries. Index 0 is never used, so at most 99 extrema plus
                 // the end point fit. A curve with more sign changes than that would go past the
                 // array end.
-                double[] t = new double[100];
-                double[] s = new double[100];
-                bool[] v = new bool[100];
-                double m;
-                double l = 0d;
-                // r is the full abscissa span of spline1D_Z from its first point to its last.
-                double r = spline1D_Z.B()[spline1D_Z.A()] - spline1D_Z.B()[1];
+                double[] extremumPositions = new double[100];
+                double[] extremumValues = new double[100];
+                bool[] isMaximum = new bool[100];
+                double slope;
+                double previousSlope = 0d;
+                // span is the full abscissa span of spline1D_Z from its first point to its last.
+                double span = spline1D_Z.B()[spline1D_Z.A()] - spline1D_Z.B()[1];
                 int j = 1;
                 // The span is sampled at 4001 evenly spaced points. With a span of 360, the steps
                 // are 0.09 apart.
                 for (int i = 0, n = 4000; i <= n; i++)
                 {
-                    spline1D_Z.D(i * r / 4000d + spline1D_Z.B()[1]);
-                    m = spline1D_Z.h();
+                    spline1D_Z.D(i * span / 4000d + spline1D_Z.B()[1]);
+                    slope = spline1D_Z.h();
                     // A change in the sign of h() between samples marks an extremum. Rising
-                    // through zero stores v = false, and falling through zero stores v = true. l
-                    // starts at 0, so the first sample with a nonzero h() is always recorded,
+                    // through zero stores isMaximum = false, and falling through zero stores isMaximum = true.
+                    // previousSlope starts at 0, so the first sample with a nonzero h() is always recorded,
                     // which captures the start point.
-                    if ((m > 0d) & (l <= 0d))
+                    if ((slope > 0d) & (previousSlope <= 0d))
                     {
-                        v[j] = false;
-                        t[j] = spline1D_Z.g();
-                        s[j] = spline1D_Z.H();
+                        isMaximum[j] = false;
+                        extremumPositions[j] = spline1D_Z.g();
+                        extremumValues[j] = spline1D_Z.H();
                         j++;
                     }
-                    else if ((m < 0d) & (l >= 0d))
+                    else if ((slope < 0d) & (previousSlope >= 0d))
                     {
-                        v[j] = true;
-                        t[j] = spline1D_Z.g();
-                        s[j] = spline1D_Z.H();
+                        isMaximum[j] = true;
+                        extremumPositions[j] = spline1D_Z.g();
+                        extremumValues[j] = spline1D_Z.H();
                         j++;
                     }
 
-                    l = m;
+                    previousSlope = slope;
                 }
 
                 // The end point is added only if the last extremum is not already exactly on it,
                 // so the end point is never stored twice.
-                if (t[j - 1] != spline1D_Z.B()[spline1D_Z.A()])
+                if (extremumPositions[j - 1] != spline1D_Z.B()[spline1D_Z.A()])
                 {
-                    t[j] = spline1D_Z.B()[spline1D_Z.A()];
-                    s[j] = spline1D_Z.b()[spline1D_Z.A()];
+                    extremumPositions[j] = spline1D_Z.B()[spline1D_Z.A()];
+                    extremumValues[j] = spline1D_Z.b()[spline1D_Z.A()];
                     j++;
                 }
 
@@ -228,8 +228,8 @@ namespace Path3D
                 iL = spline1D_Y.A();
                 for (int i = 1; i <= iL; i++)
                 {
-                    spline1D_Y.B()[i] = t[i];
-                    spline1D_Y.b()[i] = s[i];
+                    spline1D_Y.B()[i] = extremumPositions[i];
+                    spline1D_Y.b()[i] = extremumValues[i];
                     if ((i > 1) & (i < spline1D_Y.A()))
                     {
                         // Every interior point copies N() from point 1, so all of them start from
@@ -264,10 +264,10 @@ namespace Path3D
                         rangePoint = m_RangePoint[i];
                     }
 
-                    // The window is one-sided in the direction given by the extremum flag. When v
-                    // is true the value may only rise, by up to rangePoint. When v is false it may
+                    // The window is one-sided in the direction given by the extremum flag. When isMaximum
+                    // is true the value may only rise, by up to rangePoint. When it is false it may
                     // only fall.
-                    if (v[i])
+                    if (isMaximum[i])
                     {
                         IOptimization.C()[j] = IOptimization.b()[j];
                         IOptimization.c()[j] = IOptimization.b()[j] + rangePoint;
@@ -374,57 +374,57 @@ namespace Path3D
                     HillClimbing.A(SearchTypes.Full);
                 }
 
-                int k = 0;
+                int paramIndex = 0;
                 if (m_FixedRangePoint >= 0)
                 {
                     // All Y values come first, then all Z values. TargetFunctionCAM and the
                     // read-back after Start() depend on this order.
                     for (int i = 1, loopTo2 = spline1D_Y.A(); i <= loopTo2; i++)
                     {
-                        IOptimization.b()[k] = spline1D_Y.b()[i];
+                        IOptimization.b()[paramIndex] = spline1D_Y.b()[i];
                         if ((i > 1) & (i < spline1D_Y.A()))
                         {
-                            IOptimization.C()[k] = IOptimization.b()[k] - m_FixedRangePoint;
-                            IOptimization.c()[k] = IOptimization.b()[k] + m_FixedRangePoint;
+                            IOptimization.C()[paramIndex] = IOptimization.b()[paramIndex] - m_FixedRangePoint;
+                            IOptimization.c()[paramIndex] = IOptimization.b()[paramIndex] + m_FixedRangePoint;
                         }
                         else
                         {
                             // The end points get a window of zero width, which pins them to their
                             // current values.
-                            IOptimization.C()[k] = IOptimization.b()[k];
-                            IOptimization.c()[k] = IOptimization.b()[k];
+                            IOptimization.C()[paramIndex] = IOptimization.b()[paramIndex];
+                            IOptimization.c()[paramIndex] = IOptimization.b()[paramIndex];
                         }
 
-                        IOptimization.D()[k] = 0.001d;
+                        IOptimization.D()[paramIndex] = 0.001d;
                         if (m_OptimizationType != OptimizationType.GeneticAlgorithms)
                         {
-                            HillClimbing.e()[k] = 3;
+                            HillClimbing.e()[paramIndex] = 3;
                         }
 
-                        k++;
+                        paramIndex++;
                     }
 
                     for (int i = 1, loopTo3 = spline1D_Z.A(); i <= loopTo3; i++)
                     {
-                        IOptimization.b()[k] = spline1D_Z.b()[i];
+                        IOptimization.b()[paramIndex] = spline1D_Z.b()[i];
                         if ((i > 1) & (i < spline1D_Z.A()))
                         {
-                            IOptimization.C()[k] = IOptimization.b()[k] - m_FixedRangePoint;
-                            IOptimization.c()[k] = IOptimization.b()[k] + m_FixedRangePoint;
+                            IOptimization.C()[paramIndex] = IOptimization.b()[paramIndex] - m_FixedRangePoint;
+                            IOptimization.c()[paramIndex] = IOptimization.b()[paramIndex] + m_FixedRangePoint;
                         }
                         else
                         {
-                            IOptimization.C()[k] = IOptimization.b()[k];
-                            IOptimization.c()[k] = IOptimization.b()[k];
+                            IOptimization.C()[paramIndex] = IOptimization.b()[paramIndex];
+                            IOptimization.c()[paramIndex] = IOptimization.b()[paramIndex];
                         }
 
-                        IOptimization.D()[k] = 0.001d;
+                        IOptimization.D()[paramIndex] = 0.001d;
                         if (m_OptimizationType != OptimizationType.GeneticAlgorithms)
                         {
-                            HillClimbing.e()[k] = 3;
+                            HillClimbing.e()[paramIndex] = 3;
                         }
 
-                        k++;
+                        paramIndex++;
                     }
                 }
                 else
@@ -433,48 +433,48 @@ namespace Path3D
                     // from m_RangePoint just like the interior points.
                     for (int i = 1, loopTo4 = spline1D_Y.A(); i <= loopTo4; i++)
                     {
-                        IOptimization.b()[k] = spline1D_Y.b()[i];
-                        IOptimization.C()[k] = IOptimization.b()[k] - m_RangePoint[i];
-                        IOptimization.c()[k] = IOptimization.b()[k] + m_RangePoint[i];
-                        IOptimization.D()[k] = 0.001d;
+                        IOptimization.b()[paramIndex] = spline1D_Y.b()[i];
+                        IOptimization.C()[paramIndex] = IOptimization.b()[paramIndex] - m_RangePoint[i];
+                        IOptimization.c()[paramIndex] = IOptimization.b()[paramIndex] + m_RangePoint[i];
+                        IOptimization.D()[paramIndex] = 0.001d;
                         if (m_OptimizationType != OptimizationType.GeneticAlgorithms)
                         {
-                            HillClimbing.e()[k] = 3;
+                            HillClimbing.e()[paramIndex] = 3;
                         }
 
-                        k++;
+                        paramIndex++;
                     }
 
                     for (int i = 1, loopTo5 = spline1D_Z.A(); i <= loopTo5; i++)
                     {
-                        IOptimization.b()[k] = spline1D_Z.b()[i];
+                        IOptimization.b()[paramIndex] = spline1D_Z.b()[i];
                         // The Z values use the same m_RangePoint[i] indexing as the Y values, so
                         // point i of both splines shares one range.
-                        IOptimization.C()[k] = IOptimization.b()[k] - m_RangePoint[i];
-                        IOptimization.c()[k] = IOptimization.b()[k] + m_RangePoint[i];
-                        IOptimization.D()[k] = 0.001d;
+                        IOptimization.C()[paramIndex] = IOptimization.b()[paramIndex] - m_RangePoint[i];
+                        IOptimization.c()[paramIndex] = IOptimization.b()[paramIndex] + m_RangePoint[i];
+                        IOptimization.D()[paramIndex] = 0.001d;
                         if (m_OptimizationType != OptimizationType.GeneticAlgorithms)
                         {
-                            HillClimbing.e()[k] = 3;
+                            HillClimbing.e()[paramIndex] = 3;
                         }
 
-                        k++;
+                        paramIndex++;
                     }
                 }
 
                 IOptimization.A(TargetFunctionCAM);
                 IOptimization.Start();
-                k = 0;
+                paramIndex = 0;
                 for (int i = 1, loopTo6 = spline1D_Y.A(); i <= loopTo6; i++)
                 {
-                    spline1D_Y.b()[i] = IOptimization.H()[k];
-                    k++;
+                    spline1D_Y.b()[i] = IOptimization.H()[paramIndex];
+                    paramIndex++;
                 }
 
                 for (int i = 1, loopTo7 = spline1D_Z.A(); i <= loopTo7; i++)
                 {
-                    spline1D_Z.b()[i] = IOptimization.H()[k];
-                    k++;
+                    spline1D_Z.b()[i] = IOptimization.H()[paramIndex];
+                    paramIndex++;
                 }
 
                 SetText(StringTable.StringEntry105() + bestCost.ToString() + StringTable.StringEntry095() + evaluationCount.ToString());
@@ -487,27 +487,27 @@ namespace Path3D
         }
 
         /// <summary>
-        /// Searches for the shortest feasible move time by bisection in [w/2, w]. It then steps
+        /// Searches for the shortest feasible move time by bisection in [startMoveTime/2, startMoveTime]. It then steps
         /// down in 0.01 steps from the result and finishes by backing off one step.
         /// </summary>
         public void optimizeSERVOsoftCAM()
         {
             m_OptimizationStatus = OptimizationStatus.Running;
-            int j = 0;
-            string mes = StringTable.StringEntry044();
-            double maxVelo = 0, maxAcc = 0;
+            int trialCount = 0;
+            string comment = StringTable.StringEntry044();
+            double maxForce = 0, runTime = 0;
 
-            double w = Convert.ToDouble(dataGridViewRamps[0, 0].Value);
+            double startMoveTime = Convert.ToDouble(dataGridViewRamps[0, 0].Value);
 
             // Each ramp fraction is turned into a percent threshold. A value of 0.2 gives 100 - 20
             // = 80.
             double upperRampIndicator = 100 - Convert.ToDouble(dataGridViewRamps[1, 0].Value) * 100;
             double lowerRampIndicator = 100 - Convert.ToDouble(dataGridViewRamps[2, 0].Value) * 100;
 
-            double lower = w / 2.0;
-            double upper = w;
+            double lower = startMoveTime / 2.0;
+            double upper = startMoveTime;
 
-            // Bisection continues until the interval is 0.01 wide or less. Starting from w = 2,
+            // Bisection continues until the interval is 0.01 wide or less. Starting from startMoveTime = 2,
             // the interval [1, 2] takes 7 halvings.
             while ((upper - lower) > 0.01)
             {
@@ -522,13 +522,13 @@ namespace Path3D
                     return;
                 }
                 ButtonCAMEvaluate();
-                if (WaitForResults(2, ref mes, ref maxVelo, ref maxAcc) == 0)
+                if (WaitForResults(2, ref comment, ref maxForce, ref runTime) == 0)
                 {
-                    j++;
+                    trialCount++;
                     // The move is treated as infeasible when a peak exceeds its threshold or the
                     // result message is StringEntry110. In that case the lower bound rises to the
                     // time just tested.
-                    if (maxVelo > upperRampIndicator || maxAcc > lowerRampIndicator || string.Compare(mes, StringTable.StringEntry110()) == 0)
+                    if (maxForce > upperRampIndicator || runTime > lowerRampIndicator || string.Compare(comment, StringTable.StringEntry110()) == 0)
                     {
                         lower = Convert.ToDouble(dataGridViewRamps[0, 0].Value);
                     }
@@ -540,12 +540,12 @@ namespace Path3D
                     // The midpoint of the interval is written to the ramp grid. ButtonCAMEvaluate
                     // reads the next trial time from there.
                     dataGridViewRamps[0, 0].Value = (upper + lower) / 2d;
-                    if (mes == StringTable.StringEntry111())
+                    if (comment == StringTable.StringEntry111())
                     {
-                        mes = StringTable.StringEntry112();
+                        comment = StringTable.StringEntry112();
                     }
 
-                    SetText(j.ToString() + StringTable.StringEntry113() + mes + StringTable.StringEntry114() + maxVelo.ToString(StringTable.StringEntry115()) + StringTable.StringEntry116() + maxAcc.ToString(StringTable.StringEntry115()) + StringTable.StringEntry117());
+                    SetText(trialCount.ToString() + StringTable.StringEntry113() + comment + StringTable.StringEntry114() + maxForce.ToString(StringTable.StringEntry115()) + StringTable.StringEntry116() + runTime.ToString(StringTable.StringEntry115()) + StringTable.StringEntry117());
                 }
                 else
                 {
@@ -561,7 +561,7 @@ namespace Path3D
             upper = TruncateToDecimals(upper, 2);
             dataGridViewRamps[0, 0].Value = upper;
             ButtonCAMEvaluate();
-            while (WaitForResults(2, ref mes, ref maxVelo, ref maxAcc) == 0)
+            while (WaitForResults(2, ref comment, ref maxForce, ref runTime) == 0)
             {
                 if (IOptimization.J() == 1)
                 {
@@ -571,14 +571,14 @@ namespace Path3D
                     SetText(StringTable.StringEntry109());
                     return;
                 }
-                j++;
-                if (mes == StringTable.StringEntry111())
+                trialCount++;
+                if (comment == StringTable.StringEntry111())
                 {
-                    mes = StringTable.StringEntry112();
+                    comment = StringTable.StringEntry112();
                 }
 
-                SetText(j.ToString() + StringTable.StringEntry118() + mes + StringTable.StringEntry119() + maxVelo.ToString(StringTable.StringEntry115()) + StringTable.StringEntry120() + maxAcc.ToString(StringTable.StringEntry115()) + StringTable.StringEntry121());
-                if (maxVelo > upperRampIndicator | maxAcc > lowerRampIndicator | string.Compare(mes, StringTable.StringEntry110()) == 0)
+                SetText(trialCount.ToString() + StringTable.StringEntry118() + comment + StringTable.StringEntry119() + maxForce.ToString(StringTable.StringEntry115()) + StringTable.StringEntry120() + runTime.ToString(StringTable.StringEntry115()) + StringTable.StringEntry121());
+                if (maxForce > upperRampIndicator | runTime > lowerRampIndicator | string.Compare(comment, StringTable.StringEntry110()) == 0)
                 {
                     break;
                 }
@@ -595,14 +595,14 @@ namespace Path3D
             upper += 0.01d;
             dataGridViewRamps[0, 0].Value = upper;
             ButtonCAMEvaluate();
-            if (WaitForResults(2, ref mes, ref maxVelo, ref maxAcc) == 0)
+            if (WaitForResults(2, ref comment, ref maxForce, ref runTime) == 0)
             {
-                if (mes == StringTable.StringEntry111())
+                if (comment == StringTable.StringEntry111())
                 {
-                    mes = StringTable.StringEntry112();
+                    comment = StringTable.StringEntry112();
                 }
 
-                SetText(j.ToString() + StringTable.StringEntry113() + mes + StringTable.StringEntry114() + maxVelo.ToString(StringTable.StringEntry115()) + StringTable.StringEntry116() + maxAcc.ToString(StringTable.StringEntry115()) + StringTable.StringEntry117());
+                SetText(trialCount.ToString() + StringTable.StringEntry113() + comment + StringTable.StringEntry114() + maxForce.ToString(StringTable.StringEntry115()) + StringTable.StringEntry116() + runTime.ToString(StringTable.StringEntry115()) + StringTable.StringEntry117());
             }
             else
             {
@@ -618,22 +618,22 @@ namespace Path3D
         /// The cost function for the combined Y/Z path. It loads parameters into both splines in
         /// the order Y then Z, and returns double.MaxValue if either spline fails to calculate.
         /// </summary>
-        public double TargetFunctionCAM(IParameterOptimization OptimizationAlgorithm)
+        public double TargetFunctionCAM(IParameterOptimization optimizer)
         {
-            int n = 0;
-            double returnValue;
+            int paramIndex = 0;
+            double cost;
             int iL = spline1D_Y.A();
             for (int i = 1; i <= iL; i++)
             {
-                spline1D_Y.b()[i] = OptimizationAlgorithm.b()[n];
-                n++;
+                spline1D_Y.b()[i] = optimizer.b()[paramIndex];
+                paramIndex++;
             }
 
             iL = spline1D_Z.A();
             for (int i = 1; i <= iL; i++)
             {
-                spline1D_Z.b()[i] = OptimizationAlgorithm.b()[n];
-                n++;
+                spline1D_Z.b()[i] = optimizer.b()[paramIndex];
+                paramIndex++;
             }
 
             // A non-short-circuit & is used, so both splines are always recalculated even when the
@@ -642,80 +642,80 @@ namespace Path3D
             {
                 spline1D_Y.EvaluateExtrema();
                 spline1D_Z.EvaluateExtrema();
-                returnValue = 0d;
+                cost = 0d;
                 iL = spline1D_Y.G();
                 for (int i = 1; i <= iL; i++)
                 {
-                    returnValue += Math.Pow(spline1D_Y.l()[i] - spline1D_Y.L()[i], 2);
+                    cost += Math.Pow(spline1D_Y.l()[i] - spline1D_Y.L()[i], 2);
                 }
 
                 iL = spline1D_Z.G();
                 for (int i = 1; i <= iL; i++)
                 {
-                    returnValue += Math.Pow(spline1D_Z.l()[i] - spline1D_Z.L()[i], 2);
+                    cost += Math.Pow(spline1D_Z.l()[i] - spline1D_Z.L()[i], 2);
                 }
 
                 // The cost is the Euclidean distance between l() and L() over all extrema of both
                 // splines, plus both l()[0] terms.
-                returnValue = Math.Sqrt(returnValue) + spline1D_Y.l()[0] + spline1D_Z.l()[0];
+                cost = Math.Sqrt(cost) + spline1D_Y.l()[0] + spline1D_Z.l()[0];
             }
             else
             {
-                returnValue = double.MaxValue;
+                cost = double.MaxValue;
             }
 
-            if (returnValue < bestCost)
+            if (cost < bestCost)
             {
-                bestCost = returnValue;
+                bestCost = cost;
                 m_ParameterLength = spline1D_Y.B()[spline1D_Y.A()] - spline1D_Y.B()[1];
 
-                int i;
+                int bufferIndex;
                 // Improving results fill chart slots 1 to 1999. Once slot 1999 is reached, writing
                 // wraps to slot 1 and overwrites the oldest entries. Slot 0 is never written.
                 if (m_DataBufferFillIndex >= 1999)
                 {
-                    i = 1;
+                    bufferIndex = 1;
                 }
                 else
                 {
-                    i = m_DataBufferFillIndex + 1;
+                    bufferIndex = m_DataBufferFillIndex + 1;
                 }
-                double timeToMoveDistance = m_MoveTime;
-                double dataStepKA;
+                double moveTime = m_MoveTime;
+                double scale;
                 // 4001 samples, matching the NormalizedPositions, Velocities and
                 // AccelerationProfile tables, which are indexed 0 to 4000.
                 for (int ix = 0, loopTo = 4000; ix <= loopTo; ix++)
                 {
                     spline1D_Y.D(NormalizedPositions[ix] * m_ParameterLength + spline1D_Y.B()[1]);
                     spline1D_Z.D(spline1D_Y.g());
-                    m_pointPairs[i, ix, 0] = Convert.ToSingle(spline1D_Y.g());
-                    m_pointPairs[i, ix, 1] = Convert.ToSingle(0d);
-                    m_pointPairs[i, ix, 2] = Convert.ToSingle(spline1D_Y.H());
-                    m_pointPairs[i, ix, 3] = Convert.ToSingle(spline1D_Z.H());
-                    m_pointPairs[i, ix, 4] = Convert.ToSingle(0d);
-                    m_pointPairs[i, ix, 5] = Convert.ToSingle(0d);
-                    m_pointPairs[i, ix, 6] = Convert.ToSingle(0d);
-                    m_pointPairs[i, ix, 7] = Convert.ToSingle(0d);
+                    m_pointPairs[bufferIndex, ix, 0] = Convert.ToSingle(spline1D_Y.g());
+                    m_pointPairs[bufferIndex, ix, 1] = Convert.ToSingle(0d);
+                    m_pointPairs[bufferIndex, ix, 2] = Convert.ToSingle(spline1D_Y.H());
+                    m_pointPairs[bufferIndex, ix, 3] = Convert.ToSingle(spline1D_Z.H());
+                    m_pointPairs[bufferIndex, ix, 4] = Convert.ToSingle(0d);
+                    m_pointPairs[bufferIndex, ix, 5] = Convert.ToSingle(0d);
+                    m_pointPairs[bufferIndex, ix, 6] = Convert.ToSingle(0d);
+                    m_pointPairs[bufferIndex, ix, 7] = Convert.ToSingle(0d);
                     // The chain rule gives the second time derivative. I() is multiplied by
                     // (v*L/T)^2, then h() is multiplied by a*L/T^2. With v = 1, L = 100 and T =
                     // 0.5, the first factor is 200^2 = 40000.
-                    dataStepKA = Velocities[ix] * m_ParameterLength / timeToMoveDistance;
-                    dataStepKA *= dataStepKA;
-                    m_pointPairs[i, ix, 8] = Convert.ToSingle(spline1D_Y.I() * dataStepKA);
-                    dataStepKA = AccelerationProfile[ix] * m_ParameterLength / (timeToMoveDistance * timeToMoveDistance);
-                    m_pointPairs[i, ix, 8] += Convert.ToSingle(spline1D_Y.h() * dataStepKA);
-                    dataStepKA = Velocities[ix] * m_ParameterLength / timeToMoveDistance;
-                    dataStepKA *= dataStepKA;
-                    m_pointPairs[i, ix, 9] = Convert.ToSingle(spline1D_Z.I() * dataStepKA);
-                    dataStepKA = AccelerationProfile[ix] * m_ParameterLength / (timeToMoveDistance * timeToMoveDistance);
-                    m_pointPairs[i, ix, 9] += Convert.ToSingle(spline1D_Z.h() * dataStepKA);
-                    m_pointPairs[i, ix, 10] = Convert.ToSingle(0d);
-                    m_pointPairs[i, ix, 11] = Convert.ToSingle(0d);
-                    m_pointPairs[i, ix, 12] = Convert.ToSingle(0d);
-                    m_pointPairs[i, ix, 13] = Convert.ToSingle(0d);
+                    scale = Velocities[ix] * m_ParameterLength / moveTime;
+                    scale *= scale;
+                    m_pointPairs[bufferIndex, ix, 8] = Convert.ToSingle(spline1D_Y.I() * scale);
+                    scale = AccelerationProfile[ix] * m_ParameterLength / (moveTime * moveTime);
+                    m_pointPairs[bufferIndex, ix, 8] += Convert.ToSingle(spline1D_Y.h() * scale);
+                    scale = Velocities[ix] * m_ParameterLength / moveTime;
+                    scale *= scale;
+                    m_pointPairs[bufferIndex, ix, 9] = Convert.ToSingle(spline1D_Z.I() * scale);
+                    scale = AccelerationProfile[ix] * m_ParameterLength / (moveTime * moveTime);
+                    m_pointPairs[bufferIndex, ix, 9] += Convert.ToSingle(spline1D_Z.h() * scale);
+                    m_pointPairs[bufferIndex, ix, 10] = Convert.ToSingle(0d);
+                    m_pointPairs[bufferIndex, ix, 11] = Convert.ToSingle(0d);
+                    m_pointPairs[bufferIndex, ix, 12] = Convert.ToSingle(0d);
+                    m_pointPairs[bufferIndex, ix, 13] = Convert.ToSingle(0d);
                 }
 
-                m_DataBufferFillIndex = i;
+                m_DataBufferFillIndex = bufferIndex;
             }
 
             evaluationCount++;
@@ -723,17 +723,17 @@ namespace Path3D
             // Invoke calls.
             if (evaluationCount % 50 == 0)
             {
-                SetText(StringTable.StringEntry105() + bestCost.ToString() + StringTable.StringEntry095() + evaluationCount.ToString() + StringTable.StringEntry102() + returnValue.ToString());
+                SetText(StringTable.StringEntry105() + bestCost.ToString() + StringTable.StringEntry095() + evaluationCount.ToString() + StringTable.StringEntry102() + cost.ToString());
             }
 
             // The Manual status tells the running algorithm to stop, through B(1), after this
             // evaluation.
             if (m_OptimizationStatus == OptimizationStatus.Manual)
             {
-                OptimizationAlgorithm.B((byte)1);
+                optimizer.B((byte)1);
             }
 
-            return returnValue;
+            return cost;
         }
 
         /// <summary>

@@ -20,7 +20,7 @@ namespace Path3D
         /// Returns 0 when a new result file was read, otherwise -1; any exception is written to the
         /// console and also gives -1.
         /// </summary>
-        private int WaitForResults(int waitTime, ref string inputComment, ref double force_Max, ref double actualRunTime)
+        private int WaitForResults(int waitTime, ref string inputComment, ref double maxForce, ref double actualRunTime)
         {
             try
             {
@@ -82,7 +82,7 @@ namespace Path3D
                     inputComment = dataSetPath.Tables["inputComment"].Rows[0]["#number"].ToString();
                     // The reported force is the largest of the three axis maxima and the absolute
                     // maximum, rounded to two places.
-                    force_Max = Math.Round(Math.Max(maxF_X, Math.Max(maxF_Y, Math.Max(maxF_Z, maxF_XYZ_Abs))),2);
+                    maxForce = Math.Round(Math.Max(maxF_X, Math.Max(maxF_Y, Math.Max(maxF_Z, maxF_XYZ_Abs))),2);
                     return 0;
 
                 }

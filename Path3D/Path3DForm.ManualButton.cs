@@ -18,19 +18,19 @@ namespace Path3D
         {
             int i;
             DenseVector pose;
-            DenseVector v;
-            DenseVector a;
-            DenseVector q_last;
+            DenseVector poseVelocity;
+            DenseVector poseAcceleration;
+            DenseVector joints;
             DenseVector qd;
             DenseVector qdd;
-            DenseVector Tau_;
+            DenseVector jointPower;
             int j;
-            int ssize;
-            int steps;
-            double tm;
-            double P;
+            int step;
+            int stepCount;
+            double moveTime;
+            double energy;
             double factor;
-            int t1;
+            int startTicks;
 
             // A move time of -1 in the first ramp cell switches to a reset mode that only copies
             // the base-point labels and the four colour columns into buffers for up to 12 rows and
@@ -362,16 +362,16 @@ namespace Path3D
                 createDynamicMove(true);
 
                 pose = new DenseVector(6);
-                v = new DenseVector(6);
-                a = new DenseVector(6);
-                q_last = new DenseVector(6);
+                poseVelocity = new DenseVector(6);
+                poseAcceleration = new DenseVector(6);
+                joints = new DenseVector(6);
                 qd = new DenseVector(6);
                 qdd = new DenseVector(6);
-                Tau_ = new DenseVector(6);
+                jointPower = new DenseVector(6);
                 // Seeds inverse kinematics with joints 1 and 2 at π/2, so the first solution is
                 // taken from this configuration.
-                q_last[1] = 1.5707963267948966;
-                q_last[2] = 1.5707963267948966;
+                joints[1] = 1.5707963267948966;
+                joints[2] = 1.5707963267948966;
 
                 for (i = 1; i <= this.spline.a(); i++)
                 {
@@ -446,14 +446,14 @@ namespace Path3D
                     pose[5] = this.spline1D_ROT_Z.b()[i];
                     // Each inverse kinematics call starts from the previous solution so successive
                     // points stay on the same configuration branch.
-                    this.robot.q = q_last;
-                    q_last = this.robot.inv_kine(pose);
+                    this.robot.q = joints;
+                    joints = this.robot.inv_kine(pose);
 
                     for (int k = 0; k < 6; k++)
                     {
                         this.spline_q[k].B()[j] = this.spline.c()[0].B()[i] - this.m_PTP_LeadOffset[i, 0] +
                             this.m_PTP_LeadOffset[i, k];
-                        this.spline_q[k].b()[j] = q_last[k];
+                        this.spline_q[k].b()[j] = joints[k];
                         this.spline_q[k].N()[j] = this.m_PTP_SmoothingDistance[i, k];
 
                         // Combo index k maps to polynomial grade 2k+1; grades Four, Five and Six
@@ -491,7 +491,7 @@ namespace Path3D
                 {
                     for (i = 0; i < 6; i++)
                     {
-                        q_last[i] = this.spline_q[i].b()[1];
+                        joints[i] = this.spline_q[i].b()[1];
                     }
 
                     // Every axis is evaluated at the X spline's parameter, because all axes share
@@ -514,14 +514,14 @@ namespace Path3D
                     this.spline1D_ROT_X.D(this.spline.c()[0].B()[2] - this.spline.E()[2]);
                     this.spline1D_ROT_Y.D(this.spline.c()[0].B()[2] - this.spline.E()[2]);
                     this.spline1D_ROT_Z.D(this.spline.c()[0].B()[2] - this.spline.E()[2]);
-                    v[0] = this.spline.c()[0].h();
-                    v[1] = this.spline.c()[1].h();
-                    v[2] = this.spline.c()[2].h();
-                    v[3] = this.spline1D_ROT_X.h();
-                    v[4] = this.spline1D_ROT_Y.h();
-                    v[5] = this.spline1D_ROT_Z.h();
-                    this.robot.q = q_last;
-                    this.robot.inv_kine(pose, v, a, ref q_last, ref qd, ref qdd);
+                    poseVelocity[0] = this.spline.c()[0].h();
+                    poseVelocity[1] = this.spline.c()[1].h();
+                    poseVelocity[2] = this.spline.c()[2].h();
+                    poseVelocity[3] = this.spline1D_ROT_X.h();
+                    poseVelocity[4] = this.spline1D_ROT_Y.h();
+                    poseVelocity[5] = this.spline1D_ROT_Z.h();
+                    this.robot.q = joints;
+                    this.robot.inv_kine(pose, poseVelocity, poseAcceleration, ref joints, ref qd, ref qdd);
 
                     for (i = 0; i < 6; i++)
                     {
@@ -535,7 +535,7 @@ namespace Path3D
                             // before knot 1, holding the boundary joint values, velocity and
                             // acceleration.
                             this.spline_q[i].B()[0] = this.spline_q[i].B()[1] - this.spline_q[i].N()[1];
-                            this.spline_q[i].b()[0] = q_last[i];
+                            this.spline_q[i].b()[0] = joints[i];
                             this.spline_q[i].n()[1].B(qd[i]);
                             this.spline_q[i].n()[1].C(qdd[i]);
                             this.spline_q[i].n()[1].D(0.0);
@@ -544,7 +544,7 @@ namespace Path3D
 
                     for (i = 0; i < 6; i++)
                     {
-                        q_last[i] = this.spline_q[i].b()[this.spline_q[i].A()];
+                        joints[i] = this.spline_q[i].b()[this.spline_q[i].A()];
                     }
 
                     this.spline.c()[0].D(this.spline.c()[0].B()[this.spline.a() - 1] +
@@ -566,14 +566,14 @@ namespace Path3D
                     pose[3] = this.spline1D_ROT_X.H();
                     pose[4] = this.spline1D_ROT_Y.H();
                     pose[5] = this.spline1D_ROT_Z.H();
-                    v[0] = this.spline.c()[0].h();
-                    v[1] = this.spline.c()[1].h();
-                    v[2] = this.spline.c()[2].h();
-                    v[3] = this.spline1D_ROT_X.h();
-                    v[4] = this.spline1D_ROT_Y.h();
-                    v[5] = this.spline1D_ROT_Z.h();
-                    this.robot.q = q_last;
-                    this.robot.inv_kine(pose, v, a, ref q_last, ref qd, ref qdd);
+                    poseVelocity[0] = this.spline.c()[0].h();
+                    poseVelocity[1] = this.spline.c()[1].h();
+                    poseVelocity[2] = this.spline.c()[2].h();
+                    poseVelocity[3] = this.spline1D_ROT_X.h();
+                    poseVelocity[4] = this.spline1D_ROT_Y.h();
+                    poseVelocity[5] = this.spline1D_ROT_Z.h();
+                    this.robot.q = joints;
+                    this.robot.inv_kine(pose, poseVelocity, poseAcceleration, ref joints, ref qd, ref qdd);
 
                     for (i = 0; i < 6; i++)
                     {
@@ -588,7 +588,7 @@ namespace Path3D
                             this.spline_q[i].B()[this.spline_q[i].A() + 1] =
                                 this.spline_q[i].B()[this.spline_q[i].A()] + this.spline_q[i].N()[
                                     this.spline_q[i].A()];
-                            this.spline_q[i].b()[this.spline_q[i].A() + 1] = q_last[i];
+                            this.spline_q[i].b()[this.spline_q[i].A() + 1] = joints[i];
                             this.spline_q[i].n()[this.spline_q[i].A()].b(qd[i]);
                             this.spline_q[i].n()[this.spline_q[i].A()].c(qdd[i]);
                             this.spline_q[i].n()[this.spline_q[i].A()].d(0.0);
@@ -626,15 +626,15 @@ namespace Path3D
 
                 this.m_Path = checkBoxPath.Checked;
                 this.m_ShowAccel = checkBoxGA.Checked;
-                tm = this.m_MoveTime;
+                moveTime = this.m_MoveTime;
                 this.m_ParameterLength = this.spline.c()[0].B()[this.spline.a()] - this.spline.c()[0].B()[1];
 
                 // A value of -2 in the orientation box derives each inner joint blend width from
-                // the change in slope on both sides of the knot, scaled by (length/tm)², with a
+                // the change in slope on both sides of the knot, scaled by (length/moveTime)², with a
                 // floor of 0.1. Only knots 3..count-3 are changed.
                 if (this.m_FixedRangeOrientation == -2)
                 {
-                    double SpeedFactor;
+                    double curvatureScale;
                     for (i = 1; i <= this.spline.a(); i++)
                     {
                         j = i;
@@ -657,15 +657,15 @@ namespace Path3D
                         {
                             for (int k = 0; k < 6; k++)
                             {
-                                SpeedFactor = -0.1 * this.m_FixedRangeOrientation /
-                                              System.Math.Pow(this.m_ParameterLength / tm, 2.0);
+                                curvatureScale = -0.1 * this.m_FixedRangeOrientation /
+                                              System.Math.Pow(this.m_ParameterLength / moveTime, 2.0);
 
                                 this.spline_q[k].N()[j] = System.Math.Abs(
                                                               (this.spline_q[k].b()[j + 1] - this.spline_q[k].b()[j]) /
                                                               (this.spline_q[k].B()[j + 1] - this.spline_q[k].B()[j]) -
                                                               (this.spline_q[k].b()[j] - this.spline_q[k].b()[j - 1]) /
                                                               (this.spline_q[k].B()[j] - this.spline_q[k].B()[j - 1])) /
-                                                          SpeedFactor / 2;
+                                                          curvatureScale / 2;
                                 this.spline_q[k].N()[j] = System.Math.Max(this.spline_q[k].N()[j], 0.1);
                             }
                         }
@@ -718,12 +718,12 @@ namespace Path3D
                         pose[3] = this.spline1D_ROT_X.H();
                         pose[4] = this.spline1D_ROT_Y.H();
                         pose[5] = this.spline1D_ROT_Z.H();
-                        q_last = this.robot.inv_kine(pose);
+                        joints = this.robot.inv_kine(pose);
 
                         for (j = 0; j < 6; j++)
                         {
                             this.m_pointPairs[0, i, j + 7] = System.Convert.ToSingle(0.0);
-                            this.m_pointPairs[0, i, j + 7] = System.Convert.ToSingle(q_last[j]);
+                            this.m_pointPairs[0, i, j + 7] = System.Convert.ToSingle(joints[j]);
                         }
                     }
                     else
@@ -731,12 +731,12 @@ namespace Path3D
                         for (j = 0; j < 6; j++)
                         {
                             this.spline_q[j].D(this.NormalizedPositions[i] * this.m_ParameterLength);
-                            q_last[j] = this.spline_q[j].H();
+                            joints[j] = this.spline_q[j].H();
                         }
 
                         // In the joint-space branch the Cartesian pose for the chart is rebuilt by
                         // forward kinematics from the sampled joint values.
-                        pose = this.robot.kine(q_last);
+                        pose = this.robot.kine(joints);
                         this.m_pointPairs[0, i, 0] = System.Convert.ToSingle(pose[0]);
                         this.m_pointPairs[0, i, 1] = System.Convert.ToSingle(pose[0]);
                         this.m_pointPairs[0, i, 2] = System.Convert.ToSingle(pose[1]);
@@ -748,37 +748,37 @@ namespace Path3D
                         for (j = 0; j < 6; j++)
                         {
                             this.m_pointPairs[0, i, j + 7] = System.Convert.ToSingle(0.0);
-                            this.m_pointPairs[0, i, j + 7] = System.Convert.ToSingle(q_last[j]);
+                            this.m_pointPairs[0, i, j + 7] = System.Convert.ToSingle(joints[j]);
                         }
                     }
 
                     this.m_pointPairs[0, i, 13] = System.Convert.ToSingle(0.0);
                 }
 
-                // Dynamics are evaluated only every ssize samples: 4000 / 10 = 400 steps, and each
-                // result is copied into the ssize chart slots that follow it.
-                ssize = 10;
-                steps = 4000 / ssize;
+                // Dynamics are evaluated only every step samples: 4000 / 10 = 400 steps, and each
+                // result is copied into the step chart slots that follow it.
+                step = 10;
+                stepCount = 4000 / step;
 
-                P = 0.0;
-                double aj_Force = 0.0;
-                double Torque = 0.0;
+                energy = 0.0;
+                double stepPower = 0.0;
+                double pathPower = 0.0;
                 double P2;
 
                 // Compute the robot dynamics for the trajectory - the power peaks...
-                q_last[1] = 1.570796326794895;
-                this.robot.q = q_last;
-                t1 = Environment.TickCount;
+                joints[1] = 1.570796326794895;
+                this.robot.q = joints;
+                startTicks = Environment.TickCount;
 
                 if ((this.m_Energy) || (this.m_PTP))
                 {
                     int t2;
-                    DenseVector tau;
+                    DenseVector torque;
 
                     if (this.m_Energy)
                     {
                         //Powers
-                        for (i = 0; i <= 4000; i += ssize)
+                        for (i = 0; i <= 4000; i += step)
                         {
                             if ((!this.m_PTP) ||
                                 ((this.spline.a() >= 4) &&
@@ -801,45 +801,45 @@ namespace Path3D
                                 this.spline1D_ROT_Z.D(this.NormalizedPositions[i] * this.m_ParameterLength);
                                 pose[5] = this.spline1D_ROT_Z.H();
                                 // The spline derivative is per parameter unit; multiplying by
-                                // Velocities[i] * m_ParameterLength / tm turns it into velocity
+                                // Velocities[i] * m_ParameterLength / moveTime turns it into velocity
                                 // over time. Acceleration gets the second derivative times this
                                 // factor squared plus the first derivative times
-                                // AccelerationProfile scaled by 1/tm², following the chain rule.
-                                factor = this.Velocities[i] * this.m_ParameterLength / tm;
+                                // AccelerationProfile scaled by 1/moveTime², following the chain rule.
+                                factor = this.Velocities[i] * this.m_ParameterLength / moveTime;
 
-                                v[0] = this.spline.c()[0].h() * factor;
-                                v[1] = this.spline.c()[1].h() * factor;
-                                v[2] = this.spline.c()[2].h() * factor;
-                                v[3] = this.spline1D_ROT_X.h() * factor;
-                                v[4] = this.spline1D_ROT_Y.h() * factor;
-                                v[5] = this.spline1D_ROT_Z.h() * factor;
-                                factor = this.Velocities[i] * this.m_ParameterLength / tm;
+                                poseVelocity[0] = this.spline.c()[0].h() * factor;
+                                poseVelocity[1] = this.spline.c()[1].h() * factor;
+                                poseVelocity[2] = this.spline.c()[2].h() * factor;
+                                poseVelocity[3] = this.spline1D_ROT_X.h() * factor;
+                                poseVelocity[4] = this.spline1D_ROT_Y.h() * factor;
+                                poseVelocity[5] = this.spline1D_ROT_Z.h() * factor;
+                                factor = this.Velocities[i] * this.m_ParameterLength / moveTime;
                                 factor *= factor;
 
-                                a[0] = this.spline.c()[0].I() * factor;
-                                a[1] = this.spline.c()[1].I() * factor;
-                                a[2] = this.spline.c()[2].I() * factor;
-                                a[3] = this.spline1D_ROT_X.I() * factor;
-                                a[4] = this.spline1D_ROT_Y.I() * factor;
-                                a[5] = this.spline1D_ROT_Z.I() * factor;
-                                factor = this.AccelerationProfile[i] * this.m_ParameterLength / (tm * tm);
+                                poseAcceleration[0] = this.spline.c()[0].I() * factor;
+                                poseAcceleration[1] = this.spline.c()[1].I() * factor;
+                                poseAcceleration[2] = this.spline.c()[2].I() * factor;
+                                poseAcceleration[3] = this.spline1D_ROT_X.I() * factor;
+                                poseAcceleration[4] = this.spline1D_ROT_Y.I() * factor;
+                                poseAcceleration[5] = this.spline1D_ROT_Z.I() * factor;
+                                factor = this.AccelerationProfile[i] * this.m_ParameterLength / (moveTime * moveTime);
 
-                                a[0] += this.spline.c()[0].h() * factor;
-                                a[1] += this.spline.c()[1].h() * factor;
-                                a[2] += this.spline.c()[2].h() * factor;
-                                a[3] += this.spline1D_ROT_X.h() * factor;
-                                a[4] += this.spline1D_ROT_Y.h() * factor;
-                                a[5] += this.spline1D_ROT_Z.h() * factor;
+                                poseAcceleration[0] += this.spline.c()[0].h() * factor;
+                                poseAcceleration[1] += this.spline.c()[1].h() * factor;
+                                poseAcceleration[2] += this.spline.c()[2].h() * factor;
+                                poseAcceleration[3] += this.spline1D_ROT_X.h() * factor;
+                                poseAcceleration[4] += this.spline1D_ROT_Y.h() * factor;
+                                poseAcceleration[5] += this.spline1D_ROT_Z.h() * factor;
 
-                                this.robot.inv_kine(pose, v, a, ref q_last, ref qd, ref qdd);
+                                this.robot.inv_kine(pose, poseVelocity, poseAcceleration, ref joints, ref qd, ref qdd);
                             }
                             else
                             {
-                                factor = this.Velocities[i] * this.m_ParameterLength / tm;
+                                factor = this.Velocities[i] * this.m_ParameterLength / moveTime;
                                 for (j = 0; j < 6; j++)
                                 {
                                     this.spline_q[j].D(this.NormalizedPositions[i] * this.m_ParameterLength);
-                                    q_last[j] = this.spline_q[j].H();
+                                    joints[j] = this.spline_q[j].H();
                                     qd[j] = this.spline_q[j].h() * factor;
                                 }
 
@@ -850,7 +850,7 @@ namespace Path3D
                                     qdd[j] = this.spline_q[j].I() * factor;
                                 }
 
-                                factor = this.AccelerationProfile[i] * this.m_ParameterLength / (tm * tm);
+                                factor = this.AccelerationProfile[i] * this.m_ParameterLength / (moveTime * moveTime);
 
                                 for (j = 0; j < 6; j++)
                                 {
@@ -858,44 +858,44 @@ namespace Path3D
                                 }
                             }
 
-                            tau = new DenseVector(6);
+                            torque = new DenseVector(6);
 
                             // Parallel robots use their own torque-and-force routine; serial
                             // robots use torque(q, qd, qdd).
                             if (b_IsParallelRobot)
                             {
-                                DenseVector delta = new DenseVector(3);
-                                DenseVector phip = new DenseVector(3);
-                                DenseVector deltap = new DenseVector(3);
-                                DenseVector phipp = new DenseVector(3);
-                                DenseVector deltapp = new DenseVector(3);
-                                DenseVector Torque_ = new DenseVector(3);
-                                DenseVector F = new DenseVector(3);
+                                DenseVector forceIn = new DenseVector(3);
+                                DenseVector torqueIn = new DenseVector(3);
+                                DenseVector forceOut1 = new DenseVector(3);
+                                DenseVector forceOut2 = new DenseVector(3);
+                                DenseVector forceOut3 = new DenseVector(3);
+                                DenseVector forceOut4 = new DenseVector(3);
+                                DenseVector forceOut5 = new DenseVector(3);
 
-                                tau =
-                                    ((SiMoRob.ParallelRobot.ParallelRobot) this.robot).torque_and_forces(q_last, qd, qdd, delta, phip,
-                                        ref deltap, ref phipp, ref deltapp, ref Torque_, ref F);
+                                torque =
+                                    ((SiMoRob.ParallelRobot.ParallelRobot) this.robot).torque_and_forces(joints, qd, qdd, forceIn, torqueIn,
+                                        ref forceOut1, ref forceOut2, ref forceOut3, ref forceOut4, ref forceOut5);
                             }
                             else
                             {
-                                tau = this.robot.torque(q_last, qd, qdd);
+                                torque = this.robot.torque(joints, qd, qdd);
                             }
 
                             // Joint power is torque times joint velocity for each of the dof
                             // joints.
                             for (int k = 0; k < dof; k++)
                             {
-                                Tau_[k] = tau[k] * qd[k];
+                                jointPower[k] = torque[k] * qd[k];
                             }
 
-                            aj_Force = 0.0;
-                            Torque = 0.0;
+                            stepPower = 0.0;
+                            pathPower = 0.0;
 
                             for (int k = 0; k < dof; k++)
                             {
-                                for (t2 = i; t2 < i + ssize && t2 <= 4000; t2++)
+                                for (t2 = i; t2 < i + step && t2 <= 4000; t2++)
                                 {
-                                    this.m_pointPairs[0, t2, k + 14] = System.Convert.ToSingle(tau[k]);
+                                    this.m_pointPairs[0, t2, k + 14] = System.Convert.ToSingle(torque[k]);
 
                                     if (this.Robot_OffsetPivot == 0 && k == 0)
                                     {
@@ -909,11 +909,11 @@ namespace Path3D
 
                                 if (b_IsParallelRobot)
                                 {
-                                    for (t2 = i; t2 < i + ssize && t2 <= 4000; t2++)
+                                    for (t2 = i; t2 < i + step && t2 <= 4000; t2++)
                                     {
                                         if (m_Path)
                                         {
-                                            this.m_pointPairs[0, t2, k + 7] = System.Convert.ToSingle(tau[k]);
+                                            this.m_pointPairs[0, t2, k + 7] = System.Convert.ToSingle(torque[k]);
                                         }
                                         else if (m_ShowAccel)
                                         {
@@ -925,7 +925,7 @@ namespace Path3D
                                         }
                                         else
                                         {
-                                            this.m_pointPairs[0, t2, k + 7] = System.Convert.ToSingle(q_last[k]);
+                                            this.m_pointPairs[0, t2, k + 7] = System.Convert.ToSingle(joints[k]);
                                         }
 
                                         this.m_pointPairs[0, t2, k + 7] =
@@ -939,13 +939,13 @@ namespace Path3D
                                 // Positive joint power counts in full; negative (regenerated)
                                 // power is weighted per joint by m_NegativePowerRatios before
                                 // being summed.
-                                if (Tau_[k] > 0.0)
+                                if (jointPower[k] > 0.0)
                                 {
-                                    aj_Force += Tau_[k];
+                                    stepPower += jointPower[k];
 
                                     if (!b_IsParallelRobot)
                                     {
-                                        for (t2 = i; t2 < i + ssize && t2 <= 4000; t2++)
+                                        for (t2 = i; t2 < i + step && t2 <= 4000; t2++)
                                         {
                                             if (m_Path)
                                             {
@@ -957,7 +957,7 @@ namespace Path3D
                                                     continue;
                                                 }
 
-                                                m_pointPairs[0, t2, k + 7] = Convert.ToSingle(tau[k]);
+                                                m_pointPairs[0, t2, k + 7] = Convert.ToSingle(torque[k]);
                                             }
                                             else if (m_ShowAccel)
                                             {
@@ -986,11 +986,11 @@ namespace Path3D
                                 }
                                 else
                                 {
-                                    aj_Force += (Tau_[k] * m_NegativePowerRatios[k]);
+                                    stepPower += (jointPower[k] * m_NegativePowerRatios[k]);
 
                                     if (!b_IsParallelRobot)
                                     {
-                                        for (t2 = i; t2 < i + ssize && t2 <= 4000; t2++)
+                                        for (t2 = i; t2 < i + step && t2 <= 4000; t2++)
                                         {
                                             if (m_Path)
                                             {
@@ -1000,7 +1000,7 @@ namespace Path3D
                                                     continue;
                                                 }
 
-                                                m_pointPairs[0, t2, k + 7] = Convert.ToSingle(tau[k]);
+                                                m_pointPairs[0, t2, k + 7] = Convert.ToSingle(torque[k]);
                                             }
                                             else if (m_ShowAccel)
                                             {
@@ -1026,29 +1026,29 @@ namespace Path3D
                                     }
                                 }
 
-                                Torque += Tau_[k];
+                                pathPower += jointPower[k];
                             }
 
                             // Power is integrated as a rectangle sum: each of the 400 steps covers
-                            // tm / steps seconds, so with tm = 2 and steps = 400 each sample adds
-                            // aj_Force * 0.005.
-                            P += aj_Force * tm / steps;
+                            // moveTime / stepCount seconds, so with moveTime = 2 and stepCount = 400 each sample adds
+                            // stepPower * 0.005.
+                            energy += stepPower * moveTime / stepCount;
 
-                            for (j = i; j < i + ssize && j <= 4000; j++)
+                            for (j = i; j < i + step && j <= 4000; j++)
                             {
-                                this.m_pointPairs[0, j, 13] = System.Convert.ToSingle(aj_Force);
+                                this.m_pointPairs[0, j, 13] = System.Convert.ToSingle(stepPower);
                             }
                         }
 
                         t2 = Environment.TickCount;
-                        this.SetText(System.Convert.ToString(t2 - t1) + StringTable.StringEntry277() + System.Convert.ToString(steps) +
-                                StringTable.StringEntry278() + System.Convert.ToString(P / 1.0) +
+                        this.SetText(System.Convert.ToString(t2 - startTicks) + StringTable.StringEntry277() + System.Convert.ToString(stepCount) +
+                                StringTable.StringEntry278() + System.Convert.ToString(energy / 1.0) +
                                 StringTable.StringEntry103());
                     }
                     else
                     {
                         //Forces/Torques
-                        for (i = 0; i <= 4000; i += ssize)
+                        for (i = 0; i <= 4000; i += step)
                         {
                             if ((!(this.m_PTP)) ||
                                 ((this.spline.a() >= 4) &&
@@ -1070,38 +1070,38 @@ namespace Path3D
                                 pose[4] = this.spline1D_ROT_Y.H();
                                 this.spline1D_ROT_Z.D(this.NormalizedPositions[i] * this.m_ParameterLength);
                                 pose[5] = this.spline1D_ROT_Z.H();
-                                factor = this.Velocities[i] * this.m_ParameterLength / tm;
+                                factor = this.Velocities[i] * this.m_ParameterLength / moveTime;
 
-                                v[0] = this.spline.c()[0].h() * factor;
-                                v[1] = this.spline.c()[1].h() * factor;
-                                v[2] = this.spline.c()[2].h() * factor;
-                                v[3] = this.spline1D_ROT_X.h() * factor;
-                                v[4] = this.spline1D_ROT_Y.h() * factor;
-                                v[5] = this.spline1D_ROT_Z.h() * factor;
+                                poseVelocity[0] = this.spline.c()[0].h() * factor;
+                                poseVelocity[1] = this.spline.c()[1].h() * factor;
+                                poseVelocity[2] = this.spline.c()[2].h() * factor;
+                                poseVelocity[3] = this.spline1D_ROT_X.h() * factor;
+                                poseVelocity[4] = this.spline1D_ROT_Y.h() * factor;
+                                poseVelocity[5] = this.spline1D_ROT_Z.h() * factor;
                                 factor *= factor;
 
-                                a[0] = this.spline.c()[0].I() * factor;
-                                a[1] = this.spline.c()[1].I() * factor;
-                                a[2] = this.spline.c()[2].I() * factor;
-                                a[3] = this.spline1D_ROT_X.I() * factor;
-                                a[4] = this.spline1D_ROT_Y.I() * factor;
-                                a[5] = this.spline1D_ROT_Z.I() * factor;
-                                factor = this.AccelerationProfile[i] * this.m_ParameterLength / (tm * tm);
+                                poseAcceleration[0] = this.spline.c()[0].I() * factor;
+                                poseAcceleration[1] = this.spline.c()[1].I() * factor;
+                                poseAcceleration[2] = this.spline.c()[2].I() * factor;
+                                poseAcceleration[3] = this.spline1D_ROT_X.I() * factor;
+                                poseAcceleration[4] = this.spline1D_ROT_Y.I() * factor;
+                                poseAcceleration[5] = this.spline1D_ROT_Z.I() * factor;
+                                factor = this.AccelerationProfile[i] * this.m_ParameterLength / (moveTime * moveTime);
 
-                                a[0] += this.spline.c()[0].h() * factor;
-                                a[1] += this.spline.c()[1].h() * factor;
-                                a[2] += this.spline.c()[2].h() * factor;
-                                a[3] += this.spline1D_ROT_X.h() * factor;
-                                a[4] += this.spline1D_ROT_Y.h() * factor;
-                                a[5] += this.spline1D_ROT_Z.h() * factor;
+                                poseAcceleration[0] += this.spline.c()[0].h() * factor;
+                                poseAcceleration[1] += this.spline.c()[1].h() * factor;
+                                poseAcceleration[2] += this.spline.c()[2].h() * factor;
+                                poseAcceleration[3] += this.spline1D_ROT_X.h() * factor;
+                                poseAcceleration[4] += this.spline1D_ROT_Y.h() * factor;
+                                poseAcceleration[5] += this.spline1D_ROT_Z.h() * factor;
                             }
                             else
                             {
-                                factor = this.Velocities[i] * this.m_ParameterLength / tm;
+                                factor = this.Velocities[i] * this.m_ParameterLength / moveTime;
                                 for (j = 0; j < 6; j++)
                                 {
                                     this.spline_q[j].D(this.NormalizedPositions[i] * this.m_ParameterLength);
-                                    q_last[j] = this.spline_q[j].H();
+                                    joints[j] = this.spline_q[j].H();
                                     qd[j] = this.spline_q[j].h() * factor;
                                 }
 
@@ -1112,7 +1112,7 @@ namespace Path3D
                                     qdd[j] = this.spline_q[j].I() * factor;
                                 }
 
-                                factor = this.AccelerationProfile[i] * this.m_ParameterLength / (tm * tm);
+                                factor = this.AccelerationProfile[i] * this.m_ParameterLength / (moveTime * moveTime);
 
                                 for (j = 0; j < 6; j++)
                                 {
@@ -1121,37 +1121,37 @@ namespace Path3D
 
                                 // In joint-space segments the Cartesian velocity and acceleration
                                 // come from forward kinematics so that a·v can be formed.
-                                this.robot.kine(q_last, qd, qdd, ref pose, ref v, ref a);
+                                this.robot.kine(joints, qd, qdd, ref pose, ref poseVelocity, ref poseAcceleration);
 
                             }
 
-                            Torque = 0.0;
+                            pathPower = 0.0;
                             // Gravity is added to the Z acceleration so the sum of a·v also counts
                             // work lifting against gravity.
-                            a[2] += 9.81; //9.81m/s^2
+                            poseAcceleration[2] += 9.81; //9.81m/s^2
 
                             for (j = 0; j < dof; j++)
                             {
-                                factor = a[j] * v[j];
-                                Torque += factor;
+                                factor = poseAcceleration[j] * poseVelocity[j];
+                                pathPower += factor;
                             }
 
                             // Only positive total power adds to the energy sum; braking phases
                             // contribute nothing here.
-                            if (Torque > 0.0)
+                            if (pathPower > 0.0)
                             {
-                                P += Torque * tm / steps;
+                                energy += pathPower * moveTime / stepCount;
                             }
 
-                            for (j = i; j < i + ssize && j <= 4000; j++)
+                            for (j = i; j < i + step && j <= 4000; j++)
                             {
-                                this.m_pointPairs[0, j, 13] = System.Convert.ToSingle(Torque);
+                                this.m_pointPairs[0, j, 13] = System.Convert.ToSingle(pathPower);
                             }
                         }
 
                         t2 = Environment.TickCount;
-                        this.SetText(System.Convert.ToString(t2 - t1) + StringTable.StringEntry277() + System.Convert.ToString(steps) +
-                                StringTable.StringEntry279() + System.Convert.ToString(P / 1.0) +
+                        this.SetText(System.Convert.ToString(t2 - startTicks) + StringTable.StringEntry277() + System.Convert.ToString(stepCount) +
+                                StringTable.StringEntry279() + System.Convert.ToString(energy / 1.0) +
                                 StringTable.StringEntry103());
                     }
                 }
@@ -1163,22 +1163,22 @@ namespace Path3D
                     if (this.spline.Calculate() == 0)
                     {
                         this.spline.EvaluateExtrema();
-                        P = 0.0;
+                        energy = 0.0;
                         for (i = 1; i < this.spline.a(); i++)
                         {
                             P2 = System.Math.Pow(this.spline.d()[i] - this.spline.D()[i], 2.0);
-                            P += P2;
+                            energy += P2;
                         }
 
-                        P = System.Math.Sqrt(P) + this.spline.d()[0] +
+                        energy = System.Math.Sqrt(energy) + this.spline.d()[0] +
                             (this.spline.c()[0].B()[this.spline.a()] - this.spline.c()[0].B()[1]);
                     }
                     else
                     {
-                        P = double.MaxValue;
+                        energy = double.MaxValue;
                     }
 
-                    this.SetText(StringTable.StringEntry280() + P);
+                    this.SetText(StringTable.StringEntry280() + energy);
                 }
 
                 this.m_OptimizationStatus = OptimizationStatus.Manual;

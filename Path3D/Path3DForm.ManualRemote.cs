@@ -120,7 +120,7 @@ namespace Path3D
             m_RangeOrientation = new double[spline.CountX() + 1];
             m_PTP_SmoothingDistance = new double[spline.CountX() + 1, 6];
             m_PTP_LeadOffset = new double[spline.CountX() + 1, 6];
-            int ctPTP = 0;
+            int zeroSmoothingCount = 0;
             for (int i = 1; i <= spline.CountX(); i++)
             {
                 for (int ii = 0; ii < spline.CountPoly(); ii++)
@@ -136,9 +136,9 @@ namespace Path3D
                 {
                     m_PTP_SmoothingDistance[i, ii] = Convert.ToDouble(dataGridViewBasePoints[14 + ii, i - 1].Value);
                 }
-                // ctPTP counts waypoints with zero smoothing. When every waypoint has zero
+                // zeroSmoothingCount counts waypoints with zero smoothing. When every waypoint has zero
                 // smoothing, the joint splines switch to PSPL below.
-                if (spline.SmoothingDistance()[i] == 0) ctPTP++;
+                if (spline.SmoothingDistance()[i] == 0) zeroSmoothingCount++;
                 m_RangePoint[i] = Convert.ToDouble(dataGridViewBasePoints[7, i - 1].Value);
                 m_RangeOrientation[i] = Convert.ToDouble(dataGridViewBasePoints[8, i - 1].Value);
                 // Columns 9 to 14 hold one lead offset per axis: three Cartesian axes, then the
@@ -146,7 +146,7 @@ namespace Path3D
                 for (int ii = 0; ii < 6; ii++)
                     m_PTP_LeadOffset[i, ii] = Convert.ToDouble(dataGridViewBasePoints[9 + ii, i - 1].Value);
             }
-            if (ctPTP == spline.CountX())
+            if (zeroSmoothingCount == spline.CountX())
                 for (int i = 0; i < 6; i++) spline_q[i].InterpolationType(SiMoPoly.SplineTypes.PSPL);
             else
                 for (int i = 0; i < 6; i++) spline_q[i].InterpolationType(SiMoPoly.SplineTypes.LIN);
@@ -173,19 +173,19 @@ namespace Path3D
             spline.Calculate();
             #endregion initialization of fundamental splines
             #region definition of PTP items
-            DenseVector pt = new DenseVector(6);
-            DenseVector vt = new DenseVector(6);
-            DenseVector at = new DenseVector(6);
-            DenseVector q = new DenseVector(6);
-            DenseVector v = new DenseVector(6);
-            DenseVector a = new DenseVector(6);
+            DenseVector pose = new DenseVector(6);
+            DenseVector poseVelocity = new DenseVector(6);
+            DenseVector poseAcceleration = new DenseVector(6);
+            DenseVector joints = new DenseVector(6);
+            DenseVector jointVelocity = new DenseVector(6);
+            DenseVector jointAcceleration = new DenseVector(6);
             DenseVector power = new DenseVector(6);
-            // q is the starting guess for the first inverse kinematics call. Each later call is
+            // joints is the starting guess for the first inverse kinematics call. Each later call is
             // seeded with the previous solution through robot.q, so the branch chosen depends on
             // the order in which waypoints are processed.
-            q[1] = Math.PI / 2;
-            double r;
-            int idx;
+            joints[1] = Math.PI / 2;
+            double moveTime;
+            int knot;
             for (int i = 1; i <= spline.CountX(); i++)
             {
                 #region calculation of basic function samples for all three curves and additional rotation axis interpolation points
@@ -226,40 +226,40 @@ namespace Path3D
                     spline1D_ROT_Y.SmoothingDistance()[i] = spline1D_ROT_X.SmoothingDistance()[i];
                     spline1D_ROT_Z.SmoothingDistance()[i] = spline1D_ROT_X.SmoothingDistance()[i];
                 }
-                idx = i;
+                knot = i;
                 // With four or more waypoints the first and last waypoints are skipped for the
-                // joint splines, and idx moves down by one. For example, with CountX = 6,
+                // joint splines, and knot moves down by one. For example, with CountX = 6,
                 // waypoints 2 to 5 fill joint slots 1 to 4.
                 if (spline.CountX() >= 4)
                 {
                     if (i == 1) continue;
                     if (i == spline.CountX()) break;
-                    idx = i - 1;
+                    knot = i - 1;
                 }
-                pt[0] = spline.polyX()[0].Values()[i];
-                pt[1] = spline.polyX()[1].Values()[i];
-                pt[2] = spline.polyX()[2].Values()[i];
-                pt[3] = spline1D_ROT_X.Values()[i];
-                pt[4] = spline1D_ROT_Y.Values()[i];
-                pt[5] = spline1D_ROT_Z.Values()[i];
-                robot.q = q;
-                q = robot.inv_kine(pt);
+                pose[0] = spline.polyX()[0].Values()[i];
+                pose[1] = spline.polyX()[1].Values()[i];
+                pose[2] = spline.polyX()[2].Values()[i];
+                pose[3] = spline1D_ROT_X.Values()[i];
+                pose[4] = spline1D_ROT_Y.Values()[i];
+                pose[5] = spline1D_ROT_Z.Values()[i];
+                robot.q = joints;
+                joints = robot.inv_kine(pose);
                 for (int iii = 0; iii < 6; iii++)
                 {
                     // This removes the X lead offset again and adds the offset for this joint, so
                     // each joint knot is the unshifted parameter plus its own lead offset.
-                    spline_q[iii].Base()[idx] = spline.polyX()[0].Base()[i] - m_PTP_LeadOffset[i, 0] + m_PTP_LeadOffset[i, iii];
-                    spline_q[iii].Values()[idx] = q[iii];
-                    spline_q[iii].SmoothingDistance()[idx] = m_PTP_SmoothingDistance[i, iii];
+                    spline_q[iii].Base()[knot] = spline.polyX()[0].Base()[i] - m_PTP_LeadOffset[i, 0] + m_PTP_LeadOffset[i, iii];
+                    spline_q[iii].Values()[knot] = joints[iii];
+                    spline_q[iii].SmoothingDistance()[knot] = m_PTP_SmoothingDistance[i, iii];
                     // Combo index k selects polynomial grade 2k+1. Slope enforcement is turned on
                     // only for PQ7, PQ9 and PQ11.
-                    spline_q[iii].polynomial()[idx].InterpolationType((SiMoPoly.PolyGrades)(comboBoxSmoothGrade.SelectedIndex * 2 + 1));
-                    if (spline_q[iii].polynomial()[idx].InterpolationType() == SiMoPoly.PolyGrades.PQ7
-                        || spline_q[iii].polynomial()[idx].InterpolationType() == SiMoPoly.PolyGrades.PQ9
-                        || spline_q[iii].polynomial()[idx].InterpolationType() == SiMoPoly.PolyGrades.PQ11
-                        ) spline_q[iii].polynomial()[idx].Enforce_Slope(true);
+                    spline_q[iii].polynomial()[knot].InterpolationType((SiMoPoly.PolyGrades)(comboBoxSmoothGrade.SelectedIndex * 2 + 1));
+                    if (spline_q[iii].polynomial()[knot].InterpolationType() == SiMoPoly.PolyGrades.PQ7
+                        || spline_q[iii].polynomial()[knot].InterpolationType() == SiMoPoly.PolyGrades.PQ9
+                        || spline_q[iii].polynomial()[knot].InterpolationType() == SiMoPoly.PolyGrades.PQ11
+                        ) spline_q[iii].polynomial()[knot].Enforce_Slope(true);
                     else
-                        spline_q[iii].polynomial()[idx].Enforce_Slope(false);
+                        spline_q[iii].polynomial()[knot].Enforce_Slope(false);
                 }
 
                 #endregion calculation of basic function samples for all three curves and additional rotation axis interpolation points
@@ -275,40 +275,40 @@ namespace Path3D
             {
                 // The seed is the joint solution at the first joint knot. The pose and derivatives
                 // are taken where smoothing around waypoint 2 begins.
-                for (int i = 0; i < 6; i++) q[i] = spline_q[i].Values()[1];
+                for (int i = 0; i < 6; i++) joints[i] = spline_q[i].Values()[1];
                 spline.polyX()[0].Evaluate(spline.polyX()[0].Base()[2] - spline.SmoothingDistance()[2]);
                 spline.polyX()[1].Evaluate(spline.polyX()[0].Base()[2] - spline.SmoothingDistance()[2]);
                 spline.polyX()[2].Evaluate(spline.polyX()[0].Base()[2] - spline.SmoothingDistance()[2]);
                 spline1D_ROT_X.Evaluate(spline.polyX()[0].Base()[2] - spline.SmoothingDistance()[2]);
                 spline1D_ROT_Y.Evaluate(spline.polyX()[0].Base()[2] - spline.SmoothingDistance()[2]);
                 spline1D_ROT_Z.Evaluate(spline.polyX()[0].Base()[2] - spline.SmoothingDistance()[2]);
-                pt[0] = spline.polyX()[0].Value();
-                pt[1] = spline.polyX()[1].Value();
-                pt[2] = spline.polyX()[2].Value();
-                pt[3] = spline1D_ROT_X.Value();
-                pt[4] = spline1D_ROT_Y.Value();
-                pt[5] = spline1D_ROT_Z.Value();
+                pose[0] = spline.polyX()[0].Value();
+                pose[1] = spline.polyX()[1].Value();
+                pose[2] = spline.polyX()[2].Value();
+                pose[3] = spline1D_ROT_X.Value();
+                pose[4] = spline1D_ROT_Y.Value();
+                pose[5] = spline1D_ROT_Z.Value();
                 spline.polyX()[0].Evaluate(spline.polyX()[0].Base()[2] - spline.SmoothingDistance()[2]);
                 spline.polyX()[1].Evaluate(spline.polyX()[0].Base()[2] - spline.SmoothingDistance()[2]);
                 spline.polyX()[2].Evaluate(spline.polyX()[0].Base()[2] - spline.SmoothingDistance()[2]);
                 spline1D_ROT_X.Evaluate(spline.polyX()[0].Base()[2] - spline.SmoothingDistance()[2]);
                 spline1D_ROT_Y.Evaluate(spline.polyX()[0].Base()[2] - spline.SmoothingDistance()[2]);
                 spline1D_ROT_Z.Evaluate(spline.polyX()[0].Base()[2] - spline.SmoothingDistance()[2]);
-                vt[0] = spline.polyX()[0].FirstDerivative();
-                vt[1] = spline.polyX()[1].FirstDerivative();
-                vt[2] = spline.polyX()[2].FirstDerivative();
-                vt[3] = spline1D_ROT_X.FirstDerivative();
-                vt[4] = spline1D_ROT_Y.FirstDerivative();
-                vt[5] = spline1D_ROT_Z.FirstDerivative();
-                robot.q = q;
-                // at is still all zeros here, so only q and v come from the Cartesian state. The
+                poseVelocity[0] = spline.polyX()[0].FirstDerivative();
+                poseVelocity[1] = spline.polyX()[1].FirstDerivative();
+                poseVelocity[2] = spline.polyX()[2].FirstDerivative();
+                poseVelocity[3] = spline1D_ROT_X.FirstDerivative();
+                poseVelocity[4] = spline1D_ROT_Y.FirstDerivative();
+                poseVelocity[5] = spline1D_ROT_Z.FirstDerivative();
+                robot.q = joints;
+                // poseAcceleration is still all zeros here, so only joints and jointVelocity come from the Cartesian state. The
                 // acceleration result is passed on as the start acceleration.
-                robot.inv_kine(pt, vt, at, ref q, ref v, ref a);
+                robot.inv_kine(pose, poseVelocity, poseAcceleration, ref joints, ref jointVelocity, ref jointAcceleration);
                 for (int i = 0; i < 6; i++)
                 {
                     if (spline_q[i].InterpolationType() == SiMoPoly.SplineTypes.PSPL)
                     {
-                        spline_q[i].StartDerivative(v[i]);
+                        spline_q[i].StartDerivative(jointVelocity[i]);
                     }
                     else
                     {
@@ -317,9 +317,9 @@ namespace Path3D
                         // blend. Velocity and acceleration are matched there, and jerk is set to
                         // zero.
                         spline_q[i].Base()[0] = spline_q[i].Base()[1] - spline_q[i].SmoothingDistance()[1];
-                        spline_q[i].Values()[0] = q[i];
-                        spline_q[i].polynomial()[1].StartVelocity(v[i]);
-                        spline_q[i].polynomial()[1].StartAcceleration(a[i]);
+                        spline_q[i].Values()[0] = joints[i];
+                        spline_q[i].polynomial()[1].StartVelocity(jointVelocity[i]);
+                        spline_q[i].polynomial()[1].StartAcceleration(jointAcceleration[i]);
                         spline_q[i].polynomial()[1].StartJerk(0);
                     }
                 }
@@ -327,7 +327,7 @@ namespace Path3D
                 // are taken where smoothing around waypoint CountX-1 ends.
                 for (int i = 0; i < 6; i++)
                 {
-                    q[i] = spline_q[i].Values()[spline_q[i].CountX()];
+                    joints[i] = spline_q[i].Values()[spline_q[i].CountX()];
                 }
                 spline.polyX()[0].Evaluate(spline.polyX()[0].Base()[spline.CountX() - 1] + spline.SmoothingDistance()[spline.CountX() - 1]);
                 spline.polyX()[1].Evaluate(spline.polyX()[0].Base()[spline.CountX() - 1] + spline.SmoothingDistance()[spline.CountX() - 1]);
@@ -335,34 +335,34 @@ namespace Path3D
                 spline1D_ROT_X.Evaluate(spline.polyX()[0].Base()[spline.CountX() - 1] + spline.SmoothingDistance()[spline.CountX() - 1]);
                 spline1D_ROT_Y.Evaluate(spline.polyX()[0].Base()[spline.CountX() - 1] + spline.SmoothingDistance()[spline.CountX() - 1]);
                 spline1D_ROT_Z.Evaluate(spline.polyX()[0].Base()[spline.CountX() - 1] + spline.SmoothingDistance()[spline.CountX() - 1]);
-                pt[0] = spline.polyX()[0].Value();
-                pt[1] = spline.polyX()[1].Value();
-                pt[2] = spline.polyX()[2].Value();
-                pt[3] = spline1D_ROT_X.Value();
-                pt[4] = spline1D_ROT_Y.Value();
-                pt[5] = spline1D_ROT_Z.Value();
-                vt[0] = spline.polyX()[0].FirstDerivative();
-                vt[1] = spline.polyX()[1].FirstDerivative();
-                vt[2] = spline.polyX()[2].FirstDerivative();
-                vt[3] = spline1D_ROT_X.FirstDerivative();
-                vt[4] = spline1D_ROT_Y.FirstDerivative();
-                vt[5] = spline1D_ROT_Z.FirstDerivative();
-                robot.q = q;
-                robot.inv_kine(pt, vt, at, ref q, ref v, ref a);
+                pose[0] = spline.polyX()[0].Value();
+                pose[1] = spline.polyX()[1].Value();
+                pose[2] = spline.polyX()[2].Value();
+                pose[3] = spline1D_ROT_X.Value();
+                pose[4] = spline1D_ROT_Y.Value();
+                pose[5] = spline1D_ROT_Z.Value();
+                poseVelocity[0] = spline.polyX()[0].FirstDerivative();
+                poseVelocity[1] = spline.polyX()[1].FirstDerivative();
+                poseVelocity[2] = spline.polyX()[2].FirstDerivative();
+                poseVelocity[3] = spline1D_ROT_X.FirstDerivative();
+                poseVelocity[4] = spline1D_ROT_Y.FirstDerivative();
+                poseVelocity[5] = spline1D_ROT_Z.FirstDerivative();
+                robot.q = joints;
+                robot.inv_kine(pose, poseVelocity, poseAcceleration, ref joints, ref jointVelocity, ref jointAcceleration);
                 for (int i = 0; i < 6; i++)
                 {
                     if (spline_q[i].InterpolationType() == SiMoPoly.SplineTypes.PSPL)
                     {
-                        spline_q[i].EndDerivative(v[i]);
+                        spline_q[i].EndDerivative(jointVelocity[i]);
                     }
                     else
                     {
                         // This mirrors the start: an extra knot CountX+1 is placed one smoothing
                         // distance after the last joint knot.
                         spline_q[i].Base()[spline_q[i].CountX() + 1] = spline_q[i].Base()[spline_q[i].CountX()] + spline_q[i].SmoothingDistance()[spline_q[i].CountX()];
-                        spline_q[i].Values()[spline_q[i].CountX() + 1] = q[i];
-                        spline_q[i].polynomial()[spline_q[i].CountX()].EndVelocity(v[i]);
-                        spline_q[i].polynomial()[spline_q[i].CountX()].EndAcceleration(a[i]);
+                        spline_q[i].Values()[spline_q[i].CountX() + 1] = joints[i];
+                        spline_q[i].polynomial()[spline_q[i].CountX()].EndVelocity(jointVelocity[i]);
+                        spline_q[i].polynomial()[spline_q[i].CountX()].EndAcceleration(jointAcceleration[i]);
                         spline_q[i].polynomial()[spline_q[i].CountX()].EndJerk(0);
                     }
                 }
@@ -392,7 +392,7 @@ namespace Path3D
                 ButtonAction1.Enabled = false;
             ButtonStartStop.Enabled = false;
             // profile generation of all three curves
-            r = m_MoveTime;
+            moveTime = m_MoveTime;
             // The parameter length is measured from waypoint 1 to waypoint CountX. Samples use
             // NormalizedPositions[i] times this length, so they are measured from waypoint 1's
             // parameter.
@@ -401,26 +401,26 @@ namespace Path3D
             {
                 for (int i = 1; i <= spline.CountX(); i++)
                 {
-                    idx = i;
+                    knot = i;
                     if (spline.CountX() >= 4)
                     {
                         if (i == 1) continue;
                         if (i == spline.CountX()) break;
-                        idx = i - 1;
+                        knot = i - 1;
                     }
                     // Only joint knots 3 to CountX-3 are resized. Knots near the ends keep their
                     // grid values.
-                    if (idx > 2 && idx < spline.CountX() - 2)
+                    if (knot > 2 && knot < spline.CountX() - 2)
                     {
                         for (int ii = 0; ii < 6; ii++)
                         {
-                            // Example: with a parameter length of 100 and r = 10, SpeedFactor is
+                            // Example: with a parameter length of 100 and moveTime = 10, curvatureScale is
                             // 0.2 / 100 = 0.002. A slope change of 0.5 then gives 0.5 / 0.002 / 2
                             // = 125, and the floor on the next line is 0.1.
-                            double SpeedFactor = -0.1 * m_FixedRangeOrientation / (m_ParameterLength / r * (m_ParameterLength / r));
-                            spline_q[ii].SmoothingDistance()[idx] = Math.Abs((spline_q[ii].Values()[idx + 1] - spline_q[ii].Values()[idx]) / (spline_q[ii].Base()[idx + 1] - spline_q[ii].Base()[idx])
-                                - (spline_q[ii].Values()[idx] - spline_q[ii].Values()[idx - 1]) / (spline_q[ii].Base()[idx] - spline_q[ii].Base()[idx - 1])) / SpeedFactor / 2;
-                            spline_q[ii].SmoothingDistance()[idx] = Math.Max(spline_q[ii].SmoothingDistance()[idx], 0.1);
+                            double curvatureScale = -0.1 * m_FixedRangeOrientation / (m_ParameterLength / moveTime * (m_ParameterLength / moveTime));
+                            spline_q[ii].SmoothingDistance()[knot] = Math.Abs((spline_q[ii].Values()[knot + 1] - spline_q[ii].Values()[knot]) / (spline_q[ii].Base()[knot + 1] - spline_q[ii].Base()[knot])
+                                - (spline_q[ii].Values()[knot] - spline_q[ii].Values()[knot - 1]) / (spline_q[ii].Base()[knot] - spline_q[ii].Base()[knot - 1])) / curvatureScale / 2;
+                            spline_q[ii].SmoothingDistance()[knot] = Math.Max(spline_q[ii].SmoothingDistance()[knot], 0.1);
                         }
                     }
                 }
@@ -454,14 +454,14 @@ namespace Path3D
                     m_pointPairs[0, i, 5] = Convert.ToSingle(spline1D_ROT_Y.Value());
                     spline1D_ROT_Z.Evaluate(NormalizedPositions[i] * m_ParameterLength);
                     m_pointPairs[0, i, 6] = Convert.ToSingle(spline1D_ROT_Z.Value());
-                    pt[0] = spline.polyX()[0].Value();
-                    pt[1] = spline.polyX()[1].Value();
-                    pt[2] = spline.polyX()[2].Value();
-                    pt[3] = spline1D_ROT_X.Value();
-                    pt[4] = spline1D_ROT_Y.Value();
-                    pt[5] = spline1D_ROT_Z.Value();
+                    pose[0] = spline.polyX()[0].Value();
+                    pose[1] = spline.polyX()[1].Value();
+                    pose[2] = spline.polyX()[2].Value();
+                    pose[3] = spline1D_ROT_X.Value();
+                    pose[4] = spline1D_ROT_Y.Value();
+                    pose[5] = spline1D_ROT_Z.Value();
                     // This call only advances the IK seed. Joint columns stay zero on this branch.
-                    q = robot.inv_kine(pt);
+                    joints = robot.inv_kine(pose);
                     for (int ii = 0; ii < 6; ii++)
                         m_pointPairs[0, i, ii + 7] = Convert.ToSingle(0);
                 }
@@ -470,211 +470,211 @@ namespace Path3D
                     for (int ii = 0; ii < 6; ii++)
                     {
                         spline_q[ii].Evaluate(NormalizedPositions[i] * m_ParameterLength);
-                        q[ii] = spline_q[ii].Value();
+                        joints[ii] = spline_q[ii].Value();
                     }
-                    pt = robot.kine(q);
-                    m_pointPairs[0, i, 0] = Convert.ToSingle(pt[0]);
-                    m_pointPairs[0, i, 1] = Convert.ToSingle(pt[0]);
-                    m_pointPairs[0, i, 2] = Convert.ToSingle(pt[1]);
-                    m_pointPairs[0, i, 3] = Convert.ToSingle(pt[2]);
-                    m_pointPairs[0, i, 4] = Convert.ToSingle(pt[3]);
-                    m_pointPairs[0, i, 5] = Convert.ToSingle(pt[4]);
-                    m_pointPairs[0, i, 6] = Convert.ToSingle(pt[5]);
+                    pose = robot.kine(joints);
+                    m_pointPairs[0, i, 0] = Convert.ToSingle(pose[0]);
+                    m_pointPairs[0, i, 1] = Convert.ToSingle(pose[0]);
+                    m_pointPairs[0, i, 2] = Convert.ToSingle(pose[1]);
+                    m_pointPairs[0, i, 3] = Convert.ToSingle(pose[2]);
+                    m_pointPairs[0, i, 4] = Convert.ToSingle(pose[3]);
+                    m_pointPairs[0, i, 5] = Convert.ToSingle(pose[4]);
+                    m_pointPairs[0, i, 6] = Convert.ToSingle(pose[5]);
                     for (int ii = 0; ii < 6; ii++)
-                        m_pointPairs[0, i, ii + 7] = Convert.ToSingle(q[ii]);
+                        m_pointPairs[0, i, ii + 7] = Convert.ToSingle(joints[ii]);
                 }
                 m_pointPairs[0, i, 13] = Convert.ToSingle(0);
             }
-            // Every tenth sample is evaluated, giving 400 intervals of duration r / 400. Each
+            // Every tenth sample is evaluated, giving 400 intervals of duration moveTime / 400. Each
             // result is copied into the next ten samples, up to index 4000, so the plotted arrays
             // stay fully filled.
-            int j = 10, jj = 4000 / j;
-            double Work = 0, B = 0, T = 0, F = 0;
+            int step = 10, stepCount = 4000 / step;
+            double energy = 0, stepPower = 0, pathPower = 0, F = 0;
             // The IK seed is reset to the same start pose used before the waypoint loop.
-            q.Clear();
-            q[1] = 1.570796326794895;
-            robot.q = q;
-            int LTime = System.Environment.TickCount;
+            joints.Clear();
+            joints[1] = 1.570796326794895;
+            robot.q = joints;
+            int startTicks = System.Environment.TickCount;
             if (m_Energy || m_PTP )
             {
                 if (m_Energy)
                 {
-                    for (int i = 0; i <= 4000; i += j) // calculate position and power values for ROBOTs physical speed
+                    for (int i = 0; i <= 4000; i += step) // calculate position and power values for ROBOTs physical speed
                     {
                         if (!m_PTP || (spline.CountX() >= 4 && (NormalizedPositions[i] * m_ParameterLength < spline.polyX()[0].Base()[2] - spline.polyX()[0].Base()[1] - spline.SmoothingDistance()[2] || NormalizedPositions[i] * m_ParameterLength > spline.polyX()[0].Base()[spline.CountX() - 1] - spline.polyX()[0].Base()[1] + spline.SmoothingDistance()[spline.CountX() - 1])))
                         {
                             for (int ii = 0; ii < 3; ii++)
                             {
                                 spline.polyX()[ii].Evaluate(NormalizedPositions[i] * m_ParameterLength);
-                                pt[ii] = spline.polyX()[ii].Value();
+                                pose[ii] = spline.polyX()[ii].Value();
                             }
                             spline1D_ROT_X.Evaluate(NormalizedPositions[i] * m_ParameterLength);
-                            pt[3] = spline1D_ROT_X.Value();
+                            pose[3] = spline1D_ROT_X.Value();
                             spline1D_ROT_Y.Evaluate(NormalizedPositions[i] * m_ParameterLength);
-                            pt[4] = spline1D_ROT_Y.Value();
+                            pose[4] = spline1D_ROT_Y.Value();
                             spline1D_ROT_Z.Evaluate(NormalizedPositions[i] * m_ParameterLength);
-                            pt[5] = spline1D_ROT_Z.Value();
+                            pose[5] = spline1D_ROT_Z.Value();
                             // Chain rule from the path parameter to time. Velocity is the
-                            // derivative times Velocities[i]·L/r. Acceleration is the second
+                            // derivative times Velocities[i]·L/moveTime. Acceleration is the second
                             // derivative times that factor squared, plus the first derivative
-                            // times AccelerationProfile[i]·L/r².
-                            F = Velocities[i] * m_ParameterLength / r;
+                            // times AccelerationProfile[i]·L/moveTime².
+                            F = Velocities[i] * m_ParameterLength / moveTime;
                             for (int ii = 0; ii < 3; ii++)
-                                vt[ii] = spline.polyX()[ii].FirstDerivative() * F;
-                            vt[3] = spline1D_ROT_X.FirstDerivative() * F;
-                            vt[4] = spline1D_ROT_Y.FirstDerivative() * F;
-                            vt[5] = spline1D_ROT_Z.FirstDerivative() * F;
-                            F = Velocities[i] * m_ParameterLength / r;
+                                poseVelocity[ii] = spline.polyX()[ii].FirstDerivative() * F;
+                            poseVelocity[3] = spline1D_ROT_X.FirstDerivative() * F;
+                            poseVelocity[4] = spline1D_ROT_Y.FirstDerivative() * F;
+                            poseVelocity[5] = spline1D_ROT_Z.FirstDerivative() * F;
+                            F = Velocities[i] * m_ParameterLength / moveTime;
                             F *= F;
                             for (int ii = 0; ii < 3; ii++)
-                                at[ii] = spline.polyX()[ii].SecondDerivative() * F;
-                            at[3] = spline1D_ROT_X.SecondDerivative() * F;
-                            at[4] = spline1D_ROT_Y.SecondDerivative() * F;
-                            at[5] = spline1D_ROT_Z.SecondDerivative() * F;
-                            F = AccelerationProfile[i] * m_ParameterLength / (r * r);
+                                poseAcceleration[ii] = spline.polyX()[ii].SecondDerivative() * F;
+                            poseAcceleration[3] = spline1D_ROT_X.SecondDerivative() * F;
+                            poseAcceleration[4] = spline1D_ROT_Y.SecondDerivative() * F;
+                            poseAcceleration[5] = spline1D_ROT_Z.SecondDerivative() * F;
+                            F = AccelerationProfile[i] * m_ParameterLength / (moveTime * moveTime);
                             for (int ii = 0; ii < 3; ii++)
-                                at[ii] += spline.polyX()[ii].FirstDerivative() * F;
-                            at[3] += spline1D_ROT_X.FirstDerivative() * F;
-                            at[4] += spline1D_ROT_Y.FirstDerivative() * F;
-                            at[5] += spline1D_ROT_Z.FirstDerivative() * F;
-                            robot.inv_kine(pt, vt, at, ref q, ref v, ref a);
+                                poseAcceleration[ii] += spline.polyX()[ii].FirstDerivative() * F;
+                            poseAcceleration[3] += spline1D_ROT_X.FirstDerivative() * F;
+                            poseAcceleration[4] += spline1D_ROT_Y.FirstDerivative() * F;
+                            poseAcceleration[5] += spline1D_ROT_Z.FirstDerivative() * F;
+                            robot.inv_kine(pose, poseVelocity, poseAcceleration, ref joints, ref jointVelocity, ref jointAcceleration);
                         }
                         else
                         {
-                            F = Velocities[i] * m_ParameterLength / r;
+                            F = Velocities[i] * m_ParameterLength / moveTime;
                             for (int ii = 0; ii < 6; ii++)
                             {
                                 spline_q[ii].Evaluate(NormalizedPositions[i] * m_ParameterLength);
-                                q[ii] = spline_q[ii].Value();
-                                v[ii] = spline_q[ii].FirstDerivative() * F;
+                                joints[ii] = spline_q[ii].Value();
+                                jointVelocity[ii] = spline_q[ii].FirstDerivative() * F;
                             }
                             F *= F;
                             for (int ii = 0; ii < 6; ii++)
-                                a[ii] = spline_q[ii].SecondDerivative() * F;
-                            F = AccelerationProfile[i] * m_ParameterLength / (r * r);
+                                jointAcceleration[ii] = spline_q[ii].SecondDerivative() * F;
+                            F = AccelerationProfile[i] * m_ParameterLength / (moveTime * moveTime);
                             for (int ii = 0; ii < 6; ii++)
-                                a[ii] += spline_q[ii].FirstDerivative() * F;
+                                jointAcceleration[ii] += spline_q[ii].FirstDerivative() * F;
                         }
                         // Power is per joint. Negative power is counted only after scaling by
                         // m_NegativePowerRatios for that joint.
-                        power = robot.power(q, v, a);
-                        B = 0;
+                        power = robot.power(joints, jointVelocity, jointAcceleration);
+                        stepPower = 0;
                         for (int ii = 0; ii < dof; ii++)
                         {
                             if (power[ii] > 0)
                             {
-                                B += power[ii];
-                                for (int jjj = i; (jjj < i + j) && (jjj <= 4000); jjj++)
+                                stepPower += power[ii];
+                                for (int fill = i; (fill < i + step) && (fill <= 4000); fill++)
                                 {
-                                    m_pointPairs[0, jjj, ii + 7] =
+                                    m_pointPairs[0, fill, ii + 7] =
                                         Convert.ToSingle(power[ii]);
                                 }
                             }
                             else
                             {
-                                B += power[ii] * m_NegativePowerRatios[ii];
-                                for (int jjj = i; (jjj < i + j) && (jjj <= 4000); jjj++)
+                                stepPower += power[ii] * m_NegativePowerRatios[ii];
+                                for (int fill = i; (fill < i + step) && (fill <= 4000); fill++)
                                 {
-                                    m_pointPairs[0, jjj, ii + 7] =
+                                    m_pointPairs[0, fill, ii + 7] =
                                         Convert.ToSingle(power[ii] * m_NegativePowerRatios[ii]);
                                 }
                             }
                         }
-                        // Work is a rectangle-rule sum. For example, r = 2 with a constant B of 50
+                        // energy is a rectangle-rule sum. For example, moveTime = 2 with a constant stepPower of 50
                         // gives 400 · 50 · 2 / 400 = 100.
-                        Work += B * r / jj;
-                        for (int jjj = i;
-                            (jjj < i + j) && (jjj <= 4000);
-                            jjj++)
+                        energy += stepPower * moveTime / stepCount;
+                        for (int fill = i;
+                            (fill < i + step) && (fill <= 4000);
+                            fill++)
                         {
-                            m_pointPairs[0, jjj, 13] =
-                                Convert.ToSingle(B);
+                            m_pointPairs[0, fill, 13] =
+                                Convert.ToSingle(stepPower);
                         }
                     }
-                    int LTime2 = System.Environment.TickCount;
-                    SetText((LTime2 - LTime).ToString() + StringTable.StringEntry277() + jj + StringTable.StringEntry278() +
-                            (Work / 1.0).ToString() + StringTable.StringEntry103());
+                    int endTicks = System.Environment.TickCount;
+                    SetText((endTicks - startTicks).ToString() + StringTable.StringEntry277() + stepCount + StringTable.StringEntry278() +
+                            (energy / 1.0).ToString() + StringTable.StringEntry103());
                 }
                 else
                 {
-                    for (int i = 0; i <= 4000; i += j) // calculate position and power values for ROBOTs physical speed
+                    for (int i = 0; i <= 4000; i += step) // calculate position and power values for ROBOTs physical speed
                     {
                         if (!m_PTP || (spline.CountX() >= 4 && (NormalizedPositions[i] * m_ParameterLength < spline.polyX()[0].Base()[2] - spline.polyX()[0].Base()[1] - spline.SmoothingDistance()[2] || NormalizedPositions[i] * m_ParameterLength > spline.polyX()[0].Base()[spline.CountX() - 1] - spline.polyX()[0].Base()[1] + spline.SmoothingDistance()[spline.CountX() - 1])))
                         {
                             for (int ii = 0; ii < 3; ii++)
                             {
                                 spline.polyX()[ii].Evaluate(NormalizedPositions[i] * m_ParameterLength);
-                                pt[ii] = spline.polyX()[ii].Value();
+                                pose[ii] = spline.polyX()[ii].Value();
                             }
                             spline1D_ROT_X.Evaluate(NormalizedPositions[i] * m_ParameterLength);
-                            pt[3] = spline1D_ROT_X.Value();
+                            pose[3] = spline1D_ROT_X.Value();
                             spline1D_ROT_Y.Evaluate(NormalizedPositions[i] * m_ParameterLength);
-                            pt[4] = spline1D_ROT_Y.Value();
+                            pose[4] = spline1D_ROT_Y.Value();
                             spline1D_ROT_Z.Evaluate(NormalizedPositions[i] * m_ParameterLength);
-                            pt[5] = spline1D_ROT_Z.Value();
-                            F = Velocities[i] * m_ParameterLength / r;
+                            pose[5] = spline1D_ROT_Z.Value();
+                            F = Velocities[i] * m_ParameterLength / moveTime;
                             for (int ii = 0; ii < 3; ii++)
-                                vt[ii] = spline.polyX()[ii].FirstDerivative() * F;
-                            vt[3] = spline1D_ROT_X.FirstDerivative() * F;
-                            vt[4] = spline1D_ROT_Y.FirstDerivative() * F;
-                            vt[5] = spline1D_ROT_Z.FirstDerivative() * F;
-                            F = Velocities[i] * m_ParameterLength / r;
+                                poseVelocity[ii] = spline.polyX()[ii].FirstDerivative() * F;
+                            poseVelocity[3] = spline1D_ROT_X.FirstDerivative() * F;
+                            poseVelocity[4] = spline1D_ROT_Y.FirstDerivative() * F;
+                            poseVelocity[5] = spline1D_ROT_Z.FirstDerivative() * F;
+                            F = Velocities[i] * m_ParameterLength / moveTime;
                             F *= F;
                             for (int ii = 0; ii < 3; ii++)
-                                at[ii] = spline.polyX()[ii].SecondDerivative() * F;
-                            at[3] = spline1D_ROT_X.SecondDerivative() * F;
-                            at[4] = spline1D_ROT_Y.SecondDerivative() * F;
-                            at[5] = spline1D_ROT_Z.SecondDerivative() * F;
-                            F = AccelerationProfile[i] * m_ParameterLength / (r * r);
+                                poseAcceleration[ii] = spline.polyX()[ii].SecondDerivative() * F;
+                            poseAcceleration[3] = spline1D_ROT_X.SecondDerivative() * F;
+                            poseAcceleration[4] = spline1D_ROT_Y.SecondDerivative() * F;
+                            poseAcceleration[5] = spline1D_ROT_Z.SecondDerivative() * F;
+                            F = AccelerationProfile[i] * m_ParameterLength / (moveTime * moveTime);
                             for (int ii = 0; ii < 3; ii++)
-                                at[ii] += spline.polyX()[ii].FirstDerivative() * F;
-                            at[3] += spline1D_ROT_X.FirstDerivative() * F;
-                            at[4] += spline1D_ROT_Y.FirstDerivative() * F;
-                            at[5] += spline1D_ROT_Z.FirstDerivative() * F;
+                                poseAcceleration[ii] += spline.polyX()[ii].FirstDerivative() * F;
+                            poseAcceleration[3] += spline1D_ROT_X.FirstDerivative() * F;
+                            poseAcceleration[4] += spline1D_ROT_Y.FirstDerivative() * F;
+                            poseAcceleration[5] += spline1D_ROT_Z.FirstDerivative() * F;
                         }
                         else
                         {
-                            F = Velocities[i] * m_ParameterLength / r;
+                            F = Velocities[i] * m_ParameterLength / moveTime;
                             for (int ii = 0; ii < 6; ii++)
                             {
                                 spline_q[ii].Evaluate(NormalizedPositions[i] * m_ParameterLength);
-                                q[ii] = spline_q[ii].Value();
-                                v[ii] = spline_q[ii].FirstDerivative() * F;
+                                joints[ii] = spline_q[ii].Value();
+                                jointVelocity[ii] = spline_q[ii].FirstDerivative() * F;
                             }
                             F *= F;
                             for (int ii = 0; ii < 6; ii++)
-                                a[ii] = spline_q[ii].SecondDerivative() * F;
-                            F = AccelerationProfile[i] * m_ParameterLength / (r * r);
+                                jointAcceleration[ii] = spline_q[ii].SecondDerivative() * F;
+                            F = AccelerationProfile[i] * m_ParameterLength / (moveTime * moveTime);
                             for (int ii = 0; ii < 6; ii++)
-                                a[ii] += spline_q[ii].FirstDerivative() * F;
+                                jointAcceleration[ii] += spline_q[ii].FirstDerivative() * F;
                             // In joint mode the Cartesian state is rebuilt by forward kinematics,
-                            // so both branches end with pt, vt and at filled.
-                            robot.kine(q, v, a, ref pt, ref vt, ref at);
+                            // so both branches end with pose, poseVelocity and poseAcceleration filled.
+                            robot.kine(joints, jointVelocity, jointAcceleration, ref pose, ref poseVelocity, ref poseAcceleration);
                         }
 
-                        T = 0;
+                        pathPower = 0;
                         // Gravity is added to the Z acceleration before acceleration times
-                        // velocity is summed. Only positive totals add to Work.
-                        at[2] += 9.81; // gravity
+                        // velocity is summed. Only positive totals add to energy.
+                        poseAcceleration[2] += 9.81; // gravity
                         for (int ii = 0; ii < dof; ii++)
                         {
-                            F = at[ii] * vt[ii];
-                            T += F;
-                            for (int jjj = i; (jjj < i + j) && (jjj <= 4000); jjj++)
+                            F = poseAcceleration[ii] * poseVelocity[ii];
+                            pathPower += F;
+                            for (int fill = i; (fill < i + step) && (fill <= 4000); fill++)
                             {
-                                m_pointPairs[0, jjj, ii + 7] = Convert.ToSingle(F);
+                                m_pointPairs[0, fill, ii + 7] = Convert.ToSingle(F);
                             }
                         }
-                        if (T > 0) Work += T * r / jj;
-                        for (int jjj = i; (jjj < i + j) && (jjj <= 4000); jjj++)
+                        if (pathPower > 0) energy += pathPower * moveTime / stepCount;
+                        for (int fill = i; (fill < i + step) && (fill <= 4000); fill++)
                         {
-                            m_pointPairs[0, jjj, 13] =
-                                Convert.ToSingle(T);
+                            m_pointPairs[0, fill, 13] =
+                                Convert.ToSingle(pathPower);
                         }
                     }
-                    int LTime2 = System.Environment.TickCount;
-                    SetText((LTime2 - LTime).ToString() + StringTable.StringEntry277() + jj + StringTable.StringEntry279() +
-                            (Work / 1.0).ToString());
+                    int endTicks = System.Environment.TickCount;
+                    SetText((endTicks - startTicks).ToString() + StringTable.StringEntry277() + stepCount + StringTable.StringEntry279() +
+                            (energy / 1.0).ToString());
                 }
             }
             else
@@ -684,20 +684,20 @@ namespace Path3D
                 if (spline.Calculate() == 0)
                 {
                     spline.EvaluateExtrema();
-                    Work = 0;
+                    energy = 0;
                     for (int i = 1; i < spline.CountX(); i++)
                     {
-                        Work +=
+                        energy +=
                             Math.Pow(spline.TriggerCost()[i] -
                                      spline.BestTriggerCost()[i], 2);
                     }
                     // The cost is the root of the summed squared differences from the best trigger
                     // costs, plus TriggerCost[0] and the parameter length.
-                    Work = Math.Sqrt(Work) + spline.TriggerCost()[0] + (spline.polyX()[0].Base()[spline.CountX()] - spline.polyX()[0].Base()[1]);
+                    energy = Math.Sqrt(energy) + spline.TriggerCost()[0] + (spline.polyX()[0].Base()[spline.CountX()] - spline.polyX()[0].Base()[1]);
                 }
-                else Work = double.MaxValue;
+                else energy = double.MaxValue;
                 SetText(
-                    StringTable.StringEntry280() + Work.ToString());
+                    StringTable.StringEntry280() + energy.ToString());
             }
             // The status is set and buttons are enabled again only after a full run. Early returns
             // above leave them unchanged.

@@ -81,22 +81,22 @@ namespace Path3D
 			{
 				this.HillClimbing.A(SearchTypes.RestartN);
 			}
-			// num is written into HillClimbing.F and num2 into HillClimbing.e for every parameter.
-			// fixedRange replaces num2 only for the smoothing, lead and ramp parameters.
-			int num;
-			int num2 = num = 0;
-			int fixedRange = 0;
+			// stepLevels is written into HillClimbing.F and stepDivisions into HillClimbing.e for every parameter.
+			// pathStepDivisions replaces stepDivisions only for the smoothing, lead and ramp parameters.
+			int stepLevels;
+			int stepDivisions = stepLevels = 0;
+			int pathStepDivisions = 0;
 			if (this.m_Energy || this.m_PTP)
 			{
 				this.IOptimization.A(new TargetFunctionCall(this.TargetFunctionEnergy));
-				num = 6;
-				// A negative m_FixedRangePoint between -10 and 0 is truncated into num2 and
-				// switches fixedRange to -2 for the path extras. It also sends the position bounds
+				stepLevels = 6;
+				// A negative m_FixedRangePoint between -10 and 0 is truncated into stepDivisions and
+				// switches pathStepDivisions to -2 for the path extras. It also sends the position bounds
 				// below to the per-point m_RangePoint table.
 				if (this.m_Path && this.m_FixedRangePoint < 0.0 && this.m_FixedRangePoint > -10.0)
 				{
-					num2 = (int)this.m_FixedRangePoint;
-					fixedRange = -2;
+					stepDivisions = (int)this.m_FixedRangePoint;
+					pathStepDivisions = -2;
 				}
 			}
 			else
@@ -104,14 +104,14 @@ namespace Path3D
 				this.IOptimization.A(new TargetFunctionCall(this.TargetFunction));
 				if (this.spline.B() == SplineTypes.Hermite)
 				{
-					num = 0;
+					stepLevels = 0;
 				}
 				else
 				{
-					num = 3;
+					stepLevels = 3;
 				}
 			}
-			int num3 = 0;
+			int paramIndex = 0;
 			// Base points are indexed from 1 to a(), so a() is the last valid index.
 			for (int i = 1; i <= this.spline.a(); i++)
 			{
@@ -119,43 +119,43 @@ namespace Path3D
 				{
 					for (int j = 0; j < this.spline.A(); j++)
 					{
-						this.IOptimization.b()[num3] = this.spline.c()[j].b()[i];
+						this.IOptimization.b()[paramIndex] = this.spline.c()[j].b()[i];
 						// The first two and last two points get equal lower and upper bounds,
 						// which pins them. Only interior points can move by plus or minus
 						// m_FixedRangePoint.
 						if (i > 2 && i < this.spline.a() - 1)
 						{
-							this.IOptimization.C()[num3] = this.IOptimization.b()[num3] - this.m_FixedRangePoint;
-							this.IOptimization.c()[num3] = this.IOptimization.b()[num3] + this.m_FixedRangePoint;
+							this.IOptimization.C()[paramIndex] = this.IOptimization.b()[paramIndex] - this.m_FixedRangePoint;
+							this.IOptimization.c()[paramIndex] = this.IOptimization.b()[paramIndex] + this.m_FixedRangePoint;
 						}
 						else
 						{
-							this.IOptimization.C()[num3] = this.IOptimization.b()[num3];
-							this.IOptimization.c()[num3] = this.IOptimization.b()[num3];
+							this.IOptimization.C()[paramIndex] = this.IOptimization.b()[paramIndex];
+							this.IOptimization.c()[paramIndex] = this.IOptimization.b()[paramIndex];
 						}
-						this.IOptimization.D()[num3] = 0.001;
+						this.IOptimization.D()[paramIndex] = 0.001;
 						if (this.m_OptimizationType != OptimizationType.GeneticAlgorithms)
 						{
-							this.HillClimbing.F()[num3] = num;
-							this.HillClimbing.e()[num3] = num2;
+							this.HillClimbing.F()[paramIndex] = stepLevels;
+							this.HillClimbing.e()[paramIndex] = stepDivisions;
 						}
-						num3++;
+						paramIndex++;
 					}
 				}
 				else
 				{
 					for (int k = 0; k < this.spline.A(); k++)
 					{
-						this.IOptimization.b()[num3] = this.spline.c()[k].b()[i];
-						this.IOptimization.C()[num3] = this.IOptimization.b()[num3] - this.m_RangePoint[i];
-						this.IOptimization.c()[num3] = this.IOptimization.b()[num3] + this.m_RangePoint[i];
-						this.IOptimization.D()[num3] = 0.001;
+						this.IOptimization.b()[paramIndex] = this.spline.c()[k].b()[i];
+						this.IOptimization.C()[paramIndex] = this.IOptimization.b()[paramIndex] - this.m_RangePoint[i];
+						this.IOptimization.c()[paramIndex] = this.IOptimization.b()[paramIndex] + this.m_RangePoint[i];
+						this.IOptimization.D()[paramIndex] = 0.001;
 						if (this.m_OptimizationType != OptimizationType.GeneticAlgorithms)
 						{
-							this.HillClimbing.F()[num3] = num;
-							this.HillClimbing.e()[num3] = num2;
+							this.HillClimbing.F()[paramIndex] = stepLevels;
+							this.HillClimbing.e()[paramIndex] = stepDivisions;
 						}
-						num3++;
+						paramIndex++;
 					}
 				}
 				if (this.m_FixedRangeOrientation >= 0.0)
@@ -167,32 +167,32 @@ namespace Path3D
 						switch (l)
 						{
 						case 0:
-							this.IOptimization.b()[num3] = this.spline1D_ROT_X.b()[i];
+							this.IOptimization.b()[paramIndex] = this.spline1D_ROT_X.b()[i];
 							break;
 						case 1:
-							this.IOptimization.b()[num3] = this.spline1D_ROT_Y.b()[i];
+							this.IOptimization.b()[paramIndex] = this.spline1D_ROT_Y.b()[i];
 							break;
 						case 2:
-							this.IOptimization.b()[num3] = this.spline1D_ROT_Z.b()[i];
+							this.IOptimization.b()[paramIndex] = this.spline1D_ROT_Z.b()[i];
 							break;
 						}
 						if (i > 2 && i < this.spline.a() - 1)
 						{
-							this.IOptimization.C()[num3] = this.IOptimization.b()[num3] - this.m_FixedRangeOrientation;
-							this.IOptimization.c()[num3] = this.IOptimization.b()[num3] + this.m_FixedRangeOrientation;
+							this.IOptimization.C()[paramIndex] = this.IOptimization.b()[paramIndex] - this.m_FixedRangeOrientation;
+							this.IOptimization.c()[paramIndex] = this.IOptimization.b()[paramIndex] + this.m_FixedRangeOrientation;
 						}
 						else
 						{
-							this.IOptimization.C()[num3] = this.IOptimization.b()[num3];
-							this.IOptimization.c()[num3] = this.IOptimization.b()[num3];
+							this.IOptimization.C()[paramIndex] = this.IOptimization.b()[paramIndex];
+							this.IOptimization.c()[paramIndex] = this.IOptimization.b()[paramIndex];
 						}
-						this.IOptimization.D()[num3] = 0.001;
+						this.IOptimization.D()[paramIndex] = 0.001;
 						if (this.m_OptimizationType != OptimizationType.GeneticAlgorithms)
 						{
-							this.HillClimbing.F()[num3] = num;
-							this.HillClimbing.e()[num3] = num2;
+							this.HillClimbing.F()[paramIndex] = stepLevels;
+							this.HillClimbing.e()[paramIndex] = stepDivisions;
 						}
-						num3++;
+						paramIndex++;
 					}
 				}
 				else
@@ -202,24 +202,24 @@ namespace Path3D
 						switch (m)
 						{
 						case 0:
-							this.IOptimization.b()[num3] = this.spline1D_ROT_X.b()[i];
+							this.IOptimization.b()[paramIndex] = this.spline1D_ROT_X.b()[i];
 							break;
 						case 1:
-							this.IOptimization.b()[num3] = this.spline1D_ROT_Y.b()[i];
+							this.IOptimization.b()[paramIndex] = this.spline1D_ROT_Y.b()[i];
 							break;
 						case 2:
-							this.IOptimization.b()[num3] = this.spline1D_ROT_Z.b()[i];
+							this.IOptimization.b()[paramIndex] = this.spline1D_ROT_Z.b()[i];
 							break;
 						}
-						this.IOptimization.C()[num3] = this.IOptimization.b()[num3] - this.m_RangeOrientation[i];
-						this.IOptimization.c()[num3] = this.IOptimization.b()[num3] + this.m_RangeOrientation[i];
-						this.IOptimization.D()[num3] = 0.001;
+						this.IOptimization.C()[paramIndex] = this.IOptimization.b()[paramIndex] - this.m_RangeOrientation[i];
+						this.IOptimization.c()[paramIndex] = this.IOptimization.b()[paramIndex] + this.m_RangeOrientation[i];
+						this.IOptimization.D()[paramIndex] = 0.001;
 						if (this.m_OptimizationType != OptimizationType.GeneticAlgorithms)
 						{
-							this.HillClimbing.F()[num3] = num;
-							this.HillClimbing.e()[num3] = num2;
+							this.HillClimbing.F()[paramIndex] = stepLevels;
+							this.HillClimbing.e()[paramIndex] = stepDivisions;
 						}
-						num3++;
+						paramIndex++;
 					}
 				}
 			}
@@ -231,33 +231,33 @@ namespace Path3D
 					{
 						for (int n = 0; n < 6; n++)
 						{
-							this.IOptimization.b()[num3] = this.m_PTP_SmoothingDistance[i, n];
-							this.IOptimization.C()[num3] = this.m_PTP_SmoothingDistance[i, n];
+							this.IOptimization.b()[paramIndex] = this.m_PTP_SmoothingDistance[i, n];
+							this.IOptimization.C()[paramIndex] = this.m_PTP_SmoothingDistance[i, n];
 							// A value of -2.0 pins the smoothing distance at its current value.
 							// Otherwise it may grow up to six times its current value but never
 							// shrink below it.
 							if (this.m_FixedRangeOrientation == -2.0)
 							{
-								this.IOptimization.c()[num3] = this.m_PTP_SmoothingDistance[i, n];
+								this.IOptimization.c()[paramIndex] = this.m_PTP_SmoothingDistance[i, n];
 							}
 							else
 							{
-								this.IOptimization.c()[num3] = 6.0 * this.m_PTP_SmoothingDistance[i, n];
+								this.IOptimization.c()[paramIndex] = 6.0 * this.m_PTP_SmoothingDistance[i, n];
 							}
 							if (this.b_IsParallelRobot)
 							{
-								this.IOptimization.D()[num3] = 0.001;
+								this.IOptimization.D()[paramIndex] = 0.001;
 							}
 							else
 							{
-								this.IOptimization.D()[num3] = 0.01;
+								this.IOptimization.D()[paramIndex] = 0.01;
 							}
 							if (this.m_OptimizationType != OptimizationType.GeneticAlgorithms)
 							{
-								this.HillClimbing.F()[num3] = num;
-								this.HillClimbing.e()[num3] = fixedRange;
+								this.HillClimbing.F()[paramIndex] = stepLevels;
+								this.HillClimbing.e()[paramIndex] = pathStepDivisions;
 							}
-							num3++;
+							paramIndex++;
 							// With a single shared smoothing distance, only the first of the six
 							// axis slots enters the vector.
 							if (this.m_PTP_OneSmoothingDistance)
@@ -265,63 +265,63 @@ namespace Path3D
 								break;
 							}
 						}
-						for (int num4 = 0; num4 < 6; num4++)
+						for (int axis = 0; axis < 6; axis++)
 						{
-							this.IOptimization.b()[num3] = this.m_PTP_LeadOffset[i, num4];
+							this.IOptimization.b()[paramIndex] = this.m_PTP_LeadOffset[i, axis];
 							// Lead offsets of interior points may shift by plus or minus 0.25.
 							// Offsets of the two end points at each side are pinned.
 							if (i > 2 && i < this.spline.a() - 1)
 							{
-								this.IOptimization.C()[num3] = this.m_PTP_LeadOffset[i, num4] - 0.25;
-								this.IOptimization.c()[num3] = this.m_PTP_LeadOffset[i, num4] + 0.25;
+								this.IOptimization.C()[paramIndex] = this.m_PTP_LeadOffset[i, axis] - 0.25;
+								this.IOptimization.c()[paramIndex] = this.m_PTP_LeadOffset[i, axis] + 0.25;
 							}
 							else
 							{
-								this.IOptimization.C()[num3] = this.m_PTP_LeadOffset[i, num4];
-								this.IOptimization.c()[num3] = this.m_PTP_LeadOffset[i, num4];
+								this.IOptimization.C()[paramIndex] = this.m_PTP_LeadOffset[i, axis];
+								this.IOptimization.c()[paramIndex] = this.m_PTP_LeadOffset[i, axis];
 							}
 							if (this.b_IsParallelRobot)
 							{
-								this.IOptimization.D()[num3] = 0.001;
+								this.IOptimization.D()[paramIndex] = 0.001;
 							}
 							else
 							{
-								this.IOptimization.D()[num3] = 0.01;
+								this.IOptimization.D()[paramIndex] = 0.01;
 							}
 							if (this.m_OptimizationType != OptimizationType.GeneticAlgorithms)
 							{
-								this.HillClimbing.F()[num3] = num;
-								this.HillClimbing.e()[num3] = fixedRange;
+								this.HillClimbing.F()[paramIndex] = stepLevels;
+								this.HillClimbing.e()[paramIndex] = pathStepDivisions;
 							}
-							num3++;
+							paramIndex++;
 							if (this.m_PTP_OneLeadOffset)
 							{
 								break;
 							}
 						}
 					}
-					this.IOptimization.b()[num3] = this.m_StartRamp;
+					this.IOptimization.b()[paramIndex] = this.m_StartRamp;
 					// Ramps move at most 0.12 from their current value and stay within 0.08 to
 					// 0.5. For example a start ramp of 0.15 gets the range 0.08 to 0.27.
-					this.IOptimization.C()[num3] = Math.Max(0.08, this.m_StartRamp - 0.12);
-                    this.IOptimization.c()[num3] = Math.Min(this.m_StartRamp + 0.12, 0.5);
-					this.IOptimization.D()[num3] = 0.01;
+					this.IOptimization.C()[paramIndex] = Math.Max(0.08, this.m_StartRamp - 0.12);
+                    this.IOptimization.c()[paramIndex] = Math.Min(this.m_StartRamp + 0.12, 0.5);
+					this.IOptimization.D()[paramIndex] = 0.01;
 					if (this.m_OptimizationType != OptimizationType.GeneticAlgorithms)
 					{
-						this.HillClimbing.F()[num3] = num;
-						this.HillClimbing.e()[num3] = fixedRange;
+						this.HillClimbing.F()[paramIndex] = stepLevels;
+						this.HillClimbing.e()[paramIndex] = pathStepDivisions;
 					}
-					num3++;
-					this.IOptimization.b()[num3] = this.m_StopRamp;
-                    this.IOptimization.C()[num3] = Math.Max(0.08, this.m_StopRamp - 0.12);
-                    this.IOptimization.c()[num3] = Math.Min(this.m_StopRamp + 0.12, 0.5);
-					this.IOptimization.D()[num3] = 0.01;
+					paramIndex++;
+					this.IOptimization.b()[paramIndex] = this.m_StopRamp;
+                    this.IOptimization.C()[paramIndex] = Math.Max(0.08, this.m_StopRamp - 0.12);
+                    this.IOptimization.c()[paramIndex] = Math.Min(this.m_StopRamp + 0.12, 0.5);
+					this.IOptimization.D()[paramIndex] = 0.01;
 					if (this.m_OptimizationType != OptimizationType.GeneticAlgorithms)
 					{
-						this.HillClimbing.F()[num3] = num;
-						this.HillClimbing.e()[num3] = fixedRange;
+						this.HillClimbing.F()[paramIndex] = stepLevels;
+						this.HillClimbing.e()[paramIndex] = pathStepDivisions;
 					}
-					num3++;
+					paramIndex++;
 					// The dynamic move is rebuilt from the current ramps and smoothing values
 					// before the optimizer starts.
 					this.createDynamicMove(true);
@@ -329,29 +329,29 @@ namespace Path3D
 				// The spline offsets come last and are bounded by plus or minus spline.C().
 				for (int i2 = 0; i2 < this.spline.A(); i2++)
 				{
-					this.IOptimization.b()[num3] = this.spline.b()[i2];
-					this.IOptimization.C()[num3] = this.IOptimization.b()[num3] - this.spline.C()[i2];
-					this.IOptimization.c()[num3] = this.IOptimization.b()[num3] + this.spline.C()[i2];
-					this.IOptimization.D()[num3] = 0.001;
+					this.IOptimization.b()[paramIndex] = this.spline.b()[i2];
+					this.IOptimization.C()[paramIndex] = this.IOptimization.b()[paramIndex] - this.spline.C()[i2];
+					this.IOptimization.c()[paramIndex] = this.IOptimization.b()[paramIndex] + this.spline.C()[i2];
+					this.IOptimization.D()[paramIndex] = 0.001;
 					if (this.m_OptimizationType != OptimizationType.GeneticAlgorithms)
 					{
-						this.HillClimbing.F()[num3] = num;
-						this.HillClimbing.e()[num3] = num2;
+						this.HillClimbing.F()[paramIndex] = stepLevels;
+						this.HillClimbing.e()[paramIndex] = stepDivisions;
 					}
-					num3++;
+					paramIndex++;
 				}
 			}
-			// num3 is reused here as the count of parameters whose bounds are equal, that is, the
+			// paramIndex is reused here as the count of parameters whose bounds are equal, that is, the
 			// pinned ones. The message reports the total, the pinned count and the free count.
-			num3 = 0;
+			paramIndex = 0;
 			for (int i2 = 0; i2 < this.IOptimization.A(); i2++)
 			{
 				if (this.IOptimization.C()[i2] == this.IOptimization.c()[i2])
 				{
-					num3++;
+					paramIndex++;
 				}
 			}
-			MessageBox.Show(this.IOptimization.A().ToString() + StringTable.StringEntry099() + num3.ToString() + StringTable.StringEntry100() + (this.IOptimization.A() - num3).ToString() + StringTable.StringEntry101());
+			MessageBox.Show(this.IOptimization.A().ToString() + StringTable.StringEntry099() + paramIndex.ToString() + StringTable.StringEntry100() + (this.IOptimization.A() - paramIndex).ToString() + StringTable.StringEntry101());
 		}
 
 		/// <summary>
@@ -360,13 +360,13 @@ namespace Path3D
 		/// </summary>
 		public void resultsSplineRemote()
 		{
-			int num = 0;
+			int paramIndex = 0;
 			for (int i = 1; i <= this.spline.a(); i++)
 			{
 				for (int j = 0; j < this.spline.A(); j++)
 				{
-					this.spline.c()[j].b()[i] = this.IOptimization.b()[num];
-					num++;
+					this.spline.c()[j].b()[i] = this.IOptimization.b()[paramIndex];
+					paramIndex++;
 				}
 				int axis = 0;
 				while (axis < this.spline.A())
@@ -374,17 +374,17 @@ namespace Path3D
 					switch (axis)
 					{
 					case 0:
-						this.spline1D_ROT_X.b()[i] = this.IOptimization.b()[num];
+						this.spline1D_ROT_X.b()[i] = this.IOptimization.b()[paramIndex];
 						break;
 					case 1:
-						this.spline1D_ROT_Y.b()[i] = this.IOptimization.b()[num];
+						this.spline1D_ROT_Y.b()[i] = this.IOptimization.b()[paramIndex];
 						break;
 					case 2:
-						this.spline1D_ROT_Z.b()[i] = this.IOptimization.b()[num];
+						this.spline1D_ROT_Z.b()[i] = this.IOptimization.b()[paramIndex];
 						break;
 					}
 					axis++;
-					num++;
+					paramIndex++;
 				}
 			}
 			if (this.spline.B() == SplineTypes.CubicC2 || this.spline.B() == SplineTypes.CubicG2 || this.spline.B() == SplineTypes.Hermite)
@@ -395,16 +395,16 @@ namespace Path3D
 					{
 						// E()[i] takes the first smoothing value of the point, which is read again
 						// by the following loop.
-						this.spline.E()[i] = this.IOptimization.b()[num];
+						this.spline.E()[i] = this.IOptimization.b()[paramIndex];
 						for (int k = 0; k < 6; k++)
 						{
-							this.m_PTP_SmoothingDistance[i, k] = this.IOptimization.b()[num];
-							num++;
+							this.m_PTP_SmoothingDistance[i, k] = this.IOptimization.b()[paramIndex];
+							paramIndex++;
 							if (this.m_PTP_OneSmoothingDistance)
 							{
 								break;
 							}
-							// This copy is overwritten on the next pass, since num has already
+							// This copy is overwritten on the next pass, since paramIndex has already
 							// advanced. It only holds for the last k, and a later assignment in
 							// the loop replaces it.
 							if (this.m_PTP && this.spline.a() >= 4)
@@ -421,24 +421,24 @@ namespace Path3D
 						}
 						for (int l = 0; l < 6; l++)
 						{
-							this.m_PTP_LeadOffset[i, l] = this.IOptimization.b()[num];
-							num++;
+							this.m_PTP_LeadOffset[i, l] = this.IOptimization.b()[paramIndex];
+							paramIndex++;
 							if (this.m_PTP_OneLeadOffset)
 							{
 								break;
 							}
 						}
 					}
-					this.m_StartRamp = this.IOptimization.b()[num];
-					num++;
-					this.m_StopRamp = this.IOptimization.b()[num];
-					num++;
+					this.m_StartRamp = this.IOptimization.b()[paramIndex];
+					paramIndex++;
+					this.m_StopRamp = this.IOptimization.b()[paramIndex];
+					paramIndex++;
                     this.createDynamicMove(true);
                 }
 				for (int i2 = 0; i2 < this.spline.A(); i2++)
 				{
-					this.spline.b()[i2] = this.IOptimization.b()[num];
-					num++;
+					this.spline.b()[i2] = this.IOptimization.b()[paramIndex];
+					paramIndex++;
 				}
 				for (int i = 1; i <= this.spline.a(); i++)
 				{
@@ -521,14 +521,14 @@ namespace Path3D
 						}
 					}
 				}
-				var vector = new DenseVector(6);
-				var vector2 = new DenseVector(6);
+				var pose = new DenseVector(6);
+				var joints = new DenseVector(6);
 				// Axis 1 starts at pi/2 as the inverse kinematics seed. Each solution then seeds
 				// the next point, keeping consecutive solutions on the same branch.
-				vector2[1] = 1.5707963267948966;
+				joints[1] = 1.5707963267948966;
 				for (int i = 1; i <= this.spline.a(); i++)
 				{
-					num = i;
+					paramIndex = i;
 					// With four or more points, the first and last points are skipped and indices
 					// shift down by one. For example 6 points fill joint indices 1 to 4.
 					if (this.spline.a() >= 4)
@@ -541,26 +541,26 @@ namespace Path3D
 						{
 							break;
 						}
-						num = i - 1;
+						paramIndex = i - 1;
 					}
 					for (int k = 0; k < 6; k++)
 					{
 						// The parameter of axis k is the point's parameter with the axis 0 lead
 						// offset replaced by that of axis k.
-						this.spline_q[k].B()[num] = this.spline.c()[0].B()[i] - this.m_PTP_LeadOffset[i, 0] + this.m_PTP_LeadOffset[i, k];
-						this.spline_q[k].N()[num] = this.m_PTP_SmoothingDistance[i, k];
+						this.spline_q[k].B()[paramIndex] = this.spline.c()[0].B()[i] - this.m_PTP_LeadOffset[i, 0] + this.m_PTP_LeadOffset[i, k];
+						this.spline_q[k].N()[paramIndex] = this.m_PTP_SmoothingDistance[i, k];
 					}
-					vector[0] = this.spline.c()[0].b()[i];
-					vector[1] = this.spline.c()[1].b()[i];
-					vector[2] = this.spline.c()[2].b()[i];
-					vector[3] = this.spline1D_ROT_X.b()[i];
-					vector[4] = this.spline1D_ROT_Y.b()[i];
-					vector[5] = this.spline1D_ROT_Z.b()[i];
-					this.robot.q = vector2;
-					vector2 = this.robot.inv_kine(vector);
+					pose[0] = this.spline.c()[0].b()[i];
+					pose[1] = this.spline.c()[1].b()[i];
+					pose[2] = this.spline.c()[2].b()[i];
+					pose[3] = this.spline1D_ROT_X.b()[i];
+					pose[4] = this.spline1D_ROT_Y.b()[i];
+					pose[5] = this.spline1D_ROT_Z.b()[i];
+					this.robot.q = joints;
+					joints = this.robot.inv_kine(pose);
 					for (int l = 0; l < 6; l++)
 					{
-						this.spline_q[l].b()[num] = vector2[l];
+						this.spline_q[l].b()[paramIndex] = joints[l];
 					}
 				}
 				if (this.m_FixedRangeOrientation == -2.0)
@@ -569,7 +569,7 @@ namespace Path3D
 					this.m_ParameterLength = this.spline.c()[0].B()[this.spline.a()] - this.spline.c()[0].B()[1];
 					for (int i = 1; i <= this.spline.a(); i++)
 					{
-						num = i;
+						paramIndex = i;
 						if (this.spline.a() >= 4)
 						{
 							if (i == 1)
@@ -580,20 +580,20 @@ namespace Path3D
 							{
 								break;
 							}
-							num = i - 1;
+							paramIndex = i - 1;
 						}
-						if (num > 2 && num < this.spline.a() - 2)
+						if (paramIndex > 2 && paramIndex < this.spline.a() - 2)
 						{
-							for (int num2 = 0; num2 < 6; num2++)
+							for (int axis = 0; axis < 6; axis++)
 							{
 								// The smoothing distance scales with the change in joint slope at
 								// the point, divided by a factor built from -0.1 times
 								// m_FixedRangeOrientation and the squared mean speed (length over
 								// move time). When the mode is -2.0, that factor is 0.2 divided by
 								// the squared speed. Results are floored at 0.1.
-								double num3 = -0.1 * this.m_FixedRangeOrientation / (this.m_ParameterLength / moveTime * (this.m_ParameterLength / moveTime));
-								this.spline_q[num2].N()[num] = Math.Abs((this.spline_q[num2].b()[num + 1] - this.spline_q[num2].b()[num]) / (this.spline_q[num2].B()[num + 1] - this.spline_q[num2].B()[num]) - (this.spline_q[num2].b()[num] - this.spline_q[num2].b()[num - 1]) / (this.spline_q[num2].B()[num] - this.spline_q[num2].B()[num - 1])) / num3 / 2.0;
-								this.spline_q[num2].N()[num] = Math.Max(this.spline_q[num2].N()[num], 0.1);
+								double curvatureScale = -0.1 * this.m_FixedRangeOrientation / (this.m_ParameterLength / moveTime * (this.m_ParameterLength / moveTime));
+								this.spline_q[axis].N()[paramIndex] = Math.Abs((this.spline_q[axis].b()[paramIndex + 1] - this.spline_q[axis].b()[paramIndex]) / (this.spline_q[axis].B()[paramIndex + 1] - this.spline_q[axis].B()[paramIndex]) - (this.spline_q[axis].b()[paramIndex] - this.spline_q[axis].b()[paramIndex - 1]) / (this.spline_q[axis].B()[paramIndex] - this.spline_q[axis].B()[paramIndex - 1])) / curvatureScale / 2.0;
+								this.spline_q[axis].N()[paramIndex] = Math.Max(this.spline_q[axis].N()[paramIndex], 0.1);
 							}
 						}
 					}
@@ -625,15 +625,15 @@ namespace Path3D
 		/// Cost function called by the optimizer. It loads the candidate into the splines, scores
 		/// it, and when the score beats bestCost it samples 4001 points into the display buffer.
 		/// </summary>
-		public double TargetFunction(IParameterOptimization OptimizationAlgorithm)
+		public double TargetFunction(IParameterOptimization optimizer)
 		{
-			int num = 0;
+			int paramIndex = 0;
 			for (int i = 1; i <= this.spline.a(); i++)
 			{
 				for (int j = 0; j < this.spline.A(); j++)
 				{
-					this.spline.c()[j].b()[i] = OptimizationAlgorithm.b()[num];
-					num++;
+					this.spline.c()[j].b()[i] = optimizer.b()[paramIndex];
+					paramIndex++;
 				}
 				int axis = 0;
 				while (axis < this.spline.A())
@@ -641,20 +641,20 @@ namespace Path3D
 					switch (axis)
 					{
 					case 0:
-						this.spline1D_ROT_X.b()[i] = OptimizationAlgorithm.b()[num];
+						this.spline1D_ROT_X.b()[i] = optimizer.b()[paramIndex];
 						break;
 					case 1:
-						this.spline1D_ROT_Y.b()[i] = OptimizationAlgorithm.b()[num];
+						this.spline1D_ROT_Y.b()[i] = optimizer.b()[paramIndex];
 						break;
 					case 2:
-						this.spline1D_ROT_Z.b()[i] = OptimizationAlgorithm.b()[num];
+						this.spline1D_ROT_Z.b()[i] = optimizer.b()[paramIndex];
 						break;
 					}
 					axis++;
-					num++;
+					paramIndex++;
 				}
 			}
-			bool flag = false;
+			bool recalculated = false;
 			if (this.spline.B() == SplineTypes.CubicC2 || this.spline.B() == SplineTypes.CubicG2 || this.spline.B() == SplineTypes.Hermite)
 			{
 				if (this.m_Path)
@@ -664,27 +664,27 @@ namespace Path3D
 						// Each point holds one or six smoothing distances and then one or six lead
 						// offsets, as optimizeSplineRemote lays them out; a single value serves all
 						// six axes.
-						this.spline.E()[i] = OptimizationAlgorithm.b()[num];
+						this.spline.E()[i] = optimizer.b()[paramIndex];
 						for (int n = 0; n < 6; n++)
 						{
-							this.m_PTP_SmoothingDistance[i, n] = OptimizationAlgorithm.b()[this.m_PTP_OneSmoothingDistance ? num : num + n];
+							this.m_PTP_SmoothingDistance[i, n] = optimizer.b()[this.m_PTP_OneSmoothingDistance ? paramIndex : paramIndex + n];
 						}
-						num += this.m_PTP_OneSmoothingDistance ? 1 : 6;
+						paramIndex += this.m_PTP_OneSmoothingDistance ? 1 : 6;
 						for (int n = 0; n < 6; n++)
 						{
-							this.m_PTP_LeadOffset[i, n] = OptimizationAlgorithm.b()[this.m_PTP_OneLeadOffset ? num : num + n];
+							this.m_PTP_LeadOffset[i, n] = optimizer.b()[this.m_PTP_OneLeadOffset ? paramIndex : paramIndex + n];
 						}
-						num += this.m_PTP_OneLeadOffset ? 1 : 6;
+						paramIndex += this.m_PTP_OneLeadOffset ? 1 : 6;
 					}
-					this.m_StartRamp = OptimizationAlgorithm.b()[num];
-					num++;
-					this.m_StopRamp = OptimizationAlgorithm.b()[num];
-					num++;
+					this.m_StartRamp = optimizer.b()[paramIndex];
+					paramIndex++;
+					this.m_StopRamp = optimizer.b()[paramIndex];
+					paramIndex++;
 				}
 				for (int j = 0; j < this.spline.A(); j++)
 				{
-					this.spline.b()[j] = OptimizationAlgorithm.b()[num];
-					num++;
+					this.spline.b()[j] = optimizer.b()[paramIndex];
+					paramIndex++;
 				}
 				for (int i = 1; i <= this.spline.a(); i++)
 				{
@@ -697,42 +697,42 @@ namespace Path3D
                 if (this.m_Path)
 				{
 					this.createDynamicMove(true);
-					flag = true;
+					recalculated = true;
 				}
 			}
-			double num2;
+			double cost;
 			// In path mode spline.Calculate is skipped because createDynamicMove already ran.
 			// Otherwise, a nonzero result marks the candidate infeasible, and it gets cost
 			// MaxValue.
-			if (flag || this.spline.Calculate() == 0)
+			if (recalculated || this.spline.Calculate() == 0)
 			{
 				this.spline.EvaluateExtrema();
-				num2 = 0.0;
+				cost = 0.0;
 				for (int i = 1; i < this.spline.a(); i++)
 				{
-					num2 += Math.Pow(this.spline.d()[i] - this.spline.D()[i], 2.0);
+					cost += Math.Pow(this.spline.d()[i] - this.spline.D()[i], 2.0);
 				}
 				// The cost is the root of the summed squared differences between d() and D() over
 				// points 1 to a()-1, plus d()[0], plus the parameter length.
-				num2 = Math.Sqrt(num2) + this.spline.d()[0] + (this.spline.c()[0].B()[this.spline.a()] - this.spline.c()[0].B()[1]);
+				cost = Math.Sqrt(cost) + this.spline.d()[0] + (this.spline.c()[0].B()[this.spline.a()] - this.spline.c()[0].B()[1]);
 			}
 			else
 			{
-				num2 = double.MaxValue;
+				cost = double.MaxValue;
 			}
-			if (num2 < this.bestCost)
+			if (cost < this.bestCost)
 			{
 				this.m_ParameterLength = this.spline.c()[0].B()[this.spline.a()] - this.spline.c()[0].B()[1];
-				int num3;
+				int bufferIndex;
 				// The buffer holds slots 1 to 1999. Filling wraps back to slot 1, and slot 0 is
 				// never written.
 				if (this.m_DataBufferFillIndex >= 1999)
 				{
-					num3 = 1;
+					bufferIndex = 1;
 				}
 				else
 				{
-					num3 = this.m_DataBufferFillIndex + 1;
+					bufferIndex = this.m_DataBufferFillIndex + 1;
 				}
 				for (int i = 1; i <= this.spline.a(); i++)
 				{
@@ -799,18 +799,18 @@ namespace Path3D
 					// before bestCost takes its cost.
 					if (this.spline.c()[j].Calculate() != 0)
 					{
-						num2 = double.MaxValue;
-						return num2;
+						cost = double.MaxValue;
+						return cost;
 					}
 				}
 				if (this.spline1D_ROT_X.Calculate() != 0 || this.spline1D_ROT_Y.Calculate() != 0 || this.spline1D_ROT_Z.Calculate() != 0)
 				{
-					num2 = double.MaxValue;
-					return num2;
+					cost = double.MaxValue;
+					return cost;
 				}
-				this.bestCost = num2;
-				var vector = new DenseVector(6);
-				var vector2 = new DenseVector(6);
+				this.bestCost = cost;
+				var pose = new DenseVector(6);
+				var joints = new DenseVector(6);
 				for (int k = 0; k <= 4000; k++)
 				{
 					this.spline.c()[0].D(this.NormalizedPositions[k] * this.m_ParameterLength);
@@ -818,32 +818,32 @@ namespace Path3D
 					this.spline.c()[2].D(this.NormalizedPositions[k] * this.m_ParameterLength);
 					// Columns 0 and 1 both hold x. Columns 2 to 6 hold y, z and the three
 					// orientations, columns 7 to 12 the six joints, and column 13 is zero.
-					this.m_pointPairs[num3, k, 0] = Convert.ToSingle(this.spline.c()[0].H());
-					this.m_pointPairs[num3, k, 1] = Convert.ToSingle(this.spline.c()[0].H());
-					this.m_pointPairs[num3, k, 2] = Convert.ToSingle(this.spline.c()[1].H());
-					this.m_pointPairs[num3, k, 3] = Convert.ToSingle(this.spline.c()[2].H());
+					this.m_pointPairs[bufferIndex, k, 0] = Convert.ToSingle(this.spline.c()[0].H());
+					this.m_pointPairs[bufferIndex, k, 1] = Convert.ToSingle(this.spline.c()[0].H());
+					this.m_pointPairs[bufferIndex, k, 2] = Convert.ToSingle(this.spline.c()[1].H());
+					this.m_pointPairs[bufferIndex, k, 3] = Convert.ToSingle(this.spline.c()[2].H());
 					this.spline1D_ROT_X.D(this.NormalizedPositions[k] * this.m_ParameterLength);
-					this.m_pointPairs[num3, k, 4] = Convert.ToSingle(this.spline1D_ROT_X.H());
+					this.m_pointPairs[bufferIndex, k, 4] = Convert.ToSingle(this.spline1D_ROT_X.H());
 					this.spline1D_ROT_Y.D(this.NormalizedPositions[k] * this.m_ParameterLength);
-					this.m_pointPairs[num3, k, 5] = Convert.ToSingle(this.spline1D_ROT_Y.H());
+					this.m_pointPairs[bufferIndex, k, 5] = Convert.ToSingle(this.spline1D_ROT_Y.H());
 					this.spline1D_ROT_Z.D(this.NormalizedPositions[k] * this.m_ParameterLength);
-					this.m_pointPairs[num3, k, 6] = Convert.ToSingle(this.spline1D_ROT_Z.H());
-					vector[0] = this.spline.c()[0].H();
-					vector[1] = this.spline.c()[1].H();
-					vector[2] = this.spline.c()[2].H();
-					vector[3] = this.spline1D_ROT_X.H();
-					vector[4] = this.spline1D_ROT_Y.H();
-					vector[5] = this.spline1D_ROT_Z.H();
-					vector2 = this.robot.inv_kine(vector);
+					this.m_pointPairs[bufferIndex, k, 6] = Convert.ToSingle(this.spline1D_ROT_Z.H());
+					pose[0] = this.spline.c()[0].H();
+					pose[1] = this.spline.c()[1].H();
+					pose[2] = this.spline.c()[2].H();
+					pose[3] = this.spline1D_ROT_X.H();
+					pose[4] = this.spline1D_ROT_Y.H();
+					pose[5] = this.spline1D_ROT_Z.H();
+					joints = this.robot.inv_kine(pose);
 					for (int l = 0; l < 6; l++)
 					{
-						this.m_pointPairs[num3, k, l + 7] = Convert.ToSingle(vector2[l]);
+						this.m_pointPairs[bufferIndex, k, l + 7] = Convert.ToSingle(joints[l]);
 					}
-					this.m_pointPairs[num3, k, 13] = Convert.ToSingle(0.0);
+					this.m_pointPairs[bufferIndex, k, 13] = Convert.ToSingle(0.0);
 				}
 				// The slot index is published only after the whole slot is written, so readers of
 				// m_DataBufferFillIndex see complete rows.
-				this.m_DataBufferFillIndex = num3;
+				this.m_DataBufferFillIndex = bufferIndex;
 			}
 			this.evaluationCount++;
 			if (!this._appPaused && this.spline1D != this.spline1D_Z && this.evaluationCount % 2 == 0)
@@ -852,14 +852,14 @@ namespace Path3D
 			}
 			if (this.evaluationCount % 10 == 0)
 			{
-				this.SetText(StringTable.StringEntry094() + this.bestCost.ToString() + StringTable.StringEntry095() + this.evaluationCount.ToString() + StringTable.StringEntry102() + num2.ToString());
+				this.SetText(StringTable.StringEntry094() + this.bestCost.ToString() + StringTable.StringEntry095() + this.evaluationCount.ToString() + StringTable.StringEntry102() + cost.ToString());
 			}
 			if (this.m_OptimizationStatus == OptimizationStatus.Manual)
 			{
 				// Manual status signals the optimizer through B(1).
-				OptimizationAlgorithm.B((byte)1);
+				optimizer.B((byte)1);
 			}
-			return num2;
+			return cost;
 		}
 	}
 }

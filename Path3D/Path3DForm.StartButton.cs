@@ -18,7 +18,7 @@ namespace Path3D
         /// path optimization, another starts a cam optimization, and any other caption is treated
         /// as a stop request to the running optimizer.
         /// </summary>
-        private void OnStartButtonClick(object o, System.EventArgs p)
+        private void OnStartButtonClick(object sender, System.EventArgs e)
         {
             if (ButtonStartStop.Text == StringTable.StringEntry098())
             {
@@ -460,14 +460,14 @@ namespace Path3D
         /// holds pairs of abscissa and ordinate for the inner points 2 to A()-1, so its length must
         /// be 2*(A()-2). The first and last points stay fixed.
         /// </summary>
-        public double TargetFunctionLSFit(SiMoPO.IParameterOptimization OptimizationAlgorithm)
+        public double TargetFunctionLSFit(SiMoPO.IParameterOptimization optimizer)
         {
             int j = 0;
             double target;
             for (short i = 2; i < this.spline1D_Y.A(); i++)
             {
-                this.spline1D_Y.B()[(int)i] = OptimizationAlgorithm.b()[j]; j++;
-                this.spline1D_Y.b()[(int)i] = OptimizationAlgorithm.b()[j]; j++;
+                this.spline1D_Y.B()[(int)i] = optimizer.b()[j]; j++;
+                this.spline1D_Y.b()[(int)i] = optimizer.b()[j]; j++;
             }
             this.spline1D_Y.Calculate();
             target = 0.0;
@@ -515,14 +515,14 @@ namespace Path3D
         /// Point-to-point cost: the parameters are pairs of ordinate and smoothing distance for the
         /// inner points, while the abscissae stay fixed.
         /// </summary>
-        public double TargetFunctionPTP(SiMoPO.IParameterOptimization OptimizationAlgorithm)
+        public double TargetFunctionPTP(SiMoPO.IParameterOptimization optimizer)
         {
             int j = 0;
             double target;
             for (short i = 2; i < this.spline1D_Y.A(); i++)
             {
-                this.spline1D_Y.b()[(int)i] = OptimizationAlgorithm.b()[j]; j++;
-                this.spline1D_Y.N()[(int)i] = OptimizationAlgorithm.b()[j]; j++;
+                this.spline1D_Y.b()[(int)i] = optimizer.b()[j]; j++;
+                this.spline1D_Y.N()[(int)i] = optimizer.b()[j]; j++;
             }
             this.spline1D_Y.Calculate();
             target = 0.0;

@@ -204,9 +204,9 @@ namespace Path3D
 		/// <summary>
 		/// Fills the normalised profile (position, velocity, acceleration and jerk over the samples)
 		/// from the movement type and the ramps. The robotic callers change the path's smoothing or
-		/// offsets before they call it, so with bPath it also rebuilds the path.
+		/// offsets before they call it, so with rebuildPath it also rebuilds the path.
 		/// </summary>
-		public void createDynamicMove(bool bPath)
+		public void createDynamicMove(bool rebuildPath)
 		{
 			NormMove.Step(m_ActualMoveType);
 			NormMove.Phase(m_StartRamp);
@@ -220,7 +220,7 @@ namespace Path3D
 				AccelerationProfile[i] = state[2];
 				JerkProfile[i] = state[3];
 			}
-			if (bPath)
+			if (rebuildPath)
 			{
 				spline.Calculate();
 			}

@@ -17,7 +17,7 @@ namespace Path3D
         /// sampled path is written into one slot of m_pointPairs for plotting. Rejected candidates
         /// return about 1.8E+308 instead of throwing, so the optimiser simply discards them.
         /// </summary>
-        public double TargetFunctionEnergy(IParameterOptimization OptimizationAlgorithm)
+        public double TargetFunctionEnergy(IParameterOptimization optimizer)
         {
             // Running read position in OptimizationAlgorithm.b(); every block below advances it,
             // so blocks must be read in this exact order.
@@ -31,7 +31,7 @@ namespace Path3D
             {
                 for ( int axis = 0; axis < spline.A(); axis++ )
                 {
-                    spline.c()[axis].b()[point] = OptimizationAlgorithm.b()[i];
+                    spline.c()[axis].b()[point] = optimizer.b()[i];
                     i = i + 1;
                 }
                 // The index advances in the loop header, so one value is used up per axis even
@@ -42,13 +42,13 @@ namespace Path3D
                     switch ( axis )
                     {
                         case 0:
-                            spline1D_ROT_X.b()[point] = OptimizationAlgorithm.b()[i];
+                            spline1D_ROT_X.b()[point] = optimizer.b()[i];
                             break;
                         case 1:
-                            spline1D_ROT_Y.b()[point] = OptimizationAlgorithm.b()[i];
+                            spline1D_ROT_Y.b()[point] = optimizer.b()[i];
                             break;
                         case 2:
-                            spline1D_ROT_Z.b()[point] = OptimizationAlgorithm.b()[i];
+                            spline1D_ROT_Z.b()[point] = optimizer.b()[i];
                             break;
                     }
                 }
@@ -69,10 +69,10 @@ namespace Path3D
                     {
                         // Takes the same value as the first smoothing distance of this point,
                         // because the index is not advanced until inside the next loop.
-                        spline.E()[point] = OptimizationAlgorithm.b()[i];
+                        spline.E()[point] = optimizer.b()[i];
                         for ( int axis = 0; axis < 6; axis++ )
                         {
-                            m_PTP_SmoothingDistance[point, axis] = OptimizationAlgorithm.b()[i];
+                            m_PTP_SmoothingDistance[point, axis] = optimizer.b()[i];
                             i = i + 1;
                             // In single-value mode one entry is read and copied into every row's
                             // six columns. The break then leaves the axis loop, so only one index
@@ -94,7 +94,7 @@ namespace Path3D
                         }
                         for ( int axis = 0; axis < 6; axis++ )
                         {
-                            m_PTP_LeadOffset[point, axis] = OptimizationAlgorithm.b()[i];
+                            m_PTP_LeadOffset[point, axis] = optimizer.b()[i];
                             i = i + 1;
                             if ( m_PTP_OneLeadOffset )
                             {
@@ -110,9 +110,9 @@ namespace Path3D
                         }
                     }
 
-                    m_StartRamp = OptimizationAlgorithm.b()[i];
+                    m_StartRamp = optimizer.b()[i];
                     i = i + 1;
-                    m_StopRamp = OptimizationAlgorithm.b()[i];
+                    m_StopRamp = optimizer.b()[i];
                     i = i + 1;
                 }
 
@@ -120,7 +120,7 @@ namespace Path3D
                 // every via point of each axis.
                 for ( int axis = 0; axis < spline.A(); axis++ )
                 {
-                    spline.b()[axis] = OptimizationAlgorithm.b()[i];
+                    spline.b()[axis] = optimizer.b()[i];
                     i = i + 1;
                 }
                 for ( int point = 1; point <= spline.a(); point++ )
@@ -794,9 +794,9 @@ namespace Path3D
             if ( cost < bestCost )
             {
                 bestCost = cost;
-                for ( int index = 0; index < OptimizationAlgorithm.A(); index++ )
+                for ( int index = 0; index < optimizer.A(); index++ )
                 {
-                    SavedValues[index] = OptimizationAlgorithm.b()[index];
+                    SavedValues[index] = optimizer.b()[index];
                 }
                 int bufferIndex;
                 // Ring of plot slots 1..1999. Slot 0 is never written here. After 1999 the next
@@ -1186,9 +1186,9 @@ namespace Path3D
                 if ( bestCandidateEnergy < BestEnergy )
                 {
                     BestEnergy = bestCandidateEnergy;
-                    for ( int index = 0; index < OptimizationAlgorithm.A(); index++ )
+                    for ( int index = 0; index < optimizer.A(); index++ )
                     {
-                        SavedValues[index] = OptimizationAlgorithm.b()[index];
+                        SavedValues[index] = optimizer.b()[index];
                     }
                 }
                 shownValue = BestEnergy;
@@ -1222,7 +1222,7 @@ namespace Path3D
             // In manual mode, OptimizationAlgorithm.B(1) is called after every evaluation.
             if ( m_OptimizationStatus == OptimizationStatus.Manual )
             {
-                OptimizationAlgorithm.B(1);
+                optimizer.B(1);
             }
             return cost;
         }

@@ -13,67 +13,67 @@ namespace Path3D
         /// </summary>
         public double TargetFunctionEnergyRemote()
         {
-            int k;
-            int iCoefficients;
+            int paramIndex;
+            int point;
             int i, j;
-            double q;
+            double cost;
             double v;
-            DenseVector JointPos, XPos, XDiff, JointVel, JointAcc, Dummy;
-            int ir, iOffset;
-            double h;
-            double PSum, PSum1;
-            int il;
-            int ic;
-            k = 0;
-            // Unpacks the optimizer vector in a fixed order, and k runs across every section, so
+            DenseVector pose, jointPower, jointAcceleration, poseVelocity, poseAcceleration, jointVelocity;
+            int ir, axis;
+            double curvatureScale;
+            double stepPower, PSum1;
+            int bufferIndex;
+            int joint;
+            paramIndex = 0;
+            // Unpacks the optimizer vector in a fixed order, and paramIndex runs across every section, so
             // reordering any section here shifts every value read after it.
-            for (iCoefficients = 1; iCoefficients <= spline.a(); iCoefficients++)
+            for (point = 1; point <= spline.a(); point++)
             {
                 for (i = 0; i < spline.A(); i++)
                 {
-                    spline.c()[i].b()[iCoefficients] = IOptimization.b()[k];
-                    k++;
+                    spline.c()[i].b()[point] = IOptimization.b()[paramIndex];
+                    paramIndex++;
                 }
                 // The per-axis values sit right after the spline.A() values of the same point, so
                 // for each point the slice holds spline.A() entries and then the same number of
                 // rotation entries.
-                for (j = 0; j < spline.A(); k++, j++)
+                for (j = 0; j < spline.A(); paramIndex++, j++)
                 {
-                    // Only j = 0, 1 and 2 are stored, but k still steps once for every j, so those
+                    // Only j = 0, 1 and 2 are stored, but paramIndex still steps once for every j, so those
                     // slots are used up even when spline.A() is above three.
                     switch (j)
                     {
                         case 0:
-                            spline1D_ROT_X.b()[iCoefficients] = IOptimization.b()[k];
+                            spline1D_ROT_X.b()[point] = IOptimization.b()[paramIndex];
                             break;
                         case 1:
-                            spline1D_ROT_Y.b()[iCoefficients] = IOptimization.b()[k];
+                            spline1D_ROT_Y.b()[point] = IOptimization.b()[paramIndex];
                             break;
                         case 2:
-                            spline1D_ROT_Z.b()[iCoefficients] = IOptimization.b()[k];
+                            spline1D_ROT_Z.b()[point] = IOptimization.b()[paramIndex];
                             break;
                     }
                 }
             }
-            bool _override = false;
+            bool recalculated = false;
             var splineType = spline.B();
             // Smoothing distances, lead offsets, ramps and the global offset are only part of the
-            // vector for these spline types; for any other type k stops after the point values.
+            // vector for these spline types; for any other type paramIndex stops after the point values.
             if (splineType == SiMoPoly.SplineTypes.CSP_C2 || splineType == SiMoPoly.SplineTypes.CSP_QUINTIC || splineType == SiMoPoly.SplineTypes.SINGULARITY_COMPENSATION)
             {
                 // With m_Path set, each point adds up to six smoothing distances and six lead
                 // offsets, and the ramps add two more values at the end.
                 if (m_Path)
                 {
-                    for (iCoefficients = 1; iCoefficients <= spline.a(); iCoefficients++)
+                    for (point = 1; point <= spline.a(); point++)
                     {
                         // spline.E() takes the same value as the first smoothing distance of this
-                        // point, because it is read before k moves on.
-                        spline.E()[iCoefficients] = IOptimization.b()[k];
+                        // point, because it is read before paramIndex moves on.
+                        spline.E()[point] = IOptimization.b()[paramIndex];
                         for (j = 0; j < 6; j++)
                         {
-                            m_PTP_SmoothingDistance[iCoefficients, j] = IOptimization.b()[k];
-                            k++;
+                            m_PTP_SmoothingDistance[point, j] = IOptimization.b()[paramIndex];
+                            paramIndex++;
                             // With one shared smoothing distance only a single value is read per
                             // point, and that value is copied into all six columns of every point;
                             // the break stops further reads for this point.
@@ -91,10 +91,10 @@ namespace Path3D
                                 break;
                             }
                         }
-                        for (iOffset = 0; iOffset < 6; iOffset++)
+                        for (axis = 0; axis < 6; axis++)
                         {
-                            m_PTP_LeadOffset[iCoefficients, iOffset] = IOptimization.b()[k];
-                            k++;
+                            m_PTP_LeadOffset[point, axis] = IOptimization.b()[paramIndex];
+                            paramIndex++;
                             // Same single-value rule for lead offsets: one value per point, spread
                             // over all columns of every point.
                             if (m_PTP_OneLeadOffset)
@@ -109,145 +109,145 @@ namespace Path3D
                             }
                         }
                     }
-                    m_StartRamp = IOptimization.b()[k];
-                    k++;
-                    m_StopRamp = IOptimization.b()[k];
-                    k++;
+                    m_StartRamp = IOptimization.b()[paramIndex];
+                    paramIndex++;
+                    m_StopRamp = IOptimization.b()[paramIndex];
+                    paramIndex++;
                 }
                 // These spline.A() values are a shared offset, and they are subtracted from every
                 // point below, so the optimizer is working relative to them.
                 for (i = 0; i < spline.A(); i++)
                 {
-                    spline.b()[i] = IOptimization.b()[k];
-                    k++;
+                    spline.b()[i] = IOptimization.b()[paramIndex];
+                    paramIndex++;
                 }
                 // The subtraction has to run after every point has been written, or some points
                 // would be shifted and others not.
-                for (iCoefficients = 1; iCoefficients <= spline.a(); iCoefficients++)
+                for (point = 1; point <= spline.a(); point++)
                 {
                     for (i = 0; i < spline.A(); i++)
-                        spline.c()[i].b()[iCoefficients] -= spline.b()[i];
+                        spline.c()[i].b()[point] -= spline.b()[i];
                 }
                 if (m_Path)
                 {
-                    // createDynamicMove builds the path itself, so _override skips the
+                    // createDynamicMove builds the path itself, so recalculated skips the
                     // spline.Calculate() check below.
                     createDynamicMove(true);
-                    _override = true;
+                    recalculated = true;
                 }
             }
-            JointPos = new DenseVector(6);
-            XPos = new DenseVector(6);
-            XDiff = new DenseVector(6);
-            JointVel = new DenseVector(6);
-            JointAcc = new DenseVector(6);
-            Dummy = new DenseVector(6);
-            DenseVector static_JointPos = new DenseVector(6);
-            int iConst = 10;
-            // Samples run from 0 to 4000 in steps of iConst, which gives 401 evaluations, and each
-            // one stands for iSamplesPerConst = 400 parts of the move time.
-            int iSamplesPerConst = 4000 / iConst;
-            double time = m_MoveTime;
-            double iEnergy = 0.0;
-            double iEnergyConst = 0.0;
+            pose = new DenseVector(6);
+            jointPower = new DenseVector(6);
+            jointAcceleration = new DenseVector(6);
+            poseVelocity = new DenseVector(6);
+            poseAcceleration = new DenseVector(6);
+            jointVelocity = new DenseVector(6);
+            DenseVector joints = new DenseVector(6);
+            int step = 10;
+            // Samples run from 0 to 4000 in steps of step, which gives 401 evaluations, and each
+            // one stands for stepCount = 400 parts of the move time.
+            int stepCount = 4000 / step;
+            double moveTime = m_MoveTime;
+            double pathEnergy = 0.0;
+            double energy = 0.0;
             // If the base spline cannot be computed, the candidate gets double.MaxValue and the
             // evaluation ends there.
-            if (_override || spline.Calculate() == 0)
+            if (recalculated || spline.Calculate() == 0)
             {
                 // The parameter length is taken from the first curve's knot span, from the first
                 // knot to the last one.
                 m_ParameterLength = spline.c()[0].B()[spline.a()] - spline.c()[0].B()[1];
                 // Joint 2 is seeded at 90 degrees (pi/2 rad) as the starting guess for the first
                 // inverse kinematics call.
-                static_JointPos[1] = 90.0 / 180.0 * Math.PI;
+                joints[1] = 90.0 / 180.0 * Math.PI;
                 int iLin;
-                for (iCoefficients = 1; iCoefficients <= spline.a(); iCoefficients++)
+                for (point = 1; point <= spline.a(); point++)
                 {
                     // All three rotation curves share the knot positions of the first position
                     // curve before the lead offsets shift them apart.
-                    spline1D_ROT_X.B()[iCoefficients] = spline.c()[0].B()[iCoefficients];
-                    spline1D_ROT_Y.B()[iCoefficients] = spline1D_ROT_X.B()[iCoefficients];
-                    spline1D_ROT_Z.B()[iCoefficients] = spline1D_ROT_X.B()[iCoefficients];
+                    spline1D_ROT_X.B()[point] = spline.c()[0].B()[point];
+                    spline1D_ROT_Y.B()[point] = spline1D_ROT_X.B()[point];
+                    spline1D_ROT_Z.B()[point] = spline1D_ROT_X.B()[point];
                     for (i = 0; i < 3; i++)
                     {
-                        spline.c()[i].B()[iCoefficients] = spline.c()[i].B()[iCoefficients] + m_PTP_LeadOffset[iCoefficients, i];
-                        spline.c()[i].N()[iCoefficients] = m_PTP_SmoothingDistance[iCoefficients, i];
+                        spline.c()[i].B()[point] = spline.c()[i].B()[point] + m_PTP_LeadOffset[point, i];
+                        spline.c()[i].N()[point] = m_PTP_SmoothingDistance[point, i];
                     }
-                    spline1D_ROT_X.B()[iCoefficients] = spline1D_ROT_X.B()[iCoefficients] + m_PTP_LeadOffset[iCoefficients, 3];
-                    spline1D_ROT_Y.B()[iCoefficients] = spline1D_ROT_Y.B()[iCoefficients] + m_PTP_LeadOffset[iCoefficients, 4];
-                    spline1D_ROT_Z.B()[iCoefficients] = spline1D_ROT_Z.B()[iCoefficients] + m_PTP_LeadOffset[iCoefficients, 5];
+                    spline1D_ROT_X.B()[point] = spline1D_ROT_X.B()[point] + m_PTP_LeadOffset[point, 3];
+                    spline1D_ROT_Y.B()[point] = spline1D_ROT_Y.B()[point] + m_PTP_LeadOffset[point, 4];
+                    spline1D_ROT_Z.B()[point] = spline1D_ROT_Z.B()[point] + m_PTP_LeadOffset[point, 5];
 
                     if (spline.B() == SiMoPoly.SplineTypes.CSP_C2 || m_PTP && spline_q[0].a() == SiMoPoly.SplineTypes.SINGULARITY_COMPENSATION)
                     {
-                        spline1D_ROT_X.N()[iCoefficients] = m_PTP_SmoothingDistance[iCoefficients, 3];
-                        spline1D_ROT_Y.N()[iCoefficients] = m_PTP_SmoothingDistance[iCoefficients, 4];
-                        spline1D_ROT_Z.N()[iCoefficients] = m_PTP_SmoothingDistance[iCoefficients, 5];
+                        spline1D_ROT_X.N()[point] = m_PTP_SmoothingDistance[point, 3];
+                        spline1D_ROT_Y.N()[point] = m_PTP_SmoothingDistance[point, 4];
+                        spline1D_ROT_Z.N()[point] = m_PTP_SmoothingDistance[point, 5];
                     }
                     else
                     {
                         // When the spline type is not used for per-axis smoothing, the end points
                         // keep spline.E() as it stands, while inner points are held to at least
                         // 1.0.
-                        if (iCoefficients == 1 || iCoefficients == spline.a())
-                            spline1D_ROT_X.N()[iCoefficients] = spline.E()[iCoefficients];
+                        if (point == 1 || point == spline.a())
+                            spline1D_ROT_X.N()[point] = spline.E()[point];
                         else
-                            spline1D_ROT_X.N()[iCoefficients] = Math.Max(spline.E()[iCoefficients], 1.0);
-                        spline1D_ROT_Y.N()[iCoefficients] = spline1D_ROT_X.N()[iCoefficients];
-                        spline1D_ROT_Z.N()[iCoefficients] = spline1D_ROT_X.N()[iCoefficients];
+                            spline1D_ROT_X.N()[point] = Math.Max(spline.E()[point], 1.0);
+                        spline1D_ROT_Y.N()[point] = spline1D_ROT_X.N()[point];
+                        spline1D_ROT_Z.N()[point] = spline1D_ROT_X.N()[point];
                     }
                     if (m_PTP)
                     {
                         // In PTP mode with four or more points, the first and last points are left
                         // out, so joint index iLin is one lower than the point index.
-                        iLin = iCoefficients;
+                        iLin = point;
                         if (spline.a() >= 4)
                         {
-                            if (iCoefficients == 1)
+                            if (point == 1)
                                 continue;
-                            if (iCoefficients == spline.a())
+                            if (point == spline.a())
                                 break;
-                            iLin = iCoefficients - 1;
+                            iLin = point - 1;
                         }
                         for (i = 0; i < 6; i++)
                         {
-                            spline_q[i].B()[iLin] = spline.c()[0].B()[iCoefficients] - m_PTP_LeadOffset[iCoefficients, 0] + m_PTP_LeadOffset[iCoefficients, i];
+                            spline_q[i].B()[iLin] = spline.c()[0].B()[point] - m_PTP_LeadOffset[point, 0] + m_PTP_LeadOffset[point, i];
                             // Knots of a joint curve must strictly increase; if they do not, the
                             // candidate is rejected with double.MaxValue. When iLin is 0 this
                             // reads index -1, so the B() array has to allow that index.
                             if (spline_q[i].B()[iLin] <= spline_q[i].B()[iLin - 1])
                             {
-                                q = double.MaxValue;
-                                return q;
+                                cost = double.MaxValue;
+                                return cost;
                             }
                             if (spline.a() >= 4)
                             {
                                 // With four or more points, the second and second-to-last points
                                 // take their first-column smoothing distance for every joint.
-                                if (iCoefficients == 2)
+                                if (point == 2)
                                 {
                                     if (i > 0)
-                                        m_PTP_SmoothingDistance[iCoefficients, i] = m_PTP_SmoothingDistance[iCoefficients, 0];
+                                        m_PTP_SmoothingDistance[point, i] = m_PTP_SmoothingDistance[point, 0];
                                 }
-                                if (iCoefficients == spline.a() - 1)
+                                if (point == spline.a() - 1)
                                 {
                                     if (i > 0)
-                                        m_PTP_SmoothingDistance[iCoefficients, i] = m_PTP_SmoothingDistance[iCoefficients, 0];
+                                        m_PTP_SmoothingDistance[point, i] = m_PTP_SmoothingDistance[point, 0];
                                 }
                             }
-                            spline_q[i].N()[iLin] = m_PTP_SmoothingDistance[iCoefficients, i];
+                            spline_q[i].N()[iLin] = m_PTP_SmoothingDistance[point, i];
                         }
-                        JointPos[0] = spline.c()[0].b()[iCoefficients];
-                        JointPos[1] = spline.c()[1].b()[iCoefficients];
-                        JointPos[2] = spline.c()[2].b()[iCoefficients];
-                        JointPos[3] = spline1D_ROT_X.b()[iCoefficients];
-                        JointPos[4] = spline1D_ROT_Y.b()[iCoefficients];
-                        JointPos[5] = spline1D_ROT_Z.b()[iCoefficients];
+                        pose[0] = spline.c()[0].b()[point];
+                        pose[1] = spline.c()[1].b()[point];
+                        pose[2] = spline.c()[2].b()[point];
+                        pose[3] = spline1D_ROT_X.b()[point];
+                        pose[4] = spline1D_ROT_Y.b()[point];
+                        pose[5] = spline1D_ROT_Z.b()[point];
                         // The previous joint solution is used as the seed, so each point's inverse
                         // kinematics continues from the point before it.
-                        robot.q = static_JointPos;
-                        static_JointPos = robot.inv_kine(JointPos);
+                        robot.q = joints;
+                        joints = robot.inv_kine(pose);
                         for (i = 0; i < 6; i++)
-                            spline_q[i].b()[iLin] = static_JointPos[i];
+                            spline_q[i].b()[iLin] = joints[i];
                     }
                 }
 
@@ -283,16 +283,16 @@ namespace Path3D
                     // Any position curve that fails to compute rejects the candidate.
                     if (spline.c()[iLin].Calculate() != 0)
                     {
-                        q = double.MaxValue;
-                        return q;
+                        cost = double.MaxValue;
+                        return cost;
                     }
                     checked { ++iLin; }
                 }
 
                 if (spline1D_ROT_X.Calculate() != 0 || spline1D_ROT_Y.Calculate() != 0 || spline1D_ROT_Z.Calculate() != 0)
                 {
-                    q = double.MaxValue;
-                    return q;
+                    cost = double.MaxValue;
+                    return cost;
                 }
                 if (m_PTP)
                 {
@@ -302,7 +302,7 @@ namespace Path3D
                         // Cartesian state just before it, offset by spline.E()[2], gives the joint
                         // boundary values.
                         for (i = 0; i < 6; i++)
-                            static_JointPos[i] = spline_q[i].b()[1];
+                            joints[i] = spline_q[i].b()[1];
                         // The Cartesian curves are evaluated at the second knot minus its
                         // smoothing distance to find the hand-over point into joint space.
                         spline.c()[0].D(spline.c()[0].B()[2] - spline.E()[2]);
@@ -311,12 +311,12 @@ namespace Path3D
                         spline1D_ROT_X.D(spline.c()[0].B()[2] - spline.E()[2]);
                         spline1D_ROT_Y.D(spline.c()[0].B()[2] - spline.E()[2]);
                         spline1D_ROT_Z.D(spline.c()[0].B()[2] - spline.E()[2]);
-                        JointPos[0] = spline.c()[0].H();
-                        JointPos[1] = spline.c()[1].H();
-                        JointPos[2] = spline.c()[2].H();
-                        JointPos[3] = spline1D_ROT_X.H();
-                        JointPos[4] = spline1D_ROT_Y.H();
-                        JointPos[5] = spline1D_ROT_Z.H();
+                        pose[0] = spline.c()[0].H();
+                        pose[1] = spline.c()[1].H();
+                        pose[2] = spline.c()[2].H();
+                        pose[3] = spline1D_ROT_X.H();
+                        pose[4] = spline1D_ROT_Y.H();
+                        pose[5] = spline1D_ROT_Z.H();
                         // The velocity is taken at the same hand-over point.
                         spline.c()[0].D(spline.c()[0].B()[2] - spline.E()[2]);
                         spline.c()[1].D(spline.c()[0].B()[2] - spline.E()[2]);
@@ -324,20 +324,20 @@ namespace Path3D
                         spline1D_ROT_X.D(spline.c()[0].B()[2] - spline.E()[2]);
                         spline1D_ROT_Y.D(spline.c()[0].B()[2] - spline.E()[2]);
                         spline1D_ROT_Z.D(spline.c()[0].B()[2] - spline.E()[2]);
-                        JointVel[0] = spline.c()[0].h();
-                        JointVel[1] = spline.c()[1].h();
-                        JointVel[2] = spline.c()[2].h();
-                        JointVel[3] = spline1D_ROT_X.h();
-                        JointVel[4] = spline1D_ROT_Y.h();
-                        JointVel[5] = spline1D_ROT_Z.h();
-                        // Dummy and XDiff receive the joint velocity and acceleration at the
-                        // hand-over, and these fill the boundary conditions of each joint curve.
-                        robot.inv_kine(JointPos, JointVel, JointAcc, ref static_JointPos, ref Dummy, ref XDiff);
+                        poseVelocity[0] = spline.c()[0].h();
+                        poseVelocity[1] = spline.c()[1].h();
+                        poseVelocity[2] = spline.c()[2].h();
+                        poseVelocity[3] = spline1D_ROT_X.h();
+                        poseVelocity[4] = spline1D_ROT_Y.h();
+                        poseVelocity[5] = spline1D_ROT_Z.h();
+                        // The joint velocity and acceleration at the hand-over fill the boundary
+                        // conditions of each joint curve.
+                        robot.inv_kine(pose, poseVelocity, poseAcceleration, ref joints, ref jointVelocity, ref jointAcceleration);
                         for (i = 0; i < 6; i++)
                         {
                             if (spline_q[i].a() == SiMoPoly.SplineTypes.SINGULARITY_COMPENSATION)
                             {
-                                spline_q[i].A(Dummy[i]);
+                                spline_q[i].A(jointVelocity[i]);
                             }
                             else
                             {
@@ -345,14 +345,14 @@ namespace Path3D
                                 // distance before knot 1, with the Cartesian end state as its
                                 // value.
                                 spline_q[i].B()[0] = spline_q[i].B()[1] - spline_q[i].N()[1];
-                                spline_q[i].b()[0] = static_JointPos[i];
-                                spline_q[i].n()[1].B(Dummy[i]);
-                                spline_q[i].n()[1].C(XDiff[i]);
+                                spline_q[i].b()[0] = joints[i];
+                                spline_q[i].n()[1].B(jointVelocity[i]);
+                                spline_q[i].n()[1].C(jointAcceleration[i]);
                                 spline_q[i].n()[1].D(0.0);
                             }
                         }
                         for (i = 0; i < 6; i++)
-                            static_JointPos[i] = spline_q[i].b()[spline_q[i].A()];
+                            joints[i] = spline_q[i].b()[spline_q[i].A()];
                         // The exit side mirrors the entry: second-to-last knot plus its smoothing
                         // distance.
                         spline.c()[0].D(spline.c()[0].B()[spline.a() - 1] + spline.E()[spline.a() - 1]);
@@ -361,34 +361,34 @@ namespace Path3D
                         spline1D_ROT_X.D(spline.c()[0].B()[spline.a() - 1] + spline.E()[spline.a() - 1]);
                         spline1D_ROT_Y.D(spline.c()[0].B()[spline.a() - 1] + spline.E()[spline.a() - 1]);
                         spline1D_ROT_Z.D(spline.c()[0].B()[spline.a() - 1] + spline.E()[spline.a() - 1]);
-                        JointPos[0] = spline.c()[0].H();
-                        JointPos[1] = spline.c()[1].H();
-                        JointPos[2] = spline.c()[2].H();
-                        JointPos[3] = spline1D_ROT_X.H();
-                        JointPos[4] = spline1D_ROT_Y.H();
-                        JointPos[5] = spline1D_ROT_Z.H();
-                        JointVel[0] = spline.c()[0].h();
-                        JointVel[1] = spline.c()[1].h();
-                        JointVel[2] = spline.c()[2].h();
-                        JointVel[3] = spline1D_ROT_X.h();
-                        JointVel[4] = spline1D_ROT_Y.h();
-                        JointVel[5] = spline1D_ROT_Z.h();
-                        robot.q = static_JointPos;
-                        robot.inv_kine(JointPos, JointVel, JointAcc, ref static_JointPos, ref Dummy, ref XDiff);
+                        pose[0] = spline.c()[0].H();
+                        pose[1] = spline.c()[1].H();
+                        pose[2] = spline.c()[2].H();
+                        pose[3] = spline1D_ROT_X.H();
+                        pose[4] = spline1D_ROT_Y.H();
+                        pose[5] = spline1D_ROT_Z.H();
+                        poseVelocity[0] = spline.c()[0].h();
+                        poseVelocity[1] = spline.c()[1].h();
+                        poseVelocity[2] = spline.c()[2].h();
+                        poseVelocity[3] = spline1D_ROT_X.h();
+                        poseVelocity[4] = spline1D_ROT_Y.h();
+                        poseVelocity[5] = spline1D_ROT_Z.h();
+                        robot.q = joints;
+                        robot.inv_kine(pose, poseVelocity, poseAcceleration, ref joints, ref jointVelocity, ref jointAcceleration);
                         for (i = 0; i < 6; i++)
                         {
                             if (spline_q[i].a() == SiMoPoly.SplineTypes.SINGULARITY_COMPENSATION)
                             {
-                                spline_q[i].a(Dummy[i]);
+                                spline_q[i].a(jointVelocity[i]);
                             }
                             else
                             {
                                 // The matching extra knot goes one smoothing distance after the
                                 // last joint knot.
                                 spline_q[i].B()[spline_q[i].A() + 1] = spline_q[i].B()[spline_q[i].A()] + spline_q[i].N()[spline_q[i].A()];
-                                spline_q[i].b()[spline_q[i].A() + 1] = static_JointPos[i];
-                                spline_q[i].n()[spline_q[i].A()].b(Dummy[i]);
-                                spline_q[i].n()[spline_q[i].A()].c(XDiff[i]);
+                                spline_q[i].b()[spline_q[i].A() + 1] = joints[i];
+                                spline_q[i].n()[spline_q[i].A()].b(jointVelocity[i]);
+                                spline_q[i].n()[spline_q[i].A()].c(jointAcceleration[i]);
                                 spline_q[i].n()[spline_q[i].A()].d(0.0);
                             }
                         }
@@ -407,16 +407,16 @@ namespace Path3D
                     // smoothing from the change in slope across its knot.
                     if (m_FixedRangeOrientation == -2.0)
                     {
-                        for (iCoefficients = 1; iCoefficients <= spline.a(); iCoefficients++)
+                        for (point = 1; point <= spline.a(); point++)
                         {
-                            iLin = iCoefficients;
+                            iLin = point;
                             if (spline.a() >= 4)
                             {
-                                if (iCoefficients == 1)
+                                if (point == 1)
                                     continue;
-                                if (iCoefficients == spline.a())
+                                if (point == spline.a())
                                     break;
-                                iLin = iCoefficients - 1;
+                                iLin = point - 1;
                             }
                             // Only knots with two neighbours on each side are resized, so the
                             // curve ends keep their set smoothing.
@@ -424,11 +424,11 @@ namespace Path3D
                             {
                                 for (i = 0; i < 6; i++)
                                 {
-                                    // h scales with the inverse square of path speed; with
+                                    // curvatureScale scales with the inverse square of path speed; with
                                     // m_FixedRangeOrientation at -2 it is 0.2 / (L/T)^2.
-                                    h = -0.1 * m_FixedRangeOrientation / (m_ParameterLength / time * (m_ParameterLength / time));
+                                    curvatureScale = -0.1 * m_FixedRangeOrientation / (m_ParameterLength / moveTime * (m_ParameterLength / moveTime));
                                     spline_q[i].N()[iLin] = Math.Abs(1.0 * (spline_q[i].b()[iLin + 1] - spline_q[i].b()[iLin]) / (spline_q[i].B()[iLin + 1] - spline_q[i].B()[iLin]) - 1.0 * (spline_q[i].b()[iLin] - spline_q[i].b()[iLin - 1]) / (spline_q[i].B()[iLin] - spline_q[i].B()[iLin - 1]));
-                                    spline_q[i].N()[iLin] = 1.0 * spline_q[i].N()[iLin] / h / 2.0;
+                                    spline_q[i].N()[iLin] = 1.0 * spline_q[i].N()[iLin] / curvatureScale / 2.0;
                                     // A floor of 0.1 stops the smoothing from dropping to zero
                                     // where the slope does not change.
                                     spline_q[i].N()[iLin] = Math.Max(spline_q[i].N()[iLin], 0.1);
@@ -441,415 +441,415 @@ namespace Path3D
                     for (i = 0; i < 6; i++)
                         if (spline_q[i].Calculate() != 0)
                         {
-                            q = double.MaxValue;
-                            return q;
+                            cost = double.MaxValue;
+                            return cost;
                         }
                 }
                 if (!m_PTP)
                 {
                     // Outside PTP mode the joint seed is reset so that sampling starts from the
                     // same guess on every evaluation.
-                    static_JointPos[1] = 90.0 / 180.0 * Math.PI;
-                    robot.q = static_JointPos;
+                    joints[1] = 90.0 / 180.0 * Math.PI;
+                    robot.q = joints;
                 }
                 if (m_Energy)
                 {
-                    int iSamp = 0; 
-                    while(iSamp <= 4000) 
+                    int sample = 0; 
+                    while(sample <= 4000) 
                     {
                         // Samples outside the joint-space section (or every sample when not in PTP
                         // mode) come from the Cartesian curves; samples inside it come from the
                         // joint curves.
-                        if (!m_PTP || (spline.a() >= 4 && (NormalizedPositions[iSamp] * m_ParameterLength < spline.c()[0].B()[2] - spline.c()[0].B()[1] - spline.E()[2] || NormalizedPositions[iSamp] * m_ParameterLength > spline.c()[0].B()[spline.a() - 1] - spline.c()[0].B()[1] + spline.E()[spline.a() - 1])))
+                        if (!m_PTP || (spline.a() >= 4 && (NormalizedPositions[sample] * m_ParameterLength < spline.c()[0].B()[2] - spline.c()[0].B()[1] - spline.E()[2] || NormalizedPositions[sample] * m_ParameterLength > spline.c()[0].B()[spline.a() - 1] - spline.c()[0].B()[1] + spline.E()[spline.a() - 1])))
                         {
-                            spline.c()[0].D(NormalizedPositions[iSamp] * m_ParameterLength);
-                            spline.c()[1].D(NormalizedPositions[iSamp] * m_ParameterLength);
-                            spline.c()[2].D(NormalizedPositions[iSamp] * m_ParameterLength);
-                            JointPos[0] = spline.c()[0].H();
-                            JointPos[1] = spline.c()[1].H();
-                            JointPos[2] = spline.c()[2].H();
-                            spline1D_ROT_X.D(NormalizedPositions[iSamp] * m_ParameterLength);
-                            JointPos[3] = spline1D_ROT_X.H();
-                            spline1D_ROT_Y.D(NormalizedPositions[iSamp] * m_ParameterLength);
-                            JointPos[4] = spline1D_ROT_Y.H();
-                            spline1D_ROT_Z.D(NormalizedPositions[iSamp] * m_ParameterLength);
-                            JointPos[5] = spline1D_ROT_Z.H();
+                            spline.c()[0].D(NormalizedPositions[sample] * m_ParameterLength);
+                            spline.c()[1].D(NormalizedPositions[sample] * m_ParameterLength);
+                            spline.c()[2].D(NormalizedPositions[sample] * m_ParameterLength);
+                            pose[0] = spline.c()[0].H();
+                            pose[1] = spline.c()[1].H();
+                            pose[2] = spline.c()[2].H();
+                            spline1D_ROT_X.D(NormalizedPositions[sample] * m_ParameterLength);
+                            pose[3] = spline1D_ROT_X.H();
+                            spline1D_ROT_Y.D(NormalizedPositions[sample] * m_ParameterLength);
+                            pose[4] = spline1D_ROT_Y.H();
+                            spline1D_ROT_Z.D(NormalizedPositions[sample] * m_ParameterLength);
+                            pose[5] = spline1D_ROT_Z.H();
                             // Chain rule: the path derivative is scaled by the speed along the
                             // path, where Velocities is normalised and turned into parameter units
                             // per second.
-                            v = Velocities[iSamp] * m_ParameterLength / time;
-                            JointVel[0] = spline.c()[0].h() * v;
-                            JointVel[1] = spline.c()[1].h() * v;
-                            JointVel[2] = spline.c()[2].h() * v;
-                            JointVel[3] = spline1D_ROT_X.h() * v;
-                            JointVel[4] = spline1D_ROT_Y.h() * v;
-                            JointVel[5] = spline1D_ROT_Z.h() * v;
-                            v = Velocities[iSamp] * m_ParameterLength / time;
+                            v = Velocities[sample] * m_ParameterLength / moveTime;
+                            poseVelocity[0] = spline.c()[0].h() * v;
+                            poseVelocity[1] = spline.c()[1].h() * v;
+                            poseVelocity[2] = spline.c()[2].h() * v;
+                            poseVelocity[3] = spline1D_ROT_X.h() * v;
+                            poseVelocity[4] = spline1D_ROT_Y.h() * v;
+                            poseVelocity[5] = spline1D_ROT_Z.h() * v;
+                            v = Velocities[sample] * m_ParameterLength / moveTime;
                             // Acceleration is the second path derivative times the squared speed
                             // plus the first derivative times the path acceleration.
                             v *= v;
-                            JointAcc[0] = spline.c()[0].I() * v;
-                            JointAcc[1] = spline.c()[1].I() * v;
-                            JointAcc[2] = spline.c()[2].I() * v;
-                            JointAcc[3] = spline1D_ROT_X.I() * v;
-                            JointAcc[4] = spline1D_ROT_Y.I() * v;
-                            JointAcc[5] = spline1D_ROT_Z.I() * v;
-                            v = AccelerationProfile[iSamp] * m_ParameterLength / (time * time);
-                            JointAcc[0] = JointAcc[0] + spline.c()[0].h() * v;
-                            JointAcc[1] = JointAcc[1] + spline.c()[1].h() * v;
-                            JointAcc[2] = JointAcc[2] + spline.c()[2].h() * v;
-                            JointAcc[3] = JointAcc[3] + spline1D_ROT_X.h() * v;
-                            JointAcc[4] = JointAcc[4] + spline1D_ROT_Y.h() * v;
-                            JointAcc[5] = JointAcc[5] + spline1D_ROT_Z.h() * v;
-                            robot.inv_kine(JointPos, JointVel, JointAcc, ref static_JointPos, ref Dummy, ref XDiff);
+                            poseAcceleration[0] = spline.c()[0].I() * v;
+                            poseAcceleration[1] = spline.c()[1].I() * v;
+                            poseAcceleration[2] = spline.c()[2].I() * v;
+                            poseAcceleration[3] = spline1D_ROT_X.I() * v;
+                            poseAcceleration[4] = spline1D_ROT_Y.I() * v;
+                            poseAcceleration[5] = spline1D_ROT_Z.I() * v;
+                            v = AccelerationProfile[sample] * m_ParameterLength / (moveTime * moveTime);
+                            poseAcceleration[0] = poseAcceleration[0] + spline.c()[0].h() * v;
+                            poseAcceleration[1] = poseAcceleration[1] + spline.c()[1].h() * v;
+                            poseAcceleration[2] = poseAcceleration[2] + spline.c()[2].h() * v;
+                            poseAcceleration[3] = poseAcceleration[3] + spline1D_ROT_X.h() * v;
+                            poseAcceleration[4] = poseAcceleration[4] + spline1D_ROT_Y.h() * v;
+                            poseAcceleration[5] = poseAcceleration[5] + spline1D_ROT_Z.h() * v;
+                            robot.inv_kine(pose, poseVelocity, poseAcceleration, ref joints, ref jointVelocity, ref jointAcceleration);
                         }
                         else
                         {
-                            v = Velocities[iSamp] * m_ParameterLength / time;
+                            v = Velocities[sample] * m_ParameterLength / moveTime;
                             for (i = 0; i < 6; i++)
                             {
-                                spline_q[i].D(NormalizedPositions[iSamp] * m_ParameterLength);
-                                static_JointPos[i] = spline_q[i].H();
-                                Dummy[i] = spline_q[i].h() * v;
+                                spline_q[i].D(NormalizedPositions[sample] * m_ParameterLength);
+                                joints[i] = spline_q[i].H();
+                                jointVelocity[i] = spline_q[i].h() * v;
                             }
                             v *= v;
                             for (i = 0; i < 6; i++)
-                                XDiff[i] = spline_q[i].I() * v;
-                            v = AccelerationProfile[iSamp] * m_ParameterLength / (time * time);
+                                jointAcceleration[i] = spline_q[i].I() * v;
+                            v = AccelerationProfile[sample] * m_ParameterLength / (moveTime * moveTime);
                             for (i = 0; i < 6; i++)
-                                XDiff[i] = XDiff[i] + spline_q[i].h() * v;
+                                jointAcceleration[i] = jointAcceleration[i] + spline_q[i].h() * v;
                         }
 
                         // robot.power returns power per joint; the first dof entries are summed.
-                        XPos = robot.power(static_JointPos, Dummy, XDiff);
-                        PSum = 0.0 ;
+                        jointPower = robot.power(joints, jointVelocity, jointAcceleration);
+                        stepPower = 0.0 ;
                         for (iLin = 0; iLin < dof; iLin++)
                         {
-                            v = XPos[iLin];
+                            v = jointPower[iLin];
                             if (v > 0.0)
                             {
-                                PSum = PSum + v;
+                                stepPower = stepPower + v;
                             }
                             else
                             {
                                 // Negative joint power is weighted by m_NegativePowerRatios, so
                                 // regenerated power only partly offsets the energy drawn.
-                                PSum = PSum + v * m_NegativePowerRatios[iLin];
+                                stepPower = stepPower + v * m_NegativePowerRatios[iLin];
                             }
                         }
-                        // Rectangle-rule sum: each evaluated sample covers time/400 seconds.
-                        iEnergyConst = iEnergyConst + PSum * time / iSamplesPerConst;
-                        iSamp += iConst;
+                        // Rectangle-rule sum: each evaluated sample covers moveTime/400 seconds.
+                        energy = energy + stepPower * moveTime / stepCount;
+                        sample += step;
                     }
-                    q = iEnergyConst;
+                    cost = energy;
                 }
                 else
                 {
-                    q = 0.0;
-                    int iSamp = 0;
-                    while(iSamp <= 4000)
+                    cost = 0.0;
+                    int sample = 0;
+                    while(sample <= 4000)
                     {
-                        if (!m_PTP || (spline.a() >= 4 && (NormalizedPositions[iSamp] * m_ParameterLength < spline.c()[0].B()[2] - spline.c()[0].B()[1] - spline.E()[2] || NormalizedPositions[iSamp] * m_ParameterLength > spline.c()[0].B()[spline.a() - 1] - spline.c()[0].B()[1] + spline.E()[spline.a() - 1])))
+                        if (!m_PTP || (spline.a() >= 4 && (NormalizedPositions[sample] * m_ParameterLength < spline.c()[0].B()[2] - spline.c()[0].B()[1] - spline.E()[2] || NormalizedPositions[sample] * m_ParameterLength > spline.c()[0].B()[spline.a() - 1] - spline.c()[0].B()[1] + spline.E()[spline.a() - 1])))
                         {
-                            spline.c()[0].D(NormalizedPositions[iSamp] * m_ParameterLength);
-                            spline.c()[1].D(NormalizedPositions[iSamp] * m_ParameterLength);
-                            spline.c()[2].D(NormalizedPositions[iSamp] * m_ParameterLength);
-                            JointPos[0] = spline.c()[0].H();
-                            JointPos[1] = spline.c()[1].H();
-                            JointPos[2] = spline.c()[2].H();
-                            spline1D_ROT_X.D(NormalizedPositions[iSamp] * m_ParameterLength);
-                            JointPos[3] = spline1D_ROT_X.H();
-                            spline1D_ROT_Y.D(NormalizedPositions[iSamp] * m_ParameterLength);
-                            JointPos[4] = spline1D_ROT_Y.H();
-                            spline1D_ROT_Z.D(NormalizedPositions[iSamp] * m_ParameterLength);
-                            JointPos[5] = spline1D_ROT_Z.H();
-                            v = Velocities[iSamp] * m_ParameterLength / time;
-                            JointVel[0] = spline.c()[0].h() * v;
-                            JointVel[1] = spline.c()[1].h() * v;
-                            JointVel[2] = spline.c()[2].h() * v;
-                            JointVel[3] = spline1D_ROT_X.h() * v;
-                            JointVel[4] = spline1D_ROT_Y.h() * v;
-                            JointVel[5] = spline1D_ROT_Z.h() * v;
-                            v = Velocities[iSamp] * m_ParameterLength / time;
+                            spline.c()[0].D(NormalizedPositions[sample] * m_ParameterLength);
+                            spline.c()[1].D(NormalizedPositions[sample] * m_ParameterLength);
+                            spline.c()[2].D(NormalizedPositions[sample] * m_ParameterLength);
+                            pose[0] = spline.c()[0].H();
+                            pose[1] = spline.c()[1].H();
+                            pose[2] = spline.c()[2].H();
+                            spline1D_ROT_X.D(NormalizedPositions[sample] * m_ParameterLength);
+                            pose[3] = spline1D_ROT_X.H();
+                            spline1D_ROT_Y.D(NormalizedPositions[sample] * m_ParameterLength);
+                            pose[4] = spline1D_ROT_Y.H();
+                            spline1D_ROT_Z.D(NormalizedPositions[sample] * m_ParameterLength);
+                            pose[5] = spline1D_ROT_Z.H();
+                            v = Velocities[sample] * m_ParameterLength / moveTime;
+                            poseVelocity[0] = spline.c()[0].h() * v;
+                            poseVelocity[1] = spline.c()[1].h() * v;
+                            poseVelocity[2] = spline.c()[2].h() * v;
+                            poseVelocity[3] = spline1D_ROT_X.h() * v;
+                            poseVelocity[4] = spline1D_ROT_Y.h() * v;
+                            poseVelocity[5] = spline1D_ROT_Z.h() * v;
+                            v = Velocities[sample] * m_ParameterLength / moveTime;
                             v *= v;
-                            JointAcc[0] = 1.0 * spline.c()[0].I() * v;
-                            JointAcc[1] = 1.0 * spline.c()[1].I() * v;
-                            JointAcc[2] = 1.0 * spline.c()[2].I() * v;
-                            JointAcc[3] = 1.0 * spline1D_ROT_X.I() * v;
-                            JointAcc[4] = 1.0 * spline1D_ROT_Y.I() * v;
-                            JointAcc[5] = 1.0 * spline1D_ROT_Z.I() * v;
-                            v = AccelerationProfile[iSamp] * m_ParameterLength / (time * time);
-                            JointAcc[0] = JointAcc[0] + spline.c()[0].h() * v;
-                            JointAcc[1] = JointAcc[1] + spline.c()[1].h() * v;
-                            JointAcc[2] = JointAcc[2] + spline.c()[2].h() * v;
-                            JointAcc[3] = JointAcc[3] + spline1D_ROT_X.h() * v;
-                            JointAcc[4] = JointAcc[4] + spline1D_ROT_Y.h() * v;
-                            JointAcc[5] = JointAcc[5] + spline1D_ROT_Z.h() * v;
+                            poseAcceleration[0] = 1.0 * spline.c()[0].I() * v;
+                            poseAcceleration[1] = 1.0 * spline.c()[1].I() * v;
+                            poseAcceleration[2] = 1.0 * spline.c()[2].I() * v;
+                            poseAcceleration[3] = 1.0 * spline1D_ROT_X.I() * v;
+                            poseAcceleration[4] = 1.0 * spline1D_ROT_Y.I() * v;
+                            poseAcceleration[5] = 1.0 * spline1D_ROT_Z.I() * v;
+                            v = AccelerationProfile[sample] * m_ParameterLength / (moveTime * moveTime);
+                            poseAcceleration[0] = poseAcceleration[0] + spline.c()[0].h() * v;
+                            poseAcceleration[1] = poseAcceleration[1] + spline.c()[1].h() * v;
+                            poseAcceleration[2] = poseAcceleration[2] + spline.c()[2].h() * v;
+                            poseAcceleration[3] = poseAcceleration[3] + spline1D_ROT_X.h() * v;
+                            poseAcceleration[4] = poseAcceleration[4] + spline1D_ROT_Y.h() * v;
+                            poseAcceleration[5] = poseAcceleration[5] + spline1D_ROT_Z.h() * v;
                         }
                         else
                         {
-                            v = Velocities[iSamp] * m_ParameterLength / time;
+                            v = Velocities[sample] * m_ParameterLength / moveTime;
                             for (i = 0; i < 6; i++)
                             {
-                                spline_q[i].D(NormalizedPositions[iSamp] * m_ParameterLength);
-                                static_JointPos[i] = spline_q[i].H();
-                                Dummy[i] = spline_q[i].h() * v;
+                                spline_q[i].D(NormalizedPositions[sample] * m_ParameterLength);
+                                joints[i] = spline_q[i].H();
+                                jointVelocity[i] = spline_q[i].h() * v;
                             }
-                            v = Velocities[iSamp] * m_ParameterLength / time;
+                            v = Velocities[sample] * m_ParameterLength / moveTime;
                             v *= v;
                             for (i = 0; i < 6; i++)
-                                XDiff[i] = spline_q[i].I() * v;
-                            v = AccelerationProfile[iSamp] * m_ParameterLength / (time * time);
+                                jointAcceleration[i] = spline_q[i].I() * v;
+                            v = AccelerationProfile[sample] * m_ParameterLength / (moveTime * moveTime);
                             for (i = 0; i < 6; i++)
-                                XDiff[i] = XDiff[i] + spline_q[i].h() * v;
-                            robot.kine(static_JointPos, Dummy, XDiff, ref JointPos, ref JointVel, ref JointAcc);
+                                jointAcceleration[i] = jointAcceleration[i] + spline_q[i].h() * v;
+                            robot.kine(joints, jointVelocity, jointAcceleration, ref pose, ref poseVelocity, ref poseAcceleration);
                         }
-                        PSum = 0.0;
+                        stepPower = 0.0;
                         // The energy is directly calculated by moving along the trajectory. This approach leads to smoother paths but also allows u-turn onto the trajectory, so in such poins it might happen that joint torques can be harnessed for energy regeneration tus making the total energy smaller 
-                        JointAcc[2] = JointAcc[2] + 9.81;
+                        poseAcceleration[2] = poseAcceleration[2] + 9.81;
                         for (i = 0; i < dof; i++)
                         {
-                            v = JointAcc[i] * JointVel[i];
-                            PSum = PSum + v;
+                            v = poseAcceleration[i] * poseVelocity[i];
+                            stepPower = stepPower + v;
                         }
                         // Only positive total power is added, so braking never lowers the
                         // accumulated value in this mode.
-                        if (PSum > 0.0)
-                            iEnergy = iEnergy + PSum * time / iSamplesPerConst;
-                        iSamp += iConst;
+                        if (stepPower > 0.0)
+                            pathEnergy = pathEnergy + stepPower * moveTime / stepCount;
+                        sample += step;
                     }
-                    q = iEnergy;
+                    cost = pathEnergy;
                 }
             }
             else
             {
-                q = double.MaxValue;
+                cost = double.MaxValue;
             }
             // Only a new best candidate is sampled again and written to the display buffer.
-            if (q < bestCost)
+            if (cost < bestCost)
             {
-                bestCost = q;
-                // Buffer slot il steps from 1 up to 1999 and then wraps back to 1, so slot 0 is
+                bestCost = cost;
+                // Buffer slot bufferIndex steps from 1 up to 1999 and then wraps back to 1, so slot 0 is
                 // never written here.
                 if (m_DataBufferFillIndex >= 1999)
-                    il = 1;
+                    bufferIndex = 1;
                 else
-                    il = m_DataBufferFillIndex + 1;
-                // Every one of the 4001 samples is stored, not only every iConst-th one.
-                for (int iSamp = 0; iSamp <= 4000; iSamp++)
+                    bufferIndex = m_DataBufferFillIndex + 1;
+                // Every one of the 4001 samples is stored, not only every step-th one.
+                for (int sample = 0; sample <= 4000; sample++)
                 {
-                    if (!m_PTP || (spline.a() >= 4 && (NormalizedPositions[iSamp] * m_ParameterLength < spline.c()[0].B()[2] - spline.c()[0].B()[1] - spline.E()[2] || NormalizedPositions[iSamp] * m_ParameterLength > spline.c()[0].B()[spline.a() - 1] - spline.c()[0].B()[1] + spline.E()[spline.a() - 1])))
+                    if (!m_PTP || (spline.a() >= 4 && (NormalizedPositions[sample] * m_ParameterLength < spline.c()[0].B()[2] - spline.c()[0].B()[1] - spline.E()[2] || NormalizedPositions[sample] * m_ParameterLength > spline.c()[0].B()[spline.a() - 1] - spline.c()[0].B()[1] + spline.E()[spline.a() - 1])))
                     {
-                        spline.c()[0].D(NormalizedPositions[iSamp] * m_ParameterLength);
-                        spline.c()[1].D(NormalizedPositions[iSamp] * m_ParameterLength);
-                        spline.c()[2].D(NormalizedPositions[iSamp] * m_ParameterLength);
-                        m_pointPairs[il, iSamp, 0] = System.Convert.ToSingle(spline.c()[0].H());
+                        spline.c()[0].D(NormalizedPositions[sample] * m_ParameterLength);
+                        spline.c()[1].D(NormalizedPositions[sample] * m_ParameterLength);
+                        spline.c()[2].D(NormalizedPositions[sample] * m_ParameterLength);
+                        m_pointPairs[bufferIndex, sample, 0] = System.Convert.ToSingle(spline.c()[0].H());
                         // Columns 0 and 1 both hold the x value, so the Cartesian data is in
                         // columns 1 to 6 and the joint angles are in columns 7 to 12.
-                        m_pointPairs[il, iSamp, 1] = System.Convert.ToSingle(spline.c()[0].H());
-                        m_pointPairs[il, iSamp, 2] = System.Convert.ToSingle(spline.c()[1].H());
-                        m_pointPairs[il, iSamp, 3] = System.Convert.ToSingle(spline.c()[2].H());
-                        spline1D_ROT_X.D(NormalizedPositions[iSamp] * m_ParameterLength);
-                        m_pointPairs[il, iSamp, 4] = System.Convert.ToSingle(spline1D_ROT_X.H());
-                        spline1D_ROT_Y.D(NormalizedPositions[iSamp] * m_ParameterLength);
-                        m_pointPairs[il, iSamp, 5] = System.Convert.ToSingle(spline1D_ROT_Y.H());
-                        spline1D_ROT_Z.D(NormalizedPositions[iSamp] * m_ParameterLength);
-                        m_pointPairs[il, iSamp, 6] = System.Convert.ToSingle(spline1D_ROT_Z.H());
-                        JointPos[0] = spline.c()[0].H();
-                        JointPos[1] = spline.c()[1].H();
-                        JointPos[2] = spline.c()[2].H();
-                        JointPos[3] = spline1D_ROT_X.H();
-                        JointPos[4] = spline1D_ROT_Y.H();
-                        JointPos[5] = spline1D_ROT_Z.H();
-                        static_JointPos = robot.inv_kine(JointPos);
+                        m_pointPairs[bufferIndex, sample, 1] = System.Convert.ToSingle(spline.c()[0].H());
+                        m_pointPairs[bufferIndex, sample, 2] = System.Convert.ToSingle(spline.c()[1].H());
+                        m_pointPairs[bufferIndex, sample, 3] = System.Convert.ToSingle(spline.c()[2].H());
+                        spline1D_ROT_X.D(NormalizedPositions[sample] * m_ParameterLength);
+                        m_pointPairs[bufferIndex, sample, 4] = System.Convert.ToSingle(spline1D_ROT_X.H());
+                        spline1D_ROT_Y.D(NormalizedPositions[sample] * m_ParameterLength);
+                        m_pointPairs[bufferIndex, sample, 5] = System.Convert.ToSingle(spline1D_ROT_Y.H());
+                        spline1D_ROT_Z.D(NormalizedPositions[sample] * m_ParameterLength);
+                        m_pointPairs[bufferIndex, sample, 6] = System.Convert.ToSingle(spline1D_ROT_Z.H());
+                        pose[0] = spline.c()[0].H();
+                        pose[1] = spline.c()[1].H();
+                        pose[2] = spline.c()[2].H();
+                        pose[3] = spline1D_ROT_X.H();
+                        pose[4] = spline1D_ROT_Y.H();
+                        pose[5] = spline1D_ROT_Z.H();
+                        joints = robot.inv_kine(pose);
                         for (i = 0; i < 6; i++)
-                            m_pointPairs[il, iSamp, i + 7] = System.Convert.ToSingle(static_JointPos[i]);
+                            m_pointPairs[bufferIndex, sample, i + 7] = System.Convert.ToSingle(joints[i]);
                     }
                     else
                     {
                         for (i = 0; i < 6; i++)
                         {
-                            spline_q[i].D(NormalizedPositions[iSamp] * m_ParameterLength);
-                            static_JointPos[i] = spline_q[i].H();
+                            spline_q[i].D(NormalizedPositions[sample] * m_ParameterLength);
+                            joints[i] = spline_q[i].H();
                         }
-                        JointPos = robot.kine(static_JointPos);
-                        m_pointPairs[il, iSamp, 0] = System.Convert.ToSingle(JointPos[0]);
-                        m_pointPairs[il, iSamp, 1] = System.Convert.ToSingle(JointPos[0]);
-                        m_pointPairs[il, iSamp, 2] = System.Convert.ToSingle(JointPos[1]);
-                        m_pointPairs[il, iSamp, 3] = System.Convert.ToSingle(JointPos[2]);
-                        m_pointPairs[il, iSamp, 4] = System.Convert.ToSingle(JointPos[3]);
-                        m_pointPairs[il, iSamp, 5] = System.Convert.ToSingle(JointPos[4]);
-                        m_pointPairs[il, iSamp, 6] = System.Convert.ToSingle(JointPos[5]);
+                        pose = robot.kine(joints);
+                        m_pointPairs[bufferIndex, sample, 0] = System.Convert.ToSingle(pose[0]);
+                        m_pointPairs[bufferIndex, sample, 1] = System.Convert.ToSingle(pose[0]);
+                        m_pointPairs[bufferIndex, sample, 2] = System.Convert.ToSingle(pose[1]);
+                        m_pointPairs[bufferIndex, sample, 3] = System.Convert.ToSingle(pose[2]);
+                        m_pointPairs[bufferIndex, sample, 4] = System.Convert.ToSingle(pose[3]);
+                        m_pointPairs[bufferIndex, sample, 5] = System.Convert.ToSingle(pose[4]);
+                        m_pointPairs[bufferIndex, sample, 6] = System.Convert.ToSingle(pose[5]);
                         for (i = 0; i < 6; i++)
-                            m_pointPairs[il, iSamp, i + 7] = System.Convert.ToSingle(static_JointPos[i]);
+                            m_pointPairs[bufferIndex, sample, i + 7] = System.Convert.ToSingle(joints[i]);
                     }
                 }
                 if (m_Energy)
                 {
-                    int iSamp = 0;
-                    while(iSamp <= 4000) //Energy
+                    int sample = 0;
+                    while(sample <= 4000) //Energy
                     {
-                        if (!m_PTP || (spline.a() >= 4 && (NormalizedPositions[iSamp] * m_ParameterLength < spline.c()[0].B()[2] - spline.c()[0].B()[1] - spline.E()[2] || NormalizedPositions[iSamp] * m_ParameterLength > spline.c()[0].B()[spline.a() - 1] - spline.c()[0].B()[1] + spline.E()[spline.a() - 1])))
+                        if (!m_PTP || (spline.a() >= 4 && (NormalizedPositions[sample] * m_ParameterLength < spline.c()[0].B()[2] - spline.c()[0].B()[1] - spline.E()[2] || NormalizedPositions[sample] * m_ParameterLength > spline.c()[0].B()[spline.a() - 1] - spline.c()[0].B()[1] + spline.E()[spline.a() - 1])))
                         {
-                            spline.c()[0].D(NormalizedPositions[iSamp] * m_ParameterLength);
-                            spline.c()[1].D(NormalizedPositions[iSamp] * m_ParameterLength);
-                            spline.c()[2].D(NormalizedPositions[iSamp] * m_ParameterLength);
-                            JointPos[0] = spline.c()[0].H();
-                            JointPos[1] = spline.c()[1].H();
-                            JointPos[2] = spline.c()[2].H();
-                            spline1D_ROT_X.D(NormalizedPositions[iSamp] * m_ParameterLength);
-                            JointPos[3] = spline1D_ROT_X.H();
-                            spline1D_ROT_Y.D(NormalizedPositions[iSamp] * m_ParameterLength);
-                            JointPos[4] = spline1D_ROT_Y.H();
-                            spline1D_ROT_Z.D(NormalizedPositions[iSamp] * m_ParameterLength);
-                            JointPos[5] = spline1D_ROT_Z.H();
-                            v = Velocities[iSamp] * m_ParameterLength / time;
-                            JointVel[0] = spline.c()[0].h() * v;
-                            JointVel[1] = spline.c()[1].h() * v;
-                            JointVel[2] = spline.c()[2].h() * v;
-                            JointVel[3] = spline1D_ROT_X.h() * v;
-                            JointVel[4] = spline1D_ROT_Y.h() * v;
-                            JointVel[5] = spline1D_ROT_Z.h() * v;
-                            v = Velocities[iSamp] * m_ParameterLength / time;
+                            spline.c()[0].D(NormalizedPositions[sample] * m_ParameterLength);
+                            spline.c()[1].D(NormalizedPositions[sample] * m_ParameterLength);
+                            spline.c()[2].D(NormalizedPositions[sample] * m_ParameterLength);
+                            pose[0] = spline.c()[0].H();
+                            pose[1] = spline.c()[1].H();
+                            pose[2] = spline.c()[2].H();
+                            spline1D_ROT_X.D(NormalizedPositions[sample] * m_ParameterLength);
+                            pose[3] = spline1D_ROT_X.H();
+                            spline1D_ROT_Y.D(NormalizedPositions[sample] * m_ParameterLength);
+                            pose[4] = spline1D_ROT_Y.H();
+                            spline1D_ROT_Z.D(NormalizedPositions[sample] * m_ParameterLength);
+                            pose[5] = spline1D_ROT_Z.H();
+                            v = Velocities[sample] * m_ParameterLength / moveTime;
+                            poseVelocity[0] = spline.c()[0].h() * v;
+                            poseVelocity[1] = spline.c()[1].h() * v;
+                            poseVelocity[2] = spline.c()[2].h() * v;
+                            poseVelocity[3] = spline1D_ROT_X.h() * v;
+                            poseVelocity[4] = spline1D_ROT_Y.h() * v;
+                            poseVelocity[5] = spline1D_ROT_Z.h() * v;
+                            v = Velocities[sample] * m_ParameterLength / moveTime;
                             v *= v;
-                            JointAcc[0] = 1.0 * spline.c()[0].I() * v;
-                            JointAcc[1] = 1.0 * spline.c()[1].I() * v;
-                            JointAcc[2] = 1.0 * spline.c()[2].I() * v;
-                            JointAcc[3] = 1.0 * spline1D_ROT_X.I() * v;
-                            JointAcc[4] = 1.0 * spline1D_ROT_Y.I() * v;
-                            JointAcc[5] = 1.0 * spline1D_ROT_Z.I() * v;
-                            v = AccelerationProfile[iSamp] * m_ParameterLength / (time * time);
-                            JointAcc[0] = JointAcc[0] + spline.c()[0].h() * v;
-                            JointAcc[1] = JointAcc[1] + spline.c()[1].h() * v;
-                            JointAcc[2] = JointAcc[2] + spline.c()[2].h() * v;
-                            JointAcc[3] = JointAcc[3] + spline1D_ROT_X.h() * v;
-                            JointAcc[4] = JointAcc[4] + spline1D_ROT_Y.h() * v;
-                            JointAcc[5] = JointAcc[5] + spline1D_ROT_Z.h() * v;
-                            robot.inv_kine(JointPos, JointVel, JointAcc, ref static_JointPos, ref Dummy, ref XDiff);
+                            poseAcceleration[0] = 1.0 * spline.c()[0].I() * v;
+                            poseAcceleration[1] = 1.0 * spline.c()[1].I() * v;
+                            poseAcceleration[2] = 1.0 * spline.c()[2].I() * v;
+                            poseAcceleration[3] = 1.0 * spline1D_ROT_X.I() * v;
+                            poseAcceleration[4] = 1.0 * spline1D_ROT_Y.I() * v;
+                            poseAcceleration[5] = 1.0 * spline1D_ROT_Z.I() * v;
+                            v = AccelerationProfile[sample] * m_ParameterLength / (moveTime * moveTime);
+                            poseAcceleration[0] = poseAcceleration[0] + spline.c()[0].h() * v;
+                            poseAcceleration[1] = poseAcceleration[1] + spline.c()[1].h() * v;
+                            poseAcceleration[2] = poseAcceleration[2] + spline.c()[2].h() * v;
+                            poseAcceleration[3] = poseAcceleration[3] + spline1D_ROT_X.h() * v;
+                            poseAcceleration[4] = poseAcceleration[4] + spline1D_ROT_Y.h() * v;
+                            poseAcceleration[5] = poseAcceleration[5] + spline1D_ROT_Z.h() * v;
+                            robot.inv_kine(pose, poseVelocity, poseAcceleration, ref joints, ref jointVelocity, ref jointAcceleration);
                         }
                         else
                         {
-                            v = Velocities[iSamp] * m_ParameterLength / time;
+                            v = Velocities[sample] * m_ParameterLength / moveTime;
                             for (i = 0; i < 6; i++)
                             {
-                                spline_q[i].D(NormalizedPositions[iSamp] * m_ParameterLength);
-                                static_JointPos[i] = spline_q[i].H();
-                                Dummy[i] = spline_q[i].h() * v;
+                                spline_q[i].D(NormalizedPositions[sample] * m_ParameterLength);
+                                joints[i] = spline_q[i].H();
+                                jointVelocity[i] = spline_q[i].h() * v;
                             }
-                            v = Velocities[iSamp] * m_ParameterLength / time;
+                            v = Velocities[sample] * m_ParameterLength / moveTime;
                             v *= v;
                             for (i = 0; i < 6; i++)
-                                XDiff[i] = spline_q[i].I() * v;
-                            v = AccelerationProfile[iSamp] * m_ParameterLength / (time * time);
+                                jointAcceleration[i] = spline_q[i].I() * v;
+                            v = AccelerationProfile[sample] * m_ParameterLength / (moveTime * moveTime);
                             for (i = 0; i < 6; i++)
-                                XDiff[i] = XDiff[i] + spline_q[i].h() * v;
+                                jointAcceleration[i] = jointAcceleration[i] + spline_q[i].h() * v;
                         }
-                        XPos = robot.power(static_JointPos, Dummy, XDiff);
-                        PSum = 0.0;
+                        jointPower = robot.power(joints, jointVelocity, jointAcceleration);
+                        stepPower = 0.0;
                         PSum1 = 0.0;
-                        for (ic = 0; ic < dof; ic++)
+                        for (joint = 0; joint < dof; joint++)
                         {
-                            if (XPos[ic] > 0.0)
+                            if (jointPower[joint] > 0.0)
                             {
-                                PSum = PSum + XPos[ic];
+                                stepPower = stepPower + jointPower[joint];
                                 // The power columns 7 to 12 overwrite the joint angles stored
-                                // above, and each value is copied across the iConst samples it
+                                // above, and each value is copied across the step samples it
                                 // stands for, stopping at index 4000.
-                                for (ir = iSamp; ir < iSamp + iConst && ir <= 4000; ir++)
-                                    m_pointPairs[il, ir, ic + 7] = System.Convert.ToSingle(XPos[ic]);
+                                for (ir = sample; ir < sample + step && ir <= 4000; ir++)
+                                    m_pointPairs[bufferIndex, ir, joint + 7] = System.Convert.ToSingle(jointPower[joint]);
                             }
                             else
                             {
-                                PSum = PSum + XPos[ic] * m_NegativePowerRatios[ic];
-                                for (ir = iSamp; ir < iSamp + iConst && ir <= 4000; ir++)
-                                    m_pointPairs[il, ir, ic + 7] = System.Convert.ToSingle(XPos[ic] * m_NegativePowerRatios[ic]);
+                                stepPower = stepPower + jointPower[joint] * m_NegativePowerRatios[joint];
+                                for (ir = sample; ir < sample + step && ir <= 4000; ir++)
+                                    m_pointPairs[bufferIndex, ir, joint + 7] = System.Convert.ToSingle(jointPower[joint] * m_NegativePowerRatios[joint]);
                             }
-                            PSum1 = PSum1 + XPos[ic];
+                            PSum1 = PSum1 + jointPower[joint];
                         }
-                        iEnergyConst = iEnergyConst + PSum * time / iSamplesPerConst;
-                        for (ir = iSamp; ir < iSamp + iConst && ir <= 4000; ir++)
-                            m_pointPairs[il, ir, 13] = System.Convert.ToSingle(PSum);
-                        iSamp += iConst;
+                        energy = energy + stepPower * moveTime / stepCount;
+                        for (ir = sample; ir < sample + step && ir <= 4000; ir++)
+                            m_pointPairs[bufferIndex, ir, 13] = System.Convert.ToSingle(stepPower);
+                        sample += step;
                     }
                 }
                 else
                 {
-                    int iSamp = 0;
-                    while (iSamp <= 4000) //Power
+                    int sample = 0;
+                    while (sample <= 4000) //Power
                     {
-                        if (!m_PTP || (spline.a() >= 4 && (NormalizedPositions[iSamp] * m_ParameterLength < spline.c()[0].B()[2] - spline.c()[0].B()[1] - spline.E()[2] || NormalizedPositions[iSamp] * m_ParameterLength > spline.c()[0].B()[spline.a() - 1] - spline.c()[0].B()[1] + spline.E()[spline.a() - 1])))
+                        if (!m_PTP || (spline.a() >= 4 && (NormalizedPositions[sample] * m_ParameterLength < spline.c()[0].B()[2] - spline.c()[0].B()[1] - spline.E()[2] || NormalizedPositions[sample] * m_ParameterLength > spline.c()[0].B()[spline.a() - 1] - spline.c()[0].B()[1] + spline.E()[spline.a() - 1])))
                         {
-                            spline.c()[0].D(NormalizedPositions[iSamp] * m_ParameterLength);
-                            spline.c()[1].D(NormalizedPositions[iSamp] * m_ParameterLength);
-                            spline.c()[2].D(NormalizedPositions[iSamp] * m_ParameterLength);
-                            JointPos[0] = spline.c()[0].H();
-                            JointPos[1] = spline.c()[1].H();
-                            JointPos[2] = spline.c()[2].H();
-                            spline1D_ROT_X.D(NormalizedPositions[iSamp] * m_ParameterLength);
-                            JointPos[3] = spline1D_ROT_X.H();
-                            spline1D_ROT_Y.D(NormalizedPositions[iSamp] * m_ParameterLength);
-                            JointPos[4] = spline1D_ROT_Y.H();
-                            spline1D_ROT_Z.D(NormalizedPositions[iSamp] * m_ParameterLength);
-                            JointPos[5] = spline1D_ROT_Z.H();
-                            v = Velocities[iSamp] * m_ParameterLength / time;
-                            JointVel[0] = spline.c()[0].h() * v;
-                            JointVel[1] = spline.c()[1].h() * v;
-                            JointVel[2] = spline.c()[2].h() * v;
-                            JointVel[3] = spline1D_ROT_X.h() * v;
-                            JointVel[4] = spline1D_ROT_Y.h() * v;
-                            JointVel[5] = spline1D_ROT_Z.h() * v;
-                            v = Velocities[iSamp] * m_ParameterLength / time;
+                            spline.c()[0].D(NormalizedPositions[sample] * m_ParameterLength);
+                            spline.c()[1].D(NormalizedPositions[sample] * m_ParameterLength);
+                            spline.c()[2].D(NormalizedPositions[sample] * m_ParameterLength);
+                            pose[0] = spline.c()[0].H();
+                            pose[1] = spline.c()[1].H();
+                            pose[2] = spline.c()[2].H();
+                            spline1D_ROT_X.D(NormalizedPositions[sample] * m_ParameterLength);
+                            pose[3] = spline1D_ROT_X.H();
+                            spline1D_ROT_Y.D(NormalizedPositions[sample] * m_ParameterLength);
+                            pose[4] = spline1D_ROT_Y.H();
+                            spline1D_ROT_Z.D(NormalizedPositions[sample] * m_ParameterLength);
+                            pose[5] = spline1D_ROT_Z.H();
+                            v = Velocities[sample] * m_ParameterLength / moveTime;
+                            poseVelocity[0] = spline.c()[0].h() * v;
+                            poseVelocity[1] = spline.c()[1].h() * v;
+                            poseVelocity[2] = spline.c()[2].h() * v;
+                            poseVelocity[3] = spline1D_ROT_X.h() * v;
+                            poseVelocity[4] = spline1D_ROT_Y.h() * v;
+                            poseVelocity[5] = spline1D_ROT_Z.h() * v;
+                            v = Velocities[sample] * m_ParameterLength / moveTime;
                             v *= v;
-                            JointAcc[0] = 1.0 * spline.c()[0].I() * v;
-                            JointAcc[1] = 1.0 * spline.c()[1].I() * v;
-                            JointAcc[2] = 1.0 * spline.c()[2].I() * v;
-                            JointAcc[3] = 1.0 * spline1D_ROT_X.I() * v;
-                            JointAcc[4] = 1.0 * spline1D_ROT_Y.I() * v;
-                            JointAcc[5] = 1.0 * spline1D_ROT_Z.I() * v;
-                            v = AccelerationProfile[iSamp] * m_ParameterLength / (time * time);
-                            JointAcc[0] = JointAcc[0] + spline.c()[0].h() * v;
-                            JointAcc[1] = JointAcc[1] + spline.c()[1].h() * v;
-                            JointAcc[2] = JointAcc[2] + spline.c()[2].h() * v;
-                            JointAcc[3] = JointAcc[3] + spline1D_ROT_X.h() * v;
-                            JointAcc[4] = JointAcc[4] + spline1D_ROT_Y.h() * v;
-                            JointAcc[5] = JointAcc[5] + spline1D_ROT_Z.h() * v;
+                            poseAcceleration[0] = 1.0 * spline.c()[0].I() * v;
+                            poseAcceleration[1] = 1.0 * spline.c()[1].I() * v;
+                            poseAcceleration[2] = 1.0 * spline.c()[2].I() * v;
+                            poseAcceleration[3] = 1.0 * spline1D_ROT_X.I() * v;
+                            poseAcceleration[4] = 1.0 * spline1D_ROT_Y.I() * v;
+                            poseAcceleration[5] = 1.0 * spline1D_ROT_Z.I() * v;
+                            v = AccelerationProfile[sample] * m_ParameterLength / (moveTime * moveTime);
+                            poseAcceleration[0] = poseAcceleration[0] + spline.c()[0].h() * v;
+                            poseAcceleration[1] = poseAcceleration[1] + spline.c()[1].h() * v;
+                            poseAcceleration[2] = poseAcceleration[2] + spline.c()[2].h() * v;
+                            poseAcceleration[3] = poseAcceleration[3] + spline1D_ROT_X.h() * v;
+                            poseAcceleration[4] = poseAcceleration[4] + spline1D_ROT_Y.h() * v;
+                            poseAcceleration[5] = poseAcceleration[5] + spline1D_ROT_Z.h() * v;
                         }
                         else
                         {
-                            v = Velocities[iSamp] * m_ParameterLength / time;
+                            v = Velocities[sample] * m_ParameterLength / moveTime;
                             for (i = 0; i < 6; i++)
                             {
-                                spline_q[i].D(NormalizedPositions[iSamp] * m_ParameterLength);
-                                static_JointPos[i] = spline_q[i].H();
-                                Dummy[i] = spline_q[i].h() * v;
+                                spline_q[i].D(NormalizedPositions[sample] * m_ParameterLength);
+                                joints[i] = spline_q[i].H();
+                                jointVelocity[i] = spline_q[i].h() * v;
                             }
-                            v = Velocities[iSamp] * m_ParameterLength / time;
+                            v = Velocities[sample] * m_ParameterLength / moveTime;
                             v *= v;
                             for (i = 0; i < 6; i++)
-                                XDiff[i] = spline_q[i].I() * v;
-                            v = AccelerationProfile[iSamp] * m_ParameterLength / (time * time);
+                                jointAcceleration[i] = spline_q[i].I() * v;
+                            v = AccelerationProfile[sample] * m_ParameterLength / (moveTime * moveTime);
                             for (i = 0; i < 6; i++)
-                                XDiff[i] = XDiff[i] + spline_q[i].h() * v;
-                            robot.kine(static_JointPos, Dummy, XDiff, ref JointPos, ref JointVel, ref JointAcc);
+                                jointAcceleration[i] = jointAcceleration[i] + spline_q[i].h() * v;
+                            robot.kine(joints, jointVelocity, jointAcceleration, ref pose, ref poseVelocity, ref poseAcceleration);
                         }
-                        PSum = 0.0;
+                        stepPower = 0.0;
                         // The energy is directly calculated by moving along the trajectory. This approach leads to smoother paths but also allows u-turn onto the trajectory, so in such poins it might happen that joint torques can be harnessed for energy regeneration tus making the total energy smaller 
-                        JointAcc[2] = JointAcc[2] + 9.81;
+                        poseAcceleration[2] = poseAcceleration[2] + 9.81;
                         for (i = 0; i < dof; i++)
                         {
-                            v = JointAcc[i] * JointVel[i];
-                            PSum = PSum + v;
+                            v = poseAcceleration[i] * poseVelocity[i];
+                            stepPower = stepPower + v;
                         }
-                        if (PSum > 0.0)
-                            iEnergy = iEnergy + PSum * time / iSamplesPerConst;
-                        for (ir = iSamp; ir < iSamp + iConst && ir <= 4000; ir++)
-                            m_pointPairs[il, ir, 13] = System.Convert.ToSingle(PSum);
-                        iSamp += iConst;
+                        if (stepPower > 0.0)
+                            pathEnergy = pathEnergy + stepPower * moveTime / stepCount;
+                        for (ir = sample; ir < sample + step && ir <= 4000; ir++)
+                            m_pointPairs[bufferIndex, ir, 13] = System.Convert.ToSingle(stepPower);
+                        sample += step;
                     }
                 } // If m_Energy 
                 // The fill index is only moved on after the whole slot is written, so a reader
                 // that uses it never sees a half-filled slot.
-                m_DataBufferFillIndex = il;
+                m_DataBufferFillIndex = bufferIndex;
             }
             evaluationCount++;
             // The title is only refreshed every tenth evaluation to keep down the cost of UI
@@ -858,12 +858,12 @@ namespace Path3D
             {
                 if (m_Energy)
                 {
-                    SetText(StringTable.StringEntry091() + bestCost.ToString() + StringTable.StringEntry092() + evaluationCount.ToString() + StringTable.StringEntry102() + q.ToString() + StringTable.StringEntry103());
+                    SetText(StringTable.StringEntry091() + bestCost.ToString() + StringTable.StringEntry092() + evaluationCount.ToString() + StringTable.StringEntry102() + cost.ToString() + StringTable.StringEntry103());
                 }
                 else if( m_PTP ) {
-                    SetText(StringTable.StringEntry093() + bestCost.ToString() + StringTable.StringEntry092() + evaluationCount.ToString() + StringTable.StringEntry102() + q.ToString() + StringTable.StringEntry103());
+                    SetText(StringTable.StringEntry093() + bestCost.ToString() + StringTable.StringEntry092() + evaluationCount.ToString() + StringTable.StringEntry102() + cost.ToString() + StringTable.StringEntry103());
                 } else {
-                    SetText(StringTable.StringEntry094() + bestCost.ToString() + StringTable.StringEntry095() + evaluationCount.ToString() + StringTable.StringEntry102() + q.ToString());
+                    SetText(StringTable.StringEntry094() + bestCost.ToString() + StringTable.StringEntry095() + evaluationCount.ToString() + StringTable.StringEntry102() + cost.ToString());
                 }
             }
 
@@ -872,7 +872,7 @@ namespace Path3D
                 IOptimization.B(1);
             
 
-            return q;
+            return cost;
         }
 
     }

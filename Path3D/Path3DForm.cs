@@ -43,9 +43,9 @@ namespace Path3D
                 // samples to spline parameters.
                 m_ParameterLength = spline1D_Y.B()[spline1D_Y.A()] - spline1D_Y.B()[1]; // length of parameter space
 
-                double y;
-                double dt = m_MoveTime;
-                double temp = 0;
+                double parameter;
+                double moveTime = m_MoveTime;
+                double scale = 0;
 
                 // Takes 4001 samples, so NormalizedPositions, Velocities, AccelerationProfile and
                 // m_pointPairs need at least that many entries.
@@ -53,8 +53,8 @@ namespace Path3D
                 {
 
 #region Positions left-arm
-                    y = NormalizedPositions[i] * m_ParameterLength + spline1D_Y.B()[1];
-                    spline1D_Y.D(y);
+                    parameter = NormalizedPositions[i] * m_ParameterLength + spline1D_Y.B()[1];
+                    spline1D_Y.D(parameter);
                     spline1D_Z.D(spline1D_Y.g());
                     
                     m_pointPairs[0, i, 0] = Convert.ToSingle(spline1D_Y.g());  // y
@@ -70,17 +70,17 @@ namespace Path3D
                     #region Velocities left-arm               
                     // Chain rule: the second time derivative is f''*(ds/dt)^2 + f'*d2s/dt2, with
                     // ds/dt = v*L/T and d2s/dt2 = a*L/T^2.
-                    temp = Velocities[i] * m_ParameterLength / dt;
-                    temp *= temp;
+                    scale = Velocities[i] * m_ParameterLength / moveTime;
+                    scale *= scale;
 
-                    m_pointPairs[0, i, 8] = Convert.ToSingle(spline1D_Y.I() * temp);
-                    temp = AccelerationProfile[i] * m_ParameterLength / (dt * dt);
-                    m_pointPairs[0, i, 8] += Convert.ToSingle(spline1D_Y.h() * temp);
-                    temp = Velocities[i] * m_ParameterLength / dt;
-                    temp *= temp;
-                    m_pointPairs[0, i, 9] = Convert.ToSingle(spline1D_Z.I() * temp);
-                    temp = AccelerationProfile[i] * m_ParameterLength / (dt * dt);
-                    m_pointPairs[0, i, 9] += Convert.ToSingle(spline1D_Z.h() * temp);              // z' and z''
+                    m_pointPairs[0, i, 8] = Convert.ToSingle(spline1D_Y.I() * scale);
+                    scale = AccelerationProfile[i] * m_ParameterLength / (moveTime * moveTime);
+                    m_pointPairs[0, i, 8] += Convert.ToSingle(spline1D_Y.h() * scale);
+                    scale = Velocities[i] * m_ParameterLength / moveTime;
+                    scale *= scale;
+                    m_pointPairs[0, i, 9] = Convert.ToSingle(spline1D_Z.I() * scale);
+                    scale = AccelerationProfile[i] * m_ParameterLength / (moveTime * moveTime);
+                    m_pointPairs[0, i, 9] += Convert.ToSingle(spline1D_Z.h() * scale);              // z' and z''
 
                     m_pointPairs[0, i, 10] = Convert.ToSingle(0);              // y''
                     m_pointPairs[0, i, 11] = Convert.ToSingle(0);              // z'''
@@ -181,37 +181,37 @@ namespace Path3D
 
 
             // check changing position
-            // V(): SearchType
-            int type;
-            int range = 0;
-            int stepx = 0;
+            // Step levels and step divisions of the hill climbing
+            int stepLevels;
+            int stepDivisions = 0;
+            int pathStepDivisions = 0;
 
 
             if (this.m_Energy == true || this.m_PTP == true)
             {
-                // V() - 6 - Energy or PTP
+                // 6 step levels - Energy or PTP
                 IOptimization.A(new SiMoPO.TargetFunctionCall(this.TargetFunctionEnergy));
-                type = 6;
+                stepLevels = 6;
                 if (this.m_Path == true)
                 {
                     // Only dynamic-range codes between -9 and -1 become the hill-climbing range,
                     // and the path parameters then use step code -2.
                     if ((m_FixedRangePoint < 0) && (m_FixedRangePoint > -10)) // only if search for better path allowed
                     {
-                        range = (int)m_FixedRangePoint;
-                        stepx = -2;
+                        stepDivisions = (int)m_FixedRangePoint;
+                        pathStepDivisions = -2;
                     }
                 }
             }
             else
             {
-                // V() - 3 - trajectory
+                // 3 step levels - trajectory
                 IOptimization.A(new SiMoPO.TargetFunctionCall(this.TargetFunction));
 
                 if (this.spline.B() == SiMoPoly.SplineTypes.SplineTypes_ParabolicRamp)
-                    type = 0;
+                    stepLevels = 0;
                 else
-                    type = 3;
+                    stepLevels = 3;
             }
 
 
@@ -219,7 +219,7 @@ namespace Path3D
 
 
             // create variable pointer
-            int paraind = 0;
+            int paramIndex = 0;
             // The buffer is sized from the parameter count set above, so it must be allocated
             // after every IOptimization.A(int) call.
             this.SavedValues = new double[this.IOptimization.A()];
@@ -231,28 +231,28 @@ namespace Path3D
                     for (int j = 0; j < spline.A(); j++)
                     {
                         // value
-                        this.IOptimization.b()[paraind] = this.spline.c()[j].b()[i];
+                        this.IOptimization.b()[paramIndex] = this.spline.c()[j].b()[i];
                         // The first two and last two base points have fixed bounds, so the ends of
                         // the path never move.
                         if (i > 2 && i < spline.a() - 1)
                         {
-                            this.IOptimization.C()[paraind] = this.IOptimization.b()[paraind] - m_FixedRangePoint;
-                            this.IOptimization.c()[paraind] = this.IOptimization.b()[paraind] + m_FixedRangePoint;
+                            this.IOptimization.C()[paramIndex] = this.IOptimization.b()[paramIndex] - m_FixedRangePoint;
+                            this.IOptimization.c()[paramIndex] = this.IOptimization.b()[paramIndex] + m_FixedRangePoint;
                         }
                         else
                         {
-                            this.IOptimization.C()[paraind] = this.IOptimization.b()[paraind];
-                            this.IOptimization.c()[paraind] = this.IOptimization.b()[paraind];
+                            this.IOptimization.C()[paramIndex] = this.IOptimization.b()[paramIndex];
+                            this.IOptimization.c()[paramIndex] = this.IOptimization.b()[paramIndex];
                         }
-                        IOptimization.D()[paraind] = 0.001;
+                        IOptimization.D()[paramIndex] = 0.001;
 
                         // check type
                         if (this.m_OptimizationType != OptimizationType.GeneticAlgorithms)
                         {
-                            this.HillClimbing.F()[paraind] = type; // type
-                            this.HillClimbing.e()[paraind] = range; // stepsize/fixed position/range
+                            this.HillClimbing.F()[paramIndex] = stepLevels; // type
+                            this.HillClimbing.e()[paramIndex] = stepDivisions; // stepsize/fixed position/range
                         }
-                        paraind++;
+                        paramIndex++;
                     }
                 }
                 else
@@ -260,18 +260,18 @@ namespace Path3D
                     for (int j = 0; j < spline.A(); j++)
                     {
                         // value
-                        this.IOptimization.b()[paraind] = this.spline.c()[j].b()[i];
-                        this.IOptimization.C()[paraind] = this.IOptimization.b()[paraind] - m_RangePoint[i];
-                        this.IOptimization.c()[paraind] = this.IOptimization.b()[paraind] + m_RangePoint[i];
-                        IOptimization.D()[paraind] = 0.001;
+                        this.IOptimization.b()[paramIndex] = this.spline.c()[j].b()[i];
+                        this.IOptimization.C()[paramIndex] = this.IOptimization.b()[paramIndex] - m_RangePoint[i];
+                        this.IOptimization.c()[paramIndex] = this.IOptimization.b()[paramIndex] + m_RangePoint[i];
+                        IOptimization.D()[paramIndex] = 0.001;
 
                         // check type
                         if (this.m_OptimizationType != OptimizationType.GeneticAlgorithms)
                         {
-                            this.HillClimbing.F()[paraind] = type; // type
-                            this.HillClimbing.e()[paraind] = range; // stepsize/fixed position/range
+                            this.HillClimbing.F()[paramIndex] = stepLevels; // type
+                            this.HillClimbing.e()[paramIndex] = stepDivisions; // stepsize/fixed position/range
                         }
-                        paraind++;
+                        paramIndex++;
                     }
                 }
 
@@ -283,11 +283,11 @@ namespace Path3D
                     {
                         // value
                         if (j == 0)
-                            this.IOptimization.b()[paraind] = this.spline1D_ROT_X.b()[i];
+                            this.IOptimization.b()[paramIndex] = this.spline1D_ROT_X.b()[i];
                         else if (j == 1)
-                            this.IOptimization.b()[paraind] = this.spline1D_ROT_Y.b()[i];
+                            this.IOptimization.b()[paramIndex] = this.spline1D_ROT_Y.b()[i];
                         else if (j == 2)
-                            this.IOptimization.b()[paraind] = this.spline1D_ROT_Z.b()[i];
+                            this.IOptimization.b()[paramIndex] = this.spline1D_ROT_Z.b()[i];
 
                         if (i > 2 && i < spline.a() - 1) // base points 3 and #-2 are not changable
                         {
@@ -295,29 +295,29 @@ namespace Path3D
                             // only z is free.
                             if (Robot_OffsetPivot != 0 || j == 2)// dont change [n-2]<-[n-1]->[n] of rot_x until you have a foot
                             {
-                                this.IOptimization.C()[paraind] = this.IOptimization.b()[paraind] - m_FixedRangeOrientation;
-                                this.IOptimization.c()[paraind] = this.IOptimization.b()[paraind] + m_FixedRangeOrientation;
+                                this.IOptimization.C()[paramIndex] = this.IOptimization.b()[paramIndex] - m_FixedRangeOrientation;
+                                this.IOptimization.c()[paramIndex] = this.IOptimization.b()[paramIndex] + m_FixedRangeOrientation;
                             }
                             else
                             {
-                                this.IOptimization.C()[paraind] = this.IOptimization.b()[paraind];
-                                this.IOptimization.c()[paraind] = this.IOptimization.b()[paraind];
+                                this.IOptimization.C()[paramIndex] = this.IOptimization.b()[paramIndex];
+                                this.IOptimization.c()[paramIndex] = this.IOptimization.b()[paramIndex];
                             }
                         }
                         else
                         {
-                            this.IOptimization.C()[paraind] = this.IOptimization.b()[paraind];
-                            this.IOptimization.c()[paraind] = this.IOptimization.b()[paraind];
+                            this.IOptimization.C()[paramIndex] = this.IOptimization.b()[paramIndex];
+                            this.IOptimization.c()[paramIndex] = this.IOptimization.b()[paramIndex];
                         }
-                        IOptimization.D()[paraind] = 0.001;
+                        IOptimization.D()[paramIndex] = 0.001;
 
                         if (this.m_OptimizationType != OptimizationType.GeneticAlgorithms)
                         {
-                            this.HillClimbing.F()[paraind] = type; // type
-                            this.HillClimbing.e()[paraind] = range; // stepsize/fixed position/range
+                            this.HillClimbing.F()[paramIndex] = stepLevels; // type
+                            this.HillClimbing.e()[paramIndex] = stepDivisions; // stepsize/fixed position/range
                         }
 
-                        paraind++;
+                        paramIndex++;
                     }
                 }
 
@@ -326,31 +326,31 @@ namespace Path3D
                     for (int j = 0; j < spline.A(); j++)
                     {
                         if (j == 0)
-                            this.IOptimization.b()[paraind] = this.spline1D_ROT_X.b()[i];
+                            this.IOptimization.b()[paramIndex] = this.spline1D_ROT_X.b()[i];
                         else if (j == 1)
-                            this.IOptimization.b()[paraind] = this.spline1D_ROT_Y.b()[i];
+                            this.IOptimization.b()[paramIndex] = this.spline1D_ROT_Y.b()[i];
                         else if (j == 2)
-                            this.IOptimization.b()[paraind] = this.spline1D_ROT_Z.b()[i];
+                            this.IOptimization.b()[paramIndex] = this.spline1D_ROT_Z.b()[i];
                         if (Robot_OffsetPivot != 0 || j == 2)// dont change [n-2]<-[n-1]->[n] of rot_x until you have a foot
                         {
-                            this.IOptimization.C()[paraind] = this.IOptimization.b()[paraind] - m_RangeOrientation[i];
-                            this.IOptimization.c()[paraind] = this.IOptimization.b()[paraind] + m_RangeOrientation[i];
+                            this.IOptimization.C()[paramIndex] = this.IOptimization.b()[paramIndex] - m_RangeOrientation[i];
+                            this.IOptimization.c()[paramIndex] = this.IOptimization.b()[paramIndex] + m_RangeOrientation[i];
                         }
                         else
                         {
-                            this.IOptimization.C()[paraind] = this.IOptimization.b()[paraind];
-                            this.IOptimization.c()[paraind] = this.IOptimization.b()[paraind];
+                            this.IOptimization.C()[paramIndex] = this.IOptimization.b()[paramIndex];
+                            this.IOptimization.c()[paramIndex] = this.IOptimization.b()[paramIndex];
                         }
-                        IOptimization.D()[paraind] = 0.001;
+                        IOptimization.D()[paramIndex] = 0.001;
 
                         // type
                         if (this.m_OptimizationType != OptimizationType.GeneticAlgorithms)
                         {
-                            this.HillClimbing.F()[paraind] = type; // type
-                            this.HillClimbing.e()[paraind] = range; // stepsize/fixed position/range
+                            this.HillClimbing.F()[paramIndex] = stepLevels; // type
+                            this.HillClimbing.e()[paramIndex] = stepDivisions; // stepsize/fixed position/range
                         }
 
-                        paraind++;
+                        paramIndex++;
                     }
                 }
             }
@@ -368,40 +368,40 @@ namespace Path3D
                         for (int j = 0; j < 6; j++)
                         {
                             // Parameters: 0 Translation vector x, 1 Translation vector y, 2 Translation vector z, 3 Orientationvector x, 4 Orientationvector y, 5 Orientationvector z
-                            this.IOptimization.b()[paraind] = m_PTP_SmoothingDistance[i, j];
-                            this.IOptimization.C()[paraind] = m_PTP_SmoothingDistance[i, j];
+                            this.IOptimization.b()[paramIndex] = m_PTP_SmoothingDistance[i, j];
+                            this.IOptimization.C()[paramIndex] = m_PTP_SmoothingDistance[i, j];
                             // With code -2 the smoothing distance is fixed, because it is derived
                             // later from curvature. Otherwise it may grow up to six times its
                             // value but never shrink.
                             if (m_FixedRangeOrientation == -2)
                             {
-                                this.IOptimization.c()[paraind] = m_PTP_SmoothingDistance[i, j];
+                                this.IOptimization.c()[paramIndex] = m_PTP_SmoothingDistance[i, j];
                             }
 
                             else
                             {
-                                this.IOptimization.c()[paraind] = 6 * m_PTP_SmoothingDistance[i, j];
+                                this.IOptimization.c()[paramIndex] = 6 * m_PTP_SmoothingDistance[i, j];
                             }
                             if (b_IsParallelRobot)
-                                IOptimization.D()[paraind] = 0.001;
+                                IOptimization.D()[paramIndex] = 0.001;
                             else
-                                IOptimization.D()[paraind] = 0.01;
+                                IOptimization.D()[paramIndex] = 0.01;
 
                             // check type
                             if (this.m_OptimizationType != OptimizationType.GeneticAlgorithms)
                             {
-                                this.HillClimbing.e()[paraind] = stepx; // stepsize/fixed position/range
-                                this.HillClimbing.F()[paraind] = type;
+                                this.HillClimbing.e()[paramIndex] = pathStepDivisions; // stepsize/fixed position/range
+                                this.HillClimbing.F()[paramIndex] = stepLevels;
                             }
 
-                            paraind++;
+                            paramIndex++;
                             if (this.m_PTP_OneSmoothingDistance)
                                 break;
 
                         }
                         for (int j = 0; j < 6; j++) // 6 Joints
                         {
-                            this.IOptimization.b()[paraind] = m_PTP_LeadOffset[i, j];
+                            this.IOptimization.b()[paramIndex] = m_PTP_LeadOffset[i, j];
 
                             // Lead offsets at the outer two points on each side stay fixed; inner
                             // ones get a window that is ten times narrower for a parallel robot
@@ -412,81 +412,81 @@ namespace Path3D
                                 {
                                     if (b_IsParallelRobot)
                                     {
-                                        this.IOptimization.C()[paraind] = m_PTP_LeadOffset[i, j] - 0.05;
-                                        this.IOptimization.c()[paraind] = m_PTP_LeadOffset[i, j] + 0.05;
+                                        this.IOptimization.C()[paramIndex] = m_PTP_LeadOffset[i, j] - 0.05;
+                                        this.IOptimization.c()[paramIndex] = m_PTP_LeadOffset[i, j] + 0.05;
                                     }
                                     else
                                     {
-                                        this.IOptimization.C()[paraind] = m_PTP_LeadOffset[i, j] - 0.5;
-                                        this.IOptimization.c()[paraind] = m_PTP_LeadOffset[i, j] + 0.5;
+                                        this.IOptimization.C()[paramIndex] = m_PTP_LeadOffset[i, j] - 0.5;
+                                        this.IOptimization.c()[paramIndex] = m_PTP_LeadOffset[i, j] + 0.5;
                                     }
                                 }
                                 else
                                 {
                                     if (b_IsParallelRobot)
                                     {
-                                        this.IOptimization.C()[paraind] = m_PTP_LeadOffset[i, j] - 0.025;
-                                        this.IOptimization.c()[paraind] = m_PTP_LeadOffset[i, j] + 0.025;
+                                        this.IOptimization.C()[paramIndex] = m_PTP_LeadOffset[i, j] - 0.025;
+                                        this.IOptimization.c()[paramIndex] = m_PTP_LeadOffset[i, j] + 0.025;
                                     }
                                     else
                                     {
-                                        this.IOptimization.C()[paraind] = m_PTP_LeadOffset[i, j] - 0.25;
-                                        this.IOptimization.c()[paraind] = m_PTP_LeadOffset[i, j] + 0.25;
+                                        this.IOptimization.C()[paramIndex] = m_PTP_LeadOffset[i, j] - 0.25;
+                                        this.IOptimization.c()[paramIndex] = m_PTP_LeadOffset[i, j] + 0.25;
                                     }
                                     
                                 }
                             }
                             else
                             {
-                                this.IOptimization.C()[paraind] = m_PTP_LeadOffset[i, j];
-                                this.IOptimization.c()[paraind] = m_PTP_LeadOffset[i, j];
+                                this.IOptimization.C()[paramIndex] = m_PTP_LeadOffset[i, j];
+                                this.IOptimization.c()[paramIndex] = m_PTP_LeadOffset[i, j];
                             }
                             if (b_IsParallelRobot)
-                                IOptimization.D()[paraind] = 0.001;
+                                IOptimization.D()[paramIndex] = 0.001;
                             else
-                                IOptimization.D()[paraind] = 0.01;
+                                IOptimization.D()[paramIndex] = 0.01;
 
                             // check type
                             if (this.m_OptimizationType != OptimizationType.GeneticAlgorithms)
                             {
-                                this.HillClimbing.e()[paraind] = stepx; // stepsize/fixed position/range
-                                this.HillClimbing.F()[paraind] = type;
+                                this.HillClimbing.e()[paramIndex] = pathStepDivisions; // stepsize/fixed position/range
+                                this.HillClimbing.F()[paramIndex] = stepLevels;
 
                             }
-                            paraind++;
+                            paramIndex++;
                             if (this.m_PTP_OneLeadOffset)
                                 break;
                         }
 
                     }
 
-                    IOptimization.b()[paraind] = m_StartRamp;
+                    IOptimization.b()[paramIndex] = m_StartRamp;
                     // The start ramp may move up to 0.12 either way but stays inside 0.08 to 0.50;
                     // for example a ramp of 0.15 gets the bounds 0.08 and 0.27.
-                    IOptimization.C()[paraind] = Math.Max(0.08, m_StartRamp - 0.12);
-                    IOptimization.c()[paraind] = Math.Min(m_StartRamp + 0.12, 0.50);
-                    IOptimization.D()[paraind] = 0.01;
+                    IOptimization.C()[paramIndex] = Math.Max(0.08, m_StartRamp - 0.12);
+                    IOptimization.c()[paramIndex] = Math.Min(m_StartRamp + 0.12, 0.50);
+                    IOptimization.D()[paramIndex] = 0.01;
 
                     if (this.m_OptimizationType != OptimizationType.GeneticAlgorithms)
                     {
-                        this.HillClimbing.e()[paraind] = stepx; // stepsize/fixed position/range
-                        this.HillClimbing.F()[paraind] = type;
+                        this.HillClimbing.e()[paramIndex] = pathStepDivisions; // stepsize/fixed position/range
+                        this.HillClimbing.F()[paramIndex] = stepLevels;
                     }
 
-                    paraind++;
-                    IOptimization.b()[paraind] = m_StopRamp;
-                    IOptimization.C()[paraind] = Math.Max(0.08, m_StopRamp - 0.12);
-                    IOptimization.c()[paraind] = Math.Min(m_StopRamp + 0.12, 0.50);
-                    IOptimization.D()[paraind] = 0.01;
+                    paramIndex++;
+                    IOptimization.b()[paramIndex] = m_StopRamp;
+                    IOptimization.C()[paramIndex] = Math.Max(0.08, m_StopRamp - 0.12);
+                    IOptimization.c()[paramIndex] = Math.Min(m_StopRamp + 0.12, 0.50);
+                    IOptimization.D()[paramIndex] = 0.01;
 
                     if (this.m_OptimizationType != OptimizationType.GeneticAlgorithms)
                     {
-                        this.HillClimbing.e()[paraind] = stepx; // stepsize/fixed position/range
-                        this.HillClimbing.F()[paraind] = type;
+                        this.HillClimbing.e()[paramIndex] = pathStepDivisions; // stepsize/fixed position/range
+                        this.HillClimbing.F()[paramIndex] = stepLevels;
                     }
 
 
-                    paraind++;
+                    paramIndex++;
 
 
                     // Rebuilds the motion profile with the current ramps before the target
@@ -497,17 +497,17 @@ namespace Path3D
                 for (int j = 0; j < spline.A(); j++)
                 {
                     // value
-                    this.IOptimization.b()[paraind] = spline.b()[j];
-                    this.IOptimization.C()[paraind] = this.IOptimization.b()[paraind] - spline.C()[j];
-                    this.IOptimization.c()[paraind] = this.IOptimization.b()[paraind] + spline.C()[j];
-                    IOptimization.D()[paraind] = 0.001;
+                    this.IOptimization.b()[paramIndex] = spline.b()[j];
+                    this.IOptimization.C()[paramIndex] = this.IOptimization.b()[paramIndex] - spline.C()[j];
+                    this.IOptimization.c()[paramIndex] = this.IOptimization.b()[paramIndex] + spline.C()[j];
+                    IOptimization.D()[paramIndex] = 0.001;
                     // check type
                     if (this.m_OptimizationType != OptimizationType.GeneticAlgorithms)
                     {
-                        this.HillClimbing.F()[paraind] = type; // type
-                        this.HillClimbing.e()[paraind] = range; // stepsize/fixed position/range
+                        this.HillClimbing.F()[paramIndex] = stepLevels; // type
+                        this.HillClimbing.e()[paramIndex] = stepDivisions; // stepsize/fixed position/range
                     }
-                    paraind++;
+                    paramIndex++;
 
                 }
             }
@@ -525,13 +525,13 @@ namespace Path3D
 
                 if (this.m_Energy && this.FirstPassActive)
                 {
-                    int ipoint = 0;
+                    int index = 0;
 
-                    for (; ipoint < IOptimization.A(); ipoint++)
+                    for (; index < IOptimization.A(); index++)
                     {
-                        IOptimization.H()[ipoint] = SavedValues[ipoint];
+                        IOptimization.H()[index] = SavedValues[index];
 
-                        IOptimization.b()[ipoint] = IOptimization.H()[ipoint];
+                        IOptimization.b()[index] = IOptimization.H()[index];
 
                     }
                 }
@@ -553,7 +553,7 @@ namespace Path3D
             }
 
             // ergebnisse auslesen, darstellen , arrays füllen
-            paraind = 0;
+            paramIndex = 0;
 
             // Read-back order must mirror the fill order exactly: per base point, first the
             // position values and then the orientation values, followed by smoothing distances,
@@ -562,22 +562,22 @@ namespace Path3D
             {
                 for (int j = 0; j < this.spline.A(); j++)   // x, y, z
                 {
-                    this.spline.c()[j].b()[i] = IOptimization.H()[paraind];
-                    paraind++;
+                    this.spline.c()[j].b()[i] = IOptimization.H()[paramIndex];
+                    paramIndex++;
                 }
-                for (int j = 0; j < this.spline.A(); j++, paraind++)
+                for (int j = 0; j < this.spline.A(); j++, paramIndex++)
                 {
                     if (j == 0)
                     {
-                        spline1D_ROT_X.b()[i] = IOptimization.H()[paraind];
+                        spline1D_ROT_X.b()[i] = IOptimization.H()[paramIndex];
                     }
                     else if (j == 1)
                     {
-                        spline1D_ROT_Y.b()[i] = IOptimization.H()[paraind];
+                        spline1D_ROT_Y.b()[i] = IOptimization.H()[paramIndex];
                     }
                     else if (j == 2)
                     {
-                        spline1D_ROT_Z.b()[i] = IOptimization.H()[paraind];
+                        spline1D_ROT_Z.b()[i] = IOptimization.H()[paramIndex];
                     }
                 }
             }
@@ -594,11 +594,11 @@ namespace Path3D
                         // This reads the same slot as the first smoothing distance without
                         // advancing paraind, so the spline distance of a base point takes the
                         // value of its first smoothing parameter.
-                        spline.E()[i] = IOptimization.H()[paraind];
+                        spline.E()[i] = IOptimization.H()[paramIndex];
                         for (int j = 0; j < 6; j++)        // Each 6 Joints
                         {
-                            m_PTP_SmoothingDistance[i, j] = IOptimization.H()[paraind];
-                            paraind++;
+                            m_PTP_SmoothingDistance[i, j] = IOptimization.H()[paramIndex];
+                            paramIndex++;
                             // With one shared smoothing distance only one slot per base point was
                             // written, so component 0 is copied to all six and the joint loop
                             // stops after consuming one slot.
@@ -632,8 +632,8 @@ namespace Path3D
                         {
 
                             // Parameters: 0 Translation vector x, 1 Translation vector y, 2 Translation vector z, 3 Orientationvector x, 4 Orientationvector y, 5 Orientationvector z
-                            m_PTP_LeadOffset[i, j] = IOptimization.H()[paraind];
-                            paraind++;
+                            m_PTP_LeadOffset[i, j] = IOptimization.H()[paramIndex];
+                            paramIndex++;
 
                             if (this.m_PTP_OneLeadOffset)
                             {
@@ -652,17 +652,17 @@ namespace Path3D
                     // The ramps are read back into fields rather than into a spline because they
                     // apply to the whole move; this read order must match the fill order, ramp
                     // start first and then stop.
-                    m_StartRamp = IOptimization.H()[paraind]; // get ramp and set it here, because global and not in optimization
-                    paraind++;
-                    m_StopRamp = IOptimization.H()[paraind];
-                    paraind++;
+                    m_StartRamp = IOptimization.H()[paramIndex]; // get ramp and set it here, because global and not in optimization
+                    paramIndex++;
+                    m_StopRamp = IOptimization.H()[paramIndex];
+                    paramIndex++;
                     this.createDynamicMove(true);
                 }
                 // get values
                 for (int j = 0; j < spline.A(); j++)
                 {
-                    spline.b()[j] = IOptimization.H()[paraind];
-                    paraind++;
+                    spline.b()[j] = IOptimization.H()[paramIndex];
+                    paramIndex++;
                 }
 
                 // adapt values
@@ -751,16 +751,16 @@ namespace Path3D
                 }
 
 
-                MathNet.Numerics.LinearAlgebra.Double.DenseVector v_w = new MathNet.Numerics.LinearAlgebra.Double.DenseVector(6);
-                MathNet.Numerics.LinearAlgebra.Double.DenseVector q = new MathNet.Numerics.LinearAlgebra.Double.DenseVector(6);
+                MathNet.Numerics.LinearAlgebra.Double.DenseVector pose = new MathNet.Numerics.LinearAlgebra.Double.DenseVector(6);
+                MathNet.Numerics.LinearAlgebra.Double.DenseVector joints = new MathNet.Numerics.LinearAlgebra.Double.DenseVector(6);
 
                 // The starting guess for inverse kinematics sets joint 1 to 90 degrees, and each
                 // solution seeds the next point so that neighbouring points stay on the same
                 // configuration branch.
-                q[1] = Math.PI / 2; // start value of q1 for the inverse kinematics
+                joints[1] = Math.PI / 2; // start value of q1 for the inverse kinematics
                 for (int i = 1; i <= spline.a(); i++)
                 {
-                    paraind = i;
+                    paramIndex = i;
                     // With four or more points the first and last base points are skipped and the
                     // rest are shifted down by one, so joint-spline index k maps to base point
                     // k+1.
@@ -774,29 +774,29 @@ namespace Path3D
                         {
                             break;
                         }
-                        paraind = i - 1;
+                        paramIndex = i - 1;
                     }
                     for (int j = 0; j < 6; j++)
                     {
                         // The joint parameter takes the path parameter without the common lead
                         // offset of component 0 and adds the offset of that joint.
-                        spline_q[j].B()[paraind] = spline.c()[0].B()[i] - m_PTP_LeadOffset[i, 0] + m_PTP_LeadOffset[i, j];
-                        spline_q[j].N()[paraind] = m_PTP_SmoothingDistance[i, j];
+                        spline_q[j].B()[paramIndex] = spline.c()[0].B()[i] - m_PTP_LeadOffset[i, 0] + m_PTP_LeadOffset[i, j];
+                        spline_q[j].N()[paramIndex] = m_PTP_SmoothingDistance[i, j];
                     }
 
 
-                    v_w[0] = spline.c()[0].b()[i];
-                    v_w[1] = spline.c()[1].b()[i];
-                    v_w[2] = spline.c()[2].b()[i];
-                    v_w[3] = spline1D_ROT_X.b()[i];
-                    v_w[4] = spline1D_ROT_Y.b()[i];
-                    v_w[5] = spline1D_ROT_Z.b()[i];
-                    robot.q = q;
-                    q = robot.inv_kine(v_w);
+                    pose[0] = spline.c()[0].b()[i];
+                    pose[1] = spline.c()[1].b()[i];
+                    pose[2] = spline.c()[2].b()[i];
+                    pose[3] = spline1D_ROT_X.b()[i];
+                    pose[4] = spline1D_ROT_Y.b()[i];
+                    pose[5] = spline1D_ROT_Z.b()[i];
+                    robot.q = joints;
+                    joints = robot.inv_kine(pose);
 
                     for (int j = 0; j < 6; j++)
                     {
-                        spline_q[j].b()[paraind] = q[j];
+                        spline_q[j].b()[paramIndex] = joints[j];
                     }
 
                 }
@@ -811,7 +811,7 @@ namespace Path3D
 
                     for (int i = 1; i <= spline.a(); i++)
                     {
-                        paraind = i;
+                        paramIndex = i;
                         if (spline.a() >= 4) // not to calculate start and end position for PTP with ranges
                         {
                             if (i == 1)
@@ -822,23 +822,23 @@ namespace Path3D
                             {
                                 break;
                             }
-                            paraind = i - 1;
+                            paramIndex = i - 1;
                         }
 
                         // Only inner joint points get this, because paraind-1 and paraind+1 must
                         // both exist.
-                        if (paraind > 2 && paraind < spline.a()-2)
+                        if (paramIndex > 2 && paramIndex < spline.a()-2)
                         {
                             for (int j = 0; j < 6; j++)
                             {
-                                double dddq = -0.10 * m_FixedRangeOrientation / (m_ParameterLength / time * (m_ParameterLength / time));
+                                double curvatureScale = -0.10 * m_FixedRangeOrientation / (m_ParameterLength / time * (m_ParameterLength / time));
 
                                 // Half of the slope change divided by dddq is used as the
                                 // smoothing distance; for example a slope change of 0.4 with dddq
                                 // 0.2 gives 1.0. The value is clamped to at least 0.1.
-                                spline_q[j].N()[(paraind)] = Math.Abs(((spline_q[j].b()[paraind + 1] - spline_q[j].b()[paraind]) / (spline_q[j].B()[paraind + 1] - spline_q[j].B()[paraind]) -
-                                                                       (spline_q[j].b()[(paraind)] - spline_q[j].b()[(paraind) - 1]) / (spline_q[j].B()[(paraind)] - spline_q[j].B()[(paraind) - 1])) / dddq) / 2;
-                                spline_q[j].N()[(paraind)] = Math.Max(spline_q[j].N()[(paraind)], 0.1);
+                                spline_q[j].N()[(paramIndex)] = Math.Abs(((spline_q[j].b()[paramIndex + 1] - spline_q[j].b()[paramIndex]) / (spline_q[j].B()[paramIndex + 1] - spline_q[j].B()[paramIndex]) -
+                                                                       (spline_q[j].b()[(paramIndex)] - spline_q[j].b()[(paramIndex) - 1]) / (spline_q[j].B()[(paramIndex)] - spline_q[j].B()[(paramIndex) - 1])) / curvatureScale) / 2;
+                                spline_q[j].N()[(paramIndex)] = Math.Max(spline_q[j].N()[(paramIndex)], 0.1);
                             }
                         }
                     }
@@ -852,14 +852,14 @@ namespace Path3D
 
             // With an energy first pass the energy figure is reported; otherwise the cost is
             // reported.
-            double energiemin = 0;
+            double shownValue = 0;
             if (this.m_Energy == true && FirstPassActive)
-                energiemin = BestEnergy;
+                shownValue = BestEnergy;
             else
-                energiemin = bestCost;
+                shownValue = bestCost;
 
             if (m_Energy)
-                SetText(StringTable.StringEntry091() + energiemin.ToString() + StringTable.StringEntry092() + evaluationCount.ToString());
+                SetText(StringTable.StringEntry091() + shownValue.ToString() + StringTable.StringEntry092() + evaluationCount.ToString());
             else if (m_PTP)
                 SetText(StringTable.StringEntry093() + bestCost.ToString() + StringTable.StringEntry092() + evaluationCount.ToString());
             else
