@@ -5,7 +5,8 @@ using System.Windows.Forms;
 public static class GlobalMembersPath3DForm
 {
 	/// <summary>
-	/// Same value as double.MaxValue, written out as a literal so it can be used as a constant.
+	/// double.MaxValue rounded to 15 significant digits, slightly below it; a rejected candidate
+	/// costs this much.
 	/// </summary>
 	public const double MAXDOUBLE = 1.79769313486231E+308;
 

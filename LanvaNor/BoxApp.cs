@@ -82,7 +82,7 @@ namespace LanvaNor
 			{
 				return;
 			}
-			int sample = (int)(clock.Elapsed.TotalSeconds % runtime / runtime * 4000);
+			int sample = (int)(clock.Elapsed.TotalSeconds % runtime / runtime * GlobalMembersPath3DForm.DIMPOINTS);
 			int curve = Document.m_DataBufferFillIndex;
 			float[,,] points = Document.Points;
 			legSolver.SetBasePosition(new Vector3(points[curve, sample, 1], points[curve, sample, 2], points[curve, sample, 3]));

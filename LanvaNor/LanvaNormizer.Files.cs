@@ -371,24 +371,23 @@ namespace LanvaNor
 		/// </summary>
 		private DataSet CamPlan(ISpline1D curve)
 		{
-			Path3DForm D = Path3DDialog;
 			DataSet plan = new DataSet("CAM");
 			plan.Tables.Add("CAMPlan").Columns.Add("APPLICATION");
 			plan.Tables["CAMPlan"].Rows.Add(camApplication);
 			plan.Tables.Add("CAMHeader").Columns.Add("MOVING_TIME");
-			plan.Tables["CAMHeader"].Rows.Add(XmlConvert.ToString(D.m_MoveTime));
+			plan.Tables["CAMHeader"].Rows.Add(XmlConvert.ToString(Path3DDialog.m_MoveTime));
 			DataTable law = plan.Tables.Add("CAMLawPath");
 			foreach (string column in new[] { "CAM_status", "TimeAngle", "Data0", "Data1", "Data2" })
 			{
 				law.Columns.Add(column).ColumnMapping = MappingType.Attribute;
 			}
-			double T = D.m_MoveTime;
-			double L = D.m_ParameterLength;
+			double moveTime = Path3DDialog.m_MoveTime;
+			double parameterLength = Path3DDialog.m_ParameterLength;
 			for (int i = 0; i <= GlobalMembersPath3DForm.DIMPOINTS; i++)
 			{
-				double velocity = D.Velocities[i] * L / T;
-				double acceleration = D.AccelerationProfile[i] * L / (T * T);
-				curve.D(D.NormalizedPositions[i] * L + curve.B()[1]);
+				double velocity = Path3DDialog.Velocities[i] * parameterLength / moveTime;
+				double acceleration = Path3DDialog.AccelerationProfile[i] * parameterLength / (moveTime * moveTime);
+				curve.D(Path3DDialog.NormalizedPositions[i] * parameterLength + curve.B()[1]);
 				law.Rows.Add("0", i.ToString(CultureInfo.InvariantCulture), Short(curve.H()), Short(curve.h() * velocity),
 					Short(curve.I() * velocity * velocity + curve.h() * acceleration));
 			}

@@ -626,17 +626,17 @@ namespace Path3D
 			}
 		}
 
-		public void getChartData(ref double position, bool bTime, ref double pXt, ref double p1v, ref double p2a, ref double p321jav, int NoDataPoints, ref int ChartIndex)
+		public void getChartData(ref double cursorX, bool byTime, ref double position, ref double velocity, ref double acceleration, ref double jerk, int pointCount, ref int chartIndex)
 		{
-			if (bTime)
+			if (byTime)
 			{
 				double moveTime = PathDialog.m_MoveTime;
-				position = Math.Min(position, moveTime);
-				position = Math.Max(0.0, position);
-				// Position is scaled onto a table of 4000 samples. For moveTime 2.0 and position
-				// 0.5, the index is 1000. A position equal to moveTime gives index 4000, so each
+				cursorX = Math.Min(cursorX, moveTime);
+				cursorX = Math.Max(0.0, cursorX);
+				// The cursor is scaled onto a table of 4000 samples. For moveTime 2.0 and cursor
+				// at 0.5, the index is 1000. A cursor equal to moveTime gives index 4000, so each
 				// sampled array must hold at least 4001 entries.
-				int sampleIndex = (int)(position / moveTime * 4000.0);
+				int sampleIndex = (int)(cursorX / moveTime * GlobalMembersPath3DForm.DIMPOINTS);
 				double term = 0.0;
 				if (PathDialog.m_OptiCategory == OptimizationCategory.CAM)
 				{
@@ -645,12 +645,10 @@ namespace Path3D
 					// derivatives of the spline are then scaled by the time derivatives of that
 					// parameter.
 					PathDialog.spline1D.D(PathDialog.NormalizedPositions[sampleIndex] * PathDialog.m_ParameterLength + PathDialog.spline1D.B()[1]);
-					pXt = PathDialog.spline1D.H();
+					position = PathDialog.spline1D.H();
 					// dx/dt = x'(s) * ds/dt, where ds/dt is the normalized velocity times
 					// m_ParameterLength / moveTime.
-					term = PathDialog.Velocities[sampleIndex] * PathDialog.m_ParameterLength / moveTime;
-					term = PathDialog.spline1D.h() * term;
-					p1v = term;
+					velocity = PathDialog.spline1D.h() * (PathDialog.Velocities[sampleIndex] * PathDialog.m_ParameterLength / moveTime);
 					term = PathDialog.Velocities[sampleIndex] * PathDialog.m_ParameterLength / moveTime;
 					term *= term;
 					// d²x/dt² = x''(s) * (ds/dt)² + x'(s) * d²s/dt². The first term is built here
@@ -658,7 +656,7 @@ namespace Path3D
 					double sum = PathDialog.spline1D.I() * term;
 					term = PathDialog.AccelerationProfile[sampleIndex] * PathDialog.m_ParameterLength / (moveTime * moveTime);
 					sum += PathDialog.spline1D.h() * term;
-					p2a = sum;
+					acceleration = sum;
 					if (jerkLabel.Text == StringTable.StringEntry043() || jerkLabel.Text == StringTable.StringEntry025())
 					{
 						term = PathDialog.Velocities[sampleIndex] * PathDialog.m_ParameterLength / moveTime;
@@ -670,13 +668,13 @@ namespace Path3D
 						sum += PathDialog.spline1D.i() * term;
 						term = PathDialog.JerkProfile[sampleIndex] * PathDialog.m_ParameterLength / (moveTime * moveTime * moveTime);
 						sum += PathDialog.spline1D.h() * term;
-						p321jav = sum;
+						jerk = sum;
 					}
 					else
 					{
 						// With the other jerk-label modes, the third value is the product of
 						// velocity and acceleration, not a derivative.
-						p321jav = p1v * p2a;
+						jerk = velocity * acceleration;
 					}
 				}
 				else
@@ -684,78 +682,78 @@ namespace Path3D
 					// Outside CAM, values come from the active buffer of m_pointPairs. Slot 13 is
 					// position. Slots 7–9 hold the three derivative values unless the Y spline is
 					// active, in which case slots 10–12 are used.
-					pXt = PathDialog.m_pointPairs[PathDialog.m_DataBufferFillIndex, sampleIndex, 13];
+					position = PathDialog.m_pointPairs[PathDialog.m_DataBufferFillIndex, sampleIndex, 13];
 					if (PathDialog.spline1D != PathDialog.spline1D_Y)
 					{
-						p1v = PathDialog.m_pointPairs[PathDialog.m_DataBufferFillIndex, sampleIndex, 7];
-						p2a = PathDialog.m_pointPairs[PathDialog.m_DataBufferFillIndex, sampleIndex, 8];
-						p321jav = PathDialog.m_pointPairs[PathDialog.m_DataBufferFillIndex, sampleIndex, 9];
+						velocity = PathDialog.m_pointPairs[PathDialog.m_DataBufferFillIndex, sampleIndex, 7];
+						acceleration = PathDialog.m_pointPairs[PathDialog.m_DataBufferFillIndex, sampleIndex, 8];
+						jerk = PathDialog.m_pointPairs[PathDialog.m_DataBufferFillIndex, sampleIndex, 9];
 					}
 					else
 					{
-						p1v = PathDialog.m_pointPairs[PathDialog.m_DataBufferFillIndex, sampleIndex, 10];
-						p2a = PathDialog.m_pointPairs[PathDialog.m_DataBufferFillIndex, sampleIndex, 11];
-						p321jav = PathDialog.m_pointPairs[PathDialog.m_DataBufferFillIndex, sampleIndex, 12];
+						velocity = PathDialog.m_pointPairs[PathDialog.m_DataBufferFillIndex, sampleIndex, 10];
+						acceleration = PathDialog.m_pointPairs[PathDialog.m_DataBufferFillIndex, sampleIndex, 11];
+						jerk = PathDialog.m_pointPairs[PathDialog.m_DataBufferFillIndex, sampleIndex, 12];
 					}
 				}
-				// ChartIndex maps the position onto the plotted point count. For 400 points,
-				// moveTime 2.0 and position 0.5, it is 100. It is clamped to [0, NoDataPoints]
+				// chartIndex maps the cursor onto the plotted point count. For 400 points,
+				// moveTime 2.0 and cursor 0.5, it is 100. It is clamped to [0, pointCount]
 				// below.
-				ChartIndex = (int)((double)NoDataPoints * position / moveTime);
+				chartIndex = (int)(pointCount * cursorX / moveTime);
 			}
 			else
 			{
 				// In position mode the cursor is clamped to the knot span B()[1]..B()[A()]. Knot
 				// arrays are used 1-based throughout this class.
-				position = Math.Min(position, PathDialog.spline1D.B()[PathDialog.spline1D.A()]);
-				position = Math.Max(PathDialog.spline1D.B()[1], position);
-				PathDialog.spline1D.D(position);
-				pXt = PathDialog.spline1D.H();
-				p1v = PathDialog.spline1D.h();
-				p2a = PathDialog.spline1D.I();
+				cursorX = Math.Min(cursorX, PathDialog.spline1D.B()[PathDialog.spline1D.A()]);
+				cursorX = Math.Max(PathDialog.spline1D.B()[1], cursorX);
+				PathDialog.spline1D.D(cursorX);
+				position = PathDialog.spline1D.H();
+				velocity = PathDialog.spline1D.h();
+				acceleration = PathDialog.spline1D.I();
 				if (jerkLabel.Text == StringTable.StringEntry043() || jerkLabel.Text == StringTable.StringEntry025())
 				{
-					p321jav = PathDialog.spline1D.i();
+					jerk = PathDialog.spline1D.i();
 				}
 				else
 				{
-					p321jav = p1v * p2a;
+					jerk = velocity * acceleration;
 				}
-				// g() is read after D(position). The ratio places the evaluated abscissa within
+				// g() is read after D(cursorX). The ratio places the evaluated abscissa within
 				// the knot span. A span of zero width would divide by zero.
-				ChartIndex = (int)((double)NoDataPoints * (PathDialog.spline1D.g() - PathDialog.spline1D.B()[1]) / (PathDialog.spline1D.B()[PathDialog.spline1D.A()] - PathDialog.spline1D.B()[1]));
+				chartIndex = (int)(pointCount * (PathDialog.spline1D.g() - PathDialog.spline1D.B()[1]) / (PathDialog.spline1D.B()[PathDialog.spline1D.A()] - PathDialog.spline1D.B()[1]));
 			}
-			ChartIndex = Math.Max(0, ChartIndex);
-			ChartIndex = Math.Min(ChartIndex, NoDataPoints);
+			chartIndex = Math.Max(0, chartIndex);
+			chartIndex = Math.Min(chartIndex, pointCount);
 		}
 
-		public void SetCursorPosition(double position)
+		public void SetCursorPosition(double cursorX)
 		{
 			// The charting control reports NaN when the cursor is cleared, so there is nothing to
 			// show.
-			if (double.IsNaN(position))
+			if (double.IsNaN(cursorX))
 			{
 				return;
 			}
-			int ChartIndex = 0;
-			double pXt = 0.0;
-			double p1v = 0.0;
-			double p2a = 0.0;
-			double p321jav = 0.0;
-			bool bTime = true;
+			int chartIndex = 0;
+			double position = 0.0;
+			double velocity = 0.0;
+			double acceleration = 0.0;
+			double jerk = 0.0;
+			bool byTime = true;
 			if (xAxisLabel.Text == StringTable.StringEntry028())
 			{
-				bTime = false;
+				byTime = false;
 			}
-			getChartData(ref position, bTime, ref pXt, ref p1v, ref p2a, ref p321jav, chartPointCount, ref ChartIndex);
-			// position was clamped by reference in getChartData, so the cursor and text box show
+			getChartData(ref cursorX, byTime, ref position, ref velocity, ref acceleration, ref jerk, chartPointCount, ref chartIndex);
+			// cursorX was clamped by reference in getChartData, so the cursor and text box show
 			// the clamped value, not the requested one.
-			chart2.ChartAreas[0].CursorX.Position = position;
-			cursorTextBox.Text = FormatValue(position);
-			positionTextBox.Text = FormatValue(pXt);
+			chart2.ChartAreas[0].CursorX.Position = cursorX;
+			cursorTextBox.Text = FormatValue(cursorX);
+			positionTextBox.Text = FormatValue(position);
 			if (showVelocity)
 			{
-				velocityTextBox.Text = FormatValue(p1v);
+				velocityTextBox.Text = FormatValue(velocity);
 			}
 			else
 			{
@@ -763,7 +761,7 @@ namespace Path3D
 			}
 			if (showAcceleration)
 			{
-				accelerationTextBox.Text = FormatValue(p2a);
+				accelerationTextBox.Text = FormatValue(acceleration);
 			}
 			else
 			{
@@ -771,7 +769,7 @@ namespace Path3D
 			}
 			if (showJerk)
 			{
-				jerkTextBox.Text = FormatValue(p321jav);
+				jerkTextBox.Text = FormatValue(jerk);
 			}
 			else
 			{
@@ -873,9 +871,9 @@ namespace Path3D
 			double yPlot = 0.0;
 			// The step is 4000 / chartPointCount using integer division. 400 gives a step of 10
 			// and 401 samples. A count above 4000 makes the step 0 and the loop never ends.
-			for (int i = 0; i <= 4000; i += 4000 / chartPointCount)
+			for (int i = 0; i <= GlobalMembersPath3DForm.DIMPOINTS; i += GlobalMembersPath3DForm.DIMPOINTS / chartPointCount)
 			{
-				time = (double)i / 4000.0 * moveTime;
+				time = (double)i / GlobalMembersPath3DForm.DIMPOINTS * moveTime;
 				// Every branch below reads h(), I(), i() and g(), so the spline is evaluated once
 				// per sample here, before any series is filled.
 				PathDialog.spline1D.D(PathDialog.NormalizedPositions[i] * PathDialog.m_ParameterLength + PathDialog.spline1D.B()[1]);
@@ -903,9 +901,7 @@ namespace Path3D
 				{
 					chart1.Series[0].Points.Add(new DataPoint(time, PathDialog.m_pointPairs[PathDialog.m_DataBufferFillIndex, i, 13]));
 				}
-				term = PathDialog.Velocities[i] * PathDialog.m_ParameterLength / moveTime;
-				term = PathDialog.spline1D.h() * term;
-				velocity = term;
+				velocity = PathDialog.spline1D.h() * (PathDialog.Velocities[i] * PathDialog.m_ParameterLength / moveTime);
 				if (xAxisLabel.Text == StringTable.StringEntry028())
 				{
 					xPlot = PathDialog.spline1D.g();

@@ -16,16 +16,14 @@ namespace Path3D
         /// </summary>
         public void optimizeCAM()
         {
-            double iL;
             // Set before any branch starts. The target functions check m_OptimizationStatus on
             // every evaluation, so a Manual status seen there can stop the run.
             m_OptimizationStatus = OptimizationStatus.Running;
             if (spline1D_Z.a() == SplineTypes.Linear)
             {
-                iL = spline1D_Y.A();
                 // Point tables are 1-based here. The loop runs from 1 through A(), so A() is the
                 // number of points and not an upper index bound.
-                for (int i = 1; i <= iL; i++)
+                for (int i = 1; i <= spline1D_Y.A(); i++)
                 {
                     spline1D_Y.B()[i] = spline1D_Z.B()[i];
                     spline1D_Y.b()[i] = spline1D_Z.b()[i];
@@ -186,9 +184,9 @@ namespace Path3D
                 int j = 1;
                 // The span is sampled at 4001 evenly spaced points. With a span of 360, the steps
                 // are 0.09 apart.
-                for (int i = 0, n = 4000; i <= n; i++)
+                for (int i = 0; i <= GlobalMembersPath3DForm.DIMPOINTS; i++)
                 {
-                    spline1D_Z.D(i * span / 4000d + spline1D_Z.B()[1]);
+                    spline1D_Z.D(i * span / GlobalMembersPath3DForm.DIMPOINTS + spline1D_Z.B()[1]);
                     slope = spline1D_Z.h();
                     // A change in the sign of h() between samples marks an extremum. Rising
                     // through zero stores isMaximum = false, and falling through zero stores isMaximum = true.
@@ -225,8 +223,7 @@ namespace Path3D
                 // was left one past the last filled index.
                 spline1D_Y.A(j - 1);
                 spline1D_Y.A(SplineTypes.Linear);
-                iL = spline1D_Y.A();
-                for (int i = 1; i <= iL; i++)
+                for (int i = 1; i <= spline1D_Y.A(); i++)
                 {
                     spline1D_Y.B()[i] = extremumPositions[i];
                     spline1D_Y.b()[i] = extremumValues[i];
@@ -251,7 +248,7 @@ namespace Path3D
                 j = 0;
                 // Parameters are again interleaved per interior point, but here they are the value
                 // b() and N(). The abscissas stay fixed.
-                for (int i = 2, loopTo = spline1D_Y.A(); i < loopTo; i++)
+                for (int i = 2; i < spline1D_Y.A(); i++)
                 {
                     IOptimization.b()[j] = spline1D_Y.b()[i];
                     double rangePoint;
@@ -307,14 +304,13 @@ namespace Path3D
                     j++;
                 }
 
-                // TargetFunctionPTP is the cost function here. Its body is defined elsewhere in
-                // this class.
+                // TargetFunctionPTP is the cost function here.
                 IOptimization.A(TargetFunctionPTP);
                 evaluationCount = 0;
                 bestCost = double.MaxValue;
                 IOptimization.Start();
                 j = 0;
-                for (int i = 2, loopTo1 = spline1D_Y.A(); i < loopTo1; i++)
+                for (int i = 2; i < spline1D_Y.A(); i++)
                 {
                     spline1D_Y.b()[i] = IOptimization.H()[j];
                     j++;
@@ -379,7 +375,7 @@ namespace Path3D
                 {
                     // All Y values come first, then all Z values. TargetFunctionCAM and the
                     // read-back after Start() depend on this order.
-                    for (int i = 1, loopTo2 = spline1D_Y.A(); i <= loopTo2; i++)
+                    for (int i = 1; i <= spline1D_Y.A(); i++)
                     {
                         IOptimization.b()[paramIndex] = spline1D_Y.b()[i];
                         if ((i > 1) & (i < spline1D_Y.A()))
@@ -404,7 +400,7 @@ namespace Path3D
                         paramIndex++;
                     }
 
-                    for (int i = 1, loopTo3 = spline1D_Z.A(); i <= loopTo3; i++)
+                    for (int i = 1; i <= spline1D_Z.A(); i++)
                     {
                         IOptimization.b()[paramIndex] = spline1D_Z.b()[i];
                         if ((i > 1) & (i < spline1D_Z.A()))
@@ -431,7 +427,7 @@ namespace Path3D
                 {
                     // On the per-point range path the end points are not pinned. They get a window
                     // from m_RangePoint just like the interior points.
-                    for (int i = 1, loopTo4 = spline1D_Y.A(); i <= loopTo4; i++)
+                    for (int i = 1; i <= spline1D_Y.A(); i++)
                     {
                         IOptimization.b()[paramIndex] = spline1D_Y.b()[i];
                         IOptimization.C()[paramIndex] = IOptimization.b()[paramIndex] - m_RangePoint[i];
@@ -445,7 +441,7 @@ namespace Path3D
                         paramIndex++;
                     }
 
-                    for (int i = 1, loopTo5 = spline1D_Z.A(); i <= loopTo5; i++)
+                    for (int i = 1; i <= spline1D_Z.A(); i++)
                     {
                         IOptimization.b()[paramIndex] = spline1D_Z.b()[i];
                         // The Z values use the same m_RangePoint[i] indexing as the Y values, so
@@ -465,13 +461,13 @@ namespace Path3D
                 IOptimization.A(TargetFunctionCAM);
                 IOptimization.Start();
                 paramIndex = 0;
-                for (int i = 1, loopTo6 = spline1D_Y.A(); i <= loopTo6; i++)
+                for (int i = 1; i <= spline1D_Y.A(); i++)
                 {
                     spline1D_Y.b()[i] = IOptimization.H()[paramIndex];
                     paramIndex++;
                 }
 
-                for (int i = 1, loopTo7 = spline1D_Z.A(); i <= loopTo7; i++)
+                for (int i = 1; i <= spline1D_Z.A(); i++)
                 {
                     spline1D_Z.b()[i] = IOptimization.H()[paramIndex];
                     paramIndex++;
@@ -622,15 +618,13 @@ namespace Path3D
         {
             int paramIndex = 0;
             double cost;
-            int iL = spline1D_Y.A();
-            for (int i = 1; i <= iL; i++)
+            for (int i = 1; i <= spline1D_Y.A(); i++)
             {
                 spline1D_Y.b()[i] = optimizer.b()[paramIndex];
                 paramIndex++;
             }
 
-            iL = spline1D_Z.A();
-            for (int i = 1; i <= iL; i++)
+            for (int i = 1; i <= spline1D_Z.A(); i++)
             {
                 spline1D_Z.b()[i] = optimizer.b()[paramIndex];
                 paramIndex++;
@@ -643,14 +637,12 @@ namespace Path3D
                 spline1D_Y.EvaluateExtrema();
                 spline1D_Z.EvaluateExtrema();
                 cost = 0d;
-                iL = spline1D_Y.G();
-                for (int i = 1; i <= iL; i++)
+                for (int i = 1; i <= spline1D_Y.G(); i++)
                 {
                     cost += Math.Pow(spline1D_Y.l()[i] - spline1D_Y.L()[i], 2);
                 }
 
-                iL = spline1D_Z.G();
-                for (int i = 1; i <= iL; i++)
+                for (int i = 1; i <= spline1D_Z.G(); i++)
                 {
                     cost += Math.Pow(spline1D_Z.l()[i] - spline1D_Z.L()[i], 2);
                 }
@@ -672,7 +664,7 @@ namespace Path3D
                 int bufferIndex;
                 // Improving results fill chart slots 1 to 1999. Once slot 1999 is reached, writing
                 // wraps to slot 1 and overwrites the oldest entries. Slot 0 is never written.
-                if (m_DataBufferFillIndex >= 1999)
+                if (m_DataBufferFillIndex >= GlobalMembersPath3DForm.DIMCURVES - 1)
                 {
                     bufferIndex = 1;
                 }
@@ -684,18 +676,18 @@ namespace Path3D
                 double scale;
                 // 4001 samples, matching the NormalizedPositions, Velocities and
                 // AccelerationProfile tables, which are indexed 0 to 4000.
-                for (int ix = 0, loopTo = 4000; ix <= loopTo; ix++)
+                for (int ix = 0; ix <= GlobalMembersPath3DForm.DIMPOINTS; ix++)
                 {
                     spline1D_Y.D(NormalizedPositions[ix] * m_ParameterLength + spline1D_Y.B()[1]);
                     spline1D_Z.D(spline1D_Y.g());
                     m_pointPairs[bufferIndex, ix, 0] = Convert.ToSingle(spline1D_Y.g());
-                    m_pointPairs[bufferIndex, ix, 1] = Convert.ToSingle(0d);
+                    m_pointPairs[bufferIndex, ix, 1] = 0f;
                     m_pointPairs[bufferIndex, ix, 2] = Convert.ToSingle(spline1D_Y.H());
                     m_pointPairs[bufferIndex, ix, 3] = Convert.ToSingle(spline1D_Z.H());
-                    m_pointPairs[bufferIndex, ix, 4] = Convert.ToSingle(0d);
-                    m_pointPairs[bufferIndex, ix, 5] = Convert.ToSingle(0d);
-                    m_pointPairs[bufferIndex, ix, 6] = Convert.ToSingle(0d);
-                    m_pointPairs[bufferIndex, ix, 7] = Convert.ToSingle(0d);
+                    m_pointPairs[bufferIndex, ix, 4] = 0f;
+                    m_pointPairs[bufferIndex, ix, 5] = 0f;
+                    m_pointPairs[bufferIndex, ix, 6] = 0f;
+                    m_pointPairs[bufferIndex, ix, 7] = 0f;
                     // The chain rule gives the second time derivative. I() is multiplied by
                     // (v*L/T)^2, then h() is multiplied by a*L/T^2. With v = 1, L = 100 and T =
                     // 0.5, the first factor is 200^2 = 40000.
@@ -709,10 +701,10 @@ namespace Path3D
                     m_pointPairs[bufferIndex, ix, 9] = Convert.ToSingle(spline1D_Z.I() * scale);
                     scale = AccelerationProfile[ix] * m_ParameterLength / (moveTime * moveTime);
                     m_pointPairs[bufferIndex, ix, 9] += Convert.ToSingle(spline1D_Z.h() * scale);
-                    m_pointPairs[bufferIndex, ix, 10] = Convert.ToSingle(0d);
-                    m_pointPairs[bufferIndex, ix, 11] = Convert.ToSingle(0d);
-                    m_pointPairs[bufferIndex, ix, 12] = Convert.ToSingle(0d);
-                    m_pointPairs[bufferIndex, ix, 13] = Convert.ToSingle(0d);
+                    m_pointPairs[bufferIndex, ix, 10] = 0f;
+                    m_pointPairs[bufferIndex, ix, 11] = 0f;
+                    m_pointPairs[bufferIndex, ix, 12] = 0f;
+                    m_pointPairs[bufferIndex, ix, 13] = 0f;
                 }
 
                 m_DataBufferFillIndex = bufferIndex;
@@ -746,8 +738,7 @@ namespace Path3D
             {
                 if (statusStrip.InvokeRequired)
                 {
-                    SetTextDelegate SD = new SetTextDelegate(SetText);
-                    Invoke(SD, text);
+                    Invoke(new SetTextDelegate(SetText), text);
                 }
                 else
                 {
@@ -777,8 +768,7 @@ namespace Path3D
             {
                 if (dataGridViewBasePoints.InvokeRequired)
                 {
-                    SetTextDelegate SD = new SetTextDelegate(FillBasePointsGrid);
-                    Invoke(SD, text);
+                    Invoke(new SetTextDelegate(FillBasePointsGrid), text);
                 }
                 else if (text == StringTable.StringEntry096())
                 {
@@ -833,8 +823,7 @@ namespace Path3D
                 }
                 else if (text == StringTable.StringEntry108())
                 {
-                    int iL = spline1D_Y.A();
-                    for (int i = 1; i <= iL; i++)
+                    for (int i = 1; i <= spline1D_Y.A(); i++)
                     {
                         dataGridViewBasePoints[0, i - 1].Value = Convert.ToString(spline1D_Y.B()[i]);
                         dataGridViewBasePoints[1, i - 1].Value = Convert.ToString(spline1D_Y.b()[i]);
@@ -844,8 +833,7 @@ namespace Path3D
                 }
                 else if (text == StringTable.StringEntry104())
                 {
-                    int iL = spline1D_Y.A();
-                    for (int i = 1; i <= iL; i++)
+                    for (int i = 1; i <= spline1D_Y.A(); i++)
                     {
                         dataGridViewBasePoints[0, i - 1].Value = Convert.ToString(spline1D_Y.B()[i]);
                         dataGridViewBasePoints[1, i - 1].Value = Convert.ToString(0d);
@@ -865,8 +853,7 @@ namespace Path3D
             {
                 if (ButtonStartStop.InvokeRequired)
                 {
-                    SetTextDelegate SD = new SetTextDelegate(ShowResult);
-                    Invoke(SD, text);
+                    Invoke(new SetTextDelegate(ShowResult), text);
                 }
                 else
                 {
@@ -891,8 +878,7 @@ namespace Path3D
             {
                 if (ButtonAction1.InvokeRequired)
                 {
-                    SetTextDelegate SD = new SetTextDelegate(SetButtonsEnabled);
-                    Invoke(SD, text);
+                    Invoke(new SetTextDelegate(SetButtonsEnabled), text);
                 }
                 else if (text == StringTable.StringEntry097())
                 {
@@ -930,8 +916,7 @@ namespace Path3D
             {
                 if (Graphs.InvokeRequired)
                 {
-                    SetTextDelegate SD = new SetTextDelegate(RefreshGraphs);
-                    Invoke(SD, text);
+                    Invoke(new SetTextDelegate(RefreshGraphs), text);
                 }
                 else if (text == StringTable.StringEntry097())
                 {
@@ -952,7 +937,7 @@ namespace Path3D
                 components.Dispose();
             }
 
-            ((IDisposable)IOptimization).Dispose();
+            IOptimization.Dispose();
             Graphs.Dispose();
             base.Dispose(disposing);
         }

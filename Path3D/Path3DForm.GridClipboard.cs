@@ -30,10 +30,9 @@ namespace Path3D
                 else { return -1; }
 
 
-                DirectoryInfo CAM_Path_Dir;
                 // This also creates the folder before the optimizer needs it; an existing folder
                 // is not an error.
-                try { CAM_Path_Dir = Directory.CreateDirectory(Path.GetDirectoryName(this.Text) + @"\CAM_Path"); }
+                try { Directory.CreateDirectory(Path.GetDirectoryName(this.Text) + @"\CAM_Path"); }
                 catch (Exception e)
                 {
                     Console.WriteLine(@"{0}", e.ToString());

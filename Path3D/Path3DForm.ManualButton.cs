@@ -681,7 +681,7 @@ namespace Path3D
                 // m_pointPairs must hold at least 4001 entries. The parameter fed to each spline
                 // is NormalizedPositions[i] * m_ParameterLength, so a normalized 0..1 maps onto
                 // the full parameter span.
-                for (i = 0; i <= 4000; i++)
+                for (i = 0; i <= GlobalMembersPath3DForm.DIMPOINTS; i++)
                 {
                     // Cartesian splines are evaluated unless PTP mode is on. With PTP and at least
                     // 4 points, only the lead-in before the second point's smoothing zone and the
@@ -722,7 +722,7 @@ namespace Path3D
 
                         for (j = 0; j < 6; j++)
                         {
-                            this.m_pointPairs[0, i, j + 7] = System.Convert.ToSingle(0.0);
+                            this.m_pointPairs[0, i, j + 7] = 0f;
                             this.m_pointPairs[0, i, j + 7] = System.Convert.ToSingle(joints[j]);
                         }
                     }
@@ -747,23 +747,22 @@ namespace Path3D
 
                         for (j = 0; j < 6; j++)
                         {
-                            this.m_pointPairs[0, i, j + 7] = System.Convert.ToSingle(0.0);
+                            this.m_pointPairs[0, i, j + 7] = 0f;
                             this.m_pointPairs[0, i, j + 7] = System.Convert.ToSingle(joints[j]);
                         }
                     }
 
-                    this.m_pointPairs[0, i, 13] = System.Convert.ToSingle(0.0);
+                    this.m_pointPairs[0, i, 13] = 0f;
                 }
 
                 // Dynamics are evaluated only every step samples: 4000 / 10 = 400 steps, and each
                 // result is copied into the step chart slots that follow it.
                 step = 10;
-                stepCount = 4000 / step;
+                stepCount = GlobalMembersPath3DForm.DIMPOINTS / step;
 
                 energy = 0.0;
                 double stepPower = 0.0;
                 double pathPower = 0.0;
-                double P2;
 
                 // Compute the robot dynamics for the trajectory - the power peaks...
                 joints[1] = 1.570796326794895;
@@ -778,7 +777,7 @@ namespace Path3D
                     if (this.m_Energy)
                     {
                         //Powers
-                        for (i = 0; i <= 4000; i += step)
+                        for (i = 0; i <= GlobalMembersPath3DForm.DIMPOINTS; i += step)
                         {
                             if ((!this.m_PTP) ||
                                 ((this.spline.a() >= 4) &&
@@ -893,7 +892,7 @@ namespace Path3D
 
                             for (int k = 0; k < dof; k++)
                             {
-                                for (t2 = i; t2 < i + step && t2 <= 4000; t2++)
+                                for (t2 = i; t2 < i + step && t2 <= GlobalMembersPath3DForm.DIMPOINTS; t2++)
                                 {
                                     this.m_pointPairs[0, t2, k + 14] = System.Convert.ToSingle(torque[k]);
 
@@ -909,7 +908,7 @@ namespace Path3D
 
                                 if (b_IsParallelRobot)
                                 {
-                                    for (t2 = i; t2 < i + step && t2 <= 4000; t2++)
+                                    for (t2 = i; t2 < i + step && t2 <= GlobalMembersPath3DForm.DIMPOINTS; t2++)
                                     {
                                         if (m_Path)
                                         {
@@ -945,7 +944,7 @@ namespace Path3D
 
                                     if (!b_IsParallelRobot)
                                     {
-                                        for (t2 = i; t2 < i + step && t2 <= 4000; t2++)
+                                        for (t2 = i; t2 < i + step && t2 <= GlobalMembersPath3DForm.DIMPOINTS; t2++)
                                         {
                                             if (m_Path)
                                             {
@@ -990,7 +989,7 @@ namespace Path3D
 
                                     if (!b_IsParallelRobot)
                                     {
-                                        for (t2 = i; t2 < i + step && t2 <= 4000; t2++)
+                                        for (t2 = i; t2 < i + step && t2 <= GlobalMembersPath3DForm.DIMPOINTS; t2++)
                                         {
                                             if (m_Path)
                                             {
@@ -1034,7 +1033,7 @@ namespace Path3D
                             // stepPower * 0.005.
                             energy += stepPower * moveTime / stepCount;
 
-                            for (j = i; j < i + step && j <= 4000; j++)
+                            for (j = i; j < i + step && j <= GlobalMembersPath3DForm.DIMPOINTS; j++)
                             {
                                 this.m_pointPairs[0, j, 13] = System.Convert.ToSingle(stepPower);
                             }
@@ -1042,13 +1041,13 @@ namespace Path3D
 
                         t2 = Environment.TickCount;
                         this.SetText(System.Convert.ToString(t2 - startTicks) + StringTable.StringEntry277() + System.Convert.ToString(stepCount) +
-                                StringTable.StringEntry278() + System.Convert.ToString(energy / 1.0) +
+                                StringTable.StringEntry278() + System.Convert.ToString(energy) +
                                 StringTable.StringEntry103());
                     }
                     else
                     {
                         //Forces/Torques
-                        for (i = 0; i <= 4000; i += step)
+                        for (i = 0; i <= GlobalMembersPath3DForm.DIMPOINTS; i += step)
                         {
                             if ((!(this.m_PTP)) ||
                                 ((this.spline.a() >= 4) &&
@@ -1143,7 +1142,7 @@ namespace Path3D
                                 energy += pathPower * moveTime / stepCount;
                             }
 
-                            for (j = i; j < i + step && j <= 4000; j++)
+                            for (j = i; j < i + step && j <= GlobalMembersPath3DForm.DIMPOINTS; j++)
                             {
                                 this.m_pointPairs[0, j, 13] = System.Convert.ToSingle(pathPower);
                             }
@@ -1151,7 +1150,7 @@ namespace Path3D
 
                         t2 = Environment.TickCount;
                         this.SetText(System.Convert.ToString(t2 - startTicks) + StringTable.StringEntry277() + System.Convert.ToString(stepCount) +
-                                StringTable.StringEntry279() + System.Convert.ToString(energy / 1.0) +
+                                StringTable.StringEntry279() + System.Convert.ToString(energy) +
                                 StringTable.StringEntry103());
                     }
                 }
@@ -1166,8 +1165,7 @@ namespace Path3D
                         energy = 0.0;
                         for (i = 1; i < this.spline.a(); i++)
                         {
-                            P2 = System.Math.Pow(this.spline.d()[i] - this.spline.D()[i], 2.0);
-                            energy += P2;
+                            energy += System.Math.Pow(this.spline.d()[i] - this.spline.D()[i], 2.0);
                         }
 
                         energy = System.Math.Sqrt(energy) + this.spline.d()[0] +

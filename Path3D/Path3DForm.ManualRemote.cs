@@ -429,7 +429,7 @@ namespace Path3D
             {
                 spline_q[i].Calculate();
             }
-            for (int i = 0; i <= 4000; i++)
+            for (int i = 0; i <= GlobalMembersPath3DForm.DIMPOINTS; i++)
             {
                 // Without PTP, points come from the Cartesian splines. With PTP they come from the
                 // joint splines, except that with four or more waypoints the Cartesian splines are
@@ -463,7 +463,7 @@ namespace Path3D
                     // This call only advances the IK seed. Joint columns stay zero on this branch.
                     joints = robot.inv_kine(pose);
                     for (int ii = 0; ii < 6; ii++)
-                        m_pointPairs[0, i, ii + 7] = Convert.ToSingle(0);
+                        m_pointPairs[0, i, ii + 7] = 0f;
                 }
                 else
                 {
@@ -483,12 +483,12 @@ namespace Path3D
                     for (int ii = 0; ii < 6; ii++)
                         m_pointPairs[0, i, ii + 7] = Convert.ToSingle(joints[ii]);
                 }
-                m_pointPairs[0, i, 13] = Convert.ToSingle(0);
+                m_pointPairs[0, i, 13] = 0f;
             }
             // Every tenth sample is evaluated, giving 400 intervals of duration moveTime / 400. Each
             // result is copied into the next ten samples, up to index 4000, so the plotted arrays
             // stay fully filled.
-            int step = 10, stepCount = 4000 / step;
+            int step = 10, stepCount = GlobalMembersPath3DForm.DIMPOINTS / step;
             double energy = 0, stepPower = 0, pathPower = 0, F = 0;
             // The IK seed is reset to the same start pose used before the waypoint loop.
             joints.Clear();
@@ -499,7 +499,7 @@ namespace Path3D
             {
                 if (m_Energy)
                 {
-                    for (int i = 0; i <= 4000; i += step) // calculate position and power values for ROBOTs physical speed
+                    for (int i = 0; i <= GlobalMembersPath3DForm.DIMPOINTS; i += step) // calculate position and power values for ROBOTs physical speed
                     {
                         if (!m_PTP || (spline.CountX() >= 4 && (NormalizedPositions[i] * m_ParameterLength < spline.polyX()[0].Base()[2] - spline.polyX()[0].Base()[1] - spline.SmoothingDistance()[2] || NormalizedPositions[i] * m_ParameterLength > spline.polyX()[0].Base()[spline.CountX() - 1] - spline.polyX()[0].Base()[1] + spline.SmoothingDistance()[spline.CountX() - 1])))
                         {
@@ -564,7 +564,7 @@ namespace Path3D
                             if (power[ii] > 0)
                             {
                                 stepPower += power[ii];
-                                for (int fill = i; (fill < i + step) && (fill <= 4000); fill++)
+                                for (int fill = i; (fill < i + step) && (fill <= GlobalMembersPath3DForm.DIMPOINTS); fill++)
                                 {
                                     m_pointPairs[0, fill, ii + 7] =
                                         Convert.ToSingle(power[ii]);
@@ -573,7 +573,7 @@ namespace Path3D
                             else
                             {
                                 stepPower += power[ii] * m_NegativePowerRatios[ii];
-                                for (int fill = i; (fill < i + step) && (fill <= 4000); fill++)
+                                for (int fill = i; (fill < i + step) && (fill <= GlobalMembersPath3DForm.DIMPOINTS); fill++)
                                 {
                                     m_pointPairs[0, fill, ii + 7] =
                                         Convert.ToSingle(power[ii] * m_NegativePowerRatios[ii]);
@@ -584,7 +584,7 @@ namespace Path3D
                         // gives 400 · 50 · 2 / 400 = 100.
                         energy += stepPower * moveTime / stepCount;
                         for (int fill = i;
-                            (fill < i + step) && (fill <= 4000);
+                            (fill < i + step) && (fill <= GlobalMembersPath3DForm.DIMPOINTS);
                             fill++)
                         {
                             m_pointPairs[0, fill, 13] =
@@ -593,11 +593,11 @@ namespace Path3D
                     }
                     int endTicks = System.Environment.TickCount;
                     SetText((endTicks - startTicks).ToString() + StringTable.StringEntry277() + stepCount + StringTable.StringEntry278() +
-                            (energy / 1.0).ToString() + StringTable.StringEntry103());
+                            energy.ToString() + StringTable.StringEntry103());
                 }
                 else
                 {
-                    for (int i = 0; i <= 4000; i += step) // calculate position and power values for ROBOTs physical speed
+                    for (int i = 0; i <= GlobalMembersPath3DForm.DIMPOINTS; i += step) // calculate position and power values for ROBOTs physical speed
                     {
                         if (!m_PTP || (spline.CountX() >= 4 && (NormalizedPositions[i] * m_ParameterLength < spline.polyX()[0].Base()[2] - spline.polyX()[0].Base()[1] - spline.SmoothingDistance()[2] || NormalizedPositions[i] * m_ParameterLength > spline.polyX()[0].Base()[spline.CountX() - 1] - spline.polyX()[0].Base()[1] + spline.SmoothingDistance()[spline.CountX() - 1])))
                         {
@@ -660,13 +660,13 @@ namespace Path3D
                         {
                             F = poseAcceleration[ii] * poseVelocity[ii];
                             pathPower += F;
-                            for (int fill = i; (fill < i + step) && (fill <= 4000); fill++)
+                            for (int fill = i; (fill < i + step) && (fill <= GlobalMembersPath3DForm.DIMPOINTS); fill++)
                             {
                                 m_pointPairs[0, fill, ii + 7] = Convert.ToSingle(F);
                             }
                         }
                         if (pathPower > 0) energy += pathPower * moveTime / stepCount;
-                        for (int fill = i; (fill < i + step) && (fill <= 4000); fill++)
+                        for (int fill = i; (fill < i + step) && (fill <= GlobalMembersPath3DForm.DIMPOINTS); fill++)
                         {
                             m_pointPairs[0, fill, 13] =
                                 Convert.ToSingle(pathPower);
@@ -674,7 +674,7 @@ namespace Path3D
                     }
                     int endTicks = System.Environment.TickCount;
                     SetText((endTicks - startTicks).ToString() + StringTable.StringEntry277() + stepCount + StringTable.StringEntry279() +
-                            (energy / 1.0).ToString());
+                            energy.ToString());
                 }
             }
             else

@@ -444,10 +444,9 @@ namespace Path3D
 				{
 					for (int j = 0; j < this.spline.A(); j++)
 					{
-						ISpline1D spline1D = this.spline.c()[j];
 						// Stored base points are kept relative to the offsets, so each offset is
 						// subtracted after the absolute values are written.
-						spline1D.b()[i] -= this.spline.b()[j];
+						this.spline.c()[j].b()[i] -= this.spline.b()[j];
 					}
 				}
 			}
@@ -690,8 +689,7 @@ namespace Path3D
 				{
 					for (int j = 0; j < this.spline.A(); j++)
 					{
-						ISpline1D spline1D = this.spline.c()[j];
-						spline1D.b()[i] -= this.spline.b()[j];
+						this.spline.c()[j].b()[i] -= this.spline.b()[j];
 					}
 				}
                 if (this.m_Path)
@@ -726,7 +724,7 @@ namespace Path3D
 				int bufferIndex;
 				// The buffer holds slots 1 to 1999. Filling wraps back to slot 1, and slot 0 is
 				// never written.
-				if (this.m_DataBufferFillIndex >= 1999)
+				if (this.m_DataBufferFillIndex >= GlobalMembersPath3DForm.DIMCURVES - 1)
 				{
 					bufferIndex = 1;
 				}
@@ -799,19 +797,17 @@ namespace Path3D
 					// before bestCost takes its cost.
 					if (this.spline.c()[j].Calculate() != 0)
 					{
-						cost = double.MaxValue;
-						return cost;
+						return double.MaxValue;
 					}
 				}
 				if (this.spline1D_ROT_X.Calculate() != 0 || this.spline1D_ROT_Y.Calculate() != 0 || this.spline1D_ROT_Z.Calculate() != 0)
 				{
-					cost = double.MaxValue;
-					return cost;
+					return double.MaxValue;
 				}
 				this.bestCost = cost;
 				var pose = new DenseVector(6);
 				var joints = new DenseVector(6);
-				for (int k = 0; k <= 4000; k++)
+				for (int k = 0; k <= GlobalMembersPath3DForm.DIMPOINTS; k++)
 				{
 					this.spline.c()[0].D(this.NormalizedPositions[k] * this.m_ParameterLength);
 					this.spline.c()[1].D(this.NormalizedPositions[k] * this.m_ParameterLength);
@@ -839,7 +835,7 @@ namespace Path3D
 					{
 						this.m_pointPairs[bufferIndex, k, l + 7] = Convert.ToSingle(joints[l]);
 					}
-					this.m_pointPairs[bufferIndex, k, 13] = Convert.ToSingle(0.0);
+					this.m_pointPairs[bufferIndex, k, 13] = 0f;
 				}
 				// The slot index is published only after the whole slot is written, so readers of
 				// m_DataBufferFillIndex see complete rows.

@@ -44,7 +44,7 @@ namespace Path3D
         {
             // Column layout is axis*3+1 for position, +2 for speed and +3 for acceleration, so
             // axis 5 uses columns 16..18 and column 0 is never written.
-            double[,] values = new double[4001, 19];  //Threated
+            double[,] values = new double[GlobalMembersPath3DForm.DIMPOINTS + 1, 19];
             // The suffix picks both the sibling file naming used below and the direction of the
             // kinematics: "_a.xml" data is treated as poses and run through inv_kine,
             // otherwise as joint values and run through kine.
@@ -52,7 +52,7 @@ namespace Path3D
             string siblingFileName;
             System.Data.DataSet dataSet = new System.Data.DataSet();
             dataSet.ReadXml(FileName);
-            Graphs.PathDialog.m_OptiCategory = OptimizationCategory.Robotic;
+            m_OptiCategory = OptimizationCategory.Robotic;
             m_Path = checkBoxPath.Checked;
             m_ShowAccel = checkBoxGA.Checked;
             m_Energy = checkBoxEnergy.Checked;
@@ -65,7 +65,7 @@ namespace Path3D
             {
                 // Only columns 0..13 are reset; columns 14 and up keep values from an earlier load
                 // until they are overwritten further down.
-                for (int sample = 0; sample < 4001; sample++)
+                for (int sample = 0; sample < GlobalMembersPath3DForm.DIMPOINTS + 1; sample++)
                 {
                     m_pointPairs[0, sample, 0] = 0;
                     m_pointPairs[0, sample, 1] = 0;
@@ -196,7 +196,7 @@ namespace Path3D
                     // Assumes at least 4001 rows. An out-of-range row, a missing column or a bad
                     // number is swallowed by the catch below, so such a sample keeps its earlier
                     // value.
-                    for (int sample = 0; sample < 4001; sample++)
+                    for (int sample = 0; sample < GlobalMembersPath3DForm.DIMPOINTS + 1; sample++)
                     {
                         try
                         {
@@ -206,7 +206,7 @@ namespace Path3D
                             // values above 4000 fall into the catch.
                             sampleIndex = XmlConvert.ToInt16(dataSet.Tables["CAMLawPath"].Rows[sample]["TimeAngle"].ToString());
                             if (status == 0)
-                            { // Threated
+                            {
                                 if (axis == 0)
                                 {
                                     if (holdsPoses)
@@ -249,7 +249,7 @@ namespace Path3D
                 // When acceleration and progress are both on, energy is summed from power over the
                 // steps. Otherwise it is taken from the kinetic energy at each sample.
                 bool bShowTotalEnergy = m_ShowAccel & showInputEnergy;
-                for (int sample = 0; sample < 4001; sample++)
+                for (int sample = 0; sample < GlobalMembersPath3DForm.DIMPOINTS + 1; sample++)
                 {
                     for (int i = 0; i < 6; i++)
                     {
@@ -354,7 +354,7 @@ namespace Path3D
                             {
                                 // Rectangle rule with dt = m_MoveTime/4000. For example, 2 s gives
                                 // dt = 0.0005 s, and 100 W over one step adds 0.05 J.
-                                jointEnergy[i] += Power[i] * m_MoveTime / 4000;
+                                jointEnergy[i] += Power[i] * m_MoveTime / GlobalMembersPath3DForm.DIMPOINTS;
                             }
                         }
                         else
@@ -365,7 +365,7 @@ namespace Path3D
                             weightedPower += Power[i] * this.m_NegativePowerRatios[i];
                             if (this.b_IsParallelRobot | bShowTotalEnergy)
                             {
-                                jointEnergy[i] += Power[i] * this.m_NegativePowerRatios[i] * m_MoveTime / 4000;
+                                jointEnergy[i] += Power[i] * this.m_NegativePowerRatios[i] * m_MoveTime / GlobalMembersPath3DForm.DIMPOINTS;
                             }
 
                         }
@@ -457,7 +457,7 @@ namespace Path3D
                     // Column 13 receives the running energy when progress is on, otherwise the
                     // weighted power at the current sample.
                     if (this.b_IsParallelRobot | bShowTotalEnergy)
-                        InputEnergy += weightedPower * m_MoveTime / 4000;
+                        InputEnergy += weightedPower * m_MoveTime / GlobalMembersPath3DForm.DIMPOINTS;
                     if (showInputEnergy)
                         m_pointPairs[0, sample, 0 + 13] = Convert.ToSingle(InputEnergy);
                     else

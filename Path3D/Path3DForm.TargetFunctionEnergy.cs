@@ -158,7 +158,7 @@ namespace Path3D
             // sample contributes moveTime/400 seconds; with moveTime = 2 s that is 0.005 s per
             // sample.
             step = 10;
-            stepCount = 4000 / step;
+            stepCount = GlobalMembersPath3DForm.DIMPOINTS / step;
             moveTime = m_MoveTime;
             stepPower = 0;
             energy = 0;
@@ -248,8 +248,7 @@ namespace Path3D
                             // partly updated for the next call.
                             if ( spline_q[axis].B()[k] <= spline_q[axis].B()[k - 1] )
                             {
-                                cost = 1.79769313486231E+308;
-                                return cost;
+                                return GlobalMembersPath3DForm.MAXDOUBLE;
                             }
                             if ( spline.a() >= 4 )
                             {
@@ -316,14 +315,12 @@ namespace Path3D
                     // candidate. The rotation check uses ||, so it stops at the first failure.
                     if ( spline.c()[axis].Calculate() != 0 )
                     {
-                        cost = 1.79769313486231E+308;
-                        return cost;
+                        return GlobalMembersPath3DForm.MAXDOUBLE;
                     }
                 }
                 if ( spline1D_ROT_X.Calculate() != 0 || spline1D_ROT_Y.Calculate() != 0 || spline1D_ROT_Z.Calculate() != 0 )
                 {
-                    cost = 1.79769313486231E+308;
-                    return cost;
+                    return GlobalMembersPath3DForm.MAXDOUBLE;
                 }
                 if ( m_PTP )
                 {
@@ -498,7 +495,7 @@ namespace Path3D
                     if ( m_PTP )
                     {
                         var previous = new double[6];
-                        for ( int sample = 0; sample <= 4000; sample += step )
+                        for ( int sample = 0; sample <= GlobalMembersPath3DForm.DIMPOINTS; sample += step )
                         {
                             if ( sample == 0 )
                             {
@@ -538,7 +535,7 @@ namespace Path3D
                     {
                         var previousJoints = new double[6];
                         var peakVelocity = new double[6];
-                        for ( int sample = 0; sample <= 4000; sample += step )
+                        for ( int sample = 0; sample <= GlobalMembersPath3DForm.DIMPOINTS; sample += step )
                         {
                             spline.c()[0].D(NormalizedPositions[sample] * m_ParameterLength);
                             spline.c()[1].D(NormalizedPositions[sample] * m_ParameterLength);
@@ -613,7 +610,7 @@ namespace Path3D
                 {
                     if ( m_Energy)
                     {
-                        for ( int sample = 0; sample <= 4000; sample += step )
+                        for ( int sample = 0; sample <= GlobalMembersPath3DForm.DIMPOINTS; sample += step )
                         {
                             // Chooses the evaluation source: Cartesian splines plus inverse
                             // kinematics without PTP, or outside the blended span. Inside the span
@@ -704,7 +701,7 @@ namespace Path3D
                     }
                     else
                     {
-                        for ( int sample = 0; sample <= 4000; sample += step )
+                        for ( int sample = 0; sample <= GlobalMembersPath3DForm.DIMPOINTS; sample += step )
                         {
                             if ( !m_PTP || spline.a() >= 4 && (NormalizedPositions[sample] * m_ParameterLength < spline.c()[0].B()[2] - spline.c()[0].B()[1] - spline.E()[2] || NormalizedPositions[sample] * m_ParameterLength > spline.c()[0].B()[spline.a() - 1] - spline.c()[0].B()[1] + spline.E()[spline.a() - 1]) )
                             {
@@ -787,7 +784,7 @@ namespace Path3D
             }
             else
             {
-                cost = 1.79769313486231E+308;
+                cost = GlobalMembersPath3DForm.MAXDOUBLE;
             }
             // Only an improvement writes the plot buffer and SavedValues. Equal costs keep the
             // earlier result.
@@ -801,7 +798,7 @@ namespace Path3D
                 int bufferIndex;
                 // Ring of plot slots 1..1999. Slot 0 is never written here. After 1999 the next
                 // slot is 1, overwriting the oldest.
-                if ( m_DataBufferFillIndex >= 1999 )
+                if ( m_DataBufferFillIndex >= GlobalMembersPath3DForm.DIMCURVES - 1 )
                 {
                     bufferIndex = 1;
                 }
@@ -810,7 +807,7 @@ namespace Path3D
                     bufferIndex = m_DataBufferFillIndex + 1;
                 }
                 // Every sample 0..4000 is stored, not every tenth.
-                for ( int sample = 0; sample <= 4000; sample++ )
+                for ( int sample = 0; sample <= GlobalMembersPath3DForm.DIMPOINTS; sample++ )
                 {
                     if ( !m_PTP || spline.a() >= 4 && (NormalizedPositions[sample] * m_ParameterLength < spline.c()[0].B()[2] - spline.c()[0].B()[1] - spline.E()[2] || NormalizedPositions[sample] * m_ParameterLength > spline.c()[0].B()[spline.a() - 1] - spline.c()[0].B()[1] + spline.E()[spline.a() - 1]) )
                     {
@@ -868,7 +865,7 @@ namespace Path3D
                     // stored. Each value is written into its ten sample columns so the plot has no
                     // gaps. The sum starts again, as the scoring pass already used it.
                     energy = 0;
-                    for ( int sample = 0; sample <= 4000; sample += step )
+                    for ( int sample = 0; sample <= GlobalMembersPath3DForm.DIMPOINTS; sample += step )
                     {
                         DenseVector torque;
                         if ( !m_PTP || spline.a() >= 4 && (NormalizedPositions[sample] * m_ParameterLength < spline.c()[0].B()[2] - spline.c()[0].B()[1] - spline.E()[2] || NormalizedPositions[sample] * m_ParameterLength > spline.c()[0].B()[spline.a() - 1] - spline.c()[0].B()[1] + spline.E()[spline.a() - 1]) )
@@ -942,7 +939,7 @@ namespace Path3D
                             var forceOut5 = new DenseVector(3);
                             // The parallel robot uses torque_and_forces with zero external force
                             // and torque. The output forces are not used.
-                            torque = ((SiMoRob.ParallelRobot.ParallelRobot)(object)robot).torque_and_forces(joints, jointVelocity, jointAcceleration, forceIn, torqueIn, ref forceOut1, ref forceOut2, ref forceOut3, ref forceOut4, ref forceOut5);
+                            torque = ((SiMoRob.ParallelRobot.ParallelRobot)robot).torque_and_forces(joints, jointVelocity, jointAcceleration, forceIn, torqueIn, ref forceOut1, ref forceOut2, ref forceOut3, ref forceOut4, ref forceOut5);
                         }
                         else
                         {
@@ -958,7 +955,7 @@ namespace Path3D
                         {
                             // Column 14+axis holds torque and column 20+axis holds joint velocity,
                             // for every fill sample.
-                            for ( int fill = sample; fill < sample + step && fill <= 4000; fill++ )
+                            for ( int fill = sample; fill < sample + step && fill <= GlobalMembersPath3DForm.DIMPOINTS; fill++ )
                             {
                                 m_pointPairs[bufferIndex, fill, axis + 14] = Convert.ToSingle(torque[axis]);
                                 if ( Robot_OffsetPivot == 0f && axis == 0 )
@@ -972,7 +969,7 @@ namespace Path3D
                             }
                             if ( b_IsParallelRobot )
                             {
-                                for ( int fill = sample; fill < sample + step && fill <= 4000; fill++ )
+                                for ( int fill = sample; fill < sample + step && fill <= GlobalMembersPath3DForm.DIMPOINTS; fill++ )
                                 {
                                     if ( m_Path )
                                     {
@@ -999,7 +996,7 @@ namespace Path3D
                                 stepPower += jointPower[axis];
                                 if ( !b_IsParallelRobot )
                                 {
-                                    for ( int fill = sample; fill < sample + step && fill <= 4000; fill++ )
+                                    for ( int fill = sample; fill < sample + step && fill <= GlobalMembersPath3DForm.DIMPOINTS; fill++ )
                                     {
                                         if ( m_Path )
                                         {
@@ -1042,7 +1039,7 @@ namespace Path3D
                                 stepPower += jointPower[axis] * m_NegativePowerRatios[axis];
                                 if ( !b_IsParallelRobot )
                                 {
-                                    for ( int fill = sample; fill < sample + step && fill <= 4000; fill++ )
+                                    for ( int fill = sample; fill < sample + step && fill <= GlobalMembersPath3DForm.DIMPOINTS; fill++ )
                                     {
                                         if ( m_Path )
                                         {
@@ -1083,7 +1080,7 @@ namespace Path3D
                         // Same weighting and step as the scoring loop, so bestCandidateEnergy matches the
                         // energy cost.
                         energy += stepPower * moveTime / stepCount;
-                        for ( int fill = sample; fill < sample + step && fill <= 4000; fill++ )
+                        for ( int fill = sample; fill < sample + step && fill <= GlobalMembersPath3DForm.DIMPOINTS; fill++ )
                         {
                             // Column 13 holds the weighted power of each step.
                             m_pointPairs[bufferIndex, fill, 13] = Convert.ToSingle(stepPower);
@@ -1093,7 +1090,7 @@ namespace Path3D
                 }
                 else
                 {
-                    for ( int sample = 0; sample <= 4000; sample += step )
+                    for ( int sample = 0; sample <= GlobalMembersPath3DForm.DIMPOINTS; sample += step )
                     {
                         if ( !m_PTP || spline.a() >= 4 && (NormalizedPositions[sample] * m_ParameterLength < spline.c()[0].B()[2] - spline.c()[0].B()[1] - spline.E()[2] || NormalizedPositions[sample] * m_ParameterLength > spline.c()[0].B()[spline.a() - 1] - spline.c()[0].B()[1] + spline.E()[spline.a() - 1]) )
                         {
@@ -1165,7 +1162,7 @@ namespace Path3D
                         {
                             energy += pathPower * moveTime / stepCount;
                         }
-                        for ( int fill = sample; fill < sample + step && fill <= 4000; fill++ )
+                        for ( int fill = sample; fill < sample + step && fill <= GlobalMembersPath3DForm.DIMPOINTS; fill++ )
                         {
                             // Column 13 holds the path power here, including negative values,
                             // although only positive values were integrated.

@@ -21,7 +21,7 @@ namespace Path3D
             DenseVector pose, jointPower, jointAcceleration, poseVelocity, poseAcceleration, jointVelocity;
             int ir, axis;
             double curvatureScale;
-            double stepPower, PSum1;
+            double stepPower;
             int bufferIndex;
             int joint;
             paramIndex = 0;
@@ -146,7 +146,7 @@ namespace Path3D
             int step = 10;
             // Samples run from 0 to 4000 in steps of step, which gives 401 evaluations, and each
             // one stands for stepCount = 400 parts of the move time.
-            int stepCount = 4000 / step;
+            int stepCount = GlobalMembersPath3DForm.DIMPOINTS / step;
             double moveTime = m_MoveTime;
             double pathEnergy = 0.0;
             double energy = 0.0;
@@ -216,8 +216,7 @@ namespace Path3D
                             // reads index -1, so the B() array has to allow that index.
                             if (spline_q[i].B()[iLin] <= spline_q[i].B()[iLin - 1])
                             {
-                                cost = double.MaxValue;
-                                return cost;
+                                return double.MaxValue;
                             }
                             if (spline.a() >= 4)
                             {
@@ -283,16 +282,14 @@ namespace Path3D
                     // Any position curve that fails to compute rejects the candidate.
                     if (spline.c()[iLin].Calculate() != 0)
                     {
-                        cost = double.MaxValue;
-                        return cost;
+                        return double.MaxValue;
                     }
                     checked { ++iLin; }
                 }
 
                 if (spline1D_ROT_X.Calculate() != 0 || spline1D_ROT_Y.Calculate() != 0 || spline1D_ROT_Z.Calculate() != 0)
                 {
-                    cost = double.MaxValue;
-                    return cost;
+                    return double.MaxValue;
                 }
                 if (m_PTP)
                 {
@@ -441,8 +438,7 @@ namespace Path3D
                     for (i = 0; i < 6; i++)
                         if (spline_q[i].Calculate() != 0)
                         {
-                            cost = double.MaxValue;
-                            return cost;
+                            return double.MaxValue;
                         }
                 }
                 if (!m_PTP)
@@ -455,7 +451,7 @@ namespace Path3D
                 if (m_Energy)
                 {
                     int sample = 0; 
-                    while(sample <= 4000) 
+                    while(sample <= GlobalMembersPath3DForm.DIMPOINTS) 
                     {
                         // Samples outside the joint-space section (or every sample when not in PTP
                         // mode) come from the Cartesian curves; samples inside it come from the
@@ -547,7 +543,7 @@ namespace Path3D
                 {
                     cost = 0.0;
                     int sample = 0;
-                    while(sample <= 4000)
+                    while(sample <= GlobalMembersPath3DForm.DIMPOINTS)
                     {
                         if (!m_PTP || (spline.a() >= 4 && (NormalizedPositions[sample] * m_ParameterLength < spline.c()[0].B()[2] - spline.c()[0].B()[1] - spline.E()[2] || NormalizedPositions[sample] * m_ParameterLength > spline.c()[0].B()[spline.a() - 1] - spline.c()[0].B()[1] + spline.E()[spline.a() - 1])))
                         {
@@ -631,12 +627,12 @@ namespace Path3D
                 bestCost = cost;
                 // Buffer slot bufferIndex steps from 1 up to 1999 and then wraps back to 1, so slot 0 is
                 // never written here.
-                if (m_DataBufferFillIndex >= 1999)
+                if (m_DataBufferFillIndex >= GlobalMembersPath3DForm.DIMCURVES - 1)
                     bufferIndex = 1;
                 else
                     bufferIndex = m_DataBufferFillIndex + 1;
                 // Every one of the 4001 samples is stored, not only every step-th one.
-                for (int sample = 0; sample <= 4000; sample++)
+                for (int sample = 0; sample <= GlobalMembersPath3DForm.DIMPOINTS; sample++)
                 {
                     if (!m_PTP || (spline.a() >= 4 && (NormalizedPositions[sample] * m_ParameterLength < spline.c()[0].B()[2] - spline.c()[0].B()[1] - spline.E()[2] || NormalizedPositions[sample] * m_ParameterLength > spline.c()[0].B()[spline.a() - 1] - spline.c()[0].B()[1] + spline.E()[spline.a() - 1])))
                     {
@@ -687,7 +683,7 @@ namespace Path3D
                 if (m_Energy)
                 {
                     int sample = 0;
-                    while(sample <= 4000) //Energy
+                    while(sample <= GlobalMembersPath3DForm.DIMPOINTS) //Energy
                     {
                         if (!m_PTP || (spline.a() >= 4 && (NormalizedPositions[sample] * m_ParameterLength < spline.c()[0].B()[2] - spline.c()[0].B()[1] - spline.E()[2] || NormalizedPositions[sample] * m_ParameterLength > spline.c()[0].B()[spline.a() - 1] - spline.c()[0].B()[1] + spline.E()[spline.a() - 1])))
                         {
@@ -746,7 +742,6 @@ namespace Path3D
                         }
                         jointPower = robot.power(joints, jointVelocity, jointAcceleration);
                         stepPower = 0.0;
-                        PSum1 = 0.0;
                         for (joint = 0; joint < dof; joint++)
                         {
                             if (jointPower[joint] > 0.0)
@@ -755,19 +750,18 @@ namespace Path3D
                                 // The power columns 7 to 12 overwrite the joint angles stored
                                 // above, and each value is copied across the step samples it
                                 // stands for, stopping at index 4000.
-                                for (ir = sample; ir < sample + step && ir <= 4000; ir++)
+                                for (ir = sample; ir < sample + step && ir <= GlobalMembersPath3DForm.DIMPOINTS; ir++)
                                     m_pointPairs[bufferIndex, ir, joint + 7] = System.Convert.ToSingle(jointPower[joint]);
                             }
                             else
                             {
                                 stepPower = stepPower + jointPower[joint] * m_NegativePowerRatios[joint];
-                                for (ir = sample; ir < sample + step && ir <= 4000; ir++)
+                                for (ir = sample; ir < sample + step && ir <= GlobalMembersPath3DForm.DIMPOINTS; ir++)
                                     m_pointPairs[bufferIndex, ir, joint + 7] = System.Convert.ToSingle(jointPower[joint] * m_NegativePowerRatios[joint]);
                             }
-                            PSum1 = PSum1 + jointPower[joint];
                         }
                         energy = energy + stepPower * moveTime / stepCount;
-                        for (ir = sample; ir < sample + step && ir <= 4000; ir++)
+                        for (ir = sample; ir < sample + step && ir <= GlobalMembersPath3DForm.DIMPOINTS; ir++)
                             m_pointPairs[bufferIndex, ir, 13] = System.Convert.ToSingle(stepPower);
                         sample += step;
                     }
@@ -775,7 +769,7 @@ namespace Path3D
                 else
                 {
                     int sample = 0;
-                    while (sample <= 4000) //Power
+                    while (sample <= GlobalMembersPath3DForm.DIMPOINTS) //Power
                     {
                         if (!m_PTP || (spline.a() >= 4 && (NormalizedPositions[sample] * m_ParameterLength < spline.c()[0].B()[2] - spline.c()[0].B()[1] - spline.E()[2] || NormalizedPositions[sample] * m_ParameterLength > spline.c()[0].B()[spline.a() - 1] - spline.c()[0].B()[1] + spline.E()[spline.a() - 1])))
                         {
@@ -842,7 +836,7 @@ namespace Path3D
                         }
                         if (stepPower > 0.0)
                             pathEnergy = pathEnergy + stepPower * moveTime / stepCount;
-                        for (ir = sample; ir < sample + step && ir <= 4000; ir++)
+                        for (ir = sample; ir < sample + step && ir <= GlobalMembersPath3DForm.DIMPOINTS; ir++)
                             m_pointPairs[bufferIndex, ir, 13] = System.Convert.ToSingle(stepPower);
                         sample += step;
                     }

@@ -49,7 +49,7 @@ namespace Path3D
 
                 // Takes 4001 samples, so NormalizedPositions, Velocities, AccelerationProfile and
                 // m_pointPairs need at least that many entries.
-                for (int i = 0; i <= 4000; i++)
+                for (int i = 0; i <= GlobalMembersPath3DForm.DIMPOINTS; i++)
                 {
 
 #region Positions left-arm
@@ -58,13 +58,13 @@ namespace Path3D
                     spline1D_Z.D(spline1D_Y.g());
                     
                     m_pointPairs[0, i, 0] = Convert.ToSingle(spline1D_Y.g());  // y
-                    m_pointPairs[0, i, 1] = Convert.ToSingle(0);               // z without offset
+                    m_pointPairs[0, i, 1] = 0f;               // z without offset
                     m_pointPairs[0, i, 2] = Convert.ToSingle(spline1D_Y.H());  //  y'
                     m_pointPairs[0, i, 3] = Convert.ToSingle(spline1D_Z.H());  // z'
-                    m_pointPairs[0, i, 4] = Convert.ToSingle(0);               // a = 0 degrees
-                    m_pointPairs[0, i, 5] = Convert.ToSingle(0);               // d = 0 millimeter
-                    m_pointPairs[0, i, 6] = Convert.ToSingle(0);               // name of tool : not used until now
-                    m_pointPairs[0, i, 7] = Convert.ToSingle(0);               // basepoint : not used until now
+                    m_pointPairs[0, i, 4] = 0f;               // a = 0 degrees
+                    m_pointPairs[0, i, 5] = 0f;               // d = 0 millimeter
+                    m_pointPairs[0, i, 6] = 0f;               // name of tool : not used until now
+                    m_pointPairs[0, i, 7] = 0f;               // basepoint : not used until now
                     #endregion
 
                     #region Velocities left-arm               
@@ -82,10 +82,10 @@ namespace Path3D
                     scale = AccelerationProfile[i] * m_ParameterLength / (moveTime * moveTime);
                     m_pointPairs[0, i, 9] += Convert.ToSingle(spline1D_Z.h() * scale);              // z' and z''
 
-                    m_pointPairs[0, i, 10] = Convert.ToSingle(0);              // y''
-                    m_pointPairs[0, i, 11] = Convert.ToSingle(0);              // z'''
-                    m_pointPairs[0, i, 12] = Convert.ToSingle(0);              // Optimization Parameter 
-                    m_pointPairs[0, i, 13] = Convert.ToSingle(0);              // not used until now
+                    m_pointPairs[0, i, 10] = 0f;              // y''
+                    m_pointPairs[0, i, 11] = 0f;              // z'''
+                    m_pointPairs[0, i, 12] = 0f;              // Optimization Parameter 
+                    m_pointPairs[0, i, 13] = 0f;              // not used until now
                     #endregion
                 }
                 // Manual edits mark the result as not optimised.
@@ -140,7 +140,7 @@ namespace Path3D
 
             // A(): NumberParameter
             // allocate memory - only position and orientation and maybe ptp or path parameters
-            IOptimization.A((int)2 * spline.a() * spline.A());
+            IOptimization.A(2 * spline.a() * spline.A());
             if (spline.B() == SiMoPoly.SplineTypes.SplineTypes_Akima ||
                 spline.B() == SiMoPoly.SplineTypes.SplineTypes_Hermit ||
                 spline.B() == SiMoPoly.SplineTypes.SplineTypes_ParabolicRamp)

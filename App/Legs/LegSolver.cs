@@ -83,14 +83,9 @@ namespace App.Legs
         public void ComputeSurfaceNormal(Vector3 rotation)
         {
             // SharpDX multiplies row vectors, so the tilt applies X, then Z, then Y.
-            Vector4 transformed = new Vector4(0f, 1f, 0f, 0f);
-            transformed = Vector3.Transform(new Vector3(0f, 1f, 0f), 
+            Vector4 transformed = Vector3.Transform(new Vector3(0f, 1f, 0f), 
                 Matrix.RotationX(rotation.X) * Matrix.RotationZ(rotation.Z) * Matrix.RotationY(rotation.Y));
-            Vector3 normal;
-            normal.X = transformed.X;
-            normal.Y = transformed.Y;
-            normal.Z = transformed.Z;
-            surfaceNormal = Vector3.Normalize(normal);
+            surfaceNormal = Vector3.Normalize(new Vector3(transformed.X, transformed.Y, transformed.Z));
         }
 
         public float GetPitch()
@@ -167,24 +162,15 @@ namespace App.Legs
             footPoint.X = footX;
             footPoint.Y = footY;
             footPoint.Z = footZ;
-            SharpDX.Vector3 frontVector;
-            SharpDX.Vector3 rearVector;
             Vector4 foot = new Vector4(footPoint.X, footPoint.Y, footPoint.Z, 0f);
             // Angle between the segment length and its offset, used to turn both tip vectors about
             // Y.
             offsetAngle = (float)Math.Atan(frontOffset / frontLength);
-            frontVector.X = frontOffset;
-            frontVector.Y = 0f;
-            frontVector.Z = 0f;
-            frontVector.Y = frontVector.Y;
-            Vector4 front = new Vector4(frontVector.X, frontVector.Y, frontVector.Z, 0f);
+            Vector4 front = new Vector4(frontOffset, 0f, 0f, 0f);
             front = Vector4.Transform(front, Matrix.RotationY(offsetAngle));
             front = Vector4.Transform(front, Matrix.RotationY(heading));
             front = Vector4.Add(front, foot);
-            rearVector.X = -rearOffset;
-            rearVector.Y = 0f;
-            rearVector.Z = 0f;
-            Vector4 rear = new Vector4(rearVector.X, rearVector.Y, rearVector.Z, 0f);
+            Vector4 rear = new Vector4(-rearOffset, 0f, 0f, 0f);
             rear = Vector4.Transform(rear, Matrix.RotationY(offsetAngle));
             rear = Vector4.Transform(rear, Matrix.RotationY(heading));
             rear = Vector4.Add(rear, foot);
@@ -282,14 +268,9 @@ namespace App.Legs
 
         private void ComputeTargetPoint()
         {
-            SharpDX.Vector3 offset;
-            offset.X = stepForward;
-            offset.Y = 0f;
-            offset.Z = stepSide;
-            Vector4 target = new Vector4(offset.X, offset.Y, offset.Z, 0f);
             // Rotating by the heading makes stepForward and stepSide follow the leg's heading
             // rather than the world axes.
-            target = Vector3.Transform(new Vector3(offset.X, offset.Y, offset.Z), Matrix.RotationY(heading));
+            Vector4 target = Vector3.Transform(new Vector3(stepForward, 0f, stepSide), Matrix.RotationY(heading));
             target = Vector4.Add(new Vector4(pivotPosition.X, pivotPosition.Y, pivotPosition.Z, 0f), target);
             targetPoint.X = target.X;
             targetPoint.Y = target.Y;
@@ -312,7 +293,7 @@ namespace App.Legs
             }
             if (headingSin < 0f)
             {
-                heading = (float)(6.283185307179586 - Math.Acos(headingCos));
+                heading = (float)(2 * Math.PI - Math.Acos(headingCos));
             }
             if (headingSin == 0f && headingCos >= 0f)
             {
@@ -320,7 +301,7 @@ namespace App.Legs
             }
             if (headingSin == 0f && headingCos < 0f)
             {
-                heading = 3.1415927f;
+                heading = (float)Math.PI;
             }
         }
     }
