@@ -32,8 +32,8 @@ internal sealed class CurveBounds : IIndexedStore
         {
             this.startValues[i] = (double)1.0;
             this.endValues[i] = (double)1.0;
-            this.integrators[i].Step(this.pointCount);
-            this.integrators[i].Step(this.kind);
+            this.integrators[i].PointCount(this.pointCount);
+            this.integrators[i].InterpolationType(this.kind);
         }
         this.lowerBounds = new double[this.pointCount];
         this.upperBounds = new double[this.pointCount];
@@ -69,8 +69,8 @@ internal sealed class CurveBounds : IIndexedStore
             this.startValues[i] = (double) 1.0;
             this.endValues[i] = (double) 1.0;
 
-            this.integrators[i].Step(this.pointCount);
-            this.integrators[i].Step(this.kind);
+            this.integrators[i].PointCount(this.pointCount);
+            this.integrators[i].InterpolationType(this.kind);
         }
     }
 
@@ -95,8 +95,8 @@ internal sealed class CurveBounds : IIndexedStore
 
         for (int i = 0; i < this.seriesCount; i++)
         {
-            this.integrators[i].Step(this.pointCount);
-            this.integrators[i].Step(this.kind);
+            this.integrators[i].PointCount(this.pointCount);
+            this.integrators[i].InterpolationType(this.kind);
         }
 
         this.lowerBounds = new double[this.pointCount];
@@ -118,7 +118,7 @@ internal sealed class CurveBounds : IIndexedStore
         this.kind = a;
 
         for (int i = 0; i < this.seriesCount; i++)
-            this.integrators[i].Step(this.kind);
+            this.integrators[i].InterpolationType(this.kind);
     }
 
     /// <summary>
@@ -159,12 +159,12 @@ internal sealed class CurveBounds : IIndexedStore
 
     public String Label()
     {
-        return this.integrators[0].StepSegments()[0].Name();
+        return this.integrators[0].Segments()[0].Name();
     }
 
     public void Reset(String label)
     {
-        this.integrators[0].StepSegments()[0].LoadName(label);
+        this.integrators[0].Segments()[0].LoadName(label);
     }
 
     /// <summary>
@@ -183,8 +183,8 @@ internal sealed class CurveBounds : IIndexedStore
         for (i = 0; i < this.seriesCount; i++)
         {
             // The first knot is fixed at zero so that the chord-length sum starts from the origin.
-            this.integrators[i].StepValues()[1] = (double)0.0;
-            this.integrators[i].GravityValues()[1] = this.weights[1];
+            this.integrators[i].Knots()[1] = (double)0.0;
+            this.integrators[i].SmoothingDistance()[1] = this.weights[1];
             if (this.startValues[i] < (double)1.0E+30)
                 r2 += this.startValues[i]*this.startValues[i];
 
@@ -203,17 +203,17 @@ internal sealed class CurveBounds : IIndexedStore
             double d2 = (double) 0.0;
             for (i = 0; i < this.seriesCount; i++)
             {
-                d1 = (this.integrators[i].AdvanceValues()[j] - this.integrators[i].AdvanceValues()[j-1]);
+                d1 = (this.integrators[i].Values()[j] - this.integrators[i].Values()[j-1]);
                 d2 += d1*d1;
             }
             d2 = Math.Sqrt(d2);
 
             for (i = 0; i < this.seriesCount; i++)
             {
-                this.integrators[i].StepValues()[j] = this.integrators[i].StepValues()[j-1] + d2;
+                this.integrators[i].Knots()[j] = this.integrators[i].Knots()[j-1] + d2;
                 // Weights are indexed 1 to pointCount, which is why the weights array has one
                 // extra slot.
-                this.integrators[i].GravityValues()[j] = this.weights[j];
+                this.integrators[i].SmoothingDistance()[j] = this.weights[j];
             }
         }
 
@@ -223,26 +223,26 @@ internal sealed class CurveBounds : IIndexedStore
         for (i = 0; i < this.seriesCount; i++)
         {
             if (this.startValues[i]  < (double) 1.0E30 && r2 > (double) 0.0)
-                this.integrators[i].Step(this.startValues[i]/r2);
+                this.integrators[i].StartDerivative(this.startValues[i]/r2);
             else
-                this.integrators[i].Step(this.startValues[i]);
-            this.integrators[i].Rate((double) 0.0);
+                this.integrators[i].StartDerivative(this.startValues[i]);
+            this.integrators[i].StartSecondDerivative((double) 0.0);
 
             if (this.endValues[i]  < (double) 1.0E30 && r1 > (double) 0.0)
-                this.integrators[i].Advance(this.endValues[i]/r1);
+                this.integrators[i].EndDerivative(this.endValues[i]/r1);
             else
-                this.integrators[i].Advance(this.endValues[i]);
+                this.integrators[i].EndDerivative(this.endValues[i]);
 
             // In the quartic mode the integrator receives the 1.0E+30 value that marks unset;
             // every other mode receives 0.
             if (this.kind == AnalysisKind.Quartic)
-                this.integrators[i].Mass((double)1.0E+30);
+                this.integrators[i].EndSecondDerivative((double)1.0E+30);
             else
-                this.integrators[i].Mass((double)0.0);
+                this.integrators[i].EndSecondDerivative((double)0.0);
 
             // Integrators are configured one axis at a time, and the first negative status is
             // returned immediately. Axes after the failing one are left without their tangents.
-            status = this.integrators[i].Status();
+            status = this.integrators[i].Calculate();
             if (status < 0)
                 return status;
         }
@@ -282,21 +282,21 @@ internal sealed class CurveBounds : IIndexedStore
                     {
                         if (this.weights[k] > (double) 0.0)
                         {
-                            polynomial.LoadVector(this.integrators[0].AdvanceSegments()[k].Vector());
-                            polynomial.LoadScalar(this.integrators[0].AdvanceSegments()[k].Scalar());
+                            polynomial.LoadVector(this.integrators[0].Blends()[k].Vector());
+                            polynomial.LoadScalar(this.integrators[0].Blends()[k].Scalar());
                             // Each segment is evaluated as the sum over axes of (2c2 + 6c3·t +
                             // 12c4·t² + 20c5·t³)², which is the squared second derivative.
                             // Squaring it gives the coefficients 4c2², 24c2c3, 48c2c4+36c3²,
                             // 80c2c5+144c3c4, 240c3c5+144c4², 480c4c5 and 400c5² for powers 0 to
                             // 6. Changing one factor without changing its partner term breaks the
                             // expansion.
-                            polynomial.Vector()[0] = (double)4.0*Math.Pow(this.integrators[0].AdvanceSegments()[k].Vector()[2], (double)2.0) + (double)4.0*Math.Pow(this.integrators[1].AdvanceSegments()[k].Vector()[2], (double)2.0);
-                            polynomial.Vector()[1] = (double)24.0 * this.integrators[0].AdvanceSegments()[k].Vector()[2] * this.integrators[0].AdvanceSegments()[k].Vector()[3] + (double)24.0 * this.integrators[1].AdvanceSegments()[k].Vector()[2] * this.integrators[1].AdvanceSegments()[k].Vector()[3];
-                            polynomial.Vector()[2] = (double)48.0 * this.integrators[0].AdvanceSegments()[k].Vector()[2] * this.integrators[0].AdvanceSegments()[k].Vector()[4] + (double)36.0 * Math.Pow(this.integrators[0].AdvanceSegments()[k].Vector()[3], (double)2.0) + (double)48.0 * this.integrators[1].AdvanceSegments()[k].Vector()[2] * this.integrators[1].AdvanceSegments()[k].Vector()[4] + (double)36.0 * Math.Pow(this.integrators[1].AdvanceSegments()[k].Vector()[3], (double)2.0);
-                            polynomial.Vector()[3] = (double)80.0 * this.integrators[0].AdvanceSegments()[k].Vector()[2] * this.integrators[0].AdvanceSegments()[k].Vector()[5] + (double)144.0 * this.integrators[0].AdvanceSegments()[k].Vector()[3] * this.integrators[0].AdvanceSegments()[k].Vector()[4] + (double)80.0 * this.integrators[1].AdvanceSegments()[k].Vector()[2] * this.integrators[1].AdvanceSegments()[k].Vector()[5] + (double)144.0 * this.integrators[1].AdvanceSegments()[k].Vector()[3] * this.integrators[1].AdvanceSegments()[k].Vector()[4];
-                            polynomial.Vector()[4] = (double)240.0 * this.integrators[0].AdvanceSegments()[k].Vector()[3] * this.integrators[0].AdvanceSegments()[k].Vector()[5] + (double)144.0 * Math.Pow(this.integrators[0].AdvanceSegments()[k].Vector()[4], (double)2.0) + (double)240.0 * this.integrators[1].AdvanceSegments()[k].Vector()[3] * this.integrators[1].AdvanceSegments()[k].Vector()[5] + (double)144.0 * Math.Pow(this.integrators[1].AdvanceSegments()[k].Vector()[4], (double)2.0);
-                            polynomial.Vector()[5] = (double)480.0 * this.integrators[0].AdvanceSegments()[k].Vector()[4] * this.integrators[0].AdvanceSegments()[k].Vector()[5] + (double)480.0 * this.integrators[1].AdvanceSegments()[k].Vector()[4] * this.integrators[1].AdvanceSegments()[k].Vector()[5];
-                            polynomial.Vector()[6] = (double) 400.0 * Math.Pow(this.integrators[1].AdvanceSegments()[k].Vector()[5], (double) 2.0) + (double) 400.0 * Math.Pow(this.integrators[0].AdvanceSegments()[k].Vector()[5], (double) 2.0);
+                            polynomial.Vector()[0] = (double)4.0*Math.Pow(this.integrators[0].Blends()[k].Vector()[2], (double)2.0) + (double)4.0*Math.Pow(this.integrators[1].Blends()[k].Vector()[2], (double)2.0);
+                            polynomial.Vector()[1] = (double)24.0 * this.integrators[0].Blends()[k].Vector()[2] * this.integrators[0].Blends()[k].Vector()[3] + (double)24.0 * this.integrators[1].Blends()[k].Vector()[2] * this.integrators[1].Blends()[k].Vector()[3];
+                            polynomial.Vector()[2] = (double)48.0 * this.integrators[0].Blends()[k].Vector()[2] * this.integrators[0].Blends()[k].Vector()[4] + (double)36.0 * Math.Pow(this.integrators[0].Blends()[k].Vector()[3], (double)2.0) + (double)48.0 * this.integrators[1].Blends()[k].Vector()[2] * this.integrators[1].Blends()[k].Vector()[4] + (double)36.0 * Math.Pow(this.integrators[1].Blends()[k].Vector()[3], (double)2.0);
+                            polynomial.Vector()[3] = (double)80.0 * this.integrators[0].Blends()[k].Vector()[2] * this.integrators[0].Blends()[k].Vector()[5] + (double)144.0 * this.integrators[0].Blends()[k].Vector()[3] * this.integrators[0].Blends()[k].Vector()[4] + (double)80.0 * this.integrators[1].Blends()[k].Vector()[2] * this.integrators[1].Blends()[k].Vector()[5] + (double)144.0 * this.integrators[1].Blends()[k].Vector()[3] * this.integrators[1].Blends()[k].Vector()[4];
+                            polynomial.Vector()[4] = (double)240.0 * this.integrators[0].Blends()[k].Vector()[3] * this.integrators[0].Blends()[k].Vector()[5] + (double)144.0 * Math.Pow(this.integrators[0].Blends()[k].Vector()[4], (double)2.0) + (double)240.0 * this.integrators[1].Blends()[k].Vector()[3] * this.integrators[1].Blends()[k].Vector()[5] + (double)144.0 * Math.Pow(this.integrators[1].Blends()[k].Vector()[4], (double)2.0);
+                            polynomial.Vector()[5] = (double)480.0 * this.integrators[0].Blends()[k].Vector()[4] * this.integrators[0].Blends()[k].Vector()[5] + (double)480.0 * this.integrators[1].Blends()[k].Vector()[4] * this.integrators[1].Blends()[k].Vector()[5];
+                            polynomial.Vector()[6] = (double) 400.0 * Math.Pow(this.integrators[1].Blends()[k].Vector()[5], (double) 2.0) + (double) 400.0 * Math.Pow(this.integrators[0].Blends()[k].Vector()[5], (double) 2.0);
                             polynomial.Vector()[7] = (double) 0.0;
 
                             // 'Rechenstack'
@@ -354,15 +354,15 @@ internal sealed class CurveBounds : IIndexedStore
                     {
                         if (this.weights[i] > (double) 0.0)
                         {
-                            polynomial.LoadVector(this.integrators[0].AdvanceSegments()[i].Vector());
-                            polynomial.LoadScalar(this.integrators[0].AdvanceSegments()[i].Scalar());
-                            polynomial.Vector()[0] = (double)4.0*Math.Pow(this.integrators[0].AdvanceSegments()[i].Vector()[2], (double)2.0) + (double)4.0*Math.Pow(this.integrators[1].AdvanceSegments()[i].Vector()[2], (double)2.0) + (double)4.0*Math.Pow(this.integrators[2].AdvanceSegments()[i].Vector()[2], (double)2.0);
-                            polynomial.Vector()[1] = (double)24.0 * this.integrators[0].AdvanceSegments()[i].Vector()[2] * this.integrators[0].AdvanceSegments()[i].Vector()[3] + (double)24.0 * this.integrators[1].AdvanceSegments()[i].Vector()[2] * this.integrators[1].AdvanceSegments()[i].Vector()[3] + (double)24.0 * this.integrators[2].AdvanceSegments()[i].Vector()[2] * this.integrators[2].AdvanceSegments()[i].Vector()[3];
-                            polynomial.Vector()[2] = (double)48.0 * this.integrators[0].AdvanceSegments()[i].Vector()[2] * this.integrators[0].AdvanceSegments()[i].Vector()[4] + (double)36.0 * Math.Pow(this.integrators[0].AdvanceSegments()[i].Vector()[3], (double)2.0) + (double)48.0 * this.integrators[1].AdvanceSegments()[i].Vector()[2] * this.integrators[1].AdvanceSegments()[i].Vector()[4] + (double)36.0 * Math.Pow(this.integrators[1].AdvanceSegments()[i].Vector()[3], (double)2.0) + (double)48.0 * this.integrators[2].AdvanceSegments()[i].Vector()[2] * this.integrators[2].AdvanceSegments()[i].Vector()[4] + (double)36.0 * Math.Pow(this.integrators[2].AdvanceSegments()[i].Vector()[3], (double)2.0);
-                            polynomial.Vector()[3] = (double)80.0 * this.integrators[0].AdvanceSegments()[i].Vector()[2] * this.integrators[0].AdvanceSegments()[i].Vector()[5] + (double)144.0 * this.integrators[0].AdvanceSegments()[i].Vector()[3] * this.integrators[0].AdvanceSegments()[i].Vector()[4] + (double)80.0 * this.integrators[1].AdvanceSegments()[i].Vector()[2] * this.integrators[1].AdvanceSegments()[i].Vector()[5] + (double)144.0 * this.integrators[1].AdvanceSegments()[i].Vector()[3] * this.integrators[1].AdvanceSegments()[i].Vector()[4] + (double)80.0 * this.integrators[2].AdvanceSegments()[i].Vector()[2] * this.integrators[2].AdvanceSegments()[i].Vector()[5] + (double)144.0 * this.integrators[2].AdvanceSegments()[i].Vector()[3] * this.integrators[2].AdvanceSegments()[i].Vector()[4];
-                            polynomial.Vector()[4] = (double)240.0 * this.integrators[0].AdvanceSegments()[i].Vector()[3] * this.integrators[0].AdvanceSegments()[i].Vector()[5] + (double)144.0 * Math.Pow(this.integrators[0].AdvanceSegments()[i].Vector()[4], (double)2.0) + (double)240.0 * this.integrators[1].AdvanceSegments()[i].Vector()[3] * this.integrators[1].AdvanceSegments()[i].Vector()[5] + (double)144.0 * Math.Pow(this.integrators[1].AdvanceSegments()[i].Vector()[4], (double)2.0) + (double)240.0 * this.integrators[2].AdvanceSegments()[i].Vector()[3] * this.integrators[2].AdvanceSegments()[i].Vector()[5] + (double)144.0 * Math.Pow(this.integrators[2].AdvanceSegments()[i].Vector()[4], (double)2.0);
-                            polynomial.Vector()[5] = (double)480.0 * this.integrators[0].AdvanceSegments()[i].Vector()[4] * this.integrators[0].AdvanceSegments()[i].Vector()[5] + (double)480.0 * this.integrators[1].AdvanceSegments()[i].Vector()[4] * this.integrators[1].AdvanceSegments()[i].Vector()[5] + (double)480.0 * this.integrators[2].AdvanceSegments()[i].Vector()[4] * this.integrators[2].AdvanceSegments()[i].Vector()[5];
-                            polynomial.Vector()[6] = (double) 400.0 * Math.Pow(this.integrators[1].AdvanceSegments()[i].Vector()[5], (double) 2.0) + (double) 400.0 * Math.Pow(this.integrators[0].AdvanceSegments()[i].Vector()[5], (double) 2.0) + (double) 400.0 * Math.Pow(this.integrators[2].AdvanceSegments()[i].Vector()[5], (double) 2.0);
+                            polynomial.LoadVector(this.integrators[0].Blends()[i].Vector());
+                            polynomial.LoadScalar(this.integrators[0].Blends()[i].Scalar());
+                            polynomial.Vector()[0] = (double)4.0*Math.Pow(this.integrators[0].Blends()[i].Vector()[2], (double)2.0) + (double)4.0*Math.Pow(this.integrators[1].Blends()[i].Vector()[2], (double)2.0) + (double)4.0*Math.Pow(this.integrators[2].Blends()[i].Vector()[2], (double)2.0);
+                            polynomial.Vector()[1] = (double)24.0 * this.integrators[0].Blends()[i].Vector()[2] * this.integrators[0].Blends()[i].Vector()[3] + (double)24.0 * this.integrators[1].Blends()[i].Vector()[2] * this.integrators[1].Blends()[i].Vector()[3] + (double)24.0 * this.integrators[2].Blends()[i].Vector()[2] * this.integrators[2].Blends()[i].Vector()[3];
+                            polynomial.Vector()[2] = (double)48.0 * this.integrators[0].Blends()[i].Vector()[2] * this.integrators[0].Blends()[i].Vector()[4] + (double)36.0 * Math.Pow(this.integrators[0].Blends()[i].Vector()[3], (double)2.0) + (double)48.0 * this.integrators[1].Blends()[i].Vector()[2] * this.integrators[1].Blends()[i].Vector()[4] + (double)36.0 * Math.Pow(this.integrators[1].Blends()[i].Vector()[3], (double)2.0) + (double)48.0 * this.integrators[2].Blends()[i].Vector()[2] * this.integrators[2].Blends()[i].Vector()[4] + (double)36.0 * Math.Pow(this.integrators[2].Blends()[i].Vector()[3], (double)2.0);
+                            polynomial.Vector()[3] = (double)80.0 * this.integrators[0].Blends()[i].Vector()[2] * this.integrators[0].Blends()[i].Vector()[5] + (double)144.0 * this.integrators[0].Blends()[i].Vector()[3] * this.integrators[0].Blends()[i].Vector()[4] + (double)80.0 * this.integrators[1].Blends()[i].Vector()[2] * this.integrators[1].Blends()[i].Vector()[5] + (double)144.0 * this.integrators[1].Blends()[i].Vector()[3] * this.integrators[1].Blends()[i].Vector()[4] + (double)80.0 * this.integrators[2].Blends()[i].Vector()[2] * this.integrators[2].Blends()[i].Vector()[5] + (double)144.0 * this.integrators[2].Blends()[i].Vector()[3] * this.integrators[2].Blends()[i].Vector()[4];
+                            polynomial.Vector()[4] = (double)240.0 * this.integrators[0].Blends()[i].Vector()[3] * this.integrators[0].Blends()[i].Vector()[5] + (double)144.0 * Math.Pow(this.integrators[0].Blends()[i].Vector()[4], (double)2.0) + (double)240.0 * this.integrators[1].Blends()[i].Vector()[3] * this.integrators[1].Blends()[i].Vector()[5] + (double)144.0 * Math.Pow(this.integrators[1].Blends()[i].Vector()[4], (double)2.0) + (double)240.0 * this.integrators[2].Blends()[i].Vector()[3] * this.integrators[2].Blends()[i].Vector()[5] + (double)144.0 * Math.Pow(this.integrators[2].Blends()[i].Vector()[4], (double)2.0);
+                            polynomial.Vector()[5] = (double)480.0 * this.integrators[0].Blends()[i].Vector()[4] * this.integrators[0].Blends()[i].Vector()[5] + (double)480.0 * this.integrators[1].Blends()[i].Vector()[4] * this.integrators[1].Blends()[i].Vector()[5] + (double)480.0 * this.integrators[2].Blends()[i].Vector()[4] * this.integrators[2].Blends()[i].Vector()[5];
+                            polynomial.Vector()[6] = (double) 400.0 * Math.Pow(this.integrators[1].Blends()[i].Vector()[5], (double) 2.0) + (double) 400.0 * Math.Pow(this.integrators[0].Blends()[i].Vector()[5], (double) 2.0) + (double) 400.0 * Math.Pow(this.integrators[2].Blends()[i].Vector()[5], (double) 2.0);
                             polynomial.Vector()[7] = (double) 0.0;
 
                             // 'Rechenstack'
@@ -424,7 +424,7 @@ internal sealed class CurveBounds : IIndexedStore
                         // magnitude is a quadratic. The extremes of that quadratic can only lie at
                         // the two ends of the segment or at the vertex. Here the magnitude at the
                         // segment start seeds both bounds.
-                        this.lowerBounds[j] = Math.Sqrt(Math.Pow(this.integrators[0].StepSegments()[j].Bias(), (double)2.0) + Math.Pow(this.integrators[1].StepSegments()[j].Bias(), (double)2.0));
+                        this.lowerBounds[j] = Math.Sqrt(Math.Pow(this.integrators[0].Segments()[j].Bias(), (double)2.0) + Math.Pow(this.integrators[1].Segments()[j].Bias(), (double)2.0));
                         this.upperBounds[j] = this.lowerBounds[j];
                         if (j == 1)
                         {
@@ -432,8 +432,8 @@ internal sealed class CurveBounds : IIndexedStore
                             this.upperBounds[0] = this.upperBounds[1];
                         }
 
-                        double[] c0 = this.integrators[0].StepSegments()[j].Vector();
-                        double[] c1 = this.integrators[1].StepSegments()[j].Vector();
+                        double[] c0 = this.integrators[0].Segments()[j].Vector();
+                        double[] c1 = this.integrators[1].Segments()[j].Vector();
 
                         double linear = (double)24.0 * c0[2] * c0[3] + (double)24.0 * c1[2] * c1[3];
                         double quadratic = (double)36.0 * Math.Pow(c0[3], (double)2.0) + (double)36.0 * Math.Pow(c1[3], (double)2.0);
@@ -442,7 +442,7 @@ internal sealed class CurveBounds : IIndexedStore
                         // segment length returned by Scalar(). If C is zero the division gives an
                         // infinity or NaN instead of throwing, and the comparisons then decide
                         // whether the vertex is skipped.
-                        if ((double)-0.5 * linear / quadratic > (double)0.0 && (double)-0.5 * linear / quadratic < this.integrators[0].StepSegments()[j].Scalar())
+                        if ((double)-0.5 * linear / quadratic > (double)0.0 && (double)-0.5 * linear / quadratic < this.integrators[0].Segments()[j].Scalar())
                         {
                             // The value at the vertex is A - B²/(4C), with A = 4Σc2². Example:
                             // A=4, B=-8, C=4 gives 4 - 64/16 = 0. A negative result comes only
@@ -462,7 +462,7 @@ internal sealed class CurveBounds : IIndexedStore
 
                         // The magnitude at the segment end completes the three candidates for the
                         // extremes of this segment.
-                        double edge = Math.Sqrt(Math.Pow(this.integrators[0].StepSegments()[j].Limit(), (double)2.0) + Math.Pow(this.integrators[1].StepSegments()[j].Limit(), (double)2.0));
+                        double edge = Math.Sqrt(Math.Pow(this.integrators[0].Segments()[j].Limit(), (double)2.0) + Math.Pow(this.integrators[1].Segments()[j].Limit(), (double)2.0));
                         if (edge < this.lowerBounds[j])
                             this.lowerBounds[j] = edge;
                         if (edge > this.upperBounds[j])
@@ -477,7 +477,7 @@ internal sealed class CurveBounds : IIndexedStore
                 {
                     for (int j = 1; j < this.pointCount; j++)
                     {
-                        this.lowerBounds[j] = Math.Sqrt(Math.Pow(this.integrators[0].StepSegments()[j].Bias(), (double)2.0) + Math.Pow(this.integrators[1].StepSegments()[j].Bias(), (double)2.0) + Math.Pow(this.integrators[2].StepSegments()[j].Bias(), (double)2.0));
+                        this.lowerBounds[j] = Math.Sqrt(Math.Pow(this.integrators[0].Segments()[j].Bias(), (double)2.0) + Math.Pow(this.integrators[1].Segments()[j].Bias(), (double)2.0) + Math.Pow(this.integrators[2].Segments()[j].Bias(), (double)2.0));
                         this.upperBounds[j] = this.lowerBounds[j];
                         if (j == 1)
                         {
@@ -485,13 +485,13 @@ internal sealed class CurveBounds : IIndexedStore
                             this.upperBounds[0] = this.upperBounds[1];
                         }
 
-                        double[] c0 = this.integrators[0].StepSegments()[j].Vector();
-                        double[] c1 = this.integrators[1].StepSegments()[j].Vector();
-                        double[] c2 = this.integrators[2].StepSegments()[j].Vector();
+                        double[] c0 = this.integrators[0].Segments()[j].Vector();
+                        double[] c1 = this.integrators[1].Segments()[j].Vector();
+                        double[] c2 = this.integrators[2].Segments()[j].Vector();
 
                         double linear = (double)24.0 * c0[2] * c0[3] + (double)24.0 * c1[2] * c1[3] + (double)24.0 * c2[2] * c2[3];
                         double quadratic = (double)36.0 * Math.Pow(c0[3], (double)2.0) + (double)36.0 * Math.Pow(c1[3], (double)2.0) + (double)36.0 * Math.Pow(c2[3], (double)2.0);
-                        if ((double)-0.5 * linear / quadratic > (double)0.0 && (double)-0.5 * linear / quadratic < this.integrators[0].StepSegments()[j].Scalar())
+                        if ((double)-0.5 * linear / quadratic > (double)0.0 && (double)-0.5 * linear / quadratic < this.integrators[0].Segments()[j].Scalar())
                         {
                             double peak = (double)-1.0 / quadratic * Math.Pow(linear, (double)2.0) / (double)4.0 + (double)4.0 * Math.Pow(c0[2], (double)2.0) + (double)4.0 * Math.Pow(c1[2], (double)2.0) + (double)4.0 * Math.Pow(c2[2], (double)2.0);
                             peak = Math.Max((double)0.0, peak);
@@ -506,7 +506,7 @@ internal sealed class CurveBounds : IIndexedStore
                                 this.upperBounds[0] = peak;
                         }
 
-                        double edge = Math.Sqrt(Math.Pow(this.integrators[0].StepSegments()[j].Limit(), (double)2.0) + Math.Pow(this.integrators[1].StepSegments()[j].Limit(), (double)2.0) + Math.Pow(this.integrators[2].StepSegments()[j].Limit(), (double)2.0));
+                        double edge = Math.Sqrt(Math.Pow(this.integrators[0].Segments()[j].Limit(), (double)2.0) + Math.Pow(this.integrators[1].Segments()[j].Limit(), (double)2.0) + Math.Pow(this.integrators[2].Segments()[j].Limit(), (double)2.0));
                         if (edge < this.lowerBounds[j])
                             this.lowerBounds[j] = edge;
                         if (edge > this.upperBounds[j])
@@ -540,20 +540,20 @@ internal sealed class CurveBounds : IIndexedStore
                         // place, so the segment data itself is changed and not only the expansion.
                         // With c5 set to zero, the terms at power 5 and 6 vanish and the expansion
                         // stops at power 4.
-                        this.integrators[0].StepSegments()[j].Vector()[5] = (double)0.0;
-                        this.integrators[1].StepSegments()[j].Vector()[5] = (double) 0.0;
+                        this.integrators[0].Segments()[j].Vector()[5] = (double)0.0;
+                        this.integrators[1].Segments()[j].Vector()[5] = (double) 0.0;
 
                         // 'Rechenstack'
-                        polynomial.LoadVector(this.integrators[0].StepSegments()[j].Vector());
-                        polynomial.LoadScalar(this.integrators[0].StepSegments()[j].Scalar());
+                        polynomial.LoadVector(this.integrators[0].Segments()[j].Vector());
+                        polynomial.LoadScalar(this.integrators[0].Segments()[j].Scalar());
 
-                        polynomial.Vector()[0] = 4.0 * Math.Pow(this.integrators[0].StepSegments()[j].Vector()[2], 2.0) + 4.0 * Math.Pow(this.integrators[1].StepSegments()[j].Vector()[2], 2.0);
-                        polynomial.Vector()[1] = 24.0 * this.integrators[0].StepSegments()[j].Vector()[2] * this.integrators[0].StepSegments()[j].Vector()[3] + 24.0 * this.integrators[1].StepSegments()[j].Vector()[2] * this.integrators[1].StepSegments()[j].Vector()[3];
-                        polynomial.Vector()[2] = 48.0 * this.integrators[0].StepSegments()[j].Vector()[2] * this.integrators[0].StepSegments()[j].Vector()[4] + 36.0 * Math.Pow(this.integrators[0].StepSegments()[j].Vector()[3], 2.0) + 48.0 * this.integrators[1].StepSegments()[j].Vector()[2] * this.integrators[1].StepSegments()[j].Vector()[4] + 36.0 * Math.Pow(this.integrators[1].StepSegments()[j].Vector()[3], 2.0);
+                        polynomial.Vector()[0] = 4.0 * Math.Pow(this.integrators[0].Segments()[j].Vector()[2], 2.0) + 4.0 * Math.Pow(this.integrators[1].Segments()[j].Vector()[2], 2.0);
+                        polynomial.Vector()[1] = 24.0 * this.integrators[0].Segments()[j].Vector()[2] * this.integrators[0].Segments()[j].Vector()[3] + 24.0 * this.integrators[1].Segments()[j].Vector()[2] * this.integrators[1].Segments()[j].Vector()[3];
+                        polynomial.Vector()[2] = 48.0 * this.integrators[0].Segments()[j].Vector()[2] * this.integrators[0].Segments()[j].Vector()[4] + 36.0 * Math.Pow(this.integrators[0].Segments()[j].Vector()[3], 2.0) + 48.0 * this.integrators[1].Segments()[j].Vector()[2] * this.integrators[1].Segments()[j].Vector()[4] + 36.0 * Math.Pow(this.integrators[1].Segments()[j].Vector()[3], 2.0);
                         // Compared with the quintic expansion, the 80c2c5 and 240c3c5 terms are
                         // left out because c5 is zero.
-                        polynomial.Vector()[3] = 144.0 * this.integrators[0].StepSegments()[j].Vector()[3] * this.integrators[0].StepSegments()[j].Vector()[4] + 144.0 * this.integrators[1].StepSegments()[j].Vector()[3] * this.integrators[1].StepSegments()[j].Vector()[4];
-                        polynomial.Vector()[4] = 144.0 * Math.Pow(this.integrators[0].StepSegments()[j].Vector()[4], 2.0) + 144.0 * Math.Pow(this.integrators[1].StepSegments()[j].Vector()[4], 2.0);
+                        polynomial.Vector()[3] = 144.0 * this.integrators[0].Segments()[j].Vector()[3] * this.integrators[0].Segments()[j].Vector()[4] + 144.0 * this.integrators[1].Segments()[j].Vector()[3] * this.integrators[1].Segments()[j].Vector()[4];
+                        polynomial.Vector()[4] = 144.0 * Math.Pow(this.integrators[0].Segments()[j].Vector()[4], 2.0) + 144.0 * Math.Pow(this.integrators[1].Segments()[j].Vector()[4], 2.0);
                         polynomial.Vector()[5] = (double)0.0;
                         polynomial.Vector()[6] = (double)0.0;
                         polynomial.Vector()[7] = (double)0.0;
@@ -595,19 +595,19 @@ internal sealed class CurveBounds : IIndexedStore
                     {
                         double d3;
 
-                        this.integrators[0].StepSegments()[j].Vector()[5] = (double)0.0;
-                        this.integrators[1].StepSegments()[j].Vector()[5] = (double)0.0;
-                        this.integrators[2].StepSegments()[j].Vector()[5] = (double)0.0;
+                        this.integrators[0].Segments()[j].Vector()[5] = (double)0.0;
+                        this.integrators[1].Segments()[j].Vector()[5] = (double)0.0;
+                        this.integrators[2].Segments()[j].Vector()[5] = (double)0.0;
 
                         // 'Rechenstack'
-                        polynomial.LoadVector(this.integrators[0].StepSegments()[j].Vector());
-                        polynomial.LoadScalar(this.integrators[0].StepSegments()[j].Scalar());
+                        polynomial.LoadVector(this.integrators[0].Segments()[j].Vector());
+                        polynomial.LoadScalar(this.integrators[0].Segments()[j].Scalar());
 
-                        polynomial.Vector()[0] = 4.0 * Math.Pow(this.integrators[0].StepSegments()[j].Vector()[2], 2.0) + 4.0 * Math.Pow(this.integrators[1].StepSegments()[j].Vector()[2], 2.0) + 4.0 * Math.Pow(this.integrators[2].StepSegments()[j].Vector()[2], 2.0);
-                        polynomial.Vector()[1] = 24.0 * this.integrators[0].StepSegments()[j].Vector()[2] * this.integrators[0].StepSegments()[j].Vector()[3] + 24.0 * this.integrators[1].StepSegments()[j].Vector()[2] * this.integrators[1].StepSegments()[j].Vector()[3] + 24.0 * this.integrators[2].StepSegments()[j].Vector()[2] * this.integrators[2].StepSegments()[j].Vector()[3];
-                        polynomial.Vector()[2] = 48.0 * this.integrators[0].StepSegments()[j].Vector()[2] * this.integrators[0].StepSegments()[j].Vector()[4] + 36.0 * Math.Pow(this.integrators[0].StepSegments()[j].Vector()[3], 2.0) + 48.0 * this.integrators[1].StepSegments()[j].Vector()[2] * this.integrators[1].StepSegments()[j].Vector()[4] + 36.0 * Math.Pow(this.integrators[1].StepSegments()[j].Vector()[3], 2.0) + 48.0 * this.integrators[2].StepSegments()[j].Vector()[2] * this.integrators[2].StepSegments()[j].Vector()[4] + 36.0 * Math.Pow(this.integrators[2].StepSegments()[j].Vector()[3], 2.0);
-                        polynomial.Vector()[3] = 144.0 * this.integrators[0].StepSegments()[j].Vector()[3] * this.integrators[0].StepSegments()[j].Vector()[4] + 144.0 * this.integrators[1].StepSegments()[j].Vector()[3] * this.integrators[1].StepSegments()[j].Vector()[4] + 144.0 * this.integrators[2].StepSegments()[j].Vector()[3] * this.integrators[2].StepSegments()[j].Vector()[4];
-                        polynomial.Vector()[4] = 144.0 * Math.Pow(this.integrators[0].StepSegments()[j].Vector()[4], 2.0) + 144.0 * Math.Pow(this.integrators[1].StepSegments()[j].Vector()[4], 2.0) + 144.0 * Math.Pow(this.integrators[2].StepSegments()[j].Vector()[4], 2.0);
+                        polynomial.Vector()[0] = 4.0 * Math.Pow(this.integrators[0].Segments()[j].Vector()[2], 2.0) + 4.0 * Math.Pow(this.integrators[1].Segments()[j].Vector()[2], 2.0) + 4.0 * Math.Pow(this.integrators[2].Segments()[j].Vector()[2], 2.0);
+                        polynomial.Vector()[1] = 24.0 * this.integrators[0].Segments()[j].Vector()[2] * this.integrators[0].Segments()[j].Vector()[3] + 24.0 * this.integrators[1].Segments()[j].Vector()[2] * this.integrators[1].Segments()[j].Vector()[3] + 24.0 * this.integrators[2].Segments()[j].Vector()[2] * this.integrators[2].Segments()[j].Vector()[3];
+                        polynomial.Vector()[2] = 48.0 * this.integrators[0].Segments()[j].Vector()[2] * this.integrators[0].Segments()[j].Vector()[4] + 36.0 * Math.Pow(this.integrators[0].Segments()[j].Vector()[3], 2.0) + 48.0 * this.integrators[1].Segments()[j].Vector()[2] * this.integrators[1].Segments()[j].Vector()[4] + 36.0 * Math.Pow(this.integrators[1].Segments()[j].Vector()[3], 2.0) + 48.0 * this.integrators[2].Segments()[j].Vector()[2] * this.integrators[2].Segments()[j].Vector()[4] + 36.0 * Math.Pow(this.integrators[2].Segments()[j].Vector()[3], 2.0);
+                        polynomial.Vector()[3] = 144.0 * this.integrators[0].Segments()[j].Vector()[3] * this.integrators[0].Segments()[j].Vector()[4] + 144.0 * this.integrators[1].Segments()[j].Vector()[3] * this.integrators[1].Segments()[j].Vector()[4] + 144.0 * this.integrators[2].Segments()[j].Vector()[3] * this.integrators[2].Segments()[j].Vector()[4];
+                        polynomial.Vector()[4] = 144.0 * Math.Pow(this.integrators[0].Segments()[j].Vector()[4], 2.0) + 144.0 * Math.Pow(this.integrators[1].Segments()[j].Vector()[4], 2.0) + 144.0 * Math.Pow(this.integrators[2].Segments()[j].Vector()[4], 2.0);
                         polynomial.Vector()[5] = (double)0.0;
                         polynomial.Vector()[6] = (double)0.0;
                         polynomial.Vector()[7] = (double)0.0;
@@ -658,11 +658,11 @@ internal sealed class CurveBounds : IIndexedStore
                 {
                     for (int j = 1; j < this.pointCount; j++)
                     {
-                        double[] c0 = this.integrators[0].StepSegments()[j].Vector();
-                        double[] c1 = this.integrators[1].StepSegments()[j].Vector();
+                        double[] c0 = this.integrators[0].Segments()[j].Vector();
+                        double[] c1 = this.integrators[1].Segments()[j].Vector();
 
                         polynomial.LoadVector(c0);
-                        polynomial.LoadScalar(this.integrators[0].StepSegments()[j].Scalar());
+                        polynomial.LoadScalar(this.integrators[0].Segments()[j].Scalar());
                         polynomial.Vector()[0] = (double)4.0 * Math.Pow(c0[2], (double)2.0) + (double)4.0 * Math.Pow(c1[2], (double)2.0);
                         polynomial.Vector()[1] = (double)24.0 * c0[2] * c0[3] + (double)24.0 * c1[2] * c1[3];
                         polynomial.Vector()[2] = (double)48.0 * c0[2] * c0[4] + (double)36.0 * Math.Pow(c0[3], (double)2.0) + (double)48.0 * c1[2] * c1[4] + (double)36.0 * Math.Pow(c1[3], (double)2.0);
@@ -705,12 +705,12 @@ internal sealed class CurveBounds : IIndexedStore
                 {
                     for (int j = 1; j < this.pointCount; j++)
                     {
-                        double[] c0 = this.integrators[0].StepSegments()[j].Vector();
-                        double[] c1 = this.integrators[1].StepSegments()[j].Vector();
-                        double[] c2 = this.integrators[2].StepSegments()[j].Vector();
+                        double[] c0 = this.integrators[0].Segments()[j].Vector();
+                        double[] c1 = this.integrators[1].Segments()[j].Vector();
+                        double[] c2 = this.integrators[2].Segments()[j].Vector();
 
                         polynomial.LoadVector(c0);
-                        polynomial.LoadScalar(this.integrators[0].StepSegments()[j].Scalar());
+                        polynomial.LoadScalar(this.integrators[0].Segments()[j].Scalar());
                         polynomial.Vector()[0] = (double)4.0 * Math.Pow(c0[2], (double)2.0) + (double)4.0 * Math.Pow(c1[2], (double)2.0) + (double)4.0 * Math.Pow(c2[2], (double)2.0);
                         polynomial.Vector()[1] = (double)24.0 * c0[2] * c0[3] + (double)24.0 * c1[2] * c1[3] + (double)24.0 * c2[2] * c2[3];
                         polynomial.Vector()[2] = (double)48.0 * c0[2] * c0[4] + (double)36.0 * Math.Pow(c0[3], (double)2.0) + (double)48.0 * c1[2] * c1[4] + (double)36.0 * Math.Pow(c1[3], (double)2.0) + (double)48.0 * c2[2] * c2[4] + (double)36.0 * Math.Pow(c2[3], (double)2.0);

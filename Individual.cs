@@ -83,7 +83,7 @@ internal sealed class Individual : IIntegrator
     /// </summary>
     public Individual()
     {
-        this.CountX(2);
+        this.PointCount(2);
     }
 
     /// <summary>
@@ -92,7 +92,7 @@ internal sealed class Individual : IIntegrator
     /// extra knots 0 and n + 1 are unset on every call, so only a caller that places them again
     /// uses them.
     /// </summary>
-    public void CountX(int a)
+    public void PointCount(int a)
     {
         if (this.knots == null || a != this.count)
         {
@@ -110,7 +110,7 @@ internal sealed class Individual : IIntegrator
         this.knots[a + 1] = Unset;
     }
 
-    public int CountX()
+    public int PointCount()
     {
         return this.count;
     }
@@ -146,49 +146,49 @@ internal sealed class Individual : IIntegrator
     }
 
     /// <summary>Sets the third derivative at the start.</summary>
-    public void C(double a)
+    public void StartThirdDerivative(double a)
     {
         this.start[3] = a;
     }
 
     /// <summary>Sets the third derivative at the end.</summary>
-    public void c(double a)
+    public void EndThirdDerivative(double a)
     {
         this.end[3] = a;
     }
 
     /// <summary>Start slope.</summary>
-    public double C()
+    public double StartDerivative()
     {
         return this.start[1];
     }
 
     /// <summary>Second derivative at the start.</summary>
-    public double D()
+    public double StartSecondDerivative()
     {
         return this.start[2];
     }
 
     /// <summary>Third derivative at the start.</summary>
-    public double E()
+    public double StartThirdDerivative()
     {
         return this.start[3];
     }
 
     /// <summary>End slope.</summary>
-    public double c()
+    public double EndDerivative()
     {
         return this.end[1];
     }
 
     /// <summary>Second derivative at the end.</summary>
-    public double d()
+    public double EndSecondDerivative()
     {
         return this.end[2];
     }
 
     /// <summary>Third derivative at the end.</summary>
-    public double e()
+    public double EndThirdDerivative()
     {
         return this.end[3];
     }
@@ -199,12 +199,12 @@ internal sealed class Individual : IIntegrator
     /// equal and nonzero. false: an end blend runs from or to an extra knot 0 / n + 1 when the
     /// caller has placed one, with the start values set on n()[1] and the end values on n()[n].
     /// </summary>
-    public void A(bool a)
+    public void UseOwnEnds(bool a)
     {
         this.ownEnds = a;
     }
 
-    public double[] Base()
+    public double[] Knots()
     {
         return this.knots;
     }
@@ -219,12 +219,12 @@ internal sealed class Individual : IIntegrator
         return this.smoothing;
     }
 
-    public IDataSource[] polynomial()
+    public IDataSource[] Blends()
     {
         return this.blends;
     }
 
-    public IDataSource[] StepSegments()
+    public IDataSource[] Segments()
     {
         return this.segments;
     }
@@ -513,7 +513,7 @@ internal sealed class Individual : IIntegrator
     }
 
     /// <summary>The x of the last evaluation.</summary>
-    public double g()
+    public double EvaluatedAt()
     {
         return this.x;
     }
@@ -534,7 +534,7 @@ internal sealed class Individual : IIntegrator
     }
 
     /// <summary>Third derivative at the last evaluation.</summary>
-    public double i()
+    public double ThirdDerivative()
     {
         return this.jerk;
     }
@@ -571,19 +571,19 @@ internal sealed class Individual : IIntegrator
     }
 
     /// <summary>Number of segments with bounds.</summary>
-    public int G()
+    public int SegmentCount()
     {
         return this.count - 1;
     }
 
     /// <summary>Least second derivative per segment, index 0 overall.</summary>
-    public double[] L()
+    public double[] MinSecondDerivatives()
     {
         return this.lower;
     }
 
     /// <summary>Greatest second derivative per segment, index 0 overall.</summary>
-    public double[] l()
+    public double[] MaxSecondDerivatives()
     {
         return this.upper;
     }
@@ -599,24 +599,24 @@ internal sealed class Individual : IIntegrator
 
     // Motion law.
 
-    public void Step(SolverMethod a)
+    public void MotionLaw(SolverMethod a)
     {
         this.law = a;
         this.move = 0;
     }
 
-    public void Phase(double a)
+    public void StartRamp(double a)
     {
         this.startPhase = a;
         this.moveRamps = null;
     }
 
-    public double Temperature()
+    public double StartRamp()
     {
         return this.startPhase;
     }
 
-    public void Acceleration(double a)
+    public void StopRamp(double a)
     {
         this.stopPhase = a;
         this.moveRamps = null;
@@ -625,7 +625,7 @@ internal sealed class Individual : IIntegrator
     /// <summary>
     /// The constant velocity between the ramps of the motion law or the move.
     /// </summary>
-    public double Velocity()
+    public double ConstantVelocity()
     {
         if (this.move != 0)
         {
@@ -644,7 +644,7 @@ internal sealed class Individual : IIntegrator
     /// constant velocity makes it end at 1. With both ramps 0.5 it is the standard law, and
     /// PolynomialCurve's phase formula holds for every ramp.
     /// </summary>
-    public void Integrate(double x, ref double[] state)
+    public void EvaluateMotion(double x, ref double[] state)
     {
         if (this.move != 0)
         {
@@ -653,7 +653,7 @@ internal sealed class Individual : IIntegrator
         }
         double p1 = this.startPhase;
         double p2 = this.stopPhase;
-        double velocity = this.Velocity();
+        double velocity = this.ConstantVelocity();
         double total, r, r1, r2;
         if (x < p1)
         {
@@ -805,7 +805,7 @@ internal sealed class Individual : IIntegrator
     /// Gauss-Jordan solver. coef[0..n] receives the coefficients and the slots above n are zeroed;
     /// a singular system returns the solver's negative status and leaves coef as it was.
     /// </summary>
-    public int Integrate(int n, ref double[] x, ref int[] order, ref double[] target, ref double[] coef)
+    public int FitPolynomial(int n, ref double[] x, ref int[] order, ref double[] target, ref double[] coef)
     {
         double[,] matrix = new double[n + 2, n + 2];
         double[,] rhs = new double[n + 2, 2];
@@ -824,21 +824,21 @@ internal sealed class Individual : IIntegrator
 
     // Normalised move.
 
-    public void Step(MovementTypes a)
+    public void MoveType(MovementTypes a)
     {
         this.move = a;
         this.moveRamps = null;
     }
 
     /// <summary>Velocity limit of the bounded-acceleration move (normalised).</summary>
-    public void e(double a)
+    public void VelocityLimit(double a)
     {
         this.velocityLimit = a;
         this.moveRamps = null;
     }
 
     /// <summary>Acceleration limit of the bounded-acceleration move (normalised).</summary>
-    public void F(double a)
+    public void AccelerationLimit(double a)
     {
         this.accelerationLimit = a;
         this.moveRamps = null;
@@ -1047,37 +1047,5 @@ internal sealed class Individual : IIntegrator
         return true;
     }
 
-    // The program's short names and the library's names for the members above.
-    public void A(int a) { this.CountX(a); }
-    public int A() { return this.CountX(); }
-    public void A(SplineTypes a) { this.InterpolationType(a); }
-    public SplineTypes a() { return this.InterpolationType(); }
-    public void A(double a) { this.StartDerivative(a); }
-    public void a(double a) { this.EndDerivative(a); }
-    public void B(double a) { this.StartSecondDerivative(a); }
-    public void b(double a) { this.EndSecondDerivative(a); }
-    public double[] B() { return this.Base(); }
-    public double[] b() { return this.Values(); }
-    public double[] N() { return this.SmoothingDistance(); }
-    public IDataSource[] n() { return this.polynomial(); }
-    public IDataSource[] F() { return this.StepSegments(); }
-    public IDataSource[] f() { return this.StepSegments(); }
-    public void D(double a) { this.Evaluate(a); }
-    public double H() { return this.Value(); }
-    public double h() { return this.FirstDerivative(); }
-    public double I() { return this.SecondDerivative(); }
-    public double[] K() { return this.L(); }
-    public double[] k() { return this.l(); }
     public string v() { return this.LicenseKey(); }
-    public void Step(int a) { this.CountX(a); }
-    public void Step(SplineTypes a) { this.InterpolationType(a); }
-    public void Step(double a) { this.StartDerivative(a); }
-    public void Rate(double a) { this.StartSecondDerivative(a); }
-    public void Advance(double a) { this.EndDerivative(a); }
-    public void Mass(double a) { this.EndSecondDerivative(a); }
-    public int Status() { return this.Calculate(); }
-    public double[] StepValues() { return this.Base(); }
-    public double[] AdvanceValues() { return this.Values(); }
-    public double[] GravityValues() { return this.SmoothingDistance(); }
-    public IDataSource[] AdvanceSegments() { return this.polynomial(); }
 }

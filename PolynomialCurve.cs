@@ -356,33 +356,33 @@ internal sealed class PolynomialCurve : IDataSource {
 			case CurveOrder.MotionLaw9:
 				integrator = IndividualFactory.CreateIndividual();
 				if (order == CurveOrder.MotionLaw1) {
-					integrator.Step(SolverMethod.MotionLaw1);
+					integrator.MotionLaw(SolverMethod.MotionLaw1);
 				} else if (order == CurveOrder.MotionLaw2) {
-					integrator.Step(SolverMethod.MotionLaw2);
+					integrator.MotionLaw(SolverMethod.MotionLaw2);
 				} else if (order == CurveOrder.MotionLaw3) {
-					integrator.Step(SolverMethod.MotionLaw3);
+					integrator.MotionLaw(SolverMethod.MotionLaw3);
 				} else if (order == CurveOrder.MotionLaw4) {
-					integrator.Step(SolverMethod.MotionLaw4);
+					integrator.MotionLaw(SolverMethod.MotionLaw4);
 				} else if (order == CurveOrder.MotionLaw5) {
-					integrator.Step(SolverMethod.MotionLaw5);
+					integrator.MotionLaw(SolverMethod.MotionLaw5);
 				} else if (order == CurveOrder.MotionLaw6) {
-					integrator.Step(SolverMethod.MotionLaw6);
+					integrator.MotionLaw(SolverMethod.MotionLaw6);
 				} else if (order == CurveOrder.MotionLaw7) {
-					integrator.Step(SolverMethod.MotionLaw7);
+					integrator.MotionLaw(SolverMethod.MotionLaw7);
 				} else if (order == CurveOrder.MotionLaw8) {
-					integrator.Step(SolverMethod.MotionLaw8);
+					integrator.MotionLaw(SolverMethod.MotionLaw8);
 				} else if (order == CurveOrder.MotionLaw9) {
-					integrator.Step(SolverMethod.MotionLaw9);
+					integrator.MotionLaw(SolverMethod.MotionLaw9);
 				}
 				// The motion-law path works on a normalized half period. It probes the law at 0.5
 				// to get its velocity there (x9), then scales it by x11, which is twice the rise
 				// left after the straight-line part at the smaller end velocity. For example, with
 				// span 100, rise 100, v0 0 and v1 0.5, x11 = 2 * (100 - 0 * 100) = 200.
-				integrator.Velocity();
+				integrator.ConstantVelocity();
 				double[] state = new double[4];
-				integrator.Phase(0.5);
-				integrator.Acceleration(0.5);
-				integrator.Integrate(0.5, ref state);
+				integrator.StartRamp(0.5);
+				integrator.StopRamp(0.5);
+				integrator.EvaluateMotion(0.5, ref state);
 				x9 = state[1];
 				// The straight-line part is based on the smaller of the two end velocities. The
 				// velocity difference is then carried by the law's own velocity profile.
@@ -393,13 +393,13 @@ internal sealed class PolynomialCurve : IDataSource {
 					// law. When it is nonzero, it is used to re-solve the phase so that the law's
 					// end velocity meets that difference.
 					if (x10 != 0.0) {
-						integrator.Phase((x9 / x10 - x9) / (0.0 - x9 * 2.0 + 2.0));
+						integrator.StartRamp((x9 / x10 - x9) / (0.0 - x9 * 2.0 + 2.0));
 					}
 				}
 				// The phase is clamped to [0.001, 0.5] before it is committed with Acceleration.
-				integrator.Phase(Math.Max(0.001, integrator.Temperature()));
-				integrator.Phase(Math.Min(0.5, integrator.Temperature()));
-				integrator.Acceleration(integrator.Temperature());
+				integrator.StartRamp(Math.Max(0.001, integrator.StartRamp()));
+				integrator.StartRamp(Math.Min(0.5, integrator.StartRamp()));
+				integrator.StopRamp(integrator.StartRamp());
 				break;
 			case CurveOrder.Undecic:
 				x2 = span * span;
@@ -474,7 +474,7 @@ internal sealed class PolynomialCurve : IDataSource {
 					targets[10] = 0.0;
 					targets[11] = 0.0;
 					targets[12] = 0.0;
-					IndividualFactory.CreateIndividual().Integrate(count, ref points, ref derivativeOrders, ref targets, ref coefficients);
+					IndividualFactory.CreateIndividual().FitPolynomial(count, ref points, ref derivativeOrders, ref targets, ref coefficients);
 				} else {
 					// Plain undecic: the terms up to position^3 come from v0, a0 and j0, and the
 					// fourth derivative is zero at both ends (slots 4 and 5 are 0 here, and the
@@ -552,7 +552,7 @@ internal sealed class PolynomialCurve : IDataSource {
 					targets[8] = j1;
 					targets[9] = 0.0;
 					targets[10] = 0.0;
-					IndividualFactory.CreateIndividual().Integrate(count, ref points, ref derivativeOrders, ref targets, ref coefficients);
+					IndividualFactory.CreateIndividual().FitPolynomial(count, ref points, ref derivativeOrders, ref targets, ref coefficients);
 				} else {
 					// Plain nonic: the slot 4 term is 0, so the fourth derivative is zero at
 					// position 0. Slots 10 and 11 are zeroed, so ComputeStateAtPoint sees degree
@@ -859,9 +859,9 @@ internal sealed class PolynomialCurve : IDataSource {
 				// velocity uses the second half [0.5, 1], with the value measured back from the
 				// law's midpoint value of 0.5.
 				if (v1 >= v0) {
-					integrator.Integrate(position / span * 0.5, ref state);
+					integrator.EvaluateMotion(position / span * 0.5, ref state);
 				} else {
-					integrator.Integrate(0.5 + position / span * 0.5, ref state);
+					integrator.EvaluateMotion(0.5 + position / span * 0.5, ref state);
 				}
 				if (v1 >= v0) {
 					currentValue = state[0] * x11 + v0 * position;

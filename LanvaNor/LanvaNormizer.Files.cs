@@ -387,9 +387,9 @@ namespace LanvaNor
 			{
 				double velocity = Path3DDialog.Velocities[i] * parameterLength / moveTime;
 				double acceleration = Path3DDialog.AccelerationProfile[i] * parameterLength / (moveTime * moveTime);
-				curve.D(Path3DDialog.NormalizedPositions[i] * parameterLength + curve.B()[1]);
-				law.Rows.Add("0", i.ToString(CultureInfo.InvariantCulture), Short(curve.H()), Short(curve.h() * velocity),
-					Short(curve.I() * velocity * velocity + curve.h() * acceleration));
+				curve.Evaluate(Path3DDialog.NormalizedPositions[i] * parameterLength + curve.Knots()[1]);
+				law.Rows.Add("0", i.ToString(CultureInfo.InvariantCulture), Short(curve.Value()), Short(curve.FirstDerivative() * velocity),
+					Short(curve.SecondDerivative() * velocity * velocity + curve.FirstDerivative() * acceleration));
 			}
 			return plan;
 		}
@@ -474,7 +474,7 @@ namespace LanvaNor
 				case LicenseModule.OptimizeCurves:
 					// The curve key is shared by every polynomial; the splines read it from their
 					// first segment, where the library sets it too (CurveBounds.Reset).
-					Path3DDialog.spline1D_Y.F()[0].LoadName(key);
+					Path3DDialog.spline1D_Y.Segments()[0].LoadName(key);
 					return Path3DDialog.spline1D_Y.v() != StringTable.StringEntry044();
 				case LicenseModule.Viewer3D:
 					viewerLicense.LicenseKey = key;

@@ -506,27 +506,27 @@ namespace Path3D
 		{
 			if (knotIndex == 1)
 			{
-				if (position > PathDialog.spline1D.B()[knotIndex + 1] - minKnotSpacing)
+				if (position > PathDialog.spline1D.Knots()[knotIndex + 1] - minKnotSpacing)
 				{
-					position = PathDialog.spline1D.B()[knotIndex + 1] - minKnotSpacing;
+					position = PathDialog.spline1D.Knots()[knotIndex + 1] - minKnotSpacing;
 				}
 			}
-			else if (knotIndex == PathDialog.spline1D.A())
+			else if (knotIndex == PathDialog.spline1D.PointCount())
 			{
-				if (position < PathDialog.spline1D.B()[knotIndex - 1] + minKnotSpacing)
+				if (position < PathDialog.spline1D.Knots()[knotIndex - 1] + minKnotSpacing)
 				{
-					position = PathDialog.spline1D.B()[knotIndex - 1] + minKnotSpacing;
+					position = PathDialog.spline1D.Knots()[knotIndex - 1] + minKnotSpacing;
 				}
 			}
 			else
 			{
-				if (position > PathDialog.spline1D.B()[knotIndex + 1] - minKnotSpacing)
+				if (position > PathDialog.spline1D.Knots()[knotIndex + 1] - minKnotSpacing)
 				{
-					position = PathDialog.spline1D.B()[knotIndex + 1] - minKnotSpacing;
+					position = PathDialog.spline1D.Knots()[knotIndex + 1] - minKnotSpacing;
 				}
-				if (position < PathDialog.spline1D.B()[knotIndex - 1] + minKnotSpacing)
+				if (position < PathDialog.spline1D.Knots()[knotIndex - 1] + minKnotSpacing)
 				{
-					position = PathDialog.spline1D.B()[knotIndex - 1] + minKnotSpacing;
+					position = PathDialog.spline1D.Knots()[knotIndex - 1] + minKnotSpacing;
 				}
 			}
 		}
@@ -557,8 +557,8 @@ namespace Path3D
 				// so only horizontal moves take effect. The other splines take Y from the mouse.
 				if (PathDialog.spline1D == PathDialog.spline1D_X)
 				{
-					PathDialog.spline1D.D(xValue);
-					yValue = PathDialog.spline1D.H();
+					PathDialog.spline1D.Evaluate(xValue);
+					yValue = PathDialog.spline1D.Value();
 				}
 				else
 				{
@@ -644,18 +644,18 @@ namespace Path3D
 					// m_ParameterLength, offset by the first knot, gives the spline argument. The
 					// derivatives of the spline are then scaled by the time derivatives of that
 					// parameter.
-					PathDialog.spline1D.D(PathDialog.NormalizedPositions[sampleIndex] * PathDialog.m_ParameterLength + PathDialog.spline1D.B()[1]);
-					position = PathDialog.spline1D.H();
+					PathDialog.spline1D.Evaluate(PathDialog.NormalizedPositions[sampleIndex] * PathDialog.m_ParameterLength + PathDialog.spline1D.Knots()[1]);
+					position = PathDialog.spline1D.Value();
 					// dx/dt = x'(s) * ds/dt, where ds/dt is the normalized velocity times
 					// m_ParameterLength / moveTime.
-					velocity = PathDialog.spline1D.h() * (PathDialog.Velocities[sampleIndex] * PathDialog.m_ParameterLength / moveTime);
+					velocity = PathDialog.spline1D.FirstDerivative() * (PathDialog.Velocities[sampleIndex] * PathDialog.m_ParameterLength / moveTime);
 					term = PathDialog.Velocities[sampleIndex] * PathDialog.m_ParameterLength / moveTime;
 					term *= term;
 					// d²x/dt² = x''(s) * (ds/dt)² + x'(s) * d²s/dt². The first term is built here
 					// and the second is added below.
-					double sum = PathDialog.spline1D.I() * term;
+					double sum = PathDialog.spline1D.SecondDerivative() * term;
 					term = PathDialog.AccelerationProfile[sampleIndex] * PathDialog.m_ParameterLength / (moveTime * moveTime);
-					sum += PathDialog.spline1D.h() * term;
+					sum += PathDialog.spline1D.FirstDerivative() * term;
 					acceleration = sum;
 					if (jerkLabel.Text == StringTable.StringEntry043() || jerkLabel.Text == StringTable.StringEntry025())
 					{
@@ -663,11 +663,11 @@ namespace Path3D
 						sum = PathDialog.AccelerationProfile[sampleIndex] * PathDialog.m_ParameterLength / (moveTime * moveTime);
 						// Third-derivative chain rule: 3 * x''(s) * ds/dt * d²s/dt² + x'''(s) *
 						// (ds/dt)³ + x'(s) * d³s/dt³.
-						sum = 3.0 * term * sum * PathDialog.spline1D.I();
+						sum = 3.0 * term * sum * PathDialog.spline1D.SecondDerivative();
 						term = term * term * term;
-						sum += PathDialog.spline1D.i() * term;
+						sum += PathDialog.spline1D.ThirdDerivative() * term;
 						term = PathDialog.JerkProfile[sampleIndex] * PathDialog.m_ParameterLength / (moveTime * moveTime * moveTime);
-						sum += PathDialog.spline1D.h() * term;
+						sum += PathDialog.spline1D.FirstDerivative() * term;
 						jerk = sum;
 					}
 					else
@@ -705,15 +705,15 @@ namespace Path3D
 			{
 				// In position mode the cursor is clamped to the knot span B()[1]..B()[A()]. Knot
 				// arrays are used 1-based throughout this class.
-				cursorX = Math.Min(cursorX, PathDialog.spline1D.B()[PathDialog.spline1D.A()]);
-				cursorX = Math.Max(PathDialog.spline1D.B()[1], cursorX);
-				PathDialog.spline1D.D(cursorX);
-				position = PathDialog.spline1D.H();
-				velocity = PathDialog.spline1D.h();
-				acceleration = PathDialog.spline1D.I();
+				cursorX = Math.Min(cursorX, PathDialog.spline1D.Knots()[PathDialog.spline1D.PointCount()]);
+				cursorX = Math.Max(PathDialog.spline1D.Knots()[1], cursorX);
+				PathDialog.spline1D.Evaluate(cursorX);
+				position = PathDialog.spline1D.Value();
+				velocity = PathDialog.spline1D.FirstDerivative();
+				acceleration = PathDialog.spline1D.SecondDerivative();
 				if (jerkLabel.Text == StringTable.StringEntry043() || jerkLabel.Text == StringTable.StringEntry025())
 				{
-					jerk = PathDialog.spline1D.i();
+					jerk = PathDialog.spline1D.ThirdDerivative();
 				}
 				else
 				{
@@ -721,7 +721,7 @@ namespace Path3D
 				}
 				// g() is read after D(cursorX). The ratio places the evaluated abscissa within
 				// the knot span. A span of zero width would divide by zero.
-				chartIndex = (int)(pointCount * (PathDialog.spline1D.g() - PathDialog.spline1D.B()[1]) / (PathDialog.spline1D.B()[PathDialog.spline1D.A()] - PathDialog.spline1D.B()[1]));
+				chartIndex = (int)(pointCount * (PathDialog.spline1D.EvaluatedAt() - PathDialog.spline1D.Knots()[1]) / (PathDialog.spline1D.Knots()[PathDialog.spline1D.PointCount()] - PathDialog.spline1D.Knots()[1]));
 			}
 			chartIndex = Math.Max(0, chartIndex);
 			chartIndex = Math.Min(chartIndex, pointCount);
@@ -815,9 +815,9 @@ namespace Path3D
 						{
 							jerkLabel.Text = StringTable.StringEntry048();
 						}
-						for (knot = 1; knot <= PathDialog.spline1D.A(); knot++)
+						for (knot = 1; knot <= PathDialog.spline1D.PointCount(); knot++)
 						{
-							chart1.Series[1].Points.Add(new DataPoint(PathDialog.spline1D.B()[knot], PathDialog.spline1D.b()[knot]));
+							chart1.Series[1].Points.Add(new DataPoint(PathDialog.spline1D.Knots()[knot], PathDialog.spline1D.Values()[knot]));
 						}
 					}
 					else
@@ -876,16 +876,16 @@ namespace Path3D
 				time = (double)i / GlobalMembersPath3DForm.DIMPOINTS * moveTime;
 				// Every branch below reads h(), I(), i() and g(), so the spline is evaluated once
 				// per sample here, before any series is filled.
-				PathDialog.spline1D.D(PathDialog.NormalizedPositions[i] * PathDialog.m_ParameterLength + PathDialog.spline1D.B()[1]);
+				PathDialog.spline1D.Evaluate(PathDialog.NormalizedPositions[i] * PathDialog.m_ParameterLength + PathDialog.spline1D.Knots()[1]);
 				if (xAxisLabel.Text == StringTable.StringEntry028())
 				{
-					xPlot = PathDialog.spline1D.g();
-					yPlot = PathDialog.spline1D.H();
+					xPlot = PathDialog.spline1D.EvaluatedAt();
+					yPlot = PathDialog.spline1D.Value();
 				}
 				else
 				{
 					xPlot = time;
-					yPlot = PathDialog.spline1D.H();
+					yPlot = PathDialog.spline1D.Value();
 				}
 				if (PathDialog.m_OptiCategory == OptimizationCategory.CAM)
 				{
@@ -901,11 +901,11 @@ namespace Path3D
 				{
 					chart1.Series[0].Points.Add(new DataPoint(time, PathDialog.m_pointPairs[PathDialog.m_DataBufferFillIndex, i, 13]));
 				}
-				velocity = PathDialog.spline1D.h() * (PathDialog.Velocities[i] * PathDialog.m_ParameterLength / moveTime);
+				velocity = PathDialog.spline1D.FirstDerivative() * (PathDialog.Velocities[i] * PathDialog.m_ParameterLength / moveTime);
 				if (xAxisLabel.Text == StringTable.StringEntry028())
 				{
-					xPlot = PathDialog.spline1D.g();
-					yPlot = PathDialog.spline1D.h();
+					xPlot = PathDialog.spline1D.EvaluatedAt();
+					yPlot = PathDialog.spline1D.FirstDerivative();
 				}
 				else
 				{
@@ -939,14 +939,14 @@ namespace Path3D
 				}
 				term = PathDialog.Velocities[i] * PathDialog.m_ParameterLength / moveTime;
 				term *= term;
-				double sum = PathDialog.spline1D.I() * term;
+				double sum = PathDialog.spline1D.SecondDerivative() * term;
 				term = PathDialog.AccelerationProfile[i] * PathDialog.m_ParameterLength / (moveTime * moveTime);
-				sum += PathDialog.spline1D.h() * term;
+				sum += PathDialog.spline1D.FirstDerivative() * term;
 				acceleration = sum;
 				if (xAxisLabel.Text == StringTable.StringEntry028())
 				{
-					xPlot = PathDialog.spline1D.g();
-					yPlot = PathDialog.spline1D.I();
+					xPlot = PathDialog.spline1D.EvaluatedAt();
+					yPlot = PathDialog.spline1D.SecondDerivative();
 				}
 				else
 				{
@@ -980,15 +980,15 @@ namespace Path3D
 				{
 					term = PathDialog.Velocities[i] * PathDialog.m_ParameterLength / moveTime;
 					sum = PathDialog.AccelerationProfile[i] * PathDialog.m_ParameterLength / (moveTime * moveTime);
-					sum = 3.0 * term * sum * PathDialog.spline1D.I();
+					sum = 3.0 * term * sum * PathDialog.spline1D.SecondDerivative();
 					term = term * term * term;
-					sum += PathDialog.spline1D.i() * term;
+					sum += PathDialog.spline1D.ThirdDerivative() * term;
 					term = PathDialog.JerkProfile[i] * PathDialog.m_ParameterLength / (moveTime * moveTime * moveTime);
-					sum += PathDialog.spline1D.h() * term;
+					sum += PathDialog.spline1D.FirstDerivative() * term;
 					if (xAxisLabel.Text == StringTable.StringEntry028())
 					{
-						xPlot = PathDialog.spline1D.g();
-						yPlot = PathDialog.spline1D.i();
+						xPlot = PathDialog.spline1D.EvaluatedAt();
+						yPlot = PathDialog.spline1D.ThirdDerivative();
 					}
 					else
 					{
@@ -1025,8 +1025,8 @@ namespace Path3D
 					// getChartData's fallback.
 					if (xAxisLabel.Text == StringTable.StringEntry028())
 					{
-						xPlot = PathDialog.spline1D.g();
-						yPlot = PathDialog.spline1D.h() * PathDialog.spline1D.I();
+						xPlot = PathDialog.spline1D.EvaluatedAt();
+						yPlot = PathDialog.spline1D.FirstDerivative() * PathDialog.spline1D.SecondDerivative();
 					}
 					else
 					{
@@ -1062,10 +1062,10 @@ namespace Path3D
 			{
 				if (xAxisLabel.Text == StringTable.StringEntry028())
 				{
-					chart1.ChartAreas[0].AxisX.Minimum = PathDialog.spline1D.B()[1];
-					chart1.ChartAreas[0].AxisX.Maximum = PathDialog.spline1D.B()[PathDialog.spline1D.A()];
-					chart2.ChartAreas[0].AxisX.Minimum = PathDialog.spline1D.B()[1];
-					chart2.ChartAreas[0].AxisX.Maximum = PathDialog.spline1D.B()[PathDialog.spline1D.A()];
+					chart1.ChartAreas[0].AxisX.Minimum = PathDialog.spline1D.Knots()[1];
+					chart1.ChartAreas[0].AxisX.Maximum = PathDialog.spline1D.Knots()[PathDialog.spline1D.PointCount()];
+					chart2.ChartAreas[0].AxisX.Minimum = PathDialog.spline1D.Knots()[1];
+					chart2.ChartAreas[0].AxisX.Maximum = PathDialog.spline1D.Knots()[PathDialog.spline1D.PointCount()];
 				}
 				else
 				{

@@ -212,8 +212,8 @@ namespace Path3D
 			m_ActualMoveType = (MovementTypes) (comboBoxMoveType.SelectedIndex + 1);
 			if (m_ActualMoveType == MovementTypes.Linear)
 			{
-				NormMove.e(Convert.ToDouble(dataGridViewTangents[1, 0].Value));
-				NormMove.F(Convert.ToDouble(dataGridViewTangents[2, 0].Value));
+				NormMove.VelocityLimit(Convert.ToDouble(dataGridViewTangents[1, 0].Value));
+				NormMove.AccelerationLimit(Convert.ToDouble(dataGridViewTangents[2, 0].Value));
 			}
 			// Move time, start ramp and stop ramp come from the first ramp row only.
 			m_MoveTime  = Convert.ToDouble(dataGridViewRamps[0, 0].Value);
@@ -244,121 +244,121 @@ namespace Path3D
 			
 			// All three axes share one point count, and X also supplies the abscissa for Y and Z.
 			// With 5 grid rows there are 4 points, k = 1..4.
-			spline1D_X.A(dataGridViewBasePoints.Rows.Count - 1);
-			spline1D_Y.A(spline1D_X.A());
-			spline1D_Z.A(spline1D_X.A());
+			spline1D_X.PointCount(dataGridViewBasePoints.Rows.Count - 1);
+			spline1D_Y.PointCount(spline1D_X.PointCount());
+			spline1D_Z.PointCount(spline1D_X.PointCount());
 			// Sized count + 1 because filling starts at index 1; slot 0 stays 0.
-			m_RangePoint = new double[spline1D_Y.A() + 1];
-			m_RangeOrientation = new double[spline1D_Y.A() + 1];
-			for (int k = 1; k <= spline1D_Y.A(); k++)
+			m_RangePoint = new double[spline1D_Y.PointCount() + 1];
+			m_RangeOrientation = new double[spline1D_Y.PointCount() + 1];
+			for (int k = 1; k <= spline1D_Y.PointCount(); k++)
 			{
-				spline1D_X.B()[k] = Convert.ToDouble(dataGridViewBasePoints[0, k - 1].Value);
+				spline1D_X.Knots()[k] = Convert.ToDouble(dataGridViewBasePoints[0, k - 1].Value);
 				// For X the first and second arrays get the same value, so X maps the parameter
 				// onto itself.
-				spline1D_X.b()[k] = spline1D_X.B()[k];
+				spline1D_X.Values()[k] = spline1D_X.Knots()[k];
 				
-				spline1D_Y.B()[k] = spline1D_X.B()[k];
-				spline1D_Y.b()[k] = Convert.ToDouble(dataGridViewBasePoints[1, k - 1].Value);
+				spline1D_Y.Knots()[k] = spline1D_X.Knots()[k];
+				spline1D_Y.Values()[k] = Convert.ToDouble(dataGridViewBasePoints[1, k - 1].Value);
 				
-				spline1D_Z.B()[k] = spline1D_X.B()[k];
-				spline1D_Z.b()[k] = Convert.ToDouble(dataGridViewBasePoints[2, k - 1].Value);
+				spline1D_Z.Knots()[k] = spline1D_X.Knots()[k];
+				spline1D_Z.Values()[k] = Convert.ToDouble(dataGridViewBasePoints[2, k - 1].Value);
 				
-				spline1D_Y.N()[k] = Convert.ToDouble(dataGridViewBasePoints[6, k - 1].Value);
-				spline1D_Z.N()[k] = spline1D_Y.N()[k];
+				spline1D_Y.SmoothingDistance()[k] = Convert.ToDouble(dataGridViewBasePoints[6, k - 1].Value);
+				spline1D_Z.SmoothingDistance()[k] = spline1D_Y.SmoothingDistance()[k];
 				
 				m_RangePoint[k] = Convert.ToDouble(dataGridViewBasePoints[7, k - 1].Value);
 				m_RangeOrientation[k] = Convert.ToDouble(dataGridViewBasePoints[8, k - 1].Value);
 			}
 			
 			// X is always linear; only Y and Z follow the spline type chosen in the combo.
-			spline1D_X.A(SplineTypes.Linear);
+			spline1D_X.InterpolationType(SplineTypes.Linear);
 			if (comboBoxSplineType.SelectedItem == (object) StringTable.StringEntry107())
 			{
-				spline1D_Y.A(SplineTypes.Linear);
-				spline1D_Z.A(SplineTypes.Linear);
+				spline1D_Y.InterpolationType(SplineTypes.Linear);
+				spline1D_Z.InterpolationType(SplineTypes.Linear);
 			}
 			else if (comboBoxSplineType.SelectedItem == (object) StringTable.StringEntry197())
 			{
-				spline1D_Y.A(SplineTypes.UsrSpline);
-				spline1D_Z.A(SplineTypes.UsrSpline);
+				spline1D_Y.InterpolationType(SplineTypes.UsrSpline);
+				spline1D_Z.InterpolationType(SplineTypes.UsrSpline);
 			}
 			else if (comboBoxSplineType.SelectedItem == (object) StringTable.StringEntry198())
 			{
-				spline1D_Y.A(SplineTypes.KSpline);
-				spline1D_Z.A(SplineTypes.KSpline);
+				spline1D_Y.InterpolationType(SplineTypes.KSpline);
+				spline1D_Z.InterpolationType(SplineTypes.KSpline);
 			}
 			else if (comboBoxSplineType.SelectedItem == (object) StringTable.StringEntry199())
 			{
-				spline1D_Y.A(SplineTypes.CLSpline);
-				spline1D_Z.A(SplineTypes.CLSpline);
+				spline1D_Y.InterpolationType(SplineTypes.CLSpline);
+				spline1D_Z.InterpolationType(SplineTypes.CLSpline);
 			}
 			else
 			{
-				spline1D_Y.A(SplineTypes.Default);
-				spline1D_Z.A(SplineTypes.Default);
+				spline1D_Y.InterpolationType(SplineTypes.Default);
+				spline1D_Z.InterpolationType(SplineTypes.Default);
 			}
 			
-			for (int k = 1; k <= spline1D_Y.A(); k++)
+			for (int k = 1; k <= spline1D_Y.PointCount(); k++)
 			{
 				// Only odd grades are produced: index 0, 1, 2 gives 1, 3, 5. No selection (index
 				// -1) gives -1.
-				spline1D_Y.n()[k].A((PolyGrades) (2 * comboBoxSmoothGrade.SelectedIndex + 1));
-				spline1D_Z.n()[k].A((PolyGrades) (2 * comboBoxSmoothGrade.SelectedIndex + 1));
+				spline1D_Y.Blends()[k].A((PolyGrades) (2 * comboBoxSmoothGrade.SelectedIndex + 1));
+				spline1D_Z.Blends()[k].A((PolyGrades) (2 * comboBoxSmoothGrade.SelectedIndex + 1));
 				// Column 8 is compared with exactly 1; any other value, including 0.5 or 2, takes
 				// the false branch. The same column also fills m_RangeOrientation above.
 				if (Convert.ToDouble(dataGridViewBasePoints[8, k - 1].Value) == 1)
 				{
-					spline1D_Y.n()[k].A(true);
-					spline1D_Z.n()[k].A(true);
+					spline1D_Y.Blends()[k].A(true);
+					spline1D_Z.Blends()[k].A(true);
 				}
 				else
 				{
-					spline1D_Y.n()[k].A(false);
-					spline1D_Z.n()[k].A(false);
+					spline1D_Y.Blends()[k].A(false);
+					spline1D_Z.Blends()[k].A(false);
 				}
 			}
 			
 			// One fewer iteration than points, one per segment between neighbouring points. Grid
 			// row k - 1 holds the data of segment k.
-			for (int k = 1; k < spline1D_Y.A(); k++)
+			for (int k = 1; k < spline1D_Y.PointCount(); k++)
 			{
-				if (spline1D_Y.a() == SplineTypes.Default)
+				if (spline1D_Y.InterpolationType() == SplineTypes.Default)
 				{
 					// Per-segment values are only copied for Default splines. Columns 9 and 10
 					// hold the Y and Z grades, 11–16 the Y values and 17–22 the Z values. Columns
 					// 20–22 are the ones CAM mode shows at width 50.
-					spline1D_Y.F()[k].A((PolyGrades) (System.Convert.ToInt16(dataGridViewBasePoints[9, k - 1].Value)));
-					spline1D_Y.F()[k].B(Convert.ToDouble(dataGridViewBasePoints[11, k - 1].Value));
-					spline1D_Y.F()[k].b(Convert.ToDouble(dataGridViewBasePoints[12, k - 1].Value));
-					spline1D_Y.F()[k].C(Convert.ToDouble(dataGridViewBasePoints[13, k - 1].Value));
-					spline1D_Y.F()[k].c(Convert.ToDouble(dataGridViewBasePoints[14, k - 1].Value));
-					spline1D_Y.F()[k].D(Convert.ToDouble(dataGridViewBasePoints[15, k - 1].Value));
-					spline1D_Y.F()[k].d(Convert.ToDouble(dataGridViewBasePoints[16, k - 1].Value));
+					spline1D_Y.Segments()[k].A((PolyGrades) (System.Convert.ToInt16(dataGridViewBasePoints[9, k - 1].Value)));
+					spline1D_Y.Segments()[k].B(Convert.ToDouble(dataGridViewBasePoints[11, k - 1].Value));
+					spline1D_Y.Segments()[k].b(Convert.ToDouble(dataGridViewBasePoints[12, k - 1].Value));
+					spline1D_Y.Segments()[k].C(Convert.ToDouble(dataGridViewBasePoints[13, k - 1].Value));
+					spline1D_Y.Segments()[k].c(Convert.ToDouble(dataGridViewBasePoints[14, k - 1].Value));
+					spline1D_Y.Segments()[k].D(Convert.ToDouble(dataGridViewBasePoints[15, k - 1].Value));
+					spline1D_Y.Segments()[k].d(Convert.ToDouble(dataGridViewBasePoints[16, k - 1].Value));
 					
-					spline1D_Z.F()[k].A((PolyGrades) (System.Convert.ToInt16(dataGridViewBasePoints[10, k - 1].Value)));
-					spline1D_Z.F()[k].B(Convert.ToDouble(dataGridViewBasePoints[17, k - 1].Value));
-					spline1D_Z.F()[k].b(Convert.ToDouble(dataGridViewBasePoints[18, k - 1].Value));
-					spline1D_Z.F()[k].C(Convert.ToDouble(dataGridViewBasePoints[19, k - 1].Value));
-					spline1D_Z.F()[k].c(Convert.ToDouble(dataGridViewBasePoints[20, k - 1].Value));
-					spline1D_Z.F()[k].D(Convert.ToDouble(dataGridViewBasePoints[21, k - 1].Value));
-					spline1D_Z.F()[k].d(Convert.ToDouble(dataGridViewBasePoints[22, k - 1].Value));
+					spline1D_Z.Segments()[k].A((PolyGrades) (System.Convert.ToInt16(dataGridViewBasePoints[10, k - 1].Value)));
+					spline1D_Z.Segments()[k].B(Convert.ToDouble(dataGridViewBasePoints[17, k - 1].Value));
+					spline1D_Z.Segments()[k].b(Convert.ToDouble(dataGridViewBasePoints[18, k - 1].Value));
+					spline1D_Z.Segments()[k].C(Convert.ToDouble(dataGridViewBasePoints[19, k - 1].Value));
+					spline1D_Z.Segments()[k].c(Convert.ToDouble(dataGridViewBasePoints[20, k - 1].Value));
+					spline1D_Z.Segments()[k].D(Convert.ToDouble(dataGridViewBasePoints[21, k - 1].Value));
+					spline1D_Z.Segments()[k].d(Convert.ToDouble(dataGridViewBasePoints[22, k - 1].Value));
 					
 					if (Convert.ToDouble(dataGridViewBasePoints[8, k - 1].Value) == 1)
 					{
-						spline1D_Y.F()[k].A(true);
-						spline1D_Z.F()[k].A(true);
+						spline1D_Y.Segments()[k].A(true);
+						spline1D_Z.Segments()[k].A(true);
 					}
 					else
 					{
-						spline1D_Y.F()[k].A(false);
-						spline1D_Z.F()[k].A(false);
+						spline1D_Y.Segments()[k].A(false);
+						spline1D_Z.Segments()[k].A(false);
 					}
 				}
 				
 				// A nonzero value from column 6, or a KSpline or CLSpline type, needs a licence.
 				// This check runs after the arrays above were partly rewritten but before
 				// RecalculateSplines, so the earlier spline results stay unchanged.
-				if (spline1D_Y.N()[k] > 0 || spline1D_Y.a() == SplineTypes.KSpline || spline1D_Y.a() == SplineTypes.CLSpline)
+				if (spline1D_Y.SmoothingDistance()[k] > 0 || spline1D_Y.InterpolationType() == SplineTypes.KSpline || spline1D_Y.InterpolationType() == SplineTypes.CLSpline)
 				{
 					if (License.LicenseKey == StringTable.StringEntry044())
 					{
@@ -381,19 +381,19 @@ namespace Path3D
 
 			// Start boundary values come from the first segment row, end values from the last
 			// segment row. With n points that row is n - 2, for example row 3 for 5 points.
-			spline1D_Y.A(Convert.ToDouble(dataGridViewBasePoints[11, 0].Value));
-			spline1D_Y.B(Convert.ToDouble(dataGridViewBasePoints[13, 0].Value));
-			spline1D_Y.C(Convert.ToDouble(dataGridViewBasePoints[15, 0].Value));
-			spline1D_Y.a(Convert.ToDouble(dataGridViewBasePoints[12, spline1D_Y.A() - 2].Value));
-			spline1D_Y.b(Convert.ToDouble(dataGridViewBasePoints[14, spline1D_Y.A() - 2].Value));
-			spline1D_Y.c(Convert.ToDouble(dataGridViewBasePoints[16, spline1D_Y.A() - 2].Value));
+			spline1D_Y.StartDerivative(Convert.ToDouble(dataGridViewBasePoints[11, 0].Value));
+			spline1D_Y.StartSecondDerivative(Convert.ToDouble(dataGridViewBasePoints[13, 0].Value));
+			spline1D_Y.StartThirdDerivative(Convert.ToDouble(dataGridViewBasePoints[15, 0].Value));
+			spline1D_Y.EndDerivative(Convert.ToDouble(dataGridViewBasePoints[12, spline1D_Y.PointCount() - 2].Value));
+			spline1D_Y.EndSecondDerivative(Convert.ToDouble(dataGridViewBasePoints[14, spline1D_Y.PointCount() - 2].Value));
+			spline1D_Y.EndThirdDerivative(Convert.ToDouble(dataGridViewBasePoints[16, spline1D_Y.PointCount() - 2].Value));
 			
-			spline1D_Z.A(Convert.ToDouble(dataGridViewBasePoints[17, 0].Value));
-			spline1D_Z.B(Convert.ToDouble(dataGridViewBasePoints[19, 0].Value));
-			spline1D_Z.C(Convert.ToDouble(dataGridViewBasePoints[21, 0].Value));
-			spline1D_Z.a(Convert.ToDouble(dataGridViewBasePoints[18, spline1D_Z.A() - 2].Value));
-			spline1D_Z.b(Convert.ToDouble(dataGridViewBasePoints[20, spline1D_Z.A() - 2].Value));
-			spline1D_Z.c(Convert.ToDouble(dataGridViewBasePoints[22, spline1D_Z.A() - 2].Value));
+			spline1D_Z.StartDerivative(Convert.ToDouble(dataGridViewBasePoints[17, 0].Value));
+			spline1D_Z.StartSecondDerivative(Convert.ToDouble(dataGridViewBasePoints[19, 0].Value));
+			spline1D_Z.StartThirdDerivative(Convert.ToDouble(dataGridViewBasePoints[21, 0].Value));
+			spline1D_Z.EndDerivative(Convert.ToDouble(dataGridViewBasePoints[18, spline1D_Z.PointCount() - 2].Value));
+			spline1D_Z.EndSecondDerivative(Convert.ToDouble(dataGridViewBasePoints[20, spline1D_Z.PointCount() - 2].Value));
+			spline1D_Z.EndThirdDerivative(Convert.ToDouble(dataGridViewBasePoints[22, spline1D_Z.PointCount() - 2].Value));
 			// The buttons are disabled only once every entry has been read, so an entry that is no
 			// number leaves them usable.
 			if (m_OptiCategory == OptimizationCategory.CAM)
@@ -408,54 +408,54 @@ namespace Path3D
 			
 			// If the first and last column 6 values are equal and nonzero, the first branch is
 			// taken and the boundary values are not applied.
-			if (spline1D_Y.N()[1] != 0 && spline1D_Y.N()[1] == spline1D_Y.N()[spline1D_Y.A()])
+			if (spline1D_Y.SmoothingDistance()[1] != 0 && spline1D_Y.SmoothingDistance()[1] == spline1D_Y.SmoothingDistance()[spline1D_Y.PointCount()])
 			{
-				spline1D_Y.A(true);
+				spline1D_Y.UseOwnEnds(true);
 			}
-			else if (spline1D_Y.C() != 0 || spline1D_Y.D() != 0 || spline1D_Y.E() != 0 ||
-			         spline1D_Y.c() != 0 || spline1D_Y.d() != 0 || spline1D_Y.e() != 0)
+			else if (spline1D_Y.StartDerivative() != 0 || spline1D_Y.StartSecondDerivative() != 0 || spline1D_Y.StartThirdDerivative() != 0 ||
+			         spline1D_Y.EndDerivative() != 0 || spline1D_Y.EndSecondDerivative() != 0 || spline1D_Y.EndThirdDerivative() != 0)
 			{
-				spline1D_Y.B()[0] = spline1D_Y.B()[1];
-				spline1D_Y.b()[0] = spline1D_Y.b()[1];
-				spline1D_Y.n()[1].B(spline1D_Y.C());
-				spline1D_Y.n()[1].C(spline1D_Y.D());
-				spline1D_Y.n()[1].D(spline1D_Y.E());
+				spline1D_Y.Knots()[0] = spline1D_Y.Knots()[1];
+				spline1D_Y.Values()[0] = spline1D_Y.Values()[1];
+				spline1D_Y.Blends()[1].B(spline1D_Y.StartDerivative());
+				spline1D_Y.Blends()[1].C(spline1D_Y.StartSecondDerivative());
+				spline1D_Y.Blends()[1].D(spline1D_Y.StartThirdDerivative());
 				
-				spline1D_Y.B()[spline1D_Y.A() + 1] = spline1D_Y.B()[spline1D_Y.A()];
-				spline1D_Y.b()[spline1D_Y.A() + 1] = spline1D_Y.b()[spline1D_Y.A()];
-				spline1D_Y.n()[spline1D_Y.A()].b(spline1D_Y.c());
-				spline1D_Y.n()[spline1D_Y.A()].c(spline1D_Y.d());
-				spline1D_Y.n()[spline1D_Y.A()].d(spline1D_Y.e());
-				spline1D_Y.A(false);
+				spline1D_Y.Knots()[spline1D_Y.PointCount() + 1] = spline1D_Y.Knots()[spline1D_Y.PointCount()];
+				spline1D_Y.Values()[spline1D_Y.PointCount() + 1] = spline1D_Y.Values()[spline1D_Y.PointCount()];
+				spline1D_Y.Blends()[spline1D_Y.PointCount()].b(spline1D_Y.EndDerivative());
+				spline1D_Y.Blends()[spline1D_Y.PointCount()].c(spline1D_Y.EndSecondDerivative());
+				spline1D_Y.Blends()[spline1D_Y.PointCount()].d(spline1D_Y.EndThirdDerivative());
+				spline1D_Y.UseOwnEnds(false);
 			}
 			else
 			{
-				spline1D_Y.A(true);
+				spline1D_Y.UseOwnEnds(true);
 			}
 			
-			if (spline1D_Z.N()[1] != 0 && spline1D_Z.N()[1] == spline1D_Z.N()[spline1D_Z.A()])
+			if (spline1D_Z.SmoothingDistance()[1] != 0 && spline1D_Z.SmoothingDistance()[1] == spline1D_Z.SmoothingDistance()[spline1D_Z.PointCount()])
 			{
-				spline1D_Z.A(true);
+				spline1D_Z.UseOwnEnds(true);
 			}
-			else if (spline1D_Z.C() != 0 || spline1D_Z.D() != 0 || spline1D_Z.E() != 0 ||
-			         spline1D_Z.c() != 0 || spline1D_Z.d() != 0 || spline1D_Z.e() != 0)
+			else if (spline1D_Z.StartDerivative() != 0 || spline1D_Z.StartSecondDerivative() != 0 || spline1D_Z.StartThirdDerivative() != 0 ||
+			         spline1D_Z.EndDerivative() != 0 || spline1D_Z.EndSecondDerivative() != 0 || spline1D_Z.EndThirdDerivative() != 0)
 			{
-				spline1D_Z.B()[0] = spline1D_Z.B()[1];
-				spline1D_Z.b()[0] = spline1D_Z.b()[1];
-				spline1D_Z.n()[1].B(spline1D_Z.C());
-				spline1D_Z.n()[1].C(spline1D_Z.D());
-				spline1D_Z.n()[1].D(spline1D_Z.E());
+				spline1D_Z.Knots()[0] = spline1D_Z.Knots()[1];
+				spline1D_Z.Values()[0] = spline1D_Z.Values()[1];
+				spline1D_Z.Blends()[1].B(spline1D_Z.StartDerivative());
+				spline1D_Z.Blends()[1].C(spline1D_Z.StartSecondDerivative());
+				spline1D_Z.Blends()[1].D(spline1D_Z.StartThirdDerivative());
 				
-				spline1D_Z.B()[spline1D_Z.A() + 1] = spline1D_Z.B()[spline1D_Z.A()];
-				spline1D_Z.b()[spline1D_Z.A() + 1] = spline1D_Z.b()[spline1D_Z.A()];
-				spline1D_Z.n()[spline1D_Z.A()].b(spline1D_Z.c());
-				spline1D_Z.n()[spline1D_Z.A()].c(spline1D_Z.d());
-				spline1D_Z.n()[spline1D_Z.A()].d(spline1D_Z.e());
-				spline1D_Z.A(false);
+				spline1D_Z.Knots()[spline1D_Z.PointCount() + 1] = spline1D_Z.Knots()[spline1D_Z.PointCount()];
+				spline1D_Z.Values()[spline1D_Z.PointCount() + 1] = spline1D_Z.Values()[spline1D_Z.PointCount()];
+				spline1D_Z.Blends()[spline1D_Z.PointCount()].b(spline1D_Z.EndDerivative());
+				spline1D_Z.Blends()[spline1D_Z.PointCount()].c(spline1D_Z.EndSecondDerivative());
+				spline1D_Z.Blends()[spline1D_Z.PointCount()].d(spline1D_Z.EndThirdDerivative());
+				spline1D_Z.UseOwnEnds(false);
 			}
 			else
 			{
-				spline1D_Z.A(true);
+				spline1D_Z.UseOwnEnds(true);
 			}
 			
 			// Must follow every array and flag assignment above, since it reads them all.
@@ -527,8 +527,8 @@ namespace Path3D
 			m_ActualMoveType = (MovementTypes) (comboBoxMoveType.SelectedIndex + 1);
 			if (m_ActualMoveType == MovementTypes.Linear)
 			{
-				NormMove.e(Convert.ToDouble(dataGridViewTangents[1, 0].Value));
-				NormMove.F(Convert.ToDouble(dataGridViewTangents[2, 0].Value));
+				NormMove.VelocityLimit(Convert.ToDouble(dataGridViewTangents[1, 0].Value));
+				NormMove.AccelerationLimit(Convert.ToDouble(dataGridViewTangents[2, 0].Value));
 			}
 			m_MoveTime  = Convert.ToDouble(dataGridViewRamps[0, 0].Value);
 			m_StartRamp = Convert.ToDouble(dataGridViewRamps[1, 0].Value);
@@ -537,107 +537,107 @@ namespace Path3D
 			// As in ButtonCAM_Click, the dynamic move is created before the points are refreshed.
 			createDynamicMove(false);
 			
-			spline1D_X.A(dataGridViewBasePoints.Rows.Count - 1);
-			spline1D_Y.A(spline1D_X.A());
-			spline1D_Z.A(spline1D_X.A());
-			m_RangePoint = new double[spline1D_Y.A() + 1];
-			m_RangeOrientation = new double[spline1D_Y.A() + 1];
-			for (int k = 1; k <= spline1D_Y.A(); k++)
+			spline1D_X.PointCount(dataGridViewBasePoints.Rows.Count - 1);
+			spline1D_Y.PointCount(spline1D_X.PointCount());
+			spline1D_Z.PointCount(spline1D_X.PointCount());
+			m_RangePoint = new double[spline1D_Y.PointCount() + 1];
+			m_RangeOrientation = new double[spline1D_Y.PointCount() + 1];
+			for (int k = 1; k <= spline1D_Y.PointCount(); k++)
 			{
-				spline1D_X.B()[k] = Convert.ToDouble(dataGridViewBasePoints[0, k - 1].Value);
-				spline1D_X.b()[k] = spline1D_X.B()[k];
+				spline1D_X.Knots()[k] = Convert.ToDouble(dataGridViewBasePoints[0, k - 1].Value);
+				spline1D_X.Values()[k] = spline1D_X.Knots()[k];
 				
-				spline1D_Y.B()[k] = spline1D_X.B()[k];
-				spline1D_Y.b()[k] = Convert.ToDouble(dataGridViewBasePoints[1, k - 1].Value);
+				spline1D_Y.Knots()[k] = spline1D_X.Knots()[k];
+				spline1D_Y.Values()[k] = Convert.ToDouble(dataGridViewBasePoints[1, k - 1].Value);
 				
-				spline1D_Z.B()[k] = spline1D_X.B()[k];
-				spline1D_Z.b()[k] = Convert.ToDouble(dataGridViewBasePoints[2, k - 1].Value);
+				spline1D_Z.Knots()[k] = spline1D_X.Knots()[k];
+				spline1D_Z.Values()[k] = Convert.ToDouble(dataGridViewBasePoints[2, k - 1].Value);
 				
-				spline1D_Y.N()[k] = Convert.ToDouble(dataGridViewBasePoints[6, k - 1].Value);
-				spline1D_Z.N()[k] = spline1D_Y.N()[k];
+				spline1D_Y.SmoothingDistance()[k] = Convert.ToDouble(dataGridViewBasePoints[6, k - 1].Value);
+				spline1D_Z.SmoothingDistance()[k] = spline1D_Y.SmoothingDistance()[k];
 				
 				m_RangePoint[k] = Convert.ToDouble(dataGridViewBasePoints[7, k - 1].Value);
 				m_RangeOrientation[k] = Convert.ToDouble(dataGridViewBasePoints[8, k - 1].Value);
 			}
 			
-			spline1D_X.A(SplineTypes.Linear);
+			spline1D_X.InterpolationType(SplineTypes.Linear);
 			if (comboBoxSplineType.SelectedItem == (object) StringTable.StringEntry107())
 			{
-				spline1D_Y.A(SplineTypes.Linear);
-				spline1D_Z.A(SplineTypes.Linear);
+				spline1D_Y.InterpolationType(SplineTypes.Linear);
+				spline1D_Z.InterpolationType(SplineTypes.Linear);
 			}
 			else if (comboBoxSplineType.SelectedItem == (object) StringTable.StringEntry197())
 			{
-				spline1D_Y.A(SplineTypes.UsrSpline);
-				spline1D_Z.A(SplineTypes.UsrSpline);
+				spline1D_Y.InterpolationType(SplineTypes.UsrSpline);
+				spline1D_Z.InterpolationType(SplineTypes.UsrSpline);
 			}
 			else if (comboBoxSplineType.SelectedItem == (object) StringTable.StringEntry198())
 			{
-				spline1D_Y.A(SplineTypes.KSpline);
-				spline1D_Z.A(SplineTypes.KSpline);
+				spline1D_Y.InterpolationType(SplineTypes.KSpline);
+				spline1D_Z.InterpolationType(SplineTypes.KSpline);
 			}
 			else if (comboBoxSplineType.SelectedItem == (object) StringTable.StringEntry199())
 			{
-				spline1D_Y.A(SplineTypes.CLSpline);
-				spline1D_Z.A(SplineTypes.CLSpline);
+				spline1D_Y.InterpolationType(SplineTypes.CLSpline);
+				spline1D_Z.InterpolationType(SplineTypes.CLSpline);
 			}
 			else
 			{
-				spline1D_Y.A(SplineTypes.Default);
-				spline1D_Z.A(SplineTypes.Default);
+				spline1D_Y.InterpolationType(SplineTypes.Default);
+				spline1D_Z.InterpolationType(SplineTypes.Default);
 			}
 			
-			for (int k = 1; k <= spline1D_Y.A(); k++)
+			for (int k = 1; k <= spline1D_Y.PointCount(); k++)
 			{
-				spline1D_Y.n()[k].A((PolyGrades) (2 * comboBoxSmoothGrade.SelectedIndex + 1));
-				spline1D_Z.n()[k].A((PolyGrades) (2 * comboBoxSmoothGrade.SelectedIndex + 1));
+				spline1D_Y.Blends()[k].A((PolyGrades) (2 * comboBoxSmoothGrade.SelectedIndex + 1));
+				spline1D_Z.Blends()[k].A((PolyGrades) (2 * comboBoxSmoothGrade.SelectedIndex + 1));
 				if (Convert.ToDouble(dataGridViewBasePoints[8, k - 1].Value) == 1)
 				{
-					spline1D_Y.n()[k].A(true);
-					spline1D_Z.n()[k].A(true);
+					spline1D_Y.Blends()[k].A(true);
+					spline1D_Z.Blends()[k].A(true);
 				}
 				else
 				{
-					spline1D_Y.n()[k].A(false);
-					spline1D_Z.n()[k].A(false);
+					spline1D_Y.Blends()[k].A(false);
+					spline1D_Z.Blends()[k].A(false);
 				}
 			}
 			
-			for (int k = 1; k < spline1D_Y.A(); k++)
+			for (int k = 1; k < spline1D_Y.PointCount(); k++)
 			{
-				if (spline1D_Y.a() == SplineTypes.Default)
+				if (spline1D_Y.InterpolationType() == SplineTypes.Default)
 				{
-					spline1D_Y.F()[k].A((PolyGrades) (System.Convert.ToInt16(dataGridViewBasePoints[9, k - 1].Value)));
-					spline1D_Y.F()[k].B(Convert.ToDouble(dataGridViewBasePoints[11, k - 1].Value));
-					spline1D_Y.F()[k].b(Convert.ToDouble(dataGridViewBasePoints[12, k - 1].Value));
-					spline1D_Y.F()[k].C(Convert.ToDouble(dataGridViewBasePoints[13, k - 1].Value));
-					spline1D_Y.F()[k].c(Convert.ToDouble(dataGridViewBasePoints[14, k - 1].Value));
-					spline1D_Y.F()[k].D(Convert.ToDouble(dataGridViewBasePoints[15, k - 1].Value));
-					spline1D_Y.F()[k].d(Convert.ToDouble(dataGridViewBasePoints[16, k - 1].Value));
+					spline1D_Y.Segments()[k].A((PolyGrades) (System.Convert.ToInt16(dataGridViewBasePoints[9, k - 1].Value)));
+					spline1D_Y.Segments()[k].B(Convert.ToDouble(dataGridViewBasePoints[11, k - 1].Value));
+					spline1D_Y.Segments()[k].b(Convert.ToDouble(dataGridViewBasePoints[12, k - 1].Value));
+					spline1D_Y.Segments()[k].C(Convert.ToDouble(dataGridViewBasePoints[13, k - 1].Value));
+					spline1D_Y.Segments()[k].c(Convert.ToDouble(dataGridViewBasePoints[14, k - 1].Value));
+					spline1D_Y.Segments()[k].D(Convert.ToDouble(dataGridViewBasePoints[15, k - 1].Value));
+					spline1D_Y.Segments()[k].d(Convert.ToDouble(dataGridViewBasePoints[16, k - 1].Value));
 					
-					spline1D_Z.F()[k].A((PolyGrades) (System.Convert.ToInt16(dataGridViewBasePoints[10, k - 1].Value)));
-					spline1D_Z.F()[k].B(Convert.ToDouble(dataGridViewBasePoints[17, k - 1].Value));
-					spline1D_Z.F()[k].b(Convert.ToDouble(dataGridViewBasePoints[18, k - 1].Value));
-					spline1D_Z.F()[k].C(Convert.ToDouble(dataGridViewBasePoints[19, k - 1].Value));
-					spline1D_Z.F()[k].c(Convert.ToDouble(dataGridViewBasePoints[20, k - 1].Value));
-					spline1D_Z.F()[k].D(Convert.ToDouble(dataGridViewBasePoints[21, k - 1].Value));
-					spline1D_Z.F()[k].d(Convert.ToDouble(dataGridViewBasePoints[22, k - 1].Value));
+					spline1D_Z.Segments()[k].A((PolyGrades) (System.Convert.ToInt16(dataGridViewBasePoints[10, k - 1].Value)));
+					spline1D_Z.Segments()[k].B(Convert.ToDouble(dataGridViewBasePoints[17, k - 1].Value));
+					spline1D_Z.Segments()[k].b(Convert.ToDouble(dataGridViewBasePoints[18, k - 1].Value));
+					spline1D_Z.Segments()[k].C(Convert.ToDouble(dataGridViewBasePoints[19, k - 1].Value));
+					spline1D_Z.Segments()[k].c(Convert.ToDouble(dataGridViewBasePoints[20, k - 1].Value));
+					spline1D_Z.Segments()[k].D(Convert.ToDouble(dataGridViewBasePoints[21, k - 1].Value));
+					spline1D_Z.Segments()[k].d(Convert.ToDouble(dataGridViewBasePoints[22, k - 1].Value));
 					
 					if (Convert.ToDouble(dataGridViewBasePoints[8, k - 1].Value) == 1)
 					{
-						spline1D_Y.F()[k].A(true);
-						spline1D_Z.F()[k].A(true);
+						spline1D_Y.Segments()[k].A(true);
+						spline1D_Z.Segments()[k].A(true);
 					}
 					else
 					{
-						spline1D_Y.F()[k].A(false);
-						spline1D_Z.F()[k].A(false);
+						spline1D_Y.Segments()[k].A(false);
+						spline1D_Z.Segments()[k].A(false);
 					}
 				}
 				
 				// Reached without buttons having been disabled, so the re-enabling here only
 				// resets their state.
-				if (spline1D_Y.N()[k] > 0 || spline1D_Y.a() == SplineTypes.KSpline || spline1D_Y.a() == SplineTypes.CLSpline)
+				if (spline1D_Y.SmoothingDistance()[k] > 0 || spline1D_Y.InterpolationType() == SplineTypes.KSpline || spline1D_Y.InterpolationType() == SplineTypes.CLSpline)
 				{
 					if (License.LicenseKey == StringTable.StringEntry044())
 					{
@@ -658,70 +658,70 @@ namespace Path3D
 				}
 			}
 
-			spline1D_Y.A(Convert.ToDouble(dataGridViewBasePoints[11, 0].Value));
-			spline1D_Y.B(Convert.ToDouble(dataGridViewBasePoints[13, 0].Value));
-			spline1D_Y.C(Convert.ToDouble(dataGridViewBasePoints[15, 0].Value));
+			spline1D_Y.StartDerivative(Convert.ToDouble(dataGridViewBasePoints[11, 0].Value));
+			spline1D_Y.StartSecondDerivative(Convert.ToDouble(dataGridViewBasePoints[13, 0].Value));
+			spline1D_Y.StartThirdDerivative(Convert.ToDouble(dataGridViewBasePoints[15, 0].Value));
 			// Same last-segment-row rule as above: row count - 2, so 5 points read row 3.
-			spline1D_Y.a(Convert.ToDouble(dataGridViewBasePoints[12, spline1D_Y.A() - 2].Value));
-			spline1D_Y.b(Convert.ToDouble(dataGridViewBasePoints[14, spline1D_Y.A() - 2].Value));
-			spline1D_Y.c(Convert.ToDouble(dataGridViewBasePoints[16, spline1D_Y.A() - 2].Value));
+			spline1D_Y.EndDerivative(Convert.ToDouble(dataGridViewBasePoints[12, spline1D_Y.PointCount() - 2].Value));
+			spline1D_Y.EndSecondDerivative(Convert.ToDouble(dataGridViewBasePoints[14, spline1D_Y.PointCount() - 2].Value));
+			spline1D_Y.EndThirdDerivative(Convert.ToDouble(dataGridViewBasePoints[16, spline1D_Y.PointCount() - 2].Value));
 			
-			spline1D_Z.A(Convert.ToDouble(dataGridViewBasePoints[17, 0].Value));
-			spline1D_Z.B(Convert.ToDouble(dataGridViewBasePoints[19, 0].Value));
-			spline1D_Z.C(Convert.ToDouble(dataGridViewBasePoints[21, 0].Value));
-			spline1D_Z.a(Convert.ToDouble(dataGridViewBasePoints[18, spline1D_Z.A() - 2].Value));
-			spline1D_Z.b(Convert.ToDouble(dataGridViewBasePoints[20, spline1D_Z.A() - 2].Value));
-			spline1D_Z.c(Convert.ToDouble(dataGridViewBasePoints[22, spline1D_Z.A() - 2].Value));
+			spline1D_Z.StartDerivative(Convert.ToDouble(dataGridViewBasePoints[17, 0].Value));
+			spline1D_Z.StartSecondDerivative(Convert.ToDouble(dataGridViewBasePoints[19, 0].Value));
+			spline1D_Z.StartThirdDerivative(Convert.ToDouble(dataGridViewBasePoints[21, 0].Value));
+			spline1D_Z.EndDerivative(Convert.ToDouble(dataGridViewBasePoints[18, spline1D_Z.PointCount() - 2].Value));
+			spline1D_Z.EndSecondDerivative(Convert.ToDouble(dataGridViewBasePoints[20, spline1D_Z.PointCount() - 2].Value));
+			spline1D_Z.EndThirdDerivative(Convert.ToDouble(dataGridViewBasePoints[22, spline1D_Z.PointCount() - 2].Value));
 			
 			// Same boundary handling as ButtonCAM_Click; the two methods must stay in step.
-			if (spline1D_Y.N()[1] != 0 && spline1D_Y.N()[1] == spline1D_Y.N()[spline1D_Y.A()])
+			if (spline1D_Y.SmoothingDistance()[1] != 0 && spline1D_Y.SmoothingDistance()[1] == spline1D_Y.SmoothingDistance()[spline1D_Y.PointCount()])
 			{
-				spline1D_Y.A(true);
+				spline1D_Y.UseOwnEnds(true);
 			}
-			else if (spline1D_Y.C() != 0 || spline1D_Y.D() != 0 || spline1D_Y.E() != 0 ||
-			         spline1D_Y.c() != 0 || spline1D_Y.d() != 0 || spline1D_Y.e() != 0)
+			else if (spline1D_Y.StartDerivative() != 0 || spline1D_Y.StartSecondDerivative() != 0 || spline1D_Y.StartThirdDerivative() != 0 ||
+			         spline1D_Y.EndDerivative() != 0 || spline1D_Y.EndSecondDerivative() != 0 || spline1D_Y.EndThirdDerivative() != 0)
 			{
-				spline1D_Y.B()[0] = spline1D_Y.B()[1];
-				spline1D_Y.b()[0] = spline1D_Y.b()[1];
-				spline1D_Y.n()[1].B(spline1D_Y.C());
-				spline1D_Y.n()[1].C(spline1D_Y.D());
-				spline1D_Y.n()[1].D(spline1D_Y.E());
+				spline1D_Y.Knots()[0] = spline1D_Y.Knots()[1];
+				spline1D_Y.Values()[0] = spline1D_Y.Values()[1];
+				spline1D_Y.Blends()[1].B(spline1D_Y.StartDerivative());
+				spline1D_Y.Blends()[1].C(spline1D_Y.StartSecondDerivative());
+				spline1D_Y.Blends()[1].D(spline1D_Y.StartThirdDerivative());
 				
-				spline1D_Y.B()[spline1D_Y.A() + 1] = spline1D_Y.B()[spline1D_Y.A()];
-				spline1D_Y.b()[spline1D_Y.A() + 1] = spline1D_Y.b()[spline1D_Y.A()];
-				spline1D_Y.n()[spline1D_Y.A()].b(spline1D_Y.c());
-				spline1D_Y.n()[spline1D_Y.A()].c(spline1D_Y.d());
-				spline1D_Y.n()[spline1D_Y.A()].d(spline1D_Y.e());
-				spline1D_Y.A(false);
+				spline1D_Y.Knots()[spline1D_Y.PointCount() + 1] = spline1D_Y.Knots()[spline1D_Y.PointCount()];
+				spline1D_Y.Values()[spline1D_Y.PointCount() + 1] = spline1D_Y.Values()[spline1D_Y.PointCount()];
+				spline1D_Y.Blends()[spline1D_Y.PointCount()].b(spline1D_Y.EndDerivative());
+				spline1D_Y.Blends()[spline1D_Y.PointCount()].c(spline1D_Y.EndSecondDerivative());
+				spline1D_Y.Blends()[spline1D_Y.PointCount()].d(spline1D_Y.EndThirdDerivative());
+				spline1D_Y.UseOwnEnds(false);
 			}
 			else
 			{
-				spline1D_Y.A(true);
+				spline1D_Y.UseOwnEnds(true);
 			}
 			
-			if (spline1D_Z.N()[1] != 0 && spline1D_Z.N()[1] == spline1D_Z.N()[spline1D_Z.A()])
+			if (spline1D_Z.SmoothingDistance()[1] != 0 && spline1D_Z.SmoothingDistance()[1] == spline1D_Z.SmoothingDistance()[spline1D_Z.PointCount()])
 			{
-				spline1D_Z.A(true);
+				spline1D_Z.UseOwnEnds(true);
 			}
-			else if (spline1D_Z.C() != 0 || spline1D_Z.D() != 0 || spline1D_Z.E() != 0 ||
-			         spline1D_Z.c() != 0 || spline1D_Z.d() != 0 || spline1D_Z.e() != 0)
+			else if (spline1D_Z.StartDerivative() != 0 || spline1D_Z.StartSecondDerivative() != 0 || spline1D_Z.StartThirdDerivative() != 0 ||
+			         spline1D_Z.EndDerivative() != 0 || spline1D_Z.EndSecondDerivative() != 0 || spline1D_Z.EndThirdDerivative() != 0)
 			{
-				spline1D_Z.B()[0] = spline1D_Z.B()[1];
-				spline1D_Z.b()[0] = spline1D_Z.b()[1];
-				spline1D_Z.n()[1].B(spline1D_Z.C());
-				spline1D_Z.n()[1].C(spline1D_Z.D());
-				spline1D_Z.n()[1].D(spline1D_Z.E());
+				spline1D_Z.Knots()[0] = spline1D_Z.Knots()[1];
+				spline1D_Z.Values()[0] = spline1D_Z.Values()[1];
+				spline1D_Z.Blends()[1].B(spline1D_Z.StartDerivative());
+				spline1D_Z.Blends()[1].C(spline1D_Z.StartSecondDerivative());
+				spline1D_Z.Blends()[1].D(spline1D_Z.StartThirdDerivative());
 				
-				spline1D_Z.B()[spline1D_Z.A() + 1] = spline1D_Z.B()[spline1D_Z.A()];
-				spline1D_Z.b()[spline1D_Z.A() + 1] = spline1D_Z.b()[spline1D_Z.A()];
-				spline1D_Z.n()[spline1D_Z.A()].b(spline1D_Z.c());
-				spline1D_Z.n()[spline1D_Z.A()].c(spline1D_Z.d());
-				spline1D_Z.n()[spline1D_Z.A()].d(spline1D_Z.e());
-				spline1D_Z.A(false);
+				spline1D_Z.Knots()[spline1D_Z.PointCount() + 1] = spline1D_Z.Knots()[spline1D_Z.PointCount()];
+				spline1D_Z.Values()[spline1D_Z.PointCount() + 1] = spline1D_Z.Values()[spline1D_Z.PointCount()];
+				spline1D_Z.Blends()[spline1D_Z.PointCount()].b(spline1D_Z.EndDerivative());
+				spline1D_Z.Blends()[spline1D_Z.PointCount()].c(spline1D_Z.EndSecondDerivative());
+				spline1D_Z.Blends()[spline1D_Z.PointCount()].d(spline1D_Z.EndThirdDerivative());
+				spline1D_Z.UseOwnEnds(false);
 			}
 			else
 			{
-				spline1D_Z.A(true);
+				spline1D_Z.UseOwnEnds(true);
 			}
 			
 			RecalculateSplines();

@@ -19,14 +19,14 @@ namespace Path3D
             // Set before any branch starts. The target functions check m_OptimizationStatus on
             // every evaluation, so a Manual status seen there can stop the run.
             m_OptimizationStatus = OptimizationStatus.Running;
-            if (spline1D_Z.a() == SplineTypes.Linear)
+            if (spline1D_Z.InterpolationType() == SplineTypes.Linear)
             {
                 // Point tables are 1-based here. The loop runs from 1 through A(), so A() is the
                 // number of points and not an upper index bound.
-                for (int i = 1; i <= spline1D_Y.A(); i++)
+                for (int i = 1; i <= spline1D_Y.PointCount(); i++)
                 {
-                    spline1D_Y.B()[i] = spline1D_Z.B()[i];
-                    spline1D_Y.b()[i] = spline1D_Z.b()[i];
+                    spline1D_Y.Knots()[i] = spline1D_Z.Knots()[i];
+                    spline1D_Y.Values()[i] = spline1D_Z.Values()[i];
                 }
 
                 spline1D_Y.Calculate();
@@ -34,7 +34,7 @@ namespace Path3D
                 IOptimization.A((byte)0);
                 // Two parameters per interior point. The first and last points are left out, so 6
                 // points give 2 * (6 - 2) = 8 parameters.
-                IOptimization.A(2 * (spline1D_Y.A() - 2));
+                IOptimization.A(2 * (spline1D_Y.PointCount() - 2));
                 IOptimization.B((byte)0);
                 HillClimbing.A(SearchTypes.Full);
                 HillClimbing.B(0);
@@ -43,9 +43,9 @@ namespace Path3D
                 // Parameters are interleaved per interior point. Even slots hold the abscissa
                 // B()[i] and odd slots hold the value b()[i]. The read-back loop after Start()
                 // must keep this same order.
-                for (int i = 2; i < spline1D_Y.A(); i++)
+                for (int i = 2; i < spline1D_Y.PointCount(); i++)
                 {
-                    IOptimization.b()[paramIndex] = spline1D_Y.B()[i];
+                    IOptimization.b()[paramIndex] = spline1D_Y.Knots()[i];
                     if (m_FixedRangePoint >= 0)
                     {
                         // A fixed range of zero or more gives a symmetric window of plus or minus
@@ -75,38 +75,38 @@ namespace Path3D
 
                     // This condition repeats the outer branch, so inside this branch the else path
                     // below never runs.
-                    if (spline1D_Z.a() == SplineTypes.Linear)
+                    if (spline1D_Z.InterpolationType() == SplineTypes.Linear)
                     {
                         // The start value is moved by a third of the range. A point at or above
                         // both neighbours is moved up, and any other point is moved down. With a
                         // range of 3, a local peak of 10 starts at 11 and any other point of 10
                         // starts at 9.
-                        if ((spline1D_Y.b()[i] >= spline1D_Y.b()[i - 1]) & (spline1D_Y.b()[i] >= spline1D_Y.b()[i + 1]))
+                        if ((spline1D_Y.Values()[i] >= spline1D_Y.Values()[i - 1]) & (spline1D_Y.Values()[i] >= spline1D_Y.Values()[i + 1]))
                         {
                             if (m_FixedRangePoint >= 0)
                             {
                                 // After the shift the window is built around the shifted value,
                                 // not the original one. The window is then [b + r/3 - r, b + r/3 +
                                 // r].
-                                IOptimization.b()[paramIndex] = spline1D_Y.b()[i] + m_FixedRangePoint / 3;
+                                IOptimization.b()[paramIndex] = spline1D_Y.Values()[i] + m_FixedRangePoint / 3;
                             }
                             else
                             {
-                                IOptimization.b()[paramIndex] = spline1D_Y.b()[i] + m_RangePoint[i] / 3;
+                                IOptimization.b()[paramIndex] = spline1D_Y.Values()[i] + m_RangePoint[i] / 3;
                             }
                         }
                         else if (m_FixedRangePoint >= 0)
                         {
-                            IOptimization.b()[paramIndex] = spline1D_Y.b()[i] - m_FixedRangePoint / 3;
+                            IOptimization.b()[paramIndex] = spline1D_Y.Values()[i] - m_FixedRangePoint / 3;
                         }
                         else
                         {
-                            IOptimization.b()[paramIndex] = spline1D_Y.b()[i] - m_RangePoint[i] / 3;
+                            IOptimization.b()[paramIndex] = spline1D_Y.Values()[i] - m_RangePoint[i] / 3;
                         }
                     }
                     else
                     {
-                        IOptimization.b()[paramIndex] = spline1D_Y.b()[i];
+                        IOptimization.b()[paramIndex] = spline1D_Y.Values()[i];
                     }
                     if (m_FixedRangePoint >= 0)
                     {
@@ -144,11 +144,11 @@ namespace Path3D
                 // Results are read back in the same interleaved order used to load them: even
                 // slots into B(), odd slots into b().
                 paramIndex = 0;
-                for (int i = 2; i < spline1D_Y.A(); i++)
+                for (int i = 2; i < spline1D_Y.PointCount(); i++)
                 {
-                    spline1D_Y.B()[i] = IOptimization.H()[paramIndex];
+                    spline1D_Y.Knots()[i] = IOptimization.H()[paramIndex];
                     paramIndex++;
-                    spline1D_Y.b()[i] = IOptimization.H()[paramIndex];
+                    spline1D_Y.Values()[i] = IOptimization.H()[paramIndex];
                     paramIndex++;
                 }
 
@@ -169,7 +169,7 @@ namespace Path3D
                     ButtonStartStop.Text = StringTable.StringEntry106();
                 });
             }
-            else if (spline1D_Z.a() == SplineTypes.Hermite_a_Plus | spline1D_Z.a() == SplineTypes.Hermite_c1_Plus)
+            else if (spline1D_Z.InterpolationType() == SplineTypes.Hermite_a_Plus | spline1D_Z.InterpolationType() == SplineTypes.Hermite_c1_Plus)
             {
                 // Fixed arrays of 100 entries. Index 0 is never used, so at most 99 extrema plus
                 // the end point fit. A curve with more sign changes than that would go past the
@@ -180,14 +180,14 @@ namespace Path3D
                 double slope;
                 double previousSlope = 0d;
                 // span is the full abscissa span of spline1D_Z from its first point to its last.
-                double span = spline1D_Z.B()[spline1D_Z.A()] - spline1D_Z.B()[1];
+                double span = spline1D_Z.Knots()[spline1D_Z.PointCount()] - spline1D_Z.Knots()[1];
                 int j = 1;
                 // The span is sampled at 4001 evenly spaced points. With a span of 360, the steps
                 // are 0.09 apart.
                 for (int i = 0; i <= GlobalMembersPath3DForm.DIMPOINTS; i++)
                 {
-                    spline1D_Z.D(i * span / GlobalMembersPath3DForm.DIMPOINTS + spline1D_Z.B()[1]);
-                    slope = spline1D_Z.h();
+                    spline1D_Z.Evaluate(i * span / GlobalMembersPath3DForm.DIMPOINTS + spline1D_Z.Knots()[1]);
+                    slope = spline1D_Z.FirstDerivative();
                     // A change in the sign of h() between samples marks an extremum. Rising
                     // through zero stores isMaximum = false, and falling through zero stores isMaximum = true.
                     // previousSlope starts at 0, so the first sample with a nonzero h() is always recorded,
@@ -195,15 +195,15 @@ namespace Path3D
                     if ((slope > 0d) & (previousSlope <= 0d))
                     {
                         isMaximum[j] = false;
-                        extremumPositions[j] = spline1D_Z.g();
-                        extremumValues[j] = spline1D_Z.H();
+                        extremumPositions[j] = spline1D_Z.EvaluatedAt();
+                        extremumValues[j] = spline1D_Z.Value();
                         j++;
                     }
                     else if ((slope < 0d) & (previousSlope >= 0d))
                     {
                         isMaximum[j] = true;
-                        extremumPositions[j] = spline1D_Z.g();
-                        extremumValues[j] = spline1D_Z.H();
+                        extremumPositions[j] = spline1D_Z.EvaluatedAt();
+                        extremumValues[j] = spline1D_Z.Value();
                         j++;
                     }
 
@@ -212,45 +212,45 @@ namespace Path3D
 
                 // The end point is added only if the last extremum is not already exactly on it,
                 // so the end point is never stored twice.
-                if (extremumPositions[j - 1] != spline1D_Z.B()[spline1D_Z.A()])
+                if (extremumPositions[j - 1] != spline1D_Z.Knots()[spline1D_Z.PointCount()])
                 {
-                    extremumPositions[j] = spline1D_Z.B()[spline1D_Z.A()];
-                    extremumValues[j] = spline1D_Z.b()[spline1D_Z.A()];
+                    extremumPositions[j] = spline1D_Z.Knots()[spline1D_Z.PointCount()];
+                    extremumValues[j] = spline1D_Z.Values()[spline1D_Z.PointCount()];
                     j++;
                 }
 
                 // spline1D_Y is rebuilt as a linear spline with one point per recorded extremum. j
                 // was left one past the last filled index.
-                spline1D_Y.A(j - 1);
-                spline1D_Y.A(SplineTypes.Linear);
-                for (int i = 1; i <= spline1D_Y.A(); i++)
+                spline1D_Y.PointCount(j - 1);
+                spline1D_Y.InterpolationType(SplineTypes.Linear);
+                for (int i = 1; i <= spline1D_Y.PointCount(); i++)
                 {
-                    spline1D_Y.B()[i] = extremumPositions[i];
-                    spline1D_Y.b()[i] = extremumValues[i];
-                    if ((i > 1) & (i < spline1D_Y.A()))
+                    spline1D_Y.Knots()[i] = extremumPositions[i];
+                    spline1D_Y.Values()[i] = extremumValues[i];
+                    if ((i > 1) & (i < spline1D_Y.PointCount()))
                     {
                         // Every interior point copies N() from point 1, so all of them start from
                         // the same value.
-                        spline1D_Y.N()[i] = spline1D_Y.N()[1];
+                        spline1D_Y.SmoothingDistance()[i] = spline1D_Y.SmoothingDistance()[1];
                     }
 
                     // The smoothing grade list index maps onto odd PolyGrades: 0 gives 1, 1 gives
                     // 3, 2 gives 5.
-                    spline1D_Y.n()[i].A((PolyGrades)(2 * comboBoxSmoothGrade.SelectedIndex + 1));
+                    spline1D_Y.Blends()[i].A((PolyGrades)(2 * comboBoxSmoothGrade.SelectedIndex + 1));
                 }
 
                 spline1D_Y.Calculate();
                 IOptimization = HillClimbing;
                 IOptimization.A((byte)0);
-                IOptimization.A(2 * (spline1D_Y.A() - 2));
+                IOptimization.A(2 * (spline1D_Y.PointCount() - 2));
                 IOptimization.B((byte)0);
                 HillClimbing.A(SearchTypes.Full);
                 j = 0;
                 // Parameters are again interleaved per interior point, but here they are the value
                 // b() and N(). The abscissas stay fixed.
-                for (int i = 2; i < spline1D_Y.A(); i++)
+                for (int i = 2; i < spline1D_Y.PointCount(); i++)
                 {
-                    IOptimization.b()[j] = spline1D_Y.b()[i];
+                    IOptimization.b()[j] = spline1D_Y.Values()[i];
                     double rangePoint;
                     if (m_FixedRangePoint >= 0)
                     {
@@ -286,11 +286,11 @@ namespace Path3D
                     }
 
                     j++;
-                    IOptimization.b()[j] = spline1D_Y.N()[i];
+                    IOptimization.b()[j] = spline1D_Y.SmoothingDistance()[i];
                     // The window for N() runs from half of N below it to four times N above it.
                     // With N = 2 the window is [1, 10]. A negative N reverses the bounds.
-                    IOptimization.C()[j] = IOptimization.b()[j] - spline1D_Y.N()[i] / 2;
-                    IOptimization.c()[j] = IOptimization.b()[j] + spline1D_Y.N()[i] * 4;
+                    IOptimization.C()[j] = IOptimization.b()[j] - spline1D_Y.SmoothingDistance()[i] / 2;
+                    IOptimization.c()[j] = IOptimization.b()[j] + spline1D_Y.SmoothingDistance()[i] * 4;
                     IOptimization.D()[j] = 0.00000001d;
                     if (m_FixedRangePoint < 0)
                     {
@@ -310,11 +310,11 @@ namespace Path3D
                 bestCost = double.MaxValue;
                 IOptimization.Start();
                 j = 0;
-                for (int i = 2; i < spline1D_Y.A(); i++)
+                for (int i = 2; i < spline1D_Y.PointCount(); i++)
                 {
-                    spline1D_Y.b()[i] = IOptimization.H()[j];
+                    spline1D_Y.Values()[i] = IOptimization.H()[j];
                     j++;
-                    spline1D_Y.N()[i] = IOptimization.H()[j];
+                    spline1D_Y.SmoothingDistance()[i] = IOptimization.H()[j];
                     j++;
                 }
 
@@ -356,7 +356,7 @@ namespace Path3D
                 // Here one parameter per point covers every point of spline1D_Y. The loops below
                 // also add one parameter per point of spline1D_Z, so a total of 2 * A() parameters
                 // assumes both splines have the same number of points.
-                IOptimization.A(spline1D_Y.A() * 2);
+                IOptimization.A(spline1D_Y.PointCount() * 2);
                 IOptimization.B((byte)0);
                 if (m_OptimizationType == OptimizationType.GeneticAlgorithms)
                 {
@@ -375,10 +375,10 @@ namespace Path3D
                 {
                     // All Y values come first, then all Z values. TargetFunctionCAM and the
                     // read-back after Start() depend on this order.
-                    for (int i = 1; i <= spline1D_Y.A(); i++)
+                    for (int i = 1; i <= spline1D_Y.PointCount(); i++)
                     {
-                        IOptimization.b()[paramIndex] = spline1D_Y.b()[i];
-                        if ((i > 1) & (i < spline1D_Y.A()))
+                        IOptimization.b()[paramIndex] = spline1D_Y.Values()[i];
+                        if ((i > 1) & (i < spline1D_Y.PointCount()))
                         {
                             IOptimization.C()[paramIndex] = IOptimization.b()[paramIndex] - m_FixedRangePoint;
                             IOptimization.c()[paramIndex] = IOptimization.b()[paramIndex] + m_FixedRangePoint;
@@ -400,10 +400,10 @@ namespace Path3D
                         paramIndex++;
                     }
 
-                    for (int i = 1; i <= spline1D_Z.A(); i++)
+                    for (int i = 1; i <= spline1D_Z.PointCount(); i++)
                     {
-                        IOptimization.b()[paramIndex] = spline1D_Z.b()[i];
-                        if ((i > 1) & (i < spline1D_Z.A()))
+                        IOptimization.b()[paramIndex] = spline1D_Z.Values()[i];
+                        if ((i > 1) & (i < spline1D_Z.PointCount()))
                         {
                             IOptimization.C()[paramIndex] = IOptimization.b()[paramIndex] - m_FixedRangePoint;
                             IOptimization.c()[paramIndex] = IOptimization.b()[paramIndex] + m_FixedRangePoint;
@@ -427,9 +427,9 @@ namespace Path3D
                 {
                     // On the per-point range path the end points are not pinned. They get a window
                     // from m_RangePoint just like the interior points.
-                    for (int i = 1; i <= spline1D_Y.A(); i++)
+                    for (int i = 1; i <= spline1D_Y.PointCount(); i++)
                     {
-                        IOptimization.b()[paramIndex] = spline1D_Y.b()[i];
+                        IOptimization.b()[paramIndex] = spline1D_Y.Values()[i];
                         IOptimization.C()[paramIndex] = IOptimization.b()[paramIndex] - m_RangePoint[i];
                         IOptimization.c()[paramIndex] = IOptimization.b()[paramIndex] + m_RangePoint[i];
                         IOptimization.D()[paramIndex] = 0.001d;
@@ -441,9 +441,9 @@ namespace Path3D
                         paramIndex++;
                     }
 
-                    for (int i = 1; i <= spline1D_Z.A(); i++)
+                    for (int i = 1; i <= spline1D_Z.PointCount(); i++)
                     {
-                        IOptimization.b()[paramIndex] = spline1D_Z.b()[i];
+                        IOptimization.b()[paramIndex] = spline1D_Z.Values()[i];
                         // The Z values use the same m_RangePoint[i] indexing as the Y values, so
                         // point i of both splines shares one range.
                         IOptimization.C()[paramIndex] = IOptimization.b()[paramIndex] - m_RangePoint[i];
@@ -461,15 +461,15 @@ namespace Path3D
                 IOptimization.A(TargetFunctionCAM);
                 IOptimization.Start();
                 paramIndex = 0;
-                for (int i = 1; i <= spline1D_Y.A(); i++)
+                for (int i = 1; i <= spline1D_Y.PointCount(); i++)
                 {
-                    spline1D_Y.b()[i] = IOptimization.H()[paramIndex];
+                    spline1D_Y.Values()[i] = IOptimization.H()[paramIndex];
                     paramIndex++;
                 }
 
-                for (int i = 1; i <= spline1D_Z.A(); i++)
+                for (int i = 1; i <= spline1D_Z.PointCount(); i++)
                 {
-                    spline1D_Z.b()[i] = IOptimization.H()[paramIndex];
+                    spline1D_Z.Values()[i] = IOptimization.H()[paramIndex];
                     paramIndex++;
                 }
 
@@ -618,15 +618,15 @@ namespace Path3D
         {
             int paramIndex = 0;
             double cost;
-            for (int i = 1; i <= spline1D_Y.A(); i++)
+            for (int i = 1; i <= spline1D_Y.PointCount(); i++)
             {
-                spline1D_Y.b()[i] = optimizer.b()[paramIndex];
+                spline1D_Y.Values()[i] = optimizer.b()[paramIndex];
                 paramIndex++;
             }
 
-            for (int i = 1; i <= spline1D_Z.A(); i++)
+            for (int i = 1; i <= spline1D_Z.PointCount(); i++)
             {
-                spline1D_Z.b()[i] = optimizer.b()[paramIndex];
+                spline1D_Z.Values()[i] = optimizer.b()[paramIndex];
                 paramIndex++;
             }
 
@@ -637,19 +637,19 @@ namespace Path3D
                 spline1D_Y.EvaluateExtrema();
                 spline1D_Z.EvaluateExtrema();
                 cost = 0d;
-                for (int i = 1; i <= spline1D_Y.G(); i++)
+                for (int i = 1; i <= spline1D_Y.SegmentCount(); i++)
                 {
-                    cost += Math.Pow(spline1D_Y.l()[i] - spline1D_Y.L()[i], 2);
+                    cost += Math.Pow(spline1D_Y.MaxSecondDerivatives()[i] - spline1D_Y.MinSecondDerivatives()[i], 2);
                 }
 
-                for (int i = 1; i <= spline1D_Z.G(); i++)
+                for (int i = 1; i <= spline1D_Z.SegmentCount(); i++)
                 {
-                    cost += Math.Pow(spline1D_Z.l()[i] - spline1D_Z.L()[i], 2);
+                    cost += Math.Pow(spline1D_Z.MaxSecondDerivatives()[i] - spline1D_Z.MinSecondDerivatives()[i], 2);
                 }
 
                 // The cost is the Euclidean distance between l() and L() over all extrema of both
                 // splines, plus both l()[0] terms.
-                cost = Math.Sqrt(cost) + spline1D_Y.l()[0] + spline1D_Z.l()[0];
+                cost = Math.Sqrt(cost) + spline1D_Y.MaxSecondDerivatives()[0] + spline1D_Z.MaxSecondDerivatives()[0];
             }
             else
             {
@@ -659,7 +659,7 @@ namespace Path3D
             if (cost < bestCost)
             {
                 bestCost = cost;
-                m_ParameterLength = spline1D_Y.B()[spline1D_Y.A()] - spline1D_Y.B()[1];
+                m_ParameterLength = spline1D_Y.Knots()[spline1D_Y.PointCount()] - spline1D_Y.Knots()[1];
 
                 int bufferIndex;
                 // Improving results fill chart slots 1 to 1999. Once slot 1999 is reached, writing
@@ -678,12 +678,12 @@ namespace Path3D
                 // AccelerationProfile tables, which are indexed 0 to 4000.
                 for (int ix = 0; ix <= GlobalMembersPath3DForm.DIMPOINTS; ix++)
                 {
-                    spline1D_Y.D(NormalizedPositions[ix] * m_ParameterLength + spline1D_Y.B()[1]);
-                    spline1D_Z.D(spline1D_Y.g());
-                    m_pointPairs[bufferIndex, ix, 0] = Convert.ToSingle(spline1D_Y.g());
+                    spline1D_Y.Evaluate(NormalizedPositions[ix] * m_ParameterLength + spline1D_Y.Knots()[1]);
+                    spline1D_Z.Evaluate(spline1D_Y.EvaluatedAt());
+                    m_pointPairs[bufferIndex, ix, 0] = Convert.ToSingle(spline1D_Y.EvaluatedAt());
                     m_pointPairs[bufferIndex, ix, 1] = 0f;
-                    m_pointPairs[bufferIndex, ix, 2] = Convert.ToSingle(spline1D_Y.H());
-                    m_pointPairs[bufferIndex, ix, 3] = Convert.ToSingle(spline1D_Z.H());
+                    m_pointPairs[bufferIndex, ix, 2] = Convert.ToSingle(spline1D_Y.Value());
+                    m_pointPairs[bufferIndex, ix, 3] = Convert.ToSingle(spline1D_Z.Value());
                     m_pointPairs[bufferIndex, ix, 4] = 0f;
                     m_pointPairs[bufferIndex, ix, 5] = 0f;
                     m_pointPairs[bufferIndex, ix, 6] = 0f;
@@ -693,14 +693,14 @@ namespace Path3D
                     // 0.5, the first factor is 200^2 = 40000.
                     scale = Velocities[ix] * m_ParameterLength / moveTime;
                     scale *= scale;
-                    m_pointPairs[bufferIndex, ix, 8] = Convert.ToSingle(spline1D_Y.I() * scale);
+                    m_pointPairs[bufferIndex, ix, 8] = Convert.ToSingle(spline1D_Y.SecondDerivative() * scale);
                     scale = AccelerationProfile[ix] * m_ParameterLength / (moveTime * moveTime);
-                    m_pointPairs[bufferIndex, ix, 8] += Convert.ToSingle(spline1D_Y.h() * scale);
+                    m_pointPairs[bufferIndex, ix, 8] += Convert.ToSingle(spline1D_Y.FirstDerivative() * scale);
                     scale = Velocities[ix] * m_ParameterLength / moveTime;
                     scale *= scale;
-                    m_pointPairs[bufferIndex, ix, 9] = Convert.ToSingle(spline1D_Z.I() * scale);
+                    m_pointPairs[bufferIndex, ix, 9] = Convert.ToSingle(spline1D_Z.SecondDerivative() * scale);
                     scale = AccelerationProfile[ix] * m_ParameterLength / (moveTime * moveTime);
-                    m_pointPairs[bufferIndex, ix, 9] += Convert.ToSingle(spline1D_Z.h() * scale);
+                    m_pointPairs[bufferIndex, ix, 9] += Convert.ToSingle(spline1D_Z.FirstDerivative() * scale);
                     m_pointPairs[bufferIndex, ix, 10] = 0f;
                     m_pointPairs[bufferIndex, ix, 11] = 0f;
                     m_pointPairs[bufferIndex, ix, 12] = 0f;
@@ -801,7 +801,7 @@ namespace Path3D
                         {
                             for (int j = 0; j < spline.A(); j++)
                             {
-                                spline.c()[j].b()[i] += spline.b()[j];
+                                spline.c()[j].Values()[i] += spline.b()[j];
                             }
                         }
                     }
@@ -810,35 +810,35 @@ namespace Path3D
                     {
                         for (int j = 0; j < spline.A(); j++)
                         {
-                            dataGridViewBasePoints[j, i - 1].Value = Convert.ToString(spline.c()[j].b()[i]);
+                            dataGridViewBasePoints[j, i - 1].Value = Convert.ToString(spline.c()[j].Values()[i]);
                         }
                     }
 
                     for (int i = 1; i <= spline.a(); i++)
                     {
-                        dataGridViewBasePoints[3, i - 1].Value = Convert.ToString(spline1D_ROT_X.b()[i]);
-                        dataGridViewBasePoints[4, i - 1].Value = Convert.ToString(spline1D_ROT_Y.b()[i]);
-                        dataGridViewBasePoints[5, i - 1].Value = Convert.ToString(spline1D_ROT_Z.b()[i]);
+                        dataGridViewBasePoints[3, i - 1].Value = Convert.ToString(spline1D_ROT_X.Values()[i]);
+                        dataGridViewBasePoints[4, i - 1].Value = Convert.ToString(spline1D_ROT_Y.Values()[i]);
+                        dataGridViewBasePoints[5, i - 1].Value = Convert.ToString(spline1D_ROT_Z.Values()[i]);
                     }
                 }
                 else if (text == StringTable.StringEntry108())
                 {
-                    for (int i = 1; i <= spline1D_Y.A(); i++)
+                    for (int i = 1; i <= spline1D_Y.PointCount(); i++)
                     {
-                        dataGridViewBasePoints[0, i - 1].Value = Convert.ToString(spline1D_Y.B()[i]);
-                        dataGridViewBasePoints[1, i - 1].Value = Convert.ToString(spline1D_Y.b()[i]);
-                        dataGridViewBasePoints[2, i - 1].Value = Convert.ToString(spline1D_Z.b()[i]);
-                        dataGridViewBasePoints[6, i - 1].Value = Convert.ToString(spline1D_Y.N()[i]);
+                        dataGridViewBasePoints[0, i - 1].Value = Convert.ToString(spline1D_Y.Knots()[i]);
+                        dataGridViewBasePoints[1, i - 1].Value = Convert.ToString(spline1D_Y.Values()[i]);
+                        dataGridViewBasePoints[2, i - 1].Value = Convert.ToString(spline1D_Z.Values()[i]);
+                        dataGridViewBasePoints[6, i - 1].Value = Convert.ToString(spline1D_Y.SmoothingDistance()[i]);
                     }
                 }
                 else if (text == StringTable.StringEntry104())
                 {
-                    for (int i = 1; i <= spline1D_Y.A(); i++)
+                    for (int i = 1; i <= spline1D_Y.PointCount(); i++)
                     {
-                        dataGridViewBasePoints[0, i - 1].Value = Convert.ToString(spline1D_Y.B()[i]);
+                        dataGridViewBasePoints[0, i - 1].Value = Convert.ToString(spline1D_Y.Knots()[i]);
                         dataGridViewBasePoints[1, i - 1].Value = Convert.ToString(0d);
-                        dataGridViewBasePoints[2, i - 1].Value = Convert.ToString(spline1D_Y.b()[i]);
-                        dataGridViewBasePoints[6, i - 1].Value = Convert.ToString(spline1D_Y.N()[i]);
+                        dataGridViewBasePoints[2, i - 1].Value = Convert.ToString(spline1D_Y.Values()[i]);
+                        dataGridViewBasePoints[6, i - 1].Value = Convert.ToString(spline1D_Y.SmoothingDistance()[i]);
                     }
                 }
             }

@@ -188,21 +188,21 @@ namespace Path3D
 
                 // Point count is the grid row count minus the grid's last row.
                 this.spline.a(dataGridViewBasePoints.Rows.Count - 1);
-                this.spline1D_ROT_X.A(this.spline.a());
-                this.spline1D_ROT_Y.A(this.spline.a());
-                this.spline1D_ROT_Z.A(this.spline.a());
+                this.spline1D_ROT_X.PointCount(this.spline.a());
+                this.spline1D_ROT_Y.PointCount(this.spline.a());
+                this.spline1D_ROT_Z.PointCount(this.spline.a());
 
                 // With 4 or more points the joint splines get two fewer points, because the first
                 // and last Cartesian points are handled as lead-in and lead-out segments below.
                 if (this.spline.a() >= 4)
                 {
                     for (i = 0; i < 6; i++)
-                        this.spline_q[i].A(this.spline.a() - 2);
+                        this.spline_q[i].PointCount(this.spline.a() - 2);
                 }
                 else
                 {
                     for (i = 0; i < 6; i++)
-                        this.spline_q[i].A(this.spline.a());
+                        this.spline_q[i].PointCount(this.spline.a());
                 }
 
                 if ((comboBoxSplineType.SelectedItem == StringTable.StringEntry107()) ||
@@ -231,36 +231,36 @@ namespace Path3D
 
                 this.m_Energy = this.checkBoxEnergy.Checked;
 
-                this.spline1D_ROT_X.A(SiMoPoly.SplineTypes.BSpline);
-                this.spline1D_ROT_Y.A(SiMoPoly.SplineTypes.BSpline);
-                this.spline1D_ROT_Z.A(SiMoPoly.SplineTypes.BSpline);
+                this.spline1D_ROT_X.InterpolationType(SiMoPoly.SplineTypes.BSpline);
+                this.spline1D_ROT_Y.InterpolationType(SiMoPoly.SplineTypes.BSpline);
+                this.spline1D_ROT_Z.InterpolationType(SiMoPoly.SplineTypes.BSpline);
                 // For interpolating splines the rotation splines get 1e+30 in both A and a; other
                 // types get 0.
                 if (this.spline.B() == SiMoPoly.SplineTypes.ISpline)
                 {
-                    this.spline1D_ROT_X.A(1e+30);
-                    this.spline1D_ROT_X.a(1e+30);
-                    this.spline1D_ROT_Y.A(1e+30);
-                    this.spline1D_ROT_Y.a(1e+30);
-                    this.spline1D_ROT_Z.A(1e+30);
-                    this.spline1D_ROT_Z.a(1e+30);
+                    this.spline1D_ROT_X.StartDerivative(1e+30);
+                    this.spline1D_ROT_X.EndDerivative(1e+30);
+                    this.spline1D_ROT_Y.StartDerivative(1e+30);
+                    this.spline1D_ROT_Y.EndDerivative(1e+30);
+                    this.spline1D_ROT_Z.StartDerivative(1e+30);
+                    this.spline1D_ROT_Z.EndDerivative(1e+30);
                 }
                 else
                 {
-                    this.spline1D_ROT_X.A(0.0);
-                    this.spline1D_ROT_X.a(0.0);
-                    this.spline1D_ROT_Y.A(0.0);
-                    this.spline1D_ROT_Y.a(0.0);
-                    this.spline1D_ROT_Z.A(0.0);
-                    this.spline1D_ROT_Z.a(0.0);
+                    this.spline1D_ROT_X.StartDerivative(0.0);
+                    this.spline1D_ROT_X.EndDerivative(0.0);
+                    this.spline1D_ROT_Y.StartDerivative(0.0);
+                    this.spline1D_ROT_Y.EndDerivative(0.0);
+                    this.spline1D_ROT_Z.StartDerivative(0.0);
+                    this.spline1D_ROT_Z.EndDerivative(0.0);
                 }
 
-                this.spline1D_ROT_X.B(0.0);
-                this.spline1D_ROT_X.b(0.0);
-                this.spline1D_ROT_Y.B(0.0);
-                this.spline1D_ROT_Y.b(0.0);
-                this.spline1D_ROT_Z.B(0.0);
-                this.spline1D_ROT_Z.b(0.0);
+                this.spline1D_ROT_X.StartSecondDerivative(0.0);
+                this.spline1D_ROT_X.EndSecondDerivative(0.0);
+                this.spline1D_ROT_Y.StartSecondDerivative(0.0);
+                this.spline1D_ROT_Y.EndSecondDerivative(0.0);
+                this.spline1D_ROT_Z.StartSecondDerivative(0.0);
+                this.spline1D_ROT_Z.EndSecondDerivative(0.0);
 
                 // These arrays are indexed 1..point count; index 0 is unused.
                 this.m_RangePoint = new double[this.spline.a() + 1];
@@ -273,7 +273,7 @@ namespace Path3D
                 {
                     for (int k = 0; k < this.spline.A(); k++)
                     {
-                        this.spline.c()[k].b()[i] = System.Convert.ToDouble(dataGridViewBasePoints[k, i - 1].Value);
+                        this.spline.c()[k].Values()[i] = System.Convert.ToDouble(dataGridViewBasePoints[k, i - 1].Value);
                     }
 
                     this.spline.E()[i] = System.Convert.ToDouble(dataGridViewBasePoints[6, i - 1].Value);
@@ -330,12 +330,12 @@ namespace Path3D
                 if (j == this.spline.a())
                 {
                     for (i = 0; i < 6; i++)
-                        this.spline_q[i].A(SiMoPoly.SplineTypes.ISpline);
+                        this.spline_q[i].InterpolationType(SiMoPoly.SplineTypes.ISpline);
                 }
                 else
                 {
                     for (i = 0; i < 6; i++)
-                        this.spline_q[i].A(SiMoPoly.SplineTypes.BSpline);
+                        this.spline_q[i].InterpolationType(SiMoPoly.SplineTypes.BSpline);
                 }
 
                 // load user tangents
@@ -353,7 +353,7 @@ namespace Path3D
                     {
                         for (int k = 0; k < spline.A(); k++)
                         {
-                            spline.c()[k].b()[j] -= spline.b()[k];
+                            spline.c()[k].Values()[j] -= spline.b()[k];
                         }
                     }
                 }
@@ -375,31 +375,31 @@ namespace Path3D
 
                 for (i = 1; i <= this.spline.a(); i++)
                 {
-                    this.spline1D_ROT_X.B()[i] = this.spline.c()[0].B()[i];
-                    this.spline1D_ROT_Y.B()[i] = this.spline1D_ROT_X.B()[i];
-                    this.spline1D_ROT_Z.B()[i] = this.spline1D_ROT_X.B()[i];
+                    this.spline1D_ROT_X.Knots()[i] = this.spline.c()[0].Knots()[i];
+                    this.spline1D_ROT_Y.Knots()[i] = this.spline1D_ROT_X.Knots()[i];
+                    this.spline1D_ROT_Z.Knots()[i] = this.spline1D_ROT_X.Knots()[i];
 
                     for (j = 0; j < 3; j++)
                     {
                         // Lead offsets shift each point's parameter per axis; smoothing distances
                         // become the blend width N.
-                        this.spline.c()[j].B()[i] += this.m_PTP_LeadOffset[i, j];
-                        this.spline.c()[j].N()[i] = this.m_PTP_SmoothingDistance[i, j];
+                        this.spline.c()[j].Knots()[i] += this.m_PTP_LeadOffset[i, j];
+                        this.spline.c()[j].SmoothingDistance()[i] = this.m_PTP_SmoothingDistance[i, j];
                     }
 
-                    this.spline1D_ROT_X.B()[i] += this.m_PTP_LeadOffset[i, 3];
-                    this.spline1D_ROT_Y.B()[i] += this.m_PTP_LeadOffset[i, 4];
-                    this.spline1D_ROT_Z.B()[i] += this.m_PTP_LeadOffset[i, 5];
-                    this.spline1D_ROT_X.b()[i] = System.Convert.ToDouble(dataGridViewBasePoints[3, i - 1].Value);
-                    this.spline1D_ROT_Y.b()[i] = System.Convert.ToDouble(dataGridViewBasePoints[4, i - 1].Value);
-                    this.spline1D_ROT_Z.b()[i] = System.Convert.ToDouble(dataGridViewBasePoints[5, i - 1].Value);
+                    this.spline1D_ROT_X.Knots()[i] += this.m_PTP_LeadOffset[i, 3];
+                    this.spline1D_ROT_Y.Knots()[i] += this.m_PTP_LeadOffset[i, 4];
+                    this.spline1D_ROT_Z.Knots()[i] += this.m_PTP_LeadOffset[i, 5];
+                    this.spline1D_ROT_X.Values()[i] = System.Convert.ToDouble(dataGridViewBasePoints[3, i - 1].Value);
+                    this.spline1D_ROT_Y.Values()[i] = System.Convert.ToDouble(dataGridViewBasePoints[4, i - 1].Value);
+                    this.spline1D_ROT_Z.Values()[i] = System.Convert.ToDouble(dataGridViewBasePoints[5, i - 1].Value);
                     
                     if ((this.spline.B() == SiMoPoly.SplineTypes.BSpline) ||
-                        ((this.m_PTP) && (this.spline_q[0].a() == SiMoPoly.SplineTypes.ISpline)))
+                        ((this.m_PTP) && (this.spline_q[0].InterpolationType() == SiMoPoly.SplineTypes.ISpline)))
                     {
-                        this.spline1D_ROT_X.N()[i] = this.m_PTP_SmoothingDistance[i, 3];
-                        this.spline1D_ROT_Y.N()[i] = this.m_PTP_SmoothingDistance[i, 4];
-                        this.spline1D_ROT_Z.N()[i] = this.m_PTP_SmoothingDistance[i, 5];
+                        this.spline1D_ROT_X.SmoothingDistance()[i] = this.m_PTP_SmoothingDistance[i, 3];
+                        this.spline1D_ROT_Y.SmoothingDistance()[i] = this.m_PTP_SmoothingDistance[i, 4];
+                        this.spline1D_ROT_Z.SmoothingDistance()[i] = this.m_PTP_SmoothingDistance[i, 5];
                     }
                     else
                     {
@@ -408,15 +408,15 @@ namespace Path3D
                         // own value.
                         if ((i == 1) || (i == this.spline.a()))
                         {
-                            this.spline1D_ROT_X.N()[i] = this.spline.E()[i];
+                            this.spline1D_ROT_X.SmoothingDistance()[i] = this.spline.E()[i];
                         }
                         else
                         {
-                            this.spline1D_ROT_X.N()[i] = System.Math.Max(this.spline.E()[i], 1.0);
+                            this.spline1D_ROT_X.SmoothingDistance()[i] = System.Math.Max(this.spline.E()[i], 1.0);
                         }
 
-                        this.spline1D_ROT_Y.N()[i] = this.spline1D_ROT_X.N()[i];
-                        this.spline1D_ROT_Z.N()[i] = this.spline1D_ROT_X.N()[i];
+                        this.spline1D_ROT_Y.SmoothingDistance()[i] = this.spline1D_ROT_X.SmoothingDistance()[i];
+                        this.spline1D_ROT_Z.SmoothingDistance()[i] = this.spline1D_ROT_X.SmoothingDistance()[i];
                     }
 
                     j = i;
@@ -438,12 +438,12 @@ namespace Path3D
                         j = i - 1;
                     }
 
-                    pose[0] = this.spline.c()[0].b()[i];
-                    pose[1] = this.spline.c()[1].b()[i];
-                    pose[2] = this.spline.c()[2].b()[i];
-                    pose[3] = this.spline1D_ROT_X.b()[i];
-                    pose[4] = this.spline1D_ROT_Y.b()[i];
-                    pose[5] = this.spline1D_ROT_Z.b()[i];
+                    pose[0] = this.spline.c()[0].Values()[i];
+                    pose[1] = this.spline.c()[1].Values()[i];
+                    pose[2] = this.spline.c()[2].Values()[i];
+                    pose[3] = this.spline1D_ROT_X.Values()[i];
+                    pose[4] = this.spline1D_ROT_Y.Values()[i];
+                    pose[5] = this.spline1D_ROT_Z.Values()[i];
                     // Each inverse kinematics call starts from the previous solution so successive
                     // points stay on the same configuration branch.
                     this.robot.q = joints;
@@ -451,25 +451,25 @@ namespace Path3D
 
                     for (int k = 0; k < 6; k++)
                     {
-                        this.spline_q[k].B()[j] = this.spline.c()[0].B()[i] - this.m_PTP_LeadOffset[i, 0] +
+                        this.spline_q[k].Knots()[j] = this.spline.c()[0].Knots()[i] - this.m_PTP_LeadOffset[i, 0] +
                             this.m_PTP_LeadOffset[i, k];
-                        this.spline_q[k].b()[j] = joints[k];
-                        this.spline_q[k].N()[j] = this.m_PTP_SmoothingDistance[i, k];
+                        this.spline_q[k].Values()[j] = joints[k];
+                        this.spline_q[k].SmoothingDistance()[j] = this.m_PTP_SmoothingDistance[i, k];
 
                         // Combo index k maps to polynomial grade 2k+1; grades Four, Five and Six
                         // set the extra flag true.
-                        this.spline_q[k].n()[j].A(
+                        this.spline_q[k].Blends()[j].A(
                             (SiMoPoly.PolyGrades) (2 * comboBoxSmoothGrade.SelectedIndex + 1));
 
-                        if ((this.spline_q[k].n()[j].A() == SiMoPoly.PolyGrades.Four) ||
-                            (this.spline_q[k].n()[j].A() == SiMoPoly.PolyGrades.Five) ||
-                            (this.spline_q[k].n()[j].A() == SiMoPoly.PolyGrades.Six))
+                        if ((this.spline_q[k].Blends()[j].A() == SiMoPoly.PolyGrades.Four) ||
+                            (this.spline_q[k].Blends()[j].A() == SiMoPoly.PolyGrades.Five) ||
+                            (this.spline_q[k].Blends()[j].A() == SiMoPoly.PolyGrades.Six))
                         {
-                            this.spline_q[k].n()[j].A(true);
+                            this.spline_q[k].Blends()[j].A(true);
                         }
                         else
                         {
-                            this.spline_q[k].n()[j].A(false);
+                            this.spline_q[k].Blends()[j].A(false);
                         }
                     }
                 }
@@ -491,107 +491,107 @@ namespace Path3D
                 {
                     for (i = 0; i < 6; i++)
                     {
-                        joints[i] = this.spline_q[i].b()[1];
+                        joints[i] = this.spline_q[i].Values()[1];
                     }
 
                     // Every axis is evaluated at the X spline's parameter, because all axes share
                     // X's parameter knots.
-                    this.spline.c()[0].D(this.spline.c()[0].B()[2] - this.spline.E()[2]);
-                    this.spline.c()[1].D(this.spline.c()[0].B()[2] - this.spline.E()[2]);
-                    this.spline.c()[2].D(this.spline.c()[0].B()[2] - this.spline.E()[2]);
-                    this.spline1D_ROT_X.D(this.spline.c()[0].B()[2] - this.spline.E()[2]);
-                    this.spline1D_ROT_Y.D(this.spline.c()[0].B()[2] - this.spline.E()[2]);
-                    this.spline1D_ROT_Z.D(this.spline.c()[0].B()[2] - this.spline.E()[2]);
-                    pose[0] = this.spline.c()[0].H();
-                    pose[1] = this.spline.c()[1].H();
-                    pose[2] = this.spline.c()[2].H();
-                    pose[3] = this.spline1D_ROT_X.H();
-                    pose[4] = this.spline1D_ROT_Y.H();
-                    pose[5] = this.spline1D_ROT_Z.H();
-                    this.spline.c()[0].D(this.spline.c()[0].B()[2] - this.spline.E()[2]);
-                    this.spline.c()[1].D(this.spline.c()[0].B()[2] - this.spline.E()[2]);
-                    this.spline.c()[2].D(this.spline.c()[0].B()[2] - this.spline.E()[2]);
-                    this.spline1D_ROT_X.D(this.spline.c()[0].B()[2] - this.spline.E()[2]);
-                    this.spline1D_ROT_Y.D(this.spline.c()[0].B()[2] - this.spline.E()[2]);
-                    this.spline1D_ROT_Z.D(this.spline.c()[0].B()[2] - this.spline.E()[2]);
-                    poseVelocity[0] = this.spline.c()[0].h();
-                    poseVelocity[1] = this.spline.c()[1].h();
-                    poseVelocity[2] = this.spline.c()[2].h();
-                    poseVelocity[3] = this.spline1D_ROT_X.h();
-                    poseVelocity[4] = this.spline1D_ROT_Y.h();
-                    poseVelocity[5] = this.spline1D_ROT_Z.h();
+                    this.spline.c()[0].Evaluate(this.spline.c()[0].Knots()[2] - this.spline.E()[2]);
+                    this.spline.c()[1].Evaluate(this.spline.c()[0].Knots()[2] - this.spline.E()[2]);
+                    this.spline.c()[2].Evaluate(this.spline.c()[0].Knots()[2] - this.spline.E()[2]);
+                    this.spline1D_ROT_X.Evaluate(this.spline.c()[0].Knots()[2] - this.spline.E()[2]);
+                    this.spline1D_ROT_Y.Evaluate(this.spline.c()[0].Knots()[2] - this.spline.E()[2]);
+                    this.spline1D_ROT_Z.Evaluate(this.spline.c()[0].Knots()[2] - this.spline.E()[2]);
+                    pose[0] = this.spline.c()[0].Value();
+                    pose[1] = this.spline.c()[1].Value();
+                    pose[2] = this.spline.c()[2].Value();
+                    pose[3] = this.spline1D_ROT_X.Value();
+                    pose[4] = this.spline1D_ROT_Y.Value();
+                    pose[5] = this.spline1D_ROT_Z.Value();
+                    this.spline.c()[0].Evaluate(this.spline.c()[0].Knots()[2] - this.spline.E()[2]);
+                    this.spline.c()[1].Evaluate(this.spline.c()[0].Knots()[2] - this.spline.E()[2]);
+                    this.spline.c()[2].Evaluate(this.spline.c()[0].Knots()[2] - this.spline.E()[2]);
+                    this.spline1D_ROT_X.Evaluate(this.spline.c()[0].Knots()[2] - this.spline.E()[2]);
+                    this.spline1D_ROT_Y.Evaluate(this.spline.c()[0].Knots()[2] - this.spline.E()[2]);
+                    this.spline1D_ROT_Z.Evaluate(this.spline.c()[0].Knots()[2] - this.spline.E()[2]);
+                    poseVelocity[0] = this.spline.c()[0].FirstDerivative();
+                    poseVelocity[1] = this.spline.c()[1].FirstDerivative();
+                    poseVelocity[2] = this.spline.c()[2].FirstDerivative();
+                    poseVelocity[3] = this.spline1D_ROT_X.FirstDerivative();
+                    poseVelocity[4] = this.spline1D_ROT_Y.FirstDerivative();
+                    poseVelocity[5] = this.spline1D_ROT_Z.FirstDerivative();
                     this.robot.q = joints;
                     this.robot.inv_kine(pose, poseVelocity, poseAcceleration, ref joints, ref qd, ref qdd);
 
                     for (i = 0; i < 6; i++)
                     {
-                        if (this.spline_q[i].a() == SiMoPoly.SplineTypes.ISpline)
+                        if (this.spline_q[i].InterpolationType() == SiMoPoly.SplineTypes.ISpline)
                         {
-                            this.spline_q[i].A(qd[i]);
+                            this.spline_q[i].StartDerivative(qd[i]);
                         }
                         else
                         {
                             // For non-interpolating splines an extra knot 0 sits one blend width
                             // before knot 1, holding the boundary joint values, velocity and
                             // acceleration.
-                            this.spline_q[i].B()[0] = this.spline_q[i].B()[1] - this.spline_q[i].N()[1];
-                            this.spline_q[i].b()[0] = joints[i];
-                            this.spline_q[i].n()[1].B(qd[i]);
-                            this.spline_q[i].n()[1].C(qdd[i]);
-                            this.spline_q[i].n()[1].D(0.0);
+                            this.spline_q[i].Knots()[0] = this.spline_q[i].Knots()[1] - this.spline_q[i].SmoothingDistance()[1];
+                            this.spline_q[i].Values()[0] = joints[i];
+                            this.spline_q[i].Blends()[1].B(qd[i]);
+                            this.spline_q[i].Blends()[1].C(qdd[i]);
+                            this.spline_q[i].Blends()[1].D(0.0);
                         }
                     }
 
                     for (i = 0; i < 6; i++)
                     {
-                        joints[i] = this.spline_q[i].b()[this.spline_q[i].A()];
+                        joints[i] = this.spline_q[i].Values()[this.spline_q[i].PointCount()];
                     }
 
-                    this.spline.c()[0].D(this.spline.c()[0].B()[this.spline.a() - 1] +
+                    this.spline.c()[0].Evaluate(this.spline.c()[0].Knots()[this.spline.a() - 1] +
                                          this.spline.E()[this.spline.a() - 1]);
-                    this.spline.c()[1].D(this.spline.c()[0].B()[this.spline.a() - 1] +
+                    this.spline.c()[1].Evaluate(this.spline.c()[0].Knots()[this.spline.a() - 1] +
                                          this.spline.E()[this.spline.a() - 1]);
-                    this.spline.c()[2].D(this.spline.c()[0].B()[this.spline.a() - 1] +
+                    this.spline.c()[2].Evaluate(this.spline.c()[0].Knots()[this.spline.a() - 1] +
                                          this.spline.E()[this.spline.a() - 1]);
                     
-                   this.spline1D_ROT_X.D(this.spline.c()[0].B()[this.spline.a() - 1] +
+                   this.spline1D_ROT_X.Evaluate(this.spline.c()[0].Knots()[this.spline.a() - 1] +
                                           this.spline.E()[this.spline.a() - 1]);
-                    this.spline1D_ROT_Y.D(this.spline.c()[0].B()[this.spline.a() - 1] +
+                    this.spline1D_ROT_Y.Evaluate(this.spline.c()[0].Knots()[this.spline.a() - 1] +
                                           this.spline.E()[this.spline.a() - 1]);
-                    this.spline1D_ROT_Z.D(this.spline.c()[0].B()[this.spline.a() - 1] +
+                    this.spline1D_ROT_Z.Evaluate(this.spline.c()[0].Knots()[this.spline.a() - 1] +
                                           this.spline.E()[this.spline.a() - 1]);
-                    pose[0] = this.spline.c()[0].H();
-                    pose[1] = this.spline.c()[1].H();
-                    pose[2] = this.spline.c()[2].H();
-                    pose[3] = this.spline1D_ROT_X.H();
-                    pose[4] = this.spline1D_ROT_Y.H();
-                    pose[5] = this.spline1D_ROT_Z.H();
-                    poseVelocity[0] = this.spline.c()[0].h();
-                    poseVelocity[1] = this.spline.c()[1].h();
-                    poseVelocity[2] = this.spline.c()[2].h();
-                    poseVelocity[3] = this.spline1D_ROT_X.h();
-                    poseVelocity[4] = this.spline1D_ROT_Y.h();
-                    poseVelocity[5] = this.spline1D_ROT_Z.h();
+                    pose[0] = this.spline.c()[0].Value();
+                    pose[1] = this.spline.c()[1].Value();
+                    pose[2] = this.spline.c()[2].Value();
+                    pose[3] = this.spline1D_ROT_X.Value();
+                    pose[4] = this.spline1D_ROT_Y.Value();
+                    pose[5] = this.spline1D_ROT_Z.Value();
+                    poseVelocity[0] = this.spline.c()[0].FirstDerivative();
+                    poseVelocity[1] = this.spline.c()[1].FirstDerivative();
+                    poseVelocity[2] = this.spline.c()[2].FirstDerivative();
+                    poseVelocity[3] = this.spline1D_ROT_X.FirstDerivative();
+                    poseVelocity[4] = this.spline1D_ROT_Y.FirstDerivative();
+                    poseVelocity[5] = this.spline1D_ROT_Z.FirstDerivative();
                     this.robot.q = joints;
                     this.robot.inv_kine(pose, poseVelocity, poseAcceleration, ref joints, ref qd, ref qdd);
 
                     for (i = 0; i < 6; i++)
                     {
-                        if (this.spline_q[i].a() == SiMoPoly.SplineTypes.ISpline)
+                        if (this.spline_q[i].InterpolationType() == SiMoPoly.SplineTypes.ISpline)
                         {
-                            this.spline_q[i].a(qd[i]);
+                            this.spline_q[i].EndDerivative(qd[i]);
                         }
                         else
                         {
                             // Mirrors the start: a knot after the last one, one blend width
                             // further on, holds the end joint state.
-                            this.spline_q[i].B()[this.spline_q[i].A() + 1] =
-                                this.spline_q[i].B()[this.spline_q[i].A()] + this.spline_q[i].N()[
-                                    this.spline_q[i].A()];
-                            this.spline_q[i].b()[this.spline_q[i].A() + 1] = joints[i];
-                            this.spline_q[i].n()[this.spline_q[i].A()].b(qd[i]);
-                            this.spline_q[i].n()[this.spline_q[i].A()].c(qdd[i]);
-                            this.spline_q[i].n()[this.spline_q[i].A()].d(0.0);
+                            this.spline_q[i].Knots()[this.spline_q[i].PointCount() + 1] =
+                                this.spline_q[i].Knots()[this.spline_q[i].PointCount()] + this.spline_q[i].SmoothingDistance()[
+                                    this.spline_q[i].PointCount()];
+                            this.spline_q[i].Values()[this.spline_q[i].PointCount() + 1] = joints[i];
+                            this.spline_q[i].Blends()[this.spline_q[i].PointCount()].b(qd[i]);
+                            this.spline_q[i].Blends()[this.spline_q[i].PointCount()].c(qdd[i]);
+                            this.spline_q[i].Blends()[this.spline_q[i].PointCount()].d(0.0);
                         }
                     }
                 }
@@ -600,10 +600,10 @@ namespace Path3D
                     // With fewer than 4 points all joint boundary values are zero.
                     for (i = 0; i < 6; i++)
                     {
-                        this.spline_q[i].A(0.0);
-                        this.spline_q[i].B(0.0);
-                        this.spline_q[i].a(0.0);
-                        this.spline_q[i].b(0.0);
+                        this.spline_q[i].StartDerivative(0.0);
+                        this.spline_q[i].StartSecondDerivative(0.0);
+                        this.spline_q[i].EndDerivative(0.0);
+                        this.spline_q[i].EndSecondDerivative(0.0);
                     }
                 }
                 
@@ -627,7 +627,7 @@ namespace Path3D
                 this.m_Path = checkBoxPath.Checked;
                 this.m_ShowAccel = checkBoxGA.Checked;
                 moveTime = this.m_MoveTime;
-                this.m_ParameterLength = this.spline.c()[0].B()[this.spline.a()] - this.spline.c()[0].B()[1];
+                this.m_ParameterLength = this.spline.c()[0].Knots()[this.spline.a()] - this.spline.c()[0].Knots()[1];
 
                 // A value of -2 in the orientation box derives each inner joint blend width from
                 // the change in slope on both sides of the knot, scaled by (length/moveTime)², with a
@@ -660,13 +660,13 @@ namespace Path3D
                                 curvatureScale = -0.1 * this.m_FixedRangeOrientation /
                                               System.Math.Pow(this.m_ParameterLength / moveTime, 2.0);
 
-                                this.spline_q[k].N()[j] = System.Math.Abs(
-                                                              (this.spline_q[k].b()[j + 1] - this.spline_q[k].b()[j]) /
-                                                              (this.spline_q[k].B()[j + 1] - this.spline_q[k].B()[j]) -
-                                                              (this.spline_q[k].b()[j] - this.spline_q[k].b()[j - 1]) /
-                                                              (this.spline_q[k].B()[j] - this.spline_q[k].B()[j - 1])) /
+                                this.spline_q[k].SmoothingDistance()[j] = System.Math.Abs(
+                                                              (this.spline_q[k].Values()[j + 1] - this.spline_q[k].Values()[j]) /
+                                                              (this.spline_q[k].Knots()[j + 1] - this.spline_q[k].Knots()[j]) -
+                                                              (this.spline_q[k].Values()[j] - this.spline_q[k].Values()[j - 1]) /
+                                                              (this.spline_q[k].Knots()[j] - this.spline_q[k].Knots()[j - 1])) /
                                                           curvatureScale / 2;
-                                this.spline_q[k].N()[j] = System.Math.Max(this.spline_q[k].N()[j], 0.1);
+                                this.spline_q[k].SmoothingDistance()[j] = System.Math.Max(this.spline_q[k].SmoothingDistance()[j], 0.1);
                             }
                         }
                     }
@@ -690,34 +690,34 @@ namespace Path3D
                     if ((!(this.m_PTP)) ||
                         ((this.spline.a() >= 4) &&
                          (((this.NormalizedPositions[i] * this.m_ParameterLength) <
-                           (this.spline.c()[0].B()[2] - this.spline.c()[0].B()[1] - this.spline.E()[2])) ||
+                           (this.spline.c()[0].Knots()[2] - this.spline.c()[0].Knots()[1] - this.spline.E()[2])) ||
                           ((this.NormalizedPositions[i] * this.m_ParameterLength) >
-                           (this.spline.c()[0].B()[this.spline.a() - 1] - this.spline.c()[0].B()[1] +
+                           (this.spline.c()[0].Knots()[this.spline.a() - 1] - this.spline.c()[0].Knots()[1] +
                             this.spline.E()[this.spline.a() - 1])))))
                     {
-                        this.spline.c()[0].D(this.NormalizedPositions[i] * this.m_ParameterLength);
-                        this.spline.c()[1].D(this.NormalizedPositions[i] * this.m_ParameterLength);
-                        this.spline.c()[2].D(this.NormalizedPositions[i] * this.m_ParameterLength);
+                        this.spline.c()[0].Evaluate(this.NormalizedPositions[i] * this.m_ParameterLength);
+                        this.spline.c()[1].Evaluate(this.NormalizedPositions[i] * this.m_ParameterLength);
+                        this.spline.c()[2].Evaluate(this.NormalizedPositions[i] * this.m_ParameterLength);
                         // Columns 0 and 1 both receive the X coordinate; columns 2..6 hold Y, Z
                         // and the three rotations, 7..12 the joint values and 13 the power or
                         // force trace.
-                        this.m_pointPairs[0, i, 0] = System.Convert.ToSingle(this.spline.c()[0].H());
-                        this.m_pointPairs[0, i, 1] = System.Convert.ToSingle(this.spline.c()[0].H());
-                        this.m_pointPairs[0, i, 2] = System.Convert.ToSingle(this.spline.c()[1].H());
-                        this.m_pointPairs[0, i, 3] = System.Convert.ToSingle(this.spline.c()[2].H());
-                        this.spline1D_ROT_X.D(this.NormalizedPositions[i] * this.m_ParameterLength);
-                        this.m_pointPairs[0, i, 4] = System.Convert.ToSingle(this.spline1D_ROT_X.H());
-                        this.spline1D_ROT_Y.D(this.NormalizedPositions[i] * this.m_ParameterLength);
-                        this.m_pointPairs[0, i, 5] = System.Convert.ToSingle(this.spline1D_ROT_Y.H());
-                        this.spline1D_ROT_Z.D(this.NormalizedPositions[i] * this.m_ParameterLength);
-                        this.m_pointPairs[0, i, 6] = System.Convert.ToSingle(this.spline1D_ROT_Z.H());
+                        this.m_pointPairs[0, i, 0] = System.Convert.ToSingle(this.spline.c()[0].Value());
+                        this.m_pointPairs[0, i, 1] = System.Convert.ToSingle(this.spline.c()[0].Value());
+                        this.m_pointPairs[0, i, 2] = System.Convert.ToSingle(this.spline.c()[1].Value());
+                        this.m_pointPairs[0, i, 3] = System.Convert.ToSingle(this.spline.c()[2].Value());
+                        this.spline1D_ROT_X.Evaluate(this.NormalizedPositions[i] * this.m_ParameterLength);
+                        this.m_pointPairs[0, i, 4] = System.Convert.ToSingle(this.spline1D_ROT_X.Value());
+                        this.spline1D_ROT_Y.Evaluate(this.NormalizedPositions[i] * this.m_ParameterLength);
+                        this.m_pointPairs[0, i, 5] = System.Convert.ToSingle(this.spline1D_ROT_Y.Value());
+                        this.spline1D_ROT_Z.Evaluate(this.NormalizedPositions[i] * this.m_ParameterLength);
+                        this.m_pointPairs[0, i, 6] = System.Convert.ToSingle(this.spline1D_ROT_Z.Value());
 
-                        pose[0] = this.spline.c()[0].H();
-                        pose[1] = this.spline.c()[1].H();
-                        pose[2] = this.spline.c()[2].H();
-                        pose[3] = this.spline1D_ROT_X.H();
-                        pose[4] = this.spline1D_ROT_Y.H();
-                        pose[5] = this.spline1D_ROT_Z.H();
+                        pose[0] = this.spline.c()[0].Value();
+                        pose[1] = this.spline.c()[1].Value();
+                        pose[2] = this.spline.c()[2].Value();
+                        pose[3] = this.spline1D_ROT_X.Value();
+                        pose[4] = this.spline1D_ROT_Y.Value();
+                        pose[5] = this.spline1D_ROT_Z.Value();
                         joints = this.robot.inv_kine(pose);
 
                         for (j = 0; j < 6; j++)
@@ -730,8 +730,8 @@ namespace Path3D
                     {
                         for (j = 0; j < 6; j++)
                         {
-                            this.spline_q[j].D(this.NormalizedPositions[i] * this.m_ParameterLength);
-                            joints[j] = this.spline_q[j].H();
+                            this.spline_q[j].Evaluate(this.NormalizedPositions[i] * this.m_ParameterLength);
+                            joints[j] = this.spline_q[j].Value();
                         }
 
                         // In the joint-space branch the Cartesian pose for the chart is rebuilt by
@@ -782,23 +782,23 @@ namespace Path3D
                             if ((!this.m_PTP) ||
                                 ((this.spline.a() >= 4) &&
                                  (((this.NormalizedPositions[i] * this.m_ParameterLength) <
-                                   (this.spline.c()[0].B()[2] - this.spline.c()[0].B()[1] - this.spline.E()[2])) ||
+                                   (this.spline.c()[0].Knots()[2] - this.spline.c()[0].Knots()[1] - this.spline.E()[2])) ||
                                   ((this.NormalizedPositions[i] * this.m_ParameterLength) >
-                                   (this.spline.c()[0].B()[this.spline.a() - 1] - this.spline.c()[0].B()[1] +
+                                   (this.spline.c()[0].Knots()[this.spline.a() - 1] - this.spline.c()[0].Knots()[1] +
                                     this.spline.E()[this.spline.a() - 1])))))
                             {
-                                this.spline.c()[0].D(this.NormalizedPositions[i] * this.m_ParameterLength);
-                                this.spline.c()[1].D(this.NormalizedPositions[i] * this.m_ParameterLength);
-                                this.spline.c()[2].D(this.NormalizedPositions[i] * this.m_ParameterLength);
-                                pose[0] = this.spline.c()[0].H();
-                                pose[1] = this.spline.c()[1].H();
-                                pose[2] = this.spline.c()[2].H();
-                                this.spline1D_ROT_X.D(this.NormalizedPositions[i] * this.m_ParameterLength);
-                                pose[3] = this.spline1D_ROT_X.H();
-                                this.spline1D_ROT_Y.D(this.NormalizedPositions[i] * this.m_ParameterLength);
-                                pose[4] = this.spline1D_ROT_Y.H();
-                                this.spline1D_ROT_Z.D(this.NormalizedPositions[i] * this.m_ParameterLength);
-                                pose[5] = this.spline1D_ROT_Z.H();
+                                this.spline.c()[0].Evaluate(this.NormalizedPositions[i] * this.m_ParameterLength);
+                                this.spline.c()[1].Evaluate(this.NormalizedPositions[i] * this.m_ParameterLength);
+                                this.spline.c()[2].Evaluate(this.NormalizedPositions[i] * this.m_ParameterLength);
+                                pose[0] = this.spline.c()[0].Value();
+                                pose[1] = this.spline.c()[1].Value();
+                                pose[2] = this.spline.c()[2].Value();
+                                this.spline1D_ROT_X.Evaluate(this.NormalizedPositions[i] * this.m_ParameterLength);
+                                pose[3] = this.spline1D_ROT_X.Value();
+                                this.spline1D_ROT_Y.Evaluate(this.NormalizedPositions[i] * this.m_ParameterLength);
+                                pose[4] = this.spline1D_ROT_Y.Value();
+                                this.spline1D_ROT_Z.Evaluate(this.NormalizedPositions[i] * this.m_ParameterLength);
+                                pose[5] = this.spline1D_ROT_Z.Value();
                                 // The spline derivative is per parameter unit; multiplying by
                                 // Velocities[i] * m_ParameterLength / moveTime turns it into velocity
                                 // over time. Acceleration gets the second derivative times this
@@ -806,29 +806,29 @@ namespace Path3D
                                 // AccelerationProfile scaled by 1/moveTime², following the chain rule.
                                 factor = this.Velocities[i] * this.m_ParameterLength / moveTime;
 
-                                poseVelocity[0] = this.spline.c()[0].h() * factor;
-                                poseVelocity[1] = this.spline.c()[1].h() * factor;
-                                poseVelocity[2] = this.spline.c()[2].h() * factor;
-                                poseVelocity[3] = this.spline1D_ROT_X.h() * factor;
-                                poseVelocity[4] = this.spline1D_ROT_Y.h() * factor;
-                                poseVelocity[5] = this.spline1D_ROT_Z.h() * factor;
+                                poseVelocity[0] = this.spline.c()[0].FirstDerivative() * factor;
+                                poseVelocity[1] = this.spline.c()[1].FirstDerivative() * factor;
+                                poseVelocity[2] = this.spline.c()[2].FirstDerivative() * factor;
+                                poseVelocity[3] = this.spline1D_ROT_X.FirstDerivative() * factor;
+                                poseVelocity[4] = this.spline1D_ROT_Y.FirstDerivative() * factor;
+                                poseVelocity[5] = this.spline1D_ROT_Z.FirstDerivative() * factor;
                                 factor = this.Velocities[i] * this.m_ParameterLength / moveTime;
                                 factor *= factor;
 
-                                poseAcceleration[0] = this.spline.c()[0].I() * factor;
-                                poseAcceleration[1] = this.spline.c()[1].I() * factor;
-                                poseAcceleration[2] = this.spline.c()[2].I() * factor;
-                                poseAcceleration[3] = this.spline1D_ROT_X.I() * factor;
-                                poseAcceleration[4] = this.spline1D_ROT_Y.I() * factor;
-                                poseAcceleration[5] = this.spline1D_ROT_Z.I() * factor;
+                                poseAcceleration[0] = this.spline.c()[0].SecondDerivative() * factor;
+                                poseAcceleration[1] = this.spline.c()[1].SecondDerivative() * factor;
+                                poseAcceleration[2] = this.spline.c()[2].SecondDerivative() * factor;
+                                poseAcceleration[3] = this.spline1D_ROT_X.SecondDerivative() * factor;
+                                poseAcceleration[4] = this.spline1D_ROT_Y.SecondDerivative() * factor;
+                                poseAcceleration[5] = this.spline1D_ROT_Z.SecondDerivative() * factor;
                                 factor = this.AccelerationProfile[i] * this.m_ParameterLength / (moveTime * moveTime);
 
-                                poseAcceleration[0] += this.spline.c()[0].h() * factor;
-                                poseAcceleration[1] += this.spline.c()[1].h() * factor;
-                                poseAcceleration[2] += this.spline.c()[2].h() * factor;
-                                poseAcceleration[3] += this.spline1D_ROT_X.h() * factor;
-                                poseAcceleration[4] += this.spline1D_ROT_Y.h() * factor;
-                                poseAcceleration[5] += this.spline1D_ROT_Z.h() * factor;
+                                poseAcceleration[0] += this.spline.c()[0].FirstDerivative() * factor;
+                                poseAcceleration[1] += this.spline.c()[1].FirstDerivative() * factor;
+                                poseAcceleration[2] += this.spline.c()[2].FirstDerivative() * factor;
+                                poseAcceleration[3] += this.spline1D_ROT_X.FirstDerivative() * factor;
+                                poseAcceleration[4] += this.spline1D_ROT_Y.FirstDerivative() * factor;
+                                poseAcceleration[5] += this.spline1D_ROT_Z.FirstDerivative() * factor;
 
                                 this.robot.inv_kine(pose, poseVelocity, poseAcceleration, ref joints, ref qd, ref qdd);
                             }
@@ -837,23 +837,23 @@ namespace Path3D
                                 factor = this.Velocities[i] * this.m_ParameterLength / moveTime;
                                 for (j = 0; j < 6; j++)
                                 {
-                                    this.spline_q[j].D(this.NormalizedPositions[i] * this.m_ParameterLength);
-                                    joints[j] = this.spline_q[j].H();
-                                    qd[j] = this.spline_q[j].h() * factor;
+                                    this.spline_q[j].Evaluate(this.NormalizedPositions[i] * this.m_ParameterLength);
+                                    joints[j] = this.spline_q[j].Value();
+                                    qd[j] = this.spline_q[j].FirstDerivative() * factor;
                                 }
 
                                 factor *= factor;
 
                                 for (j = 0; j < 6; j++)
                                 {
-                                    qdd[j] = this.spline_q[j].I() * factor;
+                                    qdd[j] = this.spline_q[j].SecondDerivative() * factor;
                                 }
 
                                 factor = this.AccelerationProfile[i] * this.m_ParameterLength / (moveTime * moveTime);
 
                                 for (j = 0; j < 6; j++)
                                 {
-                                    qdd[j] += this.spline_q[j].h() * factor;
+                                    qdd[j] += this.spline_q[j].FirstDerivative() * factor;
                                 }
                             }
 
@@ -1052,70 +1052,70 @@ namespace Path3D
                             if ((!(this.m_PTP)) ||
                                 ((this.spline.a() >= 4) &&
                                  (((this.NormalizedPositions[i] * this.m_ParameterLength) <
-                                   (this.spline.c()[0].B()[2] - this.spline.c()[0].B()[1] - this.spline.E()[2])) ||
+                                   (this.spline.c()[0].Knots()[2] - this.spline.c()[0].Knots()[1] - this.spline.E()[2])) ||
                                   ((this.NormalizedPositions[i] * this.m_ParameterLength) >
-                                   (this.spline.c()[0].B()[this.spline.a() - 1] - this.spline.c()[0].B()[1] +
+                                   (this.spline.c()[0].Knots()[this.spline.a() - 1] - this.spline.c()[0].Knots()[1] +
                                     this.spline.E()[this.spline.a() - 1])))))
                             {
-                                this.spline.c()[0].D(this.NormalizedPositions[i] * this.m_ParameterLength);
-                                this.spline.c()[1].D(this.NormalizedPositions[i] * this.m_ParameterLength);
-                                this.spline.c()[2].D(this.NormalizedPositions[i] * this.m_ParameterLength);
-                                pose[0] = this.spline.c()[0].H();
-                                pose[1] = this.spline.c()[1].H();
-                                pose[2] = this.spline.c()[2].H();
-                                this.spline1D_ROT_X.D(this.NormalizedPositions[i] * this.m_ParameterLength);
-                                pose[3] = this.spline1D_ROT_X.H();
-                                this.spline1D_ROT_Y.D(this.NormalizedPositions[i] * this.m_ParameterLength);
-                                pose[4] = this.spline1D_ROT_Y.H();
-                                this.spline1D_ROT_Z.D(this.NormalizedPositions[i] * this.m_ParameterLength);
-                                pose[5] = this.spline1D_ROT_Z.H();
+                                this.spline.c()[0].Evaluate(this.NormalizedPositions[i] * this.m_ParameterLength);
+                                this.spline.c()[1].Evaluate(this.NormalizedPositions[i] * this.m_ParameterLength);
+                                this.spline.c()[2].Evaluate(this.NormalizedPositions[i] * this.m_ParameterLength);
+                                pose[0] = this.spline.c()[0].Value();
+                                pose[1] = this.spline.c()[1].Value();
+                                pose[2] = this.spline.c()[2].Value();
+                                this.spline1D_ROT_X.Evaluate(this.NormalizedPositions[i] * this.m_ParameterLength);
+                                pose[3] = this.spline1D_ROT_X.Value();
+                                this.spline1D_ROT_Y.Evaluate(this.NormalizedPositions[i] * this.m_ParameterLength);
+                                pose[4] = this.spline1D_ROT_Y.Value();
+                                this.spline1D_ROT_Z.Evaluate(this.NormalizedPositions[i] * this.m_ParameterLength);
+                                pose[5] = this.spline1D_ROT_Z.Value();
                                 factor = this.Velocities[i] * this.m_ParameterLength / moveTime;
 
-                                poseVelocity[0] = this.spline.c()[0].h() * factor;
-                                poseVelocity[1] = this.spline.c()[1].h() * factor;
-                                poseVelocity[2] = this.spline.c()[2].h() * factor;
-                                poseVelocity[3] = this.spline1D_ROT_X.h() * factor;
-                                poseVelocity[4] = this.spline1D_ROT_Y.h() * factor;
-                                poseVelocity[5] = this.spline1D_ROT_Z.h() * factor;
+                                poseVelocity[0] = this.spline.c()[0].FirstDerivative() * factor;
+                                poseVelocity[1] = this.spline.c()[1].FirstDerivative() * factor;
+                                poseVelocity[2] = this.spline.c()[2].FirstDerivative() * factor;
+                                poseVelocity[3] = this.spline1D_ROT_X.FirstDerivative() * factor;
+                                poseVelocity[4] = this.spline1D_ROT_Y.FirstDerivative() * factor;
+                                poseVelocity[5] = this.spline1D_ROT_Z.FirstDerivative() * factor;
                                 factor *= factor;
 
-                                poseAcceleration[0] = this.spline.c()[0].I() * factor;
-                                poseAcceleration[1] = this.spline.c()[1].I() * factor;
-                                poseAcceleration[2] = this.spline.c()[2].I() * factor;
-                                poseAcceleration[3] = this.spline1D_ROT_X.I() * factor;
-                                poseAcceleration[4] = this.spline1D_ROT_Y.I() * factor;
-                                poseAcceleration[5] = this.spline1D_ROT_Z.I() * factor;
+                                poseAcceleration[0] = this.spline.c()[0].SecondDerivative() * factor;
+                                poseAcceleration[1] = this.spline.c()[1].SecondDerivative() * factor;
+                                poseAcceleration[2] = this.spline.c()[2].SecondDerivative() * factor;
+                                poseAcceleration[3] = this.spline1D_ROT_X.SecondDerivative() * factor;
+                                poseAcceleration[4] = this.spline1D_ROT_Y.SecondDerivative() * factor;
+                                poseAcceleration[5] = this.spline1D_ROT_Z.SecondDerivative() * factor;
                                 factor = this.AccelerationProfile[i] * this.m_ParameterLength / (moveTime * moveTime);
 
-                                poseAcceleration[0] += this.spline.c()[0].h() * factor;
-                                poseAcceleration[1] += this.spline.c()[1].h() * factor;
-                                poseAcceleration[2] += this.spline.c()[2].h() * factor;
-                                poseAcceleration[3] += this.spline1D_ROT_X.h() * factor;
-                                poseAcceleration[4] += this.spline1D_ROT_Y.h() * factor;
-                                poseAcceleration[5] += this.spline1D_ROT_Z.h() * factor;
+                                poseAcceleration[0] += this.spline.c()[0].FirstDerivative() * factor;
+                                poseAcceleration[1] += this.spline.c()[1].FirstDerivative() * factor;
+                                poseAcceleration[2] += this.spline.c()[2].FirstDerivative() * factor;
+                                poseAcceleration[3] += this.spline1D_ROT_X.FirstDerivative() * factor;
+                                poseAcceleration[4] += this.spline1D_ROT_Y.FirstDerivative() * factor;
+                                poseAcceleration[5] += this.spline1D_ROT_Z.FirstDerivative() * factor;
                             }
                             else
                             {
                                 factor = this.Velocities[i] * this.m_ParameterLength / moveTime;
                                 for (j = 0; j < 6; j++)
                                 {
-                                    this.spline_q[j].D(this.NormalizedPositions[i] * this.m_ParameterLength);
-                                    joints[j] = this.spline_q[j].H();
-                                    qd[j] = this.spline_q[j].h() * factor;
+                                    this.spline_q[j].Evaluate(this.NormalizedPositions[i] * this.m_ParameterLength);
+                                    joints[j] = this.spline_q[j].Value();
+                                    qd[j] = this.spline_q[j].FirstDerivative() * factor;
                                 }
 
                                 factor *= factor;
 
                                 for (j = 0; j < 6; j++)
                                 {
-                                    qdd[j] = this.spline_q[j].I() * factor;
+                                    qdd[j] = this.spline_q[j].SecondDerivative() * factor;
                                 }
 
                                 factor = this.AccelerationProfile[i] * this.m_ParameterLength / (moveTime * moveTime);
 
                                 for (j = 0; j < 6; j++)
                                 {
-                                    qdd[j] += (this.spline_q[j].h() * factor);
+                                    qdd[j] += (this.spline_q[j].FirstDerivative() * factor);
                                 }
 
                                 // In joint-space segments the Cartesian velocity and acceleration
@@ -1169,7 +1169,7 @@ namespace Path3D
                         }
 
                         energy = System.Math.Sqrt(energy) + this.spline.d()[0] +
-                            (this.spline.c()[0].B()[this.spline.a()] - this.spline.c()[0].B()[1]);
+                            (this.spline.c()[0].Knots()[this.spline.a()] - this.spline.c()[0].Knots()[1]);
                     }
                     else
                     {

@@ -67,16 +67,16 @@ namespace Path3D
             // Waypoints are stored 1-based: slot 1 is the first grid row and slot CountX is the
             // last. The arrays allocated below are sized CountX + 1 so that these indices fit.
             spline.CountX(dataGridViewBasePoints.Rows.Count - 1);
-            spline1D_ROT_X.CountX(spline.CountX());
-            spline1D_ROT_Y.CountX(spline.CountX());
-            spline1D_ROT_Z.CountX(spline.CountX());
+            spline1D_ROT_X.PointCount(spline.CountX());
+            spline1D_ROT_Y.PointCount(spline.CountX());
+            spline1D_ROT_Z.PointCount(spline.CountX());
             // With four or more waypoints the joint splines leave out the first and last waypoint,
             // so they have CountX - 2 points. Their ends are set instead by the velocity and
             // acceleration boundary values computed after the Cartesian splines.
             if (spline.CountX() >= 4)
-                for (int i = 0; i < 6; i++) spline_q[i].CountX(spline.CountX() - 2);
+                for (int i = 0; i < 6; i++) spline_q[i].PointCount(spline.CountX() - 2);
             else
-                for (int i = 0; i < 6; i++) spline_q[i].CountX(spline.CountX());
+                for (int i = 0; i < 6; i++) spline_q[i].PointCount(spline.CountX());
             if (comboBoxSplineType.SelectedItem == (object)StringTable.StringEntry107() || comboBoxSplineType.SelectedItem == (object)StringTable.StringEntry085()) spline.InterpolationType(SiMoPoly.SplineTypes.LIN);
             else if (comboBoxSplineType.SelectedItem == (object)StringTable.StringEntry197()) spline.InterpolationType(SiMoPoly.SplineTypes.PSPL);
             else if (comboBoxSplineType.SelectedItem == (object)StringTable.StringEntry198()) spline.InterpolationType(SiMoPoly.SplineTypes.BLND);
@@ -191,19 +191,19 @@ namespace Path3D
                 #region calculation of basic function samples for all three curves and additional rotation axis interpolation points
                 // The rotation splines share the parameter of polyX[0], taken before its lead
                 // offset is added. Each one then gets its own offset from columns 3 to 5.
-                spline1D_ROT_X.Base()[i] = spline.polyX()[0].Base()[i];
-                spline1D_ROT_Y.Base()[i] = spline1D_ROT_X.Base()[i];
-                spline1D_ROT_Z.Base()[i] = spline1D_ROT_X.Base()[i];
+                spline1D_ROT_X.Knots()[i] = spline.polyX()[0].Knots()[i];
+                spline1D_ROT_Y.Knots()[i] = spline1D_ROT_X.Knots()[i];
+                spline1D_ROT_Z.Knots()[i] = spline1D_ROT_X.Knots()[i];
                 for (int ii = 0; ii < 3; ii++)
                 {
                     // Lead offsets shift each axis's knot along the parameter. This happens after
                     // the first Calculate, so the recalculation below uses the shifted knots.
-                    spline.polyX()[ii].Base()[i] += m_PTP_LeadOffset[i, ii];
+                    spline.polyX()[ii].Knots()[i] += m_PTP_LeadOffset[i, ii];
                     spline.polyX()[ii].SmoothingDistance()[i] = m_PTP_SmoothingDistance[i, ii];
                 }
-                spline1D_ROT_X.Base()[i] += m_PTP_LeadOffset[i, 3];
-                spline1D_ROT_Y.Base()[i] += m_PTP_LeadOffset[i, 4];
-                spline1D_ROT_Z.Base()[i] += m_PTP_LeadOffset[i, 5];
+                spline1D_ROT_X.Knots()[i] += m_PTP_LeadOffset[i, 3];
+                spline1D_ROT_Y.Knots()[i] += m_PTP_LeadOffset[i, 4];
+                spline1D_ROT_Z.Knots()[i] += m_PTP_LeadOffset[i, 5];
                 spline1D_ROT_X.Values()[i] = Convert.ToDouble(dataGridViewBasePoints[3, i - 1].Value);
                 spline1D_ROT_Y.Values()[i] = Convert.ToDouble(dataGridViewBasePoints[4, i - 1].Value);
                 spline1D_ROT_Z.Values()[i] = Convert.ToDouble(dataGridViewBasePoints[5, i - 1].Value);
@@ -248,18 +248,18 @@ namespace Path3D
                 {
                     // This removes the X lead offset again and adds the offset for this joint, so
                     // each joint knot is the unshifted parameter plus its own lead offset.
-                    spline_q[iii].Base()[knot] = spline.polyX()[0].Base()[i] - m_PTP_LeadOffset[i, 0] + m_PTP_LeadOffset[i, iii];
+                    spline_q[iii].Knots()[knot] = spline.polyX()[0].Knots()[i] - m_PTP_LeadOffset[i, 0] + m_PTP_LeadOffset[i, iii];
                     spline_q[iii].Values()[knot] = joints[iii];
                     spline_q[iii].SmoothingDistance()[knot] = m_PTP_SmoothingDistance[i, iii];
                     // Combo index k selects polynomial grade 2k+1. Slope enforcement is turned on
                     // only for PQ7, PQ9 and PQ11.
-                    spline_q[iii].polynomial()[knot].InterpolationType((SiMoPoly.PolyGrades)(comboBoxSmoothGrade.SelectedIndex * 2 + 1));
-                    if (spline_q[iii].polynomial()[knot].InterpolationType() == SiMoPoly.PolyGrades.PQ7
-                        || spline_q[iii].polynomial()[knot].InterpolationType() == SiMoPoly.PolyGrades.PQ9
-                        || spline_q[iii].polynomial()[knot].InterpolationType() == SiMoPoly.PolyGrades.PQ11
-                        ) spline_q[iii].polynomial()[knot].Enforce_Slope(true);
+                    spline_q[iii].Blends()[knot].InterpolationType((SiMoPoly.PolyGrades)(comboBoxSmoothGrade.SelectedIndex * 2 + 1));
+                    if (spline_q[iii].Blends()[knot].InterpolationType() == SiMoPoly.PolyGrades.PQ7
+                        || spline_q[iii].Blends()[knot].InterpolationType() == SiMoPoly.PolyGrades.PQ9
+                        || spline_q[iii].Blends()[knot].InterpolationType() == SiMoPoly.PolyGrades.PQ11
+                        ) spline_q[iii].Blends()[knot].Enforce_Slope(true);
                     else
-                        spline_q[iii].polynomial()[knot].Enforce_Slope(false);
+                        spline_q[iii].Blends()[knot].Enforce_Slope(false);
                 }
 
                 #endregion calculation of basic function samples for all three curves and additional rotation axis interpolation points
@@ -276,24 +276,24 @@ namespace Path3D
                 // The seed is the joint solution at the first joint knot. The pose and derivatives
                 // are taken where smoothing around waypoint 2 begins.
                 for (int i = 0; i < 6; i++) joints[i] = spline_q[i].Values()[1];
-                spline.polyX()[0].Evaluate(spline.polyX()[0].Base()[2] - spline.SmoothingDistance()[2]);
-                spline.polyX()[1].Evaluate(spline.polyX()[0].Base()[2] - spline.SmoothingDistance()[2]);
-                spline.polyX()[2].Evaluate(spline.polyX()[0].Base()[2] - spline.SmoothingDistance()[2]);
-                spline1D_ROT_X.Evaluate(spline.polyX()[0].Base()[2] - spline.SmoothingDistance()[2]);
-                spline1D_ROT_Y.Evaluate(spline.polyX()[0].Base()[2] - spline.SmoothingDistance()[2]);
-                spline1D_ROT_Z.Evaluate(spline.polyX()[0].Base()[2] - spline.SmoothingDistance()[2]);
+                spline.polyX()[0].Evaluate(spline.polyX()[0].Knots()[2] - spline.SmoothingDistance()[2]);
+                spline.polyX()[1].Evaluate(spline.polyX()[0].Knots()[2] - spline.SmoothingDistance()[2]);
+                spline.polyX()[2].Evaluate(spline.polyX()[0].Knots()[2] - spline.SmoothingDistance()[2]);
+                spline1D_ROT_X.Evaluate(spline.polyX()[0].Knots()[2] - spline.SmoothingDistance()[2]);
+                spline1D_ROT_Y.Evaluate(spline.polyX()[0].Knots()[2] - spline.SmoothingDistance()[2]);
+                spline1D_ROT_Z.Evaluate(spline.polyX()[0].Knots()[2] - spline.SmoothingDistance()[2]);
                 pose[0] = spline.polyX()[0].Value();
                 pose[1] = spline.polyX()[1].Value();
                 pose[2] = spline.polyX()[2].Value();
                 pose[3] = spline1D_ROT_X.Value();
                 pose[4] = spline1D_ROT_Y.Value();
                 pose[5] = spline1D_ROT_Z.Value();
-                spline.polyX()[0].Evaluate(spline.polyX()[0].Base()[2] - spline.SmoothingDistance()[2]);
-                spline.polyX()[1].Evaluate(spline.polyX()[0].Base()[2] - spline.SmoothingDistance()[2]);
-                spline.polyX()[2].Evaluate(spline.polyX()[0].Base()[2] - spline.SmoothingDistance()[2]);
-                spline1D_ROT_X.Evaluate(spline.polyX()[0].Base()[2] - spline.SmoothingDistance()[2]);
-                spline1D_ROT_Y.Evaluate(spline.polyX()[0].Base()[2] - spline.SmoothingDistance()[2]);
-                spline1D_ROT_Z.Evaluate(spline.polyX()[0].Base()[2] - spline.SmoothingDistance()[2]);
+                spline.polyX()[0].Evaluate(spline.polyX()[0].Knots()[2] - spline.SmoothingDistance()[2]);
+                spline.polyX()[1].Evaluate(spline.polyX()[0].Knots()[2] - spline.SmoothingDistance()[2]);
+                spline.polyX()[2].Evaluate(spline.polyX()[0].Knots()[2] - spline.SmoothingDistance()[2]);
+                spline1D_ROT_X.Evaluate(spline.polyX()[0].Knots()[2] - spline.SmoothingDistance()[2]);
+                spline1D_ROT_Y.Evaluate(spline.polyX()[0].Knots()[2] - spline.SmoothingDistance()[2]);
+                spline1D_ROT_Z.Evaluate(spline.polyX()[0].Knots()[2] - spline.SmoothingDistance()[2]);
                 poseVelocity[0] = spline.polyX()[0].FirstDerivative();
                 poseVelocity[1] = spline.polyX()[1].FirstDerivative();
                 poseVelocity[2] = spline.polyX()[2].FirstDerivative();
@@ -316,25 +316,25 @@ namespace Path3D
                         // distance before knot 1, holding the joint value at the start of the
                         // blend. Velocity and acceleration are matched there, and jerk is set to
                         // zero.
-                        spline_q[i].Base()[0] = spline_q[i].Base()[1] - spline_q[i].SmoothingDistance()[1];
+                        spline_q[i].Knots()[0] = spline_q[i].Knots()[1] - spline_q[i].SmoothingDistance()[1];
                         spline_q[i].Values()[0] = joints[i];
-                        spline_q[i].polynomial()[1].StartVelocity(jointVelocity[i]);
-                        spline_q[i].polynomial()[1].StartAcceleration(jointAcceleration[i]);
-                        spline_q[i].polynomial()[1].StartJerk(0);
+                        spline_q[i].Blends()[1].StartVelocity(jointVelocity[i]);
+                        spline_q[i].Blends()[1].StartAcceleration(jointAcceleration[i]);
+                        spline_q[i].Blends()[1].StartJerk(0);
                     }
                 }
                 // The seed for the end condition is the last joint knot. The pose and derivatives
                 // are taken where smoothing around waypoint CountX-1 ends.
                 for (int i = 0; i < 6; i++)
                 {
-                    joints[i] = spline_q[i].Values()[spline_q[i].CountX()];
+                    joints[i] = spline_q[i].Values()[spline_q[i].PointCount()];
                 }
-                spline.polyX()[0].Evaluate(spline.polyX()[0].Base()[spline.CountX() - 1] + spline.SmoothingDistance()[spline.CountX() - 1]);
-                spline.polyX()[1].Evaluate(spline.polyX()[0].Base()[spline.CountX() - 1] + spline.SmoothingDistance()[spline.CountX() - 1]);
-                spline.polyX()[2].Evaluate(spline.polyX()[0].Base()[spline.CountX() - 1] + spline.SmoothingDistance()[spline.CountX() - 1]);
-                spline1D_ROT_X.Evaluate(spline.polyX()[0].Base()[spline.CountX() - 1] + spline.SmoothingDistance()[spline.CountX() - 1]);
-                spline1D_ROT_Y.Evaluate(spline.polyX()[0].Base()[spline.CountX() - 1] + spline.SmoothingDistance()[spline.CountX() - 1]);
-                spline1D_ROT_Z.Evaluate(spline.polyX()[0].Base()[spline.CountX() - 1] + spline.SmoothingDistance()[spline.CountX() - 1]);
+                spline.polyX()[0].Evaluate(spline.polyX()[0].Knots()[spline.CountX() - 1] + spline.SmoothingDistance()[spline.CountX() - 1]);
+                spline.polyX()[1].Evaluate(spline.polyX()[0].Knots()[spline.CountX() - 1] + spline.SmoothingDistance()[spline.CountX() - 1]);
+                spline.polyX()[2].Evaluate(spline.polyX()[0].Knots()[spline.CountX() - 1] + spline.SmoothingDistance()[spline.CountX() - 1]);
+                spline1D_ROT_X.Evaluate(spline.polyX()[0].Knots()[spline.CountX() - 1] + spline.SmoothingDistance()[spline.CountX() - 1]);
+                spline1D_ROT_Y.Evaluate(spline.polyX()[0].Knots()[spline.CountX() - 1] + spline.SmoothingDistance()[spline.CountX() - 1]);
+                spline1D_ROT_Z.Evaluate(spline.polyX()[0].Knots()[spline.CountX() - 1] + spline.SmoothingDistance()[spline.CountX() - 1]);
                 pose[0] = spline.polyX()[0].Value();
                 pose[1] = spline.polyX()[1].Value();
                 pose[2] = spline.polyX()[2].Value();
@@ -359,11 +359,11 @@ namespace Path3D
                     {
                         // This mirrors the start: an extra knot CountX+1 is placed one smoothing
                         // distance after the last joint knot.
-                        spline_q[i].Base()[spline_q[i].CountX() + 1] = spline_q[i].Base()[spline_q[i].CountX()] + spline_q[i].SmoothingDistance()[spline_q[i].CountX()];
-                        spline_q[i].Values()[spline_q[i].CountX() + 1] = joints[i];
-                        spline_q[i].polynomial()[spline_q[i].CountX()].EndVelocity(jointVelocity[i]);
-                        spline_q[i].polynomial()[spline_q[i].CountX()].EndAcceleration(jointAcceleration[i]);
-                        spline_q[i].polynomial()[spline_q[i].CountX()].EndJerk(0);
+                        spline_q[i].Knots()[spline_q[i].PointCount() + 1] = spline_q[i].Knots()[spline_q[i].PointCount()] + spline_q[i].SmoothingDistance()[spline_q[i].PointCount()];
+                        spline_q[i].Values()[spline_q[i].PointCount() + 1] = joints[i];
+                        spline_q[i].Blends()[spline_q[i].PointCount()].EndVelocity(jointVelocity[i]);
+                        spline_q[i].Blends()[spline_q[i].PointCount()].EndAcceleration(jointAcceleration[i]);
+                        spline_q[i].Blends()[spline_q[i].PointCount()].EndJerk(0);
                     }
                 }
             }
@@ -396,7 +396,7 @@ namespace Path3D
             // The parameter length is measured from waypoint 1 to waypoint CountX. Samples use
             // NormalizedPositions[i] times this length, so they are measured from waypoint 1's
             // parameter.
-            m_ParameterLength = spline.polyX()[0].Base()[spline.CountX()] - spline.polyX()[0].Base()[1];
+            m_ParameterLength = spline.polyX()[0].Knots()[spline.CountX()] - spline.polyX()[0].Knots()[1];
             if (m_FixedRangeOrientation == -2)
             {
                 for (int i = 1; i <= spline.CountX(); i++)
@@ -418,8 +418,8 @@ namespace Path3D
                             // 0.2 / 100 = 0.002. A slope change of 0.5 then gives 0.5 / 0.002 / 2
                             // = 125, and the floor on the next line is 0.1.
                             double curvatureScale = -0.1 * m_FixedRangeOrientation / (m_ParameterLength / moveTime * (m_ParameterLength / moveTime));
-                            spline_q[ii].SmoothingDistance()[knot] = Math.Abs((spline_q[ii].Values()[knot + 1] - spline_q[ii].Values()[knot]) / (spline_q[ii].Base()[knot + 1] - spline_q[ii].Base()[knot])
-                                - (spline_q[ii].Values()[knot] - spline_q[ii].Values()[knot - 1]) / (spline_q[ii].Base()[knot] - spline_q[ii].Base()[knot - 1])) / curvatureScale / 2;
+                            spline_q[ii].SmoothingDistance()[knot] = Math.Abs((spline_q[ii].Values()[knot + 1] - spline_q[ii].Values()[knot]) / (spline_q[ii].Knots()[knot + 1] - spline_q[ii].Knots()[knot])
+                                - (spline_q[ii].Values()[knot] - spline_q[ii].Values()[knot - 1]) / (spline_q[ii].Knots()[knot] - spline_q[ii].Knots()[knot - 1])) / curvatureScale / 2;
                             spline_q[ii].SmoothingDistance()[knot] = Math.Max(spline_q[ii].SmoothingDistance()[knot], 0.1);
                         }
                     }
@@ -435,7 +435,7 @@ namespace Path3D
                 // joint splines, except that with four or more waypoints the Cartesian splines are
                 // used outside the first and last blend zones. In PTP mode with fewer than four
                 // waypoints, the joint splines are always used.
-                if (!m_PTP || (spline.CountX() >= 4 && (NormalizedPositions[i] * m_ParameterLength < spline.polyX()[0].Base()[2] - spline.polyX()[0].Base()[1] - spline.SmoothingDistance()[2] || NormalizedPositions[i] * m_ParameterLength > spline.polyX()[0].Base()[spline.CountX() - 1] - spline.polyX()[0].Base()[1] + spline.SmoothingDistance()[spline.CountX() - 1])))
+                if (!m_PTP || (spline.CountX() >= 4 && (NormalizedPositions[i] * m_ParameterLength < spline.polyX()[0].Knots()[2] - spline.polyX()[0].Knots()[1] - spline.SmoothingDistance()[2] || NormalizedPositions[i] * m_ParameterLength > spline.polyX()[0].Knots()[spline.CountX() - 1] - spline.polyX()[0].Knots()[1] + spline.SmoothingDistance()[spline.CountX() - 1])))
                 {
                     for (int ii = 0; ii < 3; ii++)
                     {
@@ -501,7 +501,7 @@ namespace Path3D
                 {
                     for (int i = 0; i <= GlobalMembersPath3DForm.DIMPOINTS; i += step) // calculate position and power values for ROBOTs physical speed
                     {
-                        if (!m_PTP || (spline.CountX() >= 4 && (NormalizedPositions[i] * m_ParameterLength < spline.polyX()[0].Base()[2] - spline.polyX()[0].Base()[1] - spline.SmoothingDistance()[2] || NormalizedPositions[i] * m_ParameterLength > spline.polyX()[0].Base()[spline.CountX() - 1] - spline.polyX()[0].Base()[1] + spline.SmoothingDistance()[spline.CountX() - 1])))
+                        if (!m_PTP || (spline.CountX() >= 4 && (NormalizedPositions[i] * m_ParameterLength < spline.polyX()[0].Knots()[2] - spline.polyX()[0].Knots()[1] - spline.SmoothingDistance()[2] || NormalizedPositions[i] * m_ParameterLength > spline.polyX()[0].Knots()[spline.CountX() - 1] - spline.polyX()[0].Knots()[1] + spline.SmoothingDistance()[spline.CountX() - 1])))
                         {
                             for (int ii = 0; ii < 3; ii++)
                             {
@@ -599,7 +599,7 @@ namespace Path3D
                 {
                     for (int i = 0; i <= GlobalMembersPath3DForm.DIMPOINTS; i += step) // calculate position and power values for ROBOTs physical speed
                     {
-                        if (!m_PTP || (spline.CountX() >= 4 && (NormalizedPositions[i] * m_ParameterLength < spline.polyX()[0].Base()[2] - spline.polyX()[0].Base()[1] - spline.SmoothingDistance()[2] || NormalizedPositions[i] * m_ParameterLength > spline.polyX()[0].Base()[spline.CountX() - 1] - spline.polyX()[0].Base()[1] + spline.SmoothingDistance()[spline.CountX() - 1])))
+                        if (!m_PTP || (spline.CountX() >= 4 && (NormalizedPositions[i] * m_ParameterLength < spline.polyX()[0].Knots()[2] - spline.polyX()[0].Knots()[1] - spline.SmoothingDistance()[2] || NormalizedPositions[i] * m_ParameterLength > spline.polyX()[0].Knots()[spline.CountX() - 1] - spline.polyX()[0].Knots()[1] + spline.SmoothingDistance()[spline.CountX() - 1])))
                         {
                             for (int ii = 0; ii < 3; ii++)
                             {
@@ -693,7 +693,7 @@ namespace Path3D
                     }
                     // The cost is the root of the summed squared differences from the best trigger
                     // costs, plus TriggerCost[0] and the parameter length.
-                    energy = Math.Sqrt(energy) + spline.TriggerCost()[0] + (spline.polyX()[0].Base()[spline.CountX()] - spline.polyX()[0].Base()[1]);
+                    energy = Math.Sqrt(energy) + spline.TriggerCost()[0] + (spline.polyX()[0].Knots()[spline.CountX()] - spline.polyX()[0].Knots()[1]);
                 }
                 else energy = double.MaxValue;
                 SetText(

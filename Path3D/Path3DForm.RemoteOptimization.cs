@@ -119,7 +119,7 @@ namespace Path3D
 				{
 					for (int j = 0; j < this.spline.A(); j++)
 					{
-						this.IOptimization.b()[paramIndex] = this.spline.c()[j].b()[i];
+						this.IOptimization.b()[paramIndex] = this.spline.c()[j].Values()[i];
 						// The first two and last two points get equal lower and upper bounds,
 						// which pins them. Only interior points can move by plus or minus
 						// m_FixedRangePoint.
@@ -146,7 +146,7 @@ namespace Path3D
 				{
 					for (int k = 0; k < this.spline.A(); k++)
 					{
-						this.IOptimization.b()[paramIndex] = this.spline.c()[k].b()[i];
+						this.IOptimization.b()[paramIndex] = this.spline.c()[k].Values()[i];
 						this.IOptimization.C()[paramIndex] = this.IOptimization.b()[paramIndex] - this.m_RangePoint[i];
 						this.IOptimization.c()[paramIndex] = this.IOptimization.b()[paramIndex] + this.m_RangePoint[i];
 						this.IOptimization.D()[paramIndex] = 0.001;
@@ -167,13 +167,13 @@ namespace Path3D
 						switch (l)
 						{
 						case 0:
-							this.IOptimization.b()[paramIndex] = this.spline1D_ROT_X.b()[i];
+							this.IOptimization.b()[paramIndex] = this.spline1D_ROT_X.Values()[i];
 							break;
 						case 1:
-							this.IOptimization.b()[paramIndex] = this.spline1D_ROT_Y.b()[i];
+							this.IOptimization.b()[paramIndex] = this.spline1D_ROT_Y.Values()[i];
 							break;
 						case 2:
-							this.IOptimization.b()[paramIndex] = this.spline1D_ROT_Z.b()[i];
+							this.IOptimization.b()[paramIndex] = this.spline1D_ROT_Z.Values()[i];
 							break;
 						}
 						if (i > 2 && i < this.spline.a() - 1)
@@ -202,13 +202,13 @@ namespace Path3D
 						switch (m)
 						{
 						case 0:
-							this.IOptimization.b()[paramIndex] = this.spline1D_ROT_X.b()[i];
+							this.IOptimization.b()[paramIndex] = this.spline1D_ROT_X.Values()[i];
 							break;
 						case 1:
-							this.IOptimization.b()[paramIndex] = this.spline1D_ROT_Y.b()[i];
+							this.IOptimization.b()[paramIndex] = this.spline1D_ROT_Y.Values()[i];
 							break;
 						case 2:
-							this.IOptimization.b()[paramIndex] = this.spline1D_ROT_Z.b()[i];
+							this.IOptimization.b()[paramIndex] = this.spline1D_ROT_Z.Values()[i];
 							break;
 						}
 						this.IOptimization.C()[paramIndex] = this.IOptimization.b()[paramIndex] - this.m_RangeOrientation[i];
@@ -365,7 +365,7 @@ namespace Path3D
 			{
 				for (int j = 0; j < this.spline.A(); j++)
 				{
-					this.spline.c()[j].b()[i] = this.IOptimization.b()[paramIndex];
+					this.spline.c()[j].Values()[i] = this.IOptimization.b()[paramIndex];
 					paramIndex++;
 				}
 				int axis = 0;
@@ -374,13 +374,13 @@ namespace Path3D
 					switch (axis)
 					{
 					case 0:
-						this.spline1D_ROT_X.b()[i] = this.IOptimization.b()[paramIndex];
+						this.spline1D_ROT_X.Values()[i] = this.IOptimization.b()[paramIndex];
 						break;
 					case 1:
-						this.spline1D_ROT_Y.b()[i] = this.IOptimization.b()[paramIndex];
+						this.spline1D_ROT_Y.Values()[i] = this.IOptimization.b()[paramIndex];
 						break;
 					case 2:
-						this.spline1D_ROT_Z.b()[i] = this.IOptimization.b()[paramIndex];
+						this.spline1D_ROT_Z.Values()[i] = this.IOptimization.b()[paramIndex];
 						break;
 					}
 					axis++;
@@ -446,7 +446,7 @@ namespace Path3D
 					{
 						// Stored base points are kept relative to the offsets, so each offset is
 						// subtracted after the absolute values are written.
-						this.spline.c()[j].b()[i] -= this.spline.b()[j];
+						this.spline.c()[j].Values()[i] -= this.spline.b()[j];
 					}
 				}
 			}
@@ -455,38 +455,38 @@ namespace Path3D
             this.spline.Calculate();
             for (int i = 1; i <= this.spline.a(); i++)
 			{
-				this.spline1D_ROT_X.B()[i] = this.spline.c()[0].B()[i];
-				this.spline1D_ROT_Y.B()[i] = this.spline1D_ROT_X.B()[i];
-				this.spline1D_ROT_Z.B()[i] = this.spline1D_ROT_X.B()[i];
+				this.spline1D_ROT_X.Knots()[i] = this.spline.c()[0].Knots()[i];
+				this.spline1D_ROT_Y.Knots()[i] = this.spline1D_ROT_X.Knots()[i];
+				this.spline1D_ROT_Z.Knots()[i] = this.spline1D_ROT_X.Knots()[i];
 				for (int j = 0; j < 3; j++)
 				{
-					this.spline.c()[j].B()[i] += this.m_PTP_LeadOffset[i, j];
-					this.spline.c()[j].N()[i] = this.m_PTP_SmoothingDistance[i, j];
+					this.spline.c()[j].Knots()[i] += this.m_PTP_LeadOffset[i, j];
+					this.spline.c()[j].SmoothingDistance()[i] = this.m_PTP_SmoothingDistance[i, j];
 				}
-				this.spline1D_ROT_X.B()[i] += this.m_PTP_LeadOffset[i, 3];
-				this.spline1D_ROT_Y.B()[i] += this.m_PTP_LeadOffset[i, 4];
-				this.spline1D_ROT_Z.B()[i] += this.m_PTP_LeadOffset[i, 5];
+				this.spline1D_ROT_X.Knots()[i] += this.m_PTP_LeadOffset[i, 3];
+				this.spline1D_ROT_Y.Knots()[i] += this.m_PTP_LeadOffset[i, 4];
+				this.spline1D_ROT_Z.Knots()[i] += this.m_PTP_LeadOffset[i, 5];
 				// When the orientation splines have no own smoothing values, interior points use
 				// the position smoothing value with a floor of 1.0. End points keep their raw
 				// value.
-				if (this.spline.B() == SplineTypes.CubicG2 || (this.m_PTP && this.spline_q[0].a() == SplineTypes.Hermite))
+				if (this.spline.B() == SplineTypes.CubicG2 || (this.m_PTP && this.spline_q[0].InterpolationType() == SplineTypes.Hermite))
 				{
-					this.spline1D_ROT_X.N()[i] = this.m_PTP_SmoothingDistance[i, 3];
-					this.spline1D_ROT_Y.N()[i] = this.m_PTP_SmoothingDistance[i, 4];
-					this.spline1D_ROT_Z.N()[i] = this.m_PTP_SmoothingDistance[i, 5];
+					this.spline1D_ROT_X.SmoothingDistance()[i] = this.m_PTP_SmoothingDistance[i, 3];
+					this.spline1D_ROT_Y.SmoothingDistance()[i] = this.m_PTP_SmoothingDistance[i, 4];
+					this.spline1D_ROT_Z.SmoothingDistance()[i] = this.m_PTP_SmoothingDistance[i, 5];
 				}
 				else
 				{
 					if (i == 1 || i == this.spline.a())
 					{
-						this.spline1D_ROT_X.N()[i] = this.spline.E()[i];
+						this.spline1D_ROT_X.SmoothingDistance()[i] = this.spline.E()[i];
 					}
 					else
 					{
-						this.spline1D_ROT_X.N()[i] = Math.Max(this.spline.E()[i], 1.0);
+						this.spline1D_ROT_X.SmoothingDistance()[i] = Math.Max(this.spline.E()[i], 1.0);
 					}
-					this.spline1D_ROT_Y.N()[i] = this.spline1D_ROT_X.N()[i];
-					this.spline1D_ROT_Z.N()[i] = this.spline1D_ROT_X.N()[i];
+					this.spline1D_ROT_Y.SmoothingDistance()[i] = this.spline1D_ROT_X.SmoothingDistance()[i];
+					this.spline1D_ROT_Z.SmoothingDistance()[i] = this.spline1D_ROT_X.SmoothingDistance()[i];
 				}
 			}
 			for (int j = 0; j < 3; j++)
@@ -546,26 +546,26 @@ namespace Path3D
 					{
 						// The parameter of axis k is the point's parameter with the axis 0 lead
 						// offset replaced by that of axis k.
-						this.spline_q[k].B()[paramIndex] = this.spline.c()[0].B()[i] - this.m_PTP_LeadOffset[i, 0] + this.m_PTP_LeadOffset[i, k];
-						this.spline_q[k].N()[paramIndex] = this.m_PTP_SmoothingDistance[i, k];
+						this.spline_q[k].Knots()[paramIndex] = this.spline.c()[0].Knots()[i] - this.m_PTP_LeadOffset[i, 0] + this.m_PTP_LeadOffset[i, k];
+						this.spline_q[k].SmoothingDistance()[paramIndex] = this.m_PTP_SmoothingDistance[i, k];
 					}
-					pose[0] = this.spline.c()[0].b()[i];
-					pose[1] = this.spline.c()[1].b()[i];
-					pose[2] = this.spline.c()[2].b()[i];
-					pose[3] = this.spline1D_ROT_X.b()[i];
-					pose[4] = this.spline1D_ROT_Y.b()[i];
-					pose[5] = this.spline1D_ROT_Z.b()[i];
+					pose[0] = this.spline.c()[0].Values()[i];
+					pose[1] = this.spline.c()[1].Values()[i];
+					pose[2] = this.spline.c()[2].Values()[i];
+					pose[3] = this.spline1D_ROT_X.Values()[i];
+					pose[4] = this.spline1D_ROT_Y.Values()[i];
+					pose[5] = this.spline1D_ROT_Z.Values()[i];
 					this.robot.q = joints;
 					joints = this.robot.inv_kine(pose);
 					for (int l = 0; l < 6; l++)
 					{
-						this.spline_q[l].b()[paramIndex] = joints[l];
+						this.spline_q[l].Values()[paramIndex] = joints[l];
 					}
 				}
 				if (this.m_FixedRangeOrientation == -2.0)
 				{
 					double moveTime = this.m_MoveTime;
-					this.m_ParameterLength = this.spline.c()[0].B()[this.spline.a()] - this.spline.c()[0].B()[1];
+					this.m_ParameterLength = this.spline.c()[0].Knots()[this.spline.a()] - this.spline.c()[0].Knots()[1];
 					for (int i = 1; i <= this.spline.a(); i++)
 					{
 						paramIndex = i;
@@ -591,8 +591,8 @@ namespace Path3D
 								// move time). When the mode is -2.0, that factor is 0.2 divided by
 								// the squared speed. Results are floored at 0.1.
 								double curvatureScale = -0.1 * this.m_FixedRangeOrientation / (this.m_ParameterLength / moveTime * (this.m_ParameterLength / moveTime));
-								this.spline_q[axis].N()[paramIndex] = Math.Abs((this.spline_q[axis].b()[paramIndex + 1] - this.spline_q[axis].b()[paramIndex]) / (this.spline_q[axis].B()[paramIndex + 1] - this.spline_q[axis].B()[paramIndex]) - (this.spline_q[axis].b()[paramIndex] - this.spline_q[axis].b()[paramIndex - 1]) / (this.spline_q[axis].B()[paramIndex] - this.spline_q[axis].B()[paramIndex - 1])) / curvatureScale / 2.0;
-								this.spline_q[axis].N()[paramIndex] = Math.Max(this.spline_q[axis].N()[paramIndex], 0.1);
+								this.spline_q[axis].SmoothingDistance()[paramIndex] = Math.Abs((this.spline_q[axis].Values()[paramIndex + 1] - this.spline_q[axis].Values()[paramIndex]) / (this.spline_q[axis].Knots()[paramIndex + 1] - this.spline_q[axis].Knots()[paramIndex]) - (this.spline_q[axis].Values()[paramIndex] - this.spline_q[axis].Values()[paramIndex - 1]) / (this.spline_q[axis].Knots()[paramIndex] - this.spline_q[axis].Knots()[paramIndex - 1])) / curvatureScale / 2.0;
+								this.spline_q[axis].SmoothingDistance()[paramIndex] = Math.Max(this.spline_q[axis].SmoothingDistance()[paramIndex], 0.1);
 							}
 						}
 					}
@@ -631,7 +631,7 @@ namespace Path3D
 			{
 				for (int j = 0; j < this.spline.A(); j++)
 				{
-					this.spline.c()[j].b()[i] = optimizer.b()[paramIndex];
+					this.spline.c()[j].Values()[i] = optimizer.b()[paramIndex];
 					paramIndex++;
 				}
 				int axis = 0;
@@ -640,13 +640,13 @@ namespace Path3D
 					switch (axis)
 					{
 					case 0:
-						this.spline1D_ROT_X.b()[i] = optimizer.b()[paramIndex];
+						this.spline1D_ROT_X.Values()[i] = optimizer.b()[paramIndex];
 						break;
 					case 1:
-						this.spline1D_ROT_Y.b()[i] = optimizer.b()[paramIndex];
+						this.spline1D_ROT_Y.Values()[i] = optimizer.b()[paramIndex];
 						break;
 					case 2:
-						this.spline1D_ROT_Z.b()[i] = optimizer.b()[paramIndex];
+						this.spline1D_ROT_Z.Values()[i] = optimizer.b()[paramIndex];
 						break;
 					}
 					axis++;
@@ -689,7 +689,7 @@ namespace Path3D
 				{
 					for (int j = 0; j < this.spline.A(); j++)
 					{
-						this.spline.c()[j].b()[i] -= this.spline.b()[j];
+						this.spline.c()[j].Values()[i] -= this.spline.b()[j];
 					}
 				}
                 if (this.m_Path)
@@ -712,7 +712,7 @@ namespace Path3D
 				}
 				// The cost is the root of the summed squared differences between d() and D() over
 				// points 1 to a()-1, plus d()[0], plus the parameter length.
-				cost = Math.Sqrt(cost) + this.spline.d()[0] + (this.spline.c()[0].B()[this.spline.a()] - this.spline.c()[0].B()[1]);
+				cost = Math.Sqrt(cost) + this.spline.d()[0] + (this.spline.c()[0].Knots()[this.spline.a()] - this.spline.c()[0].Knots()[1]);
 			}
 			else
 			{
@@ -720,7 +720,7 @@ namespace Path3D
 			}
 			if (cost < this.bestCost)
 			{
-				this.m_ParameterLength = this.spline.c()[0].B()[this.spline.a()] - this.spline.c()[0].B()[1];
+				this.m_ParameterLength = this.spline.c()[0].Knots()[this.spline.a()] - this.spline.c()[0].Knots()[1];
 				int bufferIndex;
 				// The buffer holds slots 1 to 1999. Filling wraps back to slot 1, and slot 0 is
 				// never written.
@@ -734,63 +734,63 @@ namespace Path3D
 				}
 				for (int i = 1; i <= this.spline.a(); i++)
 				{
-					this.spline1D_ROT_X.B()[i] = this.spline.c()[0].B()[i];
-					this.spline1D_ROT_Y.B()[i] = this.spline1D_ROT_X.B()[i];
-					this.spline1D_ROT_Z.B()[i] = this.spline1D_ROT_X.B()[i];
+					this.spline1D_ROT_X.Knots()[i] = this.spline.c()[0].Knots()[i];
+					this.spline1D_ROT_Y.Knots()[i] = this.spline1D_ROT_X.Knots()[i];
+					this.spline1D_ROT_Z.Knots()[i] = this.spline1D_ROT_X.Knots()[i];
 					for (int j = 0; j < 3; j++)
 					{
-						this.spline.c()[j].B()[i] += this.m_PTP_LeadOffset[i, j];
-						this.spline.c()[j].N()[i] = this.m_PTP_SmoothingDistance[i, j];
+						this.spline.c()[j].Knots()[i] += this.m_PTP_LeadOffset[i, j];
+						this.spline.c()[j].SmoothingDistance()[i] = this.m_PTP_SmoothingDistance[i, j];
 					}
-					this.spline1D_ROT_X.B()[i] += this.m_PTP_LeadOffset[i, 3];
-					this.spline1D_ROT_Y.B()[i] += this.m_PTP_LeadOffset[i, 4];
-					this.spline1D_ROT_Z.B()[i] += this.m_PTP_LeadOffset[i, 5];
-					if (this.spline.B() == SplineTypes.CubicG2 || (this.m_PTP && this.spline_q[0].a() == SplineTypes.Hermite))
+					this.spline1D_ROT_X.Knots()[i] += this.m_PTP_LeadOffset[i, 3];
+					this.spline1D_ROT_Y.Knots()[i] += this.m_PTP_LeadOffset[i, 4];
+					this.spline1D_ROT_Z.Knots()[i] += this.m_PTP_LeadOffset[i, 5];
+					if (this.spline.B() == SplineTypes.CubicG2 || (this.m_PTP && this.spline_q[0].InterpolationType() == SplineTypes.Hermite))
 					{
-						this.spline1D_ROT_X.N()[i] = this.m_PTP_SmoothingDistance[i, 3];
-						this.spline1D_ROT_Y.N()[i] = this.m_PTP_SmoothingDistance[i, 4];
-						this.spline1D_ROT_Z.N()[i] = this.m_PTP_SmoothingDistance[i, 5];
+						this.spline1D_ROT_X.SmoothingDistance()[i] = this.m_PTP_SmoothingDistance[i, 3];
+						this.spline1D_ROT_Y.SmoothingDistance()[i] = this.m_PTP_SmoothingDistance[i, 4];
+						this.spline1D_ROT_Z.SmoothingDistance()[i] = this.m_PTP_SmoothingDistance[i, 5];
 					}
 					else
 					{
 						if (i == 1 || i == this.spline.a())
 						{
-							this.spline1D_ROT_X.N()[i] = this.spline.E()[i];
+							this.spline1D_ROT_X.SmoothingDistance()[i] = this.spline.E()[i];
 						}
 						else
 						{
-							this.spline1D_ROT_X.N()[i] = Math.Max(this.spline.E()[i], 1.0);
+							this.spline1D_ROT_X.SmoothingDistance()[i] = Math.Max(this.spline.E()[i], 1.0);
 						}
-						this.spline1D_ROT_Y.N()[i] = this.spline1D_ROT_X.N()[i];
-						this.spline1D_ROT_Z.N()[i] = this.spline1D_ROT_X.N()[i];
+						this.spline1D_ROT_Y.SmoothingDistance()[i] = this.spline1D_ROT_X.SmoothingDistance()[i];
+						this.spline1D_ROT_Z.SmoothingDistance()[i] = this.spline1D_ROT_X.SmoothingDistance()[i];
 					}
 				}
 				// Hermite orientation splines get boundary values of 1e30, while the other spline
 				// types get 0.
 				if (this.spline.B() == SplineTypes.Hermite)
 				{
-					this.spline1D_ROT_X.A(1E+30);
-					this.spline1D_ROT_X.a(1E+30);
-					this.spline1D_ROT_Y.A(1E+30);
-					this.spline1D_ROT_Y.a(1E+30);
-					this.spline1D_ROT_Z.A(1E+30);
-					this.spline1D_ROT_Z.a(1E+30);
+					this.spline1D_ROT_X.StartDerivative(1E+30);
+					this.spline1D_ROT_X.EndDerivative(1E+30);
+					this.spline1D_ROT_Y.StartDerivative(1E+30);
+					this.spline1D_ROT_Y.EndDerivative(1E+30);
+					this.spline1D_ROT_Z.StartDerivative(1E+30);
+					this.spline1D_ROT_Z.EndDerivative(1E+30);
 				}
 				else
 				{
-					this.spline1D_ROT_X.A(0.0);
-					this.spline1D_ROT_X.a(0.0);
-					this.spline1D_ROT_Y.A(0.0);
-					this.spline1D_ROT_Y.a(0.0);
-					this.spline1D_ROT_Z.A(0.0);
-					this.spline1D_ROT_Z.a(0.0);
+					this.spline1D_ROT_X.StartDerivative(0.0);
+					this.spline1D_ROT_X.EndDerivative(0.0);
+					this.spline1D_ROT_Y.StartDerivative(0.0);
+					this.spline1D_ROT_Y.EndDerivative(0.0);
+					this.spline1D_ROT_Z.StartDerivative(0.0);
+					this.spline1D_ROT_Z.EndDerivative(0.0);
 				}
-				this.spline1D_ROT_X.B(0.0);
-				this.spline1D_ROT_X.b(0.0);
-				this.spline1D_ROT_Y.B(0.0);
-				this.spline1D_ROT_Y.b(0.0);
-				this.spline1D_ROT_Z.B(0.0);
-				this.spline1D_ROT_Z.b(0.0);
+				this.spline1D_ROT_X.StartSecondDerivative(0.0);
+				this.spline1D_ROT_X.EndSecondDerivative(0.0);
+				this.spline1D_ROT_Y.StartSecondDerivative(0.0);
+				this.spline1D_ROT_Y.EndSecondDerivative(0.0);
+				this.spline1D_ROT_Z.StartSecondDerivative(0.0);
+				this.spline1D_ROT_Z.EndSecondDerivative(0.0);
 				for (int j = 0; j < 3; j++)
 				{
 					// Any spline that fails to calculate rejects the candidate with cost MaxValue,
@@ -809,27 +809,27 @@ namespace Path3D
 				var joints = new DenseVector(6);
 				for (int k = 0; k <= GlobalMembersPath3DForm.DIMPOINTS; k++)
 				{
-					this.spline.c()[0].D(this.NormalizedPositions[k] * this.m_ParameterLength);
-					this.spline.c()[1].D(this.NormalizedPositions[k] * this.m_ParameterLength);
-					this.spline.c()[2].D(this.NormalizedPositions[k] * this.m_ParameterLength);
+					this.spline.c()[0].Evaluate(this.NormalizedPositions[k] * this.m_ParameterLength);
+					this.spline.c()[1].Evaluate(this.NormalizedPositions[k] * this.m_ParameterLength);
+					this.spline.c()[2].Evaluate(this.NormalizedPositions[k] * this.m_ParameterLength);
 					// Columns 0 and 1 both hold x. Columns 2 to 6 hold y, z and the three
 					// orientations, columns 7 to 12 the six joints, and column 13 is zero.
-					this.m_pointPairs[bufferIndex, k, 0] = Convert.ToSingle(this.spline.c()[0].H());
-					this.m_pointPairs[bufferIndex, k, 1] = Convert.ToSingle(this.spline.c()[0].H());
-					this.m_pointPairs[bufferIndex, k, 2] = Convert.ToSingle(this.spline.c()[1].H());
-					this.m_pointPairs[bufferIndex, k, 3] = Convert.ToSingle(this.spline.c()[2].H());
-					this.spline1D_ROT_X.D(this.NormalizedPositions[k] * this.m_ParameterLength);
-					this.m_pointPairs[bufferIndex, k, 4] = Convert.ToSingle(this.spline1D_ROT_X.H());
-					this.spline1D_ROT_Y.D(this.NormalizedPositions[k] * this.m_ParameterLength);
-					this.m_pointPairs[bufferIndex, k, 5] = Convert.ToSingle(this.spline1D_ROT_Y.H());
-					this.spline1D_ROT_Z.D(this.NormalizedPositions[k] * this.m_ParameterLength);
-					this.m_pointPairs[bufferIndex, k, 6] = Convert.ToSingle(this.spline1D_ROT_Z.H());
-					pose[0] = this.spline.c()[0].H();
-					pose[1] = this.spline.c()[1].H();
-					pose[2] = this.spline.c()[2].H();
-					pose[3] = this.spline1D_ROT_X.H();
-					pose[4] = this.spline1D_ROT_Y.H();
-					pose[5] = this.spline1D_ROT_Z.H();
+					this.m_pointPairs[bufferIndex, k, 0] = Convert.ToSingle(this.spline.c()[0].Value());
+					this.m_pointPairs[bufferIndex, k, 1] = Convert.ToSingle(this.spline.c()[0].Value());
+					this.m_pointPairs[bufferIndex, k, 2] = Convert.ToSingle(this.spline.c()[1].Value());
+					this.m_pointPairs[bufferIndex, k, 3] = Convert.ToSingle(this.spline.c()[2].Value());
+					this.spline1D_ROT_X.Evaluate(this.NormalizedPositions[k] * this.m_ParameterLength);
+					this.m_pointPairs[bufferIndex, k, 4] = Convert.ToSingle(this.spline1D_ROT_X.Value());
+					this.spline1D_ROT_Y.Evaluate(this.NormalizedPositions[k] * this.m_ParameterLength);
+					this.m_pointPairs[bufferIndex, k, 5] = Convert.ToSingle(this.spline1D_ROT_Y.Value());
+					this.spline1D_ROT_Z.Evaluate(this.NormalizedPositions[k] * this.m_ParameterLength);
+					this.m_pointPairs[bufferIndex, k, 6] = Convert.ToSingle(this.spline1D_ROT_Z.Value());
+					pose[0] = this.spline.c()[0].Value();
+					pose[1] = this.spline.c()[1].Value();
+					pose[2] = this.spline.c()[2].Value();
+					pose[3] = this.spline1D_ROT_X.Value();
+					pose[4] = this.spline1D_ROT_Y.Value();
+					pose[5] = this.spline1D_ROT_Z.Value();
 					joints = this.robot.inv_kine(pose);
 					for (int l = 0; l < 6; l++)
 					{

@@ -79,9 +79,9 @@ namespace Path3D
                 // The spline point count excludes the trailing new-row entry. The rotation splines
                 // share that count, so they must be sized from it before they are filled.
                 this.spline.a(dataGridViewBasePoints.Rows.Count - 1);
-                this.spline1D_ROT_X.A(dataGridViewBasePoints.Rows.Count - 1);
-                this.spline1D_ROT_Y.A(this.spline1D_ROT_X.A());
-                this.spline1D_ROT_Z.A(this.spline1D_ROT_X.A());
+                this.spline1D_ROT_X.PointCount(dataGridViewBasePoints.Rows.Count - 1);
+                this.spline1D_ROT_Y.PointCount(this.spline1D_ROT_X.PointCount());
+                this.spline1D_ROT_Z.PointCount(this.spline1D_ROT_X.PointCount());
                 // Arrays are sized count plus one because points are stored from index one, and
                 // index zero is never written here.
                 this.m_RangePoint = new double[this.spline.a() + 1];
@@ -92,7 +92,7 @@ namespace Path3D
                     // and grid row i-1 maps to spline index i.
                     for (int j2 = 0; j2 < this.spline.A(); j2++)
                     {
-                        this.spline.c()[j2].b()[(int)i] = System.Convert.ToDouble(dataGridViewBasePoints[j2, i - 1].Value);
+                        this.spline.c()[j2].Values()[(int)i] = System.Convert.ToDouble(dataGridViewBasePoints[j2, i - 1].Value);
                     }
                     // Column six holds the smoothing distance, which also serves as the first
                     // entry of the per-axis smoothing table.
@@ -173,9 +173,9 @@ namespace Path3D
                 for (short i = 1; i <= this.spline.a(); i++)
                 {
                     // Columns three to five hold the X, Y and Z rotation values of each point.
-                    this.spline1D_ROT_X.b()[(int)i] = System.Convert.ToDouble(dataGridViewBasePoints[3, i - 1].Value);
-                    this.spline1D_ROT_Y.b()[(int)i] = System.Convert.ToDouble(dataGridViewBasePoints[4, i - 1].Value);
-                    this.spline1D_ROT_Z.b()[(int)i] = System.Convert.ToDouble(dataGridViewBasePoints[5, i - 1].Value);
+                    this.spline1D_ROT_X.Values()[(int)i] = System.Convert.ToDouble(dataGridViewBasePoints[3, i - 1].Value);
+                    this.spline1D_ROT_Y.Values()[(int)i] = System.Convert.ToDouble(dataGridViewBasePoints[4, i - 1].Value);
+                    this.spline1D_ROT_Z.Values()[(int)i] = System.Convert.ToDouble(dataGridViewBasePoints[5, i - 1].Value);
                 }
                 for (int j2 = 0; j2 < this.spline.A(); j2++)
                 {
@@ -220,12 +220,12 @@ namespace Path3D
                     this.m_PTP = false;
                 }
                 // Very large values on the rotation splines act as effectively unbounded limits.
-                this.spline1D_ROT_X.A(1E+30);
-                this.spline1D_ROT_X.a(1E+30);
-                this.spline1D_ROT_Y.A(1E+30);
-                this.spline1D_ROT_Y.a(1E+30);
-                this.spline1D_ROT_Z.A(1E+30);
-                this.spline1D_ROT_Z.a(1E+30);
+                this.spline1D_ROT_X.StartDerivative(1E+30);
+                this.spline1D_ROT_X.EndDerivative(1E+30);
+                this.spline1D_ROT_Y.StartDerivative(1E+30);
+                this.spline1D_ROT_Y.EndDerivative(1E+30);
+                this.spline1D_ROT_Z.StartDerivative(1E+30);
+                this.spline1D_ROT_Z.EndDerivative(1E+30);
                 this.m_FixedRangePoint = System.Convert.ToDouble(this.textBoxDeltaRange.Text);
                 if (this.checkBoxGA.Checked == true)
                 {
@@ -304,8 +304,8 @@ namespace Path3D
                 {
                     // For bounded acceleration, tangent grid columns one and two supply the limits
                     // to NormMove.
-                    this.NormMove.e(System.Convert.ToDouble(this.dataGridViewTangents[1, 0].Value));
-                    this.NormMove.F(System.Convert.ToDouble(this.dataGridViewTangents[2, 0].Value));
+                    this.NormMove.VelocityLimit(System.Convert.ToDouble(this.dataGridViewTangents[1, 0].Value));
+                    this.NormMove.AccelerationLimit(System.Convert.ToDouble(this.dataGridViewTangents[2, 0].Value));
                 }
                 this.m_MoveTime = System.Convert.ToDouble(this.dataGridViewRamps[0, 0].Value);
                 this.m_StartRamp = System.Convert.ToDouble(this.dataGridViewRamps[1, 0].Value);
@@ -330,72 +330,72 @@ namespace Path3D
                 // The Z spline shares the point count of the Y spline, and the loop below also
                 // gives it the same abscissae and smoothing distances. Only the ordinates come
                 // from separate columns.
-                this.spline1D_Y.A(dataGridViewBasePoints.Rows.Count - 1);
-                this.spline1D_Z.A(this.spline1D_Y.A());
-                this.m_RangePoint = new double[this.spline1D_Y.A() + 1];
-                this.m_RangeOrientation = new double[this.spline1D_Y.A() + 1];
-                for (short i = 1; i <= this.spline1D_Y.A(); i++)
+                this.spline1D_Y.PointCount(dataGridViewBasePoints.Rows.Count - 1);
+                this.spline1D_Z.PointCount(this.spline1D_Y.PointCount());
+                this.m_RangePoint = new double[this.spline1D_Y.PointCount() + 1];
+                this.m_RangeOrientation = new double[this.spline1D_Y.PointCount() + 1];
+                for (short i = 1; i <= this.spline1D_Y.PointCount(); i++)
                 {
-                    this.spline1D_Y.B()[(int)i] = System.Convert.ToDouble(dataGridViewBasePoints[0, i - 1].Value);
-                    this.spline1D_Y.b()[(int)i] = System.Convert.ToDouble(dataGridViewBasePoints[1, i - 1].Value);
-                    this.spline1D_Z.B()[(int)i] = this.spline1D_Y.B()[(int)i];
-                    this.spline1D_Z.b()[(int)i] = System.Convert.ToDouble(dataGridViewBasePoints[2, i - 1].Value);
-                    this.spline1D_Y.N()[(int)i] = System.Convert.ToDouble(dataGridViewBasePoints[6, i - 1].Value);
-                    this.spline1D_Z.N()[(int)i] = this.spline1D_Y.N()[(int)i];
+                    this.spline1D_Y.Knots()[(int)i] = System.Convert.ToDouble(dataGridViewBasePoints[0, i - 1].Value);
+                    this.spline1D_Y.Values()[(int)i] = System.Convert.ToDouble(dataGridViewBasePoints[1, i - 1].Value);
+                    this.spline1D_Z.Knots()[(int)i] = this.spline1D_Y.Knots()[(int)i];
+                    this.spline1D_Z.Values()[(int)i] = System.Convert.ToDouble(dataGridViewBasePoints[2, i - 1].Value);
+                    this.spline1D_Y.SmoothingDistance()[(int)i] = System.Convert.ToDouble(dataGridViewBasePoints[6, i - 1].Value);
+                    this.spline1D_Z.SmoothingDistance()[(int)i] = this.spline1D_Y.SmoothingDistance()[(int)i];
                     this.m_RangePoint[(int)i] = System.Convert.ToDouble(dataGridViewBasePoints[7, i - 1].Value);
                     this.m_RangeOrientation[(int)i] = System.Convert.ToDouble(dataGridViewBasePoints[8, i - 1].Value);
                 }
                 if (comboBoxSplineType.SelectedItem == (object)StringTable.StringEntry107())
                 {
-                    this.spline1D_Y.A(SiMoPoly.SplineTypes.C_POLY);
-                    this.spline1D_Z.A(SiMoPoly.SplineTypes.C_POLY);
+                    this.spline1D_Y.InterpolationType(SiMoPoly.SplineTypes.C_POLY);
+                    this.spline1D_Z.InterpolationType(SiMoPoly.SplineTypes.C_POLY);
                 }
                 else if (comboBoxSplineType.SelectedItem == (object)StringTable.StringEntry197())
                 {
-                    this.spline1D_Y.A(SiMoPoly.SplineTypes.SIN_POLY);
-                    this.spline1D_Z.A(SiMoPoly.SplineTypes.SIN_POLY);
+                    this.spline1D_Y.InterpolationType(SiMoPoly.SplineTypes.SIN_POLY);
+                    this.spline1D_Z.InterpolationType(SiMoPoly.SplineTypes.SIN_POLY);
                 }
                 else if (comboBoxSplineType.SelectedItem == (object)StringTable.StringEntry198())
                 {
-                    this.spline1D_Y.A(SiMoPoly.SplineTypes.TRI_POLY);
-                    this.spline1D_Z.A(SiMoPoly.SplineTypes.TRI_POLY);
+                    this.spline1D_Y.InterpolationType(SiMoPoly.SplineTypes.TRI_POLY);
+                    this.spline1D_Z.InterpolationType(SiMoPoly.SplineTypes.TRI_POLY);
                 }
                 else if (comboBoxSplineType.SelectedItem == (object)StringTable.StringEntry199())
                 {
-                    this.spline1D_Y.A(SiMoPoly.SplineTypes.SERVO_SOFT_POLY);
-                    this.spline1D_Z.A(SiMoPoly.SplineTypes.SERVO_SOFT_POLY);
+                    this.spline1D_Y.InterpolationType(SiMoPoly.SplineTypes.SERVO_SOFT_POLY);
+                    this.spline1D_Z.InterpolationType(SiMoPoly.SplineTypes.SERVO_SOFT_POLY);
                 }
                 else
                 {
-                    this.spline1D_Y.A(SiMoPoly.SplineTypes.POINT_TO_POINT);
-                    this.spline1D_Z.A(SiMoPoly.SplineTypes.POINT_TO_POINT);
+                    this.spline1D_Y.InterpolationType(SiMoPoly.SplineTypes.POINT_TO_POINT);
+                    this.spline1D_Z.InterpolationType(SiMoPoly.SplineTypes.POINT_TO_POINT);
                 }
-                for (short i = 1; i <= this.spline1D_Y.A(); i++)
+                for (short i = 1; i <= this.spline1D_Y.PointCount(); i++)
                 {
                     // The smooth grade index maps to odd polynomial grades: index 0 gives 1, index
                     // 1 gives 3, index 2 gives 5.
-                    this.spline1D_Y.n()[(int)i].A((SiMoPoly.PolyGrades)(2 * this.comboBoxSmoothGrade.SelectedIndex + 1));
-                    this.spline1D_Z.n()[(int)i].A((SiMoPoly.PolyGrades)(2 * this.comboBoxSmoothGrade.SelectedIndex + 1));
+                    this.spline1D_Y.Blends()[(int)i].A((SiMoPoly.PolyGrades)(2 * this.comboBoxSmoothGrade.SelectedIndex + 1));
+                    this.spline1D_Z.Blends()[(int)i].A((SiMoPoly.PolyGrades)(2 * this.comboBoxSmoothGrade.SelectedIndex + 1));
                 }
                 // This loop runs over segments, so it stops one short of the point count.
-                for (short i = 1; i < this.spline1D_Y.A(); i++)
+                for (short i = 1; i < this.spline1D_Y.PointCount(); i++)
                 {
-                    if (this.spline1D_Y.a() == SiMoPoly.SplineTypes.POINT_TO_POINT)
+                    if (this.spline1D_Y.InterpolationType() == SiMoPoly.SplineTypes.POINT_TO_POINT)
                     {
                         // For point-to-point, each segment reads its grade and two values per
                         // derivative pair from columns 9 and 11 to 16 for Y, and from columns 10
                         // and 17 to 22 for Z.
-                        this.spline1D_Y.F()[(int)i].A((SiMoPoly.PolyGrades)System.Convert.ToInt16(dataGridViewBasePoints[9, i - 1].Value));
-                        this.spline1D_Y.F()[(int)i].B(System.Convert.ToDouble(dataGridViewBasePoints[11, i - 1].Value)); this.spline1D_Y.F()[(int)i].b(System.Convert.ToDouble(dataGridViewBasePoints[12, i - 1].Value));
-                        this.spline1D_Y.F()[(int)i].C(System.Convert.ToDouble(dataGridViewBasePoints[13, i - 1].Value)); this.spline1D_Y.F()[(int)i].c(System.Convert.ToDouble(dataGridViewBasePoints[14, i - 1].Value));
-                        this.spline1D_Y.F()[(int)i].D(System.Convert.ToDouble(dataGridViewBasePoints[15, i - 1].Value)); this.spline1D_Y.F()[(int)i].d(System.Convert.ToDouble(dataGridViewBasePoints[16, i - 1].Value));
+                        this.spline1D_Y.Segments()[(int)i].A((SiMoPoly.PolyGrades)System.Convert.ToInt16(dataGridViewBasePoints[9, i - 1].Value));
+                        this.spline1D_Y.Segments()[(int)i].B(System.Convert.ToDouble(dataGridViewBasePoints[11, i - 1].Value)); this.spline1D_Y.Segments()[(int)i].b(System.Convert.ToDouble(dataGridViewBasePoints[12, i - 1].Value));
+                        this.spline1D_Y.Segments()[(int)i].C(System.Convert.ToDouble(dataGridViewBasePoints[13, i - 1].Value)); this.spline1D_Y.Segments()[(int)i].c(System.Convert.ToDouble(dataGridViewBasePoints[14, i - 1].Value));
+                        this.spline1D_Y.Segments()[(int)i].D(System.Convert.ToDouble(dataGridViewBasePoints[15, i - 1].Value)); this.spline1D_Y.Segments()[(int)i].d(System.Convert.ToDouble(dataGridViewBasePoints[16, i - 1].Value));
 
-                        this.spline1D_Z.F()[(int)i].A((SiMoPoly.PolyGrades)System.Convert.ToInt16(dataGridViewBasePoints[10, i - 1].Value));
-                        this.spline1D_Z.F()[(int)i].B(System.Convert.ToDouble(dataGridViewBasePoints[17, i - 1].Value)); this.spline1D_Z.F()[(int)i].b(System.Convert.ToDouble(dataGridViewBasePoints[18, i - 1].Value));
-                        this.spline1D_Z.F()[(int)i].C(System.Convert.ToDouble(dataGridViewBasePoints[19, i - 1].Value)); this.spline1D_Z.F()[(int)i].c(System.Convert.ToDouble(dataGridViewBasePoints[20, i - 1].Value));
-                        this.spline1D_Z.F()[(int)i].D(System.Convert.ToDouble(dataGridViewBasePoints[21, i - 1].Value)); this.spline1D_Z.F()[(int)i].d(System.Convert.ToDouble(dataGridViewBasePoints[22, i - 1].Value));
+                        this.spline1D_Z.Segments()[(int)i].A((SiMoPoly.PolyGrades)System.Convert.ToInt16(dataGridViewBasePoints[10, i - 1].Value));
+                        this.spline1D_Z.Segments()[(int)i].B(System.Convert.ToDouble(dataGridViewBasePoints[17, i - 1].Value)); this.spline1D_Z.Segments()[(int)i].b(System.Convert.ToDouble(dataGridViewBasePoints[18, i - 1].Value));
+                        this.spline1D_Z.Segments()[(int)i].C(System.Convert.ToDouble(dataGridViewBasePoints[19, i - 1].Value)); this.spline1D_Z.Segments()[(int)i].c(System.Convert.ToDouble(dataGridViewBasePoints[20, i - 1].Value));
+                        this.spline1D_Z.Segments()[(int)i].D(System.Convert.ToDouble(dataGridViewBasePoints[21, i - 1].Value)); this.spline1D_Z.Segments()[(int)i].d(System.Convert.ToDouble(dataGridViewBasePoints[22, i - 1].Value));
                     }
-                    if (this.spline1D_Y.N()[(int)i] > 0.0 || this.spline1D_Y.a() == SiMoPoly.SplineTypes.TRI_POLY || this.spline1D_Y.a() == SiMoPoly.SplineTypes.SERVO_SOFT_POLY)
+                    if (this.spline1D_Y.SmoothingDistance()[(int)i] > 0.0 || this.spline1D_Y.InterpolationType() == SiMoPoly.SplineTypes.TRI_POLY || this.spline1D_Y.InterpolationType() == SiMoPoly.SplineTypes.SERVO_SOFT_POLY)
                     {
                         if (this.License.LicenseKey == StringTable.StringEntry044())
                         {
@@ -419,11 +419,11 @@ namespace Path3D
                 // for the end. With five points, for example, the end values come from grid row 3,
                 // the last data row. This needs at least two points, which the row-count check
                 // ensures.
-                this.spline1D_Y.A(System.Convert.ToDouble(dataGridViewBasePoints[11, 0].Value)); this.spline1D_Y.B(System.Convert.ToDouble(dataGridViewBasePoints[13, 0].Value)); this.spline1D_Y.C(System.Convert.ToDouble(dataGridViewBasePoints[15, 0].Value));
-                this.spline1D_Y.a(System.Convert.ToDouble(dataGridViewBasePoints[12, this.spline1D_Y.A() - 2].Value)); this.spline1D_Y.b(System.Convert.ToDouble(dataGridViewBasePoints[14, this.spline1D_Y.A() - 2].Value)); this.spline1D_Y.c(System.Convert.ToDouble(dataGridViewBasePoints[16, this.spline1D_Y.A() - 2].Value));
+                this.spline1D_Y.StartDerivative(System.Convert.ToDouble(dataGridViewBasePoints[11, 0].Value)); this.spline1D_Y.StartSecondDerivative(System.Convert.ToDouble(dataGridViewBasePoints[13, 0].Value)); this.spline1D_Y.StartThirdDerivative(System.Convert.ToDouble(dataGridViewBasePoints[15, 0].Value));
+                this.spline1D_Y.EndDerivative(System.Convert.ToDouble(dataGridViewBasePoints[12, this.spline1D_Y.PointCount() - 2].Value)); this.spline1D_Y.EndSecondDerivative(System.Convert.ToDouble(dataGridViewBasePoints[14, this.spline1D_Y.PointCount() - 2].Value)); this.spline1D_Y.EndThirdDerivative(System.Convert.ToDouble(dataGridViewBasePoints[16, this.spline1D_Y.PointCount() - 2].Value));
 
-                this.spline1D_Z.A(System.Convert.ToDouble(dataGridViewBasePoints[17, 0].Value)); this.spline1D_Z.B(System.Convert.ToDouble(dataGridViewBasePoints[19, 0].Value)); this.spline1D_Z.C(System.Convert.ToDouble(dataGridViewBasePoints[21, 0].Value));
-                this.spline1D_Z.a(System.Convert.ToDouble(dataGridViewBasePoints[18, this.spline1D_Z.A() - 2].Value)); this.spline1D_Z.b(System.Convert.ToDouble(dataGridViewBasePoints[20, this.spline1D_Z.A() - 2].Value)); this.spline1D_Z.c(System.Convert.ToDouble(dataGridViewBasePoints[22, this.spline1D_Z.A() - 2].Value));
+                this.spline1D_Z.StartDerivative(System.Convert.ToDouble(dataGridViewBasePoints[17, 0].Value)); this.spline1D_Z.StartSecondDerivative(System.Convert.ToDouble(dataGridViewBasePoints[19, 0].Value)); this.spline1D_Z.StartThirdDerivative(System.Convert.ToDouble(dataGridViewBasePoints[21, 0].Value));
+                this.spline1D_Z.EndDerivative(System.Convert.ToDouble(dataGridViewBasePoints[18, this.spline1D_Z.PointCount() - 2].Value)); this.spline1D_Z.EndSecondDerivative(System.Convert.ToDouble(dataGridViewBasePoints[20, this.spline1D_Z.PointCount() - 2].Value)); this.spline1D_Z.EndThirdDerivative(System.Convert.ToDouble(dataGridViewBasePoints[22, this.spline1D_Z.PointCount() - 2].Value));
 
                 // Energy optimization is always switched off for the cam case.
                 this.checkBoxEnergy.Checked = false;
@@ -464,28 +464,28 @@ namespace Path3D
         {
             int j = 0;
             double target;
-            for (short i = 2; i < this.spline1D_Y.A(); i++)
+            for (short i = 2; i < this.spline1D_Y.PointCount(); i++)
             {
-                this.spline1D_Y.B()[(int)i] = optimizer.b()[j]; j++;
-                this.spline1D_Y.b()[(int)i] = optimizer.b()[j]; j++;
+                this.spline1D_Y.Knots()[(int)i] = optimizer.b()[j]; j++;
+                this.spline1D_Y.Values()[(int)i] = optimizer.b()[j]; j++;
             }
             this.spline1D_Y.Calculate();
             target = 0.0;
-            for (short i = 2; i < this.spline1D_Y.A(); i++)
+            for (short i = 2; i < this.spline1D_Y.PointCount(); i++)
             {
                 // Evaluate Y at Z's abscissa, so the deviation is measured at the target points.
-                this.spline1D_Y.D(this.spline1D_Z.B()[(int)i]);
+                this.spline1D_Y.Evaluate(this.spline1D_Z.Knots()[(int)i]);
                 // For C_POLY, large deviations are weighted with powers five and six. Otherwise
                 // the plain deviation and the square of the value from h() are used.
-                if (this.spline1D_Z.a() == SiMoPoly.SplineTypes.C_POLY)
+                if (this.spline1D_Z.InterpolationType() == SiMoPoly.SplineTypes.C_POLY)
                 {
-                    target += System.Math.Pow(System.Math.Abs(this.spline1D_Z.b()[(int)i] - this.spline1D_Y.H()), 5);
-                    target += System.Math.Pow(System.Math.Abs(this.spline1D_Y.h()), 6);
+                    target += System.Math.Pow(System.Math.Abs(this.spline1D_Z.Values()[(int)i] - this.spline1D_Y.Value()), 5);
+                    target += System.Math.Pow(System.Math.Abs(this.spline1D_Y.FirstDerivative()), 6);
                 }
                 else
                 {
-                    target += System.Math.Pow(System.Math.Abs(this.spline1D_Z.b()[(int)i] - this.spline1D_Y.H()), 1);
-                    target += System.Math.Pow(System.Math.Abs(this.spline1D_Y.h()), 2);
+                    target += System.Math.Pow(System.Math.Abs(this.spline1D_Z.Values()[(int)i] - this.spline1D_Y.Value()), 1);
+                    target += System.Math.Pow(System.Math.Abs(this.spline1D_Y.FirstDerivative()), 2);
                 }
             }
             // bestCost is never reset here, so it must be reinitialized before each run.
@@ -519,21 +519,21 @@ namespace Path3D
         {
             int j = 0;
             double target;
-            for (short i = 2; i < this.spline1D_Y.A(); i++)
+            for (short i = 2; i < this.spline1D_Y.PointCount(); i++)
             {
-                this.spline1D_Y.b()[(int)i] = optimizer.b()[j]; j++;
-                this.spline1D_Y.N()[(int)i] = optimizer.b()[j]; j++;
+                this.spline1D_Y.Values()[(int)i] = optimizer.b()[j]; j++;
+                this.spline1D_Y.SmoothingDistance()[(int)i] = optimizer.b()[j]; j++;
             }
             this.spline1D_Y.Calculate();
             target = 0.0;
-            for (short i = 2; i < this.spline1D_Y.A(); i++)
+            for (short i = 2; i < this.spline1D_Y.PointCount(); i++)
             {
-                this.spline1D_Y.D(this.spline1D_Y.B()[(int)i]);
-                this.spline1D_Z.D(this.spline1D_Y.B()[(int)i]);
-                target += System.Math.Abs(this.spline1D_Z.H() - this.spline1D_Y.H());
+                this.spline1D_Y.Evaluate(this.spline1D_Y.Knots()[(int)i]);
+                this.spline1D_Z.Evaluate(this.spline1D_Y.Knots()[(int)i]);
+                target += System.Math.Abs(this.spline1D_Z.Value() - this.spline1D_Y.Value());
                 // The difference in the value from I() is scaled down by 1000 so that the first
                 // term dominates the cost.
-                target += (System.Math.Abs(this.spline1D_Z.I() - this.spline1D_Y.I()) / 1000);
+                target += (System.Math.Abs(this.spline1D_Z.SecondDerivative() - this.spline1D_Y.SecondDerivative()) / 1000);
             }
             if (target < this.bestCost) this.bestCost = target;
             evaluationCount++;

@@ -208,13 +208,13 @@ namespace Path3D
 		/// </summary>
 		public void createDynamicMove(bool rebuildPath)
 		{
-			NormMove.Step(m_ActualMoveType);
-			NormMove.Phase(m_StartRamp);
-			NormMove.Acceleration(m_StopRamp);
+			NormMove.MoveType(m_ActualMoveType);
+			NormMove.StartRamp(m_StartRamp);
+			NormMove.StopRamp(m_StopRamp);
 			double[] state = new double[4];
 			for (int i = 0; i <= GlobalMembersPath3DForm.DIMPOINTS; i++)
 			{
-				NormMove.Integrate((double)i / GlobalMembersPath3DForm.DIMPOINTS, ref state);
+				NormMove.EvaluateMotion((double)i / GlobalMembersPath3DForm.DIMPOINTS, ref state);
 				NormalizedPositions[i] = state[0];
 				Velocities[i] = state[1];
 				AccelerationProfile[i] = state[2];
@@ -232,9 +232,9 @@ namespace Path3D
 		public void getPointIndex(ref int index, double x)
 		{
 			index = 1;
-			for (int i = 2; i <= spline1D.A(); i++)
+			for (int i = 2; i <= spline1D.PointCount(); i++)
 			{
-				if (Math.Abs(spline1D.B()[i] - x) < Math.Abs(spline1D.B()[index] - x))
+				if (Math.Abs(spline1D.Knots()[i] - x) < Math.Abs(spline1D.Knots()[index] - x))
 				{
 					index = i;
 				}

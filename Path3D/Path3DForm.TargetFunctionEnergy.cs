@@ -31,7 +31,7 @@ namespace Path3D
             {
                 for ( int axis = 0; axis < spline.A(); axis++ )
                 {
-                    spline.c()[axis].b()[point] = optimizer.b()[i];
+                    spline.c()[axis].Values()[point] = optimizer.b()[i];
                     i = i + 1;
                 }
                 // The index advances in the loop header, so one value is used up per axis even
@@ -42,13 +42,13 @@ namespace Path3D
                     switch ( axis )
                     {
                         case 0:
-                            spline1D_ROT_X.b()[point] = optimizer.b()[i];
+                            spline1D_ROT_X.Values()[point] = optimizer.b()[i];
                             break;
                         case 1:
-                            spline1D_ROT_Y.b()[point] = optimizer.b()[i];
+                            spline1D_ROT_Y.Values()[point] = optimizer.b()[i];
                             break;
                         case 2:
-                            spline1D_ROT_Z.b()[point] = optimizer.b()[i];
+                            spline1D_ROT_Z.Values()[point] = optimizer.b()[i];
                             break;
                     }
                 }
@@ -130,7 +130,7 @@ namespace Path3D
                         // Subtracts after the via points were loaded above, so the result is the
                         // via point relative to the value just read. Reordering these loops would
                         // subtract from stale data.
-                        spline.c()[axis].b()[point] -= spline.b()[axis];
+                        spline.c()[axis].Values()[point] -= spline.b()[axis];
                     }
                 }
                 if ( m_Path )
@@ -169,7 +169,7 @@ namespace Path3D
             {
                 // Parameter span from the first to the last via point of axis 0. Every sample is
                 // located at NormalizedPositions[sample] * m_ParameterLength along it.
-                m_ParameterLength = spline.c()[0].B()[spline.a()] - spline.c()[0].B()[1];
+                m_ParameterLength = spline.c()[0].Knots()[spline.a()] - spline.c()[0].Knots()[1];
                 // Seeds the second joint at pi/2 before the first inverse kinematics. robot.q is
                 // set from joints before inv_kine is called.
                 joints[1] = 1.570796326794895;
@@ -178,27 +178,27 @@ namespace Path3D
                 {
                     // The rotation splines take their parameter positions from axis 0, so all six
                     // pose splines share the same knots before the lead offsets are added.
-                    spline1D_ROT_X.B()[point] = spline.c()[0].B()[point];
-                    spline1D_ROT_Y.B()[point] = spline1D_ROT_X.B()[point];
-                    spline1D_ROT_Z.B()[point] = spline1D_ROT_X.B()[point];
+                    spline1D_ROT_X.Knots()[point] = spline.c()[0].Knots()[point];
+                    spline1D_ROT_Y.Knots()[point] = spline1D_ROT_X.Knots()[point];
+                    spline1D_ROT_Z.Knots()[point] = spline1D_ROT_X.Knots()[point];
                     for ( int axis = 0; axis < 3; axis++ )
                     {
                         // Lead offsets shift each axis's knot position independently. Columns 3 to
                         // 5 shift the rotation splines.
-                        spline.c()[axis].B()[point] += m_PTP_LeadOffset[point, axis];
-                        spline.c()[axis].N()[point] = m_PTP_SmoothingDistance[point, axis];
+                        spline.c()[axis].Knots()[point] += m_PTP_LeadOffset[point, axis];
+                        spline.c()[axis].SmoothingDistance()[point] = m_PTP_SmoothingDistance[point, axis];
                     }
-                    spline1D_ROT_X.B()[point] += m_PTP_LeadOffset[point, 3];
-                    spline1D_ROT_Y.B()[point] += m_PTP_LeadOffset[point, 4];
-                    spline1D_ROT_Z.B()[point] += m_PTP_LeadOffset[point, 5];
+                    spline1D_ROT_X.Knots()[point] += m_PTP_LeadOffset[point, 3];
+                    spline1D_ROT_Y.Knots()[point] += m_PTP_LeadOffset[point, 4];
+                    spline1D_ROT_Z.Knots()[point] += m_PTP_LeadOffset[point, 5];
                     // && binds tighter than ||. This is true for OptimalHybrid3530, or for m_PTP
                     // together with a 3550 joint spline. Otherwise the rotation smoothing comes
                     // from spline.E().
-                    if ( spline.B() == SplineTypes.OptimalHybrid3530 || m_PTP && spline_q[0].a() == SplineTypes.OptimalHybrid3550 )
+                    if ( spline.B() == SplineTypes.OptimalHybrid3530 || m_PTP && spline_q[0].InterpolationType() == SplineTypes.OptimalHybrid3550 )
                     {
-                        spline1D_ROT_X.N()[point] = m_PTP_SmoothingDistance[point, 3];
-                        spline1D_ROT_Y.N()[point] = m_PTP_SmoothingDistance[point, 4];
-                        spline1D_ROT_Z.N()[point] = m_PTP_SmoothingDistance[point, 5];
+                        spline1D_ROT_X.SmoothingDistance()[point] = m_PTP_SmoothingDistance[point, 3];
+                        spline1D_ROT_Y.SmoothingDistance()[point] = m_PTP_SmoothingDistance[point, 4];
+                        spline1D_ROT_Z.SmoothingDistance()[point] = m_PTP_SmoothingDistance[point, 5];
                     }
                     else
                     {
@@ -206,14 +206,14 @@ namespace Path3D
                         // least 1.
                         if ( point == 1 || point == spline.a() )
                         {
-                            spline1D_ROT_X.N()[point] = spline.E()[point];
+                            spline1D_ROT_X.SmoothingDistance()[point] = spline.E()[point];
                         }
                         else
                         {
-                            spline1D_ROT_X.N()[point] = Math.Max(spline.E()[point], 1d);
+                            spline1D_ROT_X.SmoothingDistance()[point] = Math.Max(spline.E()[point], 1d);
                         }
-                        spline1D_ROT_Y.N()[point] = spline1D_ROT_X.N()[point];
-                        spline1D_ROT_Z.N()[point] = spline1D_ROT_X.N()[point];
+                        spline1D_ROT_Y.SmoothingDistance()[point] = spline1D_ROT_X.SmoothingDistance()[point];
+                        spline1D_ROT_Z.SmoothingDistance()[point] = spline1D_ROT_X.SmoothingDistance()[point];
                     }
                     // Builds the joint-space knots. With four or more via points, the first and
                     // last are skipped, and via point p becomes joint knot p-1. Example: 6 via
@@ -242,11 +242,11 @@ namespace Path3D
                         {
                             // Joint knot position is the axis-0 position with the axis-0 lead
                             // offset swapped for this axis's offset.
-                            spline_q[axis].B()[k] = spline.c()[0].B()[point] - m_PTP_LeadOffset[point, 0] + m_PTP_LeadOffset[point, axis];
+                            spline_q[axis].Knots()[k] = spline.c()[0].Knots()[point] - m_PTP_LeadOffset[point, 0] + m_PTP_LeadOffset[point, axis];
                             // Joint knot positions must strictly increase. Equal or falling
                             // positions reject the candidate immediately, leaving the splines
                             // partly updated for the next call.
-                            if ( spline_q[axis].B()[k] <= spline_q[axis].B()[k - 1] )
+                            if ( spline_q[axis].Knots()[k] <= spline_q[axis].Knots()[k - 1] )
                             {
                                 return GlobalMembersPath3DForm.MAXDOUBLE;
                             }
@@ -263,23 +263,23 @@ namespace Path3D
                                     m_PTP_SmoothingDistance[point, axis] = m_PTP_SmoothingDistance[point, 0];
                                 }
                             }
-                            spline_q[axis].N()[k] = m_PTP_SmoothingDistance[point, axis];
+                            spline_q[axis].SmoothingDistance()[k] = m_PTP_SmoothingDistance[point, axis];
                         }
                         // Lowercase b() values of the Cartesian and rotation splines make up the
                         // pose that inv_kine turns into the joint values stored at knot k.
-                        pose[0] = spline.c()[0].b()[point];
-                        pose[1] = spline.c()[1].b()[point];
-                        pose[2] = spline.c()[2].b()[point];
-                        pose[3] = spline1D_ROT_X.b()[point];
-                        pose[4] = spline1D_ROT_Y.b()[point];
-                        pose[5] = spline1D_ROT_Z.b()[point];
+                        pose[0] = spline.c()[0].Values()[point];
+                        pose[1] = spline.c()[1].Values()[point];
+                        pose[2] = spline.c()[2].Values()[point];
+                        pose[3] = spline1D_ROT_X.Values()[point];
+                        pose[4] = spline1D_ROT_Y.Values()[point];
+                        pose[5] = spline1D_ROT_Z.Values()[point];
                         robot.q = joints;
                         // Each result becomes the seed for the next point, because joints is
                         // assigned to robot.q before the call.
                         joints = robot.inv_kine(pose);
                         for ( int axis = 0; axis < 6; axis++ )
                         {
-                            spline_q[axis].b()[k] = joints[axis];
+                            spline_q[axis].Values()[k] = joints[axis];
                         }
                     }
                 }
@@ -287,28 +287,28 @@ namespace Path3D
                 // other types set them to 0.
                 if ( spline.B() == SplineTypes.OptimalHybrid3550 )
                 {
-                    spline1D_ROT_X.A(1E+030);
-                    spline1D_ROT_X.a(1E+030);
-                    spline1D_ROT_Y.A(1E+030);
-                    spline1D_ROT_Y.a(1E+030);
-                    spline1D_ROT_Z.A(1E+030);
-                    spline1D_ROT_Z.a(1E+030);
+                    spline1D_ROT_X.StartDerivative(1E+030);
+                    spline1D_ROT_X.EndDerivative(1E+030);
+                    spline1D_ROT_Y.StartDerivative(1E+030);
+                    spline1D_ROT_Y.EndDerivative(1E+030);
+                    spline1D_ROT_Z.StartDerivative(1E+030);
+                    spline1D_ROT_Z.EndDerivative(1E+030);
                 }
                 else
                 {
-                    spline1D_ROT_X.A(0.0);
-                    spline1D_ROT_X.a(0);
-                    spline1D_ROT_Y.A(0.0);
-                    spline1D_ROT_Y.a(0);
-                    spline1D_ROT_Z.A(0.0);
-                    spline1D_ROT_Z.a(0);
+                    spline1D_ROT_X.StartDerivative(0.0);
+                    spline1D_ROT_X.EndDerivative(0);
+                    spline1D_ROT_Y.StartDerivative(0.0);
+                    spline1D_ROT_Y.EndDerivative(0);
+                    spline1D_ROT_Z.StartDerivative(0.0);
+                    spline1D_ROT_Z.EndDerivative(0);
                 }
-                spline1D_ROT_X.B(0);
-                spline1D_ROT_X.b(0);
-                spline1D_ROT_Y.B(0);
-                spline1D_ROT_Y.b(0);
-                spline1D_ROT_Z.B(0);
-                spline1D_ROT_Z.b(0);
+                spline1D_ROT_X.StartSecondDerivative(0);
+                spline1D_ROT_X.EndSecondDerivative(0);
+                spline1D_ROT_Y.StartSecondDerivative(0);
+                spline1D_ROT_Y.EndSecondDerivative(0);
+                spline1D_ROT_Z.StartSecondDerivative(0);
+                spline1D_ROT_Z.EndSecondDerivative(0);
                 for ( int axis = 0; axis < 3; axis++ )
                 {
                     // Any Cartesian or rotation spline that fails to calculate rejects the
@@ -333,93 +333,93 @@ namespace Path3D
                         {
                             // Seed joints from the first joint knot before solving the start-edge
                             // kinematics.
-                            joints[axis] = spline_q[axis].b()[1];
+                            joints[axis] = spline_q[axis].Values()[1];
                         }
-                        spline.c()[0].D(spline.c()[0].B()[2] - spline.E()[2]);
-                        spline.c()[1].D(spline.c()[0].B()[2] - spline.E()[2]);
-                        spline.c()[2].D(spline.c()[0].B()[2] - spline.E()[2]);
-                        spline1D_ROT_X.D(spline.c()[0].B()[2] - spline.E()[2]);
-                        spline1D_ROT_Y.D(spline.c()[0].B()[2] - spline.E()[2]);
-                        spline1D_ROT_Z.D(spline.c()[0].B()[2] - spline.E()[2]);
-                        pose[0] = spline.c()[0].H();
-                        pose[1] = spline.c()[1].H();
-                        pose[2] = spline.c()[2].H();
-                        pose[3] = spline1D_ROT_X.H();
-                        pose[4] = spline1D_ROT_Y.H();
-                        pose[5] = spline1D_ROT_Z.H();
+                        spline.c()[0].Evaluate(spline.c()[0].Knots()[2] - spline.E()[2]);
+                        spline.c()[1].Evaluate(spline.c()[0].Knots()[2] - spline.E()[2]);
+                        spline.c()[2].Evaluate(spline.c()[0].Knots()[2] - spline.E()[2]);
+                        spline1D_ROT_X.Evaluate(spline.c()[0].Knots()[2] - spline.E()[2]);
+                        spline1D_ROT_Y.Evaluate(spline.c()[0].Knots()[2] - spline.E()[2]);
+                        spline1D_ROT_Z.Evaluate(spline.c()[0].Knots()[2] - spline.E()[2]);
+                        pose[0] = spline.c()[0].Value();
+                        pose[1] = spline.c()[1].Value();
+                        pose[2] = spline.c()[2].Value();
+                        pose[3] = spline1D_ROT_X.Value();
+                        pose[4] = spline1D_ROT_Y.Value();
+                        pose[5] = spline1D_ROT_Z.Value();
                         // The velocity is read at the same start edge.
-                        spline.c()[0].D(spline.c()[0].B()[2] - spline.E()[2]);
-                        spline.c()[1].D(spline.c()[0].B()[2] - spline.E()[2]);
-                        spline.c()[2].D(spline.c()[0].B()[2] - spline.E()[2]);
-                        spline1D_ROT_X.D(spline.c()[0].B()[2] - spline.E()[2]);
-                        spline1D_ROT_Y.D(spline.c()[0].B()[2] - spline.E()[2]);
-                        spline1D_ROT_Z.D(spline.c()[0].B()[2] - spline.E()[2]);
-                        poseVelocity[0] = spline.c()[0].h();
-                        poseVelocity[1] = spline.c()[1].h();
-                        poseVelocity[2] = spline.c()[2].h();
-                        poseVelocity[3] = spline1D_ROT_X.h();
-                        poseVelocity[4] = spline1D_ROT_Y.h();
-                        poseVelocity[5] = spline1D_ROT_Z.h();
+                        spline.c()[0].Evaluate(spline.c()[0].Knots()[2] - spline.E()[2]);
+                        spline.c()[1].Evaluate(spline.c()[0].Knots()[2] - spline.E()[2]);
+                        spline.c()[2].Evaluate(spline.c()[0].Knots()[2] - spline.E()[2]);
+                        spline1D_ROT_X.Evaluate(spline.c()[0].Knots()[2] - spline.E()[2]);
+                        spline1D_ROT_Y.Evaluate(spline.c()[0].Knots()[2] - spline.E()[2]);
+                        spline1D_ROT_Z.Evaluate(spline.c()[0].Knots()[2] - spline.E()[2]);
+                        poseVelocity[0] = spline.c()[0].FirstDerivative();
+                        poseVelocity[1] = spline.c()[1].FirstDerivative();
+                        poseVelocity[2] = spline.c()[2].FirstDerivative();
+                        poseVelocity[3] = spline1D_ROT_X.FirstDerivative();
+                        poseVelocity[4] = spline1D_ROT_Y.FirstDerivative();
+                        poseVelocity[5] = spline1D_ROT_Z.FirstDerivative();
                         robot.inv_kine(pose, poseVelocity, poseAcceleration, ref joints, ref jointVelocity, ref jointAcceleration);
                         for ( int axis = 0; axis < 6; axis++ )
                         {
                             // 3550 joint splines take only the start velocity. Other types get an
                             // extra knot 0, one smoothing distance before knot 1, carrying the
                             // pose, velocity and acceleration.
-                            if ( spline_q[axis].a() == SplineTypes.OptimalHybrid3550 )
+                            if ( spline_q[axis].InterpolationType() == SplineTypes.OptimalHybrid3550 )
                             {
-                                spline_q[axis].A(jointVelocity[axis]);
+                                spline_q[axis].StartDerivative(jointVelocity[axis]);
                             }
                             else
                             {
-                                spline_q[axis].B()[0] = spline_q[axis].B()[1] - spline_q[axis].N()[1];
-                                spline_q[axis].b()[0] = joints[axis];
-                                spline_q[axis].n()[1].B(jointVelocity[axis]);
-                                spline_q[axis].n()[1].C(jointAcceleration[axis]);
-                                spline_q[axis].n()[1].D(0);
+                                spline_q[axis].Knots()[0] = spline_q[axis].Knots()[1] - spline_q[axis].SmoothingDistance()[1];
+                                spline_q[axis].Values()[0] = joints[axis];
+                                spline_q[axis].Blends()[1].B(jointVelocity[axis]);
+                                spline_q[axis].Blends()[1].C(jointAcceleration[axis]);
+                                spline_q[axis].Blends()[1].D(0);
                             }
                         }
                         // The end edge is seeded from the last joint knot, at index
                         // spline_q[axis].A().
                         for ( int axis = 0; axis < 6; axis++ )
                         {
-                            joints[axis] = spline_q[axis].b()[spline_q[axis].A()];
+                            joints[axis] = spline_q[axis].Values()[spline_q[axis].PointCount()];
                         }
-                        spline.c()[0].D(spline.c()[0].B()[spline.a() - 1] + spline.E()[spline.a() - 1]);
-                        spline.c()[1].D(spline.c()[0].B()[spline.a() - 1] + spline.E()[spline.a() - 1]);
-                        spline.c()[2].D(spline.c()[0].B()[spline.a() - 1] + spline.E()[spline.a() - 1]);
-                        spline1D_ROT_X.D(spline.c()[0].B()[spline.a() - 1] + spline.E()[spline.a() - 1]);
-                        spline1D_ROT_Y.D(spline.c()[0].B()[spline.a() - 1] + spline.E()[spline.a() - 1]);
-                        spline1D_ROT_Z.D(spline.c()[0].B()[spline.a() - 1] + spline.E()[spline.a() - 1]);
-                        pose[0] = spline.c()[0].H();
-                        pose[1] = spline.c()[1].H();
-                        pose[2] = spline.c()[2].H();
-                        pose[3] = spline1D_ROT_X.H();
-                        pose[4] = spline1D_ROT_Y.H();
-                        pose[5] = spline1D_ROT_Z.H();
-                        poseVelocity[0] = spline.c()[0].h();
-                        poseVelocity[1] = spline.c()[1].h();
-                        poseVelocity[2] = spline.c()[2].h();
-                        poseVelocity[3] = spline1D_ROT_X.h();
-                        poseVelocity[4] = spline1D_ROT_Y.h();
-                        poseVelocity[5] = spline1D_ROT_Z.h();
+                        spline.c()[0].Evaluate(spline.c()[0].Knots()[spline.a() - 1] + spline.E()[spline.a() - 1]);
+                        spline.c()[1].Evaluate(spline.c()[0].Knots()[spline.a() - 1] + spline.E()[spline.a() - 1]);
+                        spline.c()[2].Evaluate(spline.c()[0].Knots()[spline.a() - 1] + spline.E()[spline.a() - 1]);
+                        spline1D_ROT_X.Evaluate(spline.c()[0].Knots()[spline.a() - 1] + spline.E()[spline.a() - 1]);
+                        spline1D_ROT_Y.Evaluate(spline.c()[0].Knots()[spline.a() - 1] + spline.E()[spline.a() - 1]);
+                        spline1D_ROT_Z.Evaluate(spline.c()[0].Knots()[spline.a() - 1] + spline.E()[spline.a() - 1]);
+                        pose[0] = spline.c()[0].Value();
+                        pose[1] = spline.c()[1].Value();
+                        pose[2] = spline.c()[2].Value();
+                        pose[3] = spline1D_ROT_X.Value();
+                        pose[4] = spline1D_ROT_Y.Value();
+                        pose[5] = spline1D_ROT_Z.Value();
+                        poseVelocity[0] = spline.c()[0].FirstDerivative();
+                        poseVelocity[1] = spline.c()[1].FirstDerivative();
+                        poseVelocity[2] = spline.c()[2].FirstDerivative();
+                        poseVelocity[3] = spline1D_ROT_X.FirstDerivative();
+                        poseVelocity[4] = spline1D_ROT_Y.FirstDerivative();
+                        poseVelocity[5] = spline1D_ROT_Z.FirstDerivative();
                         robot.q = joints;
                         robot.inv_kine(pose, poseVelocity, poseAcceleration, ref joints, ref jointVelocity, ref jointAcceleration);
                         for ( int axis = 0; axis < 6; axis++ )
                         {
-                            if ( spline_q[axis].a() == SplineTypes.OptimalHybrid3550 )
+                            if ( spline_q[axis].InterpolationType() == SplineTypes.OptimalHybrid3550 )
                             {
-                                spline_q[axis].a(jointVelocity[axis]);
+                                spline_q[axis].EndDerivative(jointVelocity[axis]);
                             }
                             else
                             {
                                 // A knot is appended one smoothing distance past the last one,
                                 // carrying the end-edge joint state.
-                                spline_q[axis].B()[spline_q[axis].A() + 1] = spline_q[axis].B()[spline_q[axis].A()] + spline_q[axis].N()[spline_q[axis].A()];
-                                spline_q[axis].b()[spline_q[axis].A() + 1] = joints[axis];
-                                spline_q[axis].n()[spline_q[axis].A()].b(jointVelocity[axis]);
-                                spline_q[axis].n()[spline_q[axis].A()].c(jointAcceleration[axis]);
-                                spline_q[axis].n()[spline_q[axis].A()].d(0);
+                                spline_q[axis].Knots()[spline_q[axis].PointCount() + 1] = spline_q[axis].Knots()[spline_q[axis].PointCount()] + spline_q[axis].SmoothingDistance()[spline_q[axis].PointCount()];
+                                spline_q[axis].Values()[spline_q[axis].PointCount() + 1] = joints[axis];
+                                spline_q[axis].Blends()[spline_q[axis].PointCount()].b(jointVelocity[axis]);
+                                spline_q[axis].Blends()[spline_q[axis].PointCount()].c(jointAcceleration[axis]);
+                                spline_q[axis].Blends()[spline_q[axis].PointCount()].d(0);
                             }
                         }
                     }
@@ -429,10 +429,10 @@ namespace Path3D
                         // splines are zero.
                         for ( int axis = 0; axis < 6; axis++ )
                         {
-                            spline_q[axis].A(0.0);
-                            spline_q[axis].B(0);
-                            spline_q[axis].a(0);
-                            spline_q[axis].b(0);
+                            spline_q[axis].StartDerivative(0.0);
+                            spline_q[axis].StartSecondDerivative(0);
+                            spline_q[axis].EndDerivative(0);
+                            spline_q[axis].EndSecondDerivative(0);
                         }
                     }
                     // Only the value -2 enables automatic smoothing. Each inner joint knot's
@@ -465,10 +465,10 @@ namespace Path3D
                                     // Example: L = 1, T = 1 gives 0.2; a slope change of 0.4 then
                                     // gives 0.4 / 0.2 / 2 = 1.
                                     double curvatureScale = -0.1d * m_FixedRangeOrientation / (m_ParameterLength / moveTime * (m_ParameterLength / moveTime));
-                                    spline_q[axis].N()[k] = Math.Abs((spline_q[axis].b()[k + 1] - spline_q[axis].b()[k]) / (spline_q[axis].B()[k + 1] - spline_q[axis].B()[k]) - (spline_q[axis].b()[k] - spline_q[axis].b()[k - 1]) / (spline_q[axis].B()[k] - spline_q[axis].B()[k - 1])) / curvatureScale / 2d;
+                                    spline_q[axis].SmoothingDistance()[k] = Math.Abs((spline_q[axis].Values()[k + 1] - spline_q[axis].Values()[k]) / (spline_q[axis].Knots()[k + 1] - spline_q[axis].Knots()[k]) - (spline_q[axis].Values()[k] - spline_q[axis].Values()[k - 1]) / (spline_q[axis].Knots()[k] - spline_q[axis].Knots()[k - 1])) / curvatureScale / 2d;
                                     // The lower bound 0.1 keeps near-straight joint segments from
                                     // getting a zero smoothing distance.
-                                    spline_q[axis].N()[k] = Math.Max(spline_q[axis].N()[k], 0.1d);
+                                    spline_q[axis].SmoothingDistance()[k] = Math.Max(spline_q[axis].SmoothingDistance()[k], 0.1d);
                                 }
                             }
                         }
@@ -501,17 +501,17 @@ namespace Path3D
                             {
                                 for ( int axis = 0; axis < 6; axis++ )
                                 {
-                                    spline_q[axis].D(NormalizedPositions[sample] * m_ParameterLength);
-                                    previous[axis] = spline_q[axis].H();
+                                    spline_q[axis].Evaluate(NormalizedPositions[sample] * m_ParameterLength);
+                                    previous[axis] = spline_q[axis].Value();
                                 }
                             }
                             else
                             {
                                 for ( int axis = 0; axis < 6; axis++ )
                                 {
-                                    spline_q[axis].D(NormalizedPositions[sample] * m_ParameterLength);
-                                    cost += Math.Abs(spline_q[axis].H() - previous[axis]);
-                                    previous[axis] = spline_q[axis].H();
+                                    spline_q[axis].Evaluate(NormalizedPositions[sample] * m_ParameterLength);
+                                    cost += Math.Abs(spline_q[axis].Value() - previous[axis]);
+                                    previous[axis] = spline_q[axis].Value();
                                 }
                             }
                         }
@@ -519,13 +519,13 @@ namespace Path3D
                         for ( int axis = 0; axis < 6; axis++ )
                         {
                             spline_q[axis].EvaluateExtrema();
-                            for ( int segment = 0; segment <= spline_q[axis].G(); segment++ )
+                            for ( int segment = 0; segment <= spline_q[axis].SegmentCount(); segment++ )
                             {
                                 // Extrema are counted for segment 0 and for fifth-grade segments
                                 // only.
-                                if ( segment == 0 || spline_q[axis].f()[segment].A() == PolyGrades.PolyGrade_5 )
+                                if ( segment == 0 || spline_q[axis].Segments()[segment].A() == PolyGrades.PolyGrade_5 )
                                 {
-                                    double peak = Math.Max(Math.Abs(spline_q[axis].K()[segment]), Math.Abs(spline_q[axis].k()[segment]));
+                                    double peak = Math.Max(Math.Abs(spline_q[axis].MinSecondDerivatives()[segment]), Math.Abs(spline_q[axis].MaxSecondDerivatives()[segment]));
                                     cost += peak * peak;
                                 }
                             }
@@ -537,44 +537,44 @@ namespace Path3D
                         var peakVelocity = new double[6];
                         for ( int sample = 0; sample <= GlobalMembersPath3DForm.DIMPOINTS; sample += step )
                         {
-                            spline.c()[0].D(NormalizedPositions[sample] * m_ParameterLength);
-                            spline.c()[1].D(NormalizedPositions[sample] * m_ParameterLength);
-                            spline.c()[2].D(NormalizedPositions[sample] * m_ParameterLength);
-                            pose[0] = spline.c()[0].H();
-                            pose[1] = spline.c()[1].H();
-                            pose[2] = spline.c()[2].H();
-                            spline1D_ROT_X.D(NormalizedPositions[sample] * m_ParameterLength);
-                            pose[3] = spline1D_ROT_X.H();
-                            spline1D_ROT_Y.D(NormalizedPositions[sample] * m_ParameterLength);
-                            pose[4] = spline1D_ROT_Y.H();
-                            spline1D_ROT_Z.D(NormalizedPositions[sample] * m_ParameterLength);
-                            pose[5] = spline1D_ROT_Z.H();
+                            spline.c()[0].Evaluate(NormalizedPositions[sample] * m_ParameterLength);
+                            spline.c()[1].Evaluate(NormalizedPositions[sample] * m_ParameterLength);
+                            spline.c()[2].Evaluate(NormalizedPositions[sample] * m_ParameterLength);
+                            pose[0] = spline.c()[0].Value();
+                            pose[1] = spline.c()[1].Value();
+                            pose[2] = spline.c()[2].Value();
+                            spline1D_ROT_X.Evaluate(NormalizedPositions[sample] * m_ParameterLength);
+                            pose[3] = spline1D_ROT_X.Value();
+                            spline1D_ROT_Y.Evaluate(NormalizedPositions[sample] * m_ParameterLength);
+                            pose[4] = spline1D_ROT_Y.Value();
+                            spline1D_ROT_Z.Evaluate(NormalizedPositions[sample] * m_ParameterLength);
+                            pose[5] = spline1D_ROT_Z.Value();
                             // Chain rule. With s = NormalizedPositions*L, ds/dt = Velocities*L/T.
                             // Velocity is the spline slope times this; acceleration is the second
                             // derivative times its square, plus the slope times
                             // AccelerationProfile*L/T^2.
                             scale = Velocities[sample] * m_ParameterLength / moveTime;
-                            poseVelocity[0] = spline.c()[0].h() * scale;
-                            poseVelocity[1] = spline.c()[1].h() * scale;
-                            poseVelocity[2] = spline.c()[2].h() * scale;
-                            poseVelocity[3] = spline1D_ROT_X.h() * scale;
-                            poseVelocity[4] = spline1D_ROT_Y.h() * scale;
-                            poseVelocity[5] = spline1D_ROT_Z.h() * scale;
+                            poseVelocity[0] = spline.c()[0].FirstDerivative() * scale;
+                            poseVelocity[1] = spline.c()[1].FirstDerivative() * scale;
+                            poseVelocity[2] = spline.c()[2].FirstDerivative() * scale;
+                            poseVelocity[3] = spline1D_ROT_X.FirstDerivative() * scale;
+                            poseVelocity[4] = spline1D_ROT_Y.FirstDerivative() * scale;
+                            poseVelocity[5] = spline1D_ROT_Z.FirstDerivative() * scale;
                             scale = Velocities[sample] * m_ParameterLength / moveTime;
                             scale *= scale;
-                            poseAcceleration[0] = spline.c()[0].I() * scale;
-                            poseAcceleration[1] = spline.c()[1].I() * scale;
-                            poseAcceleration[2] = spline.c()[2].I() * scale;
-                            poseAcceleration[3] = spline1D_ROT_X.I() * scale;
-                            poseAcceleration[4] = spline1D_ROT_Y.I() * scale;
-                            poseAcceleration[5] = spline1D_ROT_Z.I() * scale;
+                            poseAcceleration[0] = spline.c()[0].SecondDerivative() * scale;
+                            poseAcceleration[1] = spline.c()[1].SecondDerivative() * scale;
+                            poseAcceleration[2] = spline.c()[2].SecondDerivative() * scale;
+                            poseAcceleration[3] = spline1D_ROT_X.SecondDerivative() * scale;
+                            poseAcceleration[4] = spline1D_ROT_Y.SecondDerivative() * scale;
+                            poseAcceleration[5] = spline1D_ROT_Z.SecondDerivative() * scale;
                             scale = AccelerationProfile[sample] * m_ParameterLength / (moveTime * moveTime);
-                            poseAcceleration[0] += spline.c()[0].h() * scale;
-                            poseAcceleration[1] += spline.c()[1].h() * scale;
-                            poseAcceleration[2] += spline.c()[2].h() * scale;
-                            poseAcceleration[3] += spline1D_ROT_X.h() * scale;
-                            poseAcceleration[4] += spline1D_ROT_Y.h() * scale;
-                            poseAcceleration[5] += spline1D_ROT_Z.h() * scale;
+                            poseAcceleration[0] += spline.c()[0].FirstDerivative() * scale;
+                            poseAcceleration[1] += spline.c()[1].FirstDerivative() * scale;
+                            poseAcceleration[2] += spline.c()[2].FirstDerivative() * scale;
+                            poseAcceleration[3] += spline1D_ROT_X.FirstDerivative() * scale;
+                            poseAcceleration[4] += spline1D_ROT_Y.FirstDerivative() * scale;
+                            poseAcceleration[5] += spline1D_ROT_Z.FirstDerivative() * scale;
                             robot.inv_kine(pose, poseVelocity, poseAcceleration, ref joints, ref jointVelocity, ref jointAcceleration);
                             // The first sample only sets the baseline, so travel is summed over
                             // the 400 intervals.
@@ -616,42 +616,42 @@ namespace Path3D
                             // kinematics without PTP, or outside the blended span. Inside the span
                             // the joint splines are read directly. The edges are measured relative
                             // to via point 1, because samples start at 0.
-                            if ( !m_PTP || spline.a() >= 4 && (NormalizedPositions[sample] * m_ParameterLength < spline.c()[0].B()[2] - spline.c()[0].B()[1] - spline.E()[2] || NormalizedPositions[sample] * m_ParameterLength > spline.c()[0].B()[spline.a() - 1] - spline.c()[0].B()[1] + spline.E()[spline.a() - 1]) )
+                            if ( !m_PTP || spline.a() >= 4 && (NormalizedPositions[sample] * m_ParameterLength < spline.c()[0].Knots()[2] - spline.c()[0].Knots()[1] - spline.E()[2] || NormalizedPositions[sample] * m_ParameterLength > spline.c()[0].Knots()[spline.a() - 1] - spline.c()[0].Knots()[1] + spline.E()[spline.a() - 1]) )
                             {
-                                spline.c()[0].D(NormalizedPositions[sample] * m_ParameterLength);
-                                spline.c()[1].D(NormalizedPositions[sample] * m_ParameterLength);
-                                spline.c()[2].D(NormalizedPositions[sample] * m_ParameterLength);
-                                pose[0] = spline.c()[0].H();
-                                pose[1] = spline.c()[1].H();
-                                pose[2] = spline.c()[2].H();
-                                spline1D_ROT_X.D(NormalizedPositions[sample] * m_ParameterLength);
-                                pose[3] = spline1D_ROT_X.H();
-                                spline1D_ROT_Y.D(NormalizedPositions[sample] * m_ParameterLength);
-                                pose[4] = spline1D_ROT_Y.H();
-                                spline1D_ROT_Z.D(NormalizedPositions[sample] * m_ParameterLength);
-                                pose[5] = spline1D_ROT_Z.H();
+                                spline.c()[0].Evaluate(NormalizedPositions[sample] * m_ParameterLength);
+                                spline.c()[1].Evaluate(NormalizedPositions[sample] * m_ParameterLength);
+                                spline.c()[2].Evaluate(NormalizedPositions[sample] * m_ParameterLength);
+                                pose[0] = spline.c()[0].Value();
+                                pose[1] = spline.c()[1].Value();
+                                pose[2] = spline.c()[2].Value();
+                                spline1D_ROT_X.Evaluate(NormalizedPositions[sample] * m_ParameterLength);
+                                pose[3] = spline1D_ROT_X.Value();
+                                spline1D_ROT_Y.Evaluate(NormalizedPositions[sample] * m_ParameterLength);
+                                pose[4] = spline1D_ROT_Y.Value();
+                                spline1D_ROT_Z.Evaluate(NormalizedPositions[sample] * m_ParameterLength);
+                                pose[5] = spline1D_ROT_Z.Value();
                                 scale = Velocities[sample] * m_ParameterLength / moveTime;
-                                poseVelocity[0] = spline.c()[0].h() * scale;
-                                poseVelocity[1] = spline.c()[1].h() * scale;
-                                poseVelocity[2] = spline.c()[2].h() * scale;
-                                poseVelocity[3] = spline1D_ROT_X.h() * scale;
-                                poseVelocity[4] = spline1D_ROT_Y.h() * scale;
-                                poseVelocity[5] = spline1D_ROT_Z.h() * scale;
+                                poseVelocity[0] = spline.c()[0].FirstDerivative() * scale;
+                                poseVelocity[1] = spline.c()[1].FirstDerivative() * scale;
+                                poseVelocity[2] = spline.c()[2].FirstDerivative() * scale;
+                                poseVelocity[3] = spline1D_ROT_X.FirstDerivative() * scale;
+                                poseVelocity[4] = spline1D_ROT_Y.FirstDerivative() * scale;
+                                poseVelocity[5] = spline1D_ROT_Z.FirstDerivative() * scale;
                                 scale = Velocities[sample] * m_ParameterLength / moveTime;
                                 scale *= scale;
-                                poseAcceleration[0] = spline.c()[0].I() * scale;
-                                poseAcceleration[1] = spline.c()[1].I() * scale;
-                                poseAcceleration[2] = spline.c()[2].I() * scale;
-                                poseAcceleration[3] = spline1D_ROT_X.I() * scale;
-                                poseAcceleration[4] = spline1D_ROT_Y.I() * scale;
-                                poseAcceleration[5] = spline1D_ROT_Z.I() * scale;
+                                poseAcceleration[0] = spline.c()[0].SecondDerivative() * scale;
+                                poseAcceleration[1] = spline.c()[1].SecondDerivative() * scale;
+                                poseAcceleration[2] = spline.c()[2].SecondDerivative() * scale;
+                                poseAcceleration[3] = spline1D_ROT_X.SecondDerivative() * scale;
+                                poseAcceleration[4] = spline1D_ROT_Y.SecondDerivative() * scale;
+                                poseAcceleration[5] = spline1D_ROT_Z.SecondDerivative() * scale;
                                 scale = AccelerationProfile[sample] * m_ParameterLength / (moveTime * moveTime);
-                                poseAcceleration[0] += spline.c()[0].h() * scale;
-                                poseAcceleration[1] += spline.c()[1].h() * scale;
-                                poseAcceleration[2] += spline.c()[2].h() * scale;
-                                poseAcceleration[3] += spline1D_ROT_X.h() * scale;
-                                poseAcceleration[4] += spline1D_ROT_Y.h() * scale;
-                                poseAcceleration[5] += spline1D_ROT_Z.h() * scale;
+                                poseAcceleration[0] += spline.c()[0].FirstDerivative() * scale;
+                                poseAcceleration[1] += spline.c()[1].FirstDerivative() * scale;
+                                poseAcceleration[2] += spline.c()[2].FirstDerivative() * scale;
+                                poseAcceleration[3] += spline1D_ROT_X.FirstDerivative() * scale;
+                                poseAcceleration[4] += spline1D_ROT_Y.FirstDerivative() * scale;
+                                poseAcceleration[5] += spline1D_ROT_Z.FirstDerivative() * scale;
                                 robot.inv_kine(pose, poseVelocity, poseAcceleration, ref joints, ref jointVelocity, ref jointAcceleration);
                             }
                             else
@@ -659,20 +659,20 @@ namespace Path3D
                                 scale = Velocities[sample] * m_ParameterLength / moveTime;
                                 for ( int axis = 0; axis < 6; axis++ )
                                 {
-                                    spline_q[axis].D(NormalizedPositions[sample] * m_ParameterLength);
-                                    joints[axis] = spline_q[axis].H();
-                                    jointVelocity[axis] = spline_q[axis].h() * scale;
+                                    spline_q[axis].Evaluate(NormalizedPositions[sample] * m_ParameterLength);
+                                    joints[axis] = spline_q[axis].Value();
+                                    jointVelocity[axis] = spline_q[axis].FirstDerivative() * scale;
                                 }
                                 scale = Velocities[sample] * m_ParameterLength / moveTime;
                                 scale *= scale;
                                 for ( int axis = 0; axis < 6; axis++ )
                                 {
-                                    jointAcceleration[axis] = spline_q[axis].I() * scale;
+                                    jointAcceleration[axis] = spline_q[axis].SecondDerivative() * scale;
                                 }
                                 scale = AccelerationProfile[sample] * m_ParameterLength / (moveTime * moveTime);
                                 for ( int axis = 0; axis < 6; axis++ )
                                 {
-                                    jointAcceleration[axis] += spline_q[axis].h() * scale;
+                                    jointAcceleration[axis] += spline_q[axis].FirstDerivative() * scale;
                                 }
                             }
                             // Power per joint comes from robot.power. Only the first dof joints
@@ -703,62 +703,62 @@ namespace Path3D
                     {
                         for ( int sample = 0; sample <= GlobalMembersPath3DForm.DIMPOINTS; sample += step )
                         {
-                            if ( !m_PTP || spline.a() >= 4 && (NormalizedPositions[sample] * m_ParameterLength < spline.c()[0].B()[2] - spline.c()[0].B()[1] - spline.E()[2] || NormalizedPositions[sample] * m_ParameterLength > spline.c()[0].B()[spline.a() - 1] - spline.c()[0].B()[1] + spline.E()[spline.a() - 1]) )
+                            if ( !m_PTP || spline.a() >= 4 && (NormalizedPositions[sample] * m_ParameterLength < spline.c()[0].Knots()[2] - spline.c()[0].Knots()[1] - spline.E()[2] || NormalizedPositions[sample] * m_ParameterLength > spline.c()[0].Knots()[spline.a() - 1] - spline.c()[0].Knots()[1] + spline.E()[spline.a() - 1]) )
                             {
-                                spline.c()[0].D(NormalizedPositions[sample] * m_ParameterLength);
-                                spline.c()[1].D(NormalizedPositions[sample] * m_ParameterLength);
-                                spline.c()[2].D(NormalizedPositions[sample] * m_ParameterLength);
-                                pose[0] = spline.c()[0].H();
-                                pose[1] = spline.c()[1].H();
-                                pose[2] = spline.c()[2].H();
-                                spline1D_ROT_X.D(NormalizedPositions[sample] * m_ParameterLength);
-                                pose[3] = spline1D_ROT_X.H();
-                                spline1D_ROT_Y.D(NormalizedPositions[sample] * m_ParameterLength);
-                                pose[4] = spline1D_ROT_Y.H();
-                                spline1D_ROT_Z.D(NormalizedPositions[sample] * m_ParameterLength);
-                                pose[5] = spline1D_ROT_Z.H();
+                                spline.c()[0].Evaluate(NormalizedPositions[sample] * m_ParameterLength);
+                                spline.c()[1].Evaluate(NormalizedPositions[sample] * m_ParameterLength);
+                                spline.c()[2].Evaluate(NormalizedPositions[sample] * m_ParameterLength);
+                                pose[0] = spline.c()[0].Value();
+                                pose[1] = spline.c()[1].Value();
+                                pose[2] = spline.c()[2].Value();
+                                spline1D_ROT_X.Evaluate(NormalizedPositions[sample] * m_ParameterLength);
+                                pose[3] = spline1D_ROT_X.Value();
+                                spline1D_ROT_Y.Evaluate(NormalizedPositions[sample] * m_ParameterLength);
+                                pose[4] = spline1D_ROT_Y.Value();
+                                spline1D_ROT_Z.Evaluate(NormalizedPositions[sample] * m_ParameterLength);
+                                pose[5] = spline1D_ROT_Z.Value();
                                 scale = Velocities[sample] * m_ParameterLength / moveTime;
-                                poseVelocity[0] = spline.c()[0].h() * scale;
-                                poseVelocity[1] = spline.c()[1].h() * scale;
-                                poseVelocity[2] = spline.c()[2].h() * scale;
-                                poseVelocity[3] = spline1D_ROT_X.h() * scale;
-                                poseVelocity[4] = spline1D_ROT_Y.h() * scale;
-                                poseVelocity[5] = spline1D_ROT_Z.h() * scale;
+                                poseVelocity[0] = spline.c()[0].FirstDerivative() * scale;
+                                poseVelocity[1] = spline.c()[1].FirstDerivative() * scale;
+                                poseVelocity[2] = spline.c()[2].FirstDerivative() * scale;
+                                poseVelocity[3] = spline1D_ROT_X.FirstDerivative() * scale;
+                                poseVelocity[4] = spline1D_ROT_Y.FirstDerivative() * scale;
+                                poseVelocity[5] = spline1D_ROT_Z.FirstDerivative() * scale;
                                 scale = Velocities[sample] * m_ParameterLength / moveTime;
                                 scale *= scale;
-                                poseAcceleration[0] = spline.c()[0].I() * scale;
-                                poseAcceleration[1] = spline.c()[1].I() * scale;
-                                poseAcceleration[2] = spline.c()[2].I() * scale;
-                                poseAcceleration[3] = spline1D_ROT_X.I() * scale;
-                                poseAcceleration[4] = spline1D_ROT_Y.I() * scale;
-                                poseAcceleration[5] = spline1D_ROT_Z.I() * scale;
+                                poseAcceleration[0] = spline.c()[0].SecondDerivative() * scale;
+                                poseAcceleration[1] = spline.c()[1].SecondDerivative() * scale;
+                                poseAcceleration[2] = spline.c()[2].SecondDerivative() * scale;
+                                poseAcceleration[3] = spline1D_ROT_X.SecondDerivative() * scale;
+                                poseAcceleration[4] = spline1D_ROT_Y.SecondDerivative() * scale;
+                                poseAcceleration[5] = spline1D_ROT_Z.SecondDerivative() * scale;
                                 scale = AccelerationProfile[sample] * m_ParameterLength / (moveTime * moveTime);
-                                poseAcceleration[0] += spline.c()[0].h() * scale;
-                                poseAcceleration[1] += spline.c()[1].h() * scale;
-                                poseAcceleration[2] += spline.c()[2].h() * scale;
-                                poseAcceleration[3] += spline1D_ROT_X.h() * scale;
-                                poseAcceleration[4] += spline1D_ROT_Y.h() * scale;
-                                poseAcceleration[5] += spline1D_ROT_Z.h() * scale;
+                                poseAcceleration[0] += spline.c()[0].FirstDerivative() * scale;
+                                poseAcceleration[1] += spline.c()[1].FirstDerivative() * scale;
+                                poseAcceleration[2] += spline.c()[2].FirstDerivative() * scale;
+                                poseAcceleration[3] += spline1D_ROT_X.FirstDerivative() * scale;
+                                poseAcceleration[4] += spline1D_ROT_Y.FirstDerivative() * scale;
+                                poseAcceleration[5] += spline1D_ROT_Z.FirstDerivative() * scale;
                             }
                             else
                             {
                                 scale = Velocities[sample] * m_ParameterLength / moveTime;
                                 for ( int axis = 0; axis < 6; axis++ )
                                 {
-                                    spline_q[axis].D(NormalizedPositions[sample] * m_ParameterLength);
-                                    joints[axis] = spline_q[axis].H();
-                                    jointVelocity[axis] = spline_q[axis].h() * scale;
+                                    spline_q[axis].Evaluate(NormalizedPositions[sample] * m_ParameterLength);
+                                    joints[axis] = spline_q[axis].Value();
+                                    jointVelocity[axis] = spline_q[axis].FirstDerivative() * scale;
                                 }
                                 scale = Velocities[sample] * m_ParameterLength / moveTime;
                                 scale *= scale;
                                 for ( int axis = 0; axis < 6; axis++ )
                                 {
-                                    jointAcceleration[axis] = spline_q[axis].I() * scale;
+                                    jointAcceleration[axis] = spline_q[axis].SecondDerivative() * scale;
                                 }
                                 scale = AccelerationProfile[sample] * m_ParameterLength / (moveTime * moveTime);
                                 for ( int axis = 0; axis < 6; axis++ )
                                 {
-                                    jointAcceleration[axis] += spline_q[axis].h() * scale;
+                                    jointAcceleration[axis] += spline_q[axis].FirstDerivative() * scale;
                                 }
                                 // Inside the blended span, the pose and its derivatives come from
                                 // forward kinematics, so the path power below can use them.
@@ -809,29 +809,29 @@ namespace Path3D
                 // Every sample 0..4000 is stored, not every tenth.
                 for ( int sample = 0; sample <= GlobalMembersPath3DForm.DIMPOINTS; sample++ )
                 {
-                    if ( !m_PTP || spline.a() >= 4 && (NormalizedPositions[sample] * m_ParameterLength < spline.c()[0].B()[2] - spline.c()[0].B()[1] - spline.E()[2] || NormalizedPositions[sample] * m_ParameterLength > spline.c()[0].B()[spline.a() - 1] - spline.c()[0].B()[1] + spline.E()[spline.a() - 1]) )
+                    if ( !m_PTP || spline.a() >= 4 && (NormalizedPositions[sample] * m_ParameterLength < spline.c()[0].Knots()[2] - spline.c()[0].Knots()[1] - spline.E()[2] || NormalizedPositions[sample] * m_ParameterLength > spline.c()[0].Knots()[spline.a() - 1] - spline.c()[0].Knots()[1] + spline.E()[spline.a() - 1]) )
                     {
-                        spline.c()[0].D(NormalizedPositions[sample] * m_ParameterLength);
-                        spline.c()[1].D(NormalizedPositions[sample] * m_ParameterLength);
-                        spline.c()[2].D(NormalizedPositions[sample] * m_ParameterLength);
+                        spline.c()[0].Evaluate(NormalizedPositions[sample] * m_ParameterLength);
+                        spline.c()[1].Evaluate(NormalizedPositions[sample] * m_ParameterLength);
+                        spline.c()[2].Evaluate(NormalizedPositions[sample] * m_ParameterLength);
                         // Columns 0 and 1 both hold the axis-0 pose value. Columns 2..6 hold the
                         // rest of the pose, and 7..12 the joints.
-                        m_pointPairs[bufferIndex, sample, 0] = Convert.ToSingle(spline.c()[0].H());
-                        m_pointPairs[bufferIndex, sample, 1] = Convert.ToSingle(spline.c()[0].H());
-                        m_pointPairs[bufferIndex, sample, 2] = Convert.ToSingle(spline.c()[1].H());
-                        m_pointPairs[bufferIndex, sample, 3] = Convert.ToSingle(spline.c()[2].H());
-                        spline1D_ROT_X.D(NormalizedPositions[sample] * m_ParameterLength);
-                        m_pointPairs[bufferIndex, sample, 4] = Convert.ToSingle(spline1D_ROT_X.H());
-                        spline1D_ROT_Y.D(NormalizedPositions[sample] * m_ParameterLength);
-                        m_pointPairs[bufferIndex, sample, 5] = Convert.ToSingle(spline1D_ROT_Y.H());
-                        spline1D_ROT_Z.D(NormalizedPositions[sample] * m_ParameterLength);
-                        m_pointPairs[bufferIndex, sample, 6] = Convert.ToSingle(spline1D_ROT_Z.H());
-                        pose[0] = spline.c()[0].H();
-                        pose[1] = spline.c()[1].H();
-                        pose[2] = spline.c()[2].H();
-                        pose[3] = spline1D_ROT_X.H();
-                        pose[4] = spline1D_ROT_Y.H();
-                        pose[5] = spline1D_ROT_Z.H();
+                        m_pointPairs[bufferIndex, sample, 0] = Convert.ToSingle(spline.c()[0].Value());
+                        m_pointPairs[bufferIndex, sample, 1] = Convert.ToSingle(spline.c()[0].Value());
+                        m_pointPairs[bufferIndex, sample, 2] = Convert.ToSingle(spline.c()[1].Value());
+                        m_pointPairs[bufferIndex, sample, 3] = Convert.ToSingle(spline.c()[2].Value());
+                        spline1D_ROT_X.Evaluate(NormalizedPositions[sample] * m_ParameterLength);
+                        m_pointPairs[bufferIndex, sample, 4] = Convert.ToSingle(spline1D_ROT_X.Value());
+                        spline1D_ROT_Y.Evaluate(NormalizedPositions[sample] * m_ParameterLength);
+                        m_pointPairs[bufferIndex, sample, 5] = Convert.ToSingle(spline1D_ROT_Y.Value());
+                        spline1D_ROT_Z.Evaluate(NormalizedPositions[sample] * m_ParameterLength);
+                        m_pointPairs[bufferIndex, sample, 6] = Convert.ToSingle(spline1D_ROT_Z.Value());
+                        pose[0] = spline.c()[0].Value();
+                        pose[1] = spline.c()[1].Value();
+                        pose[2] = spline.c()[2].Value();
+                        pose[3] = spline1D_ROT_X.Value();
+                        pose[4] = spline1D_ROT_Y.Value();
+                        pose[5] = spline1D_ROT_Z.Value();
                         joints = robot.inv_kine(pose);
                         for ( int axis = 0; axis < 6; axis++ )
                         {
@@ -842,8 +842,8 @@ namespace Path3D
                     {
                         for ( int axis = 0; axis < 6; axis++ )
                         {
-                            spline_q[axis].D(NormalizedPositions[sample] * m_ParameterLength);
-                            joints[axis] = spline_q[axis].H();
+                            spline_q[axis].Evaluate(NormalizedPositions[sample] * m_ParameterLength);
+                            joints[axis] = spline_q[axis].Value();
                         }
                         pose = robot.kine(joints);
                         m_pointPairs[bufferIndex, sample, 0] = Convert.ToSingle(pose[0]);
@@ -868,42 +868,42 @@ namespace Path3D
                     for ( int sample = 0; sample <= GlobalMembersPath3DForm.DIMPOINTS; sample += step )
                     {
                         DenseVector torque;
-                        if ( !m_PTP || spline.a() >= 4 && (NormalizedPositions[sample] * m_ParameterLength < spline.c()[0].B()[2] - spline.c()[0].B()[1] - spline.E()[2] || NormalizedPositions[sample] * m_ParameterLength > spline.c()[0].B()[spline.a() - 1] - spline.c()[0].B()[1] + spline.E()[spline.a() - 1]) )
+                        if ( !m_PTP || spline.a() >= 4 && (NormalizedPositions[sample] * m_ParameterLength < spline.c()[0].Knots()[2] - spline.c()[0].Knots()[1] - spline.E()[2] || NormalizedPositions[sample] * m_ParameterLength > spline.c()[0].Knots()[spline.a() - 1] - spline.c()[0].Knots()[1] + spline.E()[spline.a() - 1]) )
                         {
-                            spline.c()[0].D(NormalizedPositions[sample] * m_ParameterLength);
-                            spline.c()[1].D(NormalizedPositions[sample] * m_ParameterLength);
-                            spline.c()[2].D(NormalizedPositions[sample] * m_ParameterLength);
-                            pose[0] = spline.c()[0].H();
-                            pose[1] = spline.c()[1].H();
-                            pose[2] = spline.c()[2].H();
-                            spline1D_ROT_X.D(NormalizedPositions[sample] * m_ParameterLength);
-                            pose[3] = spline1D_ROT_X.H();
-                            spline1D_ROT_Y.D(NormalizedPositions[sample] * m_ParameterLength);
-                            pose[4] = spline1D_ROT_Y.H();
-                            spline1D_ROT_Z.D(NormalizedPositions[sample] * m_ParameterLength);
-                            pose[5] = spline1D_ROT_Z.H();
+                            spline.c()[0].Evaluate(NormalizedPositions[sample] * m_ParameterLength);
+                            spline.c()[1].Evaluate(NormalizedPositions[sample] * m_ParameterLength);
+                            spline.c()[2].Evaluate(NormalizedPositions[sample] * m_ParameterLength);
+                            pose[0] = spline.c()[0].Value();
+                            pose[1] = spline.c()[1].Value();
+                            pose[2] = spline.c()[2].Value();
+                            spline1D_ROT_X.Evaluate(NormalizedPositions[sample] * m_ParameterLength);
+                            pose[3] = spline1D_ROT_X.Value();
+                            spline1D_ROT_Y.Evaluate(NormalizedPositions[sample] * m_ParameterLength);
+                            pose[4] = spline1D_ROT_Y.Value();
+                            spline1D_ROT_Z.Evaluate(NormalizedPositions[sample] * m_ParameterLength);
+                            pose[5] = spline1D_ROT_Z.Value();
                             scale = Velocities[sample] * m_ParameterLength / moveTime;
-                            poseVelocity[0] = spline.c()[0].h() * scale;
-                            poseVelocity[1] = spline.c()[1].h() * scale;
-                            poseVelocity[2] = spline.c()[2].h() * scale;
-                            poseVelocity[3] = spline1D_ROT_X.h() * scale;
-                            poseVelocity[4] = spline1D_ROT_Y.h() * scale;
-                            poseVelocity[5] = spline1D_ROT_Z.h() * scale;
+                            poseVelocity[0] = spline.c()[0].FirstDerivative() * scale;
+                            poseVelocity[1] = spline.c()[1].FirstDerivative() * scale;
+                            poseVelocity[2] = spline.c()[2].FirstDerivative() * scale;
+                            poseVelocity[3] = spline1D_ROT_X.FirstDerivative() * scale;
+                            poseVelocity[4] = spline1D_ROT_Y.FirstDerivative() * scale;
+                            poseVelocity[5] = spline1D_ROT_Z.FirstDerivative() * scale;
                             scale = Velocities[sample] * m_ParameterLength / moveTime;
                             scale *= scale;
-                            poseAcceleration[0] = spline.c()[0].I() * scale;
-                            poseAcceleration[1] = spline.c()[1].I() * scale;
-                            poseAcceleration[2] = spline.c()[2].I() * scale;
-                            poseAcceleration[3] = spline1D_ROT_X.I() * scale;
-                            poseAcceleration[4] = spline1D_ROT_Y.I() * scale;
-                            poseAcceleration[5] = spline1D_ROT_Z.I() * scale;
+                            poseAcceleration[0] = spline.c()[0].SecondDerivative() * scale;
+                            poseAcceleration[1] = spline.c()[1].SecondDerivative() * scale;
+                            poseAcceleration[2] = spline.c()[2].SecondDerivative() * scale;
+                            poseAcceleration[3] = spline1D_ROT_X.SecondDerivative() * scale;
+                            poseAcceleration[4] = spline1D_ROT_Y.SecondDerivative() * scale;
+                            poseAcceleration[5] = spline1D_ROT_Z.SecondDerivative() * scale;
                             scale = AccelerationProfile[sample] * m_ParameterLength / (moveTime * moveTime);
-                            poseAcceleration[0] += spline.c()[0].h() * scale;
-                            poseAcceleration[1] += spline.c()[1].h() * scale;
-                            poseAcceleration[2] += spline.c()[2].h() * scale;
-                            poseAcceleration[3] += spline1D_ROT_X.h() * scale;
-                            poseAcceleration[4] += spline1D_ROT_Y.h() * scale;
-                            poseAcceleration[5] += spline1D_ROT_Z.h() * scale;
+                            poseAcceleration[0] += spline.c()[0].FirstDerivative() * scale;
+                            poseAcceleration[1] += spline.c()[1].FirstDerivative() * scale;
+                            poseAcceleration[2] += spline.c()[2].FirstDerivative() * scale;
+                            poseAcceleration[3] += spline1D_ROT_X.FirstDerivative() * scale;
+                            poseAcceleration[4] += spline1D_ROT_Y.FirstDerivative() * scale;
+                            poseAcceleration[5] += spline1D_ROT_Z.FirstDerivative() * scale;
                             robot.inv_kine(pose, poseVelocity, poseAcceleration, ref joints, ref jointVelocity, ref jointAcceleration);
                         }
                         else
@@ -911,20 +911,20 @@ namespace Path3D
                             scale = Velocities[sample] * m_ParameterLength / moveTime;
                             for ( int axis = 0; axis < 6; axis++ )
                             {
-                                spline_q[axis].D(NormalizedPositions[sample] * m_ParameterLength);
-                                joints[axis] = spline_q[axis].H();
-                                jointVelocity[axis] = spline_q[axis].h() * scale;
+                                spline_q[axis].Evaluate(NormalizedPositions[sample] * m_ParameterLength);
+                                joints[axis] = spline_q[axis].Value();
+                                jointVelocity[axis] = spline_q[axis].FirstDerivative() * scale;
                             }
                             scale = Velocities[sample] * m_ParameterLength / moveTime;
                             scale *= scale;
                             for ( int axis = 0; axis < 6; axis++ )
                             {
-                                jointAcceleration[axis] = spline_q[axis].I() * scale;
+                                jointAcceleration[axis] = spline_q[axis].SecondDerivative() * scale;
                             }
                             scale = AccelerationProfile[sample] * m_ParameterLength / (moveTime * moveTime);
                             for ( int axis = 0; axis < 6; axis++ )
                             {
-                                jointAcceleration[axis] += spline_q[axis].h() * scale;
+                                jointAcceleration[axis] += spline_q[axis].FirstDerivative() * scale;
                             }
                         }
                         torque = new DenseVector(6);
@@ -1092,62 +1092,62 @@ namespace Path3D
                 {
                     for ( int sample = 0; sample <= GlobalMembersPath3DForm.DIMPOINTS; sample += step )
                     {
-                        if ( !m_PTP || spline.a() >= 4 && (NormalizedPositions[sample] * m_ParameterLength < spline.c()[0].B()[2] - spline.c()[0].B()[1] - spline.E()[2] || NormalizedPositions[sample] * m_ParameterLength > spline.c()[0].B()[spline.a() - 1] - spline.c()[0].B()[1] + spline.E()[spline.a() - 1]) )
+                        if ( !m_PTP || spline.a() >= 4 && (NormalizedPositions[sample] * m_ParameterLength < spline.c()[0].Knots()[2] - spline.c()[0].Knots()[1] - spline.E()[2] || NormalizedPositions[sample] * m_ParameterLength > spline.c()[0].Knots()[spline.a() - 1] - spline.c()[0].Knots()[1] + spline.E()[spline.a() - 1]) )
                         {
-                            spline.c()[0].D(NormalizedPositions[sample] * m_ParameterLength);
-                            spline.c()[1].D(NormalizedPositions[sample] * m_ParameterLength);
-                            spline.c()[2].D(NormalizedPositions[sample] * m_ParameterLength);
-                            pose[0] = spline.c()[0].H();
-                            pose[1] = spline.c()[1].H();
-                            pose[2] = spline.c()[2].H();
-                            spline1D_ROT_X.D(NormalizedPositions[sample] * m_ParameterLength);
-                            pose[3] = spline1D_ROT_X.H();
-                            spline1D_ROT_Y.D(NormalizedPositions[sample] * m_ParameterLength);
-                            pose[4] = spline1D_ROT_Y.H();
-                            spline1D_ROT_Z.D(NormalizedPositions[sample] * m_ParameterLength);
-                            pose[5] = spline1D_ROT_Z.H();
+                            spline.c()[0].Evaluate(NormalizedPositions[sample] * m_ParameterLength);
+                            spline.c()[1].Evaluate(NormalizedPositions[sample] * m_ParameterLength);
+                            spline.c()[2].Evaluate(NormalizedPositions[sample] * m_ParameterLength);
+                            pose[0] = spline.c()[0].Value();
+                            pose[1] = spline.c()[1].Value();
+                            pose[2] = spline.c()[2].Value();
+                            spline1D_ROT_X.Evaluate(NormalizedPositions[sample] * m_ParameterLength);
+                            pose[3] = spline1D_ROT_X.Value();
+                            spline1D_ROT_Y.Evaluate(NormalizedPositions[sample] * m_ParameterLength);
+                            pose[4] = spline1D_ROT_Y.Value();
+                            spline1D_ROT_Z.Evaluate(NormalizedPositions[sample] * m_ParameterLength);
+                            pose[5] = spline1D_ROT_Z.Value();
                             scale = Velocities[sample] * m_ParameterLength / moveTime;
-                            poseVelocity[0] = spline.c()[0].h() * scale;
-                            poseVelocity[1] = spline.c()[1].h() * scale;
-                            poseVelocity[2] = spline.c()[2].h() * scale;
-                            poseVelocity[3] = spline1D_ROT_X.h() * scale;
-                            poseVelocity[4] = spline1D_ROT_Y.h() * scale;
-                            poseVelocity[5] = spline1D_ROT_Z.h() * scale;
+                            poseVelocity[0] = spline.c()[0].FirstDerivative() * scale;
+                            poseVelocity[1] = spline.c()[1].FirstDerivative() * scale;
+                            poseVelocity[2] = spline.c()[2].FirstDerivative() * scale;
+                            poseVelocity[3] = spline1D_ROT_X.FirstDerivative() * scale;
+                            poseVelocity[4] = spline1D_ROT_Y.FirstDerivative() * scale;
+                            poseVelocity[5] = spline1D_ROT_Z.FirstDerivative() * scale;
                             scale = Velocities[sample] * m_ParameterLength / moveTime;
                             scale *= scale;
-                            poseAcceleration[0] = spline.c()[0].I() * scale;
-                            poseAcceleration[1] = spline.c()[1].I() * scale;
-                            poseAcceleration[2] = spline.c()[2].I() * scale;
-                            poseAcceleration[3] = spline1D_ROT_X.I() * scale;
-                            poseAcceleration[4] = spline1D_ROT_Y.I() * scale;
-                            poseAcceleration[5] = spline1D_ROT_Z.I() * scale;
+                            poseAcceleration[0] = spline.c()[0].SecondDerivative() * scale;
+                            poseAcceleration[1] = spline.c()[1].SecondDerivative() * scale;
+                            poseAcceleration[2] = spline.c()[2].SecondDerivative() * scale;
+                            poseAcceleration[3] = spline1D_ROT_X.SecondDerivative() * scale;
+                            poseAcceleration[4] = spline1D_ROT_Y.SecondDerivative() * scale;
+                            poseAcceleration[5] = spline1D_ROT_Z.SecondDerivative() * scale;
                             scale = AccelerationProfile[sample] * m_ParameterLength / (moveTime * moveTime);
-                            poseAcceleration[0] += spline.c()[0].h() * scale;
-                            poseAcceleration[1] += spline.c()[1].h() * scale;
-                            poseAcceleration[2] += spline.c()[2].h() * scale;
-                            poseAcceleration[3] += spline1D_ROT_X.h() * scale;
-                            poseAcceleration[4] += spline1D_ROT_Y.h() * scale;
-                            poseAcceleration[5] += spline1D_ROT_Z.h() * scale;
+                            poseAcceleration[0] += spline.c()[0].FirstDerivative() * scale;
+                            poseAcceleration[1] += spline.c()[1].FirstDerivative() * scale;
+                            poseAcceleration[2] += spline.c()[2].FirstDerivative() * scale;
+                            poseAcceleration[3] += spline1D_ROT_X.FirstDerivative() * scale;
+                            poseAcceleration[4] += spline1D_ROT_Y.FirstDerivative() * scale;
+                            poseAcceleration[5] += spline1D_ROT_Z.FirstDerivative() * scale;
                         }
                         else
                         {
                             scale = Velocities[sample] * m_ParameterLength / moveTime;
                             for ( int axis = 0; axis < 6; axis++ )
                             {
-                                spline_q[axis].D(NormalizedPositions[sample] * m_ParameterLength);
-                                joints[axis] = spline_q[axis].H();
-                                jointVelocity[axis] = spline_q[axis].h() * scale;
+                                spline_q[axis].Evaluate(NormalizedPositions[sample] * m_ParameterLength);
+                                joints[axis] = spline_q[axis].Value();
+                                jointVelocity[axis] = spline_q[axis].FirstDerivative() * scale;
                             }
                             scale = Velocities[sample] * m_ParameterLength / moveTime;
                             scale *= scale;
                             for ( int axis = 0; axis < 6; axis++ )
                             {
-                                jointAcceleration[axis] = spline_q[axis].I() * scale;
+                                jointAcceleration[axis] = spline_q[axis].SecondDerivative() * scale;
                             }
                             scale = AccelerationProfile[sample] * m_ParameterLength / (moveTime * moveTime);
                             for ( int axis = 0; axis < 6; axis++ )
                             {
-                                jointAcceleration[axis] += spline_q[axis].h() * scale;
+                                jointAcceleration[axis] += spline_q[axis].FirstDerivative() * scale;
                             }
                             robot.kine(joints, jointVelocity, jointAcceleration, ref pose, ref poseVelocity, ref poseAcceleration);
                         }

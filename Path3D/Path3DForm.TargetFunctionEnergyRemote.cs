@@ -31,7 +31,7 @@ namespace Path3D
             {
                 for (i = 0; i < spline.A(); i++)
                 {
-                    spline.c()[i].b()[point] = IOptimization.b()[paramIndex];
+                    spline.c()[i].Values()[point] = IOptimization.b()[paramIndex];
                     paramIndex++;
                 }
                 // The per-axis values sit right after the spline.A() values of the same point, so
@@ -44,13 +44,13 @@ namespace Path3D
                     switch (j)
                     {
                         case 0:
-                            spline1D_ROT_X.b()[point] = IOptimization.b()[paramIndex];
+                            spline1D_ROT_X.Values()[point] = IOptimization.b()[paramIndex];
                             break;
                         case 1:
-                            spline1D_ROT_Y.b()[point] = IOptimization.b()[paramIndex];
+                            spline1D_ROT_Y.Values()[point] = IOptimization.b()[paramIndex];
                             break;
                         case 2:
-                            spline1D_ROT_Z.b()[point] = IOptimization.b()[paramIndex];
+                            spline1D_ROT_Z.Values()[point] = IOptimization.b()[paramIndex];
                             break;
                     }
                 }
@@ -126,7 +126,7 @@ namespace Path3D
                 for (point = 1; point <= spline.a(); point++)
                 {
                     for (i = 0; i < spline.A(); i++)
-                        spline.c()[i].b()[point] -= spline.b()[i];
+                        spline.c()[i].Values()[point] -= spline.b()[i];
                 }
                 if (m_Path)
                 {
@@ -156,7 +156,7 @@ namespace Path3D
             {
                 // The parameter length is taken from the first curve's knot span, from the first
                 // knot to the last one.
-                m_ParameterLength = spline.c()[0].B()[spline.a()] - spline.c()[0].B()[1];
+                m_ParameterLength = spline.c()[0].Knots()[spline.a()] - spline.c()[0].Knots()[1];
                 // Joint 2 is seeded at 90 degrees (pi/2 rad) as the starting guess for the first
                 // inverse kinematics call.
                 joints[1] = 90.0 / 180.0 * Math.PI;
@@ -165,23 +165,23 @@ namespace Path3D
                 {
                     // All three rotation curves share the knot positions of the first position
                     // curve before the lead offsets shift them apart.
-                    spline1D_ROT_X.B()[point] = spline.c()[0].B()[point];
-                    spline1D_ROT_Y.B()[point] = spline1D_ROT_X.B()[point];
-                    spline1D_ROT_Z.B()[point] = spline1D_ROT_X.B()[point];
+                    spline1D_ROT_X.Knots()[point] = spline.c()[0].Knots()[point];
+                    spline1D_ROT_Y.Knots()[point] = spline1D_ROT_X.Knots()[point];
+                    spline1D_ROT_Z.Knots()[point] = spline1D_ROT_X.Knots()[point];
                     for (i = 0; i < 3; i++)
                     {
-                        spline.c()[i].B()[point] = spline.c()[i].B()[point] + m_PTP_LeadOffset[point, i];
-                        spline.c()[i].N()[point] = m_PTP_SmoothingDistance[point, i];
+                        spline.c()[i].Knots()[point] = spline.c()[i].Knots()[point] + m_PTP_LeadOffset[point, i];
+                        spline.c()[i].SmoothingDistance()[point] = m_PTP_SmoothingDistance[point, i];
                     }
-                    spline1D_ROT_X.B()[point] = spline1D_ROT_X.B()[point] + m_PTP_LeadOffset[point, 3];
-                    spline1D_ROT_Y.B()[point] = spline1D_ROT_Y.B()[point] + m_PTP_LeadOffset[point, 4];
-                    spline1D_ROT_Z.B()[point] = spline1D_ROT_Z.B()[point] + m_PTP_LeadOffset[point, 5];
+                    spline1D_ROT_X.Knots()[point] = spline1D_ROT_X.Knots()[point] + m_PTP_LeadOffset[point, 3];
+                    spline1D_ROT_Y.Knots()[point] = spline1D_ROT_Y.Knots()[point] + m_PTP_LeadOffset[point, 4];
+                    spline1D_ROT_Z.Knots()[point] = spline1D_ROT_Z.Knots()[point] + m_PTP_LeadOffset[point, 5];
 
-                    if (spline.B() == SiMoPoly.SplineTypes.CSP_C2 || m_PTP && spline_q[0].a() == SiMoPoly.SplineTypes.SINGULARITY_COMPENSATION)
+                    if (spline.B() == SiMoPoly.SplineTypes.CSP_C2 || m_PTP && spline_q[0].InterpolationType() == SiMoPoly.SplineTypes.SINGULARITY_COMPENSATION)
                     {
-                        spline1D_ROT_X.N()[point] = m_PTP_SmoothingDistance[point, 3];
-                        spline1D_ROT_Y.N()[point] = m_PTP_SmoothingDistance[point, 4];
-                        spline1D_ROT_Z.N()[point] = m_PTP_SmoothingDistance[point, 5];
+                        spline1D_ROT_X.SmoothingDistance()[point] = m_PTP_SmoothingDistance[point, 3];
+                        spline1D_ROT_Y.SmoothingDistance()[point] = m_PTP_SmoothingDistance[point, 4];
+                        spline1D_ROT_Z.SmoothingDistance()[point] = m_PTP_SmoothingDistance[point, 5];
                     }
                     else
                     {
@@ -189,11 +189,11 @@ namespace Path3D
                         // keep spline.E() as it stands, while inner points are held to at least
                         // 1.0.
                         if (point == 1 || point == spline.a())
-                            spline1D_ROT_X.N()[point] = spline.E()[point];
+                            spline1D_ROT_X.SmoothingDistance()[point] = spline.E()[point];
                         else
-                            spline1D_ROT_X.N()[point] = Math.Max(spline.E()[point], 1.0);
-                        spline1D_ROT_Y.N()[point] = spline1D_ROT_X.N()[point];
-                        spline1D_ROT_Z.N()[point] = spline1D_ROT_X.N()[point];
+                            spline1D_ROT_X.SmoothingDistance()[point] = Math.Max(spline.E()[point], 1.0);
+                        spline1D_ROT_Y.SmoothingDistance()[point] = spline1D_ROT_X.SmoothingDistance()[point];
+                        spline1D_ROT_Z.SmoothingDistance()[point] = spline1D_ROT_X.SmoothingDistance()[point];
                     }
                     if (m_PTP)
                     {
@@ -210,11 +210,11 @@ namespace Path3D
                         }
                         for (i = 0; i < 6; i++)
                         {
-                            spline_q[i].B()[iLin] = spline.c()[0].B()[point] - m_PTP_LeadOffset[point, 0] + m_PTP_LeadOffset[point, i];
+                            spline_q[i].Knots()[iLin] = spline.c()[0].Knots()[point] - m_PTP_LeadOffset[point, 0] + m_PTP_LeadOffset[point, i];
                             // Knots of a joint curve must strictly increase; if they do not, the
                             // candidate is rejected with double.MaxValue. When iLin is 0 this
                             // reads index -1, so the B() array has to allow that index.
-                            if (spline_q[i].B()[iLin] <= spline_q[i].B()[iLin - 1])
+                            if (spline_q[i].Knots()[iLin] <= spline_q[i].Knots()[iLin - 1])
                             {
                                 return double.MaxValue;
                             }
@@ -233,20 +233,20 @@ namespace Path3D
                                         m_PTP_SmoothingDistance[point, i] = m_PTP_SmoothingDistance[point, 0];
                                 }
                             }
-                            spline_q[i].N()[iLin] = m_PTP_SmoothingDistance[point, i];
+                            spline_q[i].SmoothingDistance()[iLin] = m_PTP_SmoothingDistance[point, i];
                         }
-                        pose[0] = spline.c()[0].b()[point];
-                        pose[1] = spline.c()[1].b()[point];
-                        pose[2] = spline.c()[2].b()[point];
-                        pose[3] = spline1D_ROT_X.b()[point];
-                        pose[4] = spline1D_ROT_Y.b()[point];
-                        pose[5] = spline1D_ROT_Z.b()[point];
+                        pose[0] = spline.c()[0].Values()[point];
+                        pose[1] = spline.c()[1].Values()[point];
+                        pose[2] = spline.c()[2].Values()[point];
+                        pose[3] = spline1D_ROT_X.Values()[point];
+                        pose[4] = spline1D_ROT_Y.Values()[point];
+                        pose[5] = spline1D_ROT_Z.Values()[point];
                         // The previous joint solution is used as the seed, so each point's inverse
                         // kinematics continues from the point before it.
                         robot.q = joints;
                         joints = robot.inv_kine(pose);
                         for (i = 0; i < 6; i++)
-                            spline_q[i].b()[iLin] = joints[i];
+                            spline_q[i].Values()[iLin] = joints[i];
                     }
                 }
 
@@ -254,28 +254,28 @@ namespace Path3D
                 // and b calls below always pass zero.
                 if (spline.B() == SiMoPoly.SplineTypes.SINGULARITY_COMPENSATION)
                 {
-                    spline1D_ROT_X.A(1e30);
-                    spline1D_ROT_X.a(1e30);
-                    spline1D_ROT_Y.A(1e30);
-                    spline1D_ROT_Y.a(1e30);
-                    spline1D_ROT_Z.A(1e30);
-                    spline1D_ROT_Z.a(1e30);
+                    spline1D_ROT_X.StartDerivative(1e30);
+                    spline1D_ROT_X.EndDerivative(1e30);
+                    spline1D_ROT_Y.StartDerivative(1e30);
+                    spline1D_ROT_Y.EndDerivative(1e30);
+                    spline1D_ROT_Z.StartDerivative(1e30);
+                    spline1D_ROT_Z.EndDerivative(1e30);
                 }
                 else
                 {
-                    spline1D_ROT_X.A(0.0);
-                    spline1D_ROT_X.a(0.0);
-                    spline1D_ROT_Y.A(0.0);
-                    spline1D_ROT_Y.a(0.0);
-                    spline1D_ROT_Z.A(0.0);
-                    spline1D_ROT_Z.a(0.0);
+                    spline1D_ROT_X.StartDerivative(0.0);
+                    spline1D_ROT_X.EndDerivative(0.0);
+                    spline1D_ROT_Y.StartDerivative(0.0);
+                    spline1D_ROT_Y.EndDerivative(0.0);
+                    spline1D_ROT_Z.StartDerivative(0.0);
+                    spline1D_ROT_Z.EndDerivative(0.0);
                 }
-                spline1D_ROT_X.B(0.0);
-                spline1D_ROT_X.b(0.0);
-                spline1D_ROT_Y.B(0.0);
-                spline1D_ROT_Y.b(0.0);
-                spline1D_ROT_Z.B(0.0);
-                spline1D_ROT_Z.b(0.0);
+                spline1D_ROT_X.StartSecondDerivative(0.0);
+                spline1D_ROT_X.EndSecondDerivative(0.0);
+                spline1D_ROT_Y.StartSecondDerivative(0.0);
+                spline1D_ROT_Y.EndSecondDerivative(0.0);
+                spline1D_ROT_Z.StartSecondDerivative(0.0);
+                spline1D_ROT_Z.EndSecondDerivative(0.0);
                 iLin = 0; 
                 while(iLin < 3) 
                 {
@@ -299,94 +299,94 @@ namespace Path3D
                         // Cartesian state just before it, offset by spline.E()[2], gives the joint
                         // boundary values.
                         for (i = 0; i < 6; i++)
-                            joints[i] = spline_q[i].b()[1];
+                            joints[i] = spline_q[i].Values()[1];
                         // The Cartesian curves are evaluated at the second knot minus its
                         // smoothing distance to find the hand-over point into joint space.
-                        spline.c()[0].D(spline.c()[0].B()[2] - spline.E()[2]);
-                        spline.c()[1].D(spline.c()[0].B()[2] - spline.E()[2]);
-                        spline.c()[2].D(spline.c()[0].B()[2] - spline.E()[2]);
-                        spline1D_ROT_X.D(spline.c()[0].B()[2] - spline.E()[2]);
-                        spline1D_ROT_Y.D(spline.c()[0].B()[2] - spline.E()[2]);
-                        spline1D_ROT_Z.D(spline.c()[0].B()[2] - spline.E()[2]);
-                        pose[0] = spline.c()[0].H();
-                        pose[1] = spline.c()[1].H();
-                        pose[2] = spline.c()[2].H();
-                        pose[3] = spline1D_ROT_X.H();
-                        pose[4] = spline1D_ROT_Y.H();
-                        pose[5] = spline1D_ROT_Z.H();
+                        spline.c()[0].Evaluate(spline.c()[0].Knots()[2] - spline.E()[2]);
+                        spline.c()[1].Evaluate(spline.c()[0].Knots()[2] - spline.E()[2]);
+                        spline.c()[2].Evaluate(spline.c()[0].Knots()[2] - spline.E()[2]);
+                        spline1D_ROT_X.Evaluate(spline.c()[0].Knots()[2] - spline.E()[2]);
+                        spline1D_ROT_Y.Evaluate(spline.c()[0].Knots()[2] - spline.E()[2]);
+                        spline1D_ROT_Z.Evaluate(spline.c()[0].Knots()[2] - spline.E()[2]);
+                        pose[0] = spline.c()[0].Value();
+                        pose[1] = spline.c()[1].Value();
+                        pose[2] = spline.c()[2].Value();
+                        pose[3] = spline1D_ROT_X.Value();
+                        pose[4] = spline1D_ROT_Y.Value();
+                        pose[5] = spline1D_ROT_Z.Value();
                         // The velocity is taken at the same hand-over point.
-                        spline.c()[0].D(spline.c()[0].B()[2] - spline.E()[2]);
-                        spline.c()[1].D(spline.c()[0].B()[2] - spline.E()[2]);
-                        spline.c()[2].D(spline.c()[0].B()[2] - spline.E()[2]);
-                        spline1D_ROT_X.D(spline.c()[0].B()[2] - spline.E()[2]);
-                        spline1D_ROT_Y.D(spline.c()[0].B()[2] - spline.E()[2]);
-                        spline1D_ROT_Z.D(spline.c()[0].B()[2] - spline.E()[2]);
-                        poseVelocity[0] = spline.c()[0].h();
-                        poseVelocity[1] = spline.c()[1].h();
-                        poseVelocity[2] = spline.c()[2].h();
-                        poseVelocity[3] = spline1D_ROT_X.h();
-                        poseVelocity[4] = spline1D_ROT_Y.h();
-                        poseVelocity[5] = spline1D_ROT_Z.h();
+                        spline.c()[0].Evaluate(spline.c()[0].Knots()[2] - spline.E()[2]);
+                        spline.c()[1].Evaluate(spline.c()[0].Knots()[2] - spline.E()[2]);
+                        spline.c()[2].Evaluate(spline.c()[0].Knots()[2] - spline.E()[2]);
+                        spline1D_ROT_X.Evaluate(spline.c()[0].Knots()[2] - spline.E()[2]);
+                        spline1D_ROT_Y.Evaluate(spline.c()[0].Knots()[2] - spline.E()[2]);
+                        spline1D_ROT_Z.Evaluate(spline.c()[0].Knots()[2] - spline.E()[2]);
+                        poseVelocity[0] = spline.c()[0].FirstDerivative();
+                        poseVelocity[1] = spline.c()[1].FirstDerivative();
+                        poseVelocity[2] = spline.c()[2].FirstDerivative();
+                        poseVelocity[3] = spline1D_ROT_X.FirstDerivative();
+                        poseVelocity[4] = spline1D_ROT_Y.FirstDerivative();
+                        poseVelocity[5] = spline1D_ROT_Z.FirstDerivative();
                         // The joint velocity and acceleration at the hand-over fill the boundary
                         // conditions of each joint curve.
                         robot.inv_kine(pose, poseVelocity, poseAcceleration, ref joints, ref jointVelocity, ref jointAcceleration);
                         for (i = 0; i < 6; i++)
                         {
-                            if (spline_q[i].a() == SiMoPoly.SplineTypes.SINGULARITY_COMPENSATION)
+                            if (spline_q[i].InterpolationType() == SiMoPoly.SplineTypes.SINGULARITY_COMPENSATION)
                             {
-                                spline_q[i].A(jointVelocity[i]);
+                                spline_q[i].StartDerivative(jointVelocity[i]);
                             }
                             else
                             {
                                 // For the other spline types an extra knot is placed one smoothing
                                 // distance before knot 1, with the Cartesian end state as its
                                 // value.
-                                spline_q[i].B()[0] = spline_q[i].B()[1] - spline_q[i].N()[1];
-                                spline_q[i].b()[0] = joints[i];
-                                spline_q[i].n()[1].B(jointVelocity[i]);
-                                spline_q[i].n()[1].C(jointAcceleration[i]);
-                                spline_q[i].n()[1].D(0.0);
+                                spline_q[i].Knots()[0] = spline_q[i].Knots()[1] - spline_q[i].SmoothingDistance()[1];
+                                spline_q[i].Values()[0] = joints[i];
+                                spline_q[i].Blends()[1].B(jointVelocity[i]);
+                                spline_q[i].Blends()[1].C(jointAcceleration[i]);
+                                spline_q[i].Blends()[1].D(0.0);
                             }
                         }
                         for (i = 0; i < 6; i++)
-                            joints[i] = spline_q[i].b()[spline_q[i].A()];
+                            joints[i] = spline_q[i].Values()[spline_q[i].PointCount()];
                         // The exit side mirrors the entry: second-to-last knot plus its smoothing
                         // distance.
-                        spline.c()[0].D(spline.c()[0].B()[spline.a() - 1] + spline.E()[spline.a() - 1]);
-                        spline.c()[1].D(spline.c()[0].B()[spline.a() - 1] + spline.E()[spline.a() - 1]);
-                        spline.c()[2].D(spline.c()[0].B()[spline.a() - 1] + spline.E()[spline.a() - 1]);
-                        spline1D_ROT_X.D(spline.c()[0].B()[spline.a() - 1] + spline.E()[spline.a() - 1]);
-                        spline1D_ROT_Y.D(spline.c()[0].B()[spline.a() - 1] + spline.E()[spline.a() - 1]);
-                        spline1D_ROT_Z.D(spline.c()[0].B()[spline.a() - 1] + spline.E()[spline.a() - 1]);
-                        pose[0] = spline.c()[0].H();
-                        pose[1] = spline.c()[1].H();
-                        pose[2] = spline.c()[2].H();
-                        pose[3] = spline1D_ROT_X.H();
-                        pose[4] = spline1D_ROT_Y.H();
-                        pose[5] = spline1D_ROT_Z.H();
-                        poseVelocity[0] = spline.c()[0].h();
-                        poseVelocity[1] = spline.c()[1].h();
-                        poseVelocity[2] = spline.c()[2].h();
-                        poseVelocity[3] = spline1D_ROT_X.h();
-                        poseVelocity[4] = spline1D_ROT_Y.h();
-                        poseVelocity[5] = spline1D_ROT_Z.h();
+                        spline.c()[0].Evaluate(spline.c()[0].Knots()[spline.a() - 1] + spline.E()[spline.a() - 1]);
+                        spline.c()[1].Evaluate(spline.c()[0].Knots()[spline.a() - 1] + spline.E()[spline.a() - 1]);
+                        spline.c()[2].Evaluate(spline.c()[0].Knots()[spline.a() - 1] + spline.E()[spline.a() - 1]);
+                        spline1D_ROT_X.Evaluate(spline.c()[0].Knots()[spline.a() - 1] + spline.E()[spline.a() - 1]);
+                        spline1D_ROT_Y.Evaluate(spline.c()[0].Knots()[spline.a() - 1] + spline.E()[spline.a() - 1]);
+                        spline1D_ROT_Z.Evaluate(spline.c()[0].Knots()[spline.a() - 1] + spline.E()[spline.a() - 1]);
+                        pose[0] = spline.c()[0].Value();
+                        pose[1] = spline.c()[1].Value();
+                        pose[2] = spline.c()[2].Value();
+                        pose[3] = spline1D_ROT_X.Value();
+                        pose[4] = spline1D_ROT_Y.Value();
+                        pose[5] = spline1D_ROT_Z.Value();
+                        poseVelocity[0] = spline.c()[0].FirstDerivative();
+                        poseVelocity[1] = spline.c()[1].FirstDerivative();
+                        poseVelocity[2] = spline.c()[2].FirstDerivative();
+                        poseVelocity[3] = spline1D_ROT_X.FirstDerivative();
+                        poseVelocity[4] = spline1D_ROT_Y.FirstDerivative();
+                        poseVelocity[5] = spline1D_ROT_Z.FirstDerivative();
                         robot.q = joints;
                         robot.inv_kine(pose, poseVelocity, poseAcceleration, ref joints, ref jointVelocity, ref jointAcceleration);
                         for (i = 0; i < 6; i++)
                         {
-                            if (spline_q[i].a() == SiMoPoly.SplineTypes.SINGULARITY_COMPENSATION)
+                            if (spline_q[i].InterpolationType() == SiMoPoly.SplineTypes.SINGULARITY_COMPENSATION)
                             {
-                                spline_q[i].a(jointVelocity[i]);
+                                spline_q[i].EndDerivative(jointVelocity[i]);
                             }
                             else
                             {
                                 // The matching extra knot goes one smoothing distance after the
                                 // last joint knot.
-                                spline_q[i].B()[spline_q[i].A() + 1] = spline_q[i].B()[spline_q[i].A()] + spline_q[i].N()[spline_q[i].A()];
-                                spline_q[i].b()[spline_q[i].A() + 1] = joints[i];
-                                spline_q[i].n()[spline_q[i].A()].b(jointVelocity[i]);
-                                spline_q[i].n()[spline_q[i].A()].c(jointAcceleration[i]);
-                                spline_q[i].n()[spline_q[i].A()].d(0.0);
+                                spline_q[i].Knots()[spline_q[i].PointCount() + 1] = spline_q[i].Knots()[spline_q[i].PointCount()] + spline_q[i].SmoothingDistance()[spline_q[i].PointCount()];
+                                spline_q[i].Values()[spline_q[i].PointCount() + 1] = joints[i];
+                                spline_q[i].Blends()[spline_q[i].PointCount()].b(jointVelocity[i]);
+                                spline_q[i].Blends()[spline_q[i].PointCount()].c(jointAcceleration[i]);
+                                spline_q[i].Blends()[spline_q[i].PointCount()].d(0.0);
                             }
                         }
                     }
@@ -394,10 +394,10 @@ namespace Path3D
                     {
                         for (i = 0; i < 6; i++)
                         {
-                            spline_q[i].A(0.0);
-                            spline_q[i].B(0.0);
-                            spline_q[i].a(0.0);
-                            spline_q[i].b(0.0);
+                            spline_q[i].StartDerivative(0.0);
+                            spline_q[i].StartSecondDerivative(0.0);
+                            spline_q[i].EndDerivative(0.0);
+                            spline_q[i].EndSecondDerivative(0.0);
                         }
                     }
                     // -2.0 switches on automatic smoothing, which sizes each inner joint's
@@ -424,11 +424,11 @@ namespace Path3D
                                     // curvatureScale scales with the inverse square of path speed; with
                                     // m_FixedRangeOrientation at -2 it is 0.2 / (L/T)^2.
                                     curvatureScale = -0.1 * m_FixedRangeOrientation / (m_ParameterLength / moveTime * (m_ParameterLength / moveTime));
-                                    spline_q[i].N()[iLin] = Math.Abs(1.0 * (spline_q[i].b()[iLin + 1] - spline_q[i].b()[iLin]) / (spline_q[i].B()[iLin + 1] - spline_q[i].B()[iLin]) - 1.0 * (spline_q[i].b()[iLin] - spline_q[i].b()[iLin - 1]) / (spline_q[i].B()[iLin] - spline_q[i].B()[iLin - 1]));
-                                    spline_q[i].N()[iLin] = 1.0 * spline_q[i].N()[iLin] / curvatureScale / 2.0;
+                                    spline_q[i].SmoothingDistance()[iLin] = Math.Abs(1.0 * (spline_q[i].Values()[iLin + 1] - spline_q[i].Values()[iLin]) / (spline_q[i].Knots()[iLin + 1] - spline_q[i].Knots()[iLin]) - 1.0 * (spline_q[i].Values()[iLin] - spline_q[i].Values()[iLin - 1]) / (spline_q[i].Knots()[iLin] - spline_q[i].Knots()[iLin - 1]));
+                                    spline_q[i].SmoothingDistance()[iLin] = 1.0 * spline_q[i].SmoothingDistance()[iLin] / curvatureScale / 2.0;
                                     // A floor of 0.1 stops the smoothing from dropping to zero
                                     // where the slope does not change.
-                                    spline_q[i].N()[iLin] = Math.Max(spline_q[i].N()[iLin], 0.1);
+                                    spline_q[i].SmoothingDistance()[iLin] = Math.Max(spline_q[i].SmoothingDistance()[iLin], 0.1);
                                 }
                             }
                         }
@@ -456,47 +456,47 @@ namespace Path3D
                         // Samples outside the joint-space section (or every sample when not in PTP
                         // mode) come from the Cartesian curves; samples inside it come from the
                         // joint curves.
-                        if (!m_PTP || (spline.a() >= 4 && (NormalizedPositions[sample] * m_ParameterLength < spline.c()[0].B()[2] - spline.c()[0].B()[1] - spline.E()[2] || NormalizedPositions[sample] * m_ParameterLength > spline.c()[0].B()[spline.a() - 1] - spline.c()[0].B()[1] + spline.E()[spline.a() - 1])))
+                        if (!m_PTP || (spline.a() >= 4 && (NormalizedPositions[sample] * m_ParameterLength < spline.c()[0].Knots()[2] - spline.c()[0].Knots()[1] - spline.E()[2] || NormalizedPositions[sample] * m_ParameterLength > spline.c()[0].Knots()[spline.a() - 1] - spline.c()[0].Knots()[1] + spline.E()[spline.a() - 1])))
                         {
-                            spline.c()[0].D(NormalizedPositions[sample] * m_ParameterLength);
-                            spline.c()[1].D(NormalizedPositions[sample] * m_ParameterLength);
-                            spline.c()[2].D(NormalizedPositions[sample] * m_ParameterLength);
-                            pose[0] = spline.c()[0].H();
-                            pose[1] = spline.c()[1].H();
-                            pose[2] = spline.c()[2].H();
-                            spline1D_ROT_X.D(NormalizedPositions[sample] * m_ParameterLength);
-                            pose[3] = spline1D_ROT_X.H();
-                            spline1D_ROT_Y.D(NormalizedPositions[sample] * m_ParameterLength);
-                            pose[4] = spline1D_ROT_Y.H();
-                            spline1D_ROT_Z.D(NormalizedPositions[sample] * m_ParameterLength);
-                            pose[5] = spline1D_ROT_Z.H();
+                            spline.c()[0].Evaluate(NormalizedPositions[sample] * m_ParameterLength);
+                            spline.c()[1].Evaluate(NormalizedPositions[sample] * m_ParameterLength);
+                            spline.c()[2].Evaluate(NormalizedPositions[sample] * m_ParameterLength);
+                            pose[0] = spline.c()[0].Value();
+                            pose[1] = spline.c()[1].Value();
+                            pose[2] = spline.c()[2].Value();
+                            spline1D_ROT_X.Evaluate(NormalizedPositions[sample] * m_ParameterLength);
+                            pose[3] = spline1D_ROT_X.Value();
+                            spline1D_ROT_Y.Evaluate(NormalizedPositions[sample] * m_ParameterLength);
+                            pose[4] = spline1D_ROT_Y.Value();
+                            spline1D_ROT_Z.Evaluate(NormalizedPositions[sample] * m_ParameterLength);
+                            pose[5] = spline1D_ROT_Z.Value();
                             // Chain rule: the path derivative is scaled by the speed along the
                             // path, where Velocities is normalised and turned into parameter units
                             // per second.
                             v = Velocities[sample] * m_ParameterLength / moveTime;
-                            poseVelocity[0] = spline.c()[0].h() * v;
-                            poseVelocity[1] = spline.c()[1].h() * v;
-                            poseVelocity[2] = spline.c()[2].h() * v;
-                            poseVelocity[3] = spline1D_ROT_X.h() * v;
-                            poseVelocity[4] = spline1D_ROT_Y.h() * v;
-                            poseVelocity[5] = spline1D_ROT_Z.h() * v;
+                            poseVelocity[0] = spline.c()[0].FirstDerivative() * v;
+                            poseVelocity[1] = spline.c()[1].FirstDerivative() * v;
+                            poseVelocity[2] = spline.c()[2].FirstDerivative() * v;
+                            poseVelocity[3] = spline1D_ROT_X.FirstDerivative() * v;
+                            poseVelocity[4] = spline1D_ROT_Y.FirstDerivative() * v;
+                            poseVelocity[5] = spline1D_ROT_Z.FirstDerivative() * v;
                             v = Velocities[sample] * m_ParameterLength / moveTime;
                             // Acceleration is the second path derivative times the squared speed
                             // plus the first derivative times the path acceleration.
                             v *= v;
-                            poseAcceleration[0] = spline.c()[0].I() * v;
-                            poseAcceleration[1] = spline.c()[1].I() * v;
-                            poseAcceleration[2] = spline.c()[2].I() * v;
-                            poseAcceleration[3] = spline1D_ROT_X.I() * v;
-                            poseAcceleration[4] = spline1D_ROT_Y.I() * v;
-                            poseAcceleration[5] = spline1D_ROT_Z.I() * v;
+                            poseAcceleration[0] = spline.c()[0].SecondDerivative() * v;
+                            poseAcceleration[1] = spline.c()[1].SecondDerivative() * v;
+                            poseAcceleration[2] = spline.c()[2].SecondDerivative() * v;
+                            poseAcceleration[3] = spline1D_ROT_X.SecondDerivative() * v;
+                            poseAcceleration[4] = spline1D_ROT_Y.SecondDerivative() * v;
+                            poseAcceleration[5] = spline1D_ROT_Z.SecondDerivative() * v;
                             v = AccelerationProfile[sample] * m_ParameterLength / (moveTime * moveTime);
-                            poseAcceleration[0] = poseAcceleration[0] + spline.c()[0].h() * v;
-                            poseAcceleration[1] = poseAcceleration[1] + spline.c()[1].h() * v;
-                            poseAcceleration[2] = poseAcceleration[2] + spline.c()[2].h() * v;
-                            poseAcceleration[3] = poseAcceleration[3] + spline1D_ROT_X.h() * v;
-                            poseAcceleration[4] = poseAcceleration[4] + spline1D_ROT_Y.h() * v;
-                            poseAcceleration[5] = poseAcceleration[5] + spline1D_ROT_Z.h() * v;
+                            poseAcceleration[0] = poseAcceleration[0] + spline.c()[0].FirstDerivative() * v;
+                            poseAcceleration[1] = poseAcceleration[1] + spline.c()[1].FirstDerivative() * v;
+                            poseAcceleration[2] = poseAcceleration[2] + spline.c()[2].FirstDerivative() * v;
+                            poseAcceleration[3] = poseAcceleration[3] + spline1D_ROT_X.FirstDerivative() * v;
+                            poseAcceleration[4] = poseAcceleration[4] + spline1D_ROT_Y.FirstDerivative() * v;
+                            poseAcceleration[5] = poseAcceleration[5] + spline1D_ROT_Z.FirstDerivative() * v;
                             robot.inv_kine(pose, poseVelocity, poseAcceleration, ref joints, ref jointVelocity, ref jointAcceleration);
                         }
                         else
@@ -504,16 +504,16 @@ namespace Path3D
                             v = Velocities[sample] * m_ParameterLength / moveTime;
                             for (i = 0; i < 6; i++)
                             {
-                                spline_q[i].D(NormalizedPositions[sample] * m_ParameterLength);
-                                joints[i] = spline_q[i].H();
-                                jointVelocity[i] = spline_q[i].h() * v;
+                                spline_q[i].Evaluate(NormalizedPositions[sample] * m_ParameterLength);
+                                joints[i] = spline_q[i].Value();
+                                jointVelocity[i] = spline_q[i].FirstDerivative() * v;
                             }
                             v *= v;
                             for (i = 0; i < 6; i++)
-                                jointAcceleration[i] = spline_q[i].I() * v;
+                                jointAcceleration[i] = spline_q[i].SecondDerivative() * v;
                             v = AccelerationProfile[sample] * m_ParameterLength / (moveTime * moveTime);
                             for (i = 0; i < 6; i++)
-                                jointAcceleration[i] = jointAcceleration[i] + spline_q[i].h() * v;
+                                jointAcceleration[i] = jointAcceleration[i] + spline_q[i].FirstDerivative() * v;
                         }
 
                         // robot.power returns power per joint; the first dof entries are summed.
@@ -545,59 +545,59 @@ namespace Path3D
                     int sample = 0;
                     while(sample <= GlobalMembersPath3DForm.DIMPOINTS)
                     {
-                        if (!m_PTP || (spline.a() >= 4 && (NormalizedPositions[sample] * m_ParameterLength < spline.c()[0].B()[2] - spline.c()[0].B()[1] - spline.E()[2] || NormalizedPositions[sample] * m_ParameterLength > spline.c()[0].B()[spline.a() - 1] - spline.c()[0].B()[1] + spline.E()[spline.a() - 1])))
+                        if (!m_PTP || (spline.a() >= 4 && (NormalizedPositions[sample] * m_ParameterLength < spline.c()[0].Knots()[2] - spline.c()[0].Knots()[1] - spline.E()[2] || NormalizedPositions[sample] * m_ParameterLength > spline.c()[0].Knots()[spline.a() - 1] - spline.c()[0].Knots()[1] + spline.E()[spline.a() - 1])))
                         {
-                            spline.c()[0].D(NormalizedPositions[sample] * m_ParameterLength);
-                            spline.c()[1].D(NormalizedPositions[sample] * m_ParameterLength);
-                            spline.c()[2].D(NormalizedPositions[sample] * m_ParameterLength);
-                            pose[0] = spline.c()[0].H();
-                            pose[1] = spline.c()[1].H();
-                            pose[2] = spline.c()[2].H();
-                            spline1D_ROT_X.D(NormalizedPositions[sample] * m_ParameterLength);
-                            pose[3] = spline1D_ROT_X.H();
-                            spline1D_ROT_Y.D(NormalizedPositions[sample] * m_ParameterLength);
-                            pose[4] = spline1D_ROT_Y.H();
-                            spline1D_ROT_Z.D(NormalizedPositions[sample] * m_ParameterLength);
-                            pose[5] = spline1D_ROT_Z.H();
+                            spline.c()[0].Evaluate(NormalizedPositions[sample] * m_ParameterLength);
+                            spline.c()[1].Evaluate(NormalizedPositions[sample] * m_ParameterLength);
+                            spline.c()[2].Evaluate(NormalizedPositions[sample] * m_ParameterLength);
+                            pose[0] = spline.c()[0].Value();
+                            pose[1] = spline.c()[1].Value();
+                            pose[2] = spline.c()[2].Value();
+                            spline1D_ROT_X.Evaluate(NormalizedPositions[sample] * m_ParameterLength);
+                            pose[3] = spline1D_ROT_X.Value();
+                            spline1D_ROT_Y.Evaluate(NormalizedPositions[sample] * m_ParameterLength);
+                            pose[4] = spline1D_ROT_Y.Value();
+                            spline1D_ROT_Z.Evaluate(NormalizedPositions[sample] * m_ParameterLength);
+                            pose[5] = spline1D_ROT_Z.Value();
                             v = Velocities[sample] * m_ParameterLength / moveTime;
-                            poseVelocity[0] = spline.c()[0].h() * v;
-                            poseVelocity[1] = spline.c()[1].h() * v;
-                            poseVelocity[2] = spline.c()[2].h() * v;
-                            poseVelocity[3] = spline1D_ROT_X.h() * v;
-                            poseVelocity[4] = spline1D_ROT_Y.h() * v;
-                            poseVelocity[5] = spline1D_ROT_Z.h() * v;
+                            poseVelocity[0] = spline.c()[0].FirstDerivative() * v;
+                            poseVelocity[1] = spline.c()[1].FirstDerivative() * v;
+                            poseVelocity[2] = spline.c()[2].FirstDerivative() * v;
+                            poseVelocity[3] = spline1D_ROT_X.FirstDerivative() * v;
+                            poseVelocity[4] = spline1D_ROT_Y.FirstDerivative() * v;
+                            poseVelocity[5] = spline1D_ROT_Z.FirstDerivative() * v;
                             v = Velocities[sample] * m_ParameterLength / moveTime;
                             v *= v;
-                            poseAcceleration[0] = 1.0 * spline.c()[0].I() * v;
-                            poseAcceleration[1] = 1.0 * spline.c()[1].I() * v;
-                            poseAcceleration[2] = 1.0 * spline.c()[2].I() * v;
-                            poseAcceleration[3] = 1.0 * spline1D_ROT_X.I() * v;
-                            poseAcceleration[4] = 1.0 * spline1D_ROT_Y.I() * v;
-                            poseAcceleration[5] = 1.0 * spline1D_ROT_Z.I() * v;
+                            poseAcceleration[0] = 1.0 * spline.c()[0].SecondDerivative() * v;
+                            poseAcceleration[1] = 1.0 * spline.c()[1].SecondDerivative() * v;
+                            poseAcceleration[2] = 1.0 * spline.c()[2].SecondDerivative() * v;
+                            poseAcceleration[3] = 1.0 * spline1D_ROT_X.SecondDerivative() * v;
+                            poseAcceleration[4] = 1.0 * spline1D_ROT_Y.SecondDerivative() * v;
+                            poseAcceleration[5] = 1.0 * spline1D_ROT_Z.SecondDerivative() * v;
                             v = AccelerationProfile[sample] * m_ParameterLength / (moveTime * moveTime);
-                            poseAcceleration[0] = poseAcceleration[0] + spline.c()[0].h() * v;
-                            poseAcceleration[1] = poseAcceleration[1] + spline.c()[1].h() * v;
-                            poseAcceleration[2] = poseAcceleration[2] + spline.c()[2].h() * v;
-                            poseAcceleration[3] = poseAcceleration[3] + spline1D_ROT_X.h() * v;
-                            poseAcceleration[4] = poseAcceleration[4] + spline1D_ROT_Y.h() * v;
-                            poseAcceleration[5] = poseAcceleration[5] + spline1D_ROT_Z.h() * v;
+                            poseAcceleration[0] = poseAcceleration[0] + spline.c()[0].FirstDerivative() * v;
+                            poseAcceleration[1] = poseAcceleration[1] + spline.c()[1].FirstDerivative() * v;
+                            poseAcceleration[2] = poseAcceleration[2] + spline.c()[2].FirstDerivative() * v;
+                            poseAcceleration[3] = poseAcceleration[3] + spline1D_ROT_X.FirstDerivative() * v;
+                            poseAcceleration[4] = poseAcceleration[4] + spline1D_ROT_Y.FirstDerivative() * v;
+                            poseAcceleration[5] = poseAcceleration[5] + spline1D_ROT_Z.FirstDerivative() * v;
                         }
                         else
                         {
                             v = Velocities[sample] * m_ParameterLength / moveTime;
                             for (i = 0; i < 6; i++)
                             {
-                                spline_q[i].D(NormalizedPositions[sample] * m_ParameterLength);
-                                joints[i] = spline_q[i].H();
-                                jointVelocity[i] = spline_q[i].h() * v;
+                                spline_q[i].Evaluate(NormalizedPositions[sample] * m_ParameterLength);
+                                joints[i] = spline_q[i].Value();
+                                jointVelocity[i] = spline_q[i].FirstDerivative() * v;
                             }
                             v = Velocities[sample] * m_ParameterLength / moveTime;
                             v *= v;
                             for (i = 0; i < 6; i++)
-                                jointAcceleration[i] = spline_q[i].I() * v;
+                                jointAcceleration[i] = spline_q[i].SecondDerivative() * v;
                             v = AccelerationProfile[sample] * m_ParameterLength / (moveTime * moveTime);
                             for (i = 0; i < 6; i++)
-                                jointAcceleration[i] = jointAcceleration[i] + spline_q[i].h() * v;
+                                jointAcceleration[i] = jointAcceleration[i] + spline_q[i].FirstDerivative() * v;
                             robot.kine(joints, jointVelocity, jointAcceleration, ref pose, ref poseVelocity, ref poseAcceleration);
                         }
                         stepPower = 0.0;
@@ -634,29 +634,29 @@ namespace Path3D
                 // Every one of the 4001 samples is stored, not only every step-th one.
                 for (int sample = 0; sample <= GlobalMembersPath3DForm.DIMPOINTS; sample++)
                 {
-                    if (!m_PTP || (spline.a() >= 4 && (NormalizedPositions[sample] * m_ParameterLength < spline.c()[0].B()[2] - spline.c()[0].B()[1] - spline.E()[2] || NormalizedPositions[sample] * m_ParameterLength > spline.c()[0].B()[spline.a() - 1] - spline.c()[0].B()[1] + spline.E()[spline.a() - 1])))
+                    if (!m_PTP || (spline.a() >= 4 && (NormalizedPositions[sample] * m_ParameterLength < spline.c()[0].Knots()[2] - spline.c()[0].Knots()[1] - spline.E()[2] || NormalizedPositions[sample] * m_ParameterLength > spline.c()[0].Knots()[spline.a() - 1] - spline.c()[0].Knots()[1] + spline.E()[spline.a() - 1])))
                     {
-                        spline.c()[0].D(NormalizedPositions[sample] * m_ParameterLength);
-                        spline.c()[1].D(NormalizedPositions[sample] * m_ParameterLength);
-                        spline.c()[2].D(NormalizedPositions[sample] * m_ParameterLength);
-                        m_pointPairs[bufferIndex, sample, 0] = System.Convert.ToSingle(spline.c()[0].H());
+                        spline.c()[0].Evaluate(NormalizedPositions[sample] * m_ParameterLength);
+                        spline.c()[1].Evaluate(NormalizedPositions[sample] * m_ParameterLength);
+                        spline.c()[2].Evaluate(NormalizedPositions[sample] * m_ParameterLength);
+                        m_pointPairs[bufferIndex, sample, 0] = System.Convert.ToSingle(spline.c()[0].Value());
                         // Columns 0 and 1 both hold the x value, so the Cartesian data is in
                         // columns 1 to 6 and the joint angles are in columns 7 to 12.
-                        m_pointPairs[bufferIndex, sample, 1] = System.Convert.ToSingle(spline.c()[0].H());
-                        m_pointPairs[bufferIndex, sample, 2] = System.Convert.ToSingle(spline.c()[1].H());
-                        m_pointPairs[bufferIndex, sample, 3] = System.Convert.ToSingle(spline.c()[2].H());
-                        spline1D_ROT_X.D(NormalizedPositions[sample] * m_ParameterLength);
-                        m_pointPairs[bufferIndex, sample, 4] = System.Convert.ToSingle(spline1D_ROT_X.H());
-                        spline1D_ROT_Y.D(NormalizedPositions[sample] * m_ParameterLength);
-                        m_pointPairs[bufferIndex, sample, 5] = System.Convert.ToSingle(spline1D_ROT_Y.H());
-                        spline1D_ROT_Z.D(NormalizedPositions[sample] * m_ParameterLength);
-                        m_pointPairs[bufferIndex, sample, 6] = System.Convert.ToSingle(spline1D_ROT_Z.H());
-                        pose[0] = spline.c()[0].H();
-                        pose[1] = spline.c()[1].H();
-                        pose[2] = spline.c()[2].H();
-                        pose[3] = spline1D_ROT_X.H();
-                        pose[4] = spline1D_ROT_Y.H();
-                        pose[5] = spline1D_ROT_Z.H();
+                        m_pointPairs[bufferIndex, sample, 1] = System.Convert.ToSingle(spline.c()[0].Value());
+                        m_pointPairs[bufferIndex, sample, 2] = System.Convert.ToSingle(spline.c()[1].Value());
+                        m_pointPairs[bufferIndex, sample, 3] = System.Convert.ToSingle(spline.c()[2].Value());
+                        spline1D_ROT_X.Evaluate(NormalizedPositions[sample] * m_ParameterLength);
+                        m_pointPairs[bufferIndex, sample, 4] = System.Convert.ToSingle(spline1D_ROT_X.Value());
+                        spline1D_ROT_Y.Evaluate(NormalizedPositions[sample] * m_ParameterLength);
+                        m_pointPairs[bufferIndex, sample, 5] = System.Convert.ToSingle(spline1D_ROT_Y.Value());
+                        spline1D_ROT_Z.Evaluate(NormalizedPositions[sample] * m_ParameterLength);
+                        m_pointPairs[bufferIndex, sample, 6] = System.Convert.ToSingle(spline1D_ROT_Z.Value());
+                        pose[0] = spline.c()[0].Value();
+                        pose[1] = spline.c()[1].Value();
+                        pose[2] = spline.c()[2].Value();
+                        pose[3] = spline1D_ROT_X.Value();
+                        pose[4] = spline1D_ROT_Y.Value();
+                        pose[5] = spline1D_ROT_Z.Value();
                         joints = robot.inv_kine(pose);
                         for (i = 0; i < 6; i++)
                             m_pointPairs[bufferIndex, sample, i + 7] = System.Convert.ToSingle(joints[i]);
@@ -665,8 +665,8 @@ namespace Path3D
                     {
                         for (i = 0; i < 6; i++)
                         {
-                            spline_q[i].D(NormalizedPositions[sample] * m_ParameterLength);
-                            joints[i] = spline_q[i].H();
+                            spline_q[i].Evaluate(NormalizedPositions[sample] * m_ParameterLength);
+                            joints[i] = spline_q[i].Value();
                         }
                         pose = robot.kine(joints);
                         m_pointPairs[bufferIndex, sample, 0] = System.Convert.ToSingle(pose[0]);
@@ -685,42 +685,42 @@ namespace Path3D
                     int sample = 0;
                     while(sample <= GlobalMembersPath3DForm.DIMPOINTS) //Energy
                     {
-                        if (!m_PTP || (spline.a() >= 4 && (NormalizedPositions[sample] * m_ParameterLength < spline.c()[0].B()[2] - spline.c()[0].B()[1] - spline.E()[2] || NormalizedPositions[sample] * m_ParameterLength > spline.c()[0].B()[spline.a() - 1] - spline.c()[0].B()[1] + spline.E()[spline.a() - 1])))
+                        if (!m_PTP || (spline.a() >= 4 && (NormalizedPositions[sample] * m_ParameterLength < spline.c()[0].Knots()[2] - spline.c()[0].Knots()[1] - spline.E()[2] || NormalizedPositions[sample] * m_ParameterLength > spline.c()[0].Knots()[spline.a() - 1] - spline.c()[0].Knots()[1] + spline.E()[spline.a() - 1])))
                         {
-                            spline.c()[0].D(NormalizedPositions[sample] * m_ParameterLength);
-                            spline.c()[1].D(NormalizedPositions[sample] * m_ParameterLength);
-                            spline.c()[2].D(NormalizedPositions[sample] * m_ParameterLength);
-                            pose[0] = spline.c()[0].H();
-                            pose[1] = spline.c()[1].H();
-                            pose[2] = spline.c()[2].H();
-                            spline1D_ROT_X.D(NormalizedPositions[sample] * m_ParameterLength);
-                            pose[3] = spline1D_ROT_X.H();
-                            spline1D_ROT_Y.D(NormalizedPositions[sample] * m_ParameterLength);
-                            pose[4] = spline1D_ROT_Y.H();
-                            spline1D_ROT_Z.D(NormalizedPositions[sample] * m_ParameterLength);
-                            pose[5] = spline1D_ROT_Z.H();
+                            spline.c()[0].Evaluate(NormalizedPositions[sample] * m_ParameterLength);
+                            spline.c()[1].Evaluate(NormalizedPositions[sample] * m_ParameterLength);
+                            spline.c()[2].Evaluate(NormalizedPositions[sample] * m_ParameterLength);
+                            pose[0] = spline.c()[0].Value();
+                            pose[1] = spline.c()[1].Value();
+                            pose[2] = spline.c()[2].Value();
+                            spline1D_ROT_X.Evaluate(NormalizedPositions[sample] * m_ParameterLength);
+                            pose[3] = spline1D_ROT_X.Value();
+                            spline1D_ROT_Y.Evaluate(NormalizedPositions[sample] * m_ParameterLength);
+                            pose[4] = spline1D_ROT_Y.Value();
+                            spline1D_ROT_Z.Evaluate(NormalizedPositions[sample] * m_ParameterLength);
+                            pose[5] = spline1D_ROT_Z.Value();
                             v = Velocities[sample] * m_ParameterLength / moveTime;
-                            poseVelocity[0] = spline.c()[0].h() * v;
-                            poseVelocity[1] = spline.c()[1].h() * v;
-                            poseVelocity[2] = spline.c()[2].h() * v;
-                            poseVelocity[3] = spline1D_ROT_X.h() * v;
-                            poseVelocity[4] = spline1D_ROT_Y.h() * v;
-                            poseVelocity[5] = spline1D_ROT_Z.h() * v;
+                            poseVelocity[0] = spline.c()[0].FirstDerivative() * v;
+                            poseVelocity[1] = spline.c()[1].FirstDerivative() * v;
+                            poseVelocity[2] = spline.c()[2].FirstDerivative() * v;
+                            poseVelocity[3] = spline1D_ROT_X.FirstDerivative() * v;
+                            poseVelocity[4] = spline1D_ROT_Y.FirstDerivative() * v;
+                            poseVelocity[5] = spline1D_ROT_Z.FirstDerivative() * v;
                             v = Velocities[sample] * m_ParameterLength / moveTime;
                             v *= v;
-                            poseAcceleration[0] = 1.0 * spline.c()[0].I() * v;
-                            poseAcceleration[1] = 1.0 * spline.c()[1].I() * v;
-                            poseAcceleration[2] = 1.0 * spline.c()[2].I() * v;
-                            poseAcceleration[3] = 1.0 * spline1D_ROT_X.I() * v;
-                            poseAcceleration[4] = 1.0 * spline1D_ROT_Y.I() * v;
-                            poseAcceleration[5] = 1.0 * spline1D_ROT_Z.I() * v;
+                            poseAcceleration[0] = 1.0 * spline.c()[0].SecondDerivative() * v;
+                            poseAcceleration[1] = 1.0 * spline.c()[1].SecondDerivative() * v;
+                            poseAcceleration[2] = 1.0 * spline.c()[2].SecondDerivative() * v;
+                            poseAcceleration[3] = 1.0 * spline1D_ROT_X.SecondDerivative() * v;
+                            poseAcceleration[4] = 1.0 * spline1D_ROT_Y.SecondDerivative() * v;
+                            poseAcceleration[5] = 1.0 * spline1D_ROT_Z.SecondDerivative() * v;
                             v = AccelerationProfile[sample] * m_ParameterLength / (moveTime * moveTime);
-                            poseAcceleration[0] = poseAcceleration[0] + spline.c()[0].h() * v;
-                            poseAcceleration[1] = poseAcceleration[1] + spline.c()[1].h() * v;
-                            poseAcceleration[2] = poseAcceleration[2] + spline.c()[2].h() * v;
-                            poseAcceleration[3] = poseAcceleration[3] + spline1D_ROT_X.h() * v;
-                            poseAcceleration[4] = poseAcceleration[4] + spline1D_ROT_Y.h() * v;
-                            poseAcceleration[5] = poseAcceleration[5] + spline1D_ROT_Z.h() * v;
+                            poseAcceleration[0] = poseAcceleration[0] + spline.c()[0].FirstDerivative() * v;
+                            poseAcceleration[1] = poseAcceleration[1] + spline.c()[1].FirstDerivative() * v;
+                            poseAcceleration[2] = poseAcceleration[2] + spline.c()[2].FirstDerivative() * v;
+                            poseAcceleration[3] = poseAcceleration[3] + spline1D_ROT_X.FirstDerivative() * v;
+                            poseAcceleration[4] = poseAcceleration[4] + spline1D_ROT_Y.FirstDerivative() * v;
+                            poseAcceleration[5] = poseAcceleration[5] + spline1D_ROT_Z.FirstDerivative() * v;
                             robot.inv_kine(pose, poseVelocity, poseAcceleration, ref joints, ref jointVelocity, ref jointAcceleration);
                         }
                         else
@@ -728,17 +728,17 @@ namespace Path3D
                             v = Velocities[sample] * m_ParameterLength / moveTime;
                             for (i = 0; i < 6; i++)
                             {
-                                spline_q[i].D(NormalizedPositions[sample] * m_ParameterLength);
-                                joints[i] = spline_q[i].H();
-                                jointVelocity[i] = spline_q[i].h() * v;
+                                spline_q[i].Evaluate(NormalizedPositions[sample] * m_ParameterLength);
+                                joints[i] = spline_q[i].Value();
+                                jointVelocity[i] = spline_q[i].FirstDerivative() * v;
                             }
                             v = Velocities[sample] * m_ParameterLength / moveTime;
                             v *= v;
                             for (i = 0; i < 6; i++)
-                                jointAcceleration[i] = spline_q[i].I() * v;
+                                jointAcceleration[i] = spline_q[i].SecondDerivative() * v;
                             v = AccelerationProfile[sample] * m_ParameterLength / (moveTime * moveTime);
                             for (i = 0; i < 6; i++)
-                                jointAcceleration[i] = jointAcceleration[i] + spline_q[i].h() * v;
+                                jointAcceleration[i] = jointAcceleration[i] + spline_q[i].FirstDerivative() * v;
                         }
                         jointPower = robot.power(joints, jointVelocity, jointAcceleration);
                         stepPower = 0.0;
@@ -771,59 +771,59 @@ namespace Path3D
                     int sample = 0;
                     while (sample <= GlobalMembersPath3DForm.DIMPOINTS) //Power
                     {
-                        if (!m_PTP || (spline.a() >= 4 && (NormalizedPositions[sample] * m_ParameterLength < spline.c()[0].B()[2] - spline.c()[0].B()[1] - spline.E()[2] || NormalizedPositions[sample] * m_ParameterLength > spline.c()[0].B()[spline.a() - 1] - spline.c()[0].B()[1] + spline.E()[spline.a() - 1])))
+                        if (!m_PTP || (spline.a() >= 4 && (NormalizedPositions[sample] * m_ParameterLength < spline.c()[0].Knots()[2] - spline.c()[0].Knots()[1] - spline.E()[2] || NormalizedPositions[sample] * m_ParameterLength > spline.c()[0].Knots()[spline.a() - 1] - spline.c()[0].Knots()[1] + spline.E()[spline.a() - 1])))
                         {
-                            spline.c()[0].D(NormalizedPositions[sample] * m_ParameterLength);
-                            spline.c()[1].D(NormalizedPositions[sample] * m_ParameterLength);
-                            spline.c()[2].D(NormalizedPositions[sample] * m_ParameterLength);
-                            pose[0] = spline.c()[0].H();
-                            pose[1] = spline.c()[1].H();
-                            pose[2] = spline.c()[2].H();
-                            spline1D_ROT_X.D(NormalizedPositions[sample] * m_ParameterLength);
-                            pose[3] = spline1D_ROT_X.H();
-                            spline1D_ROT_Y.D(NormalizedPositions[sample] * m_ParameterLength);
-                            pose[4] = spline1D_ROT_Y.H();
-                            spline1D_ROT_Z.D(NormalizedPositions[sample] * m_ParameterLength);
-                            pose[5] = spline1D_ROT_Z.H();
+                            spline.c()[0].Evaluate(NormalizedPositions[sample] * m_ParameterLength);
+                            spline.c()[1].Evaluate(NormalizedPositions[sample] * m_ParameterLength);
+                            spline.c()[2].Evaluate(NormalizedPositions[sample] * m_ParameterLength);
+                            pose[0] = spline.c()[0].Value();
+                            pose[1] = spline.c()[1].Value();
+                            pose[2] = spline.c()[2].Value();
+                            spline1D_ROT_X.Evaluate(NormalizedPositions[sample] * m_ParameterLength);
+                            pose[3] = spline1D_ROT_X.Value();
+                            spline1D_ROT_Y.Evaluate(NormalizedPositions[sample] * m_ParameterLength);
+                            pose[4] = spline1D_ROT_Y.Value();
+                            spline1D_ROT_Z.Evaluate(NormalizedPositions[sample] * m_ParameterLength);
+                            pose[5] = spline1D_ROT_Z.Value();
                             v = Velocities[sample] * m_ParameterLength / moveTime;
-                            poseVelocity[0] = spline.c()[0].h() * v;
-                            poseVelocity[1] = spline.c()[1].h() * v;
-                            poseVelocity[2] = spline.c()[2].h() * v;
-                            poseVelocity[3] = spline1D_ROT_X.h() * v;
-                            poseVelocity[4] = spline1D_ROT_Y.h() * v;
-                            poseVelocity[5] = spline1D_ROT_Z.h() * v;
+                            poseVelocity[0] = spline.c()[0].FirstDerivative() * v;
+                            poseVelocity[1] = spline.c()[1].FirstDerivative() * v;
+                            poseVelocity[2] = spline.c()[2].FirstDerivative() * v;
+                            poseVelocity[3] = spline1D_ROT_X.FirstDerivative() * v;
+                            poseVelocity[4] = spline1D_ROT_Y.FirstDerivative() * v;
+                            poseVelocity[5] = spline1D_ROT_Z.FirstDerivative() * v;
                             v = Velocities[sample] * m_ParameterLength / moveTime;
                             v *= v;
-                            poseAcceleration[0] = 1.0 * spline.c()[0].I() * v;
-                            poseAcceleration[1] = 1.0 * spline.c()[1].I() * v;
-                            poseAcceleration[2] = 1.0 * spline.c()[2].I() * v;
-                            poseAcceleration[3] = 1.0 * spline1D_ROT_X.I() * v;
-                            poseAcceleration[4] = 1.0 * spline1D_ROT_Y.I() * v;
-                            poseAcceleration[5] = 1.0 * spline1D_ROT_Z.I() * v;
+                            poseAcceleration[0] = 1.0 * spline.c()[0].SecondDerivative() * v;
+                            poseAcceleration[1] = 1.0 * spline.c()[1].SecondDerivative() * v;
+                            poseAcceleration[2] = 1.0 * spline.c()[2].SecondDerivative() * v;
+                            poseAcceleration[3] = 1.0 * spline1D_ROT_X.SecondDerivative() * v;
+                            poseAcceleration[4] = 1.0 * spline1D_ROT_Y.SecondDerivative() * v;
+                            poseAcceleration[5] = 1.0 * spline1D_ROT_Z.SecondDerivative() * v;
                             v = AccelerationProfile[sample] * m_ParameterLength / (moveTime * moveTime);
-                            poseAcceleration[0] = poseAcceleration[0] + spline.c()[0].h() * v;
-                            poseAcceleration[1] = poseAcceleration[1] + spline.c()[1].h() * v;
-                            poseAcceleration[2] = poseAcceleration[2] + spline.c()[2].h() * v;
-                            poseAcceleration[3] = poseAcceleration[3] + spline1D_ROT_X.h() * v;
-                            poseAcceleration[4] = poseAcceleration[4] + spline1D_ROT_Y.h() * v;
-                            poseAcceleration[5] = poseAcceleration[5] + spline1D_ROT_Z.h() * v;
+                            poseAcceleration[0] = poseAcceleration[0] + spline.c()[0].FirstDerivative() * v;
+                            poseAcceleration[1] = poseAcceleration[1] + spline.c()[1].FirstDerivative() * v;
+                            poseAcceleration[2] = poseAcceleration[2] + spline.c()[2].FirstDerivative() * v;
+                            poseAcceleration[3] = poseAcceleration[3] + spline1D_ROT_X.FirstDerivative() * v;
+                            poseAcceleration[4] = poseAcceleration[4] + spline1D_ROT_Y.FirstDerivative() * v;
+                            poseAcceleration[5] = poseAcceleration[5] + spline1D_ROT_Z.FirstDerivative() * v;
                         }
                         else
                         {
                             v = Velocities[sample] * m_ParameterLength / moveTime;
                             for (i = 0; i < 6; i++)
                             {
-                                spline_q[i].D(NormalizedPositions[sample] * m_ParameterLength);
-                                joints[i] = spline_q[i].H();
-                                jointVelocity[i] = spline_q[i].h() * v;
+                                spline_q[i].Evaluate(NormalizedPositions[sample] * m_ParameterLength);
+                                joints[i] = spline_q[i].Value();
+                                jointVelocity[i] = spline_q[i].FirstDerivative() * v;
                             }
                             v = Velocities[sample] * m_ParameterLength / moveTime;
                             v *= v;
                             for (i = 0; i < 6; i++)
-                                jointAcceleration[i] = spline_q[i].I() * v;
+                                jointAcceleration[i] = spline_q[i].SecondDerivative() * v;
                             v = AccelerationProfile[sample] * m_ParameterLength / (moveTime * moveTime);
                             for (i = 0; i < 6; i++)
-                                jointAcceleration[i] = jointAcceleration[i] + spline_q[i].h() * v;
+                                jointAcceleration[i] = jointAcceleration[i] + spline_q[i].FirstDerivative() * v;
                             robot.kine(joints, jointVelocity, jointAcceleration, ref pose, ref poseVelocity, ref poseAcceleration);
                         }
                         stepPower = 0.0;

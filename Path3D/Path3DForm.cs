@@ -12,21 +12,21 @@ namespace Path3D
             // The new parameter value is written to the x spline in both B() and b(), but only to
             // B() of the y and z splines. The grid row is index-1 because spline points start at
             // 1.
-            this.spline1D_X.B()[selectedIndex] = xValue;
-            this.spline1D_X.b()[selectedIndex] = xValue;
-            this.spline1D_Y.B()[selectedIndex] = xValue;
-            this.spline1D_Z.B()[selectedIndex] = xValue;
+            this.spline1D_X.Knots()[selectedIndex] = xValue;
+            this.spline1D_X.Values()[selectedIndex] = xValue;
+            this.spline1D_Y.Knots()[selectedIndex] = xValue;
+            this.spline1D_Z.Knots()[selectedIndex] = xValue;
             this.dataGridViewBasePoints[0, selectedIndex - 1].Value = xValue;
 
            
             if (this.spline1D == this.spline1D_Y)
             {
-                this.spline1D_Y.b()[selectedIndex] = yValue;
+                this.spline1D_Y.Values()[selectedIndex] = yValue;
                 this.dataGridViewBasePoints[1, selectedIndex - 1].Value = yValue;
             }
             else if (this.spline1D == this.spline1D_Z)
             {
-                this.spline1D_Z.b()[selectedIndex] = yValue;
+                this.spline1D_Z.Values()[selectedIndex] = yValue;
                 this.dataGridViewBasePoints[2, selectedIndex - 1].Value = yValue;
             }
             this.RecalculateSplines();
@@ -41,7 +41,7 @@ namespace Path3D
 
                 // Parameter span from the first to the last base point; it scales the normalised
                 // samples to spline parameters.
-                m_ParameterLength = spline1D_Y.B()[spline1D_Y.A()] - spline1D_Y.B()[1]; // length of parameter space
+                m_ParameterLength = spline1D_Y.Knots()[spline1D_Y.PointCount()] - spline1D_Y.Knots()[1]; // length of parameter space
 
                 double parameter;
                 double moveTime = m_MoveTime;
@@ -53,14 +53,14 @@ namespace Path3D
                 {
 
 #region Positions left-arm
-                    parameter = NormalizedPositions[i] * m_ParameterLength + spline1D_Y.B()[1];
-                    spline1D_Y.D(parameter);
-                    spline1D_Z.D(spline1D_Y.g());
+                    parameter = NormalizedPositions[i] * m_ParameterLength + spline1D_Y.Knots()[1];
+                    spline1D_Y.Evaluate(parameter);
+                    spline1D_Z.Evaluate(spline1D_Y.EvaluatedAt());
                     
-                    m_pointPairs[0, i, 0] = Convert.ToSingle(spline1D_Y.g());  // y
+                    m_pointPairs[0, i, 0] = Convert.ToSingle(spline1D_Y.EvaluatedAt());  // y
                     m_pointPairs[0, i, 1] = 0f;               // z without offset
-                    m_pointPairs[0, i, 2] = Convert.ToSingle(spline1D_Y.H());  //  y'
-                    m_pointPairs[0, i, 3] = Convert.ToSingle(spline1D_Z.H());  // z'
+                    m_pointPairs[0, i, 2] = Convert.ToSingle(spline1D_Y.Value());  //  y'
+                    m_pointPairs[0, i, 3] = Convert.ToSingle(spline1D_Z.Value());  // z'
                     m_pointPairs[0, i, 4] = 0f;               // a = 0 degrees
                     m_pointPairs[0, i, 5] = 0f;               // d = 0 millimeter
                     m_pointPairs[0, i, 6] = 0f;               // name of tool : not used until now
@@ -73,14 +73,14 @@ namespace Path3D
                     scale = Velocities[i] * m_ParameterLength / moveTime;
                     scale *= scale;
 
-                    m_pointPairs[0, i, 8] = Convert.ToSingle(spline1D_Y.I() * scale);
+                    m_pointPairs[0, i, 8] = Convert.ToSingle(spline1D_Y.SecondDerivative() * scale);
                     scale = AccelerationProfile[i] * m_ParameterLength / (moveTime * moveTime);
-                    m_pointPairs[0, i, 8] += Convert.ToSingle(spline1D_Y.h() * scale);
+                    m_pointPairs[0, i, 8] += Convert.ToSingle(spline1D_Y.FirstDerivative() * scale);
                     scale = Velocities[i] * m_ParameterLength / moveTime;
                     scale *= scale;
-                    m_pointPairs[0, i, 9] = Convert.ToSingle(spline1D_Z.I() * scale);
+                    m_pointPairs[0, i, 9] = Convert.ToSingle(spline1D_Z.SecondDerivative() * scale);
                     scale = AccelerationProfile[i] * m_ParameterLength / (moveTime * moveTime);
-                    m_pointPairs[0, i, 9] += Convert.ToSingle(spline1D_Z.h() * scale);              // z' and z''
+                    m_pointPairs[0, i, 9] += Convert.ToSingle(spline1D_Z.FirstDerivative() * scale);              // z' and z''
 
                     m_pointPairs[0, i, 10] = 0f;              // y''
                     m_pointPairs[0, i, 11] = 0f;              // z'''
@@ -231,7 +231,7 @@ namespace Path3D
                     for (int j = 0; j < spline.A(); j++)
                     {
                         // value
-                        this.IOptimization.b()[paramIndex] = this.spline.c()[j].b()[i];
+                        this.IOptimization.b()[paramIndex] = this.spline.c()[j].Values()[i];
                         // The first two and last two base points have fixed bounds, so the ends of
                         // the path never move.
                         if (i > 2 && i < spline.a() - 1)
@@ -260,7 +260,7 @@ namespace Path3D
                     for (int j = 0; j < spline.A(); j++)
                     {
                         // value
-                        this.IOptimization.b()[paramIndex] = this.spline.c()[j].b()[i];
+                        this.IOptimization.b()[paramIndex] = this.spline.c()[j].Values()[i];
                         this.IOptimization.C()[paramIndex] = this.IOptimization.b()[paramIndex] - m_RangePoint[i];
                         this.IOptimization.c()[paramIndex] = this.IOptimization.b()[paramIndex] + m_RangePoint[i];
                         IOptimization.D()[paramIndex] = 0.001;
@@ -283,11 +283,11 @@ namespace Path3D
                     {
                         // value
                         if (j == 0)
-                            this.IOptimization.b()[paramIndex] = this.spline1D_ROT_X.b()[i];
+                            this.IOptimization.b()[paramIndex] = this.spline1D_ROT_X.Values()[i];
                         else if (j == 1)
-                            this.IOptimization.b()[paramIndex] = this.spline1D_ROT_Y.b()[i];
+                            this.IOptimization.b()[paramIndex] = this.spline1D_ROT_Y.Values()[i];
                         else if (j == 2)
-                            this.IOptimization.b()[paramIndex] = this.spline1D_ROT_Z.b()[i];
+                            this.IOptimization.b()[paramIndex] = this.spline1D_ROT_Z.Values()[i];
 
                         if (i > 2 && i < spline.a() - 1) // base points 3 and #-2 are not changable
                         {
@@ -326,11 +326,11 @@ namespace Path3D
                     for (int j = 0; j < spline.A(); j++)
                     {
                         if (j == 0)
-                            this.IOptimization.b()[paramIndex] = this.spline1D_ROT_X.b()[i];
+                            this.IOptimization.b()[paramIndex] = this.spline1D_ROT_X.Values()[i];
                         else if (j == 1)
-                            this.IOptimization.b()[paramIndex] = this.spline1D_ROT_Y.b()[i];
+                            this.IOptimization.b()[paramIndex] = this.spline1D_ROT_Y.Values()[i];
                         else if (j == 2)
-                            this.IOptimization.b()[paramIndex] = this.spline1D_ROT_Z.b()[i];
+                            this.IOptimization.b()[paramIndex] = this.spline1D_ROT_Z.Values()[i];
                         if (Robot_OffsetPivot != 0 || j == 2)// dont change [n-2]<-[n-1]->[n] of rot_x until you have a foot
                         {
                             this.IOptimization.C()[paramIndex] = this.IOptimization.b()[paramIndex] - m_RangeOrientation[i];
@@ -562,22 +562,22 @@ namespace Path3D
             {
                 for (int j = 0; j < this.spline.A(); j++)   // x, y, z
                 {
-                    this.spline.c()[j].b()[i] = IOptimization.H()[paramIndex];
+                    this.spline.c()[j].Values()[i] = IOptimization.H()[paramIndex];
                     paramIndex++;
                 }
                 for (int j = 0; j < this.spline.A(); j++, paramIndex++)
                 {
                     if (j == 0)
                     {
-                        spline1D_ROT_X.b()[i] = IOptimization.H()[paramIndex];
+                        spline1D_ROT_X.Values()[i] = IOptimization.H()[paramIndex];
                     }
                     else if (j == 1)
                     {
-                        spline1D_ROT_Y.b()[i] = IOptimization.H()[paramIndex];
+                        spline1D_ROT_Y.Values()[i] = IOptimization.H()[paramIndex];
                     }
                     else if (j == 2)
                     {
-                        spline1D_ROT_Z.b()[i] = IOptimization.H()[paramIndex];
+                        spline1D_ROT_Z.Values()[i] = IOptimization.H()[paramIndex];
                     }
                 }
             }
@@ -672,7 +672,7 @@ namespace Path3D
                     {
                         // Shifts every base point by the optimised per-axis offset, which was
                         // appended last in the parameter vector.
-                        spline.c()[j].b()[i] -= spline.b()[j];
+                        spline.c()[j].Values()[i] -= spline.b()[j];
                     }
                 }
 
@@ -684,38 +684,38 @@ namespace Path3D
 
                 // Every orientation spline reuses the parameter values of the x position spline,
                 // so all curves share one parameter axis before the lead offsets are added.
-                spline1D_ROT_X.B()[i] = spline.c()[0].B()[i];
-                spline1D_ROT_Y.B()[i] = spline1D_ROT_X.B()[i];
-                spline1D_ROT_Z.B()[i] = spline1D_ROT_X.B()[i];
+                spline1D_ROT_X.Knots()[i] = spline.c()[0].Knots()[i];
+                spline1D_ROT_Y.Knots()[i] = spline1D_ROT_X.Knots()[i];
+                spline1D_ROT_Z.Knots()[i] = spline1D_ROT_X.Knots()[i];
 
                 for (int j = 0; j < 3; j++)
                 {
                     // Adds the lead offset to each axis parameter, so a point on the axis is
                     // reached earlier or later than its base position.
-                    spline.c()[j].B()[i] = spline.c()[j].B()[i] + m_PTP_LeadOffset[i, j];
-                    spline.c()[j].N()[i] = m_PTP_SmoothingDistance[i, j];
+                    spline.c()[j].Knots()[i] = spline.c()[j].Knots()[i] + m_PTP_LeadOffset[i, j];
+                    spline.c()[j].SmoothingDistance()[i] = m_PTP_SmoothingDistance[i, j];
                 }
-                spline1D_ROT_X.B()[i] += m_PTP_LeadOffset[i, 3];
-                spline1D_ROT_Y.B()[i] += m_PTP_LeadOffset[i, 4];
-                spline1D_ROT_Z.B()[i] += m_PTP_LeadOffset[i, 5];
+                spline1D_ROT_X.Knots()[i] += m_PTP_LeadOffset[i, 3];
+                spline1D_ROT_Y.Knots()[i] += m_PTP_LeadOffset[i, 4];
+                spline1D_ROT_Z.Knots()[i] += m_PTP_LeadOffset[i, 5];
                 if (spline.B() == SiMoPoly.SplineTypes.SplineTypes_Hermit
-                    || m_PTP && spline_q[0].a() == SiMoPoly.SplineTypes.SplineTypes_ParabolicRamp)
+                    || m_PTP && spline_q[0].InterpolationType() == SiMoPoly.SplineTypes.SplineTypes_ParabolicRamp)
                 {
-                    spline1D_ROT_X.N()[i] = m_PTP_SmoothingDistance[i, 3];
-                    spline1D_ROT_Y.N()[i] = m_PTP_SmoothingDistance[i, 4];
-                    spline1D_ROT_Z.N()[i] = m_PTP_SmoothingDistance[i, 5];
+                    spline1D_ROT_X.SmoothingDistance()[i] = m_PTP_SmoothingDistance[i, 3];
+                    spline1D_ROT_Y.SmoothingDistance()[i] = m_PTP_SmoothingDistance[i, 4];
+                    spline1D_ROT_Z.SmoothingDistance()[i] = m_PTP_SmoothingDistance[i, 5];
                 }
                 else
                 {
                     // The first and last points keep their raw spline distance; inner points are
                     // held at 1.0 or more for orientation.
                     if (i == 1 || i == spline.a())
-                        spline1D_ROT_X.N()[i] = spline.E()[i];
+                        spline1D_ROT_X.SmoothingDistance()[i] = spline.E()[i];
                     else
-                        spline1D_ROT_X.N()[i] = Math.Max(spline.E()[i], 1.0);
+                        spline1D_ROT_X.SmoothingDistance()[i] = Math.Max(spline.E()[i], 1.0);
                     // spline distance for orientation
-                    spline1D_ROT_Y.N()[i] = spline1D_ROT_X.N()[i];
-                    spline1D_ROT_Z.N()[i] = spline1D_ROT_X.N()[i];
+                    spline1D_ROT_Y.SmoothingDistance()[i] = spline1D_ROT_X.SmoothingDistance()[i];
+                    spline1D_ROT_Z.SmoothingDistance()[i] = spline1D_ROT_X.SmoothingDistance()[i];
                 }
             }
 
@@ -780,23 +780,23 @@ namespace Path3D
                     {
                         // The joint parameter takes the path parameter without the common lead
                         // offset of component 0 and adds the offset of that joint.
-                        spline_q[j].B()[paramIndex] = spline.c()[0].B()[i] - m_PTP_LeadOffset[i, 0] + m_PTP_LeadOffset[i, j];
-                        spline_q[j].N()[paramIndex] = m_PTP_SmoothingDistance[i, j];
+                        spline_q[j].Knots()[paramIndex] = spline.c()[0].Knots()[i] - m_PTP_LeadOffset[i, 0] + m_PTP_LeadOffset[i, j];
+                        spline_q[j].SmoothingDistance()[paramIndex] = m_PTP_SmoothingDistance[i, j];
                     }
 
 
-                    pose[0] = spline.c()[0].b()[i];
-                    pose[1] = spline.c()[1].b()[i];
-                    pose[2] = spline.c()[2].b()[i];
-                    pose[3] = spline1D_ROT_X.b()[i];
-                    pose[4] = spline1D_ROT_Y.b()[i];
-                    pose[5] = spline1D_ROT_Z.b()[i];
+                    pose[0] = spline.c()[0].Values()[i];
+                    pose[1] = spline.c()[1].Values()[i];
+                    pose[2] = spline.c()[2].Values()[i];
+                    pose[3] = spline1D_ROT_X.Values()[i];
+                    pose[4] = spline1D_ROT_Y.Values()[i];
+                    pose[5] = spline1D_ROT_Z.Values()[i];
                     robot.q = joints;
                     joints = robot.inv_kine(pose);
 
                     for (int j = 0; j < 6; j++)
                     {
-                        spline_q[j].b()[paramIndex] = joints[j];
+                        spline_q[j].Values()[paramIndex] = joints[j];
                     }
 
                 }
@@ -807,7 +807,7 @@ namespace Path3D
                 if (this.m_FixedRangeOrientation == -2)
                 {
                     double time = this.m_MoveTime;
-                    m_ParameterLength = spline.c()[0].B()[spline.a()] - spline.c()[0].B()[1]; // length of parameter space
+                    m_ParameterLength = spline.c()[0].Knots()[spline.a()] - spline.c()[0].Knots()[1]; // length of parameter space
 
                     for (int i = 1; i <= spline.a(); i++)
                     {
@@ -836,9 +836,9 @@ namespace Path3D
                                 // Half of the slope change divided by dddq is used as the
                                 // smoothing distance; for example a slope change of 0.4 with dddq
                                 // 0.2 gives 1.0. The value is clamped to at least 0.1.
-                                spline_q[j].N()[(paramIndex)] = Math.Abs(((spline_q[j].b()[paramIndex + 1] - spline_q[j].b()[paramIndex]) / (spline_q[j].B()[paramIndex + 1] - spline_q[j].B()[paramIndex]) -
-                                                                       (spline_q[j].b()[(paramIndex)] - spline_q[j].b()[(paramIndex) - 1]) / (spline_q[j].B()[(paramIndex)] - spline_q[j].B()[(paramIndex) - 1])) / curvatureScale) / 2;
-                                spline_q[j].N()[(paramIndex)] = Math.Max(spline_q[j].N()[(paramIndex)], 0.1);
+                                spline_q[j].SmoothingDistance()[(paramIndex)] = Math.Abs(((spline_q[j].Values()[paramIndex + 1] - spline_q[j].Values()[paramIndex]) / (spline_q[j].Knots()[paramIndex + 1] - spline_q[j].Knots()[paramIndex]) -
+                                                                       (spline_q[j].Values()[(paramIndex)] - spline_q[j].Values()[(paramIndex) - 1]) / (spline_q[j].Knots()[(paramIndex)] - spline_q[j].Knots()[(paramIndex) - 1])) / curvatureScale) / 2;
+                                spline_q[j].SmoothingDistance()[(paramIndex)] = Math.Max(spline_q[j].SmoothingDistance()[(paramIndex)], 0.1);
                             }
                         }
                     }

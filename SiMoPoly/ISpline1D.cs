@@ -1,79 +1,59 @@
 namespace SiMoPoly
 {
     /// <summary>
-    /// A 1D spline as the program calls it: value over a knot parameter. Points, knots, smoothing
-    /// distances and polynomials are 1-based (index 0 and n + 1 hold the extra end knots). Two
-    /// name sets: the short names of most program files and the descriptive names of
-    /// Path3DForm_Events.cs. A boundary value of 1e30 or more means unset.
+    /// A 1D spline: value over a knot parameter. Points, knots, smoothing distances and
+    /// polynomials are 1-based (index 0 and n + 1 hold the extra end knots). A boundary value of
+    /// 1e30 or more means unset.
     /// </summary>
     public interface ISpline1D
     {
         // Point count n.
-        void A(int a);
-        int A();
-        void CountX(int a);
-        int CountX();
+        void PointCount(int a);
+        int PointCount();
 
-        void A(SplineTypes a);
-        SplineTypes a();
         void InterpolationType(SplineTypes a);
         SplineTypes InterpolationType();
 
-        // Boundary values: setters A/a slope, B/b second and C/c third derivative at start/end;
-        // getters C/c slope, D/d second and E/e third derivative at start/end.
-        void A(double a);
-        void a(double a);
-        void B(double a);
-        void b(double a);
-        void C(double a);
-        void c(double a);
+        // Boundary values: first, second and third derivative at the start and the end.
         void StartDerivative(double a);
         void EndDerivative(double a);
         void StartSecondDerivative(double a);
         void EndSecondDerivative(double a);
-        double C();
-        double D();
-        double E();
-        double c();
-        double d();
-        double e();
+        void StartThirdDerivative(double a);
+        void EndThirdDerivative(double a);
+        double StartDerivative();
+        double StartSecondDerivative();
+        double StartThirdDerivative();
+        double EndDerivative();
+        double EndSecondDerivative();
+        double EndThirdDerivative();
 
         // End mode: true uses the spline's own boundary values (wrapping round when the first and
         // last smoothing distances are equal), false the extra knots 0 and n + 1.
-        void A(bool a);
+        void UseOwnEnds(bool a);
 
-        double[] B();
-        double[] b();
-        double[] N();
-        IDataSource[] n();
-        IDataSource[] F();
-        IDataSource[] f();
-        double[] Base();
+        double[] Knots();
         double[] Values();
         double[] SmoothingDistance();
-        IDataSource[] polynomial();
+        // One blend polynomial per knot and one segment polynomial per interval.
+        IDataSource[] Blends();
+        IDataSource[] Segments();
 
         int Calculate();
 
         // Evaluation at x: the x evaluated, value, first, second and third derivative.
-        void D(double a);
-        double g();
-        double H();
-        double h();
-        double I();
-        double i();
         void Evaluate(double a);
+        double EvaluatedAt();
         double Value();
         double FirstDerivative();
         double SecondDerivative();
+        double ThirdDerivative();
 
         // Second-derivative bounds per segment, index 0 the overall ones.
         bool EvaluateExtrema();
-        int G();
-        double[] L();
-        double[] K();
-        double[] l();
-        double[] k();
+        int SegmentCount();
+        double[] MinSecondDerivatives();
+        double[] MaxSecondDerivatives();
 
         string v();
         string LicenseKey();

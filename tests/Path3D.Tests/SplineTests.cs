@@ -13,21 +13,21 @@ namespace Path3D.Tests
         private static IIntegrator Spline(SplineTypes type, double[] knots, double[] points, double[] widths)
         {
             IIntegrator spline = IndividualFactory.CreateIndividual();
-            spline.A(knots.Length);
-            spline.A(type);
+            spline.PointCount(knots.Length);
+            spline.InterpolationType(type);
             for (int k = 1; k <= knots.Length; k++)
             {
-                spline.B()[k] = knots[k - 1];
-                spline.b()[k] = points[k - 1];
-                spline.N()[k] = widths == null ? 0.0 : widths[k - 1];
+                spline.Knots()[k] = knots[k - 1];
+                spline.Values()[k] = points[k - 1];
+                spline.SmoothingDistance()[k] = widths == null ? 0.0 : widths[k - 1];
             }
             return spline;
         }
 
         private static double[] At(ISpline1D spline, double x)
         {
-            spline.D(x);
-            return new[] { spline.H(), spline.h(), spline.I(), spline.i() };
+            spline.Evaluate(x);
+            return new[] { spline.Value(), spline.FirstDerivative(), spline.SecondDerivative(), spline.ThirdDerivative() };
         }
 
         // The least and greatest curvature vector length over [from, to], sampled.
@@ -71,18 +71,18 @@ namespace Path3D.Tests
         {
             // The polygon blends only at knot 3, so it passes through the other knots.
             IIntegrator spline = Spline(type, Knots, Points, new[] { 0.0, 0.0, 0.5, 0.0, 0.0 });
-            spline.A(0.0);
-            spline.a(0.0);
-            spline.B(0.0);
-            spline.b(0.0);
+            spline.StartDerivative(0.0);
+            spline.EndDerivative(0.0);
+            spline.StartSecondDerivative(0.0);
+            spline.EndSecondDerivative(0.0);
             Assert.Equal(0, spline.Calculate());
             for (int k = 1; k <= Knots.Length; k++)
             {
                 if (k == 3 && type == SplineTypes.LIN)
                     continue;
-                spline.D(Knots[k - 1]);
-                Assert.Equal(Points[k - 1], spline.H(), 9);
-                Assert.Equal(Knots[k - 1], spline.g());
+                spline.Evaluate(Knots[k - 1]);
+                Assert.Equal(Points[k - 1], spline.Value(), 9);
+                Assert.Equal(Knots[k - 1], spline.EvaluatedAt());
             }
             for (double x = 0.13; x < 6.0; x += 0.31)
                 AssertDerivatives(t => At(spline, t), x, 1e-5);
@@ -115,7 +115,7 @@ namespace Path3D.Tests
         public void PointToPointSegmentMeetsTheBoundaryValuesGivenToIt()
         {
             IIntegrator spline = Spline(SplineTypes.POINT_TO_POINT, new[] { 0.0, 2.0, 3.0 }, new[] { 1.0, 4.0, 4.0 }, null);
-            IDataSource segment = spline.F()[1];
+            IDataSource segment = spline.Segments()[1];
             segment.A(PolyGrades.PQ7);
             segment.B(0.5);
             segment.b(2.0);
@@ -174,9 +174,9 @@ namespace Path3D.Tests
                 return;
             // The law itself: 0 to 1 at rest, 1/2 in the middle, and none equal to another.
             IIntegrator law = IndividualFactory.CreateIndividual();
-            law.Step((SolverMethod)(((int)grade - 11) / 2));
+            law.MotionLaw((SolverMethod)(((int)grade - 11) / 2));
             double[] state = new double[4];
-            Func<double, double[]> of = t => { law.Integrate(t, ref state); return (double[])state.Clone(); };
+            Func<double, double[]> of = t => { law.EvaluateMotion(t, ref state); return (double[])state.Clone(); };
             AssertClose(new[] { 0.0, 0.0 }, new[] { of(0.0)[0], of(0.0)[1] }, 1e-12);
             AssertClose(new[] { 1.0, 0.0 }, new[] { of(1.0)[0], of(1.0)[1] }, 1e-12);
             Assert.Equal(0.5, of(0.5)[0], 12);
@@ -185,9 +185,9 @@ namespace Path3D.Tests
             for (int other = 1; other <= 9; other++)
             {
                 IIntegrator next = IndividualFactory.CreateIndividual();
-                next.Step((SolverMethod)other);
+                next.MotionLaw((SolverMethod)other);
                 double[] nextState = new double[4];
-                next.Integrate(0.2, ref nextState);
+                next.EvaluateMotion(0.2, ref nextState);
                 Assert.True(other == ((int)grade - 11) / 2 || Math.Abs(nextState[0] - of(0.2)[0]) > 1e-4);
             }
         }
@@ -207,7 +207,7 @@ namespace Path3D.Tests
             for (int j = 1; j <= 4; j++)
             {
                 for (int axis = 0; axis < 3; axis++)
-                    spline.c()[axis].b()[j] = points[j - 1, axis];
+                    spline.c()[axis].Values()[j] = points[j - 1, axis];
                 spline.E()[j] = j == 1 || j == 4 ? 0.0 : width;
             }
             for (int axis = 0; axis < 3; axis++)
@@ -217,7 +217,7 @@ namespace Path3D.Tests
             }
             Assert.Equal(0, spline.Calculate());
             // Chord-length knots.
-            Assert.Equal(new[] { 0.0, 5.0, 11.0, 16.0 }, new[] { spline.c()[0].B()[1], spline.c()[1].B()[2], spline.c()[2].B()[3], spline.c()[0].B()[4] });
+            Assert.Equal(new[] { 0.0, 5.0, 11.0, 16.0 }, new[] { spline.c()[0].Knots()[1], spline.c()[1].Knots()[2], spline.c()[2].Knots()[3], spline.c()[0].Knots()[4] });
 
             using (new ShellTests.BehindTheKeyCheck())
             {
@@ -228,7 +228,7 @@ namespace Path3D.Tests
             for (int j = 1; j < 4; j++)
             {
                 double low, high;
-                double from = spline.c()[0].B()[j], to = spline.c()[0].B()[j + 1];
+                double from = spline.c()[0].Knots()[j], to = spline.c()[0].Knots()[j + 1];
                 if (type == SplineTypes.CSP_C2)
                 {
                     // Only the blend at each inner knot counts, under that knot's index.
@@ -258,7 +258,7 @@ namespace Path3D.Tests
             double[,] points = { { 0, 0, 0 }, { 2, 4, 1 }, { 3, 3, 1 }, { 5, 2, 1 } };
             for (int j = 1; j <= 4; j++)
                 for (int axis = 0; axis < axes; axis++)
-                    spline.c()[axis].b()[j] = points[j - 1, axis];
+                    spline.c()[axis].Values()[j] = points[j - 1, axis];
             for (int axis = 0; axis < axes; axis++)
             {
                 spline.b()[axis] = axis == 0 ? 1.0 : 0.0;
@@ -273,7 +273,7 @@ namespace Path3D.Tests
             for (int j = 1; j < 4; j++)
             {
                 double low, high;
-                double from = spline.c()[0].B()[j], to = spline.c()[0].B()[j + 1];
+                double from = spline.c()[0].Knots()[j], to = spline.c()[0].Knots()[j + 1];
                 CurvatureRange(spline, axes, from, to, out low, out high);
                 Assert.Equal(low, spline.D()[j], 2);
                 Assert.Equal(high, spline.d()[j], 2);
@@ -291,8 +291,8 @@ namespace Path3D.Tests
             double[,] points = { { 0, 0 }, { 3, 4 }, { 6, 0 } };
             for (int j = 1; j <= 3; j++)
             {
-                spline.c()[0].b()[j] = points[j - 1, 0];
-                spline.c()[1].b()[j] = points[j - 1, 1];
+                spline.c()[0].Values()[j] = points[j - 1, 0];
+                spline.c()[1].Values()[j] = points[j - 1, 1];
                 spline.E()[j] = 1.0;
             }
             spline.b()[0] = 1.0;
@@ -310,33 +310,33 @@ namespace Path3D.Tests
             // Own ends without wrapping: the start blend leaves knot 1 at the start slope, an
             // unset end slope keeps the last line straight.
             IIntegrator spline = Spline(SplineTypes.LIN, knots, points, new[] { 1.0, 0.5, 0.5, 0.8 });
-            spline.A(true);
-            spline.A(0.0);
-            spline.a(1e30);
+            spline.UseOwnEnds(true);
+            spline.StartDerivative(0.0);
+            spline.EndDerivative(1e30);
             Assert.Equal(0, spline.Calculate());
             AssertClose(new[] { 0.0, 0.0 }, At(spline, 0.0), 1e-9);
             AssertClose(new[] { 1.0, 1.0, 0.0 }, At(spline, 1.0), 1e-9);
             AssertClose(new[] { 0.5, -1.0, 0.0 }, At(spline, 5.5), 1e-9);
 
             // Equal first and last distances wrap round: last line into the first.
-            spline.N()[4] = 1.0;
+            spline.SmoothingDistance()[4] = 1.0;
             Assert.Equal(0, spline.Calculate());
             AssertClose(new[] { 1.0, -1.0 }, At(spline, -1.0), 1e-9);
             AssertClose(new[] { 0.0 }, new[] { At(spline, 0.0)[1] }, 1e-9);
             AssertClose(new[] { 1.0, 1.0 }, At(spline, 7.0), 1e-9);
 
             // Extra knots: the start blend runs from knot 0 with the values set on n()[1].
-            spline.A(false);
-            spline.B()[0] = -1.0;
-            spline.b()[0] = 0.5;
-            spline.n()[1].StartVelocity(0.25);
-            spline.n()[1].StartAcceleration(0.0);
-            spline.n()[1].StartJerk(0.0);
+            spline.UseOwnEnds(false);
+            spline.Knots()[0] = -1.0;
+            spline.Values()[0] = 0.5;
+            spline.Blends()[1].StartVelocity(0.25);
+            spline.Blends()[1].StartAcceleration(0.0);
+            spline.Blends()[1].StartJerk(0.0);
             Assert.Equal(0, spline.Calculate());
             AssertClose(new[] { 0.5, 0.25, 0.0 }, At(spline, -1.0), 1e-9);
             AssertClose(new[] { 1.0, 1.0 }, At(spline, 1.0), 1e-9);
             // A new point count forgets the extra knots again.
-            spline.A(4);
+            spline.PointCount(4);
             Assert.Equal(0, spline.Calculate());
             AssertClose(new[] { 0.0, 0.0 }, At(spline, 0.0), 1e-9);
         }
@@ -348,10 +348,10 @@ namespace Path3D.Tests
         public void InterpolatingSplineTakesItsEndConditionsInTurnAndNaturalOnesWhenUnset(SplineTypes type)
         {
             IIntegrator spline = Spline(type, Knots, Points, null);
-            spline.A(0.5);
-            spline.a(-0.5);
-            spline.B(0.2);
-            spline.b(-0.3);
+            spline.StartDerivative(0.5);
+            spline.EndDerivative(-0.5);
+            spline.StartSecondDerivative(0.2);
+            spline.EndSecondDerivative(-0.3);
             Assert.Equal(0, spline.Calculate());
             double[] first = At(spline, 0.0), last = At(spline, 6.0);
             Assert.Equal(new[] { 0.5, -0.5 }, new[] { Math.Round(first[1], 9), Math.Round(last[1], 9) });
@@ -359,10 +359,10 @@ namespace Path3D.Tests
             Assert.Equal(type != SplineTypes.PSPL, Math.Abs(first[2] - 0.2) < 1e-9);
             Assert.Equal(type == SplineTypes.SPL, Math.Abs(last[2] + 0.3) < 1e-9);
 
-            spline.A(1e30);
-            spline.a(1e30);
-            spline.B(1e30);
-            spline.b(1e30);
+            spline.StartDerivative(1e30);
+            spline.EndDerivative(1e30);
+            spline.StartSecondDerivative(1e30);
+            spline.EndSecondDerivative(1e30);
             Assert.Equal(0, spline.Calculate());
             int natural = type == SplineTypes.PSPL ? 2 : 3;
             Assert.Equal(0.0, At(spline, 0.0)[natural], 9);
@@ -378,12 +378,12 @@ namespace Path3D.Tests
             spline = Spline(SplineTypes.SPL, new[] { 0.0, 1.0, 1.0 }, Points, null);
             Assert.Equal(-2, spline.Calculate());
             spline = Spline(SplineTypes.POINT_TO_POINT, new[] { 0.0, 1.0 }, Points, null);
-            spline.F()[1].A((PolyGrades)0);
+            spline.Segments()[1].A((PolyGrades)0);
             Assert.Equal(-4, spline.Calculate());
             // Two conditions on the same value make the fit singular; the coefficients stay.
             double[] x = { 0, 0, 0 }, target = { 0, 1, 2 }, coef = { 7, 7 };
             int[] order = { 0, 0, 0 };
-            Assert.True(spline.Integrate(1, ref x, ref order, ref target, ref coef) < 0);
+            Assert.True(spline.FitPolynomial(1, ref x, ref order, ref target, ref coef) < 0);
             Assert.Equal(new[] { 7.0, 7.0 }, coef);
         }
 
@@ -444,25 +444,25 @@ namespace Path3D.Tests
         public void NormalisedMoveRunsFromZeroToOneOverItsRamps(MovementTypes type)
         {
             IIntegrator move = IndividualFactory.CreateIndividual();
-            move.Step(type);
-            move.Phase(0.2);
-            move.Acceleration(0.3);
+            move.MoveType(type);
+            move.StartRamp(0.2);
+            move.StopRamp(0.3);
             double[] state = new double[4];
-            Func<double, double[]> at = t => { move.Integrate(t, ref state); return (double[])state.Clone(); };
+            Func<double, double[]> at = t => { move.EvaluateMotion(t, ref state); return (double[])state.Clone(); };
             Assert.Equal(0.0, at(0.0)[0], 12);
             Assert.Equal(1.0, at(1.0)[0], 12);
             Assert.Equal(1.0 / (1.0 - 0.25), at(0.5)[1], 12);
-            Assert.Equal(at(0.5)[1], move.Velocity(), 12);
+            Assert.Equal(at(0.5)[1], move.ConstantVelocity(), 12);
             if (type != MovementTypes.LinearGrade)
                 AssertClose(new[] { 0.0, 0.0 }, new[] { at(0.0)[1], at(1.0)[1] }, 1e-9);
             for (double t = 0.04; t < 1.0; t += 0.1)
                 AssertDerivatives(at, t, 1e-5);
 
             // The bounded move takes its ramps from the limits: e^2 / (F + e^2) each.
-            move.e(1.5);
-            move.F(10.0);
+            move.VelocityLimit(1.5);
+            move.AccelerationLimit(10.0);
             double ramp = 2.25 / 12.25;
-            Assert.Equal(type == MovementTypes.BOUNDED_ACCEL ? 1.0 / (1.0 - ramp) : 1.0 / (1.0 - 0.25), move.Velocity(), 12);
+            Assert.Equal(type == MovementTypes.BOUNDED_ACCEL ? 1.0 / (1.0 - ramp) : 1.0 / (1.0 - 0.25), move.ConstantVelocity(), 12);
         }
 
         [Theory]
@@ -476,14 +476,14 @@ namespace Path3D.Tests
             IIntegrator spline = Spline(type, Knots, Points, widths);
             for (int k = 0; k < Knots.Length; k++)
             {
-                spline.n()[k + 1].A(grade);
-                spline.F()[k].A(grade);
+                spline.Blends()[k + 1].A(grade);
+                spline.Segments()[k].A(grade);
             }
             Assert.Equal(0, spline.Calculate());
             Assert.True(spline.EvaluateExtrema());
-            Assert.Equal(Knots.Length - 1, spline.G());
+            Assert.Equal(Knots.Length - 1, spline.SegmentCount());
             double least = double.MaxValue, greatest = double.MinValue;
-            for (int k = 1; k <= spline.G(); k++)
+            for (int k = 1; k <= spline.SegmentCount(); k++)
             {
                 // A polygon's blend counts for the segments on both its sides.
                 double from = Knots[k - 1], to = Knots[k];
@@ -498,12 +498,12 @@ namespace Path3D.Tests
                     low = Math.Min(low, At(spline, x)[2]);
                     high = Math.Max(high, At(spline, x)[2]);
                 }
-                Assert.Equal(low, spline.K()[k], 1);
-                Assert.Equal(high, spline.l()[k], 1);
+                Assert.Equal(low, spline.MinSecondDerivatives()[k], 1);
+                Assert.Equal(high, spline.MaxSecondDerivatives()[k], 1);
                 least = Math.Min(least, low);
                 greatest = Math.Max(greatest, high);
             }
-            AssertClose(new[] { least, greatest }, new[] { spline.L()[0], spline.k()[0] }, 0.05);
+            AssertClose(new[] { least, greatest }, new[] { spline.MinSecondDerivatives()[0], spline.MaxSecondDerivatives()[0] }, 0.05);
         }
 
         [Fact]
