@@ -1,76 +1,76 @@
 using System;
 using System.Linq;
-using AnalysisKind = SiMoPoly.SplineTypes;
+using SiMoPoly;
 
 internal sealed class CurveBounds : IIndexedStore
 {
-    private double[] startValues;
-    private double[] endValues;
-    private IIntegrator[] integrators;
-    private double[] lowerBounds;
-    private double[] upperBounds;
-    private double[] weights;
+    private double[] startTangents;
+    private double[] endTangents;
+    private IIntegrator[] axisSplines;
+    private double[] minCurvatures;
+    private double[] maxCurvatures;
+    private double[] smoothingDistances;
 
-    private int seriesCount;
+    private int axisCount;
     private int pointCount;
-    private AnalysisKind kind;
+    private SplineTypes interpolationType;
 
     /// <summary>
-    /// The defaults are two axes, two points, the cubic kind and unit tangents. Every integrator
-    /// gets the point count before the kind, the same order used in Reset and SelectIndex.
+    /// The defaults are two axes, two points, the cubic kind and unit tangents. Every axis spline
+    /// gets the point count before the kind, the same order used in AxisCount and PointCount.
     /// </summary>
     public CurveBounds()
         : base()
     {
-        this.seriesCount = 2;
+        this.axisCount = 2;
         this.pointCount = 2;
-        this.kind = AnalysisKind.Cubic;
-        this.integrators = IndividualFactory.CreateIndividuals(this.seriesCount);
-        this.startValues = new double[this.seriesCount];
-        this.endValues = new double[this.seriesCount];
-        for (int i = 0; i < this.seriesCount; i++)
+        this.interpolationType = SplineTypes.Cubic;
+        this.axisSplines = IndividualFactory.CreateIndividuals(this.axisCount);
+        this.startTangents = new double[this.axisCount];
+        this.endTangents = new double[this.axisCount];
+        for (int i = 0; i < this.axisCount; i++)
         {
-            this.startValues[i] = (double)1.0;
-            this.endValues[i] = (double)1.0;
-            this.integrators[i].PointCount(this.pointCount);
-            this.integrators[i].InterpolationType(this.kind);
+            this.startTangents[i] = 1.0;
+            this.endTangents[i] = 1.0;
+            this.axisSplines[i].PointCount(this.pointCount);
+            this.axisSplines[i].InterpolationType(this.interpolationType);
         }
-        this.lowerBounds = new double[this.pointCount];
-        this.upperBounds = new double[this.pointCount];
-        this.weights = new double[this.pointCount + 1];
+        this.minCurvatures = new double[this.pointCount];
+        this.maxCurvatures = new double[this.pointCount];
+        this.smoothingDistances = new double[this.pointCount + 1];
     }
 
-    public int SeriesCount()
+    public int AxisCount()
     {
-        return this.seriesCount;
+        return this.axisCount;
     }
 
     /// <summary>
-    /// This changes the axis count, using a minimum of 2, and rebuilds every integrator. Tangents
+    /// This changes the axis count, using a minimum of 2, and rebuilds every axis spline. Tangents
     /// are reset to 1.0 and the point count and kind are applied again. Passing the current count
     /// does nothing. The bound arrays depend only on pointCount, so they are kept.
     /// </summary>
-    public void Reset(int a)
+    public void AxisCount(int a)
     {
 
-        if (this.seriesCount == a)
+        if (this.axisCount == a)
             return;
 
-        this.seriesCount = a;
-        if (this.seriesCount < 2)
-            this.seriesCount = 2;
+        this.axisCount = a;
+        if (this.axisCount < 2)
+            this.axisCount = 2;
 
-        this.integrators = IndividualFactory.CreateIndividuals(this.seriesCount);
-        this.startValues = new double[this.seriesCount];
-        this.endValues = new double[this.seriesCount];
+        this.axisSplines = IndividualFactory.CreateIndividuals(this.axisCount);
+        this.startTangents = new double[this.axisCount];
+        this.endTangents = new double[this.axisCount];
 
-        for (int i = 0; i < this.seriesCount; i++)
+        for (int i = 0; i < this.axisCount; i++)
         {
-            this.startValues[i] = (double) 1.0;
-            this.endValues[i] = (double) 1.0;
+            this.startTangents[i] = 1.0;
+            this.endTangents[i] = 1.0;
 
-            this.integrators[i].PointCount(this.pointCount);
-            this.integrators[i].InterpolationType(this.kind);
+            this.axisSplines[i].PointCount(this.pointCount);
+            this.axisSplines[i].InterpolationType(this.interpolationType);
         }
     }
 
@@ -80,11 +80,11 @@ internal sealed class CurveBounds : IIndexedStore
     }
 
     /// <summary>
-    /// This changes the point count, using a minimum of 2, and pushes it to every integrator before
-    /// the kind is applied again. The bound and weight arrays are reallocated, so references
+    /// This changes the point count, using a minimum of 2, and pushes it to every axis spline before
+    /// the kind is applied again. The curvature and smoothing arrays are reallocated, so references
     /// obtained earlier become stale.
     /// </summary>
-    public void SelectIndex(int a)
+    public void PointCount(int a)
     {
         if (this.pointCount == a)
             return;
@@ -93,156 +93,156 @@ internal sealed class CurveBounds : IIndexedStore
         if (this.pointCount < 2)
             this.pointCount = 2;
 
-        for (int i = 0; i < this.seriesCount; i++)
+        for (int i = 0; i < this.axisCount; i++)
         {
-            this.integrators[i].PointCount(this.pointCount);
-            this.integrators[i].InterpolationType(this.kind);
+            this.axisSplines[i].PointCount(this.pointCount);
+            this.axisSplines[i].InterpolationType(this.interpolationType);
         }
 
-        this.lowerBounds = new double[this.pointCount];
-        this.upperBounds = new double[this.pointCount];
-        this.weights = new double[this.pointCount+1];
+        this.minCurvatures = new double[this.pointCount];
+        this.maxCurvatures = new double[this.pointCount];
+        this.smoothingDistances = new double[this.pointCount+1];
     }
 
-    public AnalysisKind Kind()
+    public SplineTypes InterpolationType()
     {
-        return this.kind;
+        return this.interpolationType;
     }
 
     /// <summary>
-    /// This applies the kind to every integrator even when it is unchanged, so it also serves to
+    /// This applies the kind to every axis spline even when it is unchanged, so it also serves to
     /// refresh them.
     /// </summary>
-    public void Reset(AnalysisKind a)
+    public void InterpolationType(SplineTypes a)
     {
-        this.kind = a;
+        this.interpolationType = a;
 
-        for (int i = 0; i < this.seriesCount; i++)
-            this.integrators[i].InterpolationType(this.kind);
+        for (int i = 0; i < this.axisCount; i++)
+            this.axisSplines[i].InterpolationType(this.interpolationType);
     }
 
     /// <summary>
-    /// This returns the live array, so a caller's writes change the tangents that Prepare uses.
+    /// This returns the live array, so a caller's writes change the tangents that Calculate uses.
     /// </summary>
-    public double[] StartValues()
+    public double[] StartTangent()
     {
-        return this.startValues;
+        return this.startTangents;
     }
 
-    public double[] EndValues()
+    public double[] EndTangent()
     {
-        return this.endValues;
+        return this.endTangents;
     }
 
-    public IIntegrator[] Integrators()
+    public IIntegrator[] AxisSplines()
     {
-        return this.integrators;
+        return this.axisSplines;
     }
 
-    public double[] LowerBounds()
+    public double[] MinCurvatures()
     {
-        return this.lowerBounds;
+        return this.minCurvatures;
     }
 
     /// <summary>
     /// This returns the per-segment maxima array, whose index 0 holds the overall maximum.
     /// </summary>
-    public double[] Samples()
+    public double[] MaxCurvatures()
     {
-        return this.upperBounds;
+        return this.maxCurvatures;
     }
 
-    public double[] Weights()
+    public double[] SmoothingDistance()
     {
-        return this.weights;
+        return this.smoothingDistances;
     }
 
     public String Label()
     {
-        return this.integrators[0].Segments()[0].Name();
+        return this.axisSplines[0].Segments()[0].Name();
     }
 
     public void Reset(String label)
     {
-        this.integrators[0].Segments()[0].LoadName(label);
+        this.axisSplines[0].Segments()[0].LoadName(label);
     }
 
     /// <summary>
-    /// This sets up every axis integrator before fitting. It returns 0 on success or the first
-    /// negative integrator status.
+    /// This sets up every axis spline before fitting. It returns 0 on success or the first
+    /// negative axis spline status.
     /// </summary>
-    public int Prepare()
+    public int Calculate()
     {
         int i, j, status;
-        double r2, r1;
+        double startNorm, endNorm;
 
-        r2 = (double) 0.0;
-        r1 = (double) 0.0;
+        startNorm = 0.0;
+        endNorm = 0.0;
         // Values at or above 1.0E+30 mark a tangent component as unset. Such components are kept
         // out of the norm and are later passed on unchanged.
-        for (i = 0; i < this.seriesCount; i++)
+        for (i = 0; i < this.axisCount; i++)
         {
             // The first knot is fixed at zero so that the chord-length sum starts from the origin.
-            this.integrators[i].Knots()[1] = (double)0.0;
-            this.integrators[i].SmoothingDistance()[1] = this.weights[1];
-            if (this.startValues[i] < (double)1.0E+30)
-                r2 += this.startValues[i]*this.startValues[i];
+            this.axisSplines[i].Knots()[1] = 0.0;
+            this.axisSplines[i].SmoothingDistance()[1] = this.smoothingDistances[1];
+            if (this.startTangents[i] < 1.0E+30)
+                startNorm += this.startTangents[i]*this.startTangents[i];
 
-            if (this.endValues[i] < (double)1.0E+30)
-                r1 += this.endValues[i]*this.endValues[i];
+            if (this.endTangents[i] < 1.0E+30)
+                endNorm += this.endTangents[i]*this.endTangents[i];
         }
-        r2 = Math.Sqrt(r2);
-        r1 = Math.Sqrt(r1);
+        startNorm = Math.Sqrt(startNorm);
+        endNorm = Math.Sqrt(endNorm);
 
         // Knots are spaced by chord length, so each knot equals the previous one plus the
         // Euclidean distance between neighbouring points over all axes. Example: points (0,0) and
         // (3,4) give a step of 5. The loop reads index j-1, so point indices start at 1.
         for (j = 2; j <= this.pointCount; j++)
         {
-            double d1;
-            double d2 = (double) 0.0;
-            for (i = 0; i < this.seriesCount; i++)
+            double delta;
+            double chord = 0.0;
+            for (i = 0; i < this.axisCount; i++)
             {
-                d1 = (this.integrators[i].Values()[j] - this.integrators[i].Values()[j-1]);
-                d2 += d1*d1;
+                delta = (this.axisSplines[i].Values()[j] - this.axisSplines[i].Values()[j-1]);
+                chord += delta*delta;
             }
-            d2 = Math.Sqrt(d2);
+            chord = Math.Sqrt(chord);
 
-            for (i = 0; i < this.seriesCount; i++)
+            for (i = 0; i < this.axisCount; i++)
             {
-                this.integrators[i].Knots()[j] = this.integrators[i].Knots()[j-1] + d2;
-                // Weights are indexed 1 to pointCount, which is why the weights array has one
+                this.axisSplines[i].Knots()[j] = this.axisSplines[i].Knots()[j-1] + chord;
+                // Smoothing distances are indexed 1 to pointCount, which is why their array has one
                 // extra slot.
-                this.integrators[i].SmoothingDistance()[j] = this.weights[j];
+                this.axisSplines[i].SmoothingDistance()[j] = this.smoothingDistances[j];
             }
         }
 
         // Tangents are divided by their vector norm so that only the direction is passed on.
         // Example: a start tangent of (3,4) becomes (0.6,0.8). A zero norm skips the division,
         // which avoids dividing by zero.
-        for (i = 0; i < this.seriesCount; i++)
+        for (i = 0; i < this.axisCount; i++)
         {
-            if (this.startValues[i]  < (double) 1.0E30 && r2 > (double) 0.0)
-                this.integrators[i].StartDerivative(this.startValues[i]/r2);
+            if (this.startTangents[i]  < 1.0E30 && startNorm > 0.0)
+                this.axisSplines[i].StartDerivative(this.startTangents[i]/startNorm);
             else
-                this.integrators[i].StartDerivative(this.startValues[i]);
-            this.integrators[i].StartSecondDerivative((double) 0.0);
+                this.axisSplines[i].StartDerivative(this.startTangents[i]);
+            this.axisSplines[i].StartSecondDerivative(0.0);
 
-            if (this.endValues[i]  < (double) 1.0E30 && r1 > (double) 0.0)
-                this.integrators[i].EndDerivative(this.endValues[i]/r1);
+            if (this.endTangents[i]  < 1.0E30 && endNorm > 0.0)
+                this.axisSplines[i].EndDerivative(this.endTangents[i]/endNorm);
             else
-                this.integrators[i].EndDerivative(this.endValues[i]);
+                this.axisSplines[i].EndDerivative(this.endTangents[i]);
 
-            // In the quartic mode the integrator receives the 1.0E+30 value that marks unset;
+            // In the quartic mode the axis spline receives the 1.0E+30 value that marks unset;
             // every other mode receives 0.
-            if (this.kind == AnalysisKind.Quartic)
-                this.integrators[i].EndSecondDerivative((double)1.0E+30);
+            if (this.interpolationType == SplineTypes.Quartic)
+                this.axisSplines[i].EndSecondDerivative(1.0E+30);
             else
-                this.integrators[i].EndSecondDerivative((double)0.0);
+                this.axisSplines[i].EndSecondDerivative(0.0);
 
-            // Integrators are configured one axis at a time, and the first negative status is
+            // Axis splines are configured one axis at a time, and the first negative status is
             // returned immediately. Axes after the failing one are left without their tangents.
-            status = this.integrators[i].Calculate();
+            status = this.axisSplines[i].Calculate();
             if (status < 0)
                 return status;
         }
@@ -251,11 +251,11 @@ internal sealed class CurveBounds : IIndexedStore
     }
 
     /// <summary>
-    /// This fills lowerBounds and upperBounds, with index 0 holding the whole-path minimum and
+    /// This fills minCurvatures and maxCurvatures, with index 0 holding the whole-path minimum and
     /// maximum and index j holding segment j. Series counts other than 2 or 3 give all zeros. It
     /// returns false when the label is empty or the kind is not handled.
     /// </summary>
-    public bool ComputeBounds()
+    public bool EvaluateExtrema()
     {
         // The label comes from the first segment of the first axis, and an empty label means
         // nothing is set up to evaluate.
@@ -263,41 +263,41 @@ internal sealed class CurveBounds : IIndexedStore
 
         IDataSource polynomial;
 
-        switch (this.kind)
+        switch (this.interpolationType)
         {
-            case AnalysisKind.WeightedQuintic:
+            case SplineTypes.WeightedQuintic:
                 polynomial = SolverFactory.Create();
 
-                if (this.seriesCount == 2)
+                if (this.axisCount == 2)
                 {
-                    this.lowerBounds[0]	= (double) 0.0;
-                    this.lowerBounds[1]	= (double) 0.0;
-                    this.upperBounds[0]	= (double) 0.0;
-                    this.upperBounds[1]	= (double) 0.0;
+                    this.minCurvatures[0]	= 0.0;
+                    this.minCurvatures[1]	= 0.0;
+                    this.maxCurvatures[0]	= 0.0;
+                    this.maxCurvatures[1]	= 0.0;
 
                     // In this mode only segments from index 2 up to pointCount-1 are evaluated. A
                     // segment whose weight is zero or negative reports 0 for both bounds, and that
                     // 0 still takes part in the overall minimum.
                     for (int k = 2; k < this.pointCount; k++)
                     {
-                        if (this.weights[k] > (double) 0.0)
+                        if (this.smoothingDistances[k] > 0.0)
                         {
-                            polynomial.LoadVector(this.integrators[0].Blends()[k].Vector());
-                            polynomial.LoadScalar(this.integrators[0].Blends()[k].Scalar());
+                            polynomial.LoadVector(this.axisSplines[0].Blends()[k].Vector());
+                            polynomial.LoadScalar(this.axisSplines[0].Blends()[k].Scalar());
                             // Each segment is evaluated as the sum over axes of (2c2 + 6c3·t +
                             // 12c4·t² + 20c5·t³)², which is the squared second derivative.
                             // Squaring it gives the coefficients 4c2², 24c2c3, 48c2c4+36c3²,
                             // 80c2c5+144c3c4, 240c3c5+144c4², 480c4c5 and 400c5² for powers 0 to
                             // 6. Changing one factor without changing its partner term breaks the
                             // expansion.
-                            polynomial.Vector()[0] = (double)4.0*Math.Pow(this.integrators[0].Blends()[k].Vector()[2], (double)2.0) + (double)4.0*Math.Pow(this.integrators[1].Blends()[k].Vector()[2], (double)2.0);
-                            polynomial.Vector()[1] = (double)24.0 * this.integrators[0].Blends()[k].Vector()[2] * this.integrators[0].Blends()[k].Vector()[3] + (double)24.0 * this.integrators[1].Blends()[k].Vector()[2] * this.integrators[1].Blends()[k].Vector()[3];
-                            polynomial.Vector()[2] = (double)48.0 * this.integrators[0].Blends()[k].Vector()[2] * this.integrators[0].Blends()[k].Vector()[4] + (double)36.0 * Math.Pow(this.integrators[0].Blends()[k].Vector()[3], (double)2.0) + (double)48.0 * this.integrators[1].Blends()[k].Vector()[2] * this.integrators[1].Blends()[k].Vector()[4] + (double)36.0 * Math.Pow(this.integrators[1].Blends()[k].Vector()[3], (double)2.0);
-                            polynomial.Vector()[3] = (double)80.0 * this.integrators[0].Blends()[k].Vector()[2] * this.integrators[0].Blends()[k].Vector()[5] + (double)144.0 * this.integrators[0].Blends()[k].Vector()[3] * this.integrators[0].Blends()[k].Vector()[4] + (double)80.0 * this.integrators[1].Blends()[k].Vector()[2] * this.integrators[1].Blends()[k].Vector()[5] + (double)144.0 * this.integrators[1].Blends()[k].Vector()[3] * this.integrators[1].Blends()[k].Vector()[4];
-                            polynomial.Vector()[4] = (double)240.0 * this.integrators[0].Blends()[k].Vector()[3] * this.integrators[0].Blends()[k].Vector()[5] + (double)144.0 * Math.Pow(this.integrators[0].Blends()[k].Vector()[4], (double)2.0) + (double)240.0 * this.integrators[1].Blends()[k].Vector()[3] * this.integrators[1].Blends()[k].Vector()[5] + (double)144.0 * Math.Pow(this.integrators[1].Blends()[k].Vector()[4], (double)2.0);
-                            polynomial.Vector()[5] = (double)480.0 * this.integrators[0].Blends()[k].Vector()[4] * this.integrators[0].Blends()[k].Vector()[5] + (double)480.0 * this.integrators[1].Blends()[k].Vector()[4] * this.integrators[1].Blends()[k].Vector()[5];
-                            polynomial.Vector()[6] = (double) 400.0 * Math.Pow(this.integrators[1].Blends()[k].Vector()[5], (double) 2.0) + (double) 400.0 * Math.Pow(this.integrators[0].Blends()[k].Vector()[5], (double) 2.0);
-                            polynomial.Vector()[7] = (double) 0.0;
+                            polynomial.Vector()[0] = 4.0*Math.Pow(this.axisSplines[0].Blends()[k].Vector()[2], 2.0) + 4.0*Math.Pow(this.axisSplines[1].Blends()[k].Vector()[2], 2.0);
+                            polynomial.Vector()[1] = 24.0 * this.axisSplines[0].Blends()[k].Vector()[2] * this.axisSplines[0].Blends()[k].Vector()[3] + 24.0 * this.axisSplines[1].Blends()[k].Vector()[2] * this.axisSplines[1].Blends()[k].Vector()[3];
+                            polynomial.Vector()[2] = 48.0 * this.axisSplines[0].Blends()[k].Vector()[2] * this.axisSplines[0].Blends()[k].Vector()[4] + 36.0 * Math.Pow(this.axisSplines[0].Blends()[k].Vector()[3], 2.0) + 48.0 * this.axisSplines[1].Blends()[k].Vector()[2] * this.axisSplines[1].Blends()[k].Vector()[4] + 36.0 * Math.Pow(this.axisSplines[1].Blends()[k].Vector()[3], 2.0);
+                            polynomial.Vector()[3] = 80.0 * this.axisSplines[0].Blends()[k].Vector()[2] * this.axisSplines[0].Blends()[k].Vector()[5] + 144.0 * this.axisSplines[0].Blends()[k].Vector()[3] * this.axisSplines[0].Blends()[k].Vector()[4] + 80.0 * this.axisSplines[1].Blends()[k].Vector()[2] * this.axisSplines[1].Blends()[k].Vector()[5] + 144.0 * this.axisSplines[1].Blends()[k].Vector()[3] * this.axisSplines[1].Blends()[k].Vector()[4];
+                            polynomial.Vector()[4] = 240.0 * this.axisSplines[0].Blends()[k].Vector()[3] * this.axisSplines[0].Blends()[k].Vector()[5] + 144.0 * Math.Pow(this.axisSplines[0].Blends()[k].Vector()[4], 2.0) + 240.0 * this.axisSplines[1].Blends()[k].Vector()[3] * this.axisSplines[1].Blends()[k].Vector()[5] + 144.0 * Math.Pow(this.axisSplines[1].Blends()[k].Vector()[4], 2.0);
+                            polynomial.Vector()[5] = 480.0 * this.axisSplines[0].Blends()[k].Vector()[4] * this.axisSplines[0].Blends()[k].Vector()[5] + 480.0 * this.axisSplines[1].Blends()[k].Vector()[4] * this.axisSplines[1].Blends()[k].Vector()[5];
+                            polynomial.Vector()[6] = 400.0 * Math.Pow(this.axisSplines[1].Blends()[k].Vector()[5], 2.0) + 400.0 * Math.Pow(this.axisSplines[0].Blends()[k].Vector()[5], 2.0);
+                            polynomial.Vector()[7] = 0.0;
 
                             // 'Rechenstack'
                             polynomial.BuildStack();
@@ -312,13 +312,13 @@ internal sealed class CurveBounds : IIndexedStore
                             // rounding noise below zero from giving NaN under the square root.
                             // Example: a minimum of -1e-15 becomes 0, and a maximum of 9 becomes
                             // 3.
-                            this.lowerBounds[k] = Math.Sqrt(Math.Max((double) 0.0, polynomial.MinimumValue()));
-                            this.upperBounds[k] = Math.Sqrt(Math.Max((double) 0.0, polynomial.MaximumValue()));
+                            this.minCurvatures[k] = Math.Sqrt(Math.Max(0.0, polynomial.MinimumValue()));
+                            this.maxCurvatures[k] = Math.Sqrt(Math.Max(0.0, polynomial.MaximumValue()));
                         }
                         else
                         {
-                            this.lowerBounds[k] = (double) 0.0;
-                            this.upperBounds[k] = (double) 0.0;
+                            this.minCurvatures[k] = 0.0;
+                            this.maxCurvatures[k] = 0.0;
                         }
 
                         // Index 0 holds the overall minimum and maximum, and the first evaluated
@@ -326,44 +326,44 @@ internal sealed class CurveBounds : IIndexedStore
                         // evaluated in this mode.
                         if (k == 2)
                         {
-                            this.lowerBounds[0] = this.lowerBounds[2];
-                            this.lowerBounds[1] = (double) 0.0;
-                            this.upperBounds[0] = this.upperBounds[2];
-                            this.upperBounds[1] = (double) 0.0;
+                            this.minCurvatures[0] = this.minCurvatures[2];
+                            this.minCurvatures[1] = 0.0;
+                            this.maxCurvatures[0] = this.maxCurvatures[2];
+                            this.maxCurvatures[1] = 0.0;
                         }
                         else
                         {
-                            double d3 = this.lowerBounds[k];
-                            if (d3 < this.lowerBounds[0])
-                                this.lowerBounds[0] = d3;
+                            double d3 = this.minCurvatures[k];
+                            if (d3 < this.minCurvatures[0])
+                                this.minCurvatures[0] = d3;
 
-                            d3 = this.upperBounds[k];
-                            if (d3 > this.upperBounds[0])
-                                this.upperBounds[0] = d3;
+                            d3 = this.maxCurvatures[k];
+                            if (d3 > this.maxCurvatures[0])
+                                this.maxCurvatures[0] = d3;
                         }
                     }
                 }
-                else if (this.seriesCount == 3)
+                else if (this.axisCount == 3)
                 {
-                    this.lowerBounds[0]	= (double) 0.0;
-                    this.lowerBounds[1]	= (double) 0.0;
-                    this.upperBounds[0]	= (double) 0.0;
-                    this.upperBounds[1]	= (double) 0.0;
+                    this.minCurvatures[0]	= 0.0;
+                    this.minCurvatures[1]	= 0.0;
+                    this.maxCurvatures[0]	= 0.0;
+                    this.maxCurvatures[1]	= 0.0;
 
                     for (int i = 2; i < this.pointCount; i++)
                     {
-                        if (this.weights[i] > (double) 0.0)
+                        if (this.smoothingDistances[i] > 0.0)
                         {
-                            polynomial.LoadVector(this.integrators[0].Blends()[i].Vector());
-                            polynomial.LoadScalar(this.integrators[0].Blends()[i].Scalar());
-                            polynomial.Vector()[0] = (double)4.0*Math.Pow(this.integrators[0].Blends()[i].Vector()[2], (double)2.0) + (double)4.0*Math.Pow(this.integrators[1].Blends()[i].Vector()[2], (double)2.0) + (double)4.0*Math.Pow(this.integrators[2].Blends()[i].Vector()[2], (double)2.0);
-                            polynomial.Vector()[1] = (double)24.0 * this.integrators[0].Blends()[i].Vector()[2] * this.integrators[0].Blends()[i].Vector()[3] + (double)24.0 * this.integrators[1].Blends()[i].Vector()[2] * this.integrators[1].Blends()[i].Vector()[3] + (double)24.0 * this.integrators[2].Blends()[i].Vector()[2] * this.integrators[2].Blends()[i].Vector()[3];
-                            polynomial.Vector()[2] = (double)48.0 * this.integrators[0].Blends()[i].Vector()[2] * this.integrators[0].Blends()[i].Vector()[4] + (double)36.0 * Math.Pow(this.integrators[0].Blends()[i].Vector()[3], (double)2.0) + (double)48.0 * this.integrators[1].Blends()[i].Vector()[2] * this.integrators[1].Blends()[i].Vector()[4] + (double)36.0 * Math.Pow(this.integrators[1].Blends()[i].Vector()[3], (double)2.0) + (double)48.0 * this.integrators[2].Blends()[i].Vector()[2] * this.integrators[2].Blends()[i].Vector()[4] + (double)36.0 * Math.Pow(this.integrators[2].Blends()[i].Vector()[3], (double)2.0);
-                            polynomial.Vector()[3] = (double)80.0 * this.integrators[0].Blends()[i].Vector()[2] * this.integrators[0].Blends()[i].Vector()[5] + (double)144.0 * this.integrators[0].Blends()[i].Vector()[3] * this.integrators[0].Blends()[i].Vector()[4] + (double)80.0 * this.integrators[1].Blends()[i].Vector()[2] * this.integrators[1].Blends()[i].Vector()[5] + (double)144.0 * this.integrators[1].Blends()[i].Vector()[3] * this.integrators[1].Blends()[i].Vector()[4] + (double)80.0 * this.integrators[2].Blends()[i].Vector()[2] * this.integrators[2].Blends()[i].Vector()[5] + (double)144.0 * this.integrators[2].Blends()[i].Vector()[3] * this.integrators[2].Blends()[i].Vector()[4];
-                            polynomial.Vector()[4] = (double)240.0 * this.integrators[0].Blends()[i].Vector()[3] * this.integrators[0].Blends()[i].Vector()[5] + (double)144.0 * Math.Pow(this.integrators[0].Blends()[i].Vector()[4], (double)2.0) + (double)240.0 * this.integrators[1].Blends()[i].Vector()[3] * this.integrators[1].Blends()[i].Vector()[5] + (double)144.0 * Math.Pow(this.integrators[1].Blends()[i].Vector()[4], (double)2.0) + (double)240.0 * this.integrators[2].Blends()[i].Vector()[3] * this.integrators[2].Blends()[i].Vector()[5] + (double)144.0 * Math.Pow(this.integrators[2].Blends()[i].Vector()[4], (double)2.0);
-                            polynomial.Vector()[5] = (double)480.0 * this.integrators[0].Blends()[i].Vector()[4] * this.integrators[0].Blends()[i].Vector()[5] + (double)480.0 * this.integrators[1].Blends()[i].Vector()[4] * this.integrators[1].Blends()[i].Vector()[5] + (double)480.0 * this.integrators[2].Blends()[i].Vector()[4] * this.integrators[2].Blends()[i].Vector()[5];
-                            polynomial.Vector()[6] = (double) 400.0 * Math.Pow(this.integrators[1].Blends()[i].Vector()[5], (double) 2.0) + (double) 400.0 * Math.Pow(this.integrators[0].Blends()[i].Vector()[5], (double) 2.0) + (double) 400.0 * Math.Pow(this.integrators[2].Blends()[i].Vector()[5], (double) 2.0);
-                            polynomial.Vector()[7] = (double) 0.0;
+                            polynomial.LoadVector(this.axisSplines[0].Blends()[i].Vector());
+                            polynomial.LoadScalar(this.axisSplines[0].Blends()[i].Scalar());
+                            polynomial.Vector()[0] = 4.0*Math.Pow(this.axisSplines[0].Blends()[i].Vector()[2], 2.0) + 4.0*Math.Pow(this.axisSplines[1].Blends()[i].Vector()[2], 2.0) + 4.0*Math.Pow(this.axisSplines[2].Blends()[i].Vector()[2], 2.0);
+                            polynomial.Vector()[1] = 24.0 * this.axisSplines[0].Blends()[i].Vector()[2] * this.axisSplines[0].Blends()[i].Vector()[3] + 24.0 * this.axisSplines[1].Blends()[i].Vector()[2] * this.axisSplines[1].Blends()[i].Vector()[3] + 24.0 * this.axisSplines[2].Blends()[i].Vector()[2] * this.axisSplines[2].Blends()[i].Vector()[3];
+                            polynomial.Vector()[2] = 48.0 * this.axisSplines[0].Blends()[i].Vector()[2] * this.axisSplines[0].Blends()[i].Vector()[4] + 36.0 * Math.Pow(this.axisSplines[0].Blends()[i].Vector()[3], 2.0) + 48.0 * this.axisSplines[1].Blends()[i].Vector()[2] * this.axisSplines[1].Blends()[i].Vector()[4] + 36.0 * Math.Pow(this.axisSplines[1].Blends()[i].Vector()[3], 2.0) + 48.0 * this.axisSplines[2].Blends()[i].Vector()[2] * this.axisSplines[2].Blends()[i].Vector()[4] + 36.0 * Math.Pow(this.axisSplines[2].Blends()[i].Vector()[3], 2.0);
+                            polynomial.Vector()[3] = 80.0 * this.axisSplines[0].Blends()[i].Vector()[2] * this.axisSplines[0].Blends()[i].Vector()[5] + 144.0 * this.axisSplines[0].Blends()[i].Vector()[3] * this.axisSplines[0].Blends()[i].Vector()[4] + 80.0 * this.axisSplines[1].Blends()[i].Vector()[2] * this.axisSplines[1].Blends()[i].Vector()[5] + 144.0 * this.axisSplines[1].Blends()[i].Vector()[3] * this.axisSplines[1].Blends()[i].Vector()[4] + 80.0 * this.axisSplines[2].Blends()[i].Vector()[2] * this.axisSplines[2].Blends()[i].Vector()[5] + 144.0 * this.axisSplines[2].Blends()[i].Vector()[3] * this.axisSplines[2].Blends()[i].Vector()[4];
+                            polynomial.Vector()[4] = 240.0 * this.axisSplines[0].Blends()[i].Vector()[3] * this.axisSplines[0].Blends()[i].Vector()[5] + 144.0 * Math.Pow(this.axisSplines[0].Blends()[i].Vector()[4], 2.0) + 240.0 * this.axisSplines[1].Blends()[i].Vector()[3] * this.axisSplines[1].Blends()[i].Vector()[5] + 144.0 * Math.Pow(this.axisSplines[1].Blends()[i].Vector()[4], 2.0) + 240.0 * this.axisSplines[2].Blends()[i].Vector()[3] * this.axisSplines[2].Blends()[i].Vector()[5] + 144.0 * Math.Pow(this.axisSplines[2].Blends()[i].Vector()[4], 2.0);
+                            polynomial.Vector()[5] = 480.0 * this.axisSplines[0].Blends()[i].Vector()[4] * this.axisSplines[0].Blends()[i].Vector()[5] + 480.0 * this.axisSplines[1].Blends()[i].Vector()[4] * this.axisSplines[1].Blends()[i].Vector()[5] + 480.0 * this.axisSplines[2].Blends()[i].Vector()[4] * this.axisSplines[2].Blends()[i].Vector()[5];
+                            polynomial.Vector()[6] = 400.0 * Math.Pow(this.axisSplines[1].Blends()[i].Vector()[5], 2.0) + 400.0 * Math.Pow(this.axisSplines[0].Blends()[i].Vector()[5], 2.0) + 400.0 * Math.Pow(this.axisSplines[2].Blends()[i].Vector()[5], 2.0);
+                            polynomial.Vector()[7] = 0.0;
 
                             // 'Rechenstack'
                             polynomial.BuildStack();
@@ -374,31 +374,31 @@ internal sealed class CurveBounds : IIndexedStore
                             // 'Test-Differenz: Extremstelle ermitteln
                             polynomial.FindExtremum();
 
-                            this.lowerBounds[i] = Math.Sqrt(Math.Max((double) 0.0, polynomial.MinimumValue()));
-                            this.upperBounds[i] = Math.Sqrt(Math.Max((double) 0.0, polynomial.MaximumValue()));
+                            this.minCurvatures[i] = Math.Sqrt(Math.Max(0.0, polynomial.MinimumValue()));
+                            this.maxCurvatures[i] = Math.Sqrt(Math.Max(0.0, polynomial.MaximumValue()));
                         }
                         else
                         {
-                            this.lowerBounds[i] = (double) 0.0;
-                            this.upperBounds[i] = (double) 0.0;
+                            this.minCurvatures[i] = 0.0;
+                            this.maxCurvatures[i] = 0.0;
                         }
 
                         if (i == 2)
                         {
-                            this.lowerBounds[0] = this.lowerBounds[2];
-                            this.lowerBounds[1] = (double) 0.0;
-                            this.upperBounds[0] = this.upperBounds[2];
-                            this.upperBounds[1] = (double) 0.0;
+                            this.minCurvatures[0] = this.minCurvatures[2];
+                            this.minCurvatures[1] = 0.0;
+                            this.maxCurvatures[0] = this.maxCurvatures[2];
+                            this.maxCurvatures[1] = 0.0;
                         }
                         else
                         {
-                            double d3 = this.lowerBounds[i];
-                            if (d3 < this.lowerBounds[0])
-                                this.lowerBounds[0] = d3;
+                            double d3 = this.minCurvatures[i];
+                            if (d3 < this.minCurvatures[0])
+                                this.minCurvatures[0] = d3;
 
-                            d3 = this.upperBounds[i];
-                            if (d3 > this.upperBounds[0])
-                                this.upperBounds[0] = d3;
+                            d3 = this.maxCurvatures[i];
+                            if (d3 > this.maxCurvatures[0])
+                                this.maxCurvatures[0] = d3;
                         }
                     }
                 }
@@ -408,15 +408,15 @@ internal sealed class CurveBounds : IIndexedStore
                     // zero curvature everywhere.
                     for (int i = 0; i < this.pointCount; i++)
                     {
-                        this.lowerBounds[i] = (double) 0.0;
-                        this.upperBounds[i] = (double) 0.0;
+                        this.minCurvatures[i] = 0.0;
+                        this.maxCurvatures[i] = 0.0;
                     }
                 }
 
                 break;
 
-            case AnalysisKind.Cubic:
-                if (this.seriesCount == 2) // '2 Datensätze
+            case SplineTypes.Cubic:
+                if (this.axisCount == 2) // '2 Datensätze
                 {
                     for (int j = 1; j < this.pointCount; j++)
                     {
@@ -424,113 +424,113 @@ internal sealed class CurveBounds : IIndexedStore
                         // magnitude is a quadratic. The extremes of that quadratic can only lie at
                         // the two ends of the segment or at the vertex. Here the magnitude at the
                         // segment start seeds both bounds.
-                        this.lowerBounds[j] = Math.Sqrt(Math.Pow(this.integrators[0].Segments()[j].Bias(), (double)2.0) + Math.Pow(this.integrators[1].Segments()[j].Bias(), (double)2.0));
-                        this.upperBounds[j] = this.lowerBounds[j];
+                        this.minCurvatures[j] = Math.Sqrt(Math.Pow(this.axisSplines[0].Segments()[j].Bias(), 2.0) + Math.Pow(this.axisSplines[1].Segments()[j].Bias(), 2.0));
+                        this.maxCurvatures[j] = this.minCurvatures[j];
                         if (j == 1)
                         {
-                            this.lowerBounds[0] = this.lowerBounds[1];
-                            this.upperBounds[0] = this.upperBounds[1];
+                            this.minCurvatures[0] = this.minCurvatures[1];
+                            this.maxCurvatures[0] = this.maxCurvatures[1];
                         }
 
-                        double[] c0 = this.integrators[0].Segments()[j].Vector();
-                        double[] c1 = this.integrators[1].Segments()[j].Vector();
+                        double[] c0 = this.axisSplines[0].Segments()[j].Vector();
+                        double[] c1 = this.axisSplines[1].Segments()[j].Vector();
 
-                        double linear = (double)24.0 * c0[2] * c0[3] + (double)24.0 * c1[2] * c1[3];
-                        double quadratic = (double)36.0 * Math.Pow(c0[3], (double)2.0) + (double)36.0 * Math.Pow(c1[3], (double)2.0);
+                        double linear = 24.0 * c0[2] * c0[3] + 24.0 * c1[2] * c1[3];
+                        double quadratic = 36.0 * Math.Pow(c0[3], 2.0) + 36.0 * Math.Pow(c1[3], 2.0);
                         // The vertex of q(t) = A + B·t + C·t² lies at t = -B/(2C). It is only
                         // considered when it lies inside the segment, after 0 and before the
                         // segment length returned by Scalar(). If C is zero the division gives an
                         // infinity or NaN instead of throwing, and the comparisons then decide
                         // whether the vertex is skipped.
-                        if ((double)-0.5 * linear / quadratic > (double)0.0 && (double)-0.5 * linear / quadratic < this.integrators[0].Segments()[j].Scalar())
+                        if (-0.5 * linear / quadratic > 0.0 && -0.5 * linear / quadratic < this.axisSplines[0].Segments()[j].Scalar())
                         {
                             // The value at the vertex is A - B²/(4C), with A = 4Σc2². Example:
                             // A=4, B=-8, C=4 gives 4 - 64/16 = 0. A negative result comes only
                             // from rounding where the curvature vanishes, so it counts as 0.
-                            double peak = (double)-1.0 / quadratic * Math.Pow(linear, (double)2.0) / (double)4.0 + (double)4.0 * Math.Pow(c0[2], (double)2.0) + (double)4.0 * Math.Pow(c1[2], (double)2.0);
-                            peak = Math.Max((double)0.0, peak);
+                            double peak = -1.0 / quadratic * Math.Pow(linear, 2.0) / 4.0 + 4.0 * Math.Pow(c0[2], 2.0) + 4.0 * Math.Pow(c1[2], 2.0);
+                            peak = Math.Max(0.0, peak);
                             peak = Math.Sqrt(peak);
-                            if (peak < this.lowerBounds[j])
-                                this.lowerBounds[j] = peak;
-                            if (peak > this.upperBounds[j])
-                                this.upperBounds[j] = peak;
-                            if (peak < this.lowerBounds[0])
-                                this.lowerBounds[0] = peak;
-                            if (peak > this.upperBounds[0])
-                                this.upperBounds[0] = peak;
+                            if (peak < this.minCurvatures[j])
+                                this.minCurvatures[j] = peak;
+                            if (peak > this.maxCurvatures[j])
+                                this.maxCurvatures[j] = peak;
+                            if (peak < this.minCurvatures[0])
+                                this.minCurvatures[0] = peak;
+                            if (peak > this.maxCurvatures[0])
+                                this.maxCurvatures[0] = peak;
                         }
 
                         // The magnitude at the segment end completes the three candidates for the
                         // extremes of this segment.
-                        double edge = Math.Sqrt(Math.Pow(this.integrators[0].Segments()[j].Limit(), (double)2.0) + Math.Pow(this.integrators[1].Segments()[j].Limit(), (double)2.0));
-                        if (edge < this.lowerBounds[j])
-                            this.lowerBounds[j] = edge;
-                        if (edge > this.upperBounds[j])
-                            this.upperBounds[j] = edge;
-                        if (edge < this.lowerBounds[0])
-                            this.lowerBounds[0] = edge;
-                        if (edge > this.upperBounds[0])
-                            this.upperBounds[0] = edge;
+                        double edge = Math.Sqrt(Math.Pow(this.axisSplines[0].Segments()[j].Limit(), 2.0) + Math.Pow(this.axisSplines[1].Segments()[j].Limit(), 2.0));
+                        if (edge < this.minCurvatures[j])
+                            this.minCurvatures[j] = edge;
+                        if (edge > this.maxCurvatures[j])
+                            this.maxCurvatures[j] = edge;
+                        if (edge < this.minCurvatures[0])
+                            this.minCurvatures[0] = edge;
+                        if (edge > this.maxCurvatures[0])
+                            this.maxCurvatures[0] = edge;
                     }
                 }
-                else if (this.seriesCount == 3) // '3 Datensätze
+                else if (this.axisCount == 3) // '3 Datensätze
                 {
                     for (int j = 1; j < this.pointCount; j++)
                     {
-                        this.lowerBounds[j] = Math.Sqrt(Math.Pow(this.integrators[0].Segments()[j].Bias(), (double)2.0) + Math.Pow(this.integrators[1].Segments()[j].Bias(), (double)2.0) + Math.Pow(this.integrators[2].Segments()[j].Bias(), (double)2.0));
-                        this.upperBounds[j] = this.lowerBounds[j];
+                        this.minCurvatures[j] = Math.Sqrt(Math.Pow(this.axisSplines[0].Segments()[j].Bias(), 2.0) + Math.Pow(this.axisSplines[1].Segments()[j].Bias(), 2.0) + Math.Pow(this.axisSplines[2].Segments()[j].Bias(), 2.0));
+                        this.maxCurvatures[j] = this.minCurvatures[j];
                         if (j == 1)
                         {
-                            this.lowerBounds[0] = this.lowerBounds[1];
-                            this.upperBounds[0] = this.upperBounds[1];
+                            this.minCurvatures[0] = this.minCurvatures[1];
+                            this.maxCurvatures[0] = this.maxCurvatures[1];
                         }
 
-                        double[] c0 = this.integrators[0].Segments()[j].Vector();
-                        double[] c1 = this.integrators[1].Segments()[j].Vector();
-                        double[] c2 = this.integrators[2].Segments()[j].Vector();
+                        double[] c0 = this.axisSplines[0].Segments()[j].Vector();
+                        double[] c1 = this.axisSplines[1].Segments()[j].Vector();
+                        double[] c2 = this.axisSplines[2].Segments()[j].Vector();
 
-                        double linear = (double)24.0 * c0[2] * c0[3] + (double)24.0 * c1[2] * c1[3] + (double)24.0 * c2[2] * c2[3];
-                        double quadratic = (double)36.0 * Math.Pow(c0[3], (double)2.0) + (double)36.0 * Math.Pow(c1[3], (double)2.0) + (double)36.0 * Math.Pow(c2[3], (double)2.0);
-                        if ((double)-0.5 * linear / quadratic > (double)0.0 && (double)-0.5 * linear / quadratic < this.integrators[0].Segments()[j].Scalar())
+                        double linear = 24.0 * c0[2] * c0[3] + 24.0 * c1[2] * c1[3] + 24.0 * c2[2] * c2[3];
+                        double quadratic = 36.0 * Math.Pow(c0[3], 2.0) + 36.0 * Math.Pow(c1[3], 2.0) + 36.0 * Math.Pow(c2[3], 2.0);
+                        if (-0.5 * linear / quadratic > 0.0 && -0.5 * linear / quadratic < this.axisSplines[0].Segments()[j].Scalar())
                         {
-                            double peak = (double)-1.0 / quadratic * Math.Pow(linear, (double)2.0) / (double)4.0 + (double)4.0 * Math.Pow(c0[2], (double)2.0) + (double)4.0 * Math.Pow(c1[2], (double)2.0) + (double)4.0 * Math.Pow(c2[2], (double)2.0);
-                            peak = Math.Max((double)0.0, peak);
+                            double peak = -1.0 / quadratic * Math.Pow(linear, 2.0) / 4.0 + 4.0 * Math.Pow(c0[2], 2.0) + 4.0 * Math.Pow(c1[2], 2.0) + 4.0 * Math.Pow(c2[2], 2.0);
+                            peak = Math.Max(0.0, peak);
                             peak = Math.Sqrt(peak);
-                            if (peak < this.lowerBounds[j])
-                                this.lowerBounds[j] = peak;
-                            if (peak > this.upperBounds[j])
-                                this.upperBounds[j] = peak;
-                            if (peak < this.lowerBounds[0])
-                                this.lowerBounds[0] = peak;
-                            if (peak > this.upperBounds[0])
-                                this.upperBounds[0] = peak;
+                            if (peak < this.minCurvatures[j])
+                                this.minCurvatures[j] = peak;
+                            if (peak > this.maxCurvatures[j])
+                                this.maxCurvatures[j] = peak;
+                            if (peak < this.minCurvatures[0])
+                                this.minCurvatures[0] = peak;
+                            if (peak > this.maxCurvatures[0])
+                                this.maxCurvatures[0] = peak;
                         }
 
-                        double edge = Math.Sqrt(Math.Pow(this.integrators[0].Segments()[j].Limit(), (double)2.0) + Math.Pow(this.integrators[1].Segments()[j].Limit(), (double)2.0) + Math.Pow(this.integrators[2].Segments()[j].Limit(), (double)2.0));
-                        if (edge < this.lowerBounds[j])
-                            this.lowerBounds[j] = edge;
-                        if (edge > this.upperBounds[j])
-                            this.upperBounds[j] = edge;
-                        if (edge < this.lowerBounds[0])
-                            this.lowerBounds[0] = edge;
-                        if (edge > this.upperBounds[0])
-                            this.upperBounds[0] = edge;
+                        double edge = Math.Sqrt(Math.Pow(this.axisSplines[0].Segments()[j].Limit(), 2.0) + Math.Pow(this.axisSplines[1].Segments()[j].Limit(), 2.0) + Math.Pow(this.axisSplines[2].Segments()[j].Limit(), 2.0));
+                        if (edge < this.minCurvatures[j])
+                            this.minCurvatures[j] = edge;
+                        if (edge > this.maxCurvatures[j])
+                            this.maxCurvatures[j] = edge;
+                        if (edge < this.minCurvatures[0])
+                            this.minCurvatures[0] = edge;
+                        if (edge > this.maxCurvatures[0])
+                            this.maxCurvatures[0] = edge;
                     }
                 }
                 else
                 {
                     for (int i = 0; i < this.pointCount; i++)
                     {
-                        this.lowerBounds[i] = (double) 0.0;
-                        this.upperBounds[i] = (double) 0.0;
+                        this.minCurvatures[i] = 0.0;
+                        this.maxCurvatures[i] = 0.0;
                     }
                 }
                 break;
 
-            case AnalysisKind.Quartic:
+            case SplineTypes.Quartic:
                 polynomial = SolverFactory.Create();
 
-                if (this.seriesCount == 2) // '2 Datensätze
+                if (this.axisCount == 2) // '2 Datensätze
                 {
                     for (int j = 1; j < this.pointCount; j++)
                     {
@@ -540,23 +540,23 @@ internal sealed class CurveBounds : IIndexedStore
                         // place, so the segment data itself is changed and not only the expansion.
                         // With c5 set to zero, the terms at power 5 and 6 vanish and the expansion
                         // stops at power 4.
-                        this.integrators[0].Segments()[j].Vector()[5] = (double)0.0;
-                        this.integrators[1].Segments()[j].Vector()[5] = (double) 0.0;
+                        this.axisSplines[0].Segments()[j].Vector()[5] = 0.0;
+                        this.axisSplines[1].Segments()[j].Vector()[5] = 0.0;
 
                         // 'Rechenstack'
-                        polynomial.LoadVector(this.integrators[0].Segments()[j].Vector());
-                        polynomial.LoadScalar(this.integrators[0].Segments()[j].Scalar());
+                        polynomial.LoadVector(this.axisSplines[0].Segments()[j].Vector());
+                        polynomial.LoadScalar(this.axisSplines[0].Segments()[j].Scalar());
 
-                        polynomial.Vector()[0] = 4.0 * Math.Pow(this.integrators[0].Segments()[j].Vector()[2], 2.0) + 4.0 * Math.Pow(this.integrators[1].Segments()[j].Vector()[2], 2.0);
-                        polynomial.Vector()[1] = 24.0 * this.integrators[0].Segments()[j].Vector()[2] * this.integrators[0].Segments()[j].Vector()[3] + 24.0 * this.integrators[1].Segments()[j].Vector()[2] * this.integrators[1].Segments()[j].Vector()[3];
-                        polynomial.Vector()[2] = 48.0 * this.integrators[0].Segments()[j].Vector()[2] * this.integrators[0].Segments()[j].Vector()[4] + 36.0 * Math.Pow(this.integrators[0].Segments()[j].Vector()[3], 2.0) + 48.0 * this.integrators[1].Segments()[j].Vector()[2] * this.integrators[1].Segments()[j].Vector()[4] + 36.0 * Math.Pow(this.integrators[1].Segments()[j].Vector()[3], 2.0);
+                        polynomial.Vector()[0] = 4.0 * Math.Pow(this.axisSplines[0].Segments()[j].Vector()[2], 2.0) + 4.0 * Math.Pow(this.axisSplines[1].Segments()[j].Vector()[2], 2.0);
+                        polynomial.Vector()[1] = 24.0 * this.axisSplines[0].Segments()[j].Vector()[2] * this.axisSplines[0].Segments()[j].Vector()[3] + 24.0 * this.axisSplines[1].Segments()[j].Vector()[2] * this.axisSplines[1].Segments()[j].Vector()[3];
+                        polynomial.Vector()[2] = 48.0 * this.axisSplines[0].Segments()[j].Vector()[2] * this.axisSplines[0].Segments()[j].Vector()[4] + 36.0 * Math.Pow(this.axisSplines[0].Segments()[j].Vector()[3], 2.0) + 48.0 * this.axisSplines[1].Segments()[j].Vector()[2] * this.axisSplines[1].Segments()[j].Vector()[4] + 36.0 * Math.Pow(this.axisSplines[1].Segments()[j].Vector()[3], 2.0);
                         // Compared with the quintic expansion, the 80c2c5 and 240c3c5 terms are
                         // left out because c5 is zero.
-                        polynomial.Vector()[3] = 144.0 * this.integrators[0].Segments()[j].Vector()[3] * this.integrators[0].Segments()[j].Vector()[4] + 144.0 * this.integrators[1].Segments()[j].Vector()[3] * this.integrators[1].Segments()[j].Vector()[4];
-                        polynomial.Vector()[4] = 144.0 * Math.Pow(this.integrators[0].Segments()[j].Vector()[4], 2.0) + 144.0 * Math.Pow(this.integrators[1].Segments()[j].Vector()[4], 2.0);
-                        polynomial.Vector()[5] = (double)0.0;
-                        polynomial.Vector()[6] = (double)0.0;
-                        polynomial.Vector()[7] = (double)0.0;
+                        polynomial.Vector()[3] = 144.0 * this.axisSplines[0].Segments()[j].Vector()[3] * this.axisSplines[0].Segments()[j].Vector()[4] + 144.0 * this.axisSplines[1].Segments()[j].Vector()[3] * this.axisSplines[1].Segments()[j].Vector()[4];
+                        polynomial.Vector()[4] = 144.0 * Math.Pow(this.axisSplines[0].Segments()[j].Vector()[4], 2.0) + 144.0 * Math.Pow(this.axisSplines[1].Segments()[j].Vector()[4], 2.0);
+                        polynomial.Vector()[5] = 0.0;
+                        polynomial.Vector()[6] = 0.0;
+                        polynomial.Vector()[7] = 0.0;
 
                         // 'Rechenstack'
                         polynomial.BuildStack();
@@ -567,50 +567,50 @@ internal sealed class CurveBounds : IIndexedStore
                         // 'Test-Differenz: Extremstelle ermitteln
                         polynomial.FindExtremum();
 
-                        this.lowerBounds[j] = Math.Sqrt(Math.Max((double) 0.0, polynomial.MinimumValue()));
-                        this.upperBounds[j] = Math.Sqrt(Math.Max((double) 0.0, polynomial.MaximumValue()));
+                        this.minCurvatures[j] = Math.Sqrt(Math.Max(0.0, polynomial.MinimumValue()));
+                        this.maxCurvatures[j] = Math.Sqrt(Math.Max(0.0, polynomial.MaximumValue()));
 
                         if (j == 1)
                         {
-                            this.lowerBounds[0] = this.lowerBounds[1];
-                            this.upperBounds[0] = this.upperBounds[1];
+                            this.minCurvatures[0] = this.minCurvatures[1];
+                            this.maxCurvatures[0] = this.maxCurvatures[1];
                         }
                         else
                         {
                             // This recomputes the same values just stored at index j and uses them
                             // to update the overall extremes.
-                            d3 = Math.Sqrt(Math.Max((double) 0.0, polynomial.MinimumValue()));
-                            if (d3 < this.lowerBounds[0])
-                                this.lowerBounds[0] = d3;
+                            d3 = Math.Sqrt(Math.Max(0.0, polynomial.MinimumValue()));
+                            if (d3 < this.minCurvatures[0])
+                                this.minCurvatures[0] = d3;
 
-                            d3 = Math.Sqrt(Math.Max((double) 0.0, polynomial.MaximumValue()));
-                            if (d3 > this.upperBounds[0])
-                                this.upperBounds[0] = d3;
+                            d3 = Math.Sqrt(Math.Max(0.0, polynomial.MaximumValue()));
+                            if (d3 > this.maxCurvatures[0])
+                                this.maxCurvatures[0] = d3;
                         }
                     }
                 }
-                else if (this.seriesCount == 3) // '3 Datensätze
+                else if (this.axisCount == 3) // '3 Datensätze
                 {
                     for (int j = 1; j < this.pointCount; j++)
                     {
                         double d3;
 
-                        this.integrators[0].Segments()[j].Vector()[5] = (double)0.0;
-                        this.integrators[1].Segments()[j].Vector()[5] = (double)0.0;
-                        this.integrators[2].Segments()[j].Vector()[5] = (double)0.0;
+                        this.axisSplines[0].Segments()[j].Vector()[5] = 0.0;
+                        this.axisSplines[1].Segments()[j].Vector()[5] = 0.0;
+                        this.axisSplines[2].Segments()[j].Vector()[5] = 0.0;
 
                         // 'Rechenstack'
-                        polynomial.LoadVector(this.integrators[0].Segments()[j].Vector());
-                        polynomial.LoadScalar(this.integrators[0].Segments()[j].Scalar());
+                        polynomial.LoadVector(this.axisSplines[0].Segments()[j].Vector());
+                        polynomial.LoadScalar(this.axisSplines[0].Segments()[j].Scalar());
 
-                        polynomial.Vector()[0] = 4.0 * Math.Pow(this.integrators[0].Segments()[j].Vector()[2], 2.0) + 4.0 * Math.Pow(this.integrators[1].Segments()[j].Vector()[2], 2.0) + 4.0 * Math.Pow(this.integrators[2].Segments()[j].Vector()[2], 2.0);
-                        polynomial.Vector()[1] = 24.0 * this.integrators[0].Segments()[j].Vector()[2] * this.integrators[0].Segments()[j].Vector()[3] + 24.0 * this.integrators[1].Segments()[j].Vector()[2] * this.integrators[1].Segments()[j].Vector()[3] + 24.0 * this.integrators[2].Segments()[j].Vector()[2] * this.integrators[2].Segments()[j].Vector()[3];
-                        polynomial.Vector()[2] = 48.0 * this.integrators[0].Segments()[j].Vector()[2] * this.integrators[0].Segments()[j].Vector()[4] + 36.0 * Math.Pow(this.integrators[0].Segments()[j].Vector()[3], 2.0) + 48.0 * this.integrators[1].Segments()[j].Vector()[2] * this.integrators[1].Segments()[j].Vector()[4] + 36.0 * Math.Pow(this.integrators[1].Segments()[j].Vector()[3], 2.0) + 48.0 * this.integrators[2].Segments()[j].Vector()[2] * this.integrators[2].Segments()[j].Vector()[4] + 36.0 * Math.Pow(this.integrators[2].Segments()[j].Vector()[3], 2.0);
-                        polynomial.Vector()[3] = 144.0 * this.integrators[0].Segments()[j].Vector()[3] * this.integrators[0].Segments()[j].Vector()[4] + 144.0 * this.integrators[1].Segments()[j].Vector()[3] * this.integrators[1].Segments()[j].Vector()[4] + 144.0 * this.integrators[2].Segments()[j].Vector()[3] * this.integrators[2].Segments()[j].Vector()[4];
-                        polynomial.Vector()[4] = 144.0 * Math.Pow(this.integrators[0].Segments()[j].Vector()[4], 2.0) + 144.0 * Math.Pow(this.integrators[1].Segments()[j].Vector()[4], 2.0) + 144.0 * Math.Pow(this.integrators[2].Segments()[j].Vector()[4], 2.0);
-                        polynomial.Vector()[5] = (double)0.0;
-                        polynomial.Vector()[6] = (double)0.0;
-                        polynomial.Vector()[7] = (double)0.0;
+                        polynomial.Vector()[0] = 4.0 * Math.Pow(this.axisSplines[0].Segments()[j].Vector()[2], 2.0) + 4.0 * Math.Pow(this.axisSplines[1].Segments()[j].Vector()[2], 2.0) + 4.0 * Math.Pow(this.axisSplines[2].Segments()[j].Vector()[2], 2.0);
+                        polynomial.Vector()[1] = 24.0 * this.axisSplines[0].Segments()[j].Vector()[2] * this.axisSplines[0].Segments()[j].Vector()[3] + 24.0 * this.axisSplines[1].Segments()[j].Vector()[2] * this.axisSplines[1].Segments()[j].Vector()[3] + 24.0 * this.axisSplines[2].Segments()[j].Vector()[2] * this.axisSplines[2].Segments()[j].Vector()[3];
+                        polynomial.Vector()[2] = 48.0 * this.axisSplines[0].Segments()[j].Vector()[2] * this.axisSplines[0].Segments()[j].Vector()[4] + 36.0 * Math.Pow(this.axisSplines[0].Segments()[j].Vector()[3], 2.0) + 48.0 * this.axisSplines[1].Segments()[j].Vector()[2] * this.axisSplines[1].Segments()[j].Vector()[4] + 36.0 * Math.Pow(this.axisSplines[1].Segments()[j].Vector()[3], 2.0) + 48.0 * this.axisSplines[2].Segments()[j].Vector()[2] * this.axisSplines[2].Segments()[j].Vector()[4] + 36.0 * Math.Pow(this.axisSplines[2].Segments()[j].Vector()[3], 2.0);
+                        polynomial.Vector()[3] = 144.0 * this.axisSplines[0].Segments()[j].Vector()[3] * this.axisSplines[0].Segments()[j].Vector()[4] + 144.0 * this.axisSplines[1].Segments()[j].Vector()[3] * this.axisSplines[1].Segments()[j].Vector()[4] + 144.0 * this.axisSplines[2].Segments()[j].Vector()[3] * this.axisSplines[2].Segments()[j].Vector()[4];
+                        polynomial.Vector()[4] = 144.0 * Math.Pow(this.axisSplines[0].Segments()[j].Vector()[4], 2.0) + 144.0 * Math.Pow(this.axisSplines[1].Segments()[j].Vector()[4], 2.0) + 144.0 * Math.Pow(this.axisSplines[2].Segments()[j].Vector()[4], 2.0);
+                        polynomial.Vector()[5] = 0.0;
+                        polynomial.Vector()[6] = 0.0;
+                        polynomial.Vector()[7] = 0.0;
 
                         // 'Rechenstack'
                         polynomial.BuildStack();
@@ -621,23 +621,23 @@ internal sealed class CurveBounds : IIndexedStore
                         // 'Test-Differenz: Extremstelle ermitteln
                         polynomial.FindExtremum();
 
-                        this.lowerBounds[j] = Math.Sqrt(Math.Max((double) 0.0, polynomial.MinimumValue()));
-                        this.upperBounds[j] = Math.Sqrt(Math.Max((double) 0.0, polynomial.MaximumValue()));
+                        this.minCurvatures[j] = Math.Sqrt(Math.Max(0.0, polynomial.MinimumValue()));
+                        this.maxCurvatures[j] = Math.Sqrt(Math.Max(0.0, polynomial.MaximumValue()));
 
                         if (j == 1)
                         {
-                            this.lowerBounds[0] = this.lowerBounds[1];
-                            this.upperBounds[0] = this.upperBounds[1];
+                            this.minCurvatures[0] = this.minCurvatures[1];
+                            this.maxCurvatures[0] = this.maxCurvatures[1];
                         }
                         else
                         {
-                            d3 = Math.Sqrt(Math.Max((double) 0.0, polynomial.MinimumValue()));
-                            if (d3 < this.lowerBounds[0])
-                                this.lowerBounds[0] = d3;
+                            d3 = Math.Sqrt(Math.Max(0.0, polynomial.MinimumValue()));
+                            if (d3 < this.minCurvatures[0])
+                                this.minCurvatures[0] = d3;
 
-                            d3 = Math.Sqrt(Math.Max((double) 0.0, polynomial.MaximumValue()));
-                            if (d3 > this.upperBounds[0])
-                                this.upperBounds[0] = d3;
+                            d3 = Math.Sqrt(Math.Max(0.0, polynomial.MaximumValue()));
+                            if (d3 > this.maxCurvatures[0])
+                                this.maxCurvatures[0] = d3;
                         }
                     }
                 }
@@ -645,32 +645,32 @@ internal sealed class CurveBounds : IIndexedStore
                 {
                     for (int i = 0; i < this.pointCount; i++)
                     {
-                        this.lowerBounds[i] = (double) 0.0;
-                        this.upperBounds[i] = (double) 0.0;
+                        this.minCurvatures[i] = 0.0;
+                        this.maxCurvatures[i] = 0.0;
                     }
                 }
                 break;
 
-            case AnalysisKind.Quintic:
+            case SplineTypes.Quintic:
                 polynomial = SolverFactory.Create();
 
-                if (this.seriesCount == 2) // '2 Datensätze
+                if (this.axisCount == 2) // '2 Datensätze
                 {
                     for (int j = 1; j < this.pointCount; j++)
                     {
-                        double[] c0 = this.integrators[0].Segments()[j].Vector();
-                        double[] c1 = this.integrators[1].Segments()[j].Vector();
+                        double[] c0 = this.axisSplines[0].Segments()[j].Vector();
+                        double[] c1 = this.axisSplines[1].Segments()[j].Vector();
 
                         polynomial.LoadVector(c0);
-                        polynomial.LoadScalar(this.integrators[0].Segments()[j].Scalar());
-                        polynomial.Vector()[0] = (double)4.0 * Math.Pow(c0[2], (double)2.0) + (double)4.0 * Math.Pow(c1[2], (double)2.0);
-                        polynomial.Vector()[1] = (double)24.0 * c0[2] * c0[3] + (double)24.0 * c1[2] * c1[3];
-                        polynomial.Vector()[2] = (double)48.0 * c0[2] * c0[4] + (double)36.0 * Math.Pow(c0[3], (double)2.0) + (double)48.0 * c1[2] * c1[4] + (double)36.0 * Math.Pow(c1[3], (double)2.0);
-                        polynomial.Vector()[3] = (double)80.0 * c0[2] * c0[5] + (double)144.0 * c0[3] * c0[4] + (double)80.0 * c1[2] * c1[5] + (double)144.0 * c1[3] * c1[4];
-                        polynomial.Vector()[4] = (double)240.0 * c0[3] * c0[5] + (double)144.0 * Math.Pow(c0[4], (double)2.0) + (double)240.0 * c1[3] * c1[5] + (double)144.0 * Math.Pow(c1[4], (double)2.0);
-                        polynomial.Vector()[5] = (double)480.0 * c0[4] * c0[5] + (double)480.0 * c1[4] * c1[5];
-                        polynomial.Vector()[6] = (double)400.0 * Math.Pow(c1[5], (double)2.0) + (double)400.0 * Math.Pow(c0[5], (double)2.0);
-                        polynomial.Vector()[7] = (double)0.0;
+                        polynomial.LoadScalar(this.axisSplines[0].Segments()[j].Scalar());
+                        polynomial.Vector()[0] = 4.0 * Math.Pow(c0[2], 2.0) + 4.0 * Math.Pow(c1[2], 2.0);
+                        polynomial.Vector()[1] = 24.0 * c0[2] * c0[3] + 24.0 * c1[2] * c1[3];
+                        polynomial.Vector()[2] = 48.0 * c0[2] * c0[4] + 36.0 * Math.Pow(c0[3], 2.0) + 48.0 * c1[2] * c1[4] + 36.0 * Math.Pow(c1[3], 2.0);
+                        polynomial.Vector()[3] = 80.0 * c0[2] * c0[5] + 144.0 * c0[3] * c0[4] + 80.0 * c1[2] * c1[5] + 144.0 * c1[3] * c1[4];
+                        polynomial.Vector()[4] = 240.0 * c0[3] * c0[5] + 144.0 * Math.Pow(c0[4], 2.0) + 240.0 * c1[3] * c1[5] + 144.0 * Math.Pow(c1[4], 2.0);
+                        polynomial.Vector()[5] = 480.0 * c0[4] * c0[5] + 480.0 * c1[4] * c1[5];
+                        polynomial.Vector()[6] = 400.0 * Math.Pow(c1[5], 2.0) + 400.0 * Math.Pow(c0[5], 2.0);
+                        polynomial.Vector()[7] = 0.0;
 
                         // 'Rechenstack'
                         polynomial.BuildStack();
@@ -681,44 +681,44 @@ internal sealed class CurveBounds : IIndexedStore
                         // 'Test-Differenz: Extremstelle ermitteln
                         polynomial.FindExtremum();
 
-                        this.lowerBounds[j] = Math.Sqrt(Math.Max((double) 0.0, polynomial.MinimumValue()));
-                        this.upperBounds[j] = Math.Sqrt(Math.Max((double) 0.0, polynomial.MaximumValue()));
+                        this.minCurvatures[j] = Math.Sqrt(Math.Max(0.0, polynomial.MinimumValue()));
+                        this.maxCurvatures[j] = Math.Sqrt(Math.Max(0.0, polynomial.MaximumValue()));
 
                         if (j == 1)
                         {
-                            this.lowerBounds[0] = this.lowerBounds[1];
-                            this.upperBounds[0] = this.upperBounds[1];
+                            this.minCurvatures[0] = this.minCurvatures[1];
+                            this.maxCurvatures[0] = this.maxCurvatures[1];
                         }
                         else
                         {
-                            double d3 = Math.Sqrt(Math.Max((double) 0.0, polynomial.MinimumValue()));
-                            if (d3 < this.lowerBounds[0])
-                                this.lowerBounds[0] = d3;
+                            double d3 = Math.Sqrt(Math.Max(0.0, polynomial.MinimumValue()));
+                            if (d3 < this.minCurvatures[0])
+                                this.minCurvatures[0] = d3;
 
-                            d3 = Math.Sqrt(Math.Max((double) 0.0, polynomial.MaximumValue()));
-                            if (d3 > this.upperBounds[0])
-                                this.upperBounds[0] = d3;
+                            d3 = Math.Sqrt(Math.Max(0.0, polynomial.MaximumValue()));
+                            if (d3 > this.maxCurvatures[0])
+                                this.maxCurvatures[0] = d3;
                         }
                     }
                 }
-                else if (this.seriesCount == 3) // '3 Datensätze
+                else if (this.axisCount == 3) // '3 Datensätze
                 {
                     for (int j = 1; j < this.pointCount; j++)
                     {
-                        double[] c0 = this.integrators[0].Segments()[j].Vector();
-                        double[] c1 = this.integrators[1].Segments()[j].Vector();
-                        double[] c2 = this.integrators[2].Segments()[j].Vector();
+                        double[] c0 = this.axisSplines[0].Segments()[j].Vector();
+                        double[] c1 = this.axisSplines[1].Segments()[j].Vector();
+                        double[] c2 = this.axisSplines[2].Segments()[j].Vector();
 
                         polynomial.LoadVector(c0);
-                        polynomial.LoadScalar(this.integrators[0].Segments()[j].Scalar());
-                        polynomial.Vector()[0] = (double)4.0 * Math.Pow(c0[2], (double)2.0) + (double)4.0 * Math.Pow(c1[2], (double)2.0) + (double)4.0 * Math.Pow(c2[2], (double)2.0);
-                        polynomial.Vector()[1] = (double)24.0 * c0[2] * c0[3] + (double)24.0 * c1[2] * c1[3] + (double)24.0 * c2[2] * c2[3];
-                        polynomial.Vector()[2] = (double)48.0 * c0[2] * c0[4] + (double)36.0 * Math.Pow(c0[3], (double)2.0) + (double)48.0 * c1[2] * c1[4] + (double)36.0 * Math.Pow(c1[3], (double)2.0) + (double)48.0 * c2[2] * c2[4] + (double)36.0 * Math.Pow(c2[3], (double)2.0);
-                        polynomial.Vector()[3] = (double)80.0 * c0[2] * c0[5] + (double)144.0 * c0[3] * c0[4] + (double)80.0 * c1[2] * c1[5] + (double)144.0 * c1[3] * c1[4] + (double)80.0 * c2[2] * c2[5] + (double)144.0 * c2[3] * c2[4];
-                        polynomial.Vector()[4] = (double)240.0 * c0[3] * c0[5] + (double)144.0 * Math.Pow(c0[4], (double)2.0) + (double)240.0 * c1[3] * c1[5] + (double)144.0 * Math.Pow(c1[4], (double)2.0) + (double)240.0 * c2[3] * c2[5] + (double)144.0 * Math.Pow(c2[4], (double)2.0);
-                        polynomial.Vector()[5] = (double)480.0 * c0[4] * c0[5] + (double)480.0 * c1[4] * c1[5] + (double)480.0 * c2[4] * c2[5];
-                        polynomial.Vector()[6] = (double)400.0 * Math.Pow(c1[5], (double)2.0) + (double)400.0 * Math.Pow(c0[5], (double)2.0) + (double)400.0 * Math.Pow(c2[5], (double)2.0);
-                        polynomial.Vector()[7] = (double)0.0;
+                        polynomial.LoadScalar(this.axisSplines[0].Segments()[j].Scalar());
+                        polynomial.Vector()[0] = 4.0 * Math.Pow(c0[2], 2.0) + 4.0 * Math.Pow(c1[2], 2.0) + 4.0 * Math.Pow(c2[2], 2.0);
+                        polynomial.Vector()[1] = 24.0 * c0[2] * c0[3] + 24.0 * c1[2] * c1[3] + 24.0 * c2[2] * c2[3];
+                        polynomial.Vector()[2] = 48.0 * c0[2] * c0[4] + 36.0 * Math.Pow(c0[3], 2.0) + 48.0 * c1[2] * c1[4] + 36.0 * Math.Pow(c1[3], 2.0) + 48.0 * c2[2] * c2[4] + 36.0 * Math.Pow(c2[3], 2.0);
+                        polynomial.Vector()[3] = 80.0 * c0[2] * c0[5] + 144.0 * c0[3] * c0[4] + 80.0 * c1[2] * c1[5] + 144.0 * c1[3] * c1[4] + 80.0 * c2[2] * c2[5] + 144.0 * c2[3] * c2[4];
+                        polynomial.Vector()[4] = 240.0 * c0[3] * c0[5] + 144.0 * Math.Pow(c0[4], 2.0) + 240.0 * c1[3] * c1[5] + 144.0 * Math.Pow(c1[4], 2.0) + 240.0 * c2[3] * c2[5] + 144.0 * Math.Pow(c2[4], 2.0);
+                        polynomial.Vector()[5] = 480.0 * c0[4] * c0[5] + 480.0 * c1[4] * c1[5] + 480.0 * c2[4] * c2[5];
+                        polynomial.Vector()[6] = 400.0 * Math.Pow(c1[5], 2.0) + 400.0 * Math.Pow(c0[5], 2.0) + 400.0 * Math.Pow(c2[5], 2.0);
+                        polynomial.Vector()[7] = 0.0;
 
                         // 'Rechenstack'
                         polynomial.BuildStack();
@@ -729,23 +729,23 @@ internal sealed class CurveBounds : IIndexedStore
                         // 'Test-Differenz: Extremstelle ermitteln
                         polynomial.FindExtremum();
 
-                        this.lowerBounds[j] = Math.Sqrt(Math.Max((double) 0.0, polynomial.MinimumValue()));
-                        this.upperBounds[j] = Math.Sqrt(Math.Max((double) 0.0, polynomial.MaximumValue()));
+                        this.minCurvatures[j] = Math.Sqrt(Math.Max(0.0, polynomial.MinimumValue()));
+                        this.maxCurvatures[j] = Math.Sqrt(Math.Max(0.0, polynomial.MaximumValue()));
 
                         if (j == 1)
                         {
-                            this.lowerBounds[0] = this.lowerBounds[1];
-                            this.upperBounds[0] = this.upperBounds[1];
+                            this.minCurvatures[0] = this.minCurvatures[1];
+                            this.maxCurvatures[0] = this.maxCurvatures[1];
                         }
                         else
                         {
-                            double d3 = Math.Sqrt(Math.Max((double) 0.0, polynomial.MinimumValue()));
-                            if (d3 < this.lowerBounds[0])
-                                this.lowerBounds[0] = d3;
+                            double d3 = Math.Sqrt(Math.Max(0.0, polynomial.MinimumValue()));
+                            if (d3 < this.minCurvatures[0])
+                                this.minCurvatures[0] = d3;
 
-                            d3 = Math.Sqrt(Math.Max((double) 0.0, polynomial.MaximumValue()));
-                            if (d3 > this.upperBounds[0])
-                                this.upperBounds[0] = d3;
+                            d3 = Math.Sqrt(Math.Max(0.0, polynomial.MaximumValue()));
+                            if (d3 > this.maxCurvatures[0])
+                                this.maxCurvatures[0] = d3;
                         }
                     }
                 }
@@ -753,19 +753,19 @@ internal sealed class CurveBounds : IIndexedStore
                 {
                     for (int k = 0; k < this.pointCount; k++)
                     {
-                        this.lowerBounds[k] = (double)0.0;
-                        this.upperBounds[k] = (double)0.0;
+                        this.minCurvatures[k] = 0.0;
+                        this.maxCurvatures[k] = 0.0;
                     }
                 }
 
                 break;
 
-            case AnalysisKind.None: //  'none
+            case SplineTypes.None: //  'none
 
                 for (int k = 0; k < this.pointCount; k++)
                 {
-                    this.lowerBounds[k] = (double)0.0;
-                    this.upperBounds[k] = (double)0.0;
+                    this.minCurvatures[k] = 0.0;
+                    this.maxCurvatures[k] = 0.0;
                 }
 
                 break;
@@ -777,30 +777,4 @@ internal sealed class CurveBounds : IIndexedStore
 
         return true;
     }
-
-    // The program's short names and the names of Path3DForm_Events.cs for the members above.
-    public int a() { return this.PointCount(); }
-    public void a(int a) { this.SelectIndex(a); }
-    public int A() { return this.SeriesCount(); }
-    public void A(AnalysisKind a) { this.Reset(a); }
-    public AnalysisKind B() { return this.Kind(); }
-    public double[] b() { return this.StartValues(); }
-    public double[] C() { return this.EndValues(); }
-    public IIntegrator[] c() { return this.Integrators(); }
-    public double[] D() { return this.LowerBounds(); }
-    public double[] d() { return this.Samples(); }
-    public double[] E() { return this.Weights(); }
-    public int Calculate() { return this.Prepare(); }
-    public bool EvaluateExtrema() { return this.ComputeBounds(); }
-    public int CountX() { return this.PointCount(); }
-    public void CountX(int a) { this.SelectIndex(a); }
-    public int CountPoly() { return this.SeriesCount(); }
-    public void InterpolationType(AnalysisKind a) { this.Reset(a); }
-    public AnalysisKind InterpolationType() { return this.Kind(); }
-    public double[] StartTangent() { return this.StartValues(); }
-    public double[] EndTangent() { return this.EndValues(); }
-    public IIntegrator[] polyX() { return this.Integrators(); }
-    public double[] BestTriggerCost() { return this.LowerBounds(); }
-    public double[] TriggerCost() { return this.Samples(); }
-    public double[] SmoothingDistance() { return this.Weights(); }
 }

@@ -774,11 +774,11 @@ namespace Path3D
                 {
                     // For these types the tangents are added into every point's c() values before
                     // the grid is filled. Each call with StringEntry096 adds them again.
-                    if (spline.B() == SplineTypes.Polygon | spline.B() == SplineTypes.Linear | spline.B() == SplineTypes.Hermite_a_Plus)
+                    if (spline.InterpolationType() == SplineTypes.Polygon | spline.InterpolationType() == SplineTypes.Linear | spline.InterpolationType() == SplineTypes.Hermite_a_Plus)
                     {
-                        for (int i = 1; i <= spline.a(); i++)
+                        for (int i = 1; i <= spline.PointCount(); i++)
                         {
-                            dataGridViewBasePoints[6, i - 1].Value = Convert.ToString(spline.E()[i]);
+                            dataGridViewBasePoints[6, i - 1].Value = Convert.ToString(spline.SmoothingDistance()[i]);
                             for (int j = 1; j < 6; j++)
                             {
                                 dataGridViewBasePoints[(14 + j), i - 1].Value = Convert.ToString(m_PTP_SmoothingDistance[i, j]);
@@ -792,29 +792,29 @@ namespace Path3D
 
                         dataGridViewRamps[1, 0].Value = m_StartRamp;
                         dataGridViewRamps[2, 0].Value = m_StopRamp;
-                        for (int i = 0; i < spline.A(); i++)
+                        for (int i = 0; i < spline.AxisCount(); i++)
                         {
-                            dataGridViewTangents[i, 0].Value = Convert.ToString(spline.b()[i]);
+                            dataGridViewTangents[i, 0].Value = Convert.ToString(spline.StartTangent()[i]);
                         }
 
-                        for (int i = 1; i <= spline.a(); i++)
+                        for (int i = 1; i <= spline.PointCount(); i++)
                         {
-                            for (int j = 0; j < spline.A(); j++)
+                            for (int j = 0; j < spline.AxisCount(); j++)
                             {
-                                spline.c()[j].Values()[i] += spline.b()[j];
+                                spline.AxisSplines()[j].Values()[i] += spline.StartTangent()[j];
                             }
                         }
                     }
 
-                    for (int i = 1; i <= spline.a(); i++)
+                    for (int i = 1; i <= spline.PointCount(); i++)
                     {
-                        for (int j = 0; j < spline.A(); j++)
+                        for (int j = 0; j < spline.AxisCount(); j++)
                         {
-                            dataGridViewBasePoints[j, i - 1].Value = Convert.ToString(spline.c()[j].Values()[i]);
+                            dataGridViewBasePoints[j, i - 1].Value = Convert.ToString(spline.AxisSplines()[j].Values()[i]);
                         }
                     }
 
-                    for (int i = 1; i <= spline.a(); i++)
+                    for (int i = 1; i <= spline.PointCount(); i++)
                     {
                         dataGridViewBasePoints[3, i - 1].Value = Convert.ToString(spline1D_ROT_X.Values()[i]);
                         dataGridViewBasePoints[4, i - 1].Value = Convert.ToString(spline1D_ROT_Y.Values()[i]);

@@ -187,44 +187,44 @@ namespace Path3D
                 }
 
                 // Point count is the grid row count minus the grid's last row.
-                this.spline.a(dataGridViewBasePoints.Rows.Count - 1);
-                this.spline1D_ROT_X.PointCount(this.spline.a());
-                this.spline1D_ROT_Y.PointCount(this.spline.a());
-                this.spline1D_ROT_Z.PointCount(this.spline.a());
+                this.spline.PointCount(dataGridViewBasePoints.Rows.Count - 1);
+                this.spline1D_ROT_X.PointCount(this.spline.PointCount());
+                this.spline1D_ROT_Y.PointCount(this.spline.PointCount());
+                this.spline1D_ROT_Z.PointCount(this.spline.PointCount());
 
                 // With 4 or more points the joint splines get two fewer points, because the first
                 // and last Cartesian points are handled as lead-in and lead-out segments below.
-                if (this.spline.a() >= 4)
+                if (this.spline.PointCount() >= 4)
                 {
                     for (i = 0; i < 6; i++)
-                        this.spline_q[i].PointCount(this.spline.a() - 2);
+                        this.spline_q[i].PointCount(this.spline.PointCount() - 2);
                 }
                 else
                 {
                     for (i = 0; i < 6; i++)
-                        this.spline_q[i].PointCount(this.spline.a());
+                        this.spline_q[i].PointCount(this.spline.PointCount());
                 }
 
                 if ((comboBoxSplineType.SelectedItem == StringTable.StringEntry107()) ||
                     (comboBoxSplineType.SelectedItem == StringTable.StringEntry085()))
                 {
-                    this.spline.A(SiMoPoly.SplineTypes.BSpline);
+                    this.spline.InterpolationType(SiMoPoly.SplineTypes.BSpline);
                 }
                 else if (comboBoxSplineType.SelectedItem == StringTable.StringEntry197())
                 {
-                    this.spline.A(SiMoPoly.SplineTypes.ISpline);
+                    this.spline.InterpolationType(SiMoPoly.SplineTypes.ISpline);
                 }
                 else if (comboBoxSplineType.SelectedItem == StringTable.StringEntry198())
                 {
-                    this.spline.A(SiMoPoly.SplineTypes.CSpline);
+                    this.spline.InterpolationType(SiMoPoly.SplineTypes.CSpline);
                 }
                 else
                 {
-                    this.spline.A(SiMoPoly.SplineTypes.BezierSpline);
+                    this.spline.InterpolationType(SiMoPoly.SplineTypes.BezierSpline);
                 }
 
                 // Bezier paths always use the energy evaluation.
-                if (this.spline.B() == SiMoPoly.SplineTypes.BezierSpline)
+                if (this.spline.InterpolationType() == SiMoPoly.SplineTypes.BezierSpline)
                 {
                     this.checkBoxEnergy.Checked = true;
                 }
@@ -236,7 +236,7 @@ namespace Path3D
                 this.spline1D_ROT_Z.InterpolationType(SiMoPoly.SplineTypes.BSpline);
                 // For interpolating splines the rotation splines get 1e+30 in both A and a; other
                 // types get 0.
-                if (this.spline.B() == SiMoPoly.SplineTypes.ISpline)
+                if (this.spline.InterpolationType() == SiMoPoly.SplineTypes.ISpline)
                 {
                     this.spline1D_ROT_X.StartDerivative(1e+30);
                     this.spline1D_ROT_X.EndDerivative(1e+30);
@@ -263,21 +263,21 @@ namespace Path3D
                 this.spline1D_ROT_Z.EndSecondDerivative(0.0);
 
                 // These arrays are indexed 1..point count; index 0 is unused.
-                this.m_RangePoint = new double[this.spline.a() + 1];
-                this.m_RangeOrientation = new double[this.spline.a() + 1];
-                this.m_PTP_SmoothingDistance = new double[this.spline.a() + 1, 6];
-                this.m_PTP_LeadOffset = new double[this.spline.a() + 1, 6];
+                this.m_RangePoint = new double[this.spline.PointCount() + 1];
+                this.m_RangeOrientation = new double[this.spline.PointCount() + 1];
+                this.m_PTP_SmoothingDistance = new double[this.spline.PointCount() + 1, 6];
+                this.m_PTP_LeadOffset = new double[this.spline.PointCount() + 1, 6];
                 j = 0;
 
-                for (i = 1; i <= this.spline.a(); i++)
+                for (i = 1; i <= this.spline.PointCount(); i++)
                 {
-                    for (int k = 0; k < this.spline.A(); k++)
+                    for (int k = 0; k < this.spline.AxisCount(); k++)
                     {
-                        this.spline.c()[k].Values()[i] = System.Convert.ToDouble(dataGridViewBasePoints[k, i - 1].Value);
+                        this.spline.AxisSplines()[k].Values()[i] = System.Convert.ToDouble(dataGridViewBasePoints[k, i - 1].Value);
                     }
 
-                    this.spline.E()[i] = System.Convert.ToDouble(dataGridViewBasePoints[6, i - 1].Value);
-                    this.m_PTP_SmoothingDistance[i, 0] = this.spline.E()[i];
+                    this.spline.SmoothingDistance()[i] = System.Convert.ToDouble(dataGridViewBasePoints[6, i - 1].Value);
+                    this.m_PTP_SmoothingDistance[i, 0] = this.spline.SmoothingDistance()[i];
 
                     for (int k = 1; k < 6; k++)
                     {
@@ -286,8 +286,8 @@ namespace Path3D
 
                     // A positive smoothing distance, or a C-spline or Bezier path, needs a
                     // non-empty license key.
-                    if ((this.spline.E()[i] > 0.0) || (this.spline.B() == SiMoPoly.SplineTypes.CSpline) ||
-                        (this.spline.B() == SiMoPoly.SplineTypes.BezierSpline))
+                    if ((this.spline.SmoothingDistance()[i] > 0.0) || (this.spline.InterpolationType() == SiMoPoly.SplineTypes.CSpline) ||
+                        (this.spline.InterpolationType() == SiMoPoly.SplineTypes.BezierSpline))
                     {
                         if (this.License.LicenseKey == StringTable.StringEntry044())
                         {
@@ -313,7 +313,7 @@ namespace Path3D
                     //Calculate the number of points where the smoothing factors are zero.
                     //If it happens to be equal to the number of total points indicates  
                     //use LSPB Poly for all the Joint Trajectories.
-                    if (this.spline.E()[i] == 0.0)
+                    if (this.spline.SmoothingDistance()[i] == 0.0)
                     {
                         j++;
                     }
@@ -327,7 +327,7 @@ namespace Path3D
                     }
                 }
 
-                if (j == this.spline.a())
+                if (j == this.spline.PointCount())
                 {
                     for (i = 0; i < 6; i++)
                         this.spline_q[i].InterpolationType(SiMoPoly.SplineTypes.ISpline);
@@ -339,21 +339,21 @@ namespace Path3D
                 }
 
                 // load user tangents
-                for (i = 0; i < spline.A(); i++)
+                for (i = 0; i < spline.AxisCount(); i++)
                 {
-                    spline.b()[i] = Convert.ToDouble(dataGridViewTangents[i, 0].Value);
-                    spline.C()[i] = Convert.ToDouble(dataGridViewTangents[i, 1].Value);
+                    spline.StartTangent()[i] = Convert.ToDouble(dataGridViewTangents[i, 0].Value);
+                    spline.EndTangent()[i] = Convert.ToDouble(dataGridViewTangents[i, 1].Value);
                 }
 
                 // For B-splines the tangent values in row 0 of the tangent grid are subtracted
                 // from every point coordinate.
-                if (spline.B() == SplineTypes.BSpline)
+                if (spline.InterpolationType() == SplineTypes.BSpline)
                 {
-                    for (j = 1; j <= spline.a(); j++)
+                    for (j = 1; j <= spline.PointCount(); j++)
                     {
-                        for (int k = 0; k < spline.A(); k++)
+                        for (int k = 0; k < spline.AxisCount(); k++)
                         {
-                            spline.c()[k].Values()[j] -= spline.b()[k];
+                            spline.AxisSplines()[k].Values()[j] -= spline.StartTangent()[k];
                         }
                     }
                 }
@@ -373,9 +373,9 @@ namespace Path3D
                 joints[1] = 1.5707963267948966;
                 joints[2] = 1.5707963267948966;
 
-                for (i = 1; i <= this.spline.a(); i++)
+                for (i = 1; i <= this.spline.PointCount(); i++)
                 {
-                    this.spline1D_ROT_X.Knots()[i] = this.spline.c()[0].Knots()[i];
+                    this.spline1D_ROT_X.Knots()[i] = this.spline.AxisSplines()[0].Knots()[i];
                     this.spline1D_ROT_Y.Knots()[i] = this.spline1D_ROT_X.Knots()[i];
                     this.spline1D_ROT_Z.Knots()[i] = this.spline1D_ROT_X.Knots()[i];
 
@@ -383,8 +383,8 @@ namespace Path3D
                     {
                         // Lead offsets shift each point's parameter per axis; smoothing distances
                         // become the blend width N.
-                        this.spline.c()[j].Knots()[i] += this.m_PTP_LeadOffset[i, j];
-                        this.spline.c()[j].SmoothingDistance()[i] = this.m_PTP_SmoothingDistance[i, j];
+                        this.spline.AxisSplines()[j].Knots()[i] += this.m_PTP_LeadOffset[i, j];
+                        this.spline.AxisSplines()[j].SmoothingDistance()[i] = this.m_PTP_SmoothingDistance[i, j];
                     }
 
                     this.spline1D_ROT_X.Knots()[i] += this.m_PTP_LeadOffset[i, 3];
@@ -394,7 +394,7 @@ namespace Path3D
                     this.spline1D_ROT_Y.Values()[i] = System.Convert.ToDouble(dataGridViewBasePoints[4, i - 1].Value);
                     this.spline1D_ROT_Z.Values()[i] = System.Convert.ToDouble(dataGridViewBasePoints[5, i - 1].Value);
                     
-                    if ((this.spline.B() == SiMoPoly.SplineTypes.BSpline) ||
+                    if ((this.spline.InterpolationType() == SiMoPoly.SplineTypes.BSpline) ||
                         ((this.m_PTP) && (this.spline_q[0].InterpolationType() == SiMoPoly.SplineTypes.ISpline)))
                     {
                         this.spline1D_ROT_X.SmoothingDistance()[i] = this.m_PTP_SmoothingDistance[i, 3];
@@ -406,13 +406,13 @@ namespace Path3D
                         // Outside the B-spline and all-interpolating PTP cases, inner rotation
                         // points get a blend width of at least 1, while first and last keep their
                         // own value.
-                        if ((i == 1) || (i == this.spline.a()))
+                        if ((i == 1) || (i == this.spline.PointCount()))
                         {
-                            this.spline1D_ROT_X.SmoothingDistance()[i] = this.spline.E()[i];
+                            this.spline1D_ROT_X.SmoothingDistance()[i] = this.spline.SmoothingDistance()[i];
                         }
                         else
                         {
-                            this.spline1D_ROT_X.SmoothingDistance()[i] = System.Math.Max(this.spline.E()[i], 1.0);
+                            this.spline1D_ROT_X.SmoothingDistance()[i] = System.Math.Max(this.spline.SmoothingDistance()[i], 1.0);
                         }
 
                         this.spline1D_ROT_Y.SmoothingDistance()[i] = this.spline1D_ROT_X.SmoothingDistance()[i];
@@ -423,14 +423,14 @@ namespace Path3D
 
                     // With 4 or more points, point 1 and the last point are skipped and joint knot
                     // j is i - 1, so knots run 1..count - 2.
-                    if (this.spline.a() >= 4)
+                    if (this.spline.PointCount() >= 4)
                     {
                         if (i == 1)
                         {
                             continue;
                         }
 
-                        if (i == this.spline.a())
+                        if (i == this.spline.PointCount())
                         {
                             break;
                         }
@@ -438,9 +438,9 @@ namespace Path3D
                         j = i - 1;
                     }
 
-                    pose[0] = this.spline.c()[0].Values()[i];
-                    pose[1] = this.spline.c()[1].Values()[i];
-                    pose[2] = this.spline.c()[2].Values()[i];
+                    pose[0] = this.spline.AxisSplines()[0].Values()[i];
+                    pose[1] = this.spline.AxisSplines()[1].Values()[i];
+                    pose[2] = this.spline.AxisSplines()[2].Values()[i];
                     pose[3] = this.spline1D_ROT_X.Values()[i];
                     pose[4] = this.spline1D_ROT_Y.Values()[i];
                     pose[5] = this.spline1D_ROT_Z.Values()[i];
@@ -451,7 +451,7 @@ namespace Path3D
 
                     for (int k = 0; k < 6; k++)
                     {
-                        this.spline_q[k].Knots()[j] = this.spline.c()[0].Knots()[i] - this.m_PTP_LeadOffset[i, 0] +
+                        this.spline_q[k].Knots()[j] = this.spline.AxisSplines()[0].Knots()[i] - this.m_PTP_LeadOffset[i, 0] +
                             this.m_PTP_LeadOffset[i, k];
                         this.spline_q[k].Values()[j] = joints[k];
                         this.spline_q[k].SmoothingDistance()[j] = this.m_PTP_SmoothingDistance[i, k];
@@ -476,7 +476,7 @@ namespace Path3D
 
                 for (i = 0; i < 3; i++)
                 {
-                    this.spline.c()[i].Calculate();
+                    this.spline.AxisSplines()[i].Calculate();
                 }
 
                 this.spline1D_ROT_X.Calculate();
@@ -487,7 +487,7 @@ namespace Path3D
                 // kinematics of the Cartesian path at the edge of the first and last smoothing
                 // zones, so the joint motion joins the Cartesian lead-in and lead-out without a
                 // jump.
-                if (this.spline.a() >= 4)
+                if (this.spline.PointCount() >= 4)
                 {
                     for (i = 0; i < 6; i++)
                     {
@@ -496,27 +496,27 @@ namespace Path3D
 
                     // Every axis is evaluated at the X spline's parameter, because all axes share
                     // X's parameter knots.
-                    this.spline.c()[0].Evaluate(this.spline.c()[0].Knots()[2] - this.spline.E()[2]);
-                    this.spline.c()[1].Evaluate(this.spline.c()[0].Knots()[2] - this.spline.E()[2]);
-                    this.spline.c()[2].Evaluate(this.spline.c()[0].Knots()[2] - this.spline.E()[2]);
-                    this.spline1D_ROT_X.Evaluate(this.spline.c()[0].Knots()[2] - this.spline.E()[2]);
-                    this.spline1D_ROT_Y.Evaluate(this.spline.c()[0].Knots()[2] - this.spline.E()[2]);
-                    this.spline1D_ROT_Z.Evaluate(this.spline.c()[0].Knots()[2] - this.spline.E()[2]);
-                    pose[0] = this.spline.c()[0].Value();
-                    pose[1] = this.spline.c()[1].Value();
-                    pose[2] = this.spline.c()[2].Value();
+                    this.spline.AxisSplines()[0].Evaluate(this.spline.AxisSplines()[0].Knots()[2] - this.spline.SmoothingDistance()[2]);
+                    this.spline.AxisSplines()[1].Evaluate(this.spline.AxisSplines()[0].Knots()[2] - this.spline.SmoothingDistance()[2]);
+                    this.spline.AxisSplines()[2].Evaluate(this.spline.AxisSplines()[0].Knots()[2] - this.spline.SmoothingDistance()[2]);
+                    this.spline1D_ROT_X.Evaluate(this.spline.AxisSplines()[0].Knots()[2] - this.spline.SmoothingDistance()[2]);
+                    this.spline1D_ROT_Y.Evaluate(this.spline.AxisSplines()[0].Knots()[2] - this.spline.SmoothingDistance()[2]);
+                    this.spline1D_ROT_Z.Evaluate(this.spline.AxisSplines()[0].Knots()[2] - this.spline.SmoothingDistance()[2]);
+                    pose[0] = this.spline.AxisSplines()[0].Value();
+                    pose[1] = this.spline.AxisSplines()[1].Value();
+                    pose[2] = this.spline.AxisSplines()[2].Value();
                     pose[3] = this.spline1D_ROT_X.Value();
                     pose[4] = this.spline1D_ROT_Y.Value();
                     pose[5] = this.spline1D_ROT_Z.Value();
-                    this.spline.c()[0].Evaluate(this.spline.c()[0].Knots()[2] - this.spline.E()[2]);
-                    this.spline.c()[1].Evaluate(this.spline.c()[0].Knots()[2] - this.spline.E()[2]);
-                    this.spline.c()[2].Evaluate(this.spline.c()[0].Knots()[2] - this.spline.E()[2]);
-                    this.spline1D_ROT_X.Evaluate(this.spline.c()[0].Knots()[2] - this.spline.E()[2]);
-                    this.spline1D_ROT_Y.Evaluate(this.spline.c()[0].Knots()[2] - this.spline.E()[2]);
-                    this.spline1D_ROT_Z.Evaluate(this.spline.c()[0].Knots()[2] - this.spline.E()[2]);
-                    poseVelocity[0] = this.spline.c()[0].FirstDerivative();
-                    poseVelocity[1] = this.spline.c()[1].FirstDerivative();
-                    poseVelocity[2] = this.spline.c()[2].FirstDerivative();
+                    this.spline.AxisSplines()[0].Evaluate(this.spline.AxisSplines()[0].Knots()[2] - this.spline.SmoothingDistance()[2]);
+                    this.spline.AxisSplines()[1].Evaluate(this.spline.AxisSplines()[0].Knots()[2] - this.spline.SmoothingDistance()[2]);
+                    this.spline.AxisSplines()[2].Evaluate(this.spline.AxisSplines()[0].Knots()[2] - this.spline.SmoothingDistance()[2]);
+                    this.spline1D_ROT_X.Evaluate(this.spline.AxisSplines()[0].Knots()[2] - this.spline.SmoothingDistance()[2]);
+                    this.spline1D_ROT_Y.Evaluate(this.spline.AxisSplines()[0].Knots()[2] - this.spline.SmoothingDistance()[2]);
+                    this.spline1D_ROT_Z.Evaluate(this.spline.AxisSplines()[0].Knots()[2] - this.spline.SmoothingDistance()[2]);
+                    poseVelocity[0] = this.spline.AxisSplines()[0].FirstDerivative();
+                    poseVelocity[1] = this.spline.AxisSplines()[1].FirstDerivative();
+                    poseVelocity[2] = this.spline.AxisSplines()[2].FirstDerivative();
                     poseVelocity[3] = this.spline1D_ROT_X.FirstDerivative();
                     poseVelocity[4] = this.spline1D_ROT_Y.FirstDerivative();
                     poseVelocity[5] = this.spline1D_ROT_Z.FirstDerivative();
@@ -547,28 +547,28 @@ namespace Path3D
                         joints[i] = this.spline_q[i].Values()[this.spline_q[i].PointCount()];
                     }
 
-                    this.spline.c()[0].Evaluate(this.spline.c()[0].Knots()[this.spline.a() - 1] +
-                                         this.spline.E()[this.spline.a() - 1]);
-                    this.spline.c()[1].Evaluate(this.spline.c()[0].Knots()[this.spline.a() - 1] +
-                                         this.spline.E()[this.spline.a() - 1]);
-                    this.spline.c()[2].Evaluate(this.spline.c()[0].Knots()[this.spline.a() - 1] +
-                                         this.spline.E()[this.spline.a() - 1]);
+                    this.spline.AxisSplines()[0].Evaluate(this.spline.AxisSplines()[0].Knots()[this.spline.PointCount() - 1] +
+                                         this.spline.SmoothingDistance()[this.spline.PointCount() - 1]);
+                    this.spline.AxisSplines()[1].Evaluate(this.spline.AxisSplines()[0].Knots()[this.spline.PointCount() - 1] +
+                                         this.spline.SmoothingDistance()[this.spline.PointCount() - 1]);
+                    this.spline.AxisSplines()[2].Evaluate(this.spline.AxisSplines()[0].Knots()[this.spline.PointCount() - 1] +
+                                         this.spline.SmoothingDistance()[this.spline.PointCount() - 1]);
                     
-                   this.spline1D_ROT_X.Evaluate(this.spline.c()[0].Knots()[this.spline.a() - 1] +
-                                          this.spline.E()[this.spline.a() - 1]);
-                    this.spline1D_ROT_Y.Evaluate(this.spline.c()[0].Knots()[this.spline.a() - 1] +
-                                          this.spline.E()[this.spline.a() - 1]);
-                    this.spline1D_ROT_Z.Evaluate(this.spline.c()[0].Knots()[this.spline.a() - 1] +
-                                          this.spline.E()[this.spline.a() - 1]);
-                    pose[0] = this.spline.c()[0].Value();
-                    pose[1] = this.spline.c()[1].Value();
-                    pose[2] = this.spline.c()[2].Value();
+                   this.spline1D_ROT_X.Evaluate(this.spline.AxisSplines()[0].Knots()[this.spline.PointCount() - 1] +
+                                          this.spline.SmoothingDistance()[this.spline.PointCount() - 1]);
+                    this.spline1D_ROT_Y.Evaluate(this.spline.AxisSplines()[0].Knots()[this.spline.PointCount() - 1] +
+                                          this.spline.SmoothingDistance()[this.spline.PointCount() - 1]);
+                    this.spline1D_ROT_Z.Evaluate(this.spline.AxisSplines()[0].Knots()[this.spline.PointCount() - 1] +
+                                          this.spline.SmoothingDistance()[this.spline.PointCount() - 1]);
+                    pose[0] = this.spline.AxisSplines()[0].Value();
+                    pose[1] = this.spline.AxisSplines()[1].Value();
+                    pose[2] = this.spline.AxisSplines()[2].Value();
                     pose[3] = this.spline1D_ROT_X.Value();
                     pose[4] = this.spline1D_ROT_Y.Value();
                     pose[5] = this.spline1D_ROT_Z.Value();
-                    poseVelocity[0] = this.spline.c()[0].FirstDerivative();
-                    poseVelocity[1] = this.spline.c()[1].FirstDerivative();
-                    poseVelocity[2] = this.spline.c()[2].FirstDerivative();
+                    poseVelocity[0] = this.spline.AxisSplines()[0].FirstDerivative();
+                    poseVelocity[1] = this.spline.AxisSplines()[1].FirstDerivative();
+                    poseVelocity[2] = this.spline.AxisSplines()[2].FirstDerivative();
                     poseVelocity[3] = this.spline1D_ROT_X.FirstDerivative();
                     poseVelocity[4] = this.spline1D_ROT_Y.FirstDerivative();
                     poseVelocity[5] = this.spline1D_ROT_Z.FirstDerivative();
@@ -627,7 +627,7 @@ namespace Path3D
                 this.m_Path = checkBoxPath.Checked;
                 this.m_ShowAccel = checkBoxGA.Checked;
                 moveTime = this.m_MoveTime;
-                this.m_ParameterLength = this.spline.c()[0].Knots()[this.spline.a()] - this.spline.c()[0].Knots()[1];
+                this.m_ParameterLength = this.spline.AxisSplines()[0].Knots()[this.spline.PointCount()] - this.spline.AxisSplines()[0].Knots()[1];
 
                 // A value of -2 in the orientation box derives each inner joint blend width from
                 // the change in slope on both sides of the knot, scaled by (length/moveTime)², with a
@@ -635,17 +635,17 @@ namespace Path3D
                 if (this.m_FixedRangeOrientation == -2)
                 {
                     double curvatureScale;
-                    for (i = 1; i <= this.spline.a(); i++)
+                    for (i = 1; i <= this.spline.PointCount(); i++)
                     {
                         j = i;
-                        if (this.spline.a() >= 4)
+                        if (this.spline.PointCount() >= 4)
                         {
                             if (i == 1)
                             {
                                 continue;
                             }
 
-                            if (i == this.spline.a())
+                            if (i == this.spline.PointCount())
                             {
                                 break;
                             }
@@ -653,7 +653,7 @@ namespace Path3D
                             j = i - 1;
                         }
 
-                        if ((j > 2) && (j < this.spline.a() - 2))
+                        if ((j > 2) && (j < this.spline.PointCount() - 2))
                         {
                             for (int k = 0; k < 6; k++)
                             {
@@ -688,23 +688,23 @@ namespace Path3D
                     // lead-out after the second-to-last point's zone stay Cartesian; the middle
                     // comes from the joint splines.
                     if ((!(this.m_PTP)) ||
-                        ((this.spline.a() >= 4) &&
+                        ((this.spline.PointCount() >= 4) &&
                          (((this.NormalizedPositions[i] * this.m_ParameterLength) <
-                           (this.spline.c()[0].Knots()[2] - this.spline.c()[0].Knots()[1] - this.spline.E()[2])) ||
+                           (this.spline.AxisSplines()[0].Knots()[2] - this.spline.AxisSplines()[0].Knots()[1] - this.spline.SmoothingDistance()[2])) ||
                           ((this.NormalizedPositions[i] * this.m_ParameterLength) >
-                           (this.spline.c()[0].Knots()[this.spline.a() - 1] - this.spline.c()[0].Knots()[1] +
-                            this.spline.E()[this.spline.a() - 1])))))
+                           (this.spline.AxisSplines()[0].Knots()[this.spline.PointCount() - 1] - this.spline.AxisSplines()[0].Knots()[1] +
+                            this.spline.SmoothingDistance()[this.spline.PointCount() - 1])))))
                     {
-                        this.spline.c()[0].Evaluate(this.NormalizedPositions[i] * this.m_ParameterLength);
-                        this.spline.c()[1].Evaluate(this.NormalizedPositions[i] * this.m_ParameterLength);
-                        this.spline.c()[2].Evaluate(this.NormalizedPositions[i] * this.m_ParameterLength);
+                        this.spline.AxisSplines()[0].Evaluate(this.NormalizedPositions[i] * this.m_ParameterLength);
+                        this.spline.AxisSplines()[1].Evaluate(this.NormalizedPositions[i] * this.m_ParameterLength);
+                        this.spline.AxisSplines()[2].Evaluate(this.NormalizedPositions[i] * this.m_ParameterLength);
                         // Columns 0 and 1 both receive the X coordinate; columns 2..6 hold Y, Z
                         // and the three rotations, 7..12 the joint values and 13 the power or
                         // force trace.
-                        this.m_pointPairs[0, i, 0] = System.Convert.ToSingle(this.spline.c()[0].Value());
-                        this.m_pointPairs[0, i, 1] = System.Convert.ToSingle(this.spline.c()[0].Value());
-                        this.m_pointPairs[0, i, 2] = System.Convert.ToSingle(this.spline.c()[1].Value());
-                        this.m_pointPairs[0, i, 3] = System.Convert.ToSingle(this.spline.c()[2].Value());
+                        this.m_pointPairs[0, i, 0] = System.Convert.ToSingle(this.spline.AxisSplines()[0].Value());
+                        this.m_pointPairs[0, i, 1] = System.Convert.ToSingle(this.spline.AxisSplines()[0].Value());
+                        this.m_pointPairs[0, i, 2] = System.Convert.ToSingle(this.spline.AxisSplines()[1].Value());
+                        this.m_pointPairs[0, i, 3] = System.Convert.ToSingle(this.spline.AxisSplines()[2].Value());
                         this.spline1D_ROT_X.Evaluate(this.NormalizedPositions[i] * this.m_ParameterLength);
                         this.m_pointPairs[0, i, 4] = System.Convert.ToSingle(this.spline1D_ROT_X.Value());
                         this.spline1D_ROT_Y.Evaluate(this.NormalizedPositions[i] * this.m_ParameterLength);
@@ -712,9 +712,9 @@ namespace Path3D
                         this.spline1D_ROT_Z.Evaluate(this.NormalizedPositions[i] * this.m_ParameterLength);
                         this.m_pointPairs[0, i, 6] = System.Convert.ToSingle(this.spline1D_ROT_Z.Value());
 
-                        pose[0] = this.spline.c()[0].Value();
-                        pose[1] = this.spline.c()[1].Value();
-                        pose[2] = this.spline.c()[2].Value();
+                        pose[0] = this.spline.AxisSplines()[0].Value();
+                        pose[1] = this.spline.AxisSplines()[1].Value();
+                        pose[2] = this.spline.AxisSplines()[2].Value();
                         pose[3] = this.spline1D_ROT_X.Value();
                         pose[4] = this.spline1D_ROT_Y.Value();
                         pose[5] = this.spline1D_ROT_Z.Value();
@@ -780,19 +780,19 @@ namespace Path3D
                         for (i = 0; i <= GlobalMembersPath3DForm.DIMPOINTS; i += step)
                         {
                             if ((!this.m_PTP) ||
-                                ((this.spline.a() >= 4) &&
+                                ((this.spline.PointCount() >= 4) &&
                                  (((this.NormalizedPositions[i] * this.m_ParameterLength) <
-                                   (this.spline.c()[0].Knots()[2] - this.spline.c()[0].Knots()[1] - this.spline.E()[2])) ||
+                                   (this.spline.AxisSplines()[0].Knots()[2] - this.spline.AxisSplines()[0].Knots()[1] - this.spline.SmoothingDistance()[2])) ||
                                   ((this.NormalizedPositions[i] * this.m_ParameterLength) >
-                                   (this.spline.c()[0].Knots()[this.spline.a() - 1] - this.spline.c()[0].Knots()[1] +
-                                    this.spline.E()[this.spline.a() - 1])))))
+                                   (this.spline.AxisSplines()[0].Knots()[this.spline.PointCount() - 1] - this.spline.AxisSplines()[0].Knots()[1] +
+                                    this.spline.SmoothingDistance()[this.spline.PointCount() - 1])))))
                             {
-                                this.spline.c()[0].Evaluate(this.NormalizedPositions[i] * this.m_ParameterLength);
-                                this.spline.c()[1].Evaluate(this.NormalizedPositions[i] * this.m_ParameterLength);
-                                this.spline.c()[2].Evaluate(this.NormalizedPositions[i] * this.m_ParameterLength);
-                                pose[0] = this.spline.c()[0].Value();
-                                pose[1] = this.spline.c()[1].Value();
-                                pose[2] = this.spline.c()[2].Value();
+                                this.spline.AxisSplines()[0].Evaluate(this.NormalizedPositions[i] * this.m_ParameterLength);
+                                this.spline.AxisSplines()[1].Evaluate(this.NormalizedPositions[i] * this.m_ParameterLength);
+                                this.spline.AxisSplines()[2].Evaluate(this.NormalizedPositions[i] * this.m_ParameterLength);
+                                pose[0] = this.spline.AxisSplines()[0].Value();
+                                pose[1] = this.spline.AxisSplines()[1].Value();
+                                pose[2] = this.spline.AxisSplines()[2].Value();
                                 this.spline1D_ROT_X.Evaluate(this.NormalizedPositions[i] * this.m_ParameterLength);
                                 pose[3] = this.spline1D_ROT_X.Value();
                                 this.spline1D_ROT_Y.Evaluate(this.NormalizedPositions[i] * this.m_ParameterLength);
@@ -806,26 +806,26 @@ namespace Path3D
                                 // AccelerationProfile scaled by 1/moveTime², following the chain rule.
                                 factor = this.Velocities[i] * this.m_ParameterLength / moveTime;
 
-                                poseVelocity[0] = this.spline.c()[0].FirstDerivative() * factor;
-                                poseVelocity[1] = this.spline.c()[1].FirstDerivative() * factor;
-                                poseVelocity[2] = this.spline.c()[2].FirstDerivative() * factor;
+                                poseVelocity[0] = this.spline.AxisSplines()[0].FirstDerivative() * factor;
+                                poseVelocity[1] = this.spline.AxisSplines()[1].FirstDerivative() * factor;
+                                poseVelocity[2] = this.spline.AxisSplines()[2].FirstDerivative() * factor;
                                 poseVelocity[3] = this.spline1D_ROT_X.FirstDerivative() * factor;
                                 poseVelocity[4] = this.spline1D_ROT_Y.FirstDerivative() * factor;
                                 poseVelocity[5] = this.spline1D_ROT_Z.FirstDerivative() * factor;
                                 factor = this.Velocities[i] * this.m_ParameterLength / moveTime;
                                 factor *= factor;
 
-                                poseAcceleration[0] = this.spline.c()[0].SecondDerivative() * factor;
-                                poseAcceleration[1] = this.spline.c()[1].SecondDerivative() * factor;
-                                poseAcceleration[2] = this.spline.c()[2].SecondDerivative() * factor;
+                                poseAcceleration[0] = this.spline.AxisSplines()[0].SecondDerivative() * factor;
+                                poseAcceleration[1] = this.spline.AxisSplines()[1].SecondDerivative() * factor;
+                                poseAcceleration[2] = this.spline.AxisSplines()[2].SecondDerivative() * factor;
                                 poseAcceleration[3] = this.spline1D_ROT_X.SecondDerivative() * factor;
                                 poseAcceleration[4] = this.spline1D_ROT_Y.SecondDerivative() * factor;
                                 poseAcceleration[5] = this.spline1D_ROT_Z.SecondDerivative() * factor;
                                 factor = this.AccelerationProfile[i] * this.m_ParameterLength / (moveTime * moveTime);
 
-                                poseAcceleration[0] += this.spline.c()[0].FirstDerivative() * factor;
-                                poseAcceleration[1] += this.spline.c()[1].FirstDerivative() * factor;
-                                poseAcceleration[2] += this.spline.c()[2].FirstDerivative() * factor;
+                                poseAcceleration[0] += this.spline.AxisSplines()[0].FirstDerivative() * factor;
+                                poseAcceleration[1] += this.spline.AxisSplines()[1].FirstDerivative() * factor;
+                                poseAcceleration[2] += this.spline.AxisSplines()[2].FirstDerivative() * factor;
                                 poseAcceleration[3] += this.spline1D_ROT_X.FirstDerivative() * factor;
                                 poseAcceleration[4] += this.spline1D_ROT_Y.FirstDerivative() * factor;
                                 poseAcceleration[5] += this.spline1D_ROT_Z.FirstDerivative() * factor;
@@ -1050,19 +1050,19 @@ namespace Path3D
                         for (i = 0; i <= GlobalMembersPath3DForm.DIMPOINTS; i += step)
                         {
                             if ((!(this.m_PTP)) ||
-                                ((this.spline.a() >= 4) &&
+                                ((this.spline.PointCount() >= 4) &&
                                  (((this.NormalizedPositions[i] * this.m_ParameterLength) <
-                                   (this.spline.c()[0].Knots()[2] - this.spline.c()[0].Knots()[1] - this.spline.E()[2])) ||
+                                   (this.spline.AxisSplines()[0].Knots()[2] - this.spline.AxisSplines()[0].Knots()[1] - this.spline.SmoothingDistance()[2])) ||
                                   ((this.NormalizedPositions[i] * this.m_ParameterLength) >
-                                   (this.spline.c()[0].Knots()[this.spline.a() - 1] - this.spline.c()[0].Knots()[1] +
-                                    this.spline.E()[this.spline.a() - 1])))))
+                                   (this.spline.AxisSplines()[0].Knots()[this.spline.PointCount() - 1] - this.spline.AxisSplines()[0].Knots()[1] +
+                                    this.spline.SmoothingDistance()[this.spline.PointCount() - 1])))))
                             {
-                                this.spline.c()[0].Evaluate(this.NormalizedPositions[i] * this.m_ParameterLength);
-                                this.spline.c()[1].Evaluate(this.NormalizedPositions[i] * this.m_ParameterLength);
-                                this.spline.c()[2].Evaluate(this.NormalizedPositions[i] * this.m_ParameterLength);
-                                pose[0] = this.spline.c()[0].Value();
-                                pose[1] = this.spline.c()[1].Value();
-                                pose[2] = this.spline.c()[2].Value();
+                                this.spline.AxisSplines()[0].Evaluate(this.NormalizedPositions[i] * this.m_ParameterLength);
+                                this.spline.AxisSplines()[1].Evaluate(this.NormalizedPositions[i] * this.m_ParameterLength);
+                                this.spline.AxisSplines()[2].Evaluate(this.NormalizedPositions[i] * this.m_ParameterLength);
+                                pose[0] = this.spline.AxisSplines()[0].Value();
+                                pose[1] = this.spline.AxisSplines()[1].Value();
+                                pose[2] = this.spline.AxisSplines()[2].Value();
                                 this.spline1D_ROT_X.Evaluate(this.NormalizedPositions[i] * this.m_ParameterLength);
                                 pose[3] = this.spline1D_ROT_X.Value();
                                 this.spline1D_ROT_Y.Evaluate(this.NormalizedPositions[i] * this.m_ParameterLength);
@@ -1071,25 +1071,25 @@ namespace Path3D
                                 pose[5] = this.spline1D_ROT_Z.Value();
                                 factor = this.Velocities[i] * this.m_ParameterLength / moveTime;
 
-                                poseVelocity[0] = this.spline.c()[0].FirstDerivative() * factor;
-                                poseVelocity[1] = this.spline.c()[1].FirstDerivative() * factor;
-                                poseVelocity[2] = this.spline.c()[2].FirstDerivative() * factor;
+                                poseVelocity[0] = this.spline.AxisSplines()[0].FirstDerivative() * factor;
+                                poseVelocity[1] = this.spline.AxisSplines()[1].FirstDerivative() * factor;
+                                poseVelocity[2] = this.spline.AxisSplines()[2].FirstDerivative() * factor;
                                 poseVelocity[3] = this.spline1D_ROT_X.FirstDerivative() * factor;
                                 poseVelocity[4] = this.spline1D_ROT_Y.FirstDerivative() * factor;
                                 poseVelocity[5] = this.spline1D_ROT_Z.FirstDerivative() * factor;
                                 factor *= factor;
 
-                                poseAcceleration[0] = this.spline.c()[0].SecondDerivative() * factor;
-                                poseAcceleration[1] = this.spline.c()[1].SecondDerivative() * factor;
-                                poseAcceleration[2] = this.spline.c()[2].SecondDerivative() * factor;
+                                poseAcceleration[0] = this.spline.AxisSplines()[0].SecondDerivative() * factor;
+                                poseAcceleration[1] = this.spline.AxisSplines()[1].SecondDerivative() * factor;
+                                poseAcceleration[2] = this.spline.AxisSplines()[2].SecondDerivative() * factor;
                                 poseAcceleration[3] = this.spline1D_ROT_X.SecondDerivative() * factor;
                                 poseAcceleration[4] = this.spline1D_ROT_Y.SecondDerivative() * factor;
                                 poseAcceleration[5] = this.spline1D_ROT_Z.SecondDerivative() * factor;
                                 factor = this.AccelerationProfile[i] * this.m_ParameterLength / (moveTime * moveTime);
 
-                                poseAcceleration[0] += this.spline.c()[0].FirstDerivative() * factor;
-                                poseAcceleration[1] += this.spline.c()[1].FirstDerivative() * factor;
-                                poseAcceleration[2] += this.spline.c()[2].FirstDerivative() * factor;
+                                poseAcceleration[0] += this.spline.AxisSplines()[0].FirstDerivative() * factor;
+                                poseAcceleration[1] += this.spline.AxisSplines()[1].FirstDerivative() * factor;
+                                poseAcceleration[2] += this.spline.AxisSplines()[2].FirstDerivative() * factor;
                                 poseAcceleration[3] += this.spline1D_ROT_X.FirstDerivative() * factor;
                                 poseAcceleration[4] += this.spline1D_ROT_Y.FirstDerivative() * factor;
                                 poseAcceleration[5] += this.spline1D_ROT_Z.FirstDerivative() * factor;
@@ -1163,13 +1163,13 @@ namespace Path3D
                     {
                         this.spline.EvaluateExtrema();
                         energy = 0.0;
-                        for (i = 1; i < this.spline.a(); i++)
+                        for (i = 1; i < this.spline.PointCount(); i++)
                         {
-                            energy += System.Math.Pow(this.spline.d()[i] - this.spline.D()[i], 2.0);
+                            energy += System.Math.Pow(this.spline.MaxCurvatures()[i] - this.spline.MinCurvatures()[i], 2.0);
                         }
 
-                        energy = System.Math.Sqrt(energy) + this.spline.d()[0] +
-                            (this.spline.c()[0].Knots()[this.spline.a()] - this.spline.c()[0].Knots()[1]);
+                        energy = System.Math.Sqrt(energy) + this.spline.MaxCurvatures()[0] +
+                            (this.spline.AxisSplines()[0].Knots()[this.spline.PointCount()] - this.spline.AxisSplines()[0].Knots()[1]);
                     }
                     else
                     {

@@ -66,17 +66,17 @@ namespace Path3D
 
             // Waypoints are stored 1-based: slot 1 is the first grid row and slot CountX is the
             // last. The arrays allocated below are sized CountX + 1 so that these indices fit.
-            spline.CountX(dataGridViewBasePoints.Rows.Count - 1);
-            spline1D_ROT_X.PointCount(spline.CountX());
-            spline1D_ROT_Y.PointCount(spline.CountX());
-            spline1D_ROT_Z.PointCount(spline.CountX());
+            spline.PointCount(dataGridViewBasePoints.Rows.Count - 1);
+            spline1D_ROT_X.PointCount(spline.PointCount());
+            spline1D_ROT_Y.PointCount(spline.PointCount());
+            spline1D_ROT_Z.PointCount(spline.PointCount());
             // With four or more waypoints the joint splines leave out the first and last waypoint,
             // so they have CountX - 2 points. Their ends are set instead by the velocity and
             // acceleration boundary values computed after the Cartesian splines.
-            if (spline.CountX() >= 4)
-                for (int i = 0; i < 6; i++) spline_q[i].PointCount(spline.CountX() - 2);
+            if (spline.PointCount() >= 4)
+                for (int i = 0; i < 6; i++) spline_q[i].PointCount(spline.PointCount() - 2);
             else
-                for (int i = 0; i < 6; i++) spline_q[i].PointCount(spline.CountX());
+                for (int i = 0; i < 6; i++) spline_q[i].PointCount(spline.PointCount());
             if (comboBoxSplineType.SelectedItem == (object)StringTable.StringEntry107() || comboBoxSplineType.SelectedItem == (object)StringTable.StringEntry085()) spline.InterpolationType(SiMoPoly.SplineTypes.LIN);
             else if (comboBoxSplineType.SelectedItem == (object)StringTable.StringEntry197()) spline.InterpolationType(SiMoPoly.SplineTypes.PSPL);
             else if (comboBoxSplineType.SelectedItem == (object)StringTable.StringEntry198()) spline.InterpolationType(SiMoPoly.SplineTypes.BLND);
@@ -116,19 +116,19 @@ namespace Path3D
             spline1D_ROT_Z.StartSecondDerivative(0);
             spline1D_ROT_Z.EndSecondDerivative(0);
 
-            m_RangePoint = new double[spline.CountX() + 1];
-            m_RangeOrientation = new double[spline.CountX() + 1];
-            m_PTP_SmoothingDistance = new double[spline.CountX() + 1, 6];
-            m_PTP_LeadOffset = new double[spline.CountX() + 1, 6];
+            m_RangePoint = new double[spline.PointCount() + 1];
+            m_RangeOrientation = new double[spline.PointCount() + 1];
+            m_PTP_SmoothingDistance = new double[spline.PointCount() + 1, 6];
+            m_PTP_LeadOffset = new double[spline.PointCount() + 1, 6];
             int zeroSmoothingCount = 0;
-            for (int i = 1; i <= spline.CountX(); i++)
+            for (int i = 1; i <= spline.PointCount(); i++)
             {
-                for (int ii = 0; ii < spline.CountPoly(); ii++)
+                for (int ii = 0; ii < spline.AxisCount(); ii++)
                 {
                     // Grid columns 0 to CountPoly-1 hold the position values of each waypoint.
                     // Column 6 holds the main smoothing distance, and columns 15 to 19 hold the
                     // smoothing distances for axes 1 to 5.
-                    spline.polyX()[ii].Values()[i] = Convert.ToDouble(dataGridViewBasePoints[ii, i - 1].Value);
+                    spline.AxisSplines()[ii].Values()[i] = Convert.ToDouble(dataGridViewBasePoints[ii, i - 1].Value);
                 }
                 spline.SmoothingDistance()[i] = Convert.ToDouble(dataGridViewBasePoints[6, i - 1].Value);
                 m_PTP_SmoothingDistance[i, 0] = spline.SmoothingDistance()[i];
@@ -146,12 +146,12 @@ namespace Path3D
                 for (int ii = 0; ii < 6; ii++)
                     m_PTP_LeadOffset[i, ii] = Convert.ToDouble(dataGridViewBasePoints[9 + ii, i - 1].Value);
             }
-            if (zeroSmoothingCount == spline.CountX())
+            if (zeroSmoothingCount == spline.PointCount())
                 for (int i = 0; i < 6; i++) spline_q[i].InterpolationType(SiMoPoly.SplineTypes.PSPL);
             else
                 for (int i = 0; i < 6; i++) spline_q[i].InterpolationType(SiMoPoly.SplineTypes.LIN);
 
-            for (int ii = 0; ii < spline.CountPoly(); ii++)
+            for (int ii = 0; ii < spline.AxisCount(); ii++)
             {
                 spline.StartTangent()[ii] = Convert.ToDouble(dataGridViewTangents[ii, 0].Value);
                 spline.EndTangent()[ii] = Convert.ToDouble(dataGridViewTangents[ii, 1].Value);
@@ -160,11 +160,11 @@ namespace Path3D
             // spline is calculated.
             if (spline.InterpolationType() == SiMoPoly.SplineTypes.LIN)
             {
-                for (int i = 1; i <= spline.CountX(); i++)
+                for (int i = 1; i <= spline.PointCount(); i++)
                 {
-                    for (int ii = 0; ii < spline.CountPoly(); ii++)
+                    for (int ii = 0; ii < spline.AxisCount(); ii++)
                     {
-                        spline.polyX()[ii].Values()[i] -= spline.StartTangent()[ii];
+                        spline.AxisSplines()[ii].Values()[i] -= spline.StartTangent()[ii];
                     }
                 }
             }
@@ -186,20 +186,20 @@ namespace Path3D
             joints[1] = Math.PI / 2;
             double moveTime;
             int knot;
-            for (int i = 1; i <= spline.CountX(); i++)
+            for (int i = 1; i <= spline.PointCount(); i++)
             {
                 #region calculation of basic function samples for all three curves and additional rotation axis interpolation points
                 // The rotation splines share the parameter of polyX[0], taken before its lead
                 // offset is added. Each one then gets its own offset from columns 3 to 5.
-                spline1D_ROT_X.Knots()[i] = spline.polyX()[0].Knots()[i];
+                spline1D_ROT_X.Knots()[i] = spline.AxisSplines()[0].Knots()[i];
                 spline1D_ROT_Y.Knots()[i] = spline1D_ROT_X.Knots()[i];
                 spline1D_ROT_Z.Knots()[i] = spline1D_ROT_X.Knots()[i];
                 for (int ii = 0; ii < 3; ii++)
                 {
                     // Lead offsets shift each axis's knot along the parameter. This happens after
                     // the first Calculate, so the recalculation below uses the shifted knots.
-                    spline.polyX()[ii].Knots()[i] += m_PTP_LeadOffset[i, ii];
-                    spline.polyX()[ii].SmoothingDistance()[i] = m_PTP_SmoothingDistance[i, ii];
+                    spline.AxisSplines()[ii].Knots()[i] += m_PTP_LeadOffset[i, ii];
+                    spline.AxisSplines()[ii].SmoothingDistance()[i] = m_PTP_SmoothingDistance[i, ii];
                 }
                 spline1D_ROT_X.Knots()[i] += m_PTP_LeadOffset[i, 3];
                 spline1D_ROT_Y.Knots()[i] += m_PTP_LeadOffset[i, 4];
@@ -219,7 +219,7 @@ namespace Path3D
                 {
                     // In the blended case, inner waypoints get a rotation smoothing of at least 1.
                     // The first and last waypoints keep their own value, which may be 0.
-                    if (i == 1 || i == spline.CountX())
+                    if (i == 1 || i == spline.PointCount())
                         spline1D_ROT_X.SmoothingDistance()[i] = spline.SmoothingDistance()[i];
                     else
                         spline1D_ROT_X.SmoothingDistance()[i] = Math.Max(spline.SmoothingDistance()[i], 1);
@@ -230,15 +230,15 @@ namespace Path3D
                 // With four or more waypoints the first and last waypoints are skipped for the
                 // joint splines, and knot moves down by one. For example, with CountX = 6,
                 // waypoints 2 to 5 fill joint slots 1 to 4.
-                if (spline.CountX() >= 4)
+                if (spline.PointCount() >= 4)
                 {
                     if (i == 1) continue;
-                    if (i == spline.CountX()) break;
+                    if (i == spline.PointCount()) break;
                     knot = i - 1;
                 }
-                pose[0] = spline.polyX()[0].Values()[i];
-                pose[1] = spline.polyX()[1].Values()[i];
-                pose[2] = spline.polyX()[2].Values()[i];
+                pose[0] = spline.AxisSplines()[0].Values()[i];
+                pose[1] = spline.AxisSplines()[1].Values()[i];
+                pose[2] = spline.AxisSplines()[2].Values()[i];
                 pose[3] = spline1D_ROT_X.Values()[i];
                 pose[4] = spline1D_ROT_Y.Values()[i];
                 pose[5] = spline1D_ROT_Z.Values()[i];
@@ -248,7 +248,7 @@ namespace Path3D
                 {
                     // This removes the X lead offset again and adds the offset for this joint, so
                     // each joint knot is the unshifted parameter plus its own lead offset.
-                    spline_q[iii].Knots()[knot] = spline.polyX()[0].Knots()[i] - m_PTP_LeadOffset[i, 0] + m_PTP_LeadOffset[i, iii];
+                    spline_q[iii].Knots()[knot] = spline.AxisSplines()[0].Knots()[i] - m_PTP_LeadOffset[i, 0] + m_PTP_LeadOffset[i, iii];
                     spline_q[iii].Values()[knot] = joints[iii];
                     spline_q[iii].SmoothingDistance()[knot] = m_PTP_SmoothingDistance[i, iii];
                     // Combo index k selects polynomial grade 2k+1. Slope enforcement is turned on
@@ -267,36 +267,36 @@ namespace Path3D
             // The Cartesian and rotation splines must be recalculated here because their knots and
             // smoothing changed in the loop. The boundary evaluations below read these new curves.
             for (int iii = 0; iii < 3; iii++)
-                spline.polyX()[iii].Calculate();
+                spline.AxisSplines()[iii].Calculate();
             spline1D_ROT_X.Calculate();
             spline1D_ROT_Y.Calculate();
             spline1D_ROT_Z.Calculate();
-            if (spline.CountX() >= 4)
+            if (spline.PointCount() >= 4)
             {
                 // The seed is the joint solution at the first joint knot. The pose and derivatives
                 // are taken where smoothing around waypoint 2 begins.
                 for (int i = 0; i < 6; i++) joints[i] = spline_q[i].Values()[1];
-                spline.polyX()[0].Evaluate(spline.polyX()[0].Knots()[2] - spline.SmoothingDistance()[2]);
-                spline.polyX()[1].Evaluate(spline.polyX()[0].Knots()[2] - spline.SmoothingDistance()[2]);
-                spline.polyX()[2].Evaluate(spline.polyX()[0].Knots()[2] - spline.SmoothingDistance()[2]);
-                spline1D_ROT_X.Evaluate(spline.polyX()[0].Knots()[2] - spline.SmoothingDistance()[2]);
-                spline1D_ROT_Y.Evaluate(spline.polyX()[0].Knots()[2] - spline.SmoothingDistance()[2]);
-                spline1D_ROT_Z.Evaluate(spline.polyX()[0].Knots()[2] - spline.SmoothingDistance()[2]);
-                pose[0] = spline.polyX()[0].Value();
-                pose[1] = spline.polyX()[1].Value();
-                pose[2] = spline.polyX()[2].Value();
+                spline.AxisSplines()[0].Evaluate(spline.AxisSplines()[0].Knots()[2] - spline.SmoothingDistance()[2]);
+                spline.AxisSplines()[1].Evaluate(spline.AxisSplines()[0].Knots()[2] - spline.SmoothingDistance()[2]);
+                spline.AxisSplines()[2].Evaluate(spline.AxisSplines()[0].Knots()[2] - spline.SmoothingDistance()[2]);
+                spline1D_ROT_X.Evaluate(spline.AxisSplines()[0].Knots()[2] - spline.SmoothingDistance()[2]);
+                spline1D_ROT_Y.Evaluate(spline.AxisSplines()[0].Knots()[2] - spline.SmoothingDistance()[2]);
+                spline1D_ROT_Z.Evaluate(spline.AxisSplines()[0].Knots()[2] - spline.SmoothingDistance()[2]);
+                pose[0] = spline.AxisSplines()[0].Value();
+                pose[1] = spline.AxisSplines()[1].Value();
+                pose[2] = spline.AxisSplines()[2].Value();
                 pose[3] = spline1D_ROT_X.Value();
                 pose[4] = spline1D_ROT_Y.Value();
                 pose[5] = spline1D_ROT_Z.Value();
-                spline.polyX()[0].Evaluate(spline.polyX()[0].Knots()[2] - spline.SmoothingDistance()[2]);
-                spline.polyX()[1].Evaluate(spline.polyX()[0].Knots()[2] - spline.SmoothingDistance()[2]);
-                spline.polyX()[2].Evaluate(spline.polyX()[0].Knots()[2] - spline.SmoothingDistance()[2]);
-                spline1D_ROT_X.Evaluate(spline.polyX()[0].Knots()[2] - spline.SmoothingDistance()[2]);
-                spline1D_ROT_Y.Evaluate(spline.polyX()[0].Knots()[2] - spline.SmoothingDistance()[2]);
-                spline1D_ROT_Z.Evaluate(spline.polyX()[0].Knots()[2] - spline.SmoothingDistance()[2]);
-                poseVelocity[0] = spline.polyX()[0].FirstDerivative();
-                poseVelocity[1] = spline.polyX()[1].FirstDerivative();
-                poseVelocity[2] = spline.polyX()[2].FirstDerivative();
+                spline.AxisSplines()[0].Evaluate(spline.AxisSplines()[0].Knots()[2] - spline.SmoothingDistance()[2]);
+                spline.AxisSplines()[1].Evaluate(spline.AxisSplines()[0].Knots()[2] - spline.SmoothingDistance()[2]);
+                spline.AxisSplines()[2].Evaluate(spline.AxisSplines()[0].Knots()[2] - spline.SmoothingDistance()[2]);
+                spline1D_ROT_X.Evaluate(spline.AxisSplines()[0].Knots()[2] - spline.SmoothingDistance()[2]);
+                spline1D_ROT_Y.Evaluate(spline.AxisSplines()[0].Knots()[2] - spline.SmoothingDistance()[2]);
+                spline1D_ROT_Z.Evaluate(spline.AxisSplines()[0].Knots()[2] - spline.SmoothingDistance()[2]);
+                poseVelocity[0] = spline.AxisSplines()[0].FirstDerivative();
+                poseVelocity[1] = spline.AxisSplines()[1].FirstDerivative();
+                poseVelocity[2] = spline.AxisSplines()[2].FirstDerivative();
                 poseVelocity[3] = spline1D_ROT_X.FirstDerivative();
                 poseVelocity[4] = spline1D_ROT_Y.FirstDerivative();
                 poseVelocity[5] = spline1D_ROT_Z.FirstDerivative();
@@ -329,21 +329,21 @@ namespace Path3D
                 {
                     joints[i] = spline_q[i].Values()[spline_q[i].PointCount()];
                 }
-                spline.polyX()[0].Evaluate(spline.polyX()[0].Knots()[spline.CountX() - 1] + spline.SmoothingDistance()[spline.CountX() - 1]);
-                spline.polyX()[1].Evaluate(spline.polyX()[0].Knots()[spline.CountX() - 1] + spline.SmoothingDistance()[spline.CountX() - 1]);
-                spline.polyX()[2].Evaluate(spline.polyX()[0].Knots()[spline.CountX() - 1] + spline.SmoothingDistance()[spline.CountX() - 1]);
-                spline1D_ROT_X.Evaluate(spline.polyX()[0].Knots()[spline.CountX() - 1] + spline.SmoothingDistance()[spline.CountX() - 1]);
-                spline1D_ROT_Y.Evaluate(spline.polyX()[0].Knots()[spline.CountX() - 1] + spline.SmoothingDistance()[spline.CountX() - 1]);
-                spline1D_ROT_Z.Evaluate(spline.polyX()[0].Knots()[spline.CountX() - 1] + spline.SmoothingDistance()[spline.CountX() - 1]);
-                pose[0] = spline.polyX()[0].Value();
-                pose[1] = spline.polyX()[1].Value();
-                pose[2] = spline.polyX()[2].Value();
+                spline.AxisSplines()[0].Evaluate(spline.AxisSplines()[0].Knots()[spline.PointCount() - 1] + spline.SmoothingDistance()[spline.PointCount() - 1]);
+                spline.AxisSplines()[1].Evaluate(spline.AxisSplines()[0].Knots()[spline.PointCount() - 1] + spline.SmoothingDistance()[spline.PointCount() - 1]);
+                spline.AxisSplines()[2].Evaluate(spline.AxisSplines()[0].Knots()[spline.PointCount() - 1] + spline.SmoothingDistance()[spline.PointCount() - 1]);
+                spline1D_ROT_X.Evaluate(spline.AxisSplines()[0].Knots()[spline.PointCount() - 1] + spline.SmoothingDistance()[spline.PointCount() - 1]);
+                spline1D_ROT_Y.Evaluate(spline.AxisSplines()[0].Knots()[spline.PointCount() - 1] + spline.SmoothingDistance()[spline.PointCount() - 1]);
+                spline1D_ROT_Z.Evaluate(spline.AxisSplines()[0].Knots()[spline.PointCount() - 1] + spline.SmoothingDistance()[spline.PointCount() - 1]);
+                pose[0] = spline.AxisSplines()[0].Value();
+                pose[1] = spline.AxisSplines()[1].Value();
+                pose[2] = spline.AxisSplines()[2].Value();
                 pose[3] = spline1D_ROT_X.Value();
                 pose[4] = spline1D_ROT_Y.Value();
                 pose[5] = spline1D_ROT_Z.Value();
-                poseVelocity[0] = spline.polyX()[0].FirstDerivative();
-                poseVelocity[1] = spline.polyX()[1].FirstDerivative();
-                poseVelocity[2] = spline.polyX()[2].FirstDerivative();
+                poseVelocity[0] = spline.AxisSplines()[0].FirstDerivative();
+                poseVelocity[1] = spline.AxisSplines()[1].FirstDerivative();
+                poseVelocity[2] = spline.AxisSplines()[2].FirstDerivative();
                 poseVelocity[3] = spline1D_ROT_X.FirstDerivative();
                 poseVelocity[4] = spline1D_ROT_Y.FirstDerivative();
                 poseVelocity[5] = spline1D_ROT_Z.FirstDerivative();
@@ -396,21 +396,21 @@ namespace Path3D
             // The parameter length is measured from waypoint 1 to waypoint CountX. Samples use
             // NormalizedPositions[i] times this length, so they are measured from waypoint 1's
             // parameter.
-            m_ParameterLength = spline.polyX()[0].Knots()[spline.CountX()] - spline.polyX()[0].Knots()[1];
+            m_ParameterLength = spline.AxisSplines()[0].Knots()[spline.PointCount()] - spline.AxisSplines()[0].Knots()[1];
             if (m_FixedRangeOrientation == -2)
             {
-                for (int i = 1; i <= spline.CountX(); i++)
+                for (int i = 1; i <= spline.PointCount(); i++)
                 {
                     knot = i;
-                    if (spline.CountX() >= 4)
+                    if (spline.PointCount() >= 4)
                     {
                         if (i == 1) continue;
-                        if (i == spline.CountX()) break;
+                        if (i == spline.PointCount()) break;
                         knot = i - 1;
                     }
                     // Only joint knots 3 to CountX-3 are resized. Knots near the ends keep their
                     // grid values.
-                    if (knot > 2 && knot < spline.CountX() - 2)
+                    if (knot > 2 && knot < spline.PointCount() - 2)
                     {
                         for (int ii = 0; ii < 6; ii++)
                         {
@@ -435,18 +435,18 @@ namespace Path3D
                 // joint splines, except that with four or more waypoints the Cartesian splines are
                 // used outside the first and last blend zones. In PTP mode with fewer than four
                 // waypoints, the joint splines are always used.
-                if (!m_PTP || (spline.CountX() >= 4 && (NormalizedPositions[i] * m_ParameterLength < spline.polyX()[0].Knots()[2] - spline.polyX()[0].Knots()[1] - spline.SmoothingDistance()[2] || NormalizedPositions[i] * m_ParameterLength > spline.polyX()[0].Knots()[spline.CountX() - 1] - spline.polyX()[0].Knots()[1] + spline.SmoothingDistance()[spline.CountX() - 1])))
+                if (!m_PTP || (spline.PointCount() >= 4 && (NormalizedPositions[i] * m_ParameterLength < spline.AxisSplines()[0].Knots()[2] - spline.AxisSplines()[0].Knots()[1] - spline.SmoothingDistance()[2] || NormalizedPositions[i] * m_ParameterLength > spline.AxisSplines()[0].Knots()[spline.PointCount() - 1] - spline.AxisSplines()[0].Knots()[1] + spline.SmoothingDistance()[spline.PointCount() - 1])))
                 {
                     for (int ii = 0; ii < 3; ii++)
                     {
-                        spline.polyX()[ii].Evaluate(NormalizedPositions[i] * m_ParameterLength);
+                        spline.AxisSplines()[ii].Evaluate(NormalizedPositions[i] * m_ParameterLength);
                     }
                     // Columns 0 and 1 both hold X. Columns 2 and 3 hold Y and Z, 4 to 6 the
                     // rotations, 7 to 12 the per-joint values, and 13 the total.
-                    m_pointPairs[0, i, 0] = Convert.ToSingle(spline.polyX()[0].Value());
-                    m_pointPairs[0, i, 1] = Convert.ToSingle(spline.polyX()[0].Value());
-                    m_pointPairs[0, i, 2] = Convert.ToSingle(spline.polyX()[1].Value());
-                    m_pointPairs[0, i, 3] = Convert.ToSingle(spline.polyX()[2].Value());
+                    m_pointPairs[0, i, 0] = Convert.ToSingle(spline.AxisSplines()[0].Value());
+                    m_pointPairs[0, i, 1] = Convert.ToSingle(spline.AxisSplines()[0].Value());
+                    m_pointPairs[0, i, 2] = Convert.ToSingle(spline.AxisSplines()[1].Value());
+                    m_pointPairs[0, i, 3] = Convert.ToSingle(spline.AxisSplines()[2].Value());
 
                     spline1D_ROT_X.Evaluate(NormalizedPositions[i] * m_ParameterLength);
                     m_pointPairs[0, i, 4] = Convert.ToSingle(spline1D_ROT_X.Value());
@@ -454,9 +454,9 @@ namespace Path3D
                     m_pointPairs[0, i, 5] = Convert.ToSingle(spline1D_ROT_Y.Value());
                     spline1D_ROT_Z.Evaluate(NormalizedPositions[i] * m_ParameterLength);
                     m_pointPairs[0, i, 6] = Convert.ToSingle(spline1D_ROT_Z.Value());
-                    pose[0] = spline.polyX()[0].Value();
-                    pose[1] = spline.polyX()[1].Value();
-                    pose[2] = spline.polyX()[2].Value();
+                    pose[0] = spline.AxisSplines()[0].Value();
+                    pose[1] = spline.AxisSplines()[1].Value();
+                    pose[2] = spline.AxisSplines()[2].Value();
                     pose[3] = spline1D_ROT_X.Value();
                     pose[4] = spline1D_ROT_Y.Value();
                     pose[5] = spline1D_ROT_Z.Value();
@@ -501,12 +501,12 @@ namespace Path3D
                 {
                     for (int i = 0; i <= GlobalMembersPath3DForm.DIMPOINTS; i += step) // calculate position and power values for ROBOTs physical speed
                     {
-                        if (!m_PTP || (spline.CountX() >= 4 && (NormalizedPositions[i] * m_ParameterLength < spline.polyX()[0].Knots()[2] - spline.polyX()[0].Knots()[1] - spline.SmoothingDistance()[2] || NormalizedPositions[i] * m_ParameterLength > spline.polyX()[0].Knots()[spline.CountX() - 1] - spline.polyX()[0].Knots()[1] + spline.SmoothingDistance()[spline.CountX() - 1])))
+                        if (!m_PTP || (spline.PointCount() >= 4 && (NormalizedPositions[i] * m_ParameterLength < spline.AxisSplines()[0].Knots()[2] - spline.AxisSplines()[0].Knots()[1] - spline.SmoothingDistance()[2] || NormalizedPositions[i] * m_ParameterLength > spline.AxisSplines()[0].Knots()[spline.PointCount() - 1] - spline.AxisSplines()[0].Knots()[1] + spline.SmoothingDistance()[spline.PointCount() - 1])))
                         {
                             for (int ii = 0; ii < 3; ii++)
                             {
-                                spline.polyX()[ii].Evaluate(NormalizedPositions[i] * m_ParameterLength);
-                                pose[ii] = spline.polyX()[ii].Value();
+                                spline.AxisSplines()[ii].Evaluate(NormalizedPositions[i] * m_ParameterLength);
+                                pose[ii] = spline.AxisSplines()[ii].Value();
                             }
                             spline1D_ROT_X.Evaluate(NormalizedPositions[i] * m_ParameterLength);
                             pose[3] = spline1D_ROT_X.Value();
@@ -520,20 +520,20 @@ namespace Path3D
                             // times AccelerationProfile[i]·L/moveTime².
                             F = Velocities[i] * m_ParameterLength / moveTime;
                             for (int ii = 0; ii < 3; ii++)
-                                poseVelocity[ii] = spline.polyX()[ii].FirstDerivative() * F;
+                                poseVelocity[ii] = spline.AxisSplines()[ii].FirstDerivative() * F;
                             poseVelocity[3] = spline1D_ROT_X.FirstDerivative() * F;
                             poseVelocity[4] = spline1D_ROT_Y.FirstDerivative() * F;
                             poseVelocity[5] = spline1D_ROT_Z.FirstDerivative() * F;
                             F = Velocities[i] * m_ParameterLength / moveTime;
                             F *= F;
                             for (int ii = 0; ii < 3; ii++)
-                                poseAcceleration[ii] = spline.polyX()[ii].SecondDerivative() * F;
+                                poseAcceleration[ii] = spline.AxisSplines()[ii].SecondDerivative() * F;
                             poseAcceleration[3] = spline1D_ROT_X.SecondDerivative() * F;
                             poseAcceleration[4] = spline1D_ROT_Y.SecondDerivative() * F;
                             poseAcceleration[5] = spline1D_ROT_Z.SecondDerivative() * F;
                             F = AccelerationProfile[i] * m_ParameterLength / (moveTime * moveTime);
                             for (int ii = 0; ii < 3; ii++)
-                                poseAcceleration[ii] += spline.polyX()[ii].FirstDerivative() * F;
+                                poseAcceleration[ii] += spline.AxisSplines()[ii].FirstDerivative() * F;
                             poseAcceleration[3] += spline1D_ROT_X.FirstDerivative() * F;
                             poseAcceleration[4] += spline1D_ROT_Y.FirstDerivative() * F;
                             poseAcceleration[5] += spline1D_ROT_Z.FirstDerivative() * F;
@@ -599,12 +599,12 @@ namespace Path3D
                 {
                     for (int i = 0; i <= GlobalMembersPath3DForm.DIMPOINTS; i += step) // calculate position and power values for ROBOTs physical speed
                     {
-                        if (!m_PTP || (spline.CountX() >= 4 && (NormalizedPositions[i] * m_ParameterLength < spline.polyX()[0].Knots()[2] - spline.polyX()[0].Knots()[1] - spline.SmoothingDistance()[2] || NormalizedPositions[i] * m_ParameterLength > spline.polyX()[0].Knots()[spline.CountX() - 1] - spline.polyX()[0].Knots()[1] + spline.SmoothingDistance()[spline.CountX() - 1])))
+                        if (!m_PTP || (spline.PointCount() >= 4 && (NormalizedPositions[i] * m_ParameterLength < spline.AxisSplines()[0].Knots()[2] - spline.AxisSplines()[0].Knots()[1] - spline.SmoothingDistance()[2] || NormalizedPositions[i] * m_ParameterLength > spline.AxisSplines()[0].Knots()[spline.PointCount() - 1] - spline.AxisSplines()[0].Knots()[1] + spline.SmoothingDistance()[spline.PointCount() - 1])))
                         {
                             for (int ii = 0; ii < 3; ii++)
                             {
-                                spline.polyX()[ii].Evaluate(NormalizedPositions[i] * m_ParameterLength);
-                                pose[ii] = spline.polyX()[ii].Value();
+                                spline.AxisSplines()[ii].Evaluate(NormalizedPositions[i] * m_ParameterLength);
+                                pose[ii] = spline.AxisSplines()[ii].Value();
                             }
                             spline1D_ROT_X.Evaluate(NormalizedPositions[i] * m_ParameterLength);
                             pose[3] = spline1D_ROT_X.Value();
@@ -614,20 +614,20 @@ namespace Path3D
                             pose[5] = spline1D_ROT_Z.Value();
                             F = Velocities[i] * m_ParameterLength / moveTime;
                             for (int ii = 0; ii < 3; ii++)
-                                poseVelocity[ii] = spline.polyX()[ii].FirstDerivative() * F;
+                                poseVelocity[ii] = spline.AxisSplines()[ii].FirstDerivative() * F;
                             poseVelocity[3] = spline1D_ROT_X.FirstDerivative() * F;
                             poseVelocity[4] = spline1D_ROT_Y.FirstDerivative() * F;
                             poseVelocity[5] = spline1D_ROT_Z.FirstDerivative() * F;
                             F = Velocities[i] * m_ParameterLength / moveTime;
                             F *= F;
                             for (int ii = 0; ii < 3; ii++)
-                                poseAcceleration[ii] = spline.polyX()[ii].SecondDerivative() * F;
+                                poseAcceleration[ii] = spline.AxisSplines()[ii].SecondDerivative() * F;
                             poseAcceleration[3] = spline1D_ROT_X.SecondDerivative() * F;
                             poseAcceleration[4] = spline1D_ROT_Y.SecondDerivative() * F;
                             poseAcceleration[5] = spline1D_ROT_Z.SecondDerivative() * F;
                             F = AccelerationProfile[i] * m_ParameterLength / (moveTime * moveTime);
                             for (int ii = 0; ii < 3; ii++)
-                                poseAcceleration[ii] += spline.polyX()[ii].FirstDerivative() * F;
+                                poseAcceleration[ii] += spline.AxisSplines()[ii].FirstDerivative() * F;
                             poseAcceleration[3] += spline1D_ROT_X.FirstDerivative() * F;
                             poseAcceleration[4] += spline1D_ROT_Y.FirstDerivative() * F;
                             poseAcceleration[5] += spline1D_ROT_Z.FirstDerivative() * F;
@@ -685,15 +685,15 @@ namespace Path3D
                 {
                     spline.EvaluateExtrema();
                     energy = 0;
-                    for (int i = 1; i < spline.CountX(); i++)
+                    for (int i = 1; i < spline.PointCount(); i++)
                     {
                         energy +=
-                            Math.Pow(spline.TriggerCost()[i] -
-                                     spline.BestTriggerCost()[i], 2);
+                            Math.Pow(spline.MaxCurvatures()[i] -
+                                     spline.MinCurvatures()[i], 2);
                     }
                     // The cost is the root of the summed squared differences from the best trigger
                     // costs, plus TriggerCost[0] and the parameter length.
-                    energy = Math.Sqrt(energy) + spline.TriggerCost()[0] + (spline.polyX()[0].Knots()[spline.CountX()] - spline.polyX()[0].Knots()[1]);
+                    energy = Math.Sqrt(energy) + spline.MaxCurvatures()[0] + (spline.AxisSplines()[0].Knots()[spline.PointCount()] - spline.AxisSplines()[0].Knots()[1]);
                 }
                 else energy = double.MaxValue;
                 SetText(

@@ -37,8 +37,8 @@ namespace Path3D
 			// Each base point contributes A() position values and A() orientation values, hence
 			// the factor 2. For example 8 points and 3 axes give 48 parameters before any path
 			// extras.
-			this.IOptimization.A(this.spline.a() * this.spline.A() * 2);
-			if (this.spline.B() == SplineTypes.CubicC2 || this.spline.B() == SplineTypes.CubicG2 || this.spline.B() == SplineTypes.Hermite)
+			this.IOptimization.A(this.spline.PointCount() * this.spline.AxisCount() * 2);
+			if (this.spline.InterpolationType() == SplineTypes.CubicC2 || this.spline.InterpolationType() == SplineTypes.CubicG2 || this.spline.InterpolationType() == SplineTypes.Hermite)
 			{
 				if (this.m_Path)
 				{
@@ -48,15 +48,15 @@ namespace Path3D
 					// + 12a + 2 in total.
 					if (this.m_PTP_OneLeadOffset && this.m_PTP_OneSmoothingDistance)
 					{
-						this.IOptimization.A(this.IOptimization.A() + (3 + 2 * this.spline.a() + 2));
+						this.IOptimization.A(this.IOptimization.A() + (3 + 2 * this.spline.PointCount() + 2));
 					}
 					else if (!this.m_PTP_OneLeadOffset && !this.m_PTP_OneSmoothingDistance)
 					{
-						this.IOptimization.A(this.IOptimization.A() + (3 + 12 * this.spline.a() + 2));
+						this.IOptimization.A(this.IOptimization.A() + (3 + 12 * this.spline.PointCount() + 2));
 					}
 					else
 					{
-						this.IOptimization.A(this.IOptimization.A() + (3 + 7 * this.spline.a() + 2));
+						this.IOptimization.A(this.IOptimization.A() + (3 + 7 * this.spline.PointCount() + 2));
 					}
 				}
 				else
@@ -102,7 +102,7 @@ namespace Path3D
 			else
 			{
 				this.IOptimization.A(new TargetFunctionCall(this.TargetFunction));
-				if (this.spline.B() == SplineTypes.Hermite)
+				if (this.spline.InterpolationType() == SplineTypes.Hermite)
 				{
 					stepLevels = 0;
 				}
@@ -113,17 +113,17 @@ namespace Path3D
 			}
 			int paramIndex = 0;
 			// Base points are indexed from 1 to a(), so a() is the last valid index.
-			for (int i = 1; i <= this.spline.a(); i++)
+			for (int i = 1; i <= this.spline.PointCount(); i++)
 			{
 				if (this.m_FixedRangePoint >= 0.0)
 				{
-					for (int j = 0; j < this.spline.A(); j++)
+					for (int j = 0; j < this.spline.AxisCount(); j++)
 					{
-						this.IOptimization.b()[paramIndex] = this.spline.c()[j].Values()[i];
+						this.IOptimization.b()[paramIndex] = this.spline.AxisSplines()[j].Values()[i];
 						// The first two and last two points get equal lower and upper bounds,
 						// which pins them. Only interior points can move by plus or minus
 						// m_FixedRangePoint.
-						if (i > 2 && i < this.spline.a() - 1)
+						if (i > 2 && i < this.spline.PointCount() - 1)
 						{
 							this.IOptimization.C()[paramIndex] = this.IOptimization.b()[paramIndex] - this.m_FixedRangePoint;
 							this.IOptimization.c()[paramIndex] = this.IOptimization.b()[paramIndex] + this.m_FixedRangePoint;
@@ -144,9 +144,9 @@ namespace Path3D
 				}
 				else
 				{
-					for (int k = 0; k < this.spline.A(); k++)
+					for (int k = 0; k < this.spline.AxisCount(); k++)
 					{
-						this.IOptimization.b()[paramIndex] = this.spline.c()[k].Values()[i];
+						this.IOptimization.b()[paramIndex] = this.spline.AxisSplines()[k].Values()[i];
 						this.IOptimization.C()[paramIndex] = this.IOptimization.b()[paramIndex] - this.m_RangePoint[i];
 						this.IOptimization.c()[paramIndex] = this.IOptimization.b()[paramIndex] + this.m_RangePoint[i];
 						this.IOptimization.D()[paramIndex] = 0.001;
@@ -160,7 +160,7 @@ namespace Path3D
 				}
 				if (this.m_FixedRangeOrientation >= 0.0)
 				{
-					for (int l = 0; l < this.spline.A(); l++)
+					for (int l = 0; l < this.spline.AxisCount(); l++)
 					{
 						// The switch fills only axes 0 to 2. If A() were larger, the extra slots
 						// would keep whatever value they held before.
@@ -176,7 +176,7 @@ namespace Path3D
 							this.IOptimization.b()[paramIndex] = this.spline1D_ROT_Z.Values()[i];
 							break;
 						}
-						if (i > 2 && i < this.spline.a() - 1)
+						if (i > 2 && i < this.spline.PointCount() - 1)
 						{
 							this.IOptimization.C()[paramIndex] = this.IOptimization.b()[paramIndex] - this.m_FixedRangeOrientation;
 							this.IOptimization.c()[paramIndex] = this.IOptimization.b()[paramIndex] + this.m_FixedRangeOrientation;
@@ -197,7 +197,7 @@ namespace Path3D
 				}
 				else
 				{
-					for (int m = 0; m < this.spline.A(); m++)
+					for (int m = 0; m < this.spline.AxisCount(); m++)
 					{
 						switch (m)
 						{
@@ -223,11 +223,11 @@ namespace Path3D
 					}
 				}
 			}
-			if (this.spline.B() == SplineTypes.CubicC2 || this.spline.B() == SplineTypes.CubicG2 || this.spline.B() == SplineTypes.Hermite)
+			if (this.spline.InterpolationType() == SplineTypes.CubicC2 || this.spline.InterpolationType() == SplineTypes.CubicG2 || this.spline.InterpolationType() == SplineTypes.Hermite)
 			{
 				if (this.m_Path)
 				{
-					for (int i = 1; i <= this.spline.a(); i++)
+					for (int i = 1; i <= this.spline.PointCount(); i++)
 					{
 						for (int n = 0; n < 6; n++)
 						{
@@ -270,7 +270,7 @@ namespace Path3D
 							this.IOptimization.b()[paramIndex] = this.m_PTP_LeadOffset[i, axis];
 							// Lead offsets of interior points may shift by plus or minus 0.25.
 							// Offsets of the two end points at each side are pinned.
-							if (i > 2 && i < this.spline.a() - 1)
+							if (i > 2 && i < this.spline.PointCount() - 1)
 							{
 								this.IOptimization.C()[paramIndex] = this.m_PTP_LeadOffset[i, axis] - 0.25;
 								this.IOptimization.c()[paramIndex] = this.m_PTP_LeadOffset[i, axis] + 0.25;
@@ -327,11 +327,11 @@ namespace Path3D
 					this.createDynamicMove(true);
 				}
 				// The spline offsets come last and are bounded by plus or minus spline.C().
-				for (int i2 = 0; i2 < this.spline.A(); i2++)
+				for (int i2 = 0; i2 < this.spline.AxisCount(); i2++)
 				{
-					this.IOptimization.b()[paramIndex] = this.spline.b()[i2];
-					this.IOptimization.C()[paramIndex] = this.IOptimization.b()[paramIndex] - this.spline.C()[i2];
-					this.IOptimization.c()[paramIndex] = this.IOptimization.b()[paramIndex] + this.spline.C()[i2];
+					this.IOptimization.b()[paramIndex] = this.spline.StartTangent()[i2];
+					this.IOptimization.C()[paramIndex] = this.IOptimization.b()[paramIndex] - this.spline.EndTangent()[i2];
+					this.IOptimization.c()[paramIndex] = this.IOptimization.b()[paramIndex] + this.spline.EndTangent()[i2];
 					this.IOptimization.D()[paramIndex] = 0.001;
 					if (this.m_OptimizationType != OptimizationType.GeneticAlgorithms)
 					{
@@ -361,15 +361,15 @@ namespace Path3D
 		public void resultsSplineRemote()
 		{
 			int paramIndex = 0;
-			for (int i = 1; i <= this.spline.a(); i++)
+			for (int i = 1; i <= this.spline.PointCount(); i++)
 			{
-				for (int j = 0; j < this.spline.A(); j++)
+				for (int j = 0; j < this.spline.AxisCount(); j++)
 				{
-					this.spline.c()[j].Values()[i] = this.IOptimization.b()[paramIndex];
+					this.spline.AxisSplines()[j].Values()[i] = this.IOptimization.b()[paramIndex];
 					paramIndex++;
 				}
 				int axis = 0;
-				while (axis < this.spline.A())
+				while (axis < this.spline.AxisCount())
 				{
 					switch (axis)
 					{
@@ -387,15 +387,15 @@ namespace Path3D
 					paramIndex++;
 				}
 			}
-			if (this.spline.B() == SplineTypes.CubicC2 || this.spline.B() == SplineTypes.CubicG2 || this.spline.B() == SplineTypes.Hermite)
+			if (this.spline.InterpolationType() == SplineTypes.CubicC2 || this.spline.InterpolationType() == SplineTypes.CubicG2 || this.spline.InterpolationType() == SplineTypes.Hermite)
 			{
 				if (this.m_Path)
 				{
-					for (int i = 1; i <= this.spline.a(); i++)
+					for (int i = 1; i <= this.spline.PointCount(); i++)
 					{
 						// E()[i] takes the first smoothing value of the point, which is read again
 						// by the following loop.
-						this.spline.E()[i] = this.IOptimization.b()[paramIndex];
+						this.spline.SmoothingDistance()[i] = this.IOptimization.b()[paramIndex];
 						for (int k = 0; k < 6; k++)
 						{
 							this.m_PTP_SmoothingDistance[i, k] = this.IOptimization.b()[paramIndex];
@@ -407,13 +407,13 @@ namespace Path3D
 							// This copy is overwritten on the next pass, since paramIndex has already
 							// advanced. It only holds for the last k, and a later assignment in
 							// the loop replaces it.
-							if (this.m_PTP && this.spline.a() >= 4)
+							if (this.m_PTP && this.spline.PointCount() >= 4)
 							{
 								if (i == 2 && k > 0)
 								{
 									this.m_PTP_SmoothingDistance[i, k] = this.m_PTP_SmoothingDistance[i, 0];
 								}
-								if (i == this.spline.a() - 1 && k > 0)
+								if (i == this.spline.PointCount() - 1 && k > 0)
 								{
 									this.m_PTP_SmoothingDistance[i, k] = this.m_PTP_SmoothingDistance[i, 0];
 								}
@@ -435,33 +435,33 @@ namespace Path3D
 					paramIndex++;
                     this.createDynamicMove(true);
                 }
-				for (int i2 = 0; i2 < this.spline.A(); i2++)
+				for (int i2 = 0; i2 < this.spline.AxisCount(); i2++)
 				{
-					this.spline.b()[i2] = this.IOptimization.b()[paramIndex];
+					this.spline.StartTangent()[i2] = this.IOptimization.b()[paramIndex];
 					paramIndex++;
 				}
-				for (int i = 1; i <= this.spline.a(); i++)
+				for (int i = 1; i <= this.spline.PointCount(); i++)
 				{
-					for (int j = 0; j < this.spline.A(); j++)
+					for (int j = 0; j < this.spline.AxisCount(); j++)
 					{
 						// Stored base points are kept relative to the offsets, so each offset is
 						// subtracted after the absolute values are written.
-						this.spline.c()[j].Values()[i] -= this.spline.b()[j];
+						this.spline.AxisSplines()[j].Values()[i] -= this.spline.StartTangent()[j];
 					}
 				}
 			}
             // Recalculating first refreshes the B() values, which are copied to the orientation
             // splines before the lead offsets are added.
             this.spline.Calculate();
-            for (int i = 1; i <= this.spline.a(); i++)
+            for (int i = 1; i <= this.spline.PointCount(); i++)
 			{
-				this.spline1D_ROT_X.Knots()[i] = this.spline.c()[0].Knots()[i];
+				this.spline1D_ROT_X.Knots()[i] = this.spline.AxisSplines()[0].Knots()[i];
 				this.spline1D_ROT_Y.Knots()[i] = this.spline1D_ROT_X.Knots()[i];
 				this.spline1D_ROT_Z.Knots()[i] = this.spline1D_ROT_X.Knots()[i];
 				for (int j = 0; j < 3; j++)
 				{
-					this.spline.c()[j].Knots()[i] += this.m_PTP_LeadOffset[i, j];
-					this.spline.c()[j].SmoothingDistance()[i] = this.m_PTP_SmoothingDistance[i, j];
+					this.spline.AxisSplines()[j].Knots()[i] += this.m_PTP_LeadOffset[i, j];
+					this.spline.AxisSplines()[j].SmoothingDistance()[i] = this.m_PTP_SmoothingDistance[i, j];
 				}
 				this.spline1D_ROT_X.Knots()[i] += this.m_PTP_LeadOffset[i, 3];
 				this.spline1D_ROT_Y.Knots()[i] += this.m_PTP_LeadOffset[i, 4];
@@ -469,7 +469,7 @@ namespace Path3D
 				// When the orientation splines have no own smoothing values, interior points use
 				// the position smoothing value with a floor of 1.0. End points keep their raw
 				// value.
-				if (this.spline.B() == SplineTypes.CubicG2 || (this.m_PTP && this.spline_q[0].InterpolationType() == SplineTypes.Hermite))
+				if (this.spline.InterpolationType() == SplineTypes.CubicG2 || (this.m_PTP && this.spline_q[0].InterpolationType() == SplineTypes.Hermite))
 				{
 					this.spline1D_ROT_X.SmoothingDistance()[i] = this.m_PTP_SmoothingDistance[i, 3];
 					this.spline1D_ROT_Y.SmoothingDistance()[i] = this.m_PTP_SmoothingDistance[i, 4];
@@ -477,13 +477,13 @@ namespace Path3D
 				}
 				else
 				{
-					if (i == 1 || i == this.spline.a())
+					if (i == 1 || i == this.spline.PointCount())
 					{
-						this.spline1D_ROT_X.SmoothingDistance()[i] = this.spline.E()[i];
+						this.spline1D_ROT_X.SmoothingDistance()[i] = this.spline.SmoothingDistance()[i];
 					}
 					else
 					{
-						this.spline1D_ROT_X.SmoothingDistance()[i] = Math.Max(this.spline.E()[i], 1.0);
+						this.spline1D_ROT_X.SmoothingDistance()[i] = Math.Max(this.spline.SmoothingDistance()[i], 1.0);
 					}
 					this.spline1D_ROT_Y.SmoothingDistance()[i] = this.spline1D_ROT_X.SmoothingDistance()[i];
 					this.spline1D_ROT_Z.SmoothingDistance()[i] = this.spline1D_ROT_X.SmoothingDistance()[i];
@@ -491,7 +491,7 @@ namespace Path3D
 			}
 			for (int j = 0; j < 3; j++)
 			{
-				this.spline.c()[j].Calculate();
+				this.spline.AxisSplines()[j].Calculate();
 			}
 			this.spline1D_ROT_X.Calculate();
 			this.spline1D_ROT_Y.Calculate();
@@ -502,7 +502,7 @@ namespace Path3D
 			{
 				if (this.m_PTP_OneSmoothingDistance)
 				{
-					for (int i = 1; i <= this.spline.a(); i++)
+					for (int i = 1; i <= this.spline.PointCount(); i++)
 					{
 						for (int m = 1; m < 6; m++)
 						{
@@ -512,7 +512,7 @@ namespace Path3D
 				}
 				if (this.m_PTP_OneLeadOffset)
 				{
-					for (int i = 1; i <= this.spline.a(); i++)
+					for (int i = 1; i <= this.spline.PointCount(); i++)
 					{
 						for (int n = 1; n < 6; n++)
 						{
@@ -525,18 +525,18 @@ namespace Path3D
 				// Axis 1 starts at pi/2 as the inverse kinematics seed. Each solution then seeds
 				// the next point, keeping consecutive solutions on the same branch.
 				joints[1] = 1.5707963267948966;
-				for (int i = 1; i <= this.spline.a(); i++)
+				for (int i = 1; i <= this.spline.PointCount(); i++)
 				{
 					paramIndex = i;
 					// With four or more points, the first and last points are skipped and indices
 					// shift down by one. For example 6 points fill joint indices 1 to 4.
-					if (this.spline.a() >= 4)
+					if (this.spline.PointCount() >= 4)
 					{
 						if (i == 1)
 						{
 							continue;
 						}
-						if (i == this.spline.a())
+						if (i == this.spline.PointCount())
 						{
 							break;
 						}
@@ -546,12 +546,12 @@ namespace Path3D
 					{
 						// The parameter of axis k is the point's parameter with the axis 0 lead
 						// offset replaced by that of axis k.
-						this.spline_q[k].Knots()[paramIndex] = this.spline.c()[0].Knots()[i] - this.m_PTP_LeadOffset[i, 0] + this.m_PTP_LeadOffset[i, k];
+						this.spline_q[k].Knots()[paramIndex] = this.spline.AxisSplines()[0].Knots()[i] - this.m_PTP_LeadOffset[i, 0] + this.m_PTP_LeadOffset[i, k];
 						this.spline_q[k].SmoothingDistance()[paramIndex] = this.m_PTP_SmoothingDistance[i, k];
 					}
-					pose[0] = this.spline.c()[0].Values()[i];
-					pose[1] = this.spline.c()[1].Values()[i];
-					pose[2] = this.spline.c()[2].Values()[i];
+					pose[0] = this.spline.AxisSplines()[0].Values()[i];
+					pose[1] = this.spline.AxisSplines()[1].Values()[i];
+					pose[2] = this.spline.AxisSplines()[2].Values()[i];
 					pose[3] = this.spline1D_ROT_X.Values()[i];
 					pose[4] = this.spline1D_ROT_Y.Values()[i];
 					pose[5] = this.spline1D_ROT_Z.Values()[i];
@@ -565,23 +565,23 @@ namespace Path3D
 				if (this.m_FixedRangeOrientation == -2.0)
 				{
 					double moveTime = this.m_MoveTime;
-					this.m_ParameterLength = this.spline.c()[0].Knots()[this.spline.a()] - this.spline.c()[0].Knots()[1];
-					for (int i = 1; i <= this.spline.a(); i++)
+					this.m_ParameterLength = this.spline.AxisSplines()[0].Knots()[this.spline.PointCount()] - this.spline.AxisSplines()[0].Knots()[1];
+					for (int i = 1; i <= this.spline.PointCount(); i++)
 					{
 						paramIndex = i;
-						if (this.spline.a() >= 4)
+						if (this.spline.PointCount() >= 4)
 						{
 							if (i == 1)
 							{
 								continue;
 							}
-							if (i == this.spline.a())
+							if (i == this.spline.PointCount())
 							{
 								break;
 							}
 							paramIndex = i - 1;
 						}
-						if (paramIndex > 2 && paramIndex < this.spline.a() - 2)
+						if (paramIndex > 2 && paramIndex < this.spline.PointCount() - 2)
 						{
 							for (int axis = 0; axis < 6; axis++)
 							{
@@ -627,15 +627,15 @@ namespace Path3D
 		public double TargetFunction(IParameterOptimization optimizer)
 		{
 			int paramIndex = 0;
-			for (int i = 1; i <= this.spline.a(); i++)
+			for (int i = 1; i <= this.spline.PointCount(); i++)
 			{
-				for (int j = 0; j < this.spline.A(); j++)
+				for (int j = 0; j < this.spline.AxisCount(); j++)
 				{
-					this.spline.c()[j].Values()[i] = optimizer.b()[paramIndex];
+					this.spline.AxisSplines()[j].Values()[i] = optimizer.b()[paramIndex];
 					paramIndex++;
 				}
 				int axis = 0;
-				while (axis < this.spline.A())
+				while (axis < this.spline.AxisCount())
 				{
 					switch (axis)
 					{
@@ -654,16 +654,16 @@ namespace Path3D
 				}
 			}
 			bool recalculated = false;
-			if (this.spline.B() == SplineTypes.CubicC2 || this.spline.B() == SplineTypes.CubicG2 || this.spline.B() == SplineTypes.Hermite)
+			if (this.spline.InterpolationType() == SplineTypes.CubicC2 || this.spline.InterpolationType() == SplineTypes.CubicG2 || this.spline.InterpolationType() == SplineTypes.Hermite)
 			{
 				if (this.m_Path)
 				{
-					for (int i = 1; i <= this.spline.a(); i++)
+					for (int i = 1; i <= this.spline.PointCount(); i++)
 					{
 						// Each point holds one or six smoothing distances and then one or six lead
 						// offsets, as optimizeSplineRemote lays them out; a single value serves all
 						// six axes.
-						this.spline.E()[i] = optimizer.b()[paramIndex];
+						this.spline.SmoothingDistance()[i] = optimizer.b()[paramIndex];
 						for (int n = 0; n < 6; n++)
 						{
 							this.m_PTP_SmoothingDistance[i, n] = optimizer.b()[this.m_PTP_OneSmoothingDistance ? paramIndex : paramIndex + n];
@@ -680,16 +680,16 @@ namespace Path3D
 					this.m_StopRamp = optimizer.b()[paramIndex];
 					paramIndex++;
 				}
-				for (int j = 0; j < this.spline.A(); j++)
+				for (int j = 0; j < this.spline.AxisCount(); j++)
 				{
-					this.spline.b()[j] = optimizer.b()[paramIndex];
+					this.spline.StartTangent()[j] = optimizer.b()[paramIndex];
 					paramIndex++;
 				}
-				for (int i = 1; i <= this.spline.a(); i++)
+				for (int i = 1; i <= this.spline.PointCount(); i++)
 				{
-					for (int j = 0; j < this.spline.A(); j++)
+					for (int j = 0; j < this.spline.AxisCount(); j++)
 					{
-						this.spline.c()[j].Values()[i] -= this.spline.b()[j];
+						this.spline.AxisSplines()[j].Values()[i] -= this.spline.StartTangent()[j];
 					}
 				}
                 if (this.m_Path)
@@ -706,13 +706,13 @@ namespace Path3D
 			{
 				this.spline.EvaluateExtrema();
 				cost = 0.0;
-				for (int i = 1; i < this.spline.a(); i++)
+				for (int i = 1; i < this.spline.PointCount(); i++)
 				{
-					cost += Math.Pow(this.spline.d()[i] - this.spline.D()[i], 2.0);
+					cost += Math.Pow(this.spline.MaxCurvatures()[i] - this.spline.MinCurvatures()[i], 2.0);
 				}
 				// The cost is the root of the summed squared differences between d() and D() over
 				// points 1 to a()-1, plus d()[0], plus the parameter length.
-				cost = Math.Sqrt(cost) + this.spline.d()[0] + (this.spline.c()[0].Knots()[this.spline.a()] - this.spline.c()[0].Knots()[1]);
+				cost = Math.Sqrt(cost) + this.spline.MaxCurvatures()[0] + (this.spline.AxisSplines()[0].Knots()[this.spline.PointCount()] - this.spline.AxisSplines()[0].Knots()[1]);
 			}
 			else
 			{
@@ -720,7 +720,7 @@ namespace Path3D
 			}
 			if (cost < this.bestCost)
 			{
-				this.m_ParameterLength = this.spline.c()[0].Knots()[this.spline.a()] - this.spline.c()[0].Knots()[1];
+				this.m_ParameterLength = this.spline.AxisSplines()[0].Knots()[this.spline.PointCount()] - this.spline.AxisSplines()[0].Knots()[1];
 				int bufferIndex;
 				// The buffer holds slots 1 to 1999. Filling wraps back to slot 1, and slot 0 is
 				// never written.
@@ -732,20 +732,20 @@ namespace Path3D
 				{
 					bufferIndex = this.m_DataBufferFillIndex + 1;
 				}
-				for (int i = 1; i <= this.spline.a(); i++)
+				for (int i = 1; i <= this.spline.PointCount(); i++)
 				{
-					this.spline1D_ROT_X.Knots()[i] = this.spline.c()[0].Knots()[i];
+					this.spline1D_ROT_X.Knots()[i] = this.spline.AxisSplines()[0].Knots()[i];
 					this.spline1D_ROT_Y.Knots()[i] = this.spline1D_ROT_X.Knots()[i];
 					this.spline1D_ROT_Z.Knots()[i] = this.spline1D_ROT_X.Knots()[i];
 					for (int j = 0; j < 3; j++)
 					{
-						this.spline.c()[j].Knots()[i] += this.m_PTP_LeadOffset[i, j];
-						this.spline.c()[j].SmoothingDistance()[i] = this.m_PTP_SmoothingDistance[i, j];
+						this.spline.AxisSplines()[j].Knots()[i] += this.m_PTP_LeadOffset[i, j];
+						this.spline.AxisSplines()[j].SmoothingDistance()[i] = this.m_PTP_SmoothingDistance[i, j];
 					}
 					this.spline1D_ROT_X.Knots()[i] += this.m_PTP_LeadOffset[i, 3];
 					this.spline1D_ROT_Y.Knots()[i] += this.m_PTP_LeadOffset[i, 4];
 					this.spline1D_ROT_Z.Knots()[i] += this.m_PTP_LeadOffset[i, 5];
-					if (this.spline.B() == SplineTypes.CubicG2 || (this.m_PTP && this.spline_q[0].InterpolationType() == SplineTypes.Hermite))
+					if (this.spline.InterpolationType() == SplineTypes.CubicG2 || (this.m_PTP && this.spline_q[0].InterpolationType() == SplineTypes.Hermite))
 					{
 						this.spline1D_ROT_X.SmoothingDistance()[i] = this.m_PTP_SmoothingDistance[i, 3];
 						this.spline1D_ROT_Y.SmoothingDistance()[i] = this.m_PTP_SmoothingDistance[i, 4];
@@ -753,13 +753,13 @@ namespace Path3D
 					}
 					else
 					{
-						if (i == 1 || i == this.spline.a())
+						if (i == 1 || i == this.spline.PointCount())
 						{
-							this.spline1D_ROT_X.SmoothingDistance()[i] = this.spline.E()[i];
+							this.spline1D_ROT_X.SmoothingDistance()[i] = this.spline.SmoothingDistance()[i];
 						}
 						else
 						{
-							this.spline1D_ROT_X.SmoothingDistance()[i] = Math.Max(this.spline.E()[i], 1.0);
+							this.spline1D_ROT_X.SmoothingDistance()[i] = Math.Max(this.spline.SmoothingDistance()[i], 1.0);
 						}
 						this.spline1D_ROT_Y.SmoothingDistance()[i] = this.spline1D_ROT_X.SmoothingDistance()[i];
 						this.spline1D_ROT_Z.SmoothingDistance()[i] = this.spline1D_ROT_X.SmoothingDistance()[i];
@@ -767,7 +767,7 @@ namespace Path3D
 				}
 				// Hermite orientation splines get boundary values of 1e30, while the other spline
 				// types get 0.
-				if (this.spline.B() == SplineTypes.Hermite)
+				if (this.spline.InterpolationType() == SplineTypes.Hermite)
 				{
 					this.spline1D_ROT_X.StartDerivative(1E+30);
 					this.spline1D_ROT_X.EndDerivative(1E+30);
@@ -795,7 +795,7 @@ namespace Path3D
 				{
 					// Any spline that fails to calculate rejects the candidate with cost MaxValue,
 					// before bestCost takes its cost.
-					if (this.spline.c()[j].Calculate() != 0)
+					if (this.spline.AxisSplines()[j].Calculate() != 0)
 					{
 						return double.MaxValue;
 					}
@@ -809,24 +809,24 @@ namespace Path3D
 				var joints = new DenseVector(6);
 				for (int k = 0; k <= GlobalMembersPath3DForm.DIMPOINTS; k++)
 				{
-					this.spline.c()[0].Evaluate(this.NormalizedPositions[k] * this.m_ParameterLength);
-					this.spline.c()[1].Evaluate(this.NormalizedPositions[k] * this.m_ParameterLength);
-					this.spline.c()[2].Evaluate(this.NormalizedPositions[k] * this.m_ParameterLength);
+					this.spline.AxisSplines()[0].Evaluate(this.NormalizedPositions[k] * this.m_ParameterLength);
+					this.spline.AxisSplines()[1].Evaluate(this.NormalizedPositions[k] * this.m_ParameterLength);
+					this.spline.AxisSplines()[2].Evaluate(this.NormalizedPositions[k] * this.m_ParameterLength);
 					// Columns 0 and 1 both hold x. Columns 2 to 6 hold y, z and the three
 					// orientations, columns 7 to 12 the six joints, and column 13 is zero.
-					this.m_pointPairs[bufferIndex, k, 0] = Convert.ToSingle(this.spline.c()[0].Value());
-					this.m_pointPairs[bufferIndex, k, 1] = Convert.ToSingle(this.spline.c()[0].Value());
-					this.m_pointPairs[bufferIndex, k, 2] = Convert.ToSingle(this.spline.c()[1].Value());
-					this.m_pointPairs[bufferIndex, k, 3] = Convert.ToSingle(this.spline.c()[2].Value());
+					this.m_pointPairs[bufferIndex, k, 0] = Convert.ToSingle(this.spline.AxisSplines()[0].Value());
+					this.m_pointPairs[bufferIndex, k, 1] = Convert.ToSingle(this.spline.AxisSplines()[0].Value());
+					this.m_pointPairs[bufferIndex, k, 2] = Convert.ToSingle(this.spline.AxisSplines()[1].Value());
+					this.m_pointPairs[bufferIndex, k, 3] = Convert.ToSingle(this.spline.AxisSplines()[2].Value());
 					this.spline1D_ROT_X.Evaluate(this.NormalizedPositions[k] * this.m_ParameterLength);
 					this.m_pointPairs[bufferIndex, k, 4] = Convert.ToSingle(this.spline1D_ROT_X.Value());
 					this.spline1D_ROT_Y.Evaluate(this.NormalizedPositions[k] * this.m_ParameterLength);
 					this.m_pointPairs[bufferIndex, k, 5] = Convert.ToSingle(this.spline1D_ROT_Y.Value());
 					this.spline1D_ROT_Z.Evaluate(this.NormalizedPositions[k] * this.m_ParameterLength);
 					this.m_pointPairs[bufferIndex, k, 6] = Convert.ToSingle(this.spline1D_ROT_Z.Value());
-					pose[0] = this.spline.c()[0].Value();
-					pose[1] = this.spline.c()[1].Value();
-					pose[2] = this.spline.c()[2].Value();
+					pose[0] = this.spline.AxisSplines()[0].Value();
+					pose[1] = this.spline.AxisSplines()[1].Value();
+					pose[2] = this.spline.AxisSplines()[2].Value();
 					pose[3] = this.spline1D_ROT_X.Value();
 					pose[4] = this.spline1D_ROT_Y.Value();
 					pose[5] = this.spline1D_ROT_Z.Value();

@@ -78,26 +78,26 @@ namespace Path3D
                 }
                 // The spline point count excludes the trailing new-row entry. The rotation splines
                 // share that count, so they must be sized from it before they are filled.
-                this.spline.a(dataGridViewBasePoints.Rows.Count - 1);
+                this.spline.PointCount(dataGridViewBasePoints.Rows.Count - 1);
                 this.spline1D_ROT_X.PointCount(dataGridViewBasePoints.Rows.Count - 1);
                 this.spline1D_ROT_Y.PointCount(this.spline1D_ROT_X.PointCount());
                 this.spline1D_ROT_Z.PointCount(this.spline1D_ROT_X.PointCount());
                 // Arrays are sized count plus one because points are stored from index one, and
                 // index zero is never written here.
-                this.m_RangePoint = new double[this.spline.a() + 1];
-                this.m_RangeOrientation = new double[this.spline.a() + 1];
-                for (short i = 1; i <= this.spline.a(); i++)
+                this.m_RangePoint = new double[this.spline.PointCount() + 1];
+                this.m_RangeOrientation = new double[this.spline.PointCount() + 1];
+                for (short i = 1; i <= this.spline.PointCount(); i++)
                 {
                     // Grid columns zero to A()-1 hold the position coordinates of each base point,
                     // and grid row i-1 maps to spline index i.
-                    for (int j2 = 0; j2 < this.spline.A(); j2++)
+                    for (int j2 = 0; j2 < this.spline.AxisCount(); j2++)
                     {
-                        this.spline.c()[j2].Values()[(int)i] = System.Convert.ToDouble(dataGridViewBasePoints[j2, i - 1].Value);
+                        this.spline.AxisSplines()[j2].Values()[(int)i] = System.Convert.ToDouble(dataGridViewBasePoints[j2, i - 1].Value);
                     }
                     // Column six holds the smoothing distance, which also serves as the first
                     // entry of the per-axis smoothing table.
-                    this.spline.E()[(int)i] = System.Convert.ToDouble(dataGridViewBasePoints[6, i - 1].Value);
-                    this.m_PTP_SmoothingDistance[(int)i, 0] = this.spline.E()[(int)i];
+                    this.spline.SmoothingDistance()[(int)i] = System.Convert.ToDouble(dataGridViewBasePoints[6, i - 1].Value);
+                    this.m_PTP_SmoothingDistance[(int)i, 0] = this.spline.SmoothingDistance()[(int)i];
                     for (int k2 = 1; k2 < 6; k2++)
                     {
                         // Columns 15 to 19 hold the remaining per-axis smoothing distances, one
@@ -107,7 +107,7 @@ namespace Path3D
                     // A positive smoothing distance, or the tri or servo soft spline type, needs
                     // the licence. The type tested here is the one still set from the previous
                     // run, since the new type is only assigned further below.
-                    if (this.spline.E()[(int)i] > 0.0 || this.spline.B() == SiMoPoly.SplineTypes.TRI_POLY || this.spline.B() == SiMoPoly.SplineTypes.SERVO_SOFT_POLY)
+                    if (this.spline.SmoothingDistance()[(int)i] > 0.0 || this.spline.InterpolationType() == SiMoPoly.SplineTypes.TRI_POLY || this.spline.InterpolationType() == SiMoPoly.SplineTypes.SERVO_SOFT_POLY)
                     {
                         if (this.License.LicenseKey == StringTable.StringEntry044())
                         {
@@ -145,7 +145,7 @@ namespace Path3D
                 else
                 {
                     this.m_PTP_OneSmoothingDistance = true;
-                    for (short i = 1; i <= this.spline.a(); i++)
+                    for (short i = 1; i <= this.spline.PointCount(); i++)
                     {
                         for (int k2 = 1; k2 < 6; k2++)
                         {
@@ -162,7 +162,7 @@ namespace Path3D
                 else
                 {
                     this.m_PTP_OneLeadOffset = true;
-                    for (short i = 1; i <= this.spline.a(); i++)
+                    for (short i = 1; i <= this.spline.PointCount(); i++)
                     {
                         for (int k2 = 1; k2 < 6; k2++)
                         {
@@ -170,19 +170,19 @@ namespace Path3D
                         }
                     }
                 }
-                for (short i = 1; i <= this.spline.a(); i++)
+                for (short i = 1; i <= this.spline.PointCount(); i++)
                 {
                     // Columns three to five hold the X, Y and Z rotation values of each point.
                     this.spline1D_ROT_X.Values()[(int)i] = System.Convert.ToDouble(dataGridViewBasePoints[3, i - 1].Value);
                     this.spline1D_ROT_Y.Values()[(int)i] = System.Convert.ToDouble(dataGridViewBasePoints[4, i - 1].Value);
                     this.spline1D_ROT_Z.Values()[(int)i] = System.Convert.ToDouble(dataGridViewBasePoints[5, i - 1].Value);
                 }
-                for (int j2 = 0; j2 < this.spline.A(); j2++)
+                for (int j2 = 0; j2 < this.spline.AxisCount(); j2++)
                 {
                     // Tangent grid row zero holds the start tangents and row one holds the end
                     // tangents, one column per coordinate.
-                    this.spline.b()[j2] = System.Convert.ToDouble(dataGridViewTangents[j2, 0].Value);
-                    this.spline.C()[j2] = System.Convert.ToDouble(dataGridViewTangents[j2, 1].Value);
+                    this.spline.StartTangent()[j2] = System.Convert.ToDouble(dataGridViewTangents[j2, 0].Value);
+                    this.spline.EndTangent()[j2] = System.Convert.ToDouble(dataGridViewTangents[j2, 1].Value);
                 }
                 // SelectedItem is compared by reference with the table strings, so the combo must
                 // be filled with those same string instances. Both the C spline entry and the
@@ -190,24 +190,24 @@ namespace Path3D
                 // through m_PTP below.
                 if (comboBoxSplineType.SelectedItem == (object)StringTable.StringEntry107() || comboBoxSplineType.SelectedItem == (object)StringTable.StringEntry085())
                 {
-                    this.spline.A(SiMoPoly.SplineTypes.C_POLY);
+                    this.spline.InterpolationType(SiMoPoly.SplineTypes.C_POLY);
                 }
                 else if (comboBoxSplineType.SelectedItem == (object)StringTable.StringEntry197())
                 {
-                    this.spline.A(SiMoPoly.SplineTypes.SIN_POLY);
+                    this.spline.InterpolationType(SiMoPoly.SplineTypes.SIN_POLY);
                 }
                 else if (comboBoxSplineType.SelectedItem == (object)StringTable.StringEntry198())
                 {
-                    this.spline.A(SiMoPoly.SplineTypes.TRI_POLY);
+                    this.spline.InterpolationType(SiMoPoly.SplineTypes.TRI_POLY);
                 }
                 else
                 {
-                    this.spline.A(SiMoPoly.SplineTypes.SERVO_SOFT_POLY);
+                    this.spline.InterpolationType(SiMoPoly.SplineTypes.SERVO_SOFT_POLY);
                 }
                 // Must run after the spline type is set, because the servo soft check below reads
                 // that type.
                 createDynamicMove(true);
-                if (this.spline.B() == SiMoPoly.SplineTypes.SERVO_SOFT_POLY)
+                if (this.spline.InterpolationType() == SiMoPoly.SplineTypes.SERVO_SOFT_POLY)
                 {
                     this.checkBoxEnergy.Checked = true;
                 }

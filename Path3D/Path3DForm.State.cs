@@ -138,7 +138,7 @@ namespace Path3D
 
 			spline = AltIndividualFactory.CreateAltIndividual();
 			// The path has three axes, X, Y and Z.
-			spline.Reset(3);
+			spline.AxisCount(3);
 			spline1D_X = IndividualFactory.CreateIndividual();
 			spline1D_Y = IndividualFactory.CreateIndividual();
 			spline1D_Z = IndividualFactory.CreateIndividual();

@@ -27,17 +27,17 @@ namespace Path3D
             // Via points are numbered from 1; index 0 of these arrays is not filled from the
             // vector. Each point takes spline.A() values, then spline.A() more for the rotation
             // splines.
-            for ( int point = 1; point <= spline.a(); point++ )
+            for ( int point = 1; point <= spline.PointCount(); point++ )
             {
-                for ( int axis = 0; axis < spline.A(); axis++ )
+                for ( int axis = 0; axis < spline.AxisCount(); axis++ )
                 {
-                    spline.c()[axis].Values()[point] = optimizer.b()[i];
+                    spline.AxisSplines()[axis].Values()[point] = optimizer.b()[i];
                     i = i + 1;
                 }
                 // The index advances in the loop header, so one value is used up per axis even
                 // when the switch has no case for that axis. Only axes 0 to 2 reach a rotation
                 // spline.
-                for ( int axis = 0; axis < spline.A(); i = i + 1, axis++ )
+                for ( int axis = 0; axis < spline.AxisCount(); i = i + 1, axis++ )
                 {
                     switch ( axis )
                     {
@@ -57,7 +57,7 @@ namespace Path3D
             recalculated = false;
             // Only the hybrid spline types carry the extra smoothing, offset, ramp and shift
             // parameters. For other types the vector ends after the via-point block.
-            if ( spline.B() == SplineTypes.OptimalHybrid3510 || spline.B() == SplineTypes.OptimalHybrid3530 || spline.B() == SplineTypes.OptimalHybrid3550 )
+            if ( spline.InterpolationType() == SplineTypes.OptimalHybrid3510 || spline.InterpolationType() == SplineTypes.OptimalHybrid3530 || spline.InterpolationType() == SplineTypes.OptimalHybrid3550 )
             {
 
                 if ( m_Path )
@@ -65,11 +65,11 @@ namespace Path3D
                     // Layout per point: smoothing distances (6 values, or 1 when
                     // m_PTP_OneSmoothingDistance is set), then lead offsets (6, or 1 when
                     // m_PTP_OneLeadOffset is set). Ramps follow after all points.
-                    for ( int point = 1; point <= spline.a(); point++ )
+                    for ( int point = 1; point <= spline.PointCount(); point++ )
                     {
                         // Takes the same value as the first smoothing distance of this point,
                         // because the index is not advanced until inside the next loop.
-                        spline.E()[point] = optimizer.b()[i];
+                        spline.SmoothingDistance()[point] = optimizer.b()[i];
                         for ( int axis = 0; axis < 6; axis++ )
                         {
                             m_PTP_SmoothingDistance[point, axis] = optimizer.b()[i];
@@ -79,7 +79,7 @@ namespace Path3D
                             // is used up per point.
                             if ( m_PTP_OneSmoothingDistance )
                             {
-                                for ( int row = 1; row <= spline.a(); row++ )
+                                for ( int row = 1; row <= spline.PointCount(); row++ )
                                 {
                                     for ( int col = 0; col < 6; col++ )
                                     {
@@ -98,7 +98,7 @@ namespace Path3D
                             i = i + 1;
                             if ( m_PTP_OneLeadOffset )
                             {
-                                for ( int row = 1; row <= spline.a(); row++ )
+                                for ( int row = 1; row <= spline.PointCount(); row++ )
                                 {
                                     for ( int col = 0; col < 6; col++ )
                                     {
@@ -118,19 +118,19 @@ namespace Path3D
 
                 // spline.A() trailing values are read into spline.b() and then subtracted from
                 // every via point of each axis.
-                for ( int axis = 0; axis < spline.A(); axis++ )
+                for ( int axis = 0; axis < spline.AxisCount(); axis++ )
                 {
-                    spline.b()[axis] = optimizer.b()[i];
+                    spline.StartTangent()[axis] = optimizer.b()[i];
                     i = i + 1;
                 }
-                for ( int point = 1; point <= spline.a(); point++ )
+                for ( int point = 1; point <= spline.PointCount(); point++ )
                 {
-                    for ( int axis = 0; axis < spline.A(); axis++ )
+                    for ( int axis = 0; axis < spline.AxisCount(); axis++ )
                     {
                         // Subtracts after the via points were loaded above, so the result is the
                         // via point relative to the value just read. Reordering these loops would
                         // subtract from stale data.
-                        spline.c()[axis].Values()[point] -= spline.b()[axis];
+                        spline.AxisSplines()[axis].Values()[point] -= spline.StartTangent()[axis];
                     }
                 }
                 if ( m_Path )
@@ -169,24 +169,24 @@ namespace Path3D
             {
                 // Parameter span from the first to the last via point of axis 0. Every sample is
                 // located at NormalizedPositions[sample] * m_ParameterLength along it.
-                m_ParameterLength = spline.c()[0].Knots()[spline.a()] - spline.c()[0].Knots()[1];
+                m_ParameterLength = spline.AxisSplines()[0].Knots()[spline.PointCount()] - spline.AxisSplines()[0].Knots()[1];
                 // Seeds the second joint at pi/2 before the first inverse kinematics. robot.q is
                 // set from joints before inv_kine is called.
                 joints[1] = 1.570796326794895;
 
-                for ( int point = 1; point <= spline.a(); point++ )
+                for ( int point = 1; point <= spline.PointCount(); point++ )
                 {
                     // The rotation splines take their parameter positions from axis 0, so all six
                     // pose splines share the same knots before the lead offsets are added.
-                    spline1D_ROT_X.Knots()[point] = spline.c()[0].Knots()[point];
+                    spline1D_ROT_X.Knots()[point] = spline.AxisSplines()[0].Knots()[point];
                     spline1D_ROT_Y.Knots()[point] = spline1D_ROT_X.Knots()[point];
                     spline1D_ROT_Z.Knots()[point] = spline1D_ROT_X.Knots()[point];
                     for ( int axis = 0; axis < 3; axis++ )
                     {
                         // Lead offsets shift each axis's knot position independently. Columns 3 to
                         // 5 shift the rotation splines.
-                        spline.c()[axis].Knots()[point] += m_PTP_LeadOffset[point, axis];
-                        spline.c()[axis].SmoothingDistance()[point] = m_PTP_SmoothingDistance[point, axis];
+                        spline.AxisSplines()[axis].Knots()[point] += m_PTP_LeadOffset[point, axis];
+                        spline.AxisSplines()[axis].SmoothingDistance()[point] = m_PTP_SmoothingDistance[point, axis];
                     }
                     spline1D_ROT_X.Knots()[point] += m_PTP_LeadOffset[point, 3];
                     spline1D_ROT_Y.Knots()[point] += m_PTP_LeadOffset[point, 4];
@@ -194,7 +194,7 @@ namespace Path3D
                     // && binds tighter than ||. This is true for OptimalHybrid3530, or for m_PTP
                     // together with a 3550 joint spline. Otherwise the rotation smoothing comes
                     // from spline.E().
-                    if ( spline.B() == SplineTypes.OptimalHybrid3530 || m_PTP && spline_q[0].InterpolationType() == SplineTypes.OptimalHybrid3550 )
+                    if ( spline.InterpolationType() == SplineTypes.OptimalHybrid3530 || m_PTP && spline_q[0].InterpolationType() == SplineTypes.OptimalHybrid3550 )
                     {
                         spline1D_ROT_X.SmoothingDistance()[point] = m_PTP_SmoothingDistance[point, 3];
                         spline1D_ROT_Y.SmoothingDistance()[point] = m_PTP_SmoothingDistance[point, 4];
@@ -204,13 +204,13 @@ namespace Path3D
                     {
                         // End points keep spline.E() unchanged. Inner points are clamped to at
                         // least 1.
-                        if ( point == 1 || point == spline.a() )
+                        if ( point == 1 || point == spline.PointCount() )
                         {
-                            spline1D_ROT_X.SmoothingDistance()[point] = spline.E()[point];
+                            spline1D_ROT_X.SmoothingDistance()[point] = spline.SmoothingDistance()[point];
                         }
                         else
                         {
-                            spline1D_ROT_X.SmoothingDistance()[point] = Math.Max(spline.E()[point], 1d);
+                            spline1D_ROT_X.SmoothingDistance()[point] = Math.Max(spline.SmoothingDistance()[point], 1d);
                         }
                         spline1D_ROT_Y.SmoothingDistance()[point] = spline1D_ROT_X.SmoothingDistance()[point];
                         spline1D_ROT_Z.SmoothingDistance()[point] = spline1D_ROT_X.SmoothingDistance()[point];
@@ -221,7 +221,7 @@ namespace Path3D
                     if ( m_PTP )
                     {
                         int k = point;
-                        if ( spline.a() >= 4 )
+                        if ( spline.PointCount() >= 4 )
                         {
                             if ( point == 1 )
                             {
@@ -229,7 +229,7 @@ namespace Path3D
                                 // values above were already set for it.
                                 continue;
                             }
-                            if ( point == spline.a() )
+                            if ( point == spline.PointCount() )
                             {
                                 // break, not continue: the last point has no joint knot. It also
                                 // ends this loop, which has already processed this point's
@@ -242,7 +242,7 @@ namespace Path3D
                         {
                             // Joint knot position is the axis-0 position with the axis-0 lead
                             // offset swapped for this axis's offset.
-                            spline_q[axis].Knots()[k] = spline.c()[0].Knots()[point] - m_PTP_LeadOffset[point, 0] + m_PTP_LeadOffset[point, axis];
+                            spline_q[axis].Knots()[k] = spline.AxisSplines()[0].Knots()[point] - m_PTP_LeadOffset[point, 0] + m_PTP_LeadOffset[point, axis];
                             // Joint knot positions must strictly increase. Equal or falling
                             // positions reject the candidate immediately, leaving the splines
                             // partly updated for the next call.
@@ -250,7 +250,7 @@ namespace Path3D
                             {
                                 return GlobalMembersPath3DForm.MAXDOUBLE;
                             }
-                            if ( spline.a() >= 4 )
+                            if ( spline.PointCount() >= 4 )
                             {
                                 // The smoothing distance of the first and last kept points is
                                 // forced equal across all axes to column 0.
@@ -258,7 +258,7 @@ namespace Path3D
                                 {
                                     m_PTP_SmoothingDistance[point, axis] = m_PTP_SmoothingDistance[point, 0];
                                 }
-                                if ( point == spline.a() - 1 && axis > 0 )
+                                if ( point == spline.PointCount() - 1 && axis > 0 )
                                 {
                                     m_PTP_SmoothingDistance[point, axis] = m_PTP_SmoothingDistance[point, 0];
                                 }
@@ -267,9 +267,9 @@ namespace Path3D
                         }
                         // Lowercase b() values of the Cartesian and rotation splines make up the
                         // pose that inv_kine turns into the joint values stored at knot k.
-                        pose[0] = spline.c()[0].Values()[point];
-                        pose[1] = spline.c()[1].Values()[point];
-                        pose[2] = spline.c()[2].Values()[point];
+                        pose[0] = spline.AxisSplines()[0].Values()[point];
+                        pose[1] = spline.AxisSplines()[1].Values()[point];
+                        pose[2] = spline.AxisSplines()[2].Values()[point];
                         pose[3] = spline1D_ROT_X.Values()[point];
                         pose[4] = spline1D_ROT_Y.Values()[point];
                         pose[5] = spline1D_ROT_Z.Values()[point];
@@ -285,7 +285,7 @@ namespace Path3D
                 }
                 // OptimalHybrid3550 sets both end values of the rotation splines to 1E+30. The
                 // other types set them to 0.
-                if ( spline.B() == SplineTypes.OptimalHybrid3550 )
+                if ( spline.InterpolationType() == SplineTypes.OptimalHybrid3550 )
                 {
                     spline1D_ROT_X.StartDerivative(1E+030);
                     spline1D_ROT_X.EndDerivative(1E+030);
@@ -313,7 +313,7 @@ namespace Path3D
                 {
                     // Any Cartesian or rotation spline that fails to calculate rejects the
                     // candidate. The rotation check uses ||, so it stops at the first failure.
-                    if ( spline.c()[axis].Calculate() != 0 )
+                    if ( spline.AxisSplines()[axis].Calculate() != 0 )
                     {
                         return GlobalMembersPath3DForm.MAXDOUBLE;
                     }
@@ -327,7 +327,7 @@ namespace Path3D
                     // Boundary conditions for the joint splines are taken from the Cartesian path
                     // at the edges of the blended span. The start edge is at B()[2] - E()[2]; the
                     // end edge is at B()[n-1] + E()[n-1], with n = spline.a().
-                    if ( spline.a() >= 4 )
+                    if ( spline.PointCount() >= 4 )
                     {
                         for ( int axis = 0; axis < 6; axis++ )
                         {
@@ -335,28 +335,28 @@ namespace Path3D
                             // kinematics.
                             joints[axis] = spline_q[axis].Values()[1];
                         }
-                        spline.c()[0].Evaluate(spline.c()[0].Knots()[2] - spline.E()[2]);
-                        spline.c()[1].Evaluate(spline.c()[0].Knots()[2] - spline.E()[2]);
-                        spline.c()[2].Evaluate(spline.c()[0].Knots()[2] - spline.E()[2]);
-                        spline1D_ROT_X.Evaluate(spline.c()[0].Knots()[2] - spline.E()[2]);
-                        spline1D_ROT_Y.Evaluate(spline.c()[0].Knots()[2] - spline.E()[2]);
-                        spline1D_ROT_Z.Evaluate(spline.c()[0].Knots()[2] - spline.E()[2]);
-                        pose[0] = spline.c()[0].Value();
-                        pose[1] = spline.c()[1].Value();
-                        pose[2] = spline.c()[2].Value();
+                        spline.AxisSplines()[0].Evaluate(spline.AxisSplines()[0].Knots()[2] - spline.SmoothingDistance()[2]);
+                        spline.AxisSplines()[1].Evaluate(spline.AxisSplines()[0].Knots()[2] - spline.SmoothingDistance()[2]);
+                        spline.AxisSplines()[2].Evaluate(spline.AxisSplines()[0].Knots()[2] - spline.SmoothingDistance()[2]);
+                        spline1D_ROT_X.Evaluate(spline.AxisSplines()[0].Knots()[2] - spline.SmoothingDistance()[2]);
+                        spline1D_ROT_Y.Evaluate(spline.AxisSplines()[0].Knots()[2] - spline.SmoothingDistance()[2]);
+                        spline1D_ROT_Z.Evaluate(spline.AxisSplines()[0].Knots()[2] - spline.SmoothingDistance()[2]);
+                        pose[0] = spline.AxisSplines()[0].Value();
+                        pose[1] = spline.AxisSplines()[1].Value();
+                        pose[2] = spline.AxisSplines()[2].Value();
                         pose[3] = spline1D_ROT_X.Value();
                         pose[4] = spline1D_ROT_Y.Value();
                         pose[5] = spline1D_ROT_Z.Value();
                         // The velocity is read at the same start edge.
-                        spline.c()[0].Evaluate(spline.c()[0].Knots()[2] - spline.E()[2]);
-                        spline.c()[1].Evaluate(spline.c()[0].Knots()[2] - spline.E()[2]);
-                        spline.c()[2].Evaluate(spline.c()[0].Knots()[2] - spline.E()[2]);
-                        spline1D_ROT_X.Evaluate(spline.c()[0].Knots()[2] - spline.E()[2]);
-                        spline1D_ROT_Y.Evaluate(spline.c()[0].Knots()[2] - spline.E()[2]);
-                        spline1D_ROT_Z.Evaluate(spline.c()[0].Knots()[2] - spline.E()[2]);
-                        poseVelocity[0] = spline.c()[0].FirstDerivative();
-                        poseVelocity[1] = spline.c()[1].FirstDerivative();
-                        poseVelocity[2] = spline.c()[2].FirstDerivative();
+                        spline.AxisSplines()[0].Evaluate(spline.AxisSplines()[0].Knots()[2] - spline.SmoothingDistance()[2]);
+                        spline.AxisSplines()[1].Evaluate(spline.AxisSplines()[0].Knots()[2] - spline.SmoothingDistance()[2]);
+                        spline.AxisSplines()[2].Evaluate(spline.AxisSplines()[0].Knots()[2] - spline.SmoothingDistance()[2]);
+                        spline1D_ROT_X.Evaluate(spline.AxisSplines()[0].Knots()[2] - spline.SmoothingDistance()[2]);
+                        spline1D_ROT_Y.Evaluate(spline.AxisSplines()[0].Knots()[2] - spline.SmoothingDistance()[2]);
+                        spline1D_ROT_Z.Evaluate(spline.AxisSplines()[0].Knots()[2] - spline.SmoothingDistance()[2]);
+                        poseVelocity[0] = spline.AxisSplines()[0].FirstDerivative();
+                        poseVelocity[1] = spline.AxisSplines()[1].FirstDerivative();
+                        poseVelocity[2] = spline.AxisSplines()[2].FirstDerivative();
                         poseVelocity[3] = spline1D_ROT_X.FirstDerivative();
                         poseVelocity[4] = spline1D_ROT_Y.FirstDerivative();
                         poseVelocity[5] = spline1D_ROT_Z.FirstDerivative();
@@ -385,21 +385,21 @@ namespace Path3D
                         {
                             joints[axis] = spline_q[axis].Values()[spline_q[axis].PointCount()];
                         }
-                        spline.c()[0].Evaluate(spline.c()[0].Knots()[spline.a() - 1] + spline.E()[spline.a() - 1]);
-                        spline.c()[1].Evaluate(spline.c()[0].Knots()[spline.a() - 1] + spline.E()[spline.a() - 1]);
-                        spline.c()[2].Evaluate(spline.c()[0].Knots()[spline.a() - 1] + spline.E()[spline.a() - 1]);
-                        spline1D_ROT_X.Evaluate(spline.c()[0].Knots()[spline.a() - 1] + spline.E()[spline.a() - 1]);
-                        spline1D_ROT_Y.Evaluate(spline.c()[0].Knots()[spline.a() - 1] + spline.E()[spline.a() - 1]);
-                        spline1D_ROT_Z.Evaluate(spline.c()[0].Knots()[spline.a() - 1] + spline.E()[spline.a() - 1]);
-                        pose[0] = spline.c()[0].Value();
-                        pose[1] = spline.c()[1].Value();
-                        pose[2] = spline.c()[2].Value();
+                        spline.AxisSplines()[0].Evaluate(spline.AxisSplines()[0].Knots()[spline.PointCount() - 1] + spline.SmoothingDistance()[spline.PointCount() - 1]);
+                        spline.AxisSplines()[1].Evaluate(spline.AxisSplines()[0].Knots()[spline.PointCount() - 1] + spline.SmoothingDistance()[spline.PointCount() - 1]);
+                        spline.AxisSplines()[2].Evaluate(spline.AxisSplines()[0].Knots()[spline.PointCount() - 1] + spline.SmoothingDistance()[spline.PointCount() - 1]);
+                        spline1D_ROT_X.Evaluate(spline.AxisSplines()[0].Knots()[spline.PointCount() - 1] + spline.SmoothingDistance()[spline.PointCount() - 1]);
+                        spline1D_ROT_Y.Evaluate(spline.AxisSplines()[0].Knots()[spline.PointCount() - 1] + spline.SmoothingDistance()[spline.PointCount() - 1]);
+                        spline1D_ROT_Z.Evaluate(spline.AxisSplines()[0].Knots()[spline.PointCount() - 1] + spline.SmoothingDistance()[spline.PointCount() - 1]);
+                        pose[0] = spline.AxisSplines()[0].Value();
+                        pose[1] = spline.AxisSplines()[1].Value();
+                        pose[2] = spline.AxisSplines()[2].Value();
                         pose[3] = spline1D_ROT_X.Value();
                         pose[4] = spline1D_ROT_Y.Value();
                         pose[5] = spline1D_ROT_Z.Value();
-                        poseVelocity[0] = spline.c()[0].FirstDerivative();
-                        poseVelocity[1] = spline.c()[1].FirstDerivative();
-                        poseVelocity[2] = spline.c()[2].FirstDerivative();
+                        poseVelocity[0] = spline.AxisSplines()[0].FirstDerivative();
+                        poseVelocity[1] = spline.AxisSplines()[1].FirstDerivative();
+                        poseVelocity[2] = spline.AxisSplines()[2].FirstDerivative();
                         poseVelocity[3] = spline1D_ROT_X.FirstDerivative();
                         poseVelocity[4] = spline1D_ROT_Y.FirstDerivative();
                         poseVelocity[5] = spline1D_ROT_Z.FirstDerivative();
@@ -440,16 +440,16 @@ namespace Path3D
                     // segments.
                     if ( m_FixedRangeOrientation == -2 )
                     {
-                        for ( int point = 1; point <= spline.a(); point++ )
+                        for ( int point = 1; point <= spline.PointCount(); point++ )
                         {
                             int k = point;
-                            if ( spline.a() >= 4 )
+                            if ( spline.PointCount() >= 4 )
                             {
                                 if ( point == 1 )
                                 {
                                     continue;
                                 }
-                                if ( point == spline.a() )
+                                if ( point == spline.PointCount() )
                                 {
                                     break;
                                 }
@@ -457,7 +457,7 @@ namespace Path3D
                             }
                             // Only knots 3 .. spline.a()-3 are changed, so the knots k-1 and k+1
                             // always exist.
-                            if ( k > 2 && k < spline.a() - 2 )
+                            if ( k > 2 && k < spline.PointCount() - 2 )
                             {
                                 for ( int axis = 0; axis < 6; axis++ )
                                 {
@@ -537,12 +537,12 @@ namespace Path3D
                         var peakVelocity = new double[6];
                         for ( int sample = 0; sample <= GlobalMembersPath3DForm.DIMPOINTS; sample += step )
                         {
-                            spline.c()[0].Evaluate(NormalizedPositions[sample] * m_ParameterLength);
-                            spline.c()[1].Evaluate(NormalizedPositions[sample] * m_ParameterLength);
-                            spline.c()[2].Evaluate(NormalizedPositions[sample] * m_ParameterLength);
-                            pose[0] = spline.c()[0].Value();
-                            pose[1] = spline.c()[1].Value();
-                            pose[2] = spline.c()[2].Value();
+                            spline.AxisSplines()[0].Evaluate(NormalizedPositions[sample] * m_ParameterLength);
+                            spline.AxisSplines()[1].Evaluate(NormalizedPositions[sample] * m_ParameterLength);
+                            spline.AxisSplines()[2].Evaluate(NormalizedPositions[sample] * m_ParameterLength);
+                            pose[0] = spline.AxisSplines()[0].Value();
+                            pose[1] = spline.AxisSplines()[1].Value();
+                            pose[2] = spline.AxisSplines()[2].Value();
                             spline1D_ROT_X.Evaluate(NormalizedPositions[sample] * m_ParameterLength);
                             pose[3] = spline1D_ROT_X.Value();
                             spline1D_ROT_Y.Evaluate(NormalizedPositions[sample] * m_ParameterLength);
@@ -554,24 +554,24 @@ namespace Path3D
                             // derivative times its square, plus the slope times
                             // AccelerationProfile*L/T^2.
                             scale = Velocities[sample] * m_ParameterLength / moveTime;
-                            poseVelocity[0] = spline.c()[0].FirstDerivative() * scale;
-                            poseVelocity[1] = spline.c()[1].FirstDerivative() * scale;
-                            poseVelocity[2] = spline.c()[2].FirstDerivative() * scale;
+                            poseVelocity[0] = spline.AxisSplines()[0].FirstDerivative() * scale;
+                            poseVelocity[1] = spline.AxisSplines()[1].FirstDerivative() * scale;
+                            poseVelocity[2] = spline.AxisSplines()[2].FirstDerivative() * scale;
                             poseVelocity[3] = spline1D_ROT_X.FirstDerivative() * scale;
                             poseVelocity[4] = spline1D_ROT_Y.FirstDerivative() * scale;
                             poseVelocity[5] = spline1D_ROT_Z.FirstDerivative() * scale;
                             scale = Velocities[sample] * m_ParameterLength / moveTime;
                             scale *= scale;
-                            poseAcceleration[0] = spline.c()[0].SecondDerivative() * scale;
-                            poseAcceleration[1] = spline.c()[1].SecondDerivative() * scale;
-                            poseAcceleration[2] = spline.c()[2].SecondDerivative() * scale;
+                            poseAcceleration[0] = spline.AxisSplines()[0].SecondDerivative() * scale;
+                            poseAcceleration[1] = spline.AxisSplines()[1].SecondDerivative() * scale;
+                            poseAcceleration[2] = spline.AxisSplines()[2].SecondDerivative() * scale;
                             poseAcceleration[3] = spline1D_ROT_X.SecondDerivative() * scale;
                             poseAcceleration[4] = spline1D_ROT_Y.SecondDerivative() * scale;
                             poseAcceleration[5] = spline1D_ROT_Z.SecondDerivative() * scale;
                             scale = AccelerationProfile[sample] * m_ParameterLength / (moveTime * moveTime);
-                            poseAcceleration[0] += spline.c()[0].FirstDerivative() * scale;
-                            poseAcceleration[1] += spline.c()[1].FirstDerivative() * scale;
-                            poseAcceleration[2] += spline.c()[2].FirstDerivative() * scale;
+                            poseAcceleration[0] += spline.AxisSplines()[0].FirstDerivative() * scale;
+                            poseAcceleration[1] += spline.AxisSplines()[1].FirstDerivative() * scale;
+                            poseAcceleration[2] += spline.AxisSplines()[2].FirstDerivative() * scale;
                             poseAcceleration[3] += spline1D_ROT_X.FirstDerivative() * scale;
                             poseAcceleration[4] += spline1D_ROT_Y.FirstDerivative() * scale;
                             poseAcceleration[5] += spline1D_ROT_Z.FirstDerivative() * scale;
@@ -616,14 +616,14 @@ namespace Path3D
                             // kinematics without PTP, or outside the blended span. Inside the span
                             // the joint splines are read directly. The edges are measured relative
                             // to via point 1, because samples start at 0.
-                            if ( !m_PTP || spline.a() >= 4 && (NormalizedPositions[sample] * m_ParameterLength < spline.c()[0].Knots()[2] - spline.c()[0].Knots()[1] - spline.E()[2] || NormalizedPositions[sample] * m_ParameterLength > spline.c()[0].Knots()[spline.a() - 1] - spline.c()[0].Knots()[1] + spline.E()[spline.a() - 1]) )
+                            if ( !m_PTP || spline.PointCount() >= 4 && (NormalizedPositions[sample] * m_ParameterLength < spline.AxisSplines()[0].Knots()[2] - spline.AxisSplines()[0].Knots()[1] - spline.SmoothingDistance()[2] || NormalizedPositions[sample] * m_ParameterLength > spline.AxisSplines()[0].Knots()[spline.PointCount() - 1] - spline.AxisSplines()[0].Knots()[1] + spline.SmoothingDistance()[spline.PointCount() - 1]) )
                             {
-                                spline.c()[0].Evaluate(NormalizedPositions[sample] * m_ParameterLength);
-                                spline.c()[1].Evaluate(NormalizedPositions[sample] * m_ParameterLength);
-                                spline.c()[2].Evaluate(NormalizedPositions[sample] * m_ParameterLength);
-                                pose[0] = spline.c()[0].Value();
-                                pose[1] = spline.c()[1].Value();
-                                pose[2] = spline.c()[2].Value();
+                                spline.AxisSplines()[0].Evaluate(NormalizedPositions[sample] * m_ParameterLength);
+                                spline.AxisSplines()[1].Evaluate(NormalizedPositions[sample] * m_ParameterLength);
+                                spline.AxisSplines()[2].Evaluate(NormalizedPositions[sample] * m_ParameterLength);
+                                pose[0] = spline.AxisSplines()[0].Value();
+                                pose[1] = spline.AxisSplines()[1].Value();
+                                pose[2] = spline.AxisSplines()[2].Value();
                                 spline1D_ROT_X.Evaluate(NormalizedPositions[sample] * m_ParameterLength);
                                 pose[3] = spline1D_ROT_X.Value();
                                 spline1D_ROT_Y.Evaluate(NormalizedPositions[sample] * m_ParameterLength);
@@ -631,24 +631,24 @@ namespace Path3D
                                 spline1D_ROT_Z.Evaluate(NormalizedPositions[sample] * m_ParameterLength);
                                 pose[5] = spline1D_ROT_Z.Value();
                                 scale = Velocities[sample] * m_ParameterLength / moveTime;
-                                poseVelocity[0] = spline.c()[0].FirstDerivative() * scale;
-                                poseVelocity[1] = spline.c()[1].FirstDerivative() * scale;
-                                poseVelocity[2] = spline.c()[2].FirstDerivative() * scale;
+                                poseVelocity[0] = spline.AxisSplines()[0].FirstDerivative() * scale;
+                                poseVelocity[1] = spline.AxisSplines()[1].FirstDerivative() * scale;
+                                poseVelocity[2] = spline.AxisSplines()[2].FirstDerivative() * scale;
                                 poseVelocity[3] = spline1D_ROT_X.FirstDerivative() * scale;
                                 poseVelocity[4] = spline1D_ROT_Y.FirstDerivative() * scale;
                                 poseVelocity[5] = spline1D_ROT_Z.FirstDerivative() * scale;
                                 scale = Velocities[sample] * m_ParameterLength / moveTime;
                                 scale *= scale;
-                                poseAcceleration[0] = spline.c()[0].SecondDerivative() * scale;
-                                poseAcceleration[1] = spline.c()[1].SecondDerivative() * scale;
-                                poseAcceleration[2] = spline.c()[2].SecondDerivative() * scale;
+                                poseAcceleration[0] = spline.AxisSplines()[0].SecondDerivative() * scale;
+                                poseAcceleration[1] = spline.AxisSplines()[1].SecondDerivative() * scale;
+                                poseAcceleration[2] = spline.AxisSplines()[2].SecondDerivative() * scale;
                                 poseAcceleration[3] = spline1D_ROT_X.SecondDerivative() * scale;
                                 poseAcceleration[4] = spline1D_ROT_Y.SecondDerivative() * scale;
                                 poseAcceleration[5] = spline1D_ROT_Z.SecondDerivative() * scale;
                                 scale = AccelerationProfile[sample] * m_ParameterLength / (moveTime * moveTime);
-                                poseAcceleration[0] += spline.c()[0].FirstDerivative() * scale;
-                                poseAcceleration[1] += spline.c()[1].FirstDerivative() * scale;
-                                poseAcceleration[2] += spline.c()[2].FirstDerivative() * scale;
+                                poseAcceleration[0] += spline.AxisSplines()[0].FirstDerivative() * scale;
+                                poseAcceleration[1] += spline.AxisSplines()[1].FirstDerivative() * scale;
+                                poseAcceleration[2] += spline.AxisSplines()[2].FirstDerivative() * scale;
                                 poseAcceleration[3] += spline1D_ROT_X.FirstDerivative() * scale;
                                 poseAcceleration[4] += spline1D_ROT_Y.FirstDerivative() * scale;
                                 poseAcceleration[5] += spline1D_ROT_Z.FirstDerivative() * scale;
@@ -703,14 +703,14 @@ namespace Path3D
                     {
                         for ( int sample = 0; sample <= GlobalMembersPath3DForm.DIMPOINTS; sample += step )
                         {
-                            if ( !m_PTP || spline.a() >= 4 && (NormalizedPositions[sample] * m_ParameterLength < spline.c()[0].Knots()[2] - spline.c()[0].Knots()[1] - spline.E()[2] || NormalizedPositions[sample] * m_ParameterLength > spline.c()[0].Knots()[spline.a() - 1] - spline.c()[0].Knots()[1] + spline.E()[spline.a() - 1]) )
+                            if ( !m_PTP || spline.PointCount() >= 4 && (NormalizedPositions[sample] * m_ParameterLength < spline.AxisSplines()[0].Knots()[2] - spline.AxisSplines()[0].Knots()[1] - spline.SmoothingDistance()[2] || NormalizedPositions[sample] * m_ParameterLength > spline.AxisSplines()[0].Knots()[spline.PointCount() - 1] - spline.AxisSplines()[0].Knots()[1] + spline.SmoothingDistance()[spline.PointCount() - 1]) )
                             {
-                                spline.c()[0].Evaluate(NormalizedPositions[sample] * m_ParameterLength);
-                                spline.c()[1].Evaluate(NormalizedPositions[sample] * m_ParameterLength);
-                                spline.c()[2].Evaluate(NormalizedPositions[sample] * m_ParameterLength);
-                                pose[0] = spline.c()[0].Value();
-                                pose[1] = spline.c()[1].Value();
-                                pose[2] = spline.c()[2].Value();
+                                spline.AxisSplines()[0].Evaluate(NormalizedPositions[sample] * m_ParameterLength);
+                                spline.AxisSplines()[1].Evaluate(NormalizedPositions[sample] * m_ParameterLength);
+                                spline.AxisSplines()[2].Evaluate(NormalizedPositions[sample] * m_ParameterLength);
+                                pose[0] = spline.AxisSplines()[0].Value();
+                                pose[1] = spline.AxisSplines()[1].Value();
+                                pose[2] = spline.AxisSplines()[2].Value();
                                 spline1D_ROT_X.Evaluate(NormalizedPositions[sample] * m_ParameterLength);
                                 pose[3] = spline1D_ROT_X.Value();
                                 spline1D_ROT_Y.Evaluate(NormalizedPositions[sample] * m_ParameterLength);
@@ -718,24 +718,24 @@ namespace Path3D
                                 spline1D_ROT_Z.Evaluate(NormalizedPositions[sample] * m_ParameterLength);
                                 pose[5] = spline1D_ROT_Z.Value();
                                 scale = Velocities[sample] * m_ParameterLength / moveTime;
-                                poseVelocity[0] = spline.c()[0].FirstDerivative() * scale;
-                                poseVelocity[1] = spline.c()[1].FirstDerivative() * scale;
-                                poseVelocity[2] = spline.c()[2].FirstDerivative() * scale;
+                                poseVelocity[0] = spline.AxisSplines()[0].FirstDerivative() * scale;
+                                poseVelocity[1] = spline.AxisSplines()[1].FirstDerivative() * scale;
+                                poseVelocity[2] = spline.AxisSplines()[2].FirstDerivative() * scale;
                                 poseVelocity[3] = spline1D_ROT_X.FirstDerivative() * scale;
                                 poseVelocity[4] = spline1D_ROT_Y.FirstDerivative() * scale;
                                 poseVelocity[5] = spline1D_ROT_Z.FirstDerivative() * scale;
                                 scale = Velocities[sample] * m_ParameterLength / moveTime;
                                 scale *= scale;
-                                poseAcceleration[0] = spline.c()[0].SecondDerivative() * scale;
-                                poseAcceleration[1] = spline.c()[1].SecondDerivative() * scale;
-                                poseAcceleration[2] = spline.c()[2].SecondDerivative() * scale;
+                                poseAcceleration[0] = spline.AxisSplines()[0].SecondDerivative() * scale;
+                                poseAcceleration[1] = spline.AxisSplines()[1].SecondDerivative() * scale;
+                                poseAcceleration[2] = spline.AxisSplines()[2].SecondDerivative() * scale;
                                 poseAcceleration[3] = spline1D_ROT_X.SecondDerivative() * scale;
                                 poseAcceleration[4] = spline1D_ROT_Y.SecondDerivative() * scale;
                                 poseAcceleration[5] = spline1D_ROT_Z.SecondDerivative() * scale;
                                 scale = AccelerationProfile[sample] * m_ParameterLength / (moveTime * moveTime);
-                                poseAcceleration[0] += spline.c()[0].FirstDerivative() * scale;
-                                poseAcceleration[1] += spline.c()[1].FirstDerivative() * scale;
-                                poseAcceleration[2] += spline.c()[2].FirstDerivative() * scale;
+                                poseAcceleration[0] += spline.AxisSplines()[0].FirstDerivative() * scale;
+                                poseAcceleration[1] += spline.AxisSplines()[1].FirstDerivative() * scale;
+                                poseAcceleration[2] += spline.AxisSplines()[2].FirstDerivative() * scale;
                                 poseAcceleration[3] += spline1D_ROT_X.FirstDerivative() * scale;
                                 poseAcceleration[4] += spline1D_ROT_Y.FirstDerivative() * scale;
                                 poseAcceleration[5] += spline1D_ROT_Z.FirstDerivative() * scale;
@@ -809,26 +809,26 @@ namespace Path3D
                 // Every sample 0..4000 is stored, not every tenth.
                 for ( int sample = 0; sample <= GlobalMembersPath3DForm.DIMPOINTS; sample++ )
                 {
-                    if ( !m_PTP || spline.a() >= 4 && (NormalizedPositions[sample] * m_ParameterLength < spline.c()[0].Knots()[2] - spline.c()[0].Knots()[1] - spline.E()[2] || NormalizedPositions[sample] * m_ParameterLength > spline.c()[0].Knots()[spline.a() - 1] - spline.c()[0].Knots()[1] + spline.E()[spline.a() - 1]) )
+                    if ( !m_PTP || spline.PointCount() >= 4 && (NormalizedPositions[sample] * m_ParameterLength < spline.AxisSplines()[0].Knots()[2] - spline.AxisSplines()[0].Knots()[1] - spline.SmoothingDistance()[2] || NormalizedPositions[sample] * m_ParameterLength > spline.AxisSplines()[0].Knots()[spline.PointCount() - 1] - spline.AxisSplines()[0].Knots()[1] + spline.SmoothingDistance()[spline.PointCount() - 1]) )
                     {
-                        spline.c()[0].Evaluate(NormalizedPositions[sample] * m_ParameterLength);
-                        spline.c()[1].Evaluate(NormalizedPositions[sample] * m_ParameterLength);
-                        spline.c()[2].Evaluate(NormalizedPositions[sample] * m_ParameterLength);
+                        spline.AxisSplines()[0].Evaluate(NormalizedPositions[sample] * m_ParameterLength);
+                        spline.AxisSplines()[1].Evaluate(NormalizedPositions[sample] * m_ParameterLength);
+                        spline.AxisSplines()[2].Evaluate(NormalizedPositions[sample] * m_ParameterLength);
                         // Columns 0 and 1 both hold the axis-0 pose value. Columns 2..6 hold the
                         // rest of the pose, and 7..12 the joints.
-                        m_pointPairs[bufferIndex, sample, 0] = Convert.ToSingle(spline.c()[0].Value());
-                        m_pointPairs[bufferIndex, sample, 1] = Convert.ToSingle(spline.c()[0].Value());
-                        m_pointPairs[bufferIndex, sample, 2] = Convert.ToSingle(spline.c()[1].Value());
-                        m_pointPairs[bufferIndex, sample, 3] = Convert.ToSingle(spline.c()[2].Value());
+                        m_pointPairs[bufferIndex, sample, 0] = Convert.ToSingle(spline.AxisSplines()[0].Value());
+                        m_pointPairs[bufferIndex, sample, 1] = Convert.ToSingle(spline.AxisSplines()[0].Value());
+                        m_pointPairs[bufferIndex, sample, 2] = Convert.ToSingle(spline.AxisSplines()[1].Value());
+                        m_pointPairs[bufferIndex, sample, 3] = Convert.ToSingle(spline.AxisSplines()[2].Value());
                         spline1D_ROT_X.Evaluate(NormalizedPositions[sample] * m_ParameterLength);
                         m_pointPairs[bufferIndex, sample, 4] = Convert.ToSingle(spline1D_ROT_X.Value());
                         spline1D_ROT_Y.Evaluate(NormalizedPositions[sample] * m_ParameterLength);
                         m_pointPairs[bufferIndex, sample, 5] = Convert.ToSingle(spline1D_ROT_Y.Value());
                         spline1D_ROT_Z.Evaluate(NormalizedPositions[sample] * m_ParameterLength);
                         m_pointPairs[bufferIndex, sample, 6] = Convert.ToSingle(spline1D_ROT_Z.Value());
-                        pose[0] = spline.c()[0].Value();
-                        pose[1] = spline.c()[1].Value();
-                        pose[2] = spline.c()[2].Value();
+                        pose[0] = spline.AxisSplines()[0].Value();
+                        pose[1] = spline.AxisSplines()[1].Value();
+                        pose[2] = spline.AxisSplines()[2].Value();
                         pose[3] = spline1D_ROT_X.Value();
                         pose[4] = spline1D_ROT_Y.Value();
                         pose[5] = spline1D_ROT_Z.Value();
@@ -868,14 +868,14 @@ namespace Path3D
                     for ( int sample = 0; sample <= GlobalMembersPath3DForm.DIMPOINTS; sample += step )
                     {
                         DenseVector torque;
-                        if ( !m_PTP || spline.a() >= 4 && (NormalizedPositions[sample] * m_ParameterLength < spline.c()[0].Knots()[2] - spline.c()[0].Knots()[1] - spline.E()[2] || NormalizedPositions[sample] * m_ParameterLength > spline.c()[0].Knots()[spline.a() - 1] - spline.c()[0].Knots()[1] + spline.E()[spline.a() - 1]) )
+                        if ( !m_PTP || spline.PointCount() >= 4 && (NormalizedPositions[sample] * m_ParameterLength < spline.AxisSplines()[0].Knots()[2] - spline.AxisSplines()[0].Knots()[1] - spline.SmoothingDistance()[2] || NormalizedPositions[sample] * m_ParameterLength > spline.AxisSplines()[0].Knots()[spline.PointCount() - 1] - spline.AxisSplines()[0].Knots()[1] + spline.SmoothingDistance()[spline.PointCount() - 1]) )
                         {
-                            spline.c()[0].Evaluate(NormalizedPositions[sample] * m_ParameterLength);
-                            spline.c()[1].Evaluate(NormalizedPositions[sample] * m_ParameterLength);
-                            spline.c()[2].Evaluate(NormalizedPositions[sample] * m_ParameterLength);
-                            pose[0] = spline.c()[0].Value();
-                            pose[1] = spline.c()[1].Value();
-                            pose[2] = spline.c()[2].Value();
+                            spline.AxisSplines()[0].Evaluate(NormalizedPositions[sample] * m_ParameterLength);
+                            spline.AxisSplines()[1].Evaluate(NormalizedPositions[sample] * m_ParameterLength);
+                            spline.AxisSplines()[2].Evaluate(NormalizedPositions[sample] * m_ParameterLength);
+                            pose[0] = spline.AxisSplines()[0].Value();
+                            pose[1] = spline.AxisSplines()[1].Value();
+                            pose[2] = spline.AxisSplines()[2].Value();
                             spline1D_ROT_X.Evaluate(NormalizedPositions[sample] * m_ParameterLength);
                             pose[3] = spline1D_ROT_X.Value();
                             spline1D_ROT_Y.Evaluate(NormalizedPositions[sample] * m_ParameterLength);
@@ -883,24 +883,24 @@ namespace Path3D
                             spline1D_ROT_Z.Evaluate(NormalizedPositions[sample] * m_ParameterLength);
                             pose[5] = spline1D_ROT_Z.Value();
                             scale = Velocities[sample] * m_ParameterLength / moveTime;
-                            poseVelocity[0] = spline.c()[0].FirstDerivative() * scale;
-                            poseVelocity[1] = spline.c()[1].FirstDerivative() * scale;
-                            poseVelocity[2] = spline.c()[2].FirstDerivative() * scale;
+                            poseVelocity[0] = spline.AxisSplines()[0].FirstDerivative() * scale;
+                            poseVelocity[1] = spline.AxisSplines()[1].FirstDerivative() * scale;
+                            poseVelocity[2] = spline.AxisSplines()[2].FirstDerivative() * scale;
                             poseVelocity[3] = spline1D_ROT_X.FirstDerivative() * scale;
                             poseVelocity[4] = spline1D_ROT_Y.FirstDerivative() * scale;
                             poseVelocity[5] = spline1D_ROT_Z.FirstDerivative() * scale;
                             scale = Velocities[sample] * m_ParameterLength / moveTime;
                             scale *= scale;
-                            poseAcceleration[0] = spline.c()[0].SecondDerivative() * scale;
-                            poseAcceleration[1] = spline.c()[1].SecondDerivative() * scale;
-                            poseAcceleration[2] = spline.c()[2].SecondDerivative() * scale;
+                            poseAcceleration[0] = spline.AxisSplines()[0].SecondDerivative() * scale;
+                            poseAcceleration[1] = spline.AxisSplines()[1].SecondDerivative() * scale;
+                            poseAcceleration[2] = spline.AxisSplines()[2].SecondDerivative() * scale;
                             poseAcceleration[3] = spline1D_ROT_X.SecondDerivative() * scale;
                             poseAcceleration[4] = spline1D_ROT_Y.SecondDerivative() * scale;
                             poseAcceleration[5] = spline1D_ROT_Z.SecondDerivative() * scale;
                             scale = AccelerationProfile[sample] * m_ParameterLength / (moveTime * moveTime);
-                            poseAcceleration[0] += spline.c()[0].FirstDerivative() * scale;
-                            poseAcceleration[1] += spline.c()[1].FirstDerivative() * scale;
-                            poseAcceleration[2] += spline.c()[2].FirstDerivative() * scale;
+                            poseAcceleration[0] += spline.AxisSplines()[0].FirstDerivative() * scale;
+                            poseAcceleration[1] += spline.AxisSplines()[1].FirstDerivative() * scale;
+                            poseAcceleration[2] += spline.AxisSplines()[2].FirstDerivative() * scale;
                             poseAcceleration[3] += spline1D_ROT_X.FirstDerivative() * scale;
                             poseAcceleration[4] += spline1D_ROT_Y.FirstDerivative() * scale;
                             poseAcceleration[5] += spline1D_ROT_Z.FirstDerivative() * scale;
@@ -1092,14 +1092,14 @@ namespace Path3D
                 {
                     for ( int sample = 0; sample <= GlobalMembersPath3DForm.DIMPOINTS; sample += step )
                     {
-                        if ( !m_PTP || spline.a() >= 4 && (NormalizedPositions[sample] * m_ParameterLength < spline.c()[0].Knots()[2] - spline.c()[0].Knots()[1] - spline.E()[2] || NormalizedPositions[sample] * m_ParameterLength > spline.c()[0].Knots()[spline.a() - 1] - spline.c()[0].Knots()[1] + spline.E()[spline.a() - 1]) )
+                        if ( !m_PTP || spline.PointCount() >= 4 && (NormalizedPositions[sample] * m_ParameterLength < spline.AxisSplines()[0].Knots()[2] - spline.AxisSplines()[0].Knots()[1] - spline.SmoothingDistance()[2] || NormalizedPositions[sample] * m_ParameterLength > spline.AxisSplines()[0].Knots()[spline.PointCount() - 1] - spline.AxisSplines()[0].Knots()[1] + spline.SmoothingDistance()[spline.PointCount() - 1]) )
                         {
-                            spline.c()[0].Evaluate(NormalizedPositions[sample] * m_ParameterLength);
-                            spline.c()[1].Evaluate(NormalizedPositions[sample] * m_ParameterLength);
-                            spline.c()[2].Evaluate(NormalizedPositions[sample] * m_ParameterLength);
-                            pose[0] = spline.c()[0].Value();
-                            pose[1] = spline.c()[1].Value();
-                            pose[2] = spline.c()[2].Value();
+                            spline.AxisSplines()[0].Evaluate(NormalizedPositions[sample] * m_ParameterLength);
+                            spline.AxisSplines()[1].Evaluate(NormalizedPositions[sample] * m_ParameterLength);
+                            spline.AxisSplines()[2].Evaluate(NormalizedPositions[sample] * m_ParameterLength);
+                            pose[0] = spline.AxisSplines()[0].Value();
+                            pose[1] = spline.AxisSplines()[1].Value();
+                            pose[2] = spline.AxisSplines()[2].Value();
                             spline1D_ROT_X.Evaluate(NormalizedPositions[sample] * m_ParameterLength);
                             pose[3] = spline1D_ROT_X.Value();
                             spline1D_ROT_Y.Evaluate(NormalizedPositions[sample] * m_ParameterLength);
@@ -1107,24 +1107,24 @@ namespace Path3D
                             spline1D_ROT_Z.Evaluate(NormalizedPositions[sample] * m_ParameterLength);
                             pose[5] = spline1D_ROT_Z.Value();
                             scale = Velocities[sample] * m_ParameterLength / moveTime;
-                            poseVelocity[0] = spline.c()[0].FirstDerivative() * scale;
-                            poseVelocity[1] = spline.c()[1].FirstDerivative() * scale;
-                            poseVelocity[2] = spline.c()[2].FirstDerivative() * scale;
+                            poseVelocity[0] = spline.AxisSplines()[0].FirstDerivative() * scale;
+                            poseVelocity[1] = spline.AxisSplines()[1].FirstDerivative() * scale;
+                            poseVelocity[2] = spline.AxisSplines()[2].FirstDerivative() * scale;
                             poseVelocity[3] = spline1D_ROT_X.FirstDerivative() * scale;
                             poseVelocity[4] = spline1D_ROT_Y.FirstDerivative() * scale;
                             poseVelocity[5] = spline1D_ROT_Z.FirstDerivative() * scale;
                             scale = Velocities[sample] * m_ParameterLength / moveTime;
                             scale *= scale;
-                            poseAcceleration[0] = spline.c()[0].SecondDerivative() * scale;
-                            poseAcceleration[1] = spline.c()[1].SecondDerivative() * scale;
-                            poseAcceleration[2] = spline.c()[2].SecondDerivative() * scale;
+                            poseAcceleration[0] = spline.AxisSplines()[0].SecondDerivative() * scale;
+                            poseAcceleration[1] = spline.AxisSplines()[1].SecondDerivative() * scale;
+                            poseAcceleration[2] = spline.AxisSplines()[2].SecondDerivative() * scale;
                             poseAcceleration[3] = spline1D_ROT_X.SecondDerivative() * scale;
                             poseAcceleration[4] = spline1D_ROT_Y.SecondDerivative() * scale;
                             poseAcceleration[5] = spline1D_ROT_Z.SecondDerivative() * scale;
                             scale = AccelerationProfile[sample] * m_ParameterLength / (moveTime * moveTime);
-                            poseAcceleration[0] += spline.c()[0].FirstDerivative() * scale;
-                            poseAcceleration[1] += spline.c()[1].FirstDerivative() * scale;
-                            poseAcceleration[2] += spline.c()[2].FirstDerivative() * scale;
+                            poseAcceleration[0] += spline.AxisSplines()[0].FirstDerivative() * scale;
+                            poseAcceleration[1] += spline.AxisSplines()[1].FirstDerivative() * scale;
+                            poseAcceleration[2] += spline.AxisSplines()[2].FirstDerivative() * scale;
                             poseAcceleration[3] += spline1D_ROT_X.FirstDerivative() * scale;
                             poseAcceleration[4] += spline1D_ROT_Y.FirstDerivative() * scale;
                             poseAcceleration[5] += spline1D_ROT_Z.FirstDerivative() * scale;

@@ -27,17 +27,17 @@ namespace Path3D
             paramIndex = 0;
             // Unpacks the optimizer vector in a fixed order, and paramIndex runs across every section, so
             // reordering any section here shifts every value read after it.
-            for (point = 1; point <= spline.a(); point++)
+            for (point = 1; point <= spline.PointCount(); point++)
             {
-                for (i = 0; i < spline.A(); i++)
+                for (i = 0; i < spline.AxisCount(); i++)
                 {
-                    spline.c()[i].Values()[point] = IOptimization.b()[paramIndex];
+                    spline.AxisSplines()[i].Values()[point] = IOptimization.b()[paramIndex];
                     paramIndex++;
                 }
                 // The per-axis values sit right after the spline.A() values of the same point, so
                 // for each point the slice holds spline.A() entries and then the same number of
                 // rotation entries.
-                for (j = 0; j < spline.A(); paramIndex++, j++)
+                for (j = 0; j < spline.AxisCount(); paramIndex++, j++)
                 {
                     // Only j = 0, 1 and 2 are stored, but paramIndex still steps once for every j, so those
                     // slots are used up even when spline.A() is above three.
@@ -56,7 +56,7 @@ namespace Path3D
                 }
             }
             bool recalculated = false;
-            var splineType = spline.B();
+            var splineType = spline.InterpolationType();
             // Smoothing distances, lead offsets, ramps and the global offset are only part of the
             // vector for these spline types; for any other type paramIndex stops after the point values.
             if (splineType == SiMoPoly.SplineTypes.CSP_C2 || splineType == SiMoPoly.SplineTypes.CSP_QUINTIC || splineType == SiMoPoly.SplineTypes.SINGULARITY_COMPENSATION)
@@ -65,11 +65,11 @@ namespace Path3D
                 // offsets, and the ramps add two more values at the end.
                 if (m_Path)
                 {
-                    for (point = 1; point <= spline.a(); point++)
+                    for (point = 1; point <= spline.PointCount(); point++)
                     {
                         // spline.E() takes the same value as the first smoothing distance of this
                         // point, because it is read before paramIndex moves on.
-                        spline.E()[point] = IOptimization.b()[paramIndex];
+                        spline.SmoothingDistance()[point] = IOptimization.b()[paramIndex];
                         for (j = 0; j < 6; j++)
                         {
                             m_PTP_SmoothingDistance[point, j] = IOptimization.b()[paramIndex];
@@ -79,7 +79,7 @@ namespace Path3D
                             // the break stops further reads for this point.
                             if (m_PTP_OneSmoothingDistance)
                             {
-                                for (i = 1; i <= spline.a(); i++)
+                                for (i = 1; i <= spline.PointCount(); i++)
                                 {
                                     for (ir = 0; ir < 6; ir++)
                                         m_PTP_SmoothingDistance[i, ir] = m_PTP_SmoothingDistance[i, 0];
@@ -99,7 +99,7 @@ namespace Path3D
                             // over all columns of every point.
                             if (m_PTP_OneLeadOffset)
                             {
-                                for (i = 1; i <= spline.a(); i++)
+                                for (i = 1; i <= spline.PointCount(); i++)
                                 {
                                     for (ir = 0; ir < 6; ir++)
                                         m_PTP_LeadOffset[i, ir] = m_PTP_LeadOffset[i, 0];
@@ -116,17 +116,17 @@ namespace Path3D
                 }
                 // These spline.A() values are a shared offset, and they are subtracted from every
                 // point below, so the optimizer is working relative to them.
-                for (i = 0; i < spline.A(); i++)
+                for (i = 0; i < spline.AxisCount(); i++)
                 {
-                    spline.b()[i] = IOptimization.b()[paramIndex];
+                    spline.StartTangent()[i] = IOptimization.b()[paramIndex];
                     paramIndex++;
                 }
                 // The subtraction has to run after every point has been written, or some points
                 // would be shifted and others not.
-                for (point = 1; point <= spline.a(); point++)
+                for (point = 1; point <= spline.PointCount(); point++)
                 {
-                    for (i = 0; i < spline.A(); i++)
-                        spline.c()[i].Values()[point] -= spline.b()[i];
+                    for (i = 0; i < spline.AxisCount(); i++)
+                        spline.AxisSplines()[i].Values()[point] -= spline.StartTangent()[i];
                 }
                 if (m_Path)
                 {
@@ -156,28 +156,28 @@ namespace Path3D
             {
                 // The parameter length is taken from the first curve's knot span, from the first
                 // knot to the last one.
-                m_ParameterLength = spline.c()[0].Knots()[spline.a()] - spline.c()[0].Knots()[1];
+                m_ParameterLength = spline.AxisSplines()[0].Knots()[spline.PointCount()] - spline.AxisSplines()[0].Knots()[1];
                 // Joint 2 is seeded at 90 degrees (pi/2 rad) as the starting guess for the first
                 // inverse kinematics call.
                 joints[1] = 90.0 / 180.0 * Math.PI;
                 int iLin;
-                for (point = 1; point <= spline.a(); point++)
+                for (point = 1; point <= spline.PointCount(); point++)
                 {
                     // All three rotation curves share the knot positions of the first position
                     // curve before the lead offsets shift them apart.
-                    spline1D_ROT_X.Knots()[point] = spline.c()[0].Knots()[point];
+                    spline1D_ROT_X.Knots()[point] = spline.AxisSplines()[0].Knots()[point];
                     spline1D_ROT_Y.Knots()[point] = spline1D_ROT_X.Knots()[point];
                     spline1D_ROT_Z.Knots()[point] = spline1D_ROT_X.Knots()[point];
                     for (i = 0; i < 3; i++)
                     {
-                        spline.c()[i].Knots()[point] = spline.c()[i].Knots()[point] + m_PTP_LeadOffset[point, i];
-                        spline.c()[i].SmoothingDistance()[point] = m_PTP_SmoothingDistance[point, i];
+                        spline.AxisSplines()[i].Knots()[point] = spline.AxisSplines()[i].Knots()[point] + m_PTP_LeadOffset[point, i];
+                        spline.AxisSplines()[i].SmoothingDistance()[point] = m_PTP_SmoothingDistance[point, i];
                     }
                     spline1D_ROT_X.Knots()[point] = spline1D_ROT_X.Knots()[point] + m_PTP_LeadOffset[point, 3];
                     spline1D_ROT_Y.Knots()[point] = spline1D_ROT_Y.Knots()[point] + m_PTP_LeadOffset[point, 4];
                     spline1D_ROT_Z.Knots()[point] = spline1D_ROT_Z.Knots()[point] + m_PTP_LeadOffset[point, 5];
 
-                    if (spline.B() == SiMoPoly.SplineTypes.CSP_C2 || m_PTP && spline_q[0].InterpolationType() == SiMoPoly.SplineTypes.SINGULARITY_COMPENSATION)
+                    if (spline.InterpolationType() == SiMoPoly.SplineTypes.CSP_C2 || m_PTP && spline_q[0].InterpolationType() == SiMoPoly.SplineTypes.SINGULARITY_COMPENSATION)
                     {
                         spline1D_ROT_X.SmoothingDistance()[point] = m_PTP_SmoothingDistance[point, 3];
                         spline1D_ROT_Y.SmoothingDistance()[point] = m_PTP_SmoothingDistance[point, 4];
@@ -188,10 +188,10 @@ namespace Path3D
                         // When the spline type is not used for per-axis smoothing, the end points
                         // keep spline.E() as it stands, while inner points are held to at least
                         // 1.0.
-                        if (point == 1 || point == spline.a())
-                            spline1D_ROT_X.SmoothingDistance()[point] = spline.E()[point];
+                        if (point == 1 || point == spline.PointCount())
+                            spline1D_ROT_X.SmoothingDistance()[point] = spline.SmoothingDistance()[point];
                         else
-                            spline1D_ROT_X.SmoothingDistance()[point] = Math.Max(spline.E()[point], 1.0);
+                            spline1D_ROT_X.SmoothingDistance()[point] = Math.Max(spline.SmoothingDistance()[point], 1.0);
                         spline1D_ROT_Y.SmoothingDistance()[point] = spline1D_ROT_X.SmoothingDistance()[point];
                         spline1D_ROT_Z.SmoothingDistance()[point] = spline1D_ROT_X.SmoothingDistance()[point];
                     }
@@ -200,17 +200,17 @@ namespace Path3D
                         // In PTP mode with four or more points, the first and last points are left
                         // out, so joint index iLin is one lower than the point index.
                         iLin = point;
-                        if (spline.a() >= 4)
+                        if (spline.PointCount() >= 4)
                         {
                             if (point == 1)
                                 continue;
-                            if (point == spline.a())
+                            if (point == spline.PointCount())
                                 break;
                             iLin = point - 1;
                         }
                         for (i = 0; i < 6; i++)
                         {
-                            spline_q[i].Knots()[iLin] = spline.c()[0].Knots()[point] - m_PTP_LeadOffset[point, 0] + m_PTP_LeadOffset[point, i];
+                            spline_q[i].Knots()[iLin] = spline.AxisSplines()[0].Knots()[point] - m_PTP_LeadOffset[point, 0] + m_PTP_LeadOffset[point, i];
                             // Knots of a joint curve must strictly increase; if they do not, the
                             // candidate is rejected with double.MaxValue. When iLin is 0 this
                             // reads index -1, so the B() array has to allow that index.
@@ -218,7 +218,7 @@ namespace Path3D
                             {
                                 return double.MaxValue;
                             }
-                            if (spline.a() >= 4)
+                            if (spline.PointCount() >= 4)
                             {
                                 // With four or more points, the second and second-to-last points
                                 // take their first-column smoothing distance for every joint.
@@ -227,7 +227,7 @@ namespace Path3D
                                     if (i > 0)
                                         m_PTP_SmoothingDistance[point, i] = m_PTP_SmoothingDistance[point, 0];
                                 }
-                                if (point == spline.a() - 1)
+                                if (point == spline.PointCount() - 1)
                                 {
                                     if (i > 0)
                                         m_PTP_SmoothingDistance[point, i] = m_PTP_SmoothingDistance[point, 0];
@@ -235,9 +235,9 @@ namespace Path3D
                             }
                             spline_q[i].SmoothingDistance()[iLin] = m_PTP_SmoothingDistance[point, i];
                         }
-                        pose[0] = spline.c()[0].Values()[point];
-                        pose[1] = spline.c()[1].Values()[point];
-                        pose[2] = spline.c()[2].Values()[point];
+                        pose[0] = spline.AxisSplines()[0].Values()[point];
+                        pose[1] = spline.AxisSplines()[1].Values()[point];
+                        pose[2] = spline.AxisSplines()[2].Values()[point];
                         pose[3] = spline1D_ROT_X.Values()[point];
                         pose[4] = spline1D_ROT_Y.Values()[point];
                         pose[5] = spline1D_ROT_Z.Values()[point];
@@ -252,7 +252,7 @@ namespace Path3D
 
                 // 1e30 is passed to all rotation curves for this type, and 0.0 otherwise; the B
                 // and b calls below always pass zero.
-                if (spline.B() == SiMoPoly.SplineTypes.SINGULARITY_COMPENSATION)
+                if (spline.InterpolationType() == SiMoPoly.SplineTypes.SINGULARITY_COMPENSATION)
                 {
                     spline1D_ROT_X.StartDerivative(1e30);
                     spline1D_ROT_X.EndDerivative(1e30);
@@ -280,7 +280,7 @@ namespace Path3D
                 while(iLin < 3) 
                 {
                     // Any position curve that fails to compute rejects the candidate.
-                    if (spline.c()[iLin].Calculate() != 0)
+                    if (spline.AxisSplines()[iLin].Calculate() != 0)
                     {
                         return double.MaxValue;
                     }
@@ -293,7 +293,7 @@ namespace Path3D
                 }
                 if (m_PTP)
                 {
-                    if (spline.a() >= 4)
+                    if (spline.PointCount() >= 4)
                     {
                         // The joint-space segment starts at the first inner joint knot; the
                         // Cartesian state just before it, offset by spline.E()[2], gives the joint
@@ -302,28 +302,28 @@ namespace Path3D
                             joints[i] = spline_q[i].Values()[1];
                         // The Cartesian curves are evaluated at the second knot minus its
                         // smoothing distance to find the hand-over point into joint space.
-                        spline.c()[0].Evaluate(spline.c()[0].Knots()[2] - spline.E()[2]);
-                        spline.c()[1].Evaluate(spline.c()[0].Knots()[2] - spline.E()[2]);
-                        spline.c()[2].Evaluate(spline.c()[0].Knots()[2] - spline.E()[2]);
-                        spline1D_ROT_X.Evaluate(spline.c()[0].Knots()[2] - spline.E()[2]);
-                        spline1D_ROT_Y.Evaluate(spline.c()[0].Knots()[2] - spline.E()[2]);
-                        spline1D_ROT_Z.Evaluate(spline.c()[0].Knots()[2] - spline.E()[2]);
-                        pose[0] = spline.c()[0].Value();
-                        pose[1] = spline.c()[1].Value();
-                        pose[2] = spline.c()[2].Value();
+                        spline.AxisSplines()[0].Evaluate(spline.AxisSplines()[0].Knots()[2] - spline.SmoothingDistance()[2]);
+                        spline.AxisSplines()[1].Evaluate(spline.AxisSplines()[0].Knots()[2] - spline.SmoothingDistance()[2]);
+                        spline.AxisSplines()[2].Evaluate(spline.AxisSplines()[0].Knots()[2] - spline.SmoothingDistance()[2]);
+                        spline1D_ROT_X.Evaluate(spline.AxisSplines()[0].Knots()[2] - spline.SmoothingDistance()[2]);
+                        spline1D_ROT_Y.Evaluate(spline.AxisSplines()[0].Knots()[2] - spline.SmoothingDistance()[2]);
+                        spline1D_ROT_Z.Evaluate(spline.AxisSplines()[0].Knots()[2] - spline.SmoothingDistance()[2]);
+                        pose[0] = spline.AxisSplines()[0].Value();
+                        pose[1] = spline.AxisSplines()[1].Value();
+                        pose[2] = spline.AxisSplines()[2].Value();
                         pose[3] = spline1D_ROT_X.Value();
                         pose[4] = spline1D_ROT_Y.Value();
                         pose[5] = spline1D_ROT_Z.Value();
                         // The velocity is taken at the same hand-over point.
-                        spline.c()[0].Evaluate(spline.c()[0].Knots()[2] - spline.E()[2]);
-                        spline.c()[1].Evaluate(spline.c()[0].Knots()[2] - spline.E()[2]);
-                        spline.c()[2].Evaluate(spline.c()[0].Knots()[2] - spline.E()[2]);
-                        spline1D_ROT_X.Evaluate(spline.c()[0].Knots()[2] - spline.E()[2]);
-                        spline1D_ROT_Y.Evaluate(spline.c()[0].Knots()[2] - spline.E()[2]);
-                        spline1D_ROT_Z.Evaluate(spline.c()[0].Knots()[2] - spline.E()[2]);
-                        poseVelocity[0] = spline.c()[0].FirstDerivative();
-                        poseVelocity[1] = spline.c()[1].FirstDerivative();
-                        poseVelocity[2] = spline.c()[2].FirstDerivative();
+                        spline.AxisSplines()[0].Evaluate(spline.AxisSplines()[0].Knots()[2] - spline.SmoothingDistance()[2]);
+                        spline.AxisSplines()[1].Evaluate(spline.AxisSplines()[0].Knots()[2] - spline.SmoothingDistance()[2]);
+                        spline.AxisSplines()[2].Evaluate(spline.AxisSplines()[0].Knots()[2] - spline.SmoothingDistance()[2]);
+                        spline1D_ROT_X.Evaluate(spline.AxisSplines()[0].Knots()[2] - spline.SmoothingDistance()[2]);
+                        spline1D_ROT_Y.Evaluate(spline.AxisSplines()[0].Knots()[2] - spline.SmoothingDistance()[2]);
+                        spline1D_ROT_Z.Evaluate(spline.AxisSplines()[0].Knots()[2] - spline.SmoothingDistance()[2]);
+                        poseVelocity[0] = spline.AxisSplines()[0].FirstDerivative();
+                        poseVelocity[1] = spline.AxisSplines()[1].FirstDerivative();
+                        poseVelocity[2] = spline.AxisSplines()[2].FirstDerivative();
                         poseVelocity[3] = spline1D_ROT_X.FirstDerivative();
                         poseVelocity[4] = spline1D_ROT_Y.FirstDerivative();
                         poseVelocity[5] = spline1D_ROT_Z.FirstDerivative();
@@ -352,21 +352,21 @@ namespace Path3D
                             joints[i] = spline_q[i].Values()[spline_q[i].PointCount()];
                         // The exit side mirrors the entry: second-to-last knot plus its smoothing
                         // distance.
-                        spline.c()[0].Evaluate(spline.c()[0].Knots()[spline.a() - 1] + spline.E()[spline.a() - 1]);
-                        spline.c()[1].Evaluate(spline.c()[0].Knots()[spline.a() - 1] + spline.E()[spline.a() - 1]);
-                        spline.c()[2].Evaluate(spline.c()[0].Knots()[spline.a() - 1] + spline.E()[spline.a() - 1]);
-                        spline1D_ROT_X.Evaluate(spline.c()[0].Knots()[spline.a() - 1] + spline.E()[spline.a() - 1]);
-                        spline1D_ROT_Y.Evaluate(spline.c()[0].Knots()[spline.a() - 1] + spline.E()[spline.a() - 1]);
-                        spline1D_ROT_Z.Evaluate(spline.c()[0].Knots()[spline.a() - 1] + spline.E()[spline.a() - 1]);
-                        pose[0] = spline.c()[0].Value();
-                        pose[1] = spline.c()[1].Value();
-                        pose[2] = spline.c()[2].Value();
+                        spline.AxisSplines()[0].Evaluate(spline.AxisSplines()[0].Knots()[spline.PointCount() - 1] + spline.SmoothingDistance()[spline.PointCount() - 1]);
+                        spline.AxisSplines()[1].Evaluate(spline.AxisSplines()[0].Knots()[spline.PointCount() - 1] + spline.SmoothingDistance()[spline.PointCount() - 1]);
+                        spline.AxisSplines()[2].Evaluate(spline.AxisSplines()[0].Knots()[spline.PointCount() - 1] + spline.SmoothingDistance()[spline.PointCount() - 1]);
+                        spline1D_ROT_X.Evaluate(spline.AxisSplines()[0].Knots()[spline.PointCount() - 1] + spline.SmoothingDistance()[spline.PointCount() - 1]);
+                        spline1D_ROT_Y.Evaluate(spline.AxisSplines()[0].Knots()[spline.PointCount() - 1] + spline.SmoothingDistance()[spline.PointCount() - 1]);
+                        spline1D_ROT_Z.Evaluate(spline.AxisSplines()[0].Knots()[spline.PointCount() - 1] + spline.SmoothingDistance()[spline.PointCount() - 1]);
+                        pose[0] = spline.AxisSplines()[0].Value();
+                        pose[1] = spline.AxisSplines()[1].Value();
+                        pose[2] = spline.AxisSplines()[2].Value();
                         pose[3] = spline1D_ROT_X.Value();
                         pose[4] = spline1D_ROT_Y.Value();
                         pose[5] = spline1D_ROT_Z.Value();
-                        poseVelocity[0] = spline.c()[0].FirstDerivative();
-                        poseVelocity[1] = spline.c()[1].FirstDerivative();
-                        poseVelocity[2] = spline.c()[2].FirstDerivative();
+                        poseVelocity[0] = spline.AxisSplines()[0].FirstDerivative();
+                        poseVelocity[1] = spline.AxisSplines()[1].FirstDerivative();
+                        poseVelocity[2] = spline.AxisSplines()[2].FirstDerivative();
                         poseVelocity[3] = spline1D_ROT_X.FirstDerivative();
                         poseVelocity[4] = spline1D_ROT_Y.FirstDerivative();
                         poseVelocity[5] = spline1D_ROT_Z.FirstDerivative();
@@ -404,20 +404,20 @@ namespace Path3D
                     // smoothing from the change in slope across its knot.
                     if (m_FixedRangeOrientation == -2.0)
                     {
-                        for (point = 1; point <= spline.a(); point++)
+                        for (point = 1; point <= spline.PointCount(); point++)
                         {
                             iLin = point;
-                            if (spline.a() >= 4)
+                            if (spline.PointCount() >= 4)
                             {
                                 if (point == 1)
                                     continue;
-                                if (point == spline.a())
+                                if (point == spline.PointCount())
                                     break;
                                 iLin = point - 1;
                             }
                             // Only knots with two neighbours on each side are resized, so the
                             // curve ends keep their set smoothing.
-                            if (iLin > 2 && iLin < spline.a() - 2)
+                            if (iLin > 2 && iLin < spline.PointCount() - 2)
                             {
                                 for (i = 0; i < 6; i++)
                                 {
@@ -456,14 +456,14 @@ namespace Path3D
                         // Samples outside the joint-space section (or every sample when not in PTP
                         // mode) come from the Cartesian curves; samples inside it come from the
                         // joint curves.
-                        if (!m_PTP || (spline.a() >= 4 && (NormalizedPositions[sample] * m_ParameterLength < spline.c()[0].Knots()[2] - spline.c()[0].Knots()[1] - spline.E()[2] || NormalizedPositions[sample] * m_ParameterLength > spline.c()[0].Knots()[spline.a() - 1] - spline.c()[0].Knots()[1] + spline.E()[spline.a() - 1])))
+                        if (!m_PTP || (spline.PointCount() >= 4 && (NormalizedPositions[sample] * m_ParameterLength < spline.AxisSplines()[0].Knots()[2] - spline.AxisSplines()[0].Knots()[1] - spline.SmoothingDistance()[2] || NormalizedPositions[sample] * m_ParameterLength > spline.AxisSplines()[0].Knots()[spline.PointCount() - 1] - spline.AxisSplines()[0].Knots()[1] + spline.SmoothingDistance()[spline.PointCount() - 1])))
                         {
-                            spline.c()[0].Evaluate(NormalizedPositions[sample] * m_ParameterLength);
-                            spline.c()[1].Evaluate(NormalizedPositions[sample] * m_ParameterLength);
-                            spline.c()[2].Evaluate(NormalizedPositions[sample] * m_ParameterLength);
-                            pose[0] = spline.c()[0].Value();
-                            pose[1] = spline.c()[1].Value();
-                            pose[2] = spline.c()[2].Value();
+                            spline.AxisSplines()[0].Evaluate(NormalizedPositions[sample] * m_ParameterLength);
+                            spline.AxisSplines()[1].Evaluate(NormalizedPositions[sample] * m_ParameterLength);
+                            spline.AxisSplines()[2].Evaluate(NormalizedPositions[sample] * m_ParameterLength);
+                            pose[0] = spline.AxisSplines()[0].Value();
+                            pose[1] = spline.AxisSplines()[1].Value();
+                            pose[2] = spline.AxisSplines()[2].Value();
                             spline1D_ROT_X.Evaluate(NormalizedPositions[sample] * m_ParameterLength);
                             pose[3] = spline1D_ROT_X.Value();
                             spline1D_ROT_Y.Evaluate(NormalizedPositions[sample] * m_ParameterLength);
@@ -474,9 +474,9 @@ namespace Path3D
                             // path, where Velocities is normalised and turned into parameter units
                             // per second.
                             v = Velocities[sample] * m_ParameterLength / moveTime;
-                            poseVelocity[0] = spline.c()[0].FirstDerivative() * v;
-                            poseVelocity[1] = spline.c()[1].FirstDerivative() * v;
-                            poseVelocity[2] = spline.c()[2].FirstDerivative() * v;
+                            poseVelocity[0] = spline.AxisSplines()[0].FirstDerivative() * v;
+                            poseVelocity[1] = spline.AxisSplines()[1].FirstDerivative() * v;
+                            poseVelocity[2] = spline.AxisSplines()[2].FirstDerivative() * v;
                             poseVelocity[3] = spline1D_ROT_X.FirstDerivative() * v;
                             poseVelocity[4] = spline1D_ROT_Y.FirstDerivative() * v;
                             poseVelocity[5] = spline1D_ROT_Z.FirstDerivative() * v;
@@ -484,16 +484,16 @@ namespace Path3D
                             // Acceleration is the second path derivative times the squared speed
                             // plus the first derivative times the path acceleration.
                             v *= v;
-                            poseAcceleration[0] = spline.c()[0].SecondDerivative() * v;
-                            poseAcceleration[1] = spline.c()[1].SecondDerivative() * v;
-                            poseAcceleration[2] = spline.c()[2].SecondDerivative() * v;
+                            poseAcceleration[0] = spline.AxisSplines()[0].SecondDerivative() * v;
+                            poseAcceleration[1] = spline.AxisSplines()[1].SecondDerivative() * v;
+                            poseAcceleration[2] = spline.AxisSplines()[2].SecondDerivative() * v;
                             poseAcceleration[3] = spline1D_ROT_X.SecondDerivative() * v;
                             poseAcceleration[4] = spline1D_ROT_Y.SecondDerivative() * v;
                             poseAcceleration[5] = spline1D_ROT_Z.SecondDerivative() * v;
                             v = AccelerationProfile[sample] * m_ParameterLength / (moveTime * moveTime);
-                            poseAcceleration[0] = poseAcceleration[0] + spline.c()[0].FirstDerivative() * v;
-                            poseAcceleration[1] = poseAcceleration[1] + spline.c()[1].FirstDerivative() * v;
-                            poseAcceleration[2] = poseAcceleration[2] + spline.c()[2].FirstDerivative() * v;
+                            poseAcceleration[0] = poseAcceleration[0] + spline.AxisSplines()[0].FirstDerivative() * v;
+                            poseAcceleration[1] = poseAcceleration[1] + spline.AxisSplines()[1].FirstDerivative() * v;
+                            poseAcceleration[2] = poseAcceleration[2] + spline.AxisSplines()[2].FirstDerivative() * v;
                             poseAcceleration[3] = poseAcceleration[3] + spline1D_ROT_X.FirstDerivative() * v;
                             poseAcceleration[4] = poseAcceleration[4] + spline1D_ROT_Y.FirstDerivative() * v;
                             poseAcceleration[5] = poseAcceleration[5] + spline1D_ROT_Z.FirstDerivative() * v;
@@ -545,14 +545,14 @@ namespace Path3D
                     int sample = 0;
                     while(sample <= GlobalMembersPath3DForm.DIMPOINTS)
                     {
-                        if (!m_PTP || (spline.a() >= 4 && (NormalizedPositions[sample] * m_ParameterLength < spline.c()[0].Knots()[2] - spline.c()[0].Knots()[1] - spline.E()[2] || NormalizedPositions[sample] * m_ParameterLength > spline.c()[0].Knots()[spline.a() - 1] - spline.c()[0].Knots()[1] + spline.E()[spline.a() - 1])))
+                        if (!m_PTP || (spline.PointCount() >= 4 && (NormalizedPositions[sample] * m_ParameterLength < spline.AxisSplines()[0].Knots()[2] - spline.AxisSplines()[0].Knots()[1] - spline.SmoothingDistance()[2] || NormalizedPositions[sample] * m_ParameterLength > spline.AxisSplines()[0].Knots()[spline.PointCount() - 1] - spline.AxisSplines()[0].Knots()[1] + spline.SmoothingDistance()[spline.PointCount() - 1])))
                         {
-                            spline.c()[0].Evaluate(NormalizedPositions[sample] * m_ParameterLength);
-                            spline.c()[1].Evaluate(NormalizedPositions[sample] * m_ParameterLength);
-                            spline.c()[2].Evaluate(NormalizedPositions[sample] * m_ParameterLength);
-                            pose[0] = spline.c()[0].Value();
-                            pose[1] = spline.c()[1].Value();
-                            pose[2] = spline.c()[2].Value();
+                            spline.AxisSplines()[0].Evaluate(NormalizedPositions[sample] * m_ParameterLength);
+                            spline.AxisSplines()[1].Evaluate(NormalizedPositions[sample] * m_ParameterLength);
+                            spline.AxisSplines()[2].Evaluate(NormalizedPositions[sample] * m_ParameterLength);
+                            pose[0] = spline.AxisSplines()[0].Value();
+                            pose[1] = spline.AxisSplines()[1].Value();
+                            pose[2] = spline.AxisSplines()[2].Value();
                             spline1D_ROT_X.Evaluate(NormalizedPositions[sample] * m_ParameterLength);
                             pose[3] = spline1D_ROT_X.Value();
                             spline1D_ROT_Y.Evaluate(NormalizedPositions[sample] * m_ParameterLength);
@@ -560,24 +560,24 @@ namespace Path3D
                             spline1D_ROT_Z.Evaluate(NormalizedPositions[sample] * m_ParameterLength);
                             pose[5] = spline1D_ROT_Z.Value();
                             v = Velocities[sample] * m_ParameterLength / moveTime;
-                            poseVelocity[0] = spline.c()[0].FirstDerivative() * v;
-                            poseVelocity[1] = spline.c()[1].FirstDerivative() * v;
-                            poseVelocity[2] = spline.c()[2].FirstDerivative() * v;
+                            poseVelocity[0] = spline.AxisSplines()[0].FirstDerivative() * v;
+                            poseVelocity[1] = spline.AxisSplines()[1].FirstDerivative() * v;
+                            poseVelocity[2] = spline.AxisSplines()[2].FirstDerivative() * v;
                             poseVelocity[3] = spline1D_ROT_X.FirstDerivative() * v;
                             poseVelocity[4] = spline1D_ROT_Y.FirstDerivative() * v;
                             poseVelocity[5] = spline1D_ROT_Z.FirstDerivative() * v;
                             v = Velocities[sample] * m_ParameterLength / moveTime;
                             v *= v;
-                            poseAcceleration[0] = 1.0 * spline.c()[0].SecondDerivative() * v;
-                            poseAcceleration[1] = 1.0 * spline.c()[1].SecondDerivative() * v;
-                            poseAcceleration[2] = 1.0 * spline.c()[2].SecondDerivative() * v;
+                            poseAcceleration[0] = 1.0 * spline.AxisSplines()[0].SecondDerivative() * v;
+                            poseAcceleration[1] = 1.0 * spline.AxisSplines()[1].SecondDerivative() * v;
+                            poseAcceleration[2] = 1.0 * spline.AxisSplines()[2].SecondDerivative() * v;
                             poseAcceleration[3] = 1.0 * spline1D_ROT_X.SecondDerivative() * v;
                             poseAcceleration[4] = 1.0 * spline1D_ROT_Y.SecondDerivative() * v;
                             poseAcceleration[5] = 1.0 * spline1D_ROT_Z.SecondDerivative() * v;
                             v = AccelerationProfile[sample] * m_ParameterLength / (moveTime * moveTime);
-                            poseAcceleration[0] = poseAcceleration[0] + spline.c()[0].FirstDerivative() * v;
-                            poseAcceleration[1] = poseAcceleration[1] + spline.c()[1].FirstDerivative() * v;
-                            poseAcceleration[2] = poseAcceleration[2] + spline.c()[2].FirstDerivative() * v;
+                            poseAcceleration[0] = poseAcceleration[0] + spline.AxisSplines()[0].FirstDerivative() * v;
+                            poseAcceleration[1] = poseAcceleration[1] + spline.AxisSplines()[1].FirstDerivative() * v;
+                            poseAcceleration[2] = poseAcceleration[2] + spline.AxisSplines()[2].FirstDerivative() * v;
                             poseAcceleration[3] = poseAcceleration[3] + spline1D_ROT_X.FirstDerivative() * v;
                             poseAcceleration[4] = poseAcceleration[4] + spline1D_ROT_Y.FirstDerivative() * v;
                             poseAcceleration[5] = poseAcceleration[5] + spline1D_ROT_Z.FirstDerivative() * v;
@@ -634,26 +634,26 @@ namespace Path3D
                 // Every one of the 4001 samples is stored, not only every step-th one.
                 for (int sample = 0; sample <= GlobalMembersPath3DForm.DIMPOINTS; sample++)
                 {
-                    if (!m_PTP || (spline.a() >= 4 && (NormalizedPositions[sample] * m_ParameterLength < spline.c()[0].Knots()[2] - spline.c()[0].Knots()[1] - spline.E()[2] || NormalizedPositions[sample] * m_ParameterLength > spline.c()[0].Knots()[spline.a() - 1] - spline.c()[0].Knots()[1] + spline.E()[spline.a() - 1])))
+                    if (!m_PTP || (spline.PointCount() >= 4 && (NormalizedPositions[sample] * m_ParameterLength < spline.AxisSplines()[0].Knots()[2] - spline.AxisSplines()[0].Knots()[1] - spline.SmoothingDistance()[2] || NormalizedPositions[sample] * m_ParameterLength > spline.AxisSplines()[0].Knots()[spline.PointCount() - 1] - spline.AxisSplines()[0].Knots()[1] + spline.SmoothingDistance()[spline.PointCount() - 1])))
                     {
-                        spline.c()[0].Evaluate(NormalizedPositions[sample] * m_ParameterLength);
-                        spline.c()[1].Evaluate(NormalizedPositions[sample] * m_ParameterLength);
-                        spline.c()[2].Evaluate(NormalizedPositions[sample] * m_ParameterLength);
-                        m_pointPairs[bufferIndex, sample, 0] = System.Convert.ToSingle(spline.c()[0].Value());
+                        spline.AxisSplines()[0].Evaluate(NormalizedPositions[sample] * m_ParameterLength);
+                        spline.AxisSplines()[1].Evaluate(NormalizedPositions[sample] * m_ParameterLength);
+                        spline.AxisSplines()[2].Evaluate(NormalizedPositions[sample] * m_ParameterLength);
+                        m_pointPairs[bufferIndex, sample, 0] = System.Convert.ToSingle(spline.AxisSplines()[0].Value());
                         // Columns 0 and 1 both hold the x value, so the Cartesian data is in
                         // columns 1 to 6 and the joint angles are in columns 7 to 12.
-                        m_pointPairs[bufferIndex, sample, 1] = System.Convert.ToSingle(spline.c()[0].Value());
-                        m_pointPairs[bufferIndex, sample, 2] = System.Convert.ToSingle(spline.c()[1].Value());
-                        m_pointPairs[bufferIndex, sample, 3] = System.Convert.ToSingle(spline.c()[2].Value());
+                        m_pointPairs[bufferIndex, sample, 1] = System.Convert.ToSingle(spline.AxisSplines()[0].Value());
+                        m_pointPairs[bufferIndex, sample, 2] = System.Convert.ToSingle(spline.AxisSplines()[1].Value());
+                        m_pointPairs[bufferIndex, sample, 3] = System.Convert.ToSingle(spline.AxisSplines()[2].Value());
                         spline1D_ROT_X.Evaluate(NormalizedPositions[sample] * m_ParameterLength);
                         m_pointPairs[bufferIndex, sample, 4] = System.Convert.ToSingle(spline1D_ROT_X.Value());
                         spline1D_ROT_Y.Evaluate(NormalizedPositions[sample] * m_ParameterLength);
                         m_pointPairs[bufferIndex, sample, 5] = System.Convert.ToSingle(spline1D_ROT_Y.Value());
                         spline1D_ROT_Z.Evaluate(NormalizedPositions[sample] * m_ParameterLength);
                         m_pointPairs[bufferIndex, sample, 6] = System.Convert.ToSingle(spline1D_ROT_Z.Value());
-                        pose[0] = spline.c()[0].Value();
-                        pose[1] = spline.c()[1].Value();
-                        pose[2] = spline.c()[2].Value();
+                        pose[0] = spline.AxisSplines()[0].Value();
+                        pose[1] = spline.AxisSplines()[1].Value();
+                        pose[2] = spline.AxisSplines()[2].Value();
                         pose[3] = spline1D_ROT_X.Value();
                         pose[4] = spline1D_ROT_Y.Value();
                         pose[5] = spline1D_ROT_Z.Value();
@@ -685,14 +685,14 @@ namespace Path3D
                     int sample = 0;
                     while(sample <= GlobalMembersPath3DForm.DIMPOINTS) //Energy
                     {
-                        if (!m_PTP || (spline.a() >= 4 && (NormalizedPositions[sample] * m_ParameterLength < spline.c()[0].Knots()[2] - spline.c()[0].Knots()[1] - spline.E()[2] || NormalizedPositions[sample] * m_ParameterLength > spline.c()[0].Knots()[spline.a() - 1] - spline.c()[0].Knots()[1] + spline.E()[spline.a() - 1])))
+                        if (!m_PTP || (spline.PointCount() >= 4 && (NormalizedPositions[sample] * m_ParameterLength < spline.AxisSplines()[0].Knots()[2] - spline.AxisSplines()[0].Knots()[1] - spline.SmoothingDistance()[2] || NormalizedPositions[sample] * m_ParameterLength > spline.AxisSplines()[0].Knots()[spline.PointCount() - 1] - spline.AxisSplines()[0].Knots()[1] + spline.SmoothingDistance()[spline.PointCount() - 1])))
                         {
-                            spline.c()[0].Evaluate(NormalizedPositions[sample] * m_ParameterLength);
-                            spline.c()[1].Evaluate(NormalizedPositions[sample] * m_ParameterLength);
-                            spline.c()[2].Evaluate(NormalizedPositions[sample] * m_ParameterLength);
-                            pose[0] = spline.c()[0].Value();
-                            pose[1] = spline.c()[1].Value();
-                            pose[2] = spline.c()[2].Value();
+                            spline.AxisSplines()[0].Evaluate(NormalizedPositions[sample] * m_ParameterLength);
+                            spline.AxisSplines()[1].Evaluate(NormalizedPositions[sample] * m_ParameterLength);
+                            spline.AxisSplines()[2].Evaluate(NormalizedPositions[sample] * m_ParameterLength);
+                            pose[0] = spline.AxisSplines()[0].Value();
+                            pose[1] = spline.AxisSplines()[1].Value();
+                            pose[2] = spline.AxisSplines()[2].Value();
                             spline1D_ROT_X.Evaluate(NormalizedPositions[sample] * m_ParameterLength);
                             pose[3] = spline1D_ROT_X.Value();
                             spline1D_ROT_Y.Evaluate(NormalizedPositions[sample] * m_ParameterLength);
@@ -700,24 +700,24 @@ namespace Path3D
                             spline1D_ROT_Z.Evaluate(NormalizedPositions[sample] * m_ParameterLength);
                             pose[5] = spline1D_ROT_Z.Value();
                             v = Velocities[sample] * m_ParameterLength / moveTime;
-                            poseVelocity[0] = spline.c()[0].FirstDerivative() * v;
-                            poseVelocity[1] = spline.c()[1].FirstDerivative() * v;
-                            poseVelocity[2] = spline.c()[2].FirstDerivative() * v;
+                            poseVelocity[0] = spline.AxisSplines()[0].FirstDerivative() * v;
+                            poseVelocity[1] = spline.AxisSplines()[1].FirstDerivative() * v;
+                            poseVelocity[2] = spline.AxisSplines()[2].FirstDerivative() * v;
                             poseVelocity[3] = spline1D_ROT_X.FirstDerivative() * v;
                             poseVelocity[4] = spline1D_ROT_Y.FirstDerivative() * v;
                             poseVelocity[5] = spline1D_ROT_Z.FirstDerivative() * v;
                             v = Velocities[sample] * m_ParameterLength / moveTime;
                             v *= v;
-                            poseAcceleration[0] = 1.0 * spline.c()[0].SecondDerivative() * v;
-                            poseAcceleration[1] = 1.0 * spline.c()[1].SecondDerivative() * v;
-                            poseAcceleration[2] = 1.0 * spline.c()[2].SecondDerivative() * v;
+                            poseAcceleration[0] = 1.0 * spline.AxisSplines()[0].SecondDerivative() * v;
+                            poseAcceleration[1] = 1.0 * spline.AxisSplines()[1].SecondDerivative() * v;
+                            poseAcceleration[2] = 1.0 * spline.AxisSplines()[2].SecondDerivative() * v;
                             poseAcceleration[3] = 1.0 * spline1D_ROT_X.SecondDerivative() * v;
                             poseAcceleration[4] = 1.0 * spline1D_ROT_Y.SecondDerivative() * v;
                             poseAcceleration[5] = 1.0 * spline1D_ROT_Z.SecondDerivative() * v;
                             v = AccelerationProfile[sample] * m_ParameterLength / (moveTime * moveTime);
-                            poseAcceleration[0] = poseAcceleration[0] + spline.c()[0].FirstDerivative() * v;
-                            poseAcceleration[1] = poseAcceleration[1] + spline.c()[1].FirstDerivative() * v;
-                            poseAcceleration[2] = poseAcceleration[2] + spline.c()[2].FirstDerivative() * v;
+                            poseAcceleration[0] = poseAcceleration[0] + spline.AxisSplines()[0].FirstDerivative() * v;
+                            poseAcceleration[1] = poseAcceleration[1] + spline.AxisSplines()[1].FirstDerivative() * v;
+                            poseAcceleration[2] = poseAcceleration[2] + spline.AxisSplines()[2].FirstDerivative() * v;
                             poseAcceleration[3] = poseAcceleration[3] + spline1D_ROT_X.FirstDerivative() * v;
                             poseAcceleration[4] = poseAcceleration[4] + spline1D_ROT_Y.FirstDerivative() * v;
                             poseAcceleration[5] = poseAcceleration[5] + spline1D_ROT_Z.FirstDerivative() * v;
@@ -771,14 +771,14 @@ namespace Path3D
                     int sample = 0;
                     while (sample <= GlobalMembersPath3DForm.DIMPOINTS) //Power
                     {
-                        if (!m_PTP || (spline.a() >= 4 && (NormalizedPositions[sample] * m_ParameterLength < spline.c()[0].Knots()[2] - spline.c()[0].Knots()[1] - spline.E()[2] || NormalizedPositions[sample] * m_ParameterLength > spline.c()[0].Knots()[spline.a() - 1] - spline.c()[0].Knots()[1] + spline.E()[spline.a() - 1])))
+                        if (!m_PTP || (spline.PointCount() >= 4 && (NormalizedPositions[sample] * m_ParameterLength < spline.AxisSplines()[0].Knots()[2] - spline.AxisSplines()[0].Knots()[1] - spline.SmoothingDistance()[2] || NormalizedPositions[sample] * m_ParameterLength > spline.AxisSplines()[0].Knots()[spline.PointCount() - 1] - spline.AxisSplines()[0].Knots()[1] + spline.SmoothingDistance()[spline.PointCount() - 1])))
                         {
-                            spline.c()[0].Evaluate(NormalizedPositions[sample] * m_ParameterLength);
-                            spline.c()[1].Evaluate(NormalizedPositions[sample] * m_ParameterLength);
-                            spline.c()[2].Evaluate(NormalizedPositions[sample] * m_ParameterLength);
-                            pose[0] = spline.c()[0].Value();
-                            pose[1] = spline.c()[1].Value();
-                            pose[2] = spline.c()[2].Value();
+                            spline.AxisSplines()[0].Evaluate(NormalizedPositions[sample] * m_ParameterLength);
+                            spline.AxisSplines()[1].Evaluate(NormalizedPositions[sample] * m_ParameterLength);
+                            spline.AxisSplines()[2].Evaluate(NormalizedPositions[sample] * m_ParameterLength);
+                            pose[0] = spline.AxisSplines()[0].Value();
+                            pose[1] = spline.AxisSplines()[1].Value();
+                            pose[2] = spline.AxisSplines()[2].Value();
                             spline1D_ROT_X.Evaluate(NormalizedPositions[sample] * m_ParameterLength);
                             pose[3] = spline1D_ROT_X.Value();
                             spline1D_ROT_Y.Evaluate(NormalizedPositions[sample] * m_ParameterLength);
@@ -786,24 +786,24 @@ namespace Path3D
                             spline1D_ROT_Z.Evaluate(NormalizedPositions[sample] * m_ParameterLength);
                             pose[5] = spline1D_ROT_Z.Value();
                             v = Velocities[sample] * m_ParameterLength / moveTime;
-                            poseVelocity[0] = spline.c()[0].FirstDerivative() * v;
-                            poseVelocity[1] = spline.c()[1].FirstDerivative() * v;
-                            poseVelocity[2] = spline.c()[2].FirstDerivative() * v;
+                            poseVelocity[0] = spline.AxisSplines()[0].FirstDerivative() * v;
+                            poseVelocity[1] = spline.AxisSplines()[1].FirstDerivative() * v;
+                            poseVelocity[2] = spline.AxisSplines()[2].FirstDerivative() * v;
                             poseVelocity[3] = spline1D_ROT_X.FirstDerivative() * v;
                             poseVelocity[4] = spline1D_ROT_Y.FirstDerivative() * v;
                             poseVelocity[5] = spline1D_ROT_Z.FirstDerivative() * v;
                             v = Velocities[sample] * m_ParameterLength / moveTime;
                             v *= v;
-                            poseAcceleration[0] = 1.0 * spline.c()[0].SecondDerivative() * v;
-                            poseAcceleration[1] = 1.0 * spline.c()[1].SecondDerivative() * v;
-                            poseAcceleration[2] = 1.0 * spline.c()[2].SecondDerivative() * v;
+                            poseAcceleration[0] = 1.0 * spline.AxisSplines()[0].SecondDerivative() * v;
+                            poseAcceleration[1] = 1.0 * spline.AxisSplines()[1].SecondDerivative() * v;
+                            poseAcceleration[2] = 1.0 * spline.AxisSplines()[2].SecondDerivative() * v;
                             poseAcceleration[3] = 1.0 * spline1D_ROT_X.SecondDerivative() * v;
                             poseAcceleration[4] = 1.0 * spline1D_ROT_Y.SecondDerivative() * v;
                             poseAcceleration[5] = 1.0 * spline1D_ROT_Z.SecondDerivative() * v;
                             v = AccelerationProfile[sample] * m_ParameterLength / (moveTime * moveTime);
-                            poseAcceleration[0] = poseAcceleration[0] + spline.c()[0].FirstDerivative() * v;
-                            poseAcceleration[1] = poseAcceleration[1] + spline.c()[1].FirstDerivative() * v;
-                            poseAcceleration[2] = poseAcceleration[2] + spline.c()[2].FirstDerivative() * v;
+                            poseAcceleration[0] = poseAcceleration[0] + spline.AxisSplines()[0].FirstDerivative() * v;
+                            poseAcceleration[1] = poseAcceleration[1] + spline.AxisSplines()[1].FirstDerivative() * v;
+                            poseAcceleration[2] = poseAcceleration[2] + spline.AxisSplines()[2].FirstDerivative() * v;
                             poseAcceleration[3] = poseAcceleration[3] + spline1D_ROT_X.FirstDerivative() * v;
                             poseAcceleration[4] = poseAcceleration[4] + spline1D_ROT_Y.FirstDerivative() * v;
                             poseAcceleration[5] = poseAcceleration[5] + spline1D_ROT_Z.FirstDerivative() * v;

@@ -140,19 +140,19 @@ namespace Path3D
 
             // A(): NumberParameter
             // allocate memory - only position and orientation and maybe ptp or path parameters
-            IOptimization.A(2 * spline.a() * spline.A());
-            if (spline.B() == SiMoPoly.SplineTypes.SplineTypes_Akima ||
-                spline.B() == SiMoPoly.SplineTypes.SplineTypes_Hermit ||
-                spline.B() == SiMoPoly.SplineTypes.SplineTypes_ParabolicRamp)
+            IOptimization.A(2 * spline.PointCount() * spline.AxisCount());
+            if (spline.InterpolationType() == SiMoPoly.SplineTypes.SplineTypes_Akima ||
+                spline.InterpolationType() == SiMoPoly.SplineTypes.SplineTypes_Hermit ||
+                spline.InterpolationType() == SiMoPoly.SplineTypes.SplineTypes_ParabolicRamp)
             {
                 if (m_Path == true)
                 {
                     if ((m_PTP_OneLeadOffset) && (m_PTP_OneSmoothingDistance))
-                        IOptimization.A(IOptimization.A() + 3 + 2 * spline.a() + 2);
+                        IOptimization.A(IOptimization.A() + 3 + 2 * spline.PointCount() + 2);
                     else if ((!m_PTP_OneLeadOffset) && (!m_PTP_OneSmoothingDistance))
-                        IOptimization.A(IOptimization.A() + 3 + 12 * spline.a() + 2);
+                        IOptimization.A(IOptimization.A() + 3 + 12 * spline.PointCount() + 2);
                     else
-                        IOptimization.A(IOptimization.A() + 3 + 7 * spline.a() + 2);
+                        IOptimization.A(IOptimization.A() + 3 + 7 * spline.PointCount() + 2);
                 }
                 else
                     IOptimization.A(IOptimization.A() + 3);
@@ -208,7 +208,7 @@ namespace Path3D
                 // 3 step levels - trajectory
                 IOptimization.A(new SiMoPO.TargetFunctionCall(this.TargetFunction));
 
-                if (this.spline.B() == SiMoPoly.SplineTypes.SplineTypes_ParabolicRamp)
+                if (this.spline.InterpolationType() == SiMoPoly.SplineTypes.SplineTypes_ParabolicRamp)
                     stepLevels = 0;
                 else
                     stepLevels = 3;
@@ -224,17 +224,17 @@ namespace Path3D
             // after every IOptimization.A(int) call.
             this.SavedValues = new double[this.IOptimization.A()];
             // fill pointer array with last values
-            for (int i = 1; i <= spline.a(); i++) // base points
+            for (int i = 1; i <= spline.PointCount(); i++) // base points
             {
                 if (m_FixedRangePoint >= 0)
                 {
-                    for (int j = 0; j < spline.A(); j++)
+                    for (int j = 0; j < spline.AxisCount(); j++)
                     {
                         // value
-                        this.IOptimization.b()[paramIndex] = this.spline.c()[j].Values()[i];
+                        this.IOptimization.b()[paramIndex] = this.spline.AxisSplines()[j].Values()[i];
                         // The first two and last two base points have fixed bounds, so the ends of
                         // the path never move.
-                        if (i > 2 && i < spline.a() - 1)
+                        if (i > 2 && i < spline.PointCount() - 1)
                         {
                             this.IOptimization.C()[paramIndex] = this.IOptimization.b()[paramIndex] - m_FixedRangePoint;
                             this.IOptimization.c()[paramIndex] = this.IOptimization.b()[paramIndex] + m_FixedRangePoint;
@@ -257,10 +257,10 @@ namespace Path3D
                 }
                 else
                 {
-                    for (int j = 0; j < spline.A(); j++)
+                    for (int j = 0; j < spline.AxisCount(); j++)
                     {
                         // value
-                        this.IOptimization.b()[paramIndex] = this.spline.c()[j].Values()[i];
+                        this.IOptimization.b()[paramIndex] = this.spline.AxisSplines()[j].Values()[i];
                         this.IOptimization.C()[paramIndex] = this.IOptimization.b()[paramIndex] - m_RangePoint[i];
                         this.IOptimization.c()[paramIndex] = this.IOptimization.b()[paramIndex] + m_RangePoint[i];
                         IOptimization.D()[paramIndex] = 0.001;
@@ -279,7 +279,7 @@ namespace Path3D
                 {
 
 
-                    for (int j = 0; j < spline.A(); j++)
+                    for (int j = 0; j < spline.AxisCount(); j++)
                     {
                         // value
                         if (j == 0)
@@ -289,7 +289,7 @@ namespace Path3D
                         else if (j == 2)
                             this.IOptimization.b()[paramIndex] = this.spline1D_ROT_Z.Values()[i];
 
-                        if (i > 2 && i < spline.a() - 1) // base points 3 and #-2 are not changable
+                        if (i > 2 && i < spline.PointCount() - 1) // base points 3 and #-2 are not changable
                         {
                             // The x and y orientation stay fixed unless a pivot offset exists;
                             // only z is free.
@@ -323,7 +323,7 @@ namespace Path3D
 
                 else
                 {
-                    for (int j = 0; j < spline.A(); j++)
+                    for (int j = 0; j < spline.AxisCount(); j++)
                     {
                         if (j == 0)
                             this.IOptimization.b()[paramIndex] = this.spline1D_ROT_X.Values()[i];
@@ -355,14 +355,14 @@ namespace Path3D
                 }
             }
             // ramps and other
-            if (spline.B() == SiMoPoly.SplineTypes.SplineTypes_Akima ||
-            spline.B() == SiMoPoly.SplineTypes.SplineTypes_Hermit ||
-            spline.B() == SiMoPoly.SplineTypes.SplineTypes_ParabolicRamp)
+            if (spline.InterpolationType() == SiMoPoly.SplineTypes.SplineTypes_Akima ||
+            spline.InterpolationType() == SiMoPoly.SplineTypes.SplineTypes_Hermit ||
+            spline.InterpolationType() == SiMoPoly.SplineTypes.SplineTypes_ParabolicRamp)
             {
                 if (m_Path == true)
 
                 {
-                    for (int i = 1; i <= spline.a(); i++)
+                    for (int i = 1; i <= spline.PointCount(); i++)
                     {
 
                         for (int j = 0; j < 6; j++)
@@ -406,7 +406,7 @@ namespace Path3D
                             // Lead offsets at the outer two points on each side stay fixed; inner
                             // ones get a window that is ten times narrower for a parallel robot
                             // and half as wide when one offset is shared.
-                            if (i > 2 && i < spline.a() - 1) // not for first 2 and last 2 base points
+                            if (i > 2 && i < spline.PointCount() - 1) // not for first 2 and last 2 base points
                             {
                                 if (this.m_PTP_OneLeadOffset)
                                 {
@@ -494,12 +494,12 @@ namespace Path3D
                     this.createDynamicMove(true);
                 }
                 // fill pointer array with last values
-                for (int j = 0; j < spline.A(); j++)
+                for (int j = 0; j < spline.AxisCount(); j++)
                 {
                     // value
-                    this.IOptimization.b()[paramIndex] = spline.b()[j];
-                    this.IOptimization.C()[paramIndex] = this.IOptimization.b()[paramIndex] - spline.C()[j];
-                    this.IOptimization.c()[paramIndex] = this.IOptimization.b()[paramIndex] + spline.C()[j];
+                    this.IOptimization.b()[paramIndex] = spline.StartTangent()[j];
+                    this.IOptimization.C()[paramIndex] = this.IOptimization.b()[paramIndex] - spline.EndTangent()[j];
+                    this.IOptimization.c()[paramIndex] = this.IOptimization.b()[paramIndex] + spline.EndTangent()[j];
                     IOptimization.D()[paramIndex] = 0.001;
                     // check type
                     if (this.m_OptimizationType != OptimizationType.GeneticAlgorithms)
@@ -558,14 +558,14 @@ namespace Path3D
             // Read-back order must mirror the fill order exactly: per base point, first the
             // position values and then the orientation values, followed by smoothing distances,
             // lead offsets, ramps and offsets.
-            for (int i = 1; i <= spline.a(); i++)      // base points
+            for (int i = 1; i <= spline.PointCount(); i++)      // base points
             {
-                for (int j = 0; j < this.spline.A(); j++)   // x, y, z
+                for (int j = 0; j < this.spline.AxisCount(); j++)   // x, y, z
                 {
-                    this.spline.c()[j].Values()[i] = IOptimization.H()[paramIndex];
+                    this.spline.AxisSplines()[j].Values()[i] = IOptimization.H()[paramIndex];
                     paramIndex++;
                 }
-                for (int j = 0; j < this.spline.A(); j++, paramIndex++)
+                for (int j = 0; j < this.spline.AxisCount(); j++, paramIndex++)
                 {
                     if (j == 0)
                     {
@@ -582,19 +582,19 @@ namespace Path3D
                 }
             }
             // einlesen der parameter für ptp und path
-            if (this.spline.B() == SiMoPoly.SplineTypes.SplineTypes_Akima ||
-                this.spline.B() == SiMoPoly.SplineTypes.SplineTypes_Hermit ||
-                this.spline.B() == SiMoPoly.SplineTypes.SplineTypes_ParabolicRamp)
+            if (this.spline.InterpolationType() == SiMoPoly.SplineTypes.SplineTypes_Akima ||
+                this.spline.InterpolationType() == SiMoPoly.SplineTypes.SplineTypes_Hermit ||
+                this.spline.InterpolationType() == SiMoPoly.SplineTypes.SplineTypes_ParabolicRamp)
             {
                 if (m_Path == true)
                 {
 
-                    for (int i = 1; i <= spline.a(); i++)      // base points
+                    for (int i = 1; i <= spline.PointCount(); i++)      // base points
                     {
                         // This reads the same slot as the first smoothing distance without
                         // advancing paraind, so the spline distance of a base point takes the
                         // value of its first smoothing parameter.
-                        spline.E()[i] = IOptimization.H()[paramIndex];
+                        spline.SmoothingDistance()[i] = IOptimization.H()[paramIndex];
                         for (int j = 0; j < 6; j++)        // Each 6 Joints
                         {
                             m_PTP_SmoothingDistance[i, j] = IOptimization.H()[paramIndex];
@@ -604,7 +604,7 @@ namespace Path3D
                             // stops after consuming one slot.
                             if (this.m_PTP_OneSmoothingDistance)
                             {
-                                for (int k1 = 1; k1 <= spline.a(); k1++)
+                                for (int k1 = 1; k1 <= spline.PointCount(); k1++)
                                 {
                                     for (int k2 = 0; k2 < 6; k2++)
                                     {
@@ -614,13 +614,13 @@ namespace Path3D
                                 break;
                             }
 
-                            else if (m_PTP == true && spline.a() >= 4) // smoothing distance of start and stop position are irrelevant
+                            else if (m_PTP == true && spline.PointCount() >= 4) // smoothing distance of start and stop position are irrelevant
                             {
                                 if (i == 2 && j > 0)
                                 {
                                     m_PTP_SmoothingDistance[i, j] = m_PTP_SmoothingDistance[i, 0];
                                 }
-                                else if (i == spline.a() - 1 && j > 0)
+                                else if (i == spline.PointCount() - 1 && j > 0)
                                 {
                                     m_PTP_SmoothingDistance[i, j] = m_PTP_SmoothingDistance[i, 0];
                                 }
@@ -637,7 +637,7 @@ namespace Path3D
 
                             if (this.m_PTP_OneLeadOffset)
                             {
-                                for (int k1 = 1; k1 <= spline.a(); k1++)
+                                for (int k1 = 1; k1 <= spline.PointCount(); k1++)
                                 {
                                     for (int k2 = 0; k2 < 6; k2++)
                                     {
@@ -659,32 +659,32 @@ namespace Path3D
                     this.createDynamicMove(true);
                 }
                 // get values
-                for (int j = 0; j < spline.A(); j++)
+                for (int j = 0; j < spline.AxisCount(); j++)
                 {
-                    spline.b()[j] = IOptimization.H()[paramIndex];
+                    spline.StartTangent()[j] = IOptimization.H()[paramIndex];
                     paramIndex++;
                 }
 
                 // adapt values
-                for (int i = 1; i <= spline.a(); i++) // base points
+                for (int i = 1; i <= spline.PointCount(); i++) // base points
                 {
-                    for (int j = 0; j < spline.A(); j++)
+                    for (int j = 0; j < spline.AxisCount(); j++)
                     {
                         // Shifts every base point by the optimised per-axis offset, which was
                         // appended last in the parameter vector.
-                        spline.c()[j].Values()[i] -= spline.b()[j];
+                        spline.AxisSplines()[j].Values()[i] -= spline.StartTangent()[j];
                     }
                 }
 
             }
             spline.Calculate();
 
-            for (int i = 1; i <= spline.a(); i++)
+            for (int i = 1; i <= spline.PointCount(); i++)
             {
 
                 // Every orientation spline reuses the parameter values of the x position spline,
                 // so all curves share one parameter axis before the lead offsets are added.
-                spline1D_ROT_X.Knots()[i] = spline.c()[0].Knots()[i];
+                spline1D_ROT_X.Knots()[i] = spline.AxisSplines()[0].Knots()[i];
                 spline1D_ROT_Y.Knots()[i] = spline1D_ROT_X.Knots()[i];
                 spline1D_ROT_Z.Knots()[i] = spline1D_ROT_X.Knots()[i];
 
@@ -692,13 +692,13 @@ namespace Path3D
                 {
                     // Adds the lead offset to each axis parameter, so a point on the axis is
                     // reached earlier or later than its base position.
-                    spline.c()[j].Knots()[i] = spline.c()[j].Knots()[i] + m_PTP_LeadOffset[i, j];
-                    spline.c()[j].SmoothingDistance()[i] = m_PTP_SmoothingDistance[i, j];
+                    spline.AxisSplines()[j].Knots()[i] = spline.AxisSplines()[j].Knots()[i] + m_PTP_LeadOffset[i, j];
+                    spline.AxisSplines()[j].SmoothingDistance()[i] = m_PTP_SmoothingDistance[i, j];
                 }
                 spline1D_ROT_X.Knots()[i] += m_PTP_LeadOffset[i, 3];
                 spline1D_ROT_Y.Knots()[i] += m_PTP_LeadOffset[i, 4];
                 spline1D_ROT_Z.Knots()[i] += m_PTP_LeadOffset[i, 5];
-                if (spline.B() == SiMoPoly.SplineTypes.SplineTypes_Hermit
+                if (spline.InterpolationType() == SiMoPoly.SplineTypes.SplineTypes_Hermit
                     || m_PTP && spline_q[0].InterpolationType() == SiMoPoly.SplineTypes.SplineTypes_ParabolicRamp)
                 {
                     spline1D_ROT_X.SmoothingDistance()[i] = m_PTP_SmoothingDistance[i, 3];
@@ -709,10 +709,10 @@ namespace Path3D
                 {
                     // The first and last points keep their raw spline distance; inner points are
                     // held at 1.0 or more for orientation.
-                    if (i == 1 || i == spline.a())
-                        spline1D_ROT_X.SmoothingDistance()[i] = spline.E()[i];
+                    if (i == 1 || i == spline.PointCount())
+                        spline1D_ROT_X.SmoothingDistance()[i] = spline.SmoothingDistance()[i];
                     else
-                        spline1D_ROT_X.SmoothingDistance()[i] = Math.Max(spline.E()[i], 1.0);
+                        spline1D_ROT_X.SmoothingDistance()[i] = Math.Max(spline.SmoothingDistance()[i], 1.0);
                     // spline distance for orientation
                     spline1D_ROT_Y.SmoothingDistance()[i] = spline1D_ROT_X.SmoothingDistance()[i];
                     spline1D_ROT_Z.SmoothingDistance()[i] = spline1D_ROT_X.SmoothingDistance()[i];
@@ -721,7 +721,7 @@ namespace Path3D
 
             for (int i = 0; i < 3; i++)
             {
-                spline.c()[i].Calculate();
+                spline.AxisSplines()[i].Calculate();
             }
             spline1D_ROT_X.Calculate();
             spline1D_ROT_Y.Calculate();
@@ -731,7 +731,7 @@ namespace Path3D
             {
                 if (this.m_PTP_OneSmoothingDistance)
                 {
-                    for (int k1 = 1; k1 <= spline.a(); k1++)
+                    for (int k1 = 1; k1 <= spline.PointCount(); k1++)
                     {
                         for (int k2 = 1; k2 < 6; k2++)
                         {
@@ -741,7 +741,7 @@ namespace Path3D
                 }
                 if (this.m_PTP_OneLeadOffset)
                 {
-                    for (int k1 = 1; k1 <= spline.a(); k1++)
+                    for (int k1 = 1; k1 <= spline.PointCount(); k1++)
                     {
                         for (int k2 = 1; k2 < 6; k2++)
                         {
@@ -758,19 +758,19 @@ namespace Path3D
                 // solution seeds the next point so that neighbouring points stay on the same
                 // configuration branch.
                 joints[1] = Math.PI / 2; // start value of q1 for the inverse kinematics
-                for (int i = 1; i <= spline.a(); i++)
+                for (int i = 1; i <= spline.PointCount(); i++)
                 {
                     paramIndex = i;
                     // With four or more points the first and last base points are skipped and the
                     // rest are shifted down by one, so joint-spline index k maps to base point
                     // k+1.
-                    if (spline.a() >= 4) // not to calculate start and end position for PTP with ranges
+                    if (spline.PointCount() >= 4) // not to calculate start and end position for PTP with ranges
                     {
                         if (i == 1)
                         {
                             continue;
                         }
-                        if (i == spline.a()) // there is no interest in the last optimized point
+                        if (i == spline.PointCount()) // there is no interest in the last optimized point
                         {
                             break;
                         }
@@ -780,14 +780,14 @@ namespace Path3D
                     {
                         // The joint parameter takes the path parameter without the common lead
                         // offset of component 0 and adds the offset of that joint.
-                        spline_q[j].Knots()[paramIndex] = spline.c()[0].Knots()[i] - m_PTP_LeadOffset[i, 0] + m_PTP_LeadOffset[i, j];
+                        spline_q[j].Knots()[paramIndex] = spline.AxisSplines()[0].Knots()[i] - m_PTP_LeadOffset[i, 0] + m_PTP_LeadOffset[i, j];
                         spline_q[j].SmoothingDistance()[paramIndex] = m_PTP_SmoothingDistance[i, j];
                     }
 
 
-                    pose[0] = spline.c()[0].Values()[i];
-                    pose[1] = spline.c()[1].Values()[i];
-                    pose[2] = spline.c()[2].Values()[i];
+                    pose[0] = spline.AxisSplines()[0].Values()[i];
+                    pose[1] = spline.AxisSplines()[1].Values()[i];
+                    pose[2] = spline.AxisSplines()[2].Values()[i];
                     pose[3] = spline1D_ROT_X.Values()[i];
                     pose[4] = spline1D_ROT_Y.Values()[i];
                     pose[5] = spline1D_ROT_Z.Values()[i];
@@ -807,18 +807,18 @@ namespace Path3D
                 if (this.m_FixedRangeOrientation == -2)
                 {
                     double time = this.m_MoveTime;
-                    m_ParameterLength = spline.c()[0].Knots()[spline.a()] - spline.c()[0].Knots()[1]; // length of parameter space
+                    m_ParameterLength = spline.AxisSplines()[0].Knots()[spline.PointCount()] - spline.AxisSplines()[0].Knots()[1]; // length of parameter space
 
-                    for (int i = 1; i <= spline.a(); i++)
+                    for (int i = 1; i <= spline.PointCount(); i++)
                     {
                         paramIndex = i;
-                        if (spline.a() >= 4) // not to calculate start and end position for PTP with ranges
+                        if (spline.PointCount() >= 4) // not to calculate start and end position for PTP with ranges
                         {
                             if (i == 1)
                             {
                                 continue;
                             }
-                            if (i == spline.a()) // there is no interest in the last optimized point
+                            if (i == spline.PointCount()) // there is no interest in the last optimized point
                             {
                                 break;
                             }
@@ -827,7 +827,7 @@ namespace Path3D
 
                         // Only inner joint points get this, because paraind-1 and paraind+1 must
                         // both exist.
-                        if (paramIndex > 2 && paramIndex < spline.a()-2)
+                        if (paramIndex > 2 && paramIndex < spline.PointCount()-2)
                         {
                             for (int j = 0; j < 6; j++)
                             {

@@ -160,7 +160,7 @@ namespace Path3D.Tests
         {
             double[] positions = form.NormalizedPositions;
             double length = form.m_ParameterLength;
-            double handOver = form.spline.c()[0].Knots()[2] - form.spline.c()[0].Knots()[1] - form.spline.E()[2];
+            double handOver = form.spline.AxisSplines()[0].Knots()[2] - form.spline.AxisSplines()[0].Knots()[1] - form.spline.SmoothingDistance()[2];
             int first = 0;
             while (positions[first] * length < handOver) first++;
             for (int i = first; i < first + 3; i++)

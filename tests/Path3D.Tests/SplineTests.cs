@@ -39,7 +39,7 @@ namespace Path3D.Tests
             {
                 double norm = 0.0;
                 for (int axis = 0; axis < axes; axis++)
-                    norm += Math.Pow(At(spline.c()[axis], s)[2], 2);
+                    norm += Math.Pow(At(spline.AxisSplines()[axis], s)[2], 2);
                 low = Math.Min(low, Math.Sqrt(norm));
                 high = Math.Max(high, Math.Sqrt(norm));
             }
@@ -200,24 +200,24 @@ namespace Path3D.Tests
         public void ThreeAxisPathComputesWithCalculateAndEvaluateExtrema(SplineTypes type, double width)
         {
             IIndexedStore spline = AltIndividualFactory.CreateAltIndividual();
-            spline.Reset(3);
-            spline.a(4);
-            spline.A(type);
+            spline.AxisCount(3);
+            spline.PointCount(4);
+            spline.InterpolationType(type);
             double[,] points = { { 0, 0, 0 }, { 3, 4, 0 }, { 3, 4, 6 }, { 8, 4, 6 } };
             for (int j = 1; j <= 4; j++)
             {
                 for (int axis = 0; axis < 3; axis++)
-                    spline.c()[axis].Values()[j] = points[j - 1, axis];
-                spline.E()[j] = j == 1 || j == 4 ? 0.0 : width;
+                    spline.AxisSplines()[axis].Values()[j] = points[j - 1, axis];
+                spline.SmoothingDistance()[j] = j == 1 || j == 4 ? 0.0 : width;
             }
             for (int axis = 0; axis < 3; axis++)
             {
-                spline.b()[axis] = axis == 0 ? 1.0 : 0.0;
-                spline.C()[axis] = axis == 0 ? 1.0 : 0.0;
+                spline.StartTangent()[axis] = axis == 0 ? 1.0 : 0.0;
+                spline.EndTangent()[axis] = axis == 0 ? 1.0 : 0.0;
             }
             Assert.Equal(0, spline.Calculate());
             // Chord-length knots.
-            Assert.Equal(new[] { 0.0, 5.0, 11.0, 16.0 }, new[] { spline.c()[0].Knots()[1], spline.c()[1].Knots()[2], spline.c()[2].Knots()[3], spline.c()[0].Knots()[4] });
+            Assert.Equal(new[] { 0.0, 5.0, 11.0, 16.0 }, new[] { spline.AxisSplines()[0].Knots()[1], spline.AxisSplines()[1].Knots()[2], spline.AxisSplines()[2].Knots()[3], spline.AxisSplines()[0].Knots()[4] });
 
             using (new ShellTests.BehindTheKeyCheck())
             {
@@ -228,7 +228,7 @@ namespace Path3D.Tests
             for (int j = 1; j < 4; j++)
             {
                 double low, high;
-                double from = spline.c()[0].Knots()[j], to = spline.c()[0].Knots()[j + 1];
+                double from = spline.AxisSplines()[0].Knots()[j], to = spline.AxisSplines()[0].Knots()[j + 1];
                 if (type == SplineTypes.CSP_C2)
                 {
                     // Only the blend at each inner knot counts, under that knot's index.
@@ -238,11 +238,11 @@ namespace Path3D.Tests
                     to = from + 2 * width;
                 }
                 CurvatureRange(spline, 3, from, to, out low, out high);
-                Assert.Equal(high, spline.d()[j], 2);
-                Assert.Equal(low, spline.D()[j], 2);
+                Assert.Equal(high, spline.MaxCurvatures()[j], 2);
+                Assert.Equal(low, spline.MinCurvatures()[j], 2);
                 greatest = Math.Max(greatest, high);
             }
-            Assert.Equal(greatest, spline.d()[0], 2);
+            Assert.Equal(greatest, spline.MaxCurvatures()[0], 2);
         }
 
         [Theory]
@@ -252,17 +252,17 @@ namespace Path3D.Tests
         {
             // The curvature grows along the last segment, so its least value is at its start.
             IIndexedStore spline = AltIndividualFactory.CreateAltIndividual();
-            spline.Reset(axes);
-            spline.a(4);
-            spline.A(SplineTypes.PSPL);
+            spline.AxisCount(axes);
+            spline.PointCount(4);
+            spline.InterpolationType(SplineTypes.PSPL);
             double[,] points = { { 0, 0, 0 }, { 2, 4, 1 }, { 3, 3, 1 }, { 5, 2, 1 } };
             for (int j = 1; j <= 4; j++)
                 for (int axis = 0; axis < axes; axis++)
-                    spline.c()[axis].Values()[j] = points[j - 1, axis];
+                    spline.AxisSplines()[axis].Values()[j] = points[j - 1, axis];
             for (int axis = 0; axis < axes; axis++)
             {
-                spline.b()[axis] = axis == 0 ? 1.0 : 0.0;
-                spline.C()[axis] = axis == 0 ? 1.0 : 0.0;
+                spline.StartTangent()[axis] = axis == 0 ? 1.0 : 0.0;
+                spline.EndTangent()[axis] = axis == 0 ? 1.0 : 0.0;
             }
             Assert.Equal(0, spline.Calculate());
             using (new ShellTests.BehindTheKeyCheck())
@@ -273,34 +273,34 @@ namespace Path3D.Tests
             for (int j = 1; j < 4; j++)
             {
                 double low, high;
-                double from = spline.c()[0].Knots()[j], to = spline.c()[0].Knots()[j + 1];
+                double from = spline.AxisSplines()[0].Knots()[j], to = spline.AxisSplines()[0].Knots()[j + 1];
                 CurvatureRange(spline, axes, from, to, out low, out high);
-                Assert.Equal(low, spline.D()[j], 2);
-                Assert.Equal(high, spline.d()[j], 2);
+                Assert.Equal(low, spline.MinCurvatures()[j], 2);
+                Assert.Equal(high, spline.MaxCurvatures()[j], 2);
                 least = Math.Min(least, low);
             }
-            Assert.Equal(least, spline.D()[0], 2);
+            Assert.Equal(least, spline.MinCurvatures()[0], 2);
         }
 
         [Fact]
         public void PolygonPathStartsAlongItsStartTangentOverTheFirstSmoothingDistance()
         {
             IIndexedStore spline = AltIndividualFactory.CreateAltIndividual();
-            spline.a(3);
-            spline.A(SplineTypes.LIN);
+            spline.PointCount(3);
+            spline.InterpolationType(SplineTypes.LIN);
             double[,] points = { { 0, 0 }, { 3, 4 }, { 6, 0 } };
             for (int j = 1; j <= 3; j++)
             {
-                spline.c()[0].Values()[j] = points[j - 1, 0];
-                spline.c()[1].Values()[j] = points[j - 1, 1];
-                spline.E()[j] = 1.0;
+                spline.AxisSplines()[0].Values()[j] = points[j - 1, 0];
+                spline.AxisSplines()[1].Values()[j] = points[j - 1, 1];
+                spline.SmoothingDistance()[j] = 1.0;
             }
-            spline.b()[0] = 1.0;
-            spline.b()[1] = 0.0;
+            spline.StartTangent()[0] = 1.0;
+            spline.StartTangent()[1] = 0.0;
             Assert.Equal(0, spline.Calculate());
             // The start blend leaves the first point along (1, 0), not along the first line.
-            Assert.Equal(0.0, At(spline.c()[1], 0.0)[1], 9);
-            Assert.Equal(0.8, At(spline.c()[1], 1.5)[1], 9);
+            Assert.Equal(0.0, At(spline.AxisSplines()[1], 0.0)[1], 9);
+            Assert.Equal(0.8, At(spline.AxisSplines()[1], 1.5)[1], 9);
         }
 
         [Fact]
