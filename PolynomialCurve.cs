@@ -1,15 +1,15 @@
 using System;
-using CurveOrder = SiMoPoly.PolyGrades;
+using SiMoPoly;
 
 /// <summary>
 /// Motion curve over [0, span]: coefficients[k] multiplies position^k, with index 0 an offset that
 /// the range methods add on afterwards. The boundary conditions are value 0 at position 0 and rise
 /// at span, velocity v0/v1, acceleration a0/a1 and jerk j0/j1 at the two ends.
 /// </summary>
-internal sealed class PolynomialCurve : IDataSource {
+internal sealed class PolynomialCurve : IPolynomialCurve {
 	private bool coefficientsValid;
 
-	private CurveOrder order;
+	private PolyGrades order;
 
 	private double[] coefficients;
 
@@ -83,7 +83,7 @@ internal sealed class PolynomialCurve : IDataSource {
 
 	private double x11;
 
-	private IIntegrator integrator;
+	private IMotionSpline motionLaw;
 
 	private static bool captionActive = false;
 
@@ -98,14 +98,14 @@ internal sealed class PolynomialCurve : IDataSource {
 	private static string spareState = string.Empty;
 
 	public PolynomialCurve() {
-		order = CurveOrder.Cubic;
+		order = PolyGrades.Cubic;
 		span = 100.0;
 		rise = 100.0;
 		// Twelve slots hold the terms of degree 0 through 11. The fixed formulas write slots
 		// 1..11, and the evaluators read up to index 11.
-		LoadVector(new double[12]);
+		Coefficients(new double[12]);
 		for (int i = 0; i < 12; i++) {
-			LoadVector()[i] = 0.0;
+			Coefficients()[i] = 0.0;
 		}
 		minValue = 0.0;
 		maxValue = 0.0;
@@ -119,23 +119,23 @@ internal sealed class PolynomialCurve : IDataSource {
 		autoUpdate = true;
 	}
 
-	public CurveOrder LoadModel() {
+	public PolyGrades Grade() {
 		return order;
 	}
 
-	public void LoadModel(CurveOrder a) {
+	public void Grade(PolyGrades a) {
 		order = a;
 	}
 
-	public double[] LoadVector() {
+	public double[] Coefficients() {
 		return coefficients;
 	}
 
-	public void LoadVector(double[] a) {
+	public void Coefficients(double[] a) {
 		coefficients = (double[])a.Clone();
 	}
 
-	public double LoadScalar() {
+	public double Span() {
 		return span;
 	}
 
@@ -143,73 +143,73 @@ internal sealed class PolynomialCurve : IDataSource {
 	/// A zero span is ignored because every fixed formula divides by a power of span. The previous
 	/// span stays in place.
 	/// </summary>
-	public void LoadScalar(double a) {
+	public void Span(double a) {
 		if (a != 0.0) {
 			span = a;
 		}
 	}
 
-	public double ScaleFactor() {
+	public double Rise() {
 		return rise;
 	}
 
-	public void ScaleFactor(double a) {
+	public void Rise(double a) {
 		rise = a;
 	}
 
-	public double OffsetValue() {
+	public double StartVelocity() {
 		return v0;
 	}
 
-	public void OffsetValue(double a) {
+	public void StartVelocity(double a) {
 		v0 = a;
 	}
 
-	public double GainValue() {
+	public double EndVelocity() {
 		return v1;
 	}
 
-	public void GainValue(double a) {
+	public void EndVelocity(double a) {
 		v1 = a;
 	}
 
-	public double BiasValue() {
+	public double StartAcceleration() {
 		return a0;
 	}
 
-	public void BiasValue(double a) {
+	public void StartAcceleration(double a) {
 		a0 = a;
 	}
 
-	public double LimitValue() {
+	public double EndAcceleration() {
 		return a1;
 	}
 
-	public void LimitValue(double a) {
+	public void EndAcceleration(double a) {
 		a1 = a;
 	}
 
-	public double Tolerance() {
+	public double StartJerk() {
 		return j0;
 	}
 
-	public void Tolerance(double a) {
+	public void StartJerk(double a) {
 		j0 = a;
 	}
 
-	public double Threshold() {
+	public double EndJerk() {
 		return j1;
 	}
 
-	public void Threshold(double a) {
+	public void EndJerk(double a) {
 		j1 = a;
 	}
 
-	public double Ratio() {
+	public double Position() {
 		return position;
 	}
 
-	public void Ratio(double a) {
+	public void Position(double a) {
 		position = a;
 		// Setting the position re-evaluates at once, so the current value, velocity, acceleration
 		// and jerk always match the last position set. When autoUpdate is on, this also rebuilds
@@ -217,19 +217,19 @@ internal sealed class PolynomialCurve : IDataSource {
 		EvaluateAtPosition();
 	}
 
-	public double ElapsedTime() {
+	public double Value() {
 		return currentValue;
 	}
 
-	public double TotalValue() {
+	public double Velocity() {
 		return currentVelocity;
 	}
 
-	public double PeakValue() {
+	public double Acceleration() {
 		return currentAcceleration;
 	}
 
-	public double MeanValue() {
+	public double Jerk() {
 		return currentJerk;
 	}
 
@@ -241,35 +241,35 @@ internal sealed class PolynomialCurve : IDataSource {
 		return maxValue;
 	}
 
-	public double Width() {
+	public double MinVelocity() {
 		return minVelocity;
 	}
 
-	public double Height() {
+	public double MaxVelocity() {
 		return maxVelocity;
 	}
 
-	public double Depth() {
+	public double MinAcceleration() {
 		return minAcceleration;
 	}
 
-	public double Area() {
+	public double MaxAcceleration() {
 		return maxAcceleration;
 	}
 
-	public bool LoadFlag() {
+	public bool ConstrainPeak() {
 		return constrainPeak;
 	}
 
-	public void LoadFlag(bool a) {
+	public void ConstrainPeak(bool a) {
 		constrainPeak = a;
 	}
 
-	public double ItemCount() {
+	public double MinJerk() {
 		return minJerk;
 	}
 
-	public double CurrentIndex() {
+	public double MaxJerk() {
 		return maxJerk;
 	}
 
@@ -277,7 +277,7 @@ internal sealed class PolynomialCurve : IDataSource {
 		return autoUpdate;
 	}
 
-	public void ScaleFlag(bool a) {
+	public void AutoUpdate(bool a) {
 		autoUpdate = a;
 	}
 
@@ -345,44 +345,44 @@ internal sealed class PolynomialCurve : IDataSource {
 	public bool BuildCoefficients() {
 		try {
 			switch (order) {
-			case CurveOrder.MotionLaw1:
-			case CurveOrder.MotionLaw2:
-			case CurveOrder.MotionLaw3:
-			case CurveOrder.MotionLaw4:
-			case CurveOrder.MotionLaw5:
-			case CurveOrder.MotionLaw6:
-			case CurveOrder.MotionLaw7:
-			case CurveOrder.MotionLaw8:
-			case CurveOrder.MotionLaw9:
-				integrator = IndividualFactory.CreateIndividual();
-				if (order == CurveOrder.MotionLaw1) {
-					integrator.MotionLaw(SolverMethod.MotionLaw1);
-				} else if (order == CurveOrder.MotionLaw2) {
-					integrator.MotionLaw(SolverMethod.MotionLaw2);
-				} else if (order == CurveOrder.MotionLaw3) {
-					integrator.MotionLaw(SolverMethod.MotionLaw3);
-				} else if (order == CurveOrder.MotionLaw4) {
-					integrator.MotionLaw(SolverMethod.MotionLaw4);
-				} else if (order == CurveOrder.MotionLaw5) {
-					integrator.MotionLaw(SolverMethod.MotionLaw5);
-				} else if (order == CurveOrder.MotionLaw6) {
-					integrator.MotionLaw(SolverMethod.MotionLaw6);
-				} else if (order == CurveOrder.MotionLaw7) {
-					integrator.MotionLaw(SolverMethod.MotionLaw7);
-				} else if (order == CurveOrder.MotionLaw8) {
-					integrator.MotionLaw(SolverMethod.MotionLaw8);
-				} else if (order == CurveOrder.MotionLaw9) {
-					integrator.MotionLaw(SolverMethod.MotionLaw9);
+			case PolyGrades.MotionLaw1:
+			case PolyGrades.MotionLaw2:
+			case PolyGrades.MotionLaw3:
+			case PolyGrades.MotionLaw4:
+			case PolyGrades.MotionLaw5:
+			case PolyGrades.MotionLaw6:
+			case PolyGrades.MotionLaw7:
+			case PolyGrades.MotionLaw8:
+			case PolyGrades.MotionLaw9:
+				motionLaw = Spline1DFactory.Create();
+				if (order == PolyGrades.MotionLaw1) {
+					motionLaw.MotionLaw(MotionLaws.MotionLaw1);
+				} else if (order == PolyGrades.MotionLaw2) {
+					motionLaw.MotionLaw(MotionLaws.MotionLaw2);
+				} else if (order == PolyGrades.MotionLaw3) {
+					motionLaw.MotionLaw(MotionLaws.MotionLaw3);
+				} else if (order == PolyGrades.MotionLaw4) {
+					motionLaw.MotionLaw(MotionLaws.MotionLaw4);
+				} else if (order == PolyGrades.MotionLaw5) {
+					motionLaw.MotionLaw(MotionLaws.MotionLaw5);
+				} else if (order == PolyGrades.MotionLaw6) {
+					motionLaw.MotionLaw(MotionLaws.MotionLaw6);
+				} else if (order == PolyGrades.MotionLaw7) {
+					motionLaw.MotionLaw(MotionLaws.MotionLaw7);
+				} else if (order == PolyGrades.MotionLaw8) {
+					motionLaw.MotionLaw(MotionLaws.MotionLaw8);
+				} else if (order == PolyGrades.MotionLaw9) {
+					motionLaw.MotionLaw(MotionLaws.MotionLaw9);
 				}
 				// The motion-law path works on a normalized half period. It probes the law at 0.5
 				// to get its velocity there (x9), then scales it by x11, which is twice the rise
 				// left after the straight-line part at the smaller end velocity. For example, with
 				// span 100, rise 100, v0 0 and v1 0.5, x11 = 2 * (100 - 0 * 100) = 200.
-				integrator.ConstantVelocity();
+				motionLaw.ConstantVelocity();
 				double[] state = new double[4];
-				integrator.StartRamp(0.5);
-				integrator.StopRamp(0.5);
-				integrator.EvaluateMotion(0.5, ref state);
+				motionLaw.StartRamp(0.5);
+				motionLaw.StopRamp(0.5);
+				motionLaw.EvaluateMotion(0.5, ref state);
 				x9 = state[1];
 				// The straight-line part is based on the smaller of the two end velocities. The
 				// velocity difference is then carried by the law's own velocity profile.
@@ -393,15 +393,15 @@ internal sealed class PolynomialCurve : IDataSource {
 					// law. When it is nonzero, it is used to re-solve the phase so that the law's
 					// end velocity meets that difference.
 					if (x10 != 0.0) {
-						integrator.StartRamp((x9 / x10 - x9) / (0.0 - x9 * 2.0 + 2.0));
+						motionLaw.StartRamp((x9 / x10 - x9) / (0.0 - x9 * 2.0 + 2.0));
 					}
 				}
 				// The phase is clamped to [0.001, 0.5] before it is committed with Acceleration.
-				integrator.StartRamp(Math.Max(0.001, integrator.StartRamp()));
-				integrator.StartRamp(Math.Min(0.5, integrator.StartRamp()));
-				integrator.StopRamp(integrator.StartRamp());
+				motionLaw.StartRamp(Math.Max(0.001, motionLaw.StartRamp()));
+				motionLaw.StartRamp(Math.Min(0.5, motionLaw.StartRamp()));
+				motionLaw.StopRamp(motionLaw.StartRamp());
 				break;
-			case CurveOrder.Undecic:
+			case PolyGrades.Undecic:
 				x2 = span * span;
 				x3 = x2 * span;
 				x4 = x3 * span;
@@ -418,14 +418,14 @@ internal sealed class PolynomialCurve : IDataSource {
 				// cleared during the inner build so that it takes the plain branch and does not
 				// recurse.
 				if (constrainPeak) {
-					order = CurveOrder.Nonic;
+					order = PolyGrades.Nonic;
 					constrainPeak = false;
 					bool savedAutoUpdate = autoUpdate;
 					autoUpdate = false;
 					BuildCoefficients();
 					ComputeDerivativeRanges();
 					autoUpdate = savedAutoUpdate;
-					order = CurveOrder.Undecic;
+					order = PolyGrades.Undecic;
 					constrainPeak = true;
 					double peakAt = maxAccelerationAt;
 					if (Math.Abs(minAcceleration) > Math.Abs(maxAcceleration)) {
@@ -474,7 +474,7 @@ internal sealed class PolynomialCurve : IDataSource {
 					targets[10] = 0.0;
 					targets[11] = 0.0;
 					targets[12] = 0.0;
-					IndividualFactory.CreateIndividual().FitPolynomial(count, ref points, ref derivativeOrders, ref targets, ref coefficients);
+					Spline1DFactory.Create().FitPolynomial(count, ref points, ref derivativeOrders, ref targets, ref coefficients);
 				} else {
 					// Plain undecic: the terms up to position^3 come from v0, a0 and j0, and the
 					// fourth derivative is zero at both ends (slots 4 and 5 are 0 here, and the
@@ -493,7 +493,7 @@ internal sealed class PolynomialCurve : IDataSource {
 					coefficients[11] = 7.0 * (x3 * j0 + 36.0 * v0 * span - 72.0 * rise + 8.0 * x2 * a0 + x3 * j1 - 8.0 * x2 * a1 + 36.0 * span * v1) / (2.0 * x11);
 				}
 				break;
-			case CurveOrder.Nonic:
+			case PolyGrades.Nonic:
 				x2 = span * span;
 				x3 = x2 * span;
 				x4 = x3 * span;
@@ -505,14 +505,14 @@ internal sealed class PolynomialCurve : IDataSource {
 				// Same peak constraint as the undecic branch, starting from a septic curve: nine
 				// conditions, with zero jerk and zero fourth derivative at the peak.
 				if (constrainPeak) {
-					order = CurveOrder.Septic;
+					order = PolyGrades.Septic;
 					constrainPeak = false;
 					bool savedAutoUpdate = autoUpdate;
 					autoUpdate = false;
 					BuildCoefficients();
 					ComputeDerivativeRanges();
 					autoUpdate = savedAutoUpdate;
-					order = CurveOrder.Nonic;
+					order = PolyGrades.Nonic;
 					constrainPeak = true;
 					double peakAt = maxAccelerationAt;
 					if (Math.Abs(minAcceleration) > Math.Abs(maxAcceleration)) {
@@ -552,7 +552,7 @@ internal sealed class PolynomialCurve : IDataSource {
 					targets[8] = j1;
 					targets[9] = 0.0;
 					targets[10] = 0.0;
-					IndividualFactory.CreateIndividual().FitPolynomial(count, ref points, ref derivativeOrders, ref targets, ref coefficients);
+					Spline1DFactory.Create().FitPolynomial(count, ref points, ref derivativeOrders, ref targets, ref coefficients);
 				} else {
 					// Plain nonic: the slot 4 term is 0, so the fourth derivative is zero at
 					// position 0. Slots 10 and 11 are zeroed, so ComputeStateAtPoint sees degree
@@ -570,7 +570,7 @@ internal sealed class PolynomialCurve : IDataSource {
 					coefficients[11] = 0.0;
 				}
 				break;
-			case CurveOrder.Septic:
+			case PolyGrades.Septic:
 				x2 = span * span;
 				x3 = x2 * span;
 				x4 = x3 * span;
@@ -583,13 +583,13 @@ internal sealed class PolynomialCurve : IDataSource {
 				// autoUpdate is restored only at the end, after the jerk readback, because
 				// EvaluateAtPosition would otherwise rebuild the coefficients.
 				if (constrainPeak) {
-					order = CurveOrder.Quintic;
+					order = PolyGrades.Quintic;
 					constrainPeak = false;
 					bool savedAutoUpdate = autoUpdate;
 					autoUpdate = false;
 					BuildCoefficients();
 					ComputeDerivativeRanges();
-					order = CurveOrder.Septic;
+					order = PolyGrades.Septic;
 					constrainPeak = true;
 					double peakAt = maxAccelerationAt;
 					if (Math.Abs(minAcceleration) > Math.Abs(maxAcceleration)) {
@@ -662,7 +662,7 @@ internal sealed class PolynomialCurve : IDataSource {
 					coefficients[11] = 0.0;
 				}
 				break;
-			case CurveOrder.Quintic:
+			case PolyGrades.Quintic:
 				x2 = span * span;
 				x3 = x2 * span;
 				x4 = x3 * span;
@@ -683,7 +683,7 @@ internal sealed class PolynomialCurve : IDataSource {
 				j0 = 6.0 * coefficients[3];
 				j1 = j0 + 24.0 * coefficients[4] * span + 60.0 * coefficients[5] * span * span;
 				break;
-			case CurveOrder.Cubic:
+			case PolyGrades.Cubic:
 				x2 = span * span;
 				x3 = x2 * span;
 				coefficients[1] = v0;
@@ -704,7 +704,7 @@ internal sealed class PolynomialCurve : IDataSource {
 				j0 = 6.0 * coefficients[3];
 				j1 = j0;
 				break;
-			case CurveOrder.Linear:
+			case PolyGrades.Linear:
 				// A linear curve ignores v0 and v1 and runs at the constant velocity rise / span.
 				// For example, rise 100 over span 100 gives velocity 1.
 				coefficients[1] = rise / span;
@@ -747,24 +747,24 @@ internal sealed class PolynomialCurve : IDataSource {
 	/// </summary>
 	public bool ComputeStateAtPoint() {
 		try {
-			order = CurveOrder.Undecic;
+			order = PolyGrades.Undecic;
 			if (coefficients[11] == 0.0 && coefficients[10] == 0.0) {
-				order = CurveOrder.Nonic;
+				order = PolyGrades.Nonic;
 				if (coefficients[9] == 0.0 && coefficients[8] == 0.0) {
-					order = CurveOrder.Septic;
+					order = PolyGrades.Septic;
 					if (coefficients[7] == 0.0 && coefficients[6] == 0.0) {
-						order = CurveOrder.Quintic;
+						order = PolyGrades.Quintic;
 						if (coefficients[5] == 0.0 && coefficients[4] == 0.0) {
-							order = CurveOrder.Cubic;
+							order = PolyGrades.Cubic;
 							if (coefficients[3] == 0.0 && coefficients[2] == 0.0) {
-								order = CurveOrder.Linear;
+								order = PolyGrades.Linear;
 							}
 						}
 					}
 				}
 			}
 			switch (order) {
-			case CurveOrder.Undecic:
+			case PolyGrades.Undecic:
 				// Horner evaluation. Rise becomes the value at position, not necessarily at span.
 				rise = ((((((((((coefficients[11] * position + coefficients[10]) * position + coefficients[9]) * position + coefficients[8]) * position + coefficients[7]) * position + coefficients[6]) * position + coefficients[5]) * position + coefficients[4]) * position + coefficients[3]) * position + coefficients[2]) * position + coefficients[1]) * position;
 				v0 = coefficients[1];
@@ -774,7 +774,7 @@ internal sealed class PolynomialCurve : IDataSource {
 				j0 = 6.0 * coefficients[3];
 				j1 = (((((((990.0 * coefficients[11] * position + 720.0 * coefficients[10]) * position + 504.0 * coefficients[9]) * position + 336.0 * coefficients[8]) * position + 210.0 * coefficients[7]) * position + 120.0 * coefficients[6]) * position + 60.0 * coefficients[5]) * position + 24.0 * coefficients[4]) * position + j0;
 				break;
-			case CurveOrder.Nonic:
+			case PolyGrades.Nonic:
 				rise = ((((((((coefficients[9] * position + coefficients[8]) * position + coefficients[7]) * position + coefficients[6]) * position + coefficients[5]) * position + coefficients[4]) * position + coefficients[3]) * position + coefficients[2]) * position + coefficients[1]) * position;
 				v0 = coefficients[1];
 				v1 = (((((((9.0 * coefficients[9] * position + 8.0 * coefficients[8]) * position + 7.0 * coefficients[7]) * position + 6.0 * coefficients[6]) * position + 5.0 * coefficients[5]) * position + 4.0 * coefficients[4]) * position + 3.0 * coefficients[3]) * position + 2.0 * coefficients[2]) * position + v0;
@@ -783,7 +783,7 @@ internal sealed class PolynomialCurve : IDataSource {
 				j0 = 6.0 * coefficients[3];
 				j1 = (((((504.0 * coefficients[9] * position + 336.0 * coefficients[8]) * position + 210.0 * coefficients[7]) * position + 120.0 * coefficients[6]) * position + 60.0 * coefficients[5]) * position + 24.0 * coefficients[4]) * position + j0;
 				break;
-			case CurveOrder.Septic:
+			case PolyGrades.Septic:
 				rise = ((((((coefficients[7] * position + coefficients[6]) * position + coefficients[5]) * position + coefficients[4]) * position + coefficients[3]) * position + coefficients[2]) * position + coefficients[1]) * position;
 				v0 = coefficients[1];
 				v1 = (((((7.0 * coefficients[7] * position + 6.0 * coefficients[6]) * position + 5.0 * coefficients[5]) * position + 4.0 * coefficients[4]) * position + 3.0 * coefficients[3]) * position + 2.0 * coefficients[2]) * position + v0;
@@ -792,7 +792,7 @@ internal sealed class PolynomialCurve : IDataSource {
 				j0 = 6.0 * coefficients[3];
 				j1 = (((210.0 * coefficients[7] * position + 120.0 * coefficients[6]) * position + 60.0 * coefficients[5]) * position + 24.0 * coefficients[4]) * position + j0;
 				break;
-			case CurveOrder.Quintic:
+			case PolyGrades.Quintic:
 				rise = ((((coefficients[5] * position + coefficients[4]) * position + coefficients[3]) * position + coefficients[2]) * position + coefficients[1]) * position;
 				v0 = coefficients[1];
 				v1 = (((5.0 * coefficients[5] * position + 4.0 * coefficients[4]) * position + 3.0 * coefficients[3]) * position + 2.0 * coefficients[2]) * position + v0;
@@ -801,7 +801,7 @@ internal sealed class PolynomialCurve : IDataSource {
 				j0 = 6.0 * coefficients[3];
 				j1 = (60.0 * coefficients[5] * position + 24.0 * coefficients[4]) * position + j0;
 				break;
-			case CurveOrder.Cubic:
+			case PolyGrades.Cubic:
 				rise = ((coefficients[3] * position + coefficients[2]) * position + coefficients[1]) * position;
 				v0 = coefficients[1];
 				v1 = (3.0 * coefficients[3] * position + 2.0 * coefficients[2]) * position + v0;
@@ -810,7 +810,7 @@ internal sealed class PolynomialCurve : IDataSource {
 				j0 = 6.0 * coefficients[3];
 				j1 = j0;
 				break;
-			case CurveOrder.Linear:
+			case PolyGrades.Linear:
 				rise = coefficients[1] * position;
 				v0 = coefficients[1];
 				v1 = v0;
@@ -845,23 +845,23 @@ internal sealed class PolynomialCurve : IDataSource {
 				return false;
 			}
 			switch (order) {
-			case CurveOrder.MotionLaw1:
-			case CurveOrder.MotionLaw2:
-			case CurveOrder.MotionLaw3:
-			case CurveOrder.MotionLaw4:
-			case CurveOrder.MotionLaw5:
-			case CurveOrder.MotionLaw6:
-			case CurveOrder.MotionLaw7:
-			case CurveOrder.MotionLaw8:
-			case CurveOrder.MotionLaw9: {
+			case PolyGrades.MotionLaw1:
+			case PolyGrades.MotionLaw2:
+			case PolyGrades.MotionLaw3:
+			case PolyGrades.MotionLaw4:
+			case PolyGrades.MotionLaw5:
+			case PolyGrades.MotionLaw6:
+			case PolyGrades.MotionLaw7:
+			case PolyGrades.MotionLaw8:
+			case PolyGrades.MotionLaw9: {
 				double[] state = new double[4];
 				// Rising velocity uses the first half of the normalized law [0, 0.5]. Falling
 				// velocity uses the second half [0.5, 1], with the value measured back from the
 				// law's midpoint value of 0.5.
 				if (v1 >= v0) {
-					integrator.EvaluateMotion(position / span * 0.5, ref state);
+					motionLaw.EvaluateMotion(position / span * 0.5, ref state);
 				} else {
-					integrator.EvaluateMotion(0.5 + position / span * 0.5, ref state);
+					motionLaw.EvaluateMotion(0.5 + position / span * 0.5, ref state);
 				}
 				if (v1 >= v0) {
 					currentValue = state[0] * x11 + v0 * position;
@@ -878,7 +878,7 @@ internal sealed class PolynomialCurve : IDataSource {
 				currentJerk = state[3] * x11 / 8.0 / x3;
 				break;
 			}
-			case CurveOrder.Undecic:
+			case PolyGrades.Undecic:
 				currentValue = ((((((((((coefficients[11] * position + coefficients[10]) * position + coefficients[9]) * position + coefficients[8]) * position + coefficients[7]) * position + coefficients[6]) * position + coefficients[5]) * position + coefficients[4]) * position + coefficients[3]) * position + coefficients[2]) * position + coefficients[1]) * position;
 				// The undecic and nonic cases add the stored v0, a0 and j0 instead of reading
 				// slots 1..3. These agree with the slots only after a build or
@@ -887,13 +887,13 @@ internal sealed class PolynomialCurve : IDataSource {
 				currentAcceleration = ((((((((110.0 * coefficients[11] * position + 90.0 * coefficients[10]) * position + 72.0 * coefficients[9]) * position + 56.0 * coefficients[8]) * position + 42.0 * coefficients[7]) * position + 30.0 * coefficients[6]) * position + 20.0 * coefficients[5]) * position + 12.0 * coefficients[4]) * position + 6.0 * coefficients[3]) * position + a0;
 				currentJerk = (((((((990.0 * coefficients[11] * position + 720.0 * coefficients[10]) * position + 504.0 * coefficients[9]) * position + 336.0 * coefficients[8]) * position + 210.0 * coefficients[7]) * position + 120.0 * coefficients[6]) * position + 60.0 * coefficients[5]) * position + 24.0 * coefficients[4]) * position + j0;
 				break;
-			case CurveOrder.Nonic:
+			case PolyGrades.Nonic:
 				currentValue = ((((((((coefficients[9] * position + coefficients[8]) * position + coefficients[7]) * position + coefficients[6]) * position + coefficients[5]) * position + coefficients[4]) * position + coefficients[3]) * position + coefficients[2]) * position + coefficients[1]) * position;
 				currentVelocity = (((((((9.0 * coefficients[9] * position + 8.0 * coefficients[8]) * position + 7.0 * coefficients[7]) * position + 6.0 * coefficients[6]) * position + 5.0 * coefficients[5]) * position + 4.0 * coefficients[4]) * position + 3.0 * coefficients[3]) * position + 2.0 * coefficients[2]) * position + v0;
 				currentAcceleration = ((((((72.0 * coefficients[9] * position + 56.0 * coefficients[8]) * position + 42.0 * coefficients[7]) * position + 30.0 * coefficients[6]) * position + 20.0 * coefficients[5]) * position + 12.0 * coefficients[4]) * position + 6.0 * coefficients[3]) * position + a0;
 				currentJerk = (((((504.0 * coefficients[9] * position + 336.0 * coefficients[8]) * position + 210.0 * coefficients[7]) * position + 120.0 * coefficients[6]) * position + 60.0 * coefficients[5]) * position + 24.0 * coefficients[4]) * position + j0;
 				break;
-			case CurveOrder.Septic:
+			case PolyGrades.Septic:
 				// The lower orders add slot 0, so an offset in coefficients[0], for example after
 				// IntegrateCoefficients, shifts the value here.
 				currentValue = ((((((coefficients[7] * position + coefficients[6]) * position + coefficients[5]) * position + coefficients[4]) * position + coefficients[3]) * position + coefficients[2]) * position + coefficients[1]) * position + coefficients[0];
@@ -901,19 +901,19 @@ internal sealed class PolynomialCurve : IDataSource {
 				currentAcceleration = ((((42.0 * coefficients[7] * position + 30.0 * coefficients[6]) * position + 20.0 * coefficients[5]) * position + 12.0 * coefficients[4]) * position + 6.0 * coefficients[3]) * position + 2.0 * coefficients[2];
 				currentJerk = (((210.0 * coefficients[7] * position + 120.0 * coefficients[6]) * position + 60.0 * coefficients[5]) * position + 24.0 * coefficients[4]) * position + 6.0 * coefficients[3];
 				break;
-			case CurveOrder.Quintic:
+			case PolyGrades.Quintic:
 				currentValue = ((((coefficients[5] * position + coefficients[4]) * position + coefficients[3]) * position + coefficients[2]) * position + coefficients[1]) * position + coefficients[0];
 				currentVelocity = (((5.0 * coefficients[5] * position + 4.0 * coefficients[4]) * position + 3.0 * coefficients[3]) * position + 2.0 * coefficients[2]) * position + coefficients[1];
 				currentAcceleration = ((20.0 * coefficients[5] * position + 12.0 * coefficients[4]) * position + 6.0 * coefficients[3]) * position + 2.0 * coefficients[2];
 				currentJerk = (60.0 * coefficients[5] * position + 24.0 * coefficients[4]) * position + 6.0 * coefficients[3];
 				break;
-			case CurveOrder.Cubic:
+			case PolyGrades.Cubic:
 				currentValue = ((coefficients[3] * position + coefficients[2]) * position + coefficients[1]) * position + coefficients[0];
 				currentVelocity = (3.0 * coefficients[3] * position + 2.0 * coefficients[2]) * position + coefficients[1];
 				currentAcceleration = 2.0 * coefficients[2] + 6.0 * coefficients[3] * position;
 				currentJerk = 6.0 * coefficients[3];
 				break;
-			case CurveOrder.Linear:
+			case PolyGrades.Linear:
 				currentValue = coefficients[1] * position + coefficients[0];
 				currentVelocity = coefficients[1];
 				currentAcceleration = 0.0;
@@ -951,7 +951,7 @@ internal sealed class PolynomialCurve : IDataSource {
 			} else if (!coefficientsValid) {
 				return false;
 			}
-			// Relies on the CurveOrder value of each polynomial order being equal to its degree.
+			// Relies on the PolyGrades value of each polynomial order being equal to its degree.
 			int degree = (int)order;
 			minValue = 0.0;
 			maxValue = 0.0;
@@ -1518,31 +1518,5 @@ internal sealed class PolynomialCurve : IDataSource {
 		return 0;
 	}
 
-	// The program's short names, the names of Path3DForm_Events.cs and the names CurveBounds
-	// calls, for the members above.
-	public void A(CurveOrder a) { LoadModel(a); }
-	public CurveOrder A() { return LoadModel(); }
-	public void A(bool a) { LoadFlag(a); }
-	public void B(double a) { OffsetValue(a); }
-	public void b(double a) { GainValue(a); }
-	public void C(double a) { BiasValue(a); }
-	public void c(double a) { LimitValue(a); }
-	public void D(double a) { Tolerance(a); }
-	public void d(double a) { Threshold(a); }
-	public void InterpolationType(CurveOrder a) { LoadModel(a); }
-	public CurveOrder InterpolationType() { return LoadModel(); }
-	public void Enforce_Slope(bool a) { LoadFlag(a); }
-	public void StartVelocity(double a) { OffsetValue(a); }
-	public void EndVelocity(double a) { GainValue(a); }
-	public void StartAcceleration(double a) { BiasValue(a); }
-	public void EndAcceleration(double a) { LimitValue(a); }
-	public void StartJerk(double a) { Tolerance(a); }
-	public void EndJerk(double a) { Threshold(a); }
-	public double[] Vector() { return LoadVector(); }
-	public bool BuildStack() { return ComputeStateAtPoint(); }
-	public bool FindExtremum() { return ComputeValueRange(); }
 	public string Name() { return Caption(); }
-	public double Bias() { return BiasValue(); }
-	public double Limit() { return LimitValue(); }
-	public double Scalar() { return LoadScalar(); }
 }

@@ -473,7 +473,7 @@ namespace LanvaNor
 					return Path3DDialog.License.LicenseKey != StringTable.StringEntry044();
 				case LicenseModule.OptimizeCurves:
 					// The curve key is shared by every polynomial; the splines read it from their
-					// first segment, where the library sets it too (CurveBounds.Reset).
+					// first segment, where the library sets it too (PathSpline.Reset).
 					Path3DDialog.spline1D_Y.Segments()[0].LoadName(key);
 					return Path3DDialog.spline1D_Y.v() != StringTable.StringEntry044();
 				case LicenseModule.Viewer3D:

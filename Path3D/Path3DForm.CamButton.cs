@@ -210,7 +210,7 @@ namespace Path3D
 			// The enum is offset by one from the combo index. The first entry maps to value 1, and
 			// no selection (index -1) maps to 0.
 			m_ActualMoveType = (MovementTypes) (comboBoxMoveType.SelectedIndex + 1);
-			if (m_ActualMoveType == MovementTypes.Linear)
+			if (m_ActualMoveType == MovementTypes.BoundedAcceleration)
 			{
 				NormMove.VelocityLimit(Convert.ToDouble(dataGridViewTangents[1, 0].Value));
 				NormMove.AccelerationLimit(Convert.ToDouble(dataGridViewTangents[2, 0].Value));
@@ -222,7 +222,7 @@ namespace Path3D
 			
 			// This licence check runs before createDynamicMove, so a blocked move type changes no
 			// spline data. The buttons and caption are reset before returning.
-			if (m_ActualMoveType != MovementTypes.Cycloidial && this.License.LicenseKey == StringTable.StringEntry044())
+			if (m_ActualMoveType != MovementTypes.Cycloid && this.License.LicenseKey == StringTable.StringEntry044())
 			{
 				MessageBox.Show(StringTable.StringEntry275());
 				if (m_OptiCategory == OptimizationCategory.CAM)
@@ -279,42 +279,42 @@ namespace Path3D
 			}
 			else if (comboBoxSplineType.SelectedItem == (object) StringTable.StringEntry197())
 			{
-				spline1D_Y.InterpolationType(SplineTypes.UsrSpline);
-				spline1D_Z.InterpolationType(SplineTypes.UsrSpline);
+				spline1D_Y.InterpolationType(SplineTypes.Cubic);
+				spline1D_Z.InterpolationType(SplineTypes.Cubic);
 			}
 			else if (comboBoxSplineType.SelectedItem == (object) StringTable.StringEntry198())
 			{
-				spline1D_Y.InterpolationType(SplineTypes.KSpline);
-				spline1D_Z.InterpolationType(SplineTypes.KSpline);
+				spline1D_Y.InterpolationType(SplineTypes.Quartic);
+				spline1D_Z.InterpolationType(SplineTypes.Quartic);
 			}
 			else if (comboBoxSplineType.SelectedItem == (object) StringTable.StringEntry199())
 			{
-				spline1D_Y.InterpolationType(SplineTypes.CLSpline);
-				spline1D_Z.InterpolationType(SplineTypes.CLSpline);
+				spline1D_Y.InterpolationType(SplineTypes.Quintic);
+				spline1D_Z.InterpolationType(SplineTypes.Quintic);
 			}
 			else
 			{
-				spline1D_Y.InterpolationType(SplineTypes.Default);
-				spline1D_Z.InterpolationType(SplineTypes.Default);
+				spline1D_Y.InterpolationType(SplineTypes.PointToPoint);
+				spline1D_Z.InterpolationType(SplineTypes.PointToPoint);
 			}
 			
 			for (int k = 1; k <= spline1D_Y.PointCount(); k++)
 			{
 				// Only odd grades are produced: index 0, 1, 2 gives 1, 3, 5. No selection (index
 				// -1) gives -1.
-				spline1D_Y.Blends()[k].A((PolyGrades) (2 * comboBoxSmoothGrade.SelectedIndex + 1));
-				spline1D_Z.Blends()[k].A((PolyGrades) (2 * comboBoxSmoothGrade.SelectedIndex + 1));
+				spline1D_Y.Blends()[k].Grade((PolyGrades) (2 * comboBoxSmoothGrade.SelectedIndex + 1));
+				spline1D_Z.Blends()[k].Grade((PolyGrades) (2 * comboBoxSmoothGrade.SelectedIndex + 1));
 				// Column 8 is compared with exactly 1; any other value, including 0.5 or 2, takes
 				// the false branch. The same column also fills m_RangeOrientation above.
 				if (Convert.ToDouble(dataGridViewBasePoints[8, k - 1].Value) == 1)
 				{
-					spline1D_Y.Blends()[k].A(true);
-					spline1D_Z.Blends()[k].A(true);
+					spline1D_Y.Blends()[k].ConstrainPeak(true);
+					spline1D_Z.Blends()[k].ConstrainPeak(true);
 				}
 				else
 				{
-					spline1D_Y.Blends()[k].A(false);
-					spline1D_Z.Blends()[k].A(false);
+					spline1D_Y.Blends()[k].ConstrainPeak(false);
+					spline1D_Z.Blends()[k].ConstrainPeak(false);
 				}
 			}
 			
@@ -322,43 +322,43 @@ namespace Path3D
 			// row k - 1 holds the data of segment k.
 			for (int k = 1; k < spline1D_Y.PointCount(); k++)
 			{
-				if (spline1D_Y.InterpolationType() == SplineTypes.Default)
+				if (spline1D_Y.InterpolationType() == SplineTypes.PointToPoint)
 				{
 					// Per-segment values are only copied for Default splines. Columns 9 and 10
 					// hold the Y and Z grades, 11–16 the Y values and 17–22 the Z values. Columns
 					// 20–22 are the ones CAM mode shows at width 50.
-					spline1D_Y.Segments()[k].A((PolyGrades) (System.Convert.ToInt16(dataGridViewBasePoints[9, k - 1].Value)));
-					spline1D_Y.Segments()[k].B(Convert.ToDouble(dataGridViewBasePoints[11, k - 1].Value));
-					spline1D_Y.Segments()[k].b(Convert.ToDouble(dataGridViewBasePoints[12, k - 1].Value));
-					spline1D_Y.Segments()[k].C(Convert.ToDouble(dataGridViewBasePoints[13, k - 1].Value));
-					spline1D_Y.Segments()[k].c(Convert.ToDouble(dataGridViewBasePoints[14, k - 1].Value));
-					spline1D_Y.Segments()[k].D(Convert.ToDouble(dataGridViewBasePoints[15, k - 1].Value));
-					spline1D_Y.Segments()[k].d(Convert.ToDouble(dataGridViewBasePoints[16, k - 1].Value));
+					spline1D_Y.Segments()[k].Grade((PolyGrades) (System.Convert.ToInt16(dataGridViewBasePoints[9, k - 1].Value)));
+					spline1D_Y.Segments()[k].StartVelocity(Convert.ToDouble(dataGridViewBasePoints[11, k - 1].Value));
+					spline1D_Y.Segments()[k].EndVelocity(Convert.ToDouble(dataGridViewBasePoints[12, k - 1].Value));
+					spline1D_Y.Segments()[k].StartAcceleration(Convert.ToDouble(dataGridViewBasePoints[13, k - 1].Value));
+					spline1D_Y.Segments()[k].EndAcceleration(Convert.ToDouble(dataGridViewBasePoints[14, k - 1].Value));
+					spline1D_Y.Segments()[k].StartJerk(Convert.ToDouble(dataGridViewBasePoints[15, k - 1].Value));
+					spline1D_Y.Segments()[k].EndJerk(Convert.ToDouble(dataGridViewBasePoints[16, k - 1].Value));
 					
-					spline1D_Z.Segments()[k].A((PolyGrades) (System.Convert.ToInt16(dataGridViewBasePoints[10, k - 1].Value)));
-					spline1D_Z.Segments()[k].B(Convert.ToDouble(dataGridViewBasePoints[17, k - 1].Value));
-					spline1D_Z.Segments()[k].b(Convert.ToDouble(dataGridViewBasePoints[18, k - 1].Value));
-					spline1D_Z.Segments()[k].C(Convert.ToDouble(dataGridViewBasePoints[19, k - 1].Value));
-					spline1D_Z.Segments()[k].c(Convert.ToDouble(dataGridViewBasePoints[20, k - 1].Value));
-					spline1D_Z.Segments()[k].D(Convert.ToDouble(dataGridViewBasePoints[21, k - 1].Value));
-					spline1D_Z.Segments()[k].d(Convert.ToDouble(dataGridViewBasePoints[22, k - 1].Value));
+					spline1D_Z.Segments()[k].Grade((PolyGrades) (System.Convert.ToInt16(dataGridViewBasePoints[10, k - 1].Value)));
+					spline1D_Z.Segments()[k].StartVelocity(Convert.ToDouble(dataGridViewBasePoints[17, k - 1].Value));
+					spline1D_Z.Segments()[k].EndVelocity(Convert.ToDouble(dataGridViewBasePoints[18, k - 1].Value));
+					spline1D_Z.Segments()[k].StartAcceleration(Convert.ToDouble(dataGridViewBasePoints[19, k - 1].Value));
+					spline1D_Z.Segments()[k].EndAcceleration(Convert.ToDouble(dataGridViewBasePoints[20, k - 1].Value));
+					spline1D_Z.Segments()[k].StartJerk(Convert.ToDouble(dataGridViewBasePoints[21, k - 1].Value));
+					spline1D_Z.Segments()[k].EndJerk(Convert.ToDouble(dataGridViewBasePoints[22, k - 1].Value));
 					
 					if (Convert.ToDouble(dataGridViewBasePoints[8, k - 1].Value) == 1)
 					{
-						spline1D_Y.Segments()[k].A(true);
-						spline1D_Z.Segments()[k].A(true);
+						spline1D_Y.Segments()[k].ConstrainPeak(true);
+						spline1D_Z.Segments()[k].ConstrainPeak(true);
 					}
 					else
 					{
-						spline1D_Y.Segments()[k].A(false);
-						spline1D_Z.Segments()[k].A(false);
+						spline1D_Y.Segments()[k].ConstrainPeak(false);
+						spline1D_Z.Segments()[k].ConstrainPeak(false);
 					}
 				}
 				
 				// A nonzero value from column 6, or a KSpline or CLSpline type, needs a licence.
 				// This check runs after the arrays above were partly rewritten but before
 				// RecalculateSplines, so the earlier spline results stay unchanged.
-				if (spline1D_Y.SmoothingDistance()[k] > 0 || spline1D_Y.InterpolationType() == SplineTypes.KSpline || spline1D_Y.InterpolationType() == SplineTypes.CLSpline)
+				if (spline1D_Y.SmoothingDistance()[k] > 0 || spline1D_Y.InterpolationType() == SplineTypes.Quartic || spline1D_Y.InterpolationType() == SplineTypes.Quintic)
 				{
 					if (License.LicenseKey == StringTable.StringEntry044())
 					{
@@ -417,15 +417,15 @@ namespace Path3D
 			{
 				spline1D_Y.Knots()[0] = spline1D_Y.Knots()[1];
 				spline1D_Y.Values()[0] = spline1D_Y.Values()[1];
-				spline1D_Y.Blends()[1].B(spline1D_Y.StartDerivative());
-				spline1D_Y.Blends()[1].C(spline1D_Y.StartSecondDerivative());
-				spline1D_Y.Blends()[1].D(spline1D_Y.StartThirdDerivative());
+				spline1D_Y.Blends()[1].StartVelocity(spline1D_Y.StartDerivative());
+				spline1D_Y.Blends()[1].StartAcceleration(spline1D_Y.StartSecondDerivative());
+				spline1D_Y.Blends()[1].StartJerk(spline1D_Y.StartThirdDerivative());
 				
 				spline1D_Y.Knots()[spline1D_Y.PointCount() + 1] = spline1D_Y.Knots()[spline1D_Y.PointCount()];
 				spline1D_Y.Values()[spline1D_Y.PointCount() + 1] = spline1D_Y.Values()[spline1D_Y.PointCount()];
-				spline1D_Y.Blends()[spline1D_Y.PointCount()].b(spline1D_Y.EndDerivative());
-				spline1D_Y.Blends()[spline1D_Y.PointCount()].c(spline1D_Y.EndSecondDerivative());
-				spline1D_Y.Blends()[spline1D_Y.PointCount()].d(spline1D_Y.EndThirdDerivative());
+				spline1D_Y.Blends()[spline1D_Y.PointCount()].EndVelocity(spline1D_Y.EndDerivative());
+				spline1D_Y.Blends()[spline1D_Y.PointCount()].EndAcceleration(spline1D_Y.EndSecondDerivative());
+				spline1D_Y.Blends()[spline1D_Y.PointCount()].EndJerk(spline1D_Y.EndThirdDerivative());
 				spline1D_Y.UseOwnEnds(false);
 			}
 			else
@@ -442,15 +442,15 @@ namespace Path3D
 			{
 				spline1D_Z.Knots()[0] = spline1D_Z.Knots()[1];
 				spline1D_Z.Values()[0] = spline1D_Z.Values()[1];
-				spline1D_Z.Blends()[1].B(spline1D_Z.StartDerivative());
-				spline1D_Z.Blends()[1].C(spline1D_Z.StartSecondDerivative());
-				spline1D_Z.Blends()[1].D(spline1D_Z.StartThirdDerivative());
+				spline1D_Z.Blends()[1].StartVelocity(spline1D_Z.StartDerivative());
+				spline1D_Z.Blends()[1].StartAcceleration(spline1D_Z.StartSecondDerivative());
+				spline1D_Z.Blends()[1].StartJerk(spline1D_Z.StartThirdDerivative());
 				
 				spline1D_Z.Knots()[spline1D_Z.PointCount() + 1] = spline1D_Z.Knots()[spline1D_Z.PointCount()];
 				spline1D_Z.Values()[spline1D_Z.PointCount() + 1] = spline1D_Z.Values()[spline1D_Z.PointCount()];
-				spline1D_Z.Blends()[spline1D_Z.PointCount()].b(spline1D_Z.EndDerivative());
-				spline1D_Z.Blends()[spline1D_Z.PointCount()].c(spline1D_Z.EndSecondDerivative());
-				spline1D_Z.Blends()[spline1D_Z.PointCount()].d(spline1D_Z.EndThirdDerivative());
+				spline1D_Z.Blends()[spline1D_Z.PointCount()].EndVelocity(spline1D_Z.EndDerivative());
+				spline1D_Z.Blends()[spline1D_Z.PointCount()].EndAcceleration(spline1D_Z.EndSecondDerivative());
+				spline1D_Z.Blends()[spline1D_Z.PointCount()].EndJerk(spline1D_Z.EndThirdDerivative());
 				spline1D_Z.UseOwnEnds(false);
 			}
 			else
@@ -525,7 +525,7 @@ namespace Path3D
 			}
 			
 			m_ActualMoveType = (MovementTypes) (comboBoxMoveType.SelectedIndex + 1);
-			if (m_ActualMoveType == MovementTypes.Linear)
+			if (m_ActualMoveType == MovementTypes.BoundedAcceleration)
 			{
 				NormMove.VelocityLimit(Convert.ToDouble(dataGridViewTangents[1, 0].Value));
 				NormMove.AccelerationLimit(Convert.ToDouble(dataGridViewTangents[2, 0].Value));
@@ -568,76 +568,76 @@ namespace Path3D
 			}
 			else if (comboBoxSplineType.SelectedItem == (object) StringTable.StringEntry197())
 			{
-				spline1D_Y.InterpolationType(SplineTypes.UsrSpline);
-				spline1D_Z.InterpolationType(SplineTypes.UsrSpline);
+				spline1D_Y.InterpolationType(SplineTypes.Cubic);
+				spline1D_Z.InterpolationType(SplineTypes.Cubic);
 			}
 			else if (comboBoxSplineType.SelectedItem == (object) StringTable.StringEntry198())
 			{
-				spline1D_Y.InterpolationType(SplineTypes.KSpline);
-				spline1D_Z.InterpolationType(SplineTypes.KSpline);
+				spline1D_Y.InterpolationType(SplineTypes.Quartic);
+				spline1D_Z.InterpolationType(SplineTypes.Quartic);
 			}
 			else if (comboBoxSplineType.SelectedItem == (object) StringTable.StringEntry199())
 			{
-				spline1D_Y.InterpolationType(SplineTypes.CLSpline);
-				spline1D_Z.InterpolationType(SplineTypes.CLSpline);
+				spline1D_Y.InterpolationType(SplineTypes.Quintic);
+				spline1D_Z.InterpolationType(SplineTypes.Quintic);
 			}
 			else
 			{
-				spline1D_Y.InterpolationType(SplineTypes.Default);
-				spline1D_Z.InterpolationType(SplineTypes.Default);
+				spline1D_Y.InterpolationType(SplineTypes.PointToPoint);
+				spline1D_Z.InterpolationType(SplineTypes.PointToPoint);
 			}
 			
 			for (int k = 1; k <= spline1D_Y.PointCount(); k++)
 			{
-				spline1D_Y.Blends()[k].A((PolyGrades) (2 * comboBoxSmoothGrade.SelectedIndex + 1));
-				spline1D_Z.Blends()[k].A((PolyGrades) (2 * comboBoxSmoothGrade.SelectedIndex + 1));
+				spline1D_Y.Blends()[k].Grade((PolyGrades) (2 * comboBoxSmoothGrade.SelectedIndex + 1));
+				spline1D_Z.Blends()[k].Grade((PolyGrades) (2 * comboBoxSmoothGrade.SelectedIndex + 1));
 				if (Convert.ToDouble(dataGridViewBasePoints[8, k - 1].Value) == 1)
 				{
-					spline1D_Y.Blends()[k].A(true);
-					spline1D_Z.Blends()[k].A(true);
+					spline1D_Y.Blends()[k].ConstrainPeak(true);
+					spline1D_Z.Blends()[k].ConstrainPeak(true);
 				}
 				else
 				{
-					spline1D_Y.Blends()[k].A(false);
-					spline1D_Z.Blends()[k].A(false);
+					spline1D_Y.Blends()[k].ConstrainPeak(false);
+					spline1D_Z.Blends()[k].ConstrainPeak(false);
 				}
 			}
 			
 			for (int k = 1; k < spline1D_Y.PointCount(); k++)
 			{
-				if (spline1D_Y.InterpolationType() == SplineTypes.Default)
+				if (spline1D_Y.InterpolationType() == SplineTypes.PointToPoint)
 				{
-					spline1D_Y.Segments()[k].A((PolyGrades) (System.Convert.ToInt16(dataGridViewBasePoints[9, k - 1].Value)));
-					spline1D_Y.Segments()[k].B(Convert.ToDouble(dataGridViewBasePoints[11, k - 1].Value));
-					spline1D_Y.Segments()[k].b(Convert.ToDouble(dataGridViewBasePoints[12, k - 1].Value));
-					spline1D_Y.Segments()[k].C(Convert.ToDouble(dataGridViewBasePoints[13, k - 1].Value));
-					spline1D_Y.Segments()[k].c(Convert.ToDouble(dataGridViewBasePoints[14, k - 1].Value));
-					spline1D_Y.Segments()[k].D(Convert.ToDouble(dataGridViewBasePoints[15, k - 1].Value));
-					spline1D_Y.Segments()[k].d(Convert.ToDouble(dataGridViewBasePoints[16, k - 1].Value));
+					spline1D_Y.Segments()[k].Grade((PolyGrades) (System.Convert.ToInt16(dataGridViewBasePoints[9, k - 1].Value)));
+					spline1D_Y.Segments()[k].StartVelocity(Convert.ToDouble(dataGridViewBasePoints[11, k - 1].Value));
+					spline1D_Y.Segments()[k].EndVelocity(Convert.ToDouble(dataGridViewBasePoints[12, k - 1].Value));
+					spline1D_Y.Segments()[k].StartAcceleration(Convert.ToDouble(dataGridViewBasePoints[13, k - 1].Value));
+					spline1D_Y.Segments()[k].EndAcceleration(Convert.ToDouble(dataGridViewBasePoints[14, k - 1].Value));
+					spline1D_Y.Segments()[k].StartJerk(Convert.ToDouble(dataGridViewBasePoints[15, k - 1].Value));
+					spline1D_Y.Segments()[k].EndJerk(Convert.ToDouble(dataGridViewBasePoints[16, k - 1].Value));
 					
-					spline1D_Z.Segments()[k].A((PolyGrades) (System.Convert.ToInt16(dataGridViewBasePoints[10, k - 1].Value)));
-					spline1D_Z.Segments()[k].B(Convert.ToDouble(dataGridViewBasePoints[17, k - 1].Value));
-					spline1D_Z.Segments()[k].b(Convert.ToDouble(dataGridViewBasePoints[18, k - 1].Value));
-					spline1D_Z.Segments()[k].C(Convert.ToDouble(dataGridViewBasePoints[19, k - 1].Value));
-					spline1D_Z.Segments()[k].c(Convert.ToDouble(dataGridViewBasePoints[20, k - 1].Value));
-					spline1D_Z.Segments()[k].D(Convert.ToDouble(dataGridViewBasePoints[21, k - 1].Value));
-					spline1D_Z.Segments()[k].d(Convert.ToDouble(dataGridViewBasePoints[22, k - 1].Value));
+					spline1D_Z.Segments()[k].Grade((PolyGrades) (System.Convert.ToInt16(dataGridViewBasePoints[10, k - 1].Value)));
+					spline1D_Z.Segments()[k].StartVelocity(Convert.ToDouble(dataGridViewBasePoints[17, k - 1].Value));
+					spline1D_Z.Segments()[k].EndVelocity(Convert.ToDouble(dataGridViewBasePoints[18, k - 1].Value));
+					spline1D_Z.Segments()[k].StartAcceleration(Convert.ToDouble(dataGridViewBasePoints[19, k - 1].Value));
+					spline1D_Z.Segments()[k].EndAcceleration(Convert.ToDouble(dataGridViewBasePoints[20, k - 1].Value));
+					spline1D_Z.Segments()[k].StartJerk(Convert.ToDouble(dataGridViewBasePoints[21, k - 1].Value));
+					spline1D_Z.Segments()[k].EndJerk(Convert.ToDouble(dataGridViewBasePoints[22, k - 1].Value));
 					
 					if (Convert.ToDouble(dataGridViewBasePoints[8, k - 1].Value) == 1)
 					{
-						spline1D_Y.Segments()[k].A(true);
-						spline1D_Z.Segments()[k].A(true);
+						spline1D_Y.Segments()[k].ConstrainPeak(true);
+						spline1D_Z.Segments()[k].ConstrainPeak(true);
 					}
 					else
 					{
-						spline1D_Y.Segments()[k].A(false);
-						spline1D_Z.Segments()[k].A(false);
+						spline1D_Y.Segments()[k].ConstrainPeak(false);
+						spline1D_Z.Segments()[k].ConstrainPeak(false);
 					}
 				}
 				
 				// Reached without buttons having been disabled, so the re-enabling here only
 				// resets their state.
-				if (spline1D_Y.SmoothingDistance()[k] > 0 || spline1D_Y.InterpolationType() == SplineTypes.KSpline || spline1D_Y.InterpolationType() == SplineTypes.CLSpline)
+				if (spline1D_Y.SmoothingDistance()[k] > 0 || spline1D_Y.InterpolationType() == SplineTypes.Quartic || spline1D_Y.InterpolationType() == SplineTypes.Quintic)
 				{
 					if (License.LicenseKey == StringTable.StringEntry044())
 					{
@@ -683,15 +683,15 @@ namespace Path3D
 			{
 				spline1D_Y.Knots()[0] = spline1D_Y.Knots()[1];
 				spline1D_Y.Values()[0] = spline1D_Y.Values()[1];
-				spline1D_Y.Blends()[1].B(spline1D_Y.StartDerivative());
-				spline1D_Y.Blends()[1].C(spline1D_Y.StartSecondDerivative());
-				spline1D_Y.Blends()[1].D(spline1D_Y.StartThirdDerivative());
+				spline1D_Y.Blends()[1].StartVelocity(spline1D_Y.StartDerivative());
+				spline1D_Y.Blends()[1].StartAcceleration(spline1D_Y.StartSecondDerivative());
+				spline1D_Y.Blends()[1].StartJerk(spline1D_Y.StartThirdDerivative());
 				
 				spline1D_Y.Knots()[spline1D_Y.PointCount() + 1] = spline1D_Y.Knots()[spline1D_Y.PointCount()];
 				spline1D_Y.Values()[spline1D_Y.PointCount() + 1] = spline1D_Y.Values()[spline1D_Y.PointCount()];
-				spline1D_Y.Blends()[spline1D_Y.PointCount()].b(spline1D_Y.EndDerivative());
-				spline1D_Y.Blends()[spline1D_Y.PointCount()].c(spline1D_Y.EndSecondDerivative());
-				spline1D_Y.Blends()[spline1D_Y.PointCount()].d(spline1D_Y.EndThirdDerivative());
+				spline1D_Y.Blends()[spline1D_Y.PointCount()].EndVelocity(spline1D_Y.EndDerivative());
+				spline1D_Y.Blends()[spline1D_Y.PointCount()].EndAcceleration(spline1D_Y.EndSecondDerivative());
+				spline1D_Y.Blends()[spline1D_Y.PointCount()].EndJerk(spline1D_Y.EndThirdDerivative());
 				spline1D_Y.UseOwnEnds(false);
 			}
 			else
@@ -708,15 +708,15 @@ namespace Path3D
 			{
 				spline1D_Z.Knots()[0] = spline1D_Z.Knots()[1];
 				spline1D_Z.Values()[0] = spline1D_Z.Values()[1];
-				spline1D_Z.Blends()[1].B(spline1D_Z.StartDerivative());
-				spline1D_Z.Blends()[1].C(spline1D_Z.StartSecondDerivative());
-				spline1D_Z.Blends()[1].D(spline1D_Z.StartThirdDerivative());
+				spline1D_Z.Blends()[1].StartVelocity(spline1D_Z.StartDerivative());
+				spline1D_Z.Blends()[1].StartAcceleration(spline1D_Z.StartSecondDerivative());
+				spline1D_Z.Blends()[1].StartJerk(spline1D_Z.StartThirdDerivative());
 				
 				spline1D_Z.Knots()[spline1D_Z.PointCount() + 1] = spline1D_Z.Knots()[spline1D_Z.PointCount()];
 				spline1D_Z.Values()[spline1D_Z.PointCount() + 1] = spline1D_Z.Values()[spline1D_Z.PointCount()];
-				spline1D_Z.Blends()[spline1D_Z.PointCount()].b(spline1D_Z.EndDerivative());
-				spline1D_Z.Blends()[spline1D_Z.PointCount()].c(spline1D_Z.EndSecondDerivative());
-				spline1D_Z.Blends()[spline1D_Z.PointCount()].d(spline1D_Z.EndThirdDerivative());
+				spline1D_Z.Blends()[spline1D_Z.PointCount()].EndVelocity(spline1D_Z.EndDerivative());
+				spline1D_Z.Blends()[spline1D_Z.PointCount()].EndAcceleration(spline1D_Z.EndSecondDerivative());
+				spline1D_Z.Blends()[spline1D_Z.PointCount()].EndJerk(spline1D_Z.EndThirdDerivative());
 				spline1D_Z.UseOwnEnds(false);
 			}
 			else

@@ -169,7 +169,7 @@ namespace Path3D
                     ButtonStartStop.Text = StringTable.StringEntry106();
                 });
             }
-            else if (spline1D_Z.InterpolationType() == SplineTypes.Hermite_a_Plus | spline1D_Z.InterpolationType() == SplineTypes.Hermite_c1_Plus)
+            else if (spline1D_Z.InterpolationType() == SplineTypes.Cubic | spline1D_Z.InterpolationType() == SplineTypes.Quartic)
             {
                 // Fixed arrays of 100 entries. Index 0 is never used, so at most 99 extrema plus
                 // the end point fit. A curve with more sign changes than that would go past the
@@ -236,7 +236,7 @@ namespace Path3D
 
                     // The smoothing grade list index maps onto odd PolyGrades: 0 gives 1, 1 gives
                     // 3, 2 gives 5.
-                    spline1D_Y.Blends()[i].A((PolyGrades)(2 * comboBoxSmoothGrade.SelectedIndex + 1));
+                    spline1D_Y.Blends()[i].Grade((PolyGrades)(2 * comboBoxSmoothGrade.SelectedIndex + 1));
                 }
 
                 spline1D_Y.Calculate();
@@ -774,7 +774,7 @@ namespace Path3D
                 {
                     // For these types the tangents are added into every point's c() values before
                     // the grid is filled. Each call with StringEntry096 adds them again.
-                    if (spline.InterpolationType() == SplineTypes.Polygon | spline.InterpolationType() == SplineTypes.Linear | spline.InterpolationType() == SplineTypes.Hermite_a_Plus)
+                    if (spline.InterpolationType() == SplineTypes.Quintic | spline.InterpolationType() == SplineTypes.Linear | spline.InterpolationType() == SplineTypes.Cubic)
                     {
                         for (int i = 1; i <= spline.PointCount(); i++)
                         {

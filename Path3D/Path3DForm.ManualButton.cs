@@ -166,7 +166,7 @@ namespace Path3D
                 this.m_StopRamp = System.Convert.ToDouble(dataGridViewRamps[2, 0].Value);
 
                 //Bad License key found
-                if ((this.m_ActualMoveType != SiMoPoly.MovementTypes.FExternal_eq_F) &&
+                if ((this.m_ActualMoveType != SiMoPoly.MovementTypes.Cycloid) &&
                     (this.License.LicenseKey == StringTable.StringEntry044()))
                 {
                     MessageBox.Show(StringTable.StringEntry275());
@@ -208,35 +208,35 @@ namespace Path3D
                 if ((comboBoxSplineType.SelectedItem == StringTable.StringEntry107()) ||
                     (comboBoxSplineType.SelectedItem == StringTable.StringEntry085()))
                 {
-                    this.spline.InterpolationType(SiMoPoly.SplineTypes.BSpline);
+                    this.spline.InterpolationType(SiMoPoly.SplineTypes.Linear);
                 }
                 else if (comboBoxSplineType.SelectedItem == StringTable.StringEntry197())
                 {
-                    this.spline.InterpolationType(SiMoPoly.SplineTypes.ISpline);
+                    this.spline.InterpolationType(SiMoPoly.SplineTypes.Cubic);
                 }
                 else if (comboBoxSplineType.SelectedItem == StringTable.StringEntry198())
                 {
-                    this.spline.InterpolationType(SiMoPoly.SplineTypes.CSpline);
+                    this.spline.InterpolationType(SiMoPoly.SplineTypes.Quartic);
                 }
                 else
                 {
-                    this.spline.InterpolationType(SiMoPoly.SplineTypes.BezierSpline);
+                    this.spline.InterpolationType(SiMoPoly.SplineTypes.Quintic);
                 }
 
                 // Bezier paths always use the energy evaluation.
-                if (this.spline.InterpolationType() == SiMoPoly.SplineTypes.BezierSpline)
+                if (this.spline.InterpolationType() == SiMoPoly.SplineTypes.Quintic)
                 {
                     this.checkBoxEnergy.Checked = true;
                 }
 
                 this.m_Energy = this.checkBoxEnergy.Checked;
 
-                this.spline1D_ROT_X.InterpolationType(SiMoPoly.SplineTypes.BSpline);
-                this.spline1D_ROT_Y.InterpolationType(SiMoPoly.SplineTypes.BSpline);
-                this.spline1D_ROT_Z.InterpolationType(SiMoPoly.SplineTypes.BSpline);
+                this.spline1D_ROT_X.InterpolationType(SiMoPoly.SplineTypes.Linear);
+                this.spline1D_ROT_Y.InterpolationType(SiMoPoly.SplineTypes.Linear);
+                this.spline1D_ROT_Z.InterpolationType(SiMoPoly.SplineTypes.Linear);
                 // For interpolating splines the rotation splines get 1e+30 in both A and a; other
                 // types get 0.
-                if (this.spline.InterpolationType() == SiMoPoly.SplineTypes.ISpline)
+                if (this.spline.InterpolationType() == SiMoPoly.SplineTypes.Cubic)
                 {
                     this.spline1D_ROT_X.StartDerivative(1e+30);
                     this.spline1D_ROT_X.EndDerivative(1e+30);
@@ -286,8 +286,8 @@ namespace Path3D
 
                     // A positive smoothing distance, or a C-spline or Bezier path, needs a
                     // non-empty license key.
-                    if ((this.spline.SmoothingDistance()[i] > 0.0) || (this.spline.InterpolationType() == SiMoPoly.SplineTypes.CSpline) ||
-                        (this.spline.InterpolationType() == SiMoPoly.SplineTypes.BezierSpline))
+                    if ((this.spline.SmoothingDistance()[i] > 0.0) || (this.spline.InterpolationType() == SiMoPoly.SplineTypes.Quartic) ||
+                        (this.spline.InterpolationType() == SiMoPoly.SplineTypes.Quintic))
                     {
                         if (this.License.LicenseKey == StringTable.StringEntry044())
                         {
@@ -330,12 +330,12 @@ namespace Path3D
                 if (j == this.spline.PointCount())
                 {
                     for (i = 0; i < 6; i++)
-                        this.spline_q[i].InterpolationType(SiMoPoly.SplineTypes.ISpline);
+                        this.spline_q[i].InterpolationType(SiMoPoly.SplineTypes.Cubic);
                 }
                 else
                 {
                     for (i = 0; i < 6; i++)
-                        this.spline_q[i].InterpolationType(SiMoPoly.SplineTypes.BSpline);
+                        this.spline_q[i].InterpolationType(SiMoPoly.SplineTypes.Linear);
                 }
 
                 // load user tangents
@@ -347,7 +347,7 @@ namespace Path3D
 
                 // For B-splines the tangent values in row 0 of the tangent grid are subtracted
                 // from every point coordinate.
-                if (spline.InterpolationType() == SplineTypes.BSpline)
+                if (spline.InterpolationType() == SplineTypes.Linear)
                 {
                     for (j = 1; j <= spline.PointCount(); j++)
                     {
@@ -394,8 +394,8 @@ namespace Path3D
                     this.spline1D_ROT_Y.Values()[i] = System.Convert.ToDouble(dataGridViewBasePoints[4, i - 1].Value);
                     this.spline1D_ROT_Z.Values()[i] = System.Convert.ToDouble(dataGridViewBasePoints[5, i - 1].Value);
                     
-                    if ((this.spline.InterpolationType() == SiMoPoly.SplineTypes.BSpline) ||
-                        ((this.m_PTP) && (this.spline_q[0].InterpolationType() == SiMoPoly.SplineTypes.ISpline)))
+                    if ((this.spline.InterpolationType() == SiMoPoly.SplineTypes.Linear) ||
+                        ((this.m_PTP) && (this.spline_q[0].InterpolationType() == SiMoPoly.SplineTypes.Cubic)))
                     {
                         this.spline1D_ROT_X.SmoothingDistance()[i] = this.m_PTP_SmoothingDistance[i, 3];
                         this.spline1D_ROT_Y.SmoothingDistance()[i] = this.m_PTP_SmoothingDistance[i, 4];
@@ -458,18 +458,18 @@ namespace Path3D
 
                         // Combo index k maps to polynomial grade 2k+1; grades Four, Five and Six
                         // set the extra flag true.
-                        this.spline_q[k].Blends()[j].A(
+                        this.spline_q[k].Blends()[j].Grade(
                             (SiMoPoly.PolyGrades) (2 * comboBoxSmoothGrade.SelectedIndex + 1));
 
-                        if ((this.spline_q[k].Blends()[j].A() == SiMoPoly.PolyGrades.Four) ||
-                            (this.spline_q[k].Blends()[j].A() == SiMoPoly.PolyGrades.Five) ||
-                            (this.spline_q[k].Blends()[j].A() == SiMoPoly.PolyGrades.Six))
+                        if ((this.spline_q[k].Blends()[j].Grade() == SiMoPoly.PolyGrades.Septic) ||
+                            (this.spline_q[k].Blends()[j].Grade() == SiMoPoly.PolyGrades.Nonic) ||
+                            (this.spline_q[k].Blends()[j].Grade() == SiMoPoly.PolyGrades.Undecic))
                         {
-                            this.spline_q[k].Blends()[j].A(true);
+                            this.spline_q[k].Blends()[j].ConstrainPeak(true);
                         }
                         else
                         {
-                            this.spline_q[k].Blends()[j].A(false);
+                            this.spline_q[k].Blends()[j].ConstrainPeak(false);
                         }
                     }
                 }
@@ -525,7 +525,7 @@ namespace Path3D
 
                     for (i = 0; i < 6; i++)
                     {
-                        if (this.spline_q[i].InterpolationType() == SiMoPoly.SplineTypes.ISpline)
+                        if (this.spline_q[i].InterpolationType() == SiMoPoly.SplineTypes.Cubic)
                         {
                             this.spline_q[i].StartDerivative(qd[i]);
                         }
@@ -536,9 +536,9 @@ namespace Path3D
                             // acceleration.
                             this.spline_q[i].Knots()[0] = this.spline_q[i].Knots()[1] - this.spline_q[i].SmoothingDistance()[1];
                             this.spline_q[i].Values()[0] = joints[i];
-                            this.spline_q[i].Blends()[1].B(qd[i]);
-                            this.spline_q[i].Blends()[1].C(qdd[i]);
-                            this.spline_q[i].Blends()[1].D(0.0);
+                            this.spline_q[i].Blends()[1].StartVelocity(qd[i]);
+                            this.spline_q[i].Blends()[1].StartAcceleration(qdd[i]);
+                            this.spline_q[i].Blends()[1].StartJerk(0.0);
                         }
                     }
 
@@ -577,7 +577,7 @@ namespace Path3D
 
                     for (i = 0; i < 6; i++)
                     {
-                        if (this.spline_q[i].InterpolationType() == SiMoPoly.SplineTypes.ISpline)
+                        if (this.spline_q[i].InterpolationType() == SiMoPoly.SplineTypes.Cubic)
                         {
                             this.spline_q[i].EndDerivative(qd[i]);
                         }
@@ -589,9 +589,9 @@ namespace Path3D
                                 this.spline_q[i].Knots()[this.spline_q[i].PointCount()] + this.spline_q[i].SmoothingDistance()[
                                     this.spline_q[i].PointCount()];
                             this.spline_q[i].Values()[this.spline_q[i].PointCount() + 1] = joints[i];
-                            this.spline_q[i].Blends()[this.spline_q[i].PointCount()].b(qd[i]);
-                            this.spline_q[i].Blends()[this.spline_q[i].PointCount()].c(qdd[i]);
-                            this.spline_q[i].Blends()[this.spline_q[i].PointCount()].d(0.0);
+                            this.spline_q[i].Blends()[this.spline_q[i].PointCount()].EndVelocity(qd[i]);
+                            this.spline_q[i].Blends()[this.spline_q[i].PointCount()].EndAcceleration(qdd[i]);
+                            this.spline_q[i].Blends()[this.spline_q[i].PointCount()].EndJerk(0.0);
                         }
                     }
                 }

@@ -64,34 +64,34 @@ namespace Path3D
 
             #region initialization of fundamental splines
 
-            // Waypoints are stored 1-based: slot 1 is the first grid row and slot CountX is the
-            // last. The arrays allocated below are sized CountX + 1 so that these indices fit.
+            // Waypoints are stored 1-based: slot 1 is the first grid row and slot PointCount is the
+            // last. The arrays allocated below are sized PointCount + 1 so that these indices fit.
             spline.PointCount(dataGridViewBasePoints.Rows.Count - 1);
             spline1D_ROT_X.PointCount(spline.PointCount());
             spline1D_ROT_Y.PointCount(spline.PointCount());
             spline1D_ROT_Z.PointCount(spline.PointCount());
             // With four or more waypoints the joint splines leave out the first and last waypoint,
-            // so they have CountX - 2 points. Their ends are set instead by the velocity and
+            // so they have PointCount - 2 points. Their ends are set instead by the velocity and
             // acceleration boundary values computed after the Cartesian splines.
             if (spline.PointCount() >= 4)
                 for (int i = 0; i < 6; i++) spline_q[i].PointCount(spline.PointCount() - 2);
             else
                 for (int i = 0; i < 6; i++) spline_q[i].PointCount(spline.PointCount());
-            if (comboBoxSplineType.SelectedItem == (object)StringTable.StringEntry107() || comboBoxSplineType.SelectedItem == (object)StringTable.StringEntry085()) spline.InterpolationType(SiMoPoly.SplineTypes.LIN);
-            else if (comboBoxSplineType.SelectedItem == (object)StringTable.StringEntry197()) spline.InterpolationType(SiMoPoly.SplineTypes.PSPL);
-            else if (comboBoxSplineType.SelectedItem == (object)StringTable.StringEntry198()) spline.InterpolationType(SiMoPoly.SplineTypes.BLND);
-            else spline.InterpolationType(SiMoPoly.SplineTypes.SPL);
+            if (comboBoxSplineType.SelectedItem == (object)StringTable.StringEntry107() || comboBoxSplineType.SelectedItem == (object)StringTable.StringEntry085()) spline.InterpolationType(SiMoPoly.SplineTypes.Linear);
+            else if (comboBoxSplineType.SelectedItem == (object)StringTable.StringEntry197()) spline.InterpolationType(SiMoPoly.SplineTypes.Cubic);
+            else if (comboBoxSplineType.SelectedItem == (object)StringTable.StringEntry198()) spline.InterpolationType(SiMoPoly.SplineTypes.Quartic);
+            else spline.InterpolationType(SiMoPoly.SplineTypes.Quintic);
             createDynamicMove(true);
             // SPL interpolation always forces energy evaluation, whatever the checkbox held
             // before.
-            if (spline.InterpolationType() == SiMoPoly.SplineTypes.SPL) checkBoxEnergy.Checked = true;
+            if (spline.InterpolationType() == SiMoPoly.SplineTypes.Quintic) checkBoxEnergy.Checked = true;
             m_Energy = checkBoxEnergy.Checked;
-            spline1D_ROT_X.InterpolationType(SiMoPoly.SplineTypes.LIN);
-            spline1D_ROT_Y.InterpolationType(SiMoPoly.SplineTypes.LIN);
-            spline1D_ROT_Z.InterpolationType(SiMoPoly.SplineTypes.LIN);
+            spline1D_ROT_X.InterpolationType(SiMoPoly.SplineTypes.Linear);
+            spline1D_ROT_Y.InterpolationType(SiMoPoly.SplineTypes.Linear);
+            spline1D_ROT_Z.InterpolationType(SiMoPoly.SplineTypes.Linear);
             // Only PSPL gets the 1e+30 start and end derivatives. Every other type uses zero end
             // slopes for the rotation splines.
-            if (spline.InterpolationType() == SiMoPoly.SplineTypes.PSPL)
+            if (spline.InterpolationType() == SiMoPoly.SplineTypes.Cubic)
             {
                 spline1D_ROT_X.StartDerivative(((1e+30)));
                 spline1D_ROT_X.EndDerivative(((1e+30)));
@@ -125,7 +125,7 @@ namespace Path3D
             {
                 for (int ii = 0; ii < spline.AxisCount(); ii++)
                 {
-                    // Grid columns 0 to CountPoly-1 hold the position values of each waypoint.
+                    // Grid columns 0 to AxisCount-1 hold the position values of each waypoint.
                     // Column 6 holds the main smoothing distance, and columns 15 to 19 hold the
                     // smoothing distances for axes 1 to 5.
                     spline.AxisSplines()[ii].Values()[i] = Convert.ToDouble(dataGridViewBasePoints[ii, i - 1].Value);
@@ -147,9 +147,9 @@ namespace Path3D
                     m_PTP_LeadOffset[i, ii] = Convert.ToDouble(dataGridViewBasePoints[9 + ii, i - 1].Value);
             }
             if (zeroSmoothingCount == spline.PointCount())
-                for (int i = 0; i < 6; i++) spline_q[i].InterpolationType(SiMoPoly.SplineTypes.PSPL);
+                for (int i = 0; i < 6; i++) spline_q[i].InterpolationType(SiMoPoly.SplineTypes.Cubic);
             else
-                for (int i = 0; i < 6; i++) spline_q[i].InterpolationType(SiMoPoly.SplineTypes.LIN);
+                for (int i = 0; i < 6; i++) spline_q[i].InterpolationType(SiMoPoly.SplineTypes.Linear);
 
             for (int ii = 0; ii < spline.AxisCount(); ii++)
             {
@@ -158,7 +158,7 @@ namespace Path3D
             }
             // For LIN, the start tangent values are subtracted from every waypoint before the
             // spline is calculated.
-            if (spline.InterpolationType() == SiMoPoly.SplineTypes.LIN)
+            if (spline.InterpolationType() == SiMoPoly.SplineTypes.Linear)
             {
                 for (int i = 1; i <= spline.PointCount(); i++)
                 {
@@ -189,7 +189,7 @@ namespace Path3D
             for (int i = 1; i <= spline.PointCount(); i++)
             {
                 #region calculation of basic function samples for all three curves and additional rotation axis interpolation points
-                // The rotation splines share the parameter of polyX[0], taken before its lead
+                // The rotation splines share the parameter of AxisSplines()[0], taken before its lead
                 // offset is added. Each one then gets its own offset from columns 3 to 5.
                 spline1D_ROT_X.Knots()[i] = spline.AxisSplines()[0].Knots()[i];
                 spline1D_ROT_Y.Knots()[i] = spline1D_ROT_X.Knots()[i];
@@ -207,9 +207,9 @@ namespace Path3D
                 spline1D_ROT_X.Values()[i] = Convert.ToDouble(dataGridViewBasePoints[3, i - 1].Value);
                 spline1D_ROT_Y.Values()[i] = Convert.ToDouble(dataGridViewBasePoints[4, i - 1].Value);
                 spline1D_ROT_Z.Values()[i] = Convert.ToDouble(dataGridViewBasePoints[5, i - 1].Value);
-                if (spline.InterpolationType() == SiMoPoly.SplineTypes.LIN
+                if (spline.InterpolationType() == SiMoPoly.SplineTypes.Linear
                     || (m_PTP
-                    && spline_q[0].InterpolationType() == SiMoPoly.SplineTypes.PSPL))
+                    && spline_q[0].InterpolationType() == SiMoPoly.SplineTypes.Cubic))
                 {
                     spline1D_ROT_X.SmoothingDistance()[i] = m_PTP_SmoothingDistance[i, 3];
                     spline1D_ROT_Y.SmoothingDistance()[i] = m_PTP_SmoothingDistance[i, 4];
@@ -228,7 +228,7 @@ namespace Path3D
                 }
                 knot = i;
                 // With four or more waypoints the first and last waypoints are skipped for the
-                // joint splines, and knot moves down by one. For example, with CountX = 6,
+                // joint splines, and knot moves down by one. For example, with PointCount = 6,
                 // waypoints 2 to 5 fill joint slots 1 to 4.
                 if (spline.PointCount() >= 4)
                 {
@@ -253,13 +253,13 @@ namespace Path3D
                     spline_q[iii].SmoothingDistance()[knot] = m_PTP_SmoothingDistance[i, iii];
                     // Combo index k selects polynomial grade 2k+1. Slope enforcement is turned on
                     // only for PQ7, PQ9 and PQ11.
-                    spline_q[iii].Blends()[knot].InterpolationType((SiMoPoly.PolyGrades)(comboBoxSmoothGrade.SelectedIndex * 2 + 1));
-                    if (spline_q[iii].Blends()[knot].InterpolationType() == SiMoPoly.PolyGrades.PQ7
-                        || spline_q[iii].Blends()[knot].InterpolationType() == SiMoPoly.PolyGrades.PQ9
-                        || spline_q[iii].Blends()[knot].InterpolationType() == SiMoPoly.PolyGrades.PQ11
-                        ) spline_q[iii].Blends()[knot].Enforce_Slope(true);
+                    spline_q[iii].Blends()[knot].Grade((SiMoPoly.PolyGrades)(comboBoxSmoothGrade.SelectedIndex * 2 + 1));
+                    if (spline_q[iii].Blends()[knot].Grade() == SiMoPoly.PolyGrades.Septic
+                        || spline_q[iii].Blends()[knot].Grade() == SiMoPoly.PolyGrades.Nonic
+                        || spline_q[iii].Blends()[knot].Grade() == SiMoPoly.PolyGrades.Undecic
+                        ) spline_q[iii].Blends()[knot].ConstrainPeak(true);
                     else
-                        spline_q[iii].Blends()[knot].Enforce_Slope(false);
+                        spline_q[iii].Blends()[knot].ConstrainPeak(false);
                 }
 
                 #endregion calculation of basic function samples for all three curves and additional rotation axis interpolation points
@@ -306,7 +306,7 @@ namespace Path3D
                 robot.inv_kine(pose, poseVelocity, poseAcceleration, ref joints, ref jointVelocity, ref jointAcceleration);
                 for (int i = 0; i < 6; i++)
                 {
-                    if (spline_q[i].InterpolationType() == SiMoPoly.SplineTypes.PSPL)
+                    if (spline_q[i].InterpolationType() == SiMoPoly.SplineTypes.Cubic)
                     {
                         spline_q[i].StartDerivative(jointVelocity[i]);
                     }
@@ -324,7 +324,7 @@ namespace Path3D
                     }
                 }
                 // The seed for the end condition is the last joint knot. The pose and derivatives
-                // are taken where smoothing around waypoint CountX-1 ends.
+                // are taken where smoothing around waypoint PointCount-1 ends.
                 for (int i = 0; i < 6; i++)
                 {
                     joints[i] = spline_q[i].Values()[spline_q[i].PointCount()];
@@ -351,13 +351,13 @@ namespace Path3D
                 robot.inv_kine(pose, poseVelocity, poseAcceleration, ref joints, ref jointVelocity, ref jointAcceleration);
                 for (int i = 0; i < 6; i++)
                 {
-                    if (spline_q[i].InterpolationType() == SiMoPoly.SplineTypes.PSPL)
+                    if (spline_q[i].InterpolationType() == SiMoPoly.SplineTypes.Cubic)
                     {
                         spline_q[i].EndDerivative(jointVelocity[i]);
                     }
                     else
                     {
-                        // This mirrors the start: an extra knot CountX+1 is placed one smoothing
+                        // This mirrors the start: an extra knot PointCount+1 is placed one smoothing
                         // distance after the last joint knot.
                         spline_q[i].Knots()[spline_q[i].PointCount() + 1] = spline_q[i].Knots()[spline_q[i].PointCount()] + spline_q[i].SmoothingDistance()[spline_q[i].PointCount()];
                         spline_q[i].Values()[spline_q[i].PointCount() + 1] = joints[i];
@@ -393,7 +393,7 @@ namespace Path3D
             ButtonStartStop.Enabled = false;
             // profile generation of all three curves
             moveTime = m_MoveTime;
-            // The parameter length is measured from waypoint 1 to waypoint CountX. Samples use
+            // The parameter length is measured from waypoint 1 to waypoint PointCount. Samples use
             // NormalizedPositions[i] times this length, so they are measured from waypoint 1's
             // parameter.
             m_ParameterLength = spline.AxisSplines()[0].Knots()[spline.PointCount()] - spline.AxisSplines()[0].Knots()[1];
@@ -408,7 +408,7 @@ namespace Path3D
                         if (i == spline.PointCount()) break;
                         knot = i - 1;
                     }
-                    // Only joint knots 3 to CountX-3 are resized. Knots near the ends keep their
+                    // Only joint knots 3 to PointCount-3 are resized. Knots near the ends keep their
                     // grid values.
                     if (knot > 2 && knot < spline.PointCount() - 2)
                     {
@@ -692,7 +692,7 @@ namespace Path3D
                                      spline.MinCurvatures()[i], 2);
                     }
                     // The cost is the root of the summed squared differences from the best trigger
-                    // costs, plus TriggerCost[0] and the parameter length.
+                    // costs, plus MaxCurvatures()[0] and the parameter length.
                     energy = Math.Sqrt(energy) + spline.MaxCurvatures()[0] + (spline.AxisSplines()[0].Knots()[spline.PointCount()] - spline.AxisSplines()[0].Knots()[1]);
                 }
                 else energy = double.MaxValue;

@@ -38,7 +38,7 @@ namespace Path3D
 			// the factor 2. For example 8 points and 3 axes give 48 parameters before any path
 			// extras.
 			this.IOptimization.A(this.spline.PointCount() * this.spline.AxisCount() * 2);
-			if (this.spline.InterpolationType() == SplineTypes.CubicC2 || this.spline.InterpolationType() == SplineTypes.CubicG2 || this.spline.InterpolationType() == SplineTypes.Hermite)
+			if (this.spline.InterpolationType() == SplineTypes.Quintic || this.spline.InterpolationType() == SplineTypes.Linear || this.spline.InterpolationType() == SplineTypes.Cubic)
 			{
 				if (this.m_Path)
 				{
@@ -102,7 +102,7 @@ namespace Path3D
 			else
 			{
 				this.IOptimization.A(new TargetFunctionCall(this.TargetFunction));
-				if (this.spline.InterpolationType() == SplineTypes.Hermite)
+				if (this.spline.InterpolationType() == SplineTypes.Cubic)
 				{
 					stepLevels = 0;
 				}
@@ -223,7 +223,7 @@ namespace Path3D
 					}
 				}
 			}
-			if (this.spline.InterpolationType() == SplineTypes.CubicC2 || this.spline.InterpolationType() == SplineTypes.CubicG2 || this.spline.InterpolationType() == SplineTypes.Hermite)
+			if (this.spline.InterpolationType() == SplineTypes.Quintic || this.spline.InterpolationType() == SplineTypes.Linear || this.spline.InterpolationType() == SplineTypes.Cubic)
 			{
 				if (this.m_Path)
 				{
@@ -387,7 +387,7 @@ namespace Path3D
 					paramIndex++;
 				}
 			}
-			if (this.spline.InterpolationType() == SplineTypes.CubicC2 || this.spline.InterpolationType() == SplineTypes.CubicG2 || this.spline.InterpolationType() == SplineTypes.Hermite)
+			if (this.spline.InterpolationType() == SplineTypes.Quintic || this.spline.InterpolationType() == SplineTypes.Linear || this.spline.InterpolationType() == SplineTypes.Cubic)
 			{
 				if (this.m_Path)
 				{
@@ -469,7 +469,7 @@ namespace Path3D
 				// When the orientation splines have no own smoothing values, interior points use
 				// the position smoothing value with a floor of 1.0. End points keep their raw
 				// value.
-				if (this.spline.InterpolationType() == SplineTypes.CubicG2 || (this.m_PTP && this.spline_q[0].InterpolationType() == SplineTypes.Hermite))
+				if (this.spline.InterpolationType() == SplineTypes.Linear || (this.m_PTP && this.spline_q[0].InterpolationType() == SplineTypes.Cubic))
 				{
 					this.spline1D_ROT_X.SmoothingDistance()[i] = this.m_PTP_SmoothingDistance[i, 3];
 					this.spline1D_ROT_Y.SmoothingDistance()[i] = this.m_PTP_SmoothingDistance[i, 4];
@@ -654,7 +654,7 @@ namespace Path3D
 				}
 			}
 			bool recalculated = false;
-			if (this.spline.InterpolationType() == SplineTypes.CubicC2 || this.spline.InterpolationType() == SplineTypes.CubicG2 || this.spline.InterpolationType() == SplineTypes.Hermite)
+			if (this.spline.InterpolationType() == SplineTypes.Quintic || this.spline.InterpolationType() == SplineTypes.Linear || this.spline.InterpolationType() == SplineTypes.Cubic)
 			{
 				if (this.m_Path)
 				{
@@ -745,7 +745,7 @@ namespace Path3D
 					this.spline1D_ROT_X.Knots()[i] += this.m_PTP_LeadOffset[i, 3];
 					this.spline1D_ROT_Y.Knots()[i] += this.m_PTP_LeadOffset[i, 4];
 					this.spline1D_ROT_Z.Knots()[i] += this.m_PTP_LeadOffset[i, 5];
-					if (this.spline.InterpolationType() == SplineTypes.CubicG2 || (this.m_PTP && this.spline_q[0].InterpolationType() == SplineTypes.Hermite))
+					if (this.spline.InterpolationType() == SplineTypes.Linear || (this.m_PTP && this.spline_q[0].InterpolationType() == SplineTypes.Cubic))
 					{
 						this.spline1D_ROT_X.SmoothingDistance()[i] = this.m_PTP_SmoothingDistance[i, 3];
 						this.spline1D_ROT_Y.SmoothingDistance()[i] = this.m_PTP_SmoothingDistance[i, 4];
@@ -767,7 +767,7 @@ namespace Path3D
 				}
 				// Hermite orientation splines get boundary values of 1e30, while the other spline
 				// types get 0.
-				if (this.spline.InterpolationType() == SplineTypes.Hermite)
+				if (this.spline.InterpolationType() == SplineTypes.Cubic)
 				{
 					this.spline1D_ROT_X.StartDerivative(1E+30);
 					this.spline1D_ROT_X.EndDerivative(1E+30);

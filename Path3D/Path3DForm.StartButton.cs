@@ -61,7 +61,7 @@ namespace Path3D
                 this.m_StopRamp = System.Convert.ToDouble(this.dataGridViewRamps[2, 0].Value);
                 // A movement type other than optimized velocity needs the licence. On refusal,
                 // restore the buttons and the start caption so the form is usable again.
-                if (this.m_ActualMoveType != SiMoPoly.MovementTypes.MOVE_WITH_OPTIMIZED_VELOCITY && this.License.LicenseKey == StringTable.StringEntry044())
+                if (this.m_ActualMoveType != SiMoPoly.MovementTypes.Cycloid && this.License.LicenseKey == StringTable.StringEntry044())
                 {
                     System.Windows.Forms.MessageBox.Show(StringTable.StringEntry275());
                     if (this.m_OptiCategory == OptimizationCategory.CAM)
@@ -107,7 +107,7 @@ namespace Path3D
                     // A positive smoothing distance, or the tri or servo soft spline type, needs
                     // the licence. The type tested here is the one still set from the previous
                     // run, since the new type is only assigned further below.
-                    if (this.spline.SmoothingDistance()[(int)i] > 0.0 || this.spline.InterpolationType() == SiMoPoly.SplineTypes.TRI_POLY || this.spline.InterpolationType() == SiMoPoly.SplineTypes.SERVO_SOFT_POLY)
+                    if (this.spline.SmoothingDistance()[(int)i] > 0.0 || this.spline.InterpolationType() == SiMoPoly.SplineTypes.Quartic || this.spline.InterpolationType() == SiMoPoly.SplineTypes.Quintic)
                     {
                         if (this.License.LicenseKey == StringTable.StringEntry044())
                         {
@@ -190,24 +190,24 @@ namespace Path3D
                 // through m_PTP below.
                 if (comboBoxSplineType.SelectedItem == (object)StringTable.StringEntry107() || comboBoxSplineType.SelectedItem == (object)StringTable.StringEntry085())
                 {
-                    this.spline.InterpolationType(SiMoPoly.SplineTypes.C_POLY);
+                    this.spline.InterpolationType(SiMoPoly.SplineTypes.Linear);
                 }
                 else if (comboBoxSplineType.SelectedItem == (object)StringTable.StringEntry197())
                 {
-                    this.spline.InterpolationType(SiMoPoly.SplineTypes.SIN_POLY);
+                    this.spline.InterpolationType(SiMoPoly.SplineTypes.Cubic);
                 }
                 else if (comboBoxSplineType.SelectedItem == (object)StringTable.StringEntry198())
                 {
-                    this.spline.InterpolationType(SiMoPoly.SplineTypes.TRI_POLY);
+                    this.spline.InterpolationType(SiMoPoly.SplineTypes.Quartic);
                 }
                 else
                 {
-                    this.spline.InterpolationType(SiMoPoly.SplineTypes.SERVO_SOFT_POLY);
+                    this.spline.InterpolationType(SiMoPoly.SplineTypes.Quintic);
                 }
                 // Must run after the spline type is set, because the servo soft check below reads
                 // that type.
                 createDynamicMove(true);
-                if (this.spline.InterpolationType() == SiMoPoly.SplineTypes.SERVO_SOFT_POLY)
+                if (this.spline.InterpolationType() == SiMoPoly.SplineTypes.Quintic)
                 {
                     this.checkBoxEnergy.Checked = true;
                 }
@@ -300,7 +300,7 @@ namespace Path3D
                     return;
                 }
                 this.m_ActualMoveType = (SiMoPoly.MovementTypes)(this.comboBoxMoveType.SelectedIndex + 1);
-                if (this.m_ActualMoveType == SiMoPoly.MovementTypes.BOUNDED_ACCEL)
+                if (this.m_ActualMoveType == SiMoPoly.MovementTypes.BoundedAcceleration)
                 {
                     // For bounded acceleration, tangent grid columns one and two supply the limits
                     // to NormMove.
@@ -310,7 +310,7 @@ namespace Path3D
                 this.m_MoveTime = System.Convert.ToDouble(this.dataGridViewRamps[0, 0].Value);
                 this.m_StartRamp = System.Convert.ToDouble(this.dataGridViewRamps[1, 0].Value);
                 this.m_StopRamp = System.Convert.ToDouble(this.dataGridViewRamps[2, 0].Value);
-                if (this.m_ActualMoveType != SiMoPoly.MovementTypes.MOVE_WITH_OPTIMIZED_VELOCITY && this.License.LicenseKey == StringTable.StringEntry044())
+                if (this.m_ActualMoveType != SiMoPoly.MovementTypes.Cycloid && this.License.LicenseKey == StringTable.StringEntry044())
                 {
                     System.Windows.Forms.MessageBox.Show(StringTable.StringEntry275());
                     if (this.m_OptiCategory == OptimizationCategory.CAM)
@@ -347,55 +347,55 @@ namespace Path3D
                 }
                 if (comboBoxSplineType.SelectedItem == (object)StringTable.StringEntry107())
                 {
-                    this.spline1D_Y.InterpolationType(SiMoPoly.SplineTypes.C_POLY);
-                    this.spline1D_Z.InterpolationType(SiMoPoly.SplineTypes.C_POLY);
+                    this.spline1D_Y.InterpolationType(SiMoPoly.SplineTypes.Linear);
+                    this.spline1D_Z.InterpolationType(SiMoPoly.SplineTypes.Linear);
                 }
                 else if (comboBoxSplineType.SelectedItem == (object)StringTable.StringEntry197())
                 {
-                    this.spline1D_Y.InterpolationType(SiMoPoly.SplineTypes.SIN_POLY);
-                    this.spline1D_Z.InterpolationType(SiMoPoly.SplineTypes.SIN_POLY);
+                    this.spline1D_Y.InterpolationType(SiMoPoly.SplineTypes.Cubic);
+                    this.spline1D_Z.InterpolationType(SiMoPoly.SplineTypes.Cubic);
                 }
                 else if (comboBoxSplineType.SelectedItem == (object)StringTable.StringEntry198())
                 {
-                    this.spline1D_Y.InterpolationType(SiMoPoly.SplineTypes.TRI_POLY);
-                    this.spline1D_Z.InterpolationType(SiMoPoly.SplineTypes.TRI_POLY);
+                    this.spline1D_Y.InterpolationType(SiMoPoly.SplineTypes.Quartic);
+                    this.spline1D_Z.InterpolationType(SiMoPoly.SplineTypes.Quartic);
                 }
                 else if (comboBoxSplineType.SelectedItem == (object)StringTable.StringEntry199())
                 {
-                    this.spline1D_Y.InterpolationType(SiMoPoly.SplineTypes.SERVO_SOFT_POLY);
-                    this.spline1D_Z.InterpolationType(SiMoPoly.SplineTypes.SERVO_SOFT_POLY);
+                    this.spline1D_Y.InterpolationType(SiMoPoly.SplineTypes.Quintic);
+                    this.spline1D_Z.InterpolationType(SiMoPoly.SplineTypes.Quintic);
                 }
                 else
                 {
-                    this.spline1D_Y.InterpolationType(SiMoPoly.SplineTypes.POINT_TO_POINT);
-                    this.spline1D_Z.InterpolationType(SiMoPoly.SplineTypes.POINT_TO_POINT);
+                    this.spline1D_Y.InterpolationType(SiMoPoly.SplineTypes.PointToPoint);
+                    this.spline1D_Z.InterpolationType(SiMoPoly.SplineTypes.PointToPoint);
                 }
                 for (short i = 1; i <= this.spline1D_Y.PointCount(); i++)
                 {
                     // The smooth grade index maps to odd polynomial grades: index 0 gives 1, index
                     // 1 gives 3, index 2 gives 5.
-                    this.spline1D_Y.Blends()[(int)i].A((SiMoPoly.PolyGrades)(2 * this.comboBoxSmoothGrade.SelectedIndex + 1));
-                    this.spline1D_Z.Blends()[(int)i].A((SiMoPoly.PolyGrades)(2 * this.comboBoxSmoothGrade.SelectedIndex + 1));
+                    this.spline1D_Y.Blends()[(int)i].Grade((SiMoPoly.PolyGrades)(2 * this.comboBoxSmoothGrade.SelectedIndex + 1));
+                    this.spline1D_Z.Blends()[(int)i].Grade((SiMoPoly.PolyGrades)(2 * this.comboBoxSmoothGrade.SelectedIndex + 1));
                 }
                 // This loop runs over segments, so it stops one short of the point count.
                 for (short i = 1; i < this.spline1D_Y.PointCount(); i++)
                 {
-                    if (this.spline1D_Y.InterpolationType() == SiMoPoly.SplineTypes.POINT_TO_POINT)
+                    if (this.spline1D_Y.InterpolationType() == SiMoPoly.SplineTypes.PointToPoint)
                     {
                         // For point-to-point, each segment reads its grade and two values per
                         // derivative pair from columns 9 and 11 to 16 for Y, and from columns 10
                         // and 17 to 22 for Z.
-                        this.spline1D_Y.Segments()[(int)i].A((SiMoPoly.PolyGrades)System.Convert.ToInt16(dataGridViewBasePoints[9, i - 1].Value));
-                        this.spline1D_Y.Segments()[(int)i].B(System.Convert.ToDouble(dataGridViewBasePoints[11, i - 1].Value)); this.spline1D_Y.Segments()[(int)i].b(System.Convert.ToDouble(dataGridViewBasePoints[12, i - 1].Value));
-                        this.spline1D_Y.Segments()[(int)i].C(System.Convert.ToDouble(dataGridViewBasePoints[13, i - 1].Value)); this.spline1D_Y.Segments()[(int)i].c(System.Convert.ToDouble(dataGridViewBasePoints[14, i - 1].Value));
-                        this.spline1D_Y.Segments()[(int)i].D(System.Convert.ToDouble(dataGridViewBasePoints[15, i - 1].Value)); this.spline1D_Y.Segments()[(int)i].d(System.Convert.ToDouble(dataGridViewBasePoints[16, i - 1].Value));
+                        this.spline1D_Y.Segments()[(int)i].Grade((SiMoPoly.PolyGrades)System.Convert.ToInt16(dataGridViewBasePoints[9, i - 1].Value));
+                        this.spline1D_Y.Segments()[(int)i].StartVelocity(System.Convert.ToDouble(dataGridViewBasePoints[11, i - 1].Value)); this.spline1D_Y.Segments()[(int)i].EndVelocity(System.Convert.ToDouble(dataGridViewBasePoints[12, i - 1].Value));
+                        this.spline1D_Y.Segments()[(int)i].StartAcceleration(System.Convert.ToDouble(dataGridViewBasePoints[13, i - 1].Value)); this.spline1D_Y.Segments()[(int)i].EndAcceleration(System.Convert.ToDouble(dataGridViewBasePoints[14, i - 1].Value));
+                        this.spline1D_Y.Segments()[(int)i].StartJerk(System.Convert.ToDouble(dataGridViewBasePoints[15, i - 1].Value)); this.spline1D_Y.Segments()[(int)i].EndJerk(System.Convert.ToDouble(dataGridViewBasePoints[16, i - 1].Value));
 
-                        this.spline1D_Z.Segments()[(int)i].A((SiMoPoly.PolyGrades)System.Convert.ToInt16(dataGridViewBasePoints[10, i - 1].Value));
-                        this.spline1D_Z.Segments()[(int)i].B(System.Convert.ToDouble(dataGridViewBasePoints[17, i - 1].Value)); this.spline1D_Z.Segments()[(int)i].b(System.Convert.ToDouble(dataGridViewBasePoints[18, i - 1].Value));
-                        this.spline1D_Z.Segments()[(int)i].C(System.Convert.ToDouble(dataGridViewBasePoints[19, i - 1].Value)); this.spline1D_Z.Segments()[(int)i].c(System.Convert.ToDouble(dataGridViewBasePoints[20, i - 1].Value));
-                        this.spline1D_Z.Segments()[(int)i].D(System.Convert.ToDouble(dataGridViewBasePoints[21, i - 1].Value)); this.spline1D_Z.Segments()[(int)i].d(System.Convert.ToDouble(dataGridViewBasePoints[22, i - 1].Value));
+                        this.spline1D_Z.Segments()[(int)i].Grade((SiMoPoly.PolyGrades)System.Convert.ToInt16(dataGridViewBasePoints[10, i - 1].Value));
+                        this.spline1D_Z.Segments()[(int)i].StartVelocity(System.Convert.ToDouble(dataGridViewBasePoints[17, i - 1].Value)); this.spline1D_Z.Segments()[(int)i].EndVelocity(System.Convert.ToDouble(dataGridViewBasePoints[18, i - 1].Value));
+                        this.spline1D_Z.Segments()[(int)i].StartAcceleration(System.Convert.ToDouble(dataGridViewBasePoints[19, i - 1].Value)); this.spline1D_Z.Segments()[(int)i].EndAcceleration(System.Convert.ToDouble(dataGridViewBasePoints[20, i - 1].Value));
+                        this.spline1D_Z.Segments()[(int)i].StartJerk(System.Convert.ToDouble(dataGridViewBasePoints[21, i - 1].Value)); this.spline1D_Z.Segments()[(int)i].EndJerk(System.Convert.ToDouble(dataGridViewBasePoints[22, i - 1].Value));
                     }
-                    if (this.spline1D_Y.SmoothingDistance()[(int)i] > 0.0 || this.spline1D_Y.InterpolationType() == SiMoPoly.SplineTypes.TRI_POLY || this.spline1D_Y.InterpolationType() == SiMoPoly.SplineTypes.SERVO_SOFT_POLY)
+                    if (this.spline1D_Y.SmoothingDistance()[(int)i] > 0.0 || this.spline1D_Y.InterpolationType() == SiMoPoly.SplineTypes.Quartic || this.spline1D_Y.InterpolationType() == SiMoPoly.SplineTypes.Quintic)
                     {
                         if (this.License.LicenseKey == StringTable.StringEntry044())
                         {
@@ -477,7 +477,7 @@ namespace Path3D
                 this.spline1D_Y.Evaluate(this.spline1D_Z.Knots()[(int)i]);
                 // For C_POLY, large deviations are weighted with powers five and six. Otherwise
                 // the plain deviation and the square of the value from h() are used.
-                if (this.spline1D_Z.InterpolationType() == SiMoPoly.SplineTypes.C_POLY)
+                if (this.spline1D_Z.InterpolationType() == SiMoPoly.SplineTypes.Linear)
                 {
                     target += System.Math.Pow(System.Math.Abs(this.spline1D_Z.Values()[(int)i] - this.spline1D_Y.Value()), 5);
                     target += System.Math.Pow(System.Math.Abs(this.spline1D_Y.FirstDerivative()), 6);

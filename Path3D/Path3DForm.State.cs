@@ -65,7 +65,7 @@ namespace Path3D
 
 		// The path (one spline per axis), the CAM curves (X is the master), the curve Graphs shows,
 		// the orientation splines and the joint splines.
-		internal IIndexedStore spline;
+		internal IPathSpline spline;
 		public ISpline1D spline1D_X;
 		public ISpline1D spline1D_Y;
 		public ISpline1D spline1D_Z;
@@ -76,7 +76,7 @@ namespace Path3D
 		internal ISpline1D[] spline_q;
 		// The normalised move law and its profile over 4001 samples: position, velocity,
 		// acceleration and jerk.
-		internal IIntegrator NormMove;
+		internal IMotionSpline NormMove;
 		public double[] NormalizedPositions;
 		public double[] Velocities;
 		public double[] AccelerationProfile;
@@ -136,17 +136,17 @@ namespace Path3D
 			}
 			i_NumbersRGB = new int[12, 4];
 
-			spline = AltIndividualFactory.CreateAltIndividual();
+			spline = PathSplineFactory.Create();
 			// The path has three axes, X, Y and Z.
 			spline.AxisCount(3);
-			spline1D_X = IndividualFactory.CreateIndividual();
-			spline1D_Y = IndividualFactory.CreateIndividual();
-			spline1D_Z = IndividualFactory.CreateIndividual();
-			spline1D_ROT_X = IndividualFactory.CreateIndividual();
-			spline1D_ROT_Y = IndividualFactory.CreateIndividual();
-			spline1D_ROT_Z = IndividualFactory.CreateIndividual();
-			spline_q = IndividualFactory.CreateIndividuals(6);
-			NormMove = IndividualFactory.CreateIndividual();
+			spline1D_X = Spline1DFactory.Create();
+			spline1D_Y = Spline1DFactory.Create();
+			spline1D_Z = Spline1DFactory.Create();
+			spline1D_ROT_X = Spline1DFactory.Create();
+			spline1D_ROT_Y = Spline1DFactory.Create();
+			spline1D_ROT_Z = Spline1DFactory.Create();
+			spline_q = Spline1DFactory.CreateMany(6);
+			NormMove = Spline1DFactory.Create();
 			spline1D = spline1D_Z;
 			IOptimization = HillClimbing;
 

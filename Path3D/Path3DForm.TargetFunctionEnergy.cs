@@ -57,7 +57,7 @@ namespace Path3D
             recalculated = false;
             // Only the hybrid spline types carry the extra smoothing, offset, ramp and shift
             // parameters. For other types the vector ends after the via-point block.
-            if ( spline.InterpolationType() == SplineTypes.OptimalHybrid3510 || spline.InterpolationType() == SplineTypes.OptimalHybrid3530 || spline.InterpolationType() == SplineTypes.OptimalHybrid3550 )
+            if ( spline.InterpolationType() == SplineTypes.Quintic || spline.InterpolationType() == SplineTypes.Linear || spline.InterpolationType() == SplineTypes.Cubic )
             {
 
                 if ( m_Path )
@@ -194,7 +194,7 @@ namespace Path3D
                     // && binds tighter than ||. This is true for OptimalHybrid3530, or for m_PTP
                     // together with a 3550 joint spline. Otherwise the rotation smoothing comes
                     // from spline.E().
-                    if ( spline.InterpolationType() == SplineTypes.OptimalHybrid3530 || m_PTP && spline_q[0].InterpolationType() == SplineTypes.OptimalHybrid3550 )
+                    if ( spline.InterpolationType() == SplineTypes.Linear || m_PTP && spline_q[0].InterpolationType() == SplineTypes.Cubic )
                     {
                         spline1D_ROT_X.SmoothingDistance()[point] = m_PTP_SmoothingDistance[point, 3];
                         spline1D_ROT_Y.SmoothingDistance()[point] = m_PTP_SmoothingDistance[point, 4];
@@ -285,7 +285,7 @@ namespace Path3D
                 }
                 // OptimalHybrid3550 sets both end values of the rotation splines to 1E+30. The
                 // other types set them to 0.
-                if ( spline.InterpolationType() == SplineTypes.OptimalHybrid3550 )
+                if ( spline.InterpolationType() == SplineTypes.Cubic )
                 {
                     spline1D_ROT_X.StartDerivative(1E+030);
                     spline1D_ROT_X.EndDerivative(1E+030);
@@ -366,7 +366,7 @@ namespace Path3D
                             // 3550 joint splines take only the start velocity. Other types get an
                             // extra knot 0, one smoothing distance before knot 1, carrying the
                             // pose, velocity and acceleration.
-                            if ( spline_q[axis].InterpolationType() == SplineTypes.OptimalHybrid3550 )
+                            if ( spline_q[axis].InterpolationType() == SplineTypes.Cubic )
                             {
                                 spline_q[axis].StartDerivative(jointVelocity[axis]);
                             }
@@ -374,9 +374,9 @@ namespace Path3D
                             {
                                 spline_q[axis].Knots()[0] = spline_q[axis].Knots()[1] - spline_q[axis].SmoothingDistance()[1];
                                 spline_q[axis].Values()[0] = joints[axis];
-                                spline_q[axis].Blends()[1].B(jointVelocity[axis]);
-                                spline_q[axis].Blends()[1].C(jointAcceleration[axis]);
-                                spline_q[axis].Blends()[1].D(0);
+                                spline_q[axis].Blends()[1].StartVelocity(jointVelocity[axis]);
+                                spline_q[axis].Blends()[1].StartAcceleration(jointAcceleration[axis]);
+                                spline_q[axis].Blends()[1].StartJerk(0);
                             }
                         }
                         // The end edge is seeded from the last joint knot, at index
@@ -407,7 +407,7 @@ namespace Path3D
                         robot.inv_kine(pose, poseVelocity, poseAcceleration, ref joints, ref jointVelocity, ref jointAcceleration);
                         for ( int axis = 0; axis < 6; axis++ )
                         {
-                            if ( spline_q[axis].InterpolationType() == SplineTypes.OptimalHybrid3550 )
+                            if ( spline_q[axis].InterpolationType() == SplineTypes.Cubic )
                             {
                                 spline_q[axis].EndDerivative(jointVelocity[axis]);
                             }
@@ -417,9 +417,9 @@ namespace Path3D
                                 // carrying the end-edge joint state.
                                 spline_q[axis].Knots()[spline_q[axis].PointCount() + 1] = spline_q[axis].Knots()[spline_q[axis].PointCount()] + spline_q[axis].SmoothingDistance()[spline_q[axis].PointCount()];
                                 spline_q[axis].Values()[spline_q[axis].PointCount() + 1] = joints[axis];
-                                spline_q[axis].Blends()[spline_q[axis].PointCount()].b(jointVelocity[axis]);
-                                spline_q[axis].Blends()[spline_q[axis].PointCount()].c(jointAcceleration[axis]);
-                                spline_q[axis].Blends()[spline_q[axis].PointCount()].d(0);
+                                spline_q[axis].Blends()[spline_q[axis].PointCount()].EndVelocity(jointVelocity[axis]);
+                                spline_q[axis].Blends()[spline_q[axis].PointCount()].EndAcceleration(jointAcceleration[axis]);
+                                spline_q[axis].Blends()[spline_q[axis].PointCount()].EndJerk(0);
                             }
                         }
                     }
@@ -523,7 +523,7 @@ namespace Path3D
                             {
                                 // Extrema are counted for segment 0 and for fifth-grade segments
                                 // only.
-                                if ( segment == 0 || spline_q[axis].Segments()[segment].A() == PolyGrades.PolyGrade_5 )
+                                if ( segment == 0 || spline_q[axis].Segments()[segment].Grade() == PolyGrades.Quintic )
                                 {
                                     double peak = Math.Max(Math.Abs(spline_q[axis].MinSecondDerivatives()[segment]), Math.Abs(spline_q[axis].MaxSecondDerivatives()[segment]));
                                     cost += peak * peak;

@@ -59,7 +59,7 @@ namespace Path3D
             var splineType = spline.InterpolationType();
             // Smoothing distances, lead offsets, ramps and the global offset are only part of the
             // vector for these spline types; for any other type paramIndex stops after the point values.
-            if (splineType == SiMoPoly.SplineTypes.CSP_C2 || splineType == SiMoPoly.SplineTypes.CSP_QUINTIC || splineType == SiMoPoly.SplineTypes.SINGULARITY_COMPENSATION)
+            if (splineType == SiMoPoly.SplineTypes.Linear || splineType == SiMoPoly.SplineTypes.Quintic || splineType == SiMoPoly.SplineTypes.Cubic)
             {
                 // With m_Path set, each point adds up to six smoothing distances and six lead
                 // offsets, and the ramps add two more values at the end.
@@ -177,7 +177,7 @@ namespace Path3D
                     spline1D_ROT_Y.Knots()[point] = spline1D_ROT_Y.Knots()[point] + m_PTP_LeadOffset[point, 4];
                     spline1D_ROT_Z.Knots()[point] = spline1D_ROT_Z.Knots()[point] + m_PTP_LeadOffset[point, 5];
 
-                    if (spline.InterpolationType() == SiMoPoly.SplineTypes.CSP_C2 || m_PTP && spline_q[0].InterpolationType() == SiMoPoly.SplineTypes.SINGULARITY_COMPENSATION)
+                    if (spline.InterpolationType() == SiMoPoly.SplineTypes.Linear || m_PTP && spline_q[0].InterpolationType() == SiMoPoly.SplineTypes.Cubic)
                     {
                         spline1D_ROT_X.SmoothingDistance()[point] = m_PTP_SmoothingDistance[point, 3];
                         spline1D_ROT_Y.SmoothingDistance()[point] = m_PTP_SmoothingDistance[point, 4];
@@ -252,7 +252,7 @@ namespace Path3D
 
                 // 1e30 is passed to all rotation curves for this type, and 0.0 otherwise; the B
                 // and b calls below always pass zero.
-                if (spline.InterpolationType() == SiMoPoly.SplineTypes.SINGULARITY_COMPENSATION)
+                if (spline.InterpolationType() == SiMoPoly.SplineTypes.Cubic)
                 {
                     spline1D_ROT_X.StartDerivative(1e30);
                     spline1D_ROT_X.EndDerivative(1e30);
@@ -332,7 +332,7 @@ namespace Path3D
                         robot.inv_kine(pose, poseVelocity, poseAcceleration, ref joints, ref jointVelocity, ref jointAcceleration);
                         for (i = 0; i < 6; i++)
                         {
-                            if (spline_q[i].InterpolationType() == SiMoPoly.SplineTypes.SINGULARITY_COMPENSATION)
+                            if (spline_q[i].InterpolationType() == SiMoPoly.SplineTypes.Cubic)
                             {
                                 spline_q[i].StartDerivative(jointVelocity[i]);
                             }
@@ -343,9 +343,9 @@ namespace Path3D
                                 // value.
                                 spline_q[i].Knots()[0] = spline_q[i].Knots()[1] - spline_q[i].SmoothingDistance()[1];
                                 spline_q[i].Values()[0] = joints[i];
-                                spline_q[i].Blends()[1].B(jointVelocity[i]);
-                                spline_q[i].Blends()[1].C(jointAcceleration[i]);
-                                spline_q[i].Blends()[1].D(0.0);
+                                spline_q[i].Blends()[1].StartVelocity(jointVelocity[i]);
+                                spline_q[i].Blends()[1].StartAcceleration(jointAcceleration[i]);
+                                spline_q[i].Blends()[1].StartJerk(0.0);
                             }
                         }
                         for (i = 0; i < 6; i++)
@@ -374,7 +374,7 @@ namespace Path3D
                         robot.inv_kine(pose, poseVelocity, poseAcceleration, ref joints, ref jointVelocity, ref jointAcceleration);
                         for (i = 0; i < 6; i++)
                         {
-                            if (spline_q[i].InterpolationType() == SiMoPoly.SplineTypes.SINGULARITY_COMPENSATION)
+                            if (spline_q[i].InterpolationType() == SiMoPoly.SplineTypes.Cubic)
                             {
                                 spline_q[i].EndDerivative(jointVelocity[i]);
                             }
@@ -384,9 +384,9 @@ namespace Path3D
                                 // last joint knot.
                                 spline_q[i].Knots()[spline_q[i].PointCount() + 1] = spline_q[i].Knots()[spline_q[i].PointCount()] + spline_q[i].SmoothingDistance()[spline_q[i].PointCount()];
                                 spline_q[i].Values()[spline_q[i].PointCount() + 1] = joints[i];
-                                spline_q[i].Blends()[spline_q[i].PointCount()].b(jointVelocity[i]);
-                                spline_q[i].Blends()[spline_q[i].PointCount()].c(jointAcceleration[i]);
-                                spline_q[i].Blends()[spline_q[i].PointCount()].d(0.0);
+                                spline_q[i].Blends()[spline_q[i].PointCount()].EndVelocity(jointVelocity[i]);
+                                spline_q[i].Blends()[spline_q[i].PointCount()].EndAcceleration(jointAcceleration[i]);
+                                spline_q[i].Blends()[spline_q[i].PointCount()].EndJerk(0.0);
                             }
                         }
                     }

@@ -141,9 +141,9 @@ namespace Path3D
             // A(): NumberParameter
             // allocate memory - only position and orientation and maybe ptp or path parameters
             IOptimization.A(2 * spline.PointCount() * spline.AxisCount());
-            if (spline.InterpolationType() == SiMoPoly.SplineTypes.SplineTypes_Akima ||
-                spline.InterpolationType() == SiMoPoly.SplineTypes.SplineTypes_Hermit ||
-                spline.InterpolationType() == SiMoPoly.SplineTypes.SplineTypes_ParabolicRamp)
+            if (spline.InterpolationType() == SiMoPoly.SplineTypes.Quintic ||
+                spline.InterpolationType() == SiMoPoly.SplineTypes.Linear ||
+                spline.InterpolationType() == SiMoPoly.SplineTypes.Cubic)
             {
                 if (m_Path == true)
                 {
@@ -208,7 +208,7 @@ namespace Path3D
                 // 3 step levels - trajectory
                 IOptimization.A(new SiMoPO.TargetFunctionCall(this.TargetFunction));
 
-                if (this.spline.InterpolationType() == SiMoPoly.SplineTypes.SplineTypes_ParabolicRamp)
+                if (this.spline.InterpolationType() == SiMoPoly.SplineTypes.Cubic)
                     stepLevels = 0;
                 else
                     stepLevels = 3;
@@ -355,9 +355,9 @@ namespace Path3D
                 }
             }
             // ramps and other
-            if (spline.InterpolationType() == SiMoPoly.SplineTypes.SplineTypes_Akima ||
-            spline.InterpolationType() == SiMoPoly.SplineTypes.SplineTypes_Hermit ||
-            spline.InterpolationType() == SiMoPoly.SplineTypes.SplineTypes_ParabolicRamp)
+            if (spline.InterpolationType() == SiMoPoly.SplineTypes.Quintic ||
+            spline.InterpolationType() == SiMoPoly.SplineTypes.Linear ||
+            spline.InterpolationType() == SiMoPoly.SplineTypes.Cubic)
             {
                 if (m_Path == true)
 
@@ -582,9 +582,9 @@ namespace Path3D
                 }
             }
             // einlesen der parameter für ptp und path
-            if (this.spline.InterpolationType() == SiMoPoly.SplineTypes.SplineTypes_Akima ||
-                this.spline.InterpolationType() == SiMoPoly.SplineTypes.SplineTypes_Hermit ||
-                this.spline.InterpolationType() == SiMoPoly.SplineTypes.SplineTypes_ParabolicRamp)
+            if (this.spline.InterpolationType() == SiMoPoly.SplineTypes.Quintic ||
+                this.spline.InterpolationType() == SiMoPoly.SplineTypes.Linear ||
+                this.spline.InterpolationType() == SiMoPoly.SplineTypes.Cubic)
             {
                 if (m_Path == true)
                 {
@@ -698,8 +698,8 @@ namespace Path3D
                 spline1D_ROT_X.Knots()[i] += m_PTP_LeadOffset[i, 3];
                 spline1D_ROT_Y.Knots()[i] += m_PTP_LeadOffset[i, 4];
                 spline1D_ROT_Z.Knots()[i] += m_PTP_LeadOffset[i, 5];
-                if (spline.InterpolationType() == SiMoPoly.SplineTypes.SplineTypes_Hermit
-                    || m_PTP && spline_q[0].InterpolationType() == SiMoPoly.SplineTypes.SplineTypes_ParabolicRamp)
+                if (spline.InterpolationType() == SiMoPoly.SplineTypes.Linear
+                    || m_PTP && spline_q[0].InterpolationType() == SiMoPoly.SplineTypes.Cubic)
                 {
                     spline1D_ROT_X.SmoothingDistance()[i] = m_PTP_SmoothingDistance[i, 3];
                     spline1D_ROT_Y.SmoothingDistance()[i] = m_PTP_SmoothingDistance[i, 4];

@@ -31,14 +31,14 @@ public interface IBinaryWriter : IDisposable
     double Score { get; }
 }
 
-public interface IJacobianSolver
+/// <summary>
+/// Gauss-Jordan inversion and the simplex method; Solve() and Solve(string) read and set the
+/// solver's label.
+/// </summary>
+public interface ILinearSolver
 {
-    /// <summary>
-    /// Overloads share one name and are told apart only by signature, so an argument change can
-    /// silently select another overload.
-    /// </summary>
-    int Solve(int a, ref double[,] b, int c, ref double[,] d);
-    int Solve(int a, ref double[,] b, int c, int d, int e, int f, ref double[] g);
+    int Invert(int a, ref double[,] b, int c, ref double[,] d);
+    int Simplex(int a, ref double[,] b, int c, int d, int e, int f, ref double[] g);
     string Solve();
     void Solve(string a);
 }

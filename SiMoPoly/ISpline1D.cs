@@ -36,8 +36,8 @@ namespace SiMoPoly
         double[] Values();
         double[] SmoothingDistance();
         // One blend polynomial per knot and one segment polynomial per interval.
-        IDataSource[] Blends();
-        IDataSource[] Segments();
+        IPolynomialCurve[] Blends();
+        IPolynomialCurve[] Segments();
 
         int Calculate();
 

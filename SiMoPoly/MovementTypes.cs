@@ -3,7 +3,7 @@ namespace SiMoPoly
     /// <summary>
     /// Move type of the normalised move (combo index + 1). The move-type combo lists the captions
     /// of the smoothing-grade combo (with its entries 5 and 6 swapped), so each move type runs
-    /// the ramps of that grade; see Individual.Step(MovementTypes).
+    /// the ramps of that grade; see Spline1D.MoveType(MovementTypes).
     /// </summary>
     public enum MovementTypes
     {
@@ -14,18 +14,13 @@ namespace SiMoPoly
         NonicGrade = 5,
         /// <summary>Cycloid ramps; the move type that needs no licence.</summary>
         Cycloid = 6,
-        Cycloidial = Cycloid,
-        MOVE_WITH_OPTIMIZED_VELOCITY = Cycloid,
-        FExternal_eq_F = Cycloid,
         UndecicGrade = 7,
         ModifiedTrapezoid = 8,
         /// <summary>
         /// Constant-acceleration ramps whose length follows from the velocity and acceleration
-        /// limits given to the move (e and F).
+        /// limits given to the move (VelocityLimit and AccelerationLimit).
         /// </summary>
         BoundedAcceleration = 9,
-        BOUNDED_ACCEL = BoundedAcceleration,
-        Linear = BoundedAcceleration,
         CubicParabola = 10,
         Polynomial4567 = 11,
         Polynomial56789 = 12,

@@ -1,7 +1,7 @@
 namespace SiMoPoly
 {
     /// <summary>
-    /// Grade of a segment or blend polynomial; the library calls it CurveOrder. A polynomial
+    /// Grade of a segment or blend polynomial. A polynomial
     /// grade's value is its degree (the smoothing-grade combo gives 2 * index + 1, and
     /// PolynomialCurve.ComputeValueRange relies on it); the nine motion laws follow, so that every
     /// entry of the 15-entry combo is a grade.
@@ -11,16 +11,9 @@ namespace SiMoPoly
         Linear = 1,
         Cubic = 3,
         Quintic = 5,
-        PolyGrade_5 = Quintic,
         Septic = 7,
-        PQ7 = Septic,
-        Four = Septic,
         Nonic = 9,
-        PQ9 = Nonic,
-        Five = Nonic,
         Undecic = 11,
-        PQ11 = Undecic,
-        Six = Undecic,
         MotionLaw1 = 13,
         MotionLaw2 = 15,
         MotionLaw3 = 17,

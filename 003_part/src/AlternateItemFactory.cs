@@ -1,6 +1,6 @@
 using System;
-using AlternateItem = IIndexedStore;
-using AlternateStandardItem = CurveBounds;
+using AlternateItem = IPathSpline;
+using AlternateStandardItem = PathSpline;
 
 /// <summary>
 /// Creates AlternateItem objects backed by AlternateStandardItem.

@@ -1,6 +1,6 @@
 using System;
-using Item = IIntegrator;
-using StandardItem = Individual;
+using Item = IMotionSpline;
+using StandardItem = Spline1D;
 
 /// <summary>
 /// Creates Item objects backed by StandardItem.

@@ -35,7 +35,7 @@ namespace Path3D.Tests
             form.dataGridViewRamps[0, 0].Value = 2.0;
             form.dataGridViewRamps[1, 0].Value = ramp;
             form.dataGridViewRamps[2, 0].Value = ramp;
-            form.comboBoxMoveType.SelectedIndex = (int)SiMoPoly.MovementTypes.Cycloidial - 1;
+            form.comboBoxMoveType.SelectedIndex = (int)SiMoPoly.MovementTypes.Cycloid - 1;
             return doc;
         }
 

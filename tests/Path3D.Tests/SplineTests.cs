@@ -10,9 +10,9 @@ namespace Path3D.Tests
         private static readonly double[] Knots = { 0.0, 1.0, 2.5, 4.0, 6.0 };
         private static readonly double[] Points = { 0.0, 2.0, 1.0, 3.0, 3.5 };
 
-        private static IIntegrator Spline(SplineTypes type, double[] knots, double[] points, double[] widths)
+        private static IMotionSpline Spline(SplineTypes type, double[] knots, double[] points, double[] widths)
         {
-            IIntegrator spline = IndividualFactory.CreateIndividual();
+            IMotionSpline spline = Spline1DFactory.Create();
             spline.PointCount(knots.Length);
             spline.InterpolationType(type);
             for (int k = 1; k <= knots.Length; k++)
@@ -31,7 +31,7 @@ namespace Path3D.Tests
         }
 
         // The least and greatest curvature vector length over [from, to], sampled.
-        private static void CurvatureRange(IIndexedStore spline, int axes, double from, double to, out double low, out double high)
+        private static void CurvatureRange(IPathSpline spline, int axes, double from, double to, out double low, out double high)
         {
             low = double.MaxValue;
             high = 0.0;
@@ -62,15 +62,15 @@ namespace Path3D.Tests
         }
 
         [Theory]
-        [InlineData(SplineTypes.LIN)]
-        [InlineData(SplineTypes.PSPL)]
-        [InlineData(SplineTypes.BLND)]
-        [InlineData(SplineTypes.SPL)]
-        [InlineData(SplineTypes.POINT_TO_POINT)]
+        [InlineData(SplineTypes.Linear)]
+        [InlineData(SplineTypes.Cubic)]
+        [InlineData(SplineTypes.Quartic)]
+        [InlineData(SplineTypes.Quintic)]
+        [InlineData(SplineTypes.PointToPoint)]
         public void EachSplineTypePassesThroughItsKnotsWithDerivativesAgreeingWithDifferences(SplineTypes type)
         {
             // The polygon blends only at knot 3, so it passes through the other knots.
-            IIntegrator spline = Spline(type, Knots, Points, new[] { 0.0, 0.0, 0.5, 0.0, 0.0 });
+            IMotionSpline spline = Spline(type, Knots, Points, new[] { 0.0, 0.0, 0.5, 0.0, 0.0 });
             spline.StartDerivative(0.0);
             spline.EndDerivative(0.0);
             spline.StartSecondDerivative(0.0);
@@ -78,7 +78,7 @@ namespace Path3D.Tests
             Assert.Equal(0, spline.Calculate());
             for (int k = 1; k <= Knots.Length; k++)
             {
-                if (k == 3 && type == SplineTypes.LIN)
+                if (k == 3 && type == SplineTypes.Linear)
                     continue;
                 spline.Evaluate(Knots[k - 1]);
                 Assert.Equal(Points[k - 1], spline.Value(), 9);
@@ -92,7 +92,7 @@ namespace Path3D.Tests
         public void BlendedPolygonKeepsTheStraightSegmentsOutsideTheSmoothingDistance()
         {
             double[] widths = { 0.0, 0.3, 0.6, 0.5, 0.0 };
-            IIntegrator spline = Spline(SplineTypes.LIN, Knots, Points, widths);
+            IMotionSpline spline = Spline(SplineTypes.Linear, Knots, Points, widths);
             Assert.Equal(0, spline.Calculate());
             for (int k = 1; k < Knots.Length; k++)
             {
@@ -114,15 +114,15 @@ namespace Path3D.Tests
         [Fact]
         public void PointToPointSegmentMeetsTheBoundaryValuesGivenToIt()
         {
-            IIntegrator spline = Spline(SplineTypes.POINT_TO_POINT, new[] { 0.0, 2.0, 3.0 }, new[] { 1.0, 4.0, 4.0 }, null);
-            IDataSource segment = spline.Segments()[1];
-            segment.A(PolyGrades.PQ7);
-            segment.B(0.5);
-            segment.b(2.0);
-            segment.C(-1.0);
-            segment.c(0.25);
-            segment.D(3.0);
-            segment.d(-2.0);
+            IMotionSpline spline = Spline(SplineTypes.PointToPoint, new[] { 0.0, 2.0, 3.0 }, new[] { 1.0, 4.0, 4.0 }, null);
+            IPolynomialCurve segment = spline.Segments()[1];
+            segment.Grade(PolyGrades.Septic);
+            segment.StartVelocity(0.5);
+            segment.EndVelocity(2.0);
+            segment.StartAcceleration(-1.0);
+            segment.EndAcceleration(0.25);
+            segment.StartJerk(3.0);
+            segment.EndJerk(-2.0);
             Assert.Equal(0, spline.Calculate());
             double[] first = At(spline, 0.0), last = At(spline, 2.0 - 1e-12);
             AssertClose(new[] { 1.0, 0.5, -1.0, 3.0 }, first, 1e-6);
@@ -142,16 +142,16 @@ namespace Path3D.Tests
         public void EachGradeRunsFromZeroToOneWithTheEndConditionsItPromises(PolyGrades grade)
         {
             // A ramp from rest to velocity 2 over [0, 1]: its mean velocity covers the rise of 1.
-            IDataSource ramp = SolverFactory.Create();
-            ramp.A(grade);
-            ramp.LoadScalar(1.0);
-            ramp.ScaleFactor(1.0);
+            IPolynomialCurve ramp = PolynomialCurveFactory.Create();
+            ramp.Grade(grade);
+            ramp.Span(1.0);
+            ramp.Rise(1.0);
             ramp.StartVelocity(0.0);
             ramp.EndVelocity(2.0);
             Func<double, double[]> at = t =>
             {
-                ramp.Ratio(t);
-                return new[] { ramp.ElapsedTime(), ramp.TotalValue(), ramp.PeakValue(), ramp.MeanValue() };
+                ramp.Position(t);
+                return new[] { ramp.Value(), ramp.Velocity(), ramp.Acceleration(), ramp.Jerk() };
             };
             Assert.Equal(0.0, at(0.0)[0], 9);
             Assert.Equal(1.0, at(1.0)[0], 9);
@@ -173,8 +173,8 @@ namespace Path3D.Tests
             if (grade < PolyGrades.MotionLaw1)
                 return;
             // The law itself: 0 to 1 at rest, 1/2 in the middle, and none equal to another.
-            IIntegrator law = IndividualFactory.CreateIndividual();
-            law.MotionLaw((SolverMethod)(((int)grade - 11) / 2));
+            IMotionSpline law = Spline1DFactory.Create();
+            law.MotionLaw((MotionLaws)(((int)grade - 11) / 2));
             double[] state = new double[4];
             Func<double, double[]> of = t => { law.EvaluateMotion(t, ref state); return (double[])state.Clone(); };
             AssertClose(new[] { 0.0, 0.0 }, new[] { of(0.0)[0], of(0.0)[1] }, 1e-12);
@@ -184,8 +184,8 @@ namespace Path3D.Tests
                 AssertDerivatives(of, t, 1e-5);
             for (int other = 1; other <= 9; other++)
             {
-                IIntegrator next = IndividualFactory.CreateIndividual();
-                next.MotionLaw((SolverMethod)other);
+                IMotionSpline next = Spline1DFactory.Create();
+                next.MotionLaw((MotionLaws)other);
                 double[] nextState = new double[4];
                 next.EvaluateMotion(0.2, ref nextState);
                 Assert.True(other == ((int)grade - 11) / 2 || Math.Abs(nextState[0] - of(0.2)[0]) > 1e-4);
@@ -193,13 +193,13 @@ namespace Path3D.Tests
         }
 
         [Theory]
-        [InlineData(SplineTypes.CSP_C2, 0.8)]
-        [InlineData(SplineTypes.PSPL, 0.0)]
-        [InlineData(SplineTypes.BLND, 0.0)]
-        [InlineData(SplineTypes.SPL, 0.0)]
+        [InlineData(SplineTypes.Linear, 0.8)]
+        [InlineData(SplineTypes.Cubic, 0.0)]
+        [InlineData(SplineTypes.Quartic, 0.0)]
+        [InlineData(SplineTypes.Quintic, 0.0)]
         public void ThreeAxisPathComputesWithCalculateAndEvaluateExtrema(SplineTypes type, double width)
         {
-            IIndexedStore spline = AltIndividualFactory.CreateAltIndividual();
+            IPathSpline spline = PathSplineFactory.Create();
             spline.AxisCount(3);
             spline.PointCount(4);
             spline.InterpolationType(type);
@@ -229,7 +229,7 @@ namespace Path3D.Tests
             {
                 double low, high;
                 double from = spline.AxisSplines()[0].Knots()[j], to = spline.AxisSplines()[0].Knots()[j + 1];
-                if (type == SplineTypes.CSP_C2)
+                if (type == SplineTypes.Linear)
                 {
                     // Only the blend at each inner knot counts, under that knot's index.
                     if (j == 1)
@@ -251,10 +251,10 @@ namespace Path3D.Tests
         public void CubicPathBoundsAreTheCurvatureFoundOnEachSegment(int axes)
         {
             // The curvature grows along the last segment, so its least value is at its start.
-            IIndexedStore spline = AltIndividualFactory.CreateAltIndividual();
+            IPathSpline spline = PathSplineFactory.Create();
             spline.AxisCount(axes);
             spline.PointCount(4);
-            spline.InterpolationType(SplineTypes.PSPL);
+            spline.InterpolationType(SplineTypes.Cubic);
             double[,] points = { { 0, 0, 0 }, { 2, 4, 1 }, { 3, 3, 1 }, { 5, 2, 1 } };
             for (int j = 1; j <= 4; j++)
                 for (int axis = 0; axis < axes; axis++)
@@ -285,9 +285,9 @@ namespace Path3D.Tests
         [Fact]
         public void PolygonPathStartsAlongItsStartTangentOverTheFirstSmoothingDistance()
         {
-            IIndexedStore spline = AltIndividualFactory.CreateAltIndividual();
+            IPathSpline spline = PathSplineFactory.Create();
             spline.PointCount(3);
-            spline.InterpolationType(SplineTypes.LIN);
+            spline.InterpolationType(SplineTypes.Linear);
             double[,] points = { { 0, 0 }, { 3, 4 }, { 6, 0 } };
             for (int j = 1; j <= 3; j++)
             {
@@ -309,7 +309,7 @@ namespace Path3D.Tests
             double[] knots = { 0.0, 2.0, 4.0, 6.0 }, points = { 0.0, 2.0, 2.0, 0.0 };
             // Own ends without wrapping: the start blend leaves knot 1 at the start slope, an
             // unset end slope keeps the last line straight.
-            IIntegrator spline = Spline(SplineTypes.LIN, knots, points, new[] { 1.0, 0.5, 0.5, 0.8 });
+            IMotionSpline spline = Spline(SplineTypes.Linear, knots, points, new[] { 1.0, 0.5, 0.5, 0.8 });
             spline.UseOwnEnds(true);
             spline.StartDerivative(0.0);
             spline.EndDerivative(1e30);
@@ -342,12 +342,12 @@ namespace Path3D.Tests
         }
 
         [Theory]
-        [InlineData(SplineTypes.PSPL)]
-        [InlineData(SplineTypes.BLND)]
-        [InlineData(SplineTypes.SPL)]
+        [InlineData(SplineTypes.Cubic)]
+        [InlineData(SplineTypes.Quartic)]
+        [InlineData(SplineTypes.Quintic)]
         public void InterpolatingSplineTakesItsEndConditionsInTurnAndNaturalOnesWhenUnset(SplineTypes type)
         {
-            IIntegrator spline = Spline(type, Knots, Points, null);
+            IMotionSpline spline = Spline(type, Knots, Points, null);
             spline.StartDerivative(0.5);
             spline.EndDerivative(-0.5);
             spline.StartSecondDerivative(0.2);
@@ -356,15 +356,15 @@ namespace Path3D.Tests
             double[] first = At(spline, 0.0), last = At(spline, 6.0);
             Assert.Equal(new[] { 0.5, -0.5 }, new[] { Math.Round(first[1], 9), Math.Round(last[1], 9) });
             // Cubic: slopes only; quartic: also the start's second derivative; quintic: both.
-            Assert.Equal(type != SplineTypes.PSPL, Math.Abs(first[2] - 0.2) < 1e-9);
-            Assert.Equal(type == SplineTypes.SPL, Math.Abs(last[2] + 0.3) < 1e-9);
+            Assert.Equal(type != SplineTypes.Cubic, Math.Abs(first[2] - 0.2) < 1e-9);
+            Assert.Equal(type == SplineTypes.Quintic, Math.Abs(last[2] + 0.3) < 1e-9);
 
             spline.StartDerivative(1e30);
             spline.EndDerivative(1e30);
             spline.StartSecondDerivative(1e30);
             spline.EndSecondDerivative(1e30);
             Assert.Equal(0, spline.Calculate());
-            int natural = type == SplineTypes.PSPL ? 2 : 3;
+            int natural = type == SplineTypes.Cubic ? 2 : 3;
             Assert.Equal(0.0, At(spline, 0.0)[natural], 9);
             Assert.Equal(0.0, At(spline, 6.0)[natural], 9);
         }
@@ -372,13 +372,13 @@ namespace Path3D.Tests
         [Fact]
         public void CalculateReportsWhatItCannotBuild()
         {
-            IIntegrator spline = Spline(SplineTypes.PSPL, new[] { 1.0 }, new[] { 1.0 }, null);
+            IMotionSpline spline = Spline(SplineTypes.Cubic, new[] { 1.0 }, new[] { 1.0 }, null);
             Assert.Equal(-1, spline.Calculate());
             Assert.False(spline.EvaluateExtrema());
-            spline = Spline(SplineTypes.SPL, new[] { 0.0, 1.0, 1.0 }, Points, null);
+            spline = Spline(SplineTypes.Quintic, new[] { 0.0, 1.0, 1.0 }, Points, null);
             Assert.Equal(-2, spline.Calculate());
-            spline = Spline(SplineTypes.POINT_TO_POINT, new[] { 0.0, 1.0 }, Points, null);
-            spline.Segments()[1].A((PolyGrades)0);
+            spline = Spline(SplineTypes.PointToPoint, new[] { 0.0, 1.0 }, Points, null);
+            spline.Segments()[1].Grade((PolyGrades)0);
             Assert.Equal(-4, spline.Calculate());
             // Two conditions on the same value make the fit singular; the coefficients stay.
             double[] x = { 0, 0, 0 }, target = { 0, 1, 2 }, coef = { 7, 7 };
@@ -388,46 +388,46 @@ namespace Path3D.Tests
         }
 
         [Theory]
-        [InlineData(PolyGrades.PQ9)]
-        [InlineData(PolyGrades.PQ11)]
+        [InlineData(PolyGrades.Nonic)]
+        [InlineData(PolyGrades.Undecic)]
         public void PeakConstrainedGradeFitsItsEndConditions(PolyGrades grade)
         {
             // With the flag set the grade is fitted through Integrate(n, ...) with zero jerk and
             // fourth derivative at the acceleration peak; the end conditions still hold.
-            IDataSource curve = SolverFactory.Create();
-            curve.A(grade);
-            curve.A(true);
-            curve.LoadScalar(2.0);
-            curve.ScaleFactor(3.0);
-            curve.B(0.5);
-            curve.b(1.0);
-            curve.C(0.0);
-            curve.c(0.5);
-            curve.D(0.0);
-            curve.d(0.0);
-            curve.Ratio(0.0);
-            AssertClose(new[] { 0.0, 0.5, 0.0, 0.0 }, new[] { curve.ElapsedTime(), curve.TotalValue(), curve.PeakValue(), curve.MeanValue() }, 1e-9);
-            curve.Ratio(2.0);
-            AssertClose(new[] { 3.0, 1.0, 0.5, 0.0 }, new[] { curve.ElapsedTime(), curve.TotalValue(), curve.PeakValue(), curve.MeanValue() }, 1e-7);
-            Assert.NotEqual(0.0, curve.Vector()[grade == PolyGrades.PQ9 ? 9 : 11]);
+            IPolynomialCurve curve = PolynomialCurveFactory.Create();
+            curve.Grade(grade);
+            curve.ConstrainPeak(true);
+            curve.Span(2.0);
+            curve.Rise(3.0);
+            curve.StartVelocity(0.5);
+            curve.EndVelocity(1.0);
+            curve.StartAcceleration(0.0);
+            curve.EndAcceleration(0.5);
+            curve.StartJerk(0.0);
+            curve.EndJerk(0.0);
+            curve.Position(0.0);
+            AssertClose(new[] { 0.0, 0.5, 0.0, 0.0 }, new[] { curve.Value(), curve.Velocity(), curve.Acceleration(), curve.Jerk() }, 1e-9);
+            curve.Position(2.0);
+            AssertClose(new[] { 3.0, 1.0, 0.5, 0.0 }, new[] { curve.Value(), curve.Velocity(), curve.Acceleration(), curve.Jerk() }, 1e-7);
+            Assert.NotEqual(0.0, curve.Coefficients()[grade == PolyGrades.Nonic ? 9 : 11]);
         }
 
         [Fact]
         public void PeakConstrainedSepticIsEvaluatedWhereItIsAsked()
         {
             // Building the septic reads its end jerks back; the position asked for still counts.
-            IDataSource curve = SolverFactory.Create();
-            curve.A(PolyGrades.PQ7);
-            curve.A(true);
-            curve.LoadScalar(2.0);
-            curve.ScaleFactor(3.0);
-            curve.B(0.5);
-            curve.b(1.0);
-            curve.c(0.5);
+            IPolynomialCurve curve = PolynomialCurveFactory.Create();
+            curve.Grade(PolyGrades.Septic);
+            curve.ConstrainPeak(true);
+            curve.Span(2.0);
+            curve.Rise(3.0);
+            curve.StartVelocity(0.5);
+            curve.EndVelocity(1.0);
+            curve.EndAcceleration(0.5);
             Func<double, double[]> at = t =>
             {
-                curve.Ratio(t);
-                return new[] { curve.ElapsedTime(), curve.TotalValue(), curve.PeakValue(), curve.MeanValue() };
+                curve.Position(t);
+                return new[] { curve.Value(), curve.Velocity(), curve.Acceleration(), curve.Jerk() };
             };
             AssertClose(new[] { 0.0, 0.5, 0.0 }, at(0.0), 1e-9);
             for (double t = 0.1; t < 2.0; t += 0.3)
@@ -437,13 +437,13 @@ namespace Path3D.Tests
         [Theory]
         [InlineData(MovementTypes.LinearGrade)]
         [InlineData(MovementTypes.QuinticGrade)]
-        [InlineData(MovementTypes.Cycloidial)]
+        [InlineData(MovementTypes.Cycloid)]
         [InlineData(MovementTypes.UndecicGrade)]
         [InlineData(MovementTypes.TrapezoidalAcceleration)]
-        [InlineData(MovementTypes.BOUNDED_ACCEL)]
+        [InlineData(MovementTypes.BoundedAcceleration)]
         public void NormalisedMoveRunsFromZeroToOneOverItsRamps(MovementTypes type)
         {
-            IIntegrator move = IndividualFactory.CreateIndividual();
+            IMotionSpline move = Spline1DFactory.Create();
             move.MoveType(type);
             move.StartRamp(0.2);
             move.StopRamp(0.3);
@@ -462,22 +462,22 @@ namespace Path3D.Tests
             move.VelocityLimit(1.5);
             move.AccelerationLimit(10.0);
             double ramp = 2.25 / 12.25;
-            Assert.Equal(type == MovementTypes.BOUNDED_ACCEL ? 1.0 / (1.0 - ramp) : 1.0 / (1.0 - 0.25), move.ConstantVelocity(), 12);
+            Assert.Equal(type == MovementTypes.BoundedAcceleration ? 1.0 / (1.0 - ramp) : 1.0 / (1.0 - 0.25), move.ConstantVelocity(), 12);
         }
 
         [Theory]
-        [InlineData(SplineTypes.PSPL, PolyGrades.Quintic)]
-        [InlineData(SplineTypes.LIN, PolyGrades.Quintic)]
-        [InlineData(SplineTypes.LIN, PolyGrades.MotionLaw2)]
-        [InlineData(SplineTypes.POINT_TO_POINT, PolyGrades.PQ7)]
+        [InlineData(SplineTypes.Cubic, PolyGrades.Quintic)]
+        [InlineData(SplineTypes.Linear, PolyGrades.Quintic)]
+        [InlineData(SplineTypes.Linear, PolyGrades.MotionLaw2)]
+        [InlineData(SplineTypes.PointToPoint, PolyGrades.Septic)]
         public void ExtremaBoundTheSecondDerivativeOfEachSegment(SplineTypes type, PolyGrades grade)
         {
             double[] widths = { 0.0, 0.4, 0.6, 0.5, 0.0 };
-            IIntegrator spline = Spline(type, Knots, Points, widths);
+            IMotionSpline spline = Spline(type, Knots, Points, widths);
             for (int k = 0; k < Knots.Length; k++)
             {
-                spline.Blends()[k + 1].A(grade);
-                spline.Segments()[k].A(grade);
+                spline.Blends()[k + 1].Grade(grade);
+                spline.Segments()[k].Grade(grade);
             }
             Assert.Equal(0, spline.Calculate());
             Assert.True(spline.EvaluateExtrema());
@@ -487,7 +487,7 @@ namespace Path3D.Tests
             {
                 // A polygon's blend counts for the segments on both its sides.
                 double from = Knots[k - 1], to = Knots[k];
-                if (type == SplineTypes.LIN)
+                if (type == SplineTypes.Linear)
                 {
                     from -= widths[k - 1];
                     to += widths[k];
@@ -509,7 +509,7 @@ namespace Path3D.Tests
         [Fact]
         public void UnsetCurveKeyAnswersEmpty()
         {
-            ISpline1D spline = IndividualFactory.CreateIndividual();
+            ISpline1D spline = Spline1DFactory.Create();
             Assert.Equal(string.Empty, spline.v());
             Assert.Equal(string.Empty, spline.LicenseKey());
         }

@@ -2,14 +2,13 @@ using System;
 using SiMoPoly;
 
 /// <summary>
-/// The 1D spline of the SiMoPoly library, which IndividualFactory creates and the sources lack:
-/// written from its callers (CurveBounds, PolynomialCurve and the program). It holds values b over
-/// knots B (1-based, with extra end knots 0 and n + 1), builds one of the five SplineTypes from
+/// The 1D spline of the SiMoPoly library, which Spline1DFactory creates. It holds Values() over
+/// Knots() (1-based, with extra end knots 0 and n + 1), builds one of the five SplineTypes from
 /// PolynomialCurve pieces and evaluates them with their first three derivatives. The same class is
 /// the normalised motion law behind PolynomialCurve's MotionLaw grades and the program's
 /// normalised move (NormMove).
 /// </summary>
-internal sealed class Individual : IIntegrator
+internal sealed class Spline1D : IMotionSpline
 {
     // A boundary value or extra knot at or above this is unset, as everywhere in the library.
     private const double Unset = 1.0E+30;
@@ -21,8 +20,8 @@ internal sealed class Individual : IIntegrator
     private double[] smoothing;
     // One blend per knot (0..n+1) and one segment per interval (1..n-1); segment 0 only carries
     // the shared curve key.
-    private IDataSource[] blends;
-    private IDataSource[] segments;
+    private IPolynomialCurve[] blends;
+    private IPolynomialCurve[] segments;
     // Boundary derivatives at the start and the end, indexed by their order 1..3.
     private readonly double[] start = { 0.0, Unset, Unset, Unset };
     private readonly double[] end = { 0.0, Unset, Unset, Unset };
@@ -35,7 +34,7 @@ internal sealed class Individual : IIntegrator
     private double[] pieceFrom;
     private double[] pieceOrigin;
     private double[] pieceOffset;
-    private IDataSource[] piecePoly;
+    private IPolynomialCurve[] piecePoly;
     private int[] pieceFirst;
     private int[] pieceLast;
 
@@ -48,7 +47,7 @@ internal sealed class Individual : IIntegrator
     private double[] upper;
 
     // Motion law: start and stop ramps as fractions of [0, 1].
-    private SolverMethod law = SolverMethod.MotionLaw1;
+    private MotionLaws law = MotionLaws.MotionLaw1;
     private double startPhase = 0.5;
     private double stopPhase = 0.5;
 
@@ -56,7 +55,7 @@ internal sealed class Individual : IIntegrator
     private MovementTypes move;
     private double velocityLimit;
     private double accelerationLimit;
-    private IDataSource[] moveRamps;
+    private IPolynomialCurve[] moveRamps;
     private double moveVelocity;
     private double moveStart;
     private double moveStop;
@@ -81,7 +80,7 @@ internal sealed class Individual : IIntegrator
     /// <summary>
     /// Two points, so that the curve key (segment 0) exists before the caller sets a count.
     /// </summary>
-    public Individual()
+    public Spline1D()
     {
         this.PointCount(2);
     }
@@ -219,12 +218,12 @@ internal sealed class Individual : IIntegrator
         return this.smoothing;
     }
 
-    public IDataSource[] Blends()
+    public IPolynomialCurve[] Blends()
     {
         return this.blends;
     }
 
-    public IDataSource[] Segments()
+    public IPolynomialCurve[] Segments()
     {
         return this.segments;
     }
@@ -250,14 +249,14 @@ internal sealed class Individual : IIntegrator
             this.pieceFrom = new double[2 * n];
             this.pieceOrigin = new double[2 * n];
             this.pieceOffset = new double[2 * n];
-            this.piecePoly = new IDataSource[2 * n];
+            this.piecePoly = new IPolynomialCurve[2 * n];
             this.pieceFirst = new int[2 * n];
             this.pieceLast = new int[2 * n];
         }
 
         switch (this.kind)
         {
-            case SplineTypes.WeightedQuintic:
+            case SplineTypes.Linear:
                 return this.Polygon();
             case SplineTypes.Cubic:
                 return this.Interpolating(3);
@@ -290,7 +289,7 @@ internal sealed class Individual : IIntegrator
         for (int k = 1; k <= n; k++)
         {
             double width = this.smoothing[k];
-            IDataSource blend = this.blends[k];
+            IPolynomialCurve blend = this.blends[k];
             double x0, y0, x1, y1;
             if (k > 1 || wrap)
             {
@@ -339,8 +338,8 @@ internal sealed class Individual : IIntegrator
             }
             if (k < n && lineFrom < this.knots[k + 1])
             {
-                IDataSource line = this.segments[k];
-                line.A(PolyGrades.Linear);
+                IPolynomialCurve line = this.segments[k];
+                line.Grade(PolyGrades.Linear);
                 Shape(line, this.knots[k + 1] - this.knots[k], this.values[k + 1] - this.values[k]);
                 this.AddPiece(lineFrom, this.knots[k], this.values[k], line, k, k);
             }
@@ -351,7 +350,7 @@ internal sealed class Individual : IIntegrator
     /// <summary>
     /// The interpolating spline of the given degree with continuous derivatives up to degree - 1.
     /// Its coefficients are solved at once and written into the segments, which then read their
-    /// grade and end values off them (CurveBounds uses both).
+    /// grade and end values off them (PathSpline uses both).
     /// </summary>
     private int Interpolating(int degree)
     {
@@ -402,19 +401,19 @@ internal sealed class Individual : IIntegrator
 
         for (int k = 1; k < n; k++)
         {
-            IDataSource segment = this.segments[k];
+            IPolynomialCurve segment = this.segments[k];
             double h = this.knots[k + 1] - this.knots[k];
-            double[] coefficients = segment.Vector();
+            double[] coefficients = segment.Coefficients();
             // Slot 0 stays 0: the piece offset carries the point value.
             for (int i = 0; i < coefficients.Length; i++)
                 coefficients[i] = (i >= 1 && i <= degree) ? rhs[(k - 1) * width + i] : 0.0;
-            segment.LoadScalar(h);
-            segment.ScaleFlag(false);
+            segment.Span(h);
+            segment.AutoUpdate(false);
             // A polynomial grade first, so that Ratio never evaluates an earlier motion law; the
             // state read at the segment end then sets the real grade and the end values.
-            segment.A(degree == 3 ? PolyGrades.Cubic : PolyGrades.Quintic);
-            segment.Ratio(h);
-            segment.BuildStack();
+            segment.Grade(degree == 3 ? PolyGrades.Cubic : PolyGrades.Quintic);
+            segment.Position(h);
+            segment.ComputeStateAtPoint();
             this.AddPiece(this.knots[k], this.knots[k], this.values[k], segment, k, k);
         }
         return 0;
@@ -474,7 +473,7 @@ internal sealed class Individual : IIntegrator
         return 0;
     }
 
-    private void AddPiece(double from, double origin, double offset, IDataSource polynomial, int first, int last)
+    private void AddPiece(double from, double origin, double offset, IPolynomialCurve polynomial, int first, int last)
     {
         this.pieceFrom[this.pieceCount] = from;
         this.pieceOrigin[this.pieceCount] = origin;
@@ -504,12 +503,12 @@ internal sealed class Individual : IIntegrator
             else
                 high = middle - 1;
         }
-        IDataSource piece = this.piecePoly[low];
-        piece.Ratio(a - this.pieceOrigin[low]);
-        this.value = this.pieceOffset[low] + piece.ElapsedTime();
-        this.slope = piece.TotalValue();
-        this.curvature = piece.PeakValue();
-        this.jerk = piece.MeanValue();
+        IPolynomialCurve piece = this.piecePoly[low];
+        piece.Position(a - this.pieceOrigin[low]);
+        this.value = this.pieceOffset[low] + piece.Value();
+        this.slope = piece.Velocity();
+        this.curvature = piece.Acceleration();
+        this.jerk = piece.Jerk();
     }
 
     /// <summary>The x of the last evaluation.</summary>
@@ -599,7 +598,7 @@ internal sealed class Individual : IIntegrator
 
     // Motion law.
 
-    public void MotionLaw(SolverMethod a)
+    public void MotionLaw(MotionLaws a)
     {
         this.law = a;
         this.move = 0;
@@ -687,7 +686,7 @@ internal sealed class Individual : IIntegrator
     /// velocity is at least 2 and PolynomialCurve's blends (which need exactly 2) reach it with a
     /// phase of at most 0.5.
     /// </summary>
-    private static void Ramp(SolverMethod law, double t, out double total, out double r, out double r1, out double r2)
+    private static void Ramp(MotionLaws law, double t, out double total, out double r, out double r1, out double r2)
     {
         double[] polynomial = polynomialRamps[(int)law];
         if (polynomial != null)
@@ -697,15 +696,15 @@ internal sealed class Individual : IIntegrator
         }
         switch (law)
         {
-            case SolverMethod.MotionLaw2:
+            case MotionLaws.MotionLaw2:
                 // Modified trapezoid.
                 Pulse(true, t, out total, out r, out r1, out r2);
                 break;
-            case SolverMethod.MotionLaw7:
+            case MotionLaws.MotionLaw7:
                 // Trapezoidal acceleration.
                 Pulse(false, t, out total, out r, out r1, out r2);
                 break;
-            case SolverMethod.MotionLaw8:
+            case MotionLaws.MotionLaw8:
                 // Sine-squared acceleration.
                 total = t * t / 2.0 + (Math.Cos(2.0 * Math.PI * t) - 1.0) / (4.0 * Math.PI * Math.PI);
                 r = t - Math.Sin(2.0 * Math.PI * t) / (2.0 * Math.PI);
@@ -801,7 +800,7 @@ internal sealed class Individual : IIntegrator
 
     /// <summary>
     /// Hermite-Birkhoff fit: the polynomial of degree n whose derivative order[r] at x[r] is
-    /// target[r] for the conditions r = 1..n+1 (slot 0 unused), solved by SolverFactory2's
+    /// target[r] for the conditions r = 1..n+1 (slot 0 unused), solved by LinearSolverFactory's
     /// Gauss-Jordan solver. coef[0..n] receives the coefficients and the slots above n are zeroed;
     /// a singular system returns the solver's negative status and leaves coef as it was.
     /// </summary>
@@ -814,7 +813,7 @@ internal sealed class Individual : IIntegrator
             Derivative(matrix, row, 1, n, order[row], x[row], 1.0);
             rhs[row, 1] = target[row];
         }
-        int status = SolverFactory2.Create().Solve(n + 1, ref matrix, 1, ref rhs);
+        int status = LinearSolverFactory.Create().Invert(n + 1, ref matrix, 1, ref rhs);
         if (status != 0)
             return status;
         for (int k = 0; k < coef.Length; k++)
@@ -865,12 +864,12 @@ internal sealed class Individual : IIntegrator
         }
         this.moveVelocity = 1.0 / (1.0 - (this.moveStart + this.moveStop) / 2.0);
         PolyGrades grade = moveGrades[(int)this.move - 1];
-        this.moveRamps = new IDataSource[] { SolverFactory.Create(), SolverFactory.Create() };
-        this.moveRamps[0].A(grade);
+        this.moveRamps = new IPolynomialCurve[] { PolynomialCurveFactory.Create(), PolynomialCurveFactory.Create() };
+        this.moveRamps[0].Grade(grade);
         Ends(this.moveRamps[0], true, 0.0, 0.0, 0.0);
         Ends(this.moveRamps[0], false, this.moveVelocity, 0.0, 0.0);
         Shape(this.moveRamps[0], this.moveStart, this.moveVelocity * this.moveStart / 2.0);
-        this.moveRamps[1].A(grade);
+        this.moveRamps[1].Grade(grade);
         Ends(this.moveRamps[1], true, this.moveVelocity, 0.0, 0.0);
         Ends(this.moveRamps[1], false, 0.0, 0.0, 0.0);
         Shape(this.moveRamps[1], this.moveStop, this.moveVelocity * this.moveStop / 2.0);
@@ -889,31 +888,31 @@ internal sealed class Individual : IIntegrator
             return;
         }
         bool starting = x < this.moveStart;
-        IDataSource ramp = this.moveRamps[starting ? 0 : 1];
-        ramp.Ratio(starting ? x : x - 1.0 + this.moveStop);
-        state[0] = (starting ? 0.0 : 1.0 - velocity * this.moveStop / 2.0) + ramp.ElapsedTime();
-        state[1] = ramp.TotalValue();
-        state[2] = ramp.PeakValue();
-        state[3] = ramp.MeanValue();
+        IPolynomialCurve ramp = this.moveRamps[starting ? 0 : 1];
+        ramp.Position(starting ? x : x - 1.0 + this.moveStop);
+        state[0] = (starting ? 0.0 : 1.0 - velocity * this.moveStop / 2.0) + ramp.Value();
+        state[1] = ramp.Velocity();
+        state[2] = ramp.Acceleration();
+        state[3] = ramp.Jerk();
     }
 
     // Helpers.
 
-    private static IDataSource[] Polynomials(IDataSource[] old, int size, PolyGrades grade)
+    private static IPolynomialCurve[] Polynomials(IPolynomialCurve[] old, int size, PolyGrades grade)
     {
         Array.Resize(ref old, size);
         for (int i = 0; i < size; i++)
         {
             if (old[i] == null)
             {
-                old[i] = SolverFactory.Create();
-                old[i].A(grade);
+                old[i] = PolynomialCurveFactory.Create();
+                old[i].Grade(grade);
             }
         }
         return old;
     }
 
-    private static void Ends(IDataSource polynomial, bool atStart, double velocity, double acceleration, double jerk)
+    private static void Ends(IPolynomialCurve polynomial, bool atStart, double velocity, double acceleration, double jerk)
     {
         if (atStart)
         {
@@ -933,11 +932,11 @@ internal sealed class Individual : IIntegrator
     /// Sets span and rise of a polynomial whose grade and end values are set, and builds it once:
     /// evaluations then read its coefficients instead of rebuilding on every call.
     /// </summary>
-    private static bool Shape(IDataSource polynomial, double span, double rise)
+    private static bool Shape(IPolynomialCurve polynomial, double span, double rise)
     {
-        polynomial.LoadScalar(span);
-        polynomial.ScaleFactor(rise);
-        polynomial.ScaleFlag(false);
+        polynomial.Span(span);
+        polynomial.Rise(rise);
+        polynomial.AutoUpdate(false);
         return polynomial.BuildCoefficients();
     }
 
@@ -950,23 +949,23 @@ internal sealed class Individual : IIntegrator
     /// Least and greatest second derivative of a piece over its span. The motion laws have no
     /// coefficients to take roots of, so they are sampled.
     /// </summary>
-    private static void CurvatureRange(IDataSource polynomial, out double least, out double greatest)
+    private static void CurvatureRange(IPolynomialCurve polynomial, out double least, out double greatest)
     {
-        if (polynomial.A() > PolyGrades.Undecic)
+        if (polynomial.Grade() > PolyGrades.Undecic)
         {
             least = double.MaxValue;
             greatest = double.MinValue;
             for (int i = 0; i <= 64; i++)
             {
-                polynomial.Ratio(polynomial.Scalar() * i / 64.0);
-                least = Math.Min(least, polynomial.PeakValue());
-                greatest = Math.Max(greatest, polynomial.PeakValue());
+                polynomial.Position(polynomial.Span() * i / 64.0);
+                least = Math.Min(least, polynomial.Acceleration());
+                greatest = Math.Max(greatest, polynomial.Acceleration());
             }
             return;
         }
         polynomial.ComputeDerivativeRanges();
-        least = polynomial.Depth();
-        greatest = polynomial.Area();
+        least = polynomial.MinAcceleration();
+        greatest = polynomial.MaxAcceleration();
     }
 
     private static double Falling(int k, int order)

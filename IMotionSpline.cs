@@ -1,13 +1,13 @@
 using SiMoPoly;
 
 /// <summary>
-/// The 1D spline as CurveBounds (one per axis) and PolynomialCurve (its motion law) use it, plus
+/// The 1D spline as PathSpline (one per axis) and PolynomialCurve (its motion law) use it, plus
 /// the normalised move that the program keeps as NormMove.
 /// </summary>
-public interface IIntegrator : ISpline1D
+public interface IMotionSpline : ISpline1D
 {
     // Motion law: the start and stop ramps are fractions of [0, 1].
-    void MotionLaw(SolverMethod a);
+    void MotionLaw(MotionLaws a);
     double ConstantVelocity();
     void StartRamp(double a);
     double StartRamp();

@@ -1,10 +1,10 @@
 using SiMoPoly;
 
 /// <summary>
-/// The multi-axis path (CurveBounds). Points are 1-based; AxisSplines() holds one 1D spline per
+/// The multi-axis path (PathSpline). Points are 1-based; AxisSplines() holds one 1D spline per
 /// axis.
 /// </summary>
-public interface IIndexedStore
+public interface IPathSpline
 {
     void AxisCount(int a);
     int AxisCount();
@@ -14,7 +14,7 @@ public interface IIndexedStore
     SplineTypes InterpolationType();
     double[] StartTangent();
     double[] EndTangent();
-    IIntegrator[] AxisSplines();
+    IMotionSpline[] AxisSplines();
     double[] SmoothingDistance();
 
     int Calculate();

@@ -1,9 +1,9 @@
 /// <summary>
-/// The nine normalised motion laws of the 1D spline (Individual.Integrate). Each runs from 0 to 1
-/// on [0, 1] with a constant-velocity middle between an acceleration ramp of Phase and a braking
-/// ramp of Acceleration (fractions of [0, 1]); at 0.5 each law is the standard law named here.
+/// The nine normalised motion laws of the 1D spline (Spline1D.EvaluateMotion). Each runs from 0 to
+/// 1 on [0, 1] with a constant-velocity middle between an acceleration ramp of StartRamp and a
+/// braking ramp of StopRamp (fractions of [0, 1]); at 0.5 each law is the standard law named here.
 /// </summary>
-public enum SolverMethod
+public enum MotionLaws
 {
     /// <summary>Cycloid (sine acceleration).</summary>
     MotionLaw1 = 1,

@@ -2,11 +2,11 @@ using System;
 using System.Linq;
 using SiMoPoly;
 
-internal sealed class CurveBounds : IIndexedStore
+internal sealed class PathSpline : IPathSpline
 {
     private double[] startTangents;
     private double[] endTangents;
-    private IIntegrator[] axisSplines;
+    private IMotionSpline[] axisSplines;
     private double[] minCurvatures;
     private double[] maxCurvatures;
     private double[] smoothingDistances;
@@ -19,13 +19,13 @@ internal sealed class CurveBounds : IIndexedStore
     /// The defaults are two axes, two points, the cubic kind and unit tangents. Every axis spline
     /// gets the point count before the kind, the same order used in AxisCount and PointCount.
     /// </summary>
-    public CurveBounds()
+    public PathSpline()
         : base()
     {
         this.axisCount = 2;
         this.pointCount = 2;
         this.interpolationType = SplineTypes.Cubic;
-        this.axisSplines = IndividualFactory.CreateIndividuals(this.axisCount);
+        this.axisSplines = Spline1DFactory.CreateMany(this.axisCount);
         this.startTangents = new double[this.axisCount];
         this.endTangents = new double[this.axisCount];
         for (int i = 0; i < this.axisCount; i++)
@@ -60,7 +60,7 @@ internal sealed class CurveBounds : IIndexedStore
         if (this.axisCount < 2)
             this.axisCount = 2;
 
-        this.axisSplines = IndividualFactory.CreateIndividuals(this.axisCount);
+        this.axisSplines = Spline1DFactory.CreateMany(this.axisCount);
         this.startTangents = new double[this.axisCount];
         this.endTangents = new double[this.axisCount];
 
@@ -134,7 +134,7 @@ internal sealed class CurveBounds : IIndexedStore
         return this.endTangents;
     }
 
-    public IIntegrator[] AxisSplines()
+    public IMotionSpline[] AxisSplines()
     {
         return this.axisSplines;
     }
@@ -261,12 +261,12 @@ internal sealed class CurveBounds : IIndexedStore
         // nothing is set up to evaluate.
         if (this.Label() == String.Empty) return false;
 
-        IDataSource polynomial;
+        IPolynomialCurve polynomial;
 
         switch (this.interpolationType)
         {
-            case SplineTypes.WeightedQuintic:
-                polynomial = SolverFactory.Create();
+            case SplineTypes.Linear:
+                polynomial = PolynomialCurveFactory.Create();
 
                 if (this.axisCount == 2)
                 {
@@ -282,31 +282,31 @@ internal sealed class CurveBounds : IIndexedStore
                     {
                         if (this.smoothingDistances[k] > 0.0)
                         {
-                            polynomial.LoadVector(this.axisSplines[0].Blends()[k].Vector());
-                            polynomial.LoadScalar(this.axisSplines[0].Blends()[k].Scalar());
+                            polynomial.Coefficients(this.axisSplines[0].Blends()[k].Coefficients());
+                            polynomial.Span(this.axisSplines[0].Blends()[k].Span());
                             // Each segment is evaluated as the sum over axes of (2c2 + 6c3·t +
                             // 12c4·t² + 20c5·t³)², which is the squared second derivative.
                             // Squaring it gives the coefficients 4c2², 24c2c3, 48c2c4+36c3²,
                             // 80c2c5+144c3c4, 240c3c5+144c4², 480c4c5 and 400c5² for powers 0 to
                             // 6. Changing one factor without changing its partner term breaks the
                             // expansion.
-                            polynomial.Vector()[0] = 4.0*Math.Pow(this.axisSplines[0].Blends()[k].Vector()[2], 2.0) + 4.0*Math.Pow(this.axisSplines[1].Blends()[k].Vector()[2], 2.0);
-                            polynomial.Vector()[1] = 24.0 * this.axisSplines[0].Blends()[k].Vector()[2] * this.axisSplines[0].Blends()[k].Vector()[3] + 24.0 * this.axisSplines[1].Blends()[k].Vector()[2] * this.axisSplines[1].Blends()[k].Vector()[3];
-                            polynomial.Vector()[2] = 48.0 * this.axisSplines[0].Blends()[k].Vector()[2] * this.axisSplines[0].Blends()[k].Vector()[4] + 36.0 * Math.Pow(this.axisSplines[0].Blends()[k].Vector()[3], 2.0) + 48.0 * this.axisSplines[1].Blends()[k].Vector()[2] * this.axisSplines[1].Blends()[k].Vector()[4] + 36.0 * Math.Pow(this.axisSplines[1].Blends()[k].Vector()[3], 2.0);
-                            polynomial.Vector()[3] = 80.0 * this.axisSplines[0].Blends()[k].Vector()[2] * this.axisSplines[0].Blends()[k].Vector()[5] + 144.0 * this.axisSplines[0].Blends()[k].Vector()[3] * this.axisSplines[0].Blends()[k].Vector()[4] + 80.0 * this.axisSplines[1].Blends()[k].Vector()[2] * this.axisSplines[1].Blends()[k].Vector()[5] + 144.0 * this.axisSplines[1].Blends()[k].Vector()[3] * this.axisSplines[1].Blends()[k].Vector()[4];
-                            polynomial.Vector()[4] = 240.0 * this.axisSplines[0].Blends()[k].Vector()[3] * this.axisSplines[0].Blends()[k].Vector()[5] + 144.0 * Math.Pow(this.axisSplines[0].Blends()[k].Vector()[4], 2.0) + 240.0 * this.axisSplines[1].Blends()[k].Vector()[3] * this.axisSplines[1].Blends()[k].Vector()[5] + 144.0 * Math.Pow(this.axisSplines[1].Blends()[k].Vector()[4], 2.0);
-                            polynomial.Vector()[5] = 480.0 * this.axisSplines[0].Blends()[k].Vector()[4] * this.axisSplines[0].Blends()[k].Vector()[5] + 480.0 * this.axisSplines[1].Blends()[k].Vector()[4] * this.axisSplines[1].Blends()[k].Vector()[5];
-                            polynomial.Vector()[6] = 400.0 * Math.Pow(this.axisSplines[1].Blends()[k].Vector()[5], 2.0) + 400.0 * Math.Pow(this.axisSplines[0].Blends()[k].Vector()[5], 2.0);
-                            polynomial.Vector()[7] = 0.0;
+                            polynomial.Coefficients()[0] = 4.0*Math.Pow(this.axisSplines[0].Blends()[k].Coefficients()[2], 2.0) + 4.0*Math.Pow(this.axisSplines[1].Blends()[k].Coefficients()[2], 2.0);
+                            polynomial.Coefficients()[1] = 24.0 * this.axisSplines[0].Blends()[k].Coefficients()[2] * this.axisSplines[0].Blends()[k].Coefficients()[3] + 24.0 * this.axisSplines[1].Blends()[k].Coefficients()[2] * this.axisSplines[1].Blends()[k].Coefficients()[3];
+                            polynomial.Coefficients()[2] = 48.0 * this.axisSplines[0].Blends()[k].Coefficients()[2] * this.axisSplines[0].Blends()[k].Coefficients()[4] + 36.0 * Math.Pow(this.axisSplines[0].Blends()[k].Coefficients()[3], 2.0) + 48.0 * this.axisSplines[1].Blends()[k].Coefficients()[2] * this.axisSplines[1].Blends()[k].Coefficients()[4] + 36.0 * Math.Pow(this.axisSplines[1].Blends()[k].Coefficients()[3], 2.0);
+                            polynomial.Coefficients()[3] = 80.0 * this.axisSplines[0].Blends()[k].Coefficients()[2] * this.axisSplines[0].Blends()[k].Coefficients()[5] + 144.0 * this.axisSplines[0].Blends()[k].Coefficients()[3] * this.axisSplines[0].Blends()[k].Coefficients()[4] + 80.0 * this.axisSplines[1].Blends()[k].Coefficients()[2] * this.axisSplines[1].Blends()[k].Coefficients()[5] + 144.0 * this.axisSplines[1].Blends()[k].Coefficients()[3] * this.axisSplines[1].Blends()[k].Coefficients()[4];
+                            polynomial.Coefficients()[4] = 240.0 * this.axisSplines[0].Blends()[k].Coefficients()[3] * this.axisSplines[0].Blends()[k].Coefficients()[5] + 144.0 * Math.Pow(this.axisSplines[0].Blends()[k].Coefficients()[4], 2.0) + 240.0 * this.axisSplines[1].Blends()[k].Coefficients()[3] * this.axisSplines[1].Blends()[k].Coefficients()[5] + 144.0 * Math.Pow(this.axisSplines[1].Blends()[k].Coefficients()[4], 2.0);
+                            polynomial.Coefficients()[5] = 480.0 * this.axisSplines[0].Blends()[k].Coefficients()[4] * this.axisSplines[0].Blends()[k].Coefficients()[5] + 480.0 * this.axisSplines[1].Blends()[k].Coefficients()[4] * this.axisSplines[1].Blends()[k].Coefficients()[5];
+                            polynomial.Coefficients()[6] = 400.0 * Math.Pow(this.axisSplines[1].Blends()[k].Coefficients()[5], 2.0) + 400.0 * Math.Pow(this.axisSplines[0].Blends()[k].Coefficients()[5], 2.0);
+                            polynomial.Coefficients()[7] = 0.0;
 
                             // 'Rechenstack'
-                            polynomial.BuildStack();
+                            polynomial.ComputeStateAtPoint();
 
                             // 'Nullstellen bestimmen
-                            polynomial.ScaleFlag(false);
+                            polynomial.AutoUpdate(false);
 
                             // 'Test-Differenz: Extremstelle ermitteln
-                            polynomial.FindExtremum();
+                            polynomial.ComputeValueRange();
 
                             // The solver works on the squared magnitude, so clamping at zero keeps
                             // rounding noise below zero from giving NaN under the square root.
@@ -354,25 +354,25 @@ internal sealed class CurveBounds : IIndexedStore
                     {
                         if (this.smoothingDistances[i] > 0.0)
                         {
-                            polynomial.LoadVector(this.axisSplines[0].Blends()[i].Vector());
-                            polynomial.LoadScalar(this.axisSplines[0].Blends()[i].Scalar());
-                            polynomial.Vector()[0] = 4.0*Math.Pow(this.axisSplines[0].Blends()[i].Vector()[2], 2.0) + 4.0*Math.Pow(this.axisSplines[1].Blends()[i].Vector()[2], 2.0) + 4.0*Math.Pow(this.axisSplines[2].Blends()[i].Vector()[2], 2.0);
-                            polynomial.Vector()[1] = 24.0 * this.axisSplines[0].Blends()[i].Vector()[2] * this.axisSplines[0].Blends()[i].Vector()[3] + 24.0 * this.axisSplines[1].Blends()[i].Vector()[2] * this.axisSplines[1].Blends()[i].Vector()[3] + 24.0 * this.axisSplines[2].Blends()[i].Vector()[2] * this.axisSplines[2].Blends()[i].Vector()[3];
-                            polynomial.Vector()[2] = 48.0 * this.axisSplines[0].Blends()[i].Vector()[2] * this.axisSplines[0].Blends()[i].Vector()[4] + 36.0 * Math.Pow(this.axisSplines[0].Blends()[i].Vector()[3], 2.0) + 48.0 * this.axisSplines[1].Blends()[i].Vector()[2] * this.axisSplines[1].Blends()[i].Vector()[4] + 36.0 * Math.Pow(this.axisSplines[1].Blends()[i].Vector()[3], 2.0) + 48.0 * this.axisSplines[2].Blends()[i].Vector()[2] * this.axisSplines[2].Blends()[i].Vector()[4] + 36.0 * Math.Pow(this.axisSplines[2].Blends()[i].Vector()[3], 2.0);
-                            polynomial.Vector()[3] = 80.0 * this.axisSplines[0].Blends()[i].Vector()[2] * this.axisSplines[0].Blends()[i].Vector()[5] + 144.0 * this.axisSplines[0].Blends()[i].Vector()[3] * this.axisSplines[0].Blends()[i].Vector()[4] + 80.0 * this.axisSplines[1].Blends()[i].Vector()[2] * this.axisSplines[1].Blends()[i].Vector()[5] + 144.0 * this.axisSplines[1].Blends()[i].Vector()[3] * this.axisSplines[1].Blends()[i].Vector()[4] + 80.0 * this.axisSplines[2].Blends()[i].Vector()[2] * this.axisSplines[2].Blends()[i].Vector()[5] + 144.0 * this.axisSplines[2].Blends()[i].Vector()[3] * this.axisSplines[2].Blends()[i].Vector()[4];
-                            polynomial.Vector()[4] = 240.0 * this.axisSplines[0].Blends()[i].Vector()[3] * this.axisSplines[0].Blends()[i].Vector()[5] + 144.0 * Math.Pow(this.axisSplines[0].Blends()[i].Vector()[4], 2.0) + 240.0 * this.axisSplines[1].Blends()[i].Vector()[3] * this.axisSplines[1].Blends()[i].Vector()[5] + 144.0 * Math.Pow(this.axisSplines[1].Blends()[i].Vector()[4], 2.0) + 240.0 * this.axisSplines[2].Blends()[i].Vector()[3] * this.axisSplines[2].Blends()[i].Vector()[5] + 144.0 * Math.Pow(this.axisSplines[2].Blends()[i].Vector()[4], 2.0);
-                            polynomial.Vector()[5] = 480.0 * this.axisSplines[0].Blends()[i].Vector()[4] * this.axisSplines[0].Blends()[i].Vector()[5] + 480.0 * this.axisSplines[1].Blends()[i].Vector()[4] * this.axisSplines[1].Blends()[i].Vector()[5] + 480.0 * this.axisSplines[2].Blends()[i].Vector()[4] * this.axisSplines[2].Blends()[i].Vector()[5];
-                            polynomial.Vector()[6] = 400.0 * Math.Pow(this.axisSplines[1].Blends()[i].Vector()[5], 2.0) + 400.0 * Math.Pow(this.axisSplines[0].Blends()[i].Vector()[5], 2.0) + 400.0 * Math.Pow(this.axisSplines[2].Blends()[i].Vector()[5], 2.0);
-                            polynomial.Vector()[7] = 0.0;
+                            polynomial.Coefficients(this.axisSplines[0].Blends()[i].Coefficients());
+                            polynomial.Span(this.axisSplines[0].Blends()[i].Span());
+                            polynomial.Coefficients()[0] = 4.0*Math.Pow(this.axisSplines[0].Blends()[i].Coefficients()[2], 2.0) + 4.0*Math.Pow(this.axisSplines[1].Blends()[i].Coefficients()[2], 2.0) + 4.0*Math.Pow(this.axisSplines[2].Blends()[i].Coefficients()[2], 2.0);
+                            polynomial.Coefficients()[1] = 24.0 * this.axisSplines[0].Blends()[i].Coefficients()[2] * this.axisSplines[0].Blends()[i].Coefficients()[3] + 24.0 * this.axisSplines[1].Blends()[i].Coefficients()[2] * this.axisSplines[1].Blends()[i].Coefficients()[3] + 24.0 * this.axisSplines[2].Blends()[i].Coefficients()[2] * this.axisSplines[2].Blends()[i].Coefficients()[3];
+                            polynomial.Coefficients()[2] = 48.0 * this.axisSplines[0].Blends()[i].Coefficients()[2] * this.axisSplines[0].Blends()[i].Coefficients()[4] + 36.0 * Math.Pow(this.axisSplines[0].Blends()[i].Coefficients()[3], 2.0) + 48.0 * this.axisSplines[1].Blends()[i].Coefficients()[2] * this.axisSplines[1].Blends()[i].Coefficients()[4] + 36.0 * Math.Pow(this.axisSplines[1].Blends()[i].Coefficients()[3], 2.0) + 48.0 * this.axisSplines[2].Blends()[i].Coefficients()[2] * this.axisSplines[2].Blends()[i].Coefficients()[4] + 36.0 * Math.Pow(this.axisSplines[2].Blends()[i].Coefficients()[3], 2.0);
+                            polynomial.Coefficients()[3] = 80.0 * this.axisSplines[0].Blends()[i].Coefficients()[2] * this.axisSplines[0].Blends()[i].Coefficients()[5] + 144.0 * this.axisSplines[0].Blends()[i].Coefficients()[3] * this.axisSplines[0].Blends()[i].Coefficients()[4] + 80.0 * this.axisSplines[1].Blends()[i].Coefficients()[2] * this.axisSplines[1].Blends()[i].Coefficients()[5] + 144.0 * this.axisSplines[1].Blends()[i].Coefficients()[3] * this.axisSplines[1].Blends()[i].Coefficients()[4] + 80.0 * this.axisSplines[2].Blends()[i].Coefficients()[2] * this.axisSplines[2].Blends()[i].Coefficients()[5] + 144.0 * this.axisSplines[2].Blends()[i].Coefficients()[3] * this.axisSplines[2].Blends()[i].Coefficients()[4];
+                            polynomial.Coefficients()[4] = 240.0 * this.axisSplines[0].Blends()[i].Coefficients()[3] * this.axisSplines[0].Blends()[i].Coefficients()[5] + 144.0 * Math.Pow(this.axisSplines[0].Blends()[i].Coefficients()[4], 2.0) + 240.0 * this.axisSplines[1].Blends()[i].Coefficients()[3] * this.axisSplines[1].Blends()[i].Coefficients()[5] + 144.0 * Math.Pow(this.axisSplines[1].Blends()[i].Coefficients()[4], 2.0) + 240.0 * this.axisSplines[2].Blends()[i].Coefficients()[3] * this.axisSplines[2].Blends()[i].Coefficients()[5] + 144.0 * Math.Pow(this.axisSplines[2].Blends()[i].Coefficients()[4], 2.0);
+                            polynomial.Coefficients()[5] = 480.0 * this.axisSplines[0].Blends()[i].Coefficients()[4] * this.axisSplines[0].Blends()[i].Coefficients()[5] + 480.0 * this.axisSplines[1].Blends()[i].Coefficients()[4] * this.axisSplines[1].Blends()[i].Coefficients()[5] + 480.0 * this.axisSplines[2].Blends()[i].Coefficients()[4] * this.axisSplines[2].Blends()[i].Coefficients()[5];
+                            polynomial.Coefficients()[6] = 400.0 * Math.Pow(this.axisSplines[1].Blends()[i].Coefficients()[5], 2.0) + 400.0 * Math.Pow(this.axisSplines[0].Blends()[i].Coefficients()[5], 2.0) + 400.0 * Math.Pow(this.axisSplines[2].Blends()[i].Coefficients()[5], 2.0);
+                            polynomial.Coefficients()[7] = 0.0;
 
                             // 'Rechenstack'
-                            polynomial.BuildStack();
+                            polynomial.ComputeStateAtPoint();
 
                             // 'Nullstellen bestimmen
-                            polynomial.ScaleFlag(false);
+                            polynomial.AutoUpdate(false);
 
                             // 'Test-Differenz: Extremstelle ermitteln
-                            polynomial.FindExtremum();
+                            polynomial.ComputeValueRange();
 
                             this.minCurvatures[i] = Math.Sqrt(Math.Max(0.0, polynomial.MinimumValue()));
                             this.maxCurvatures[i] = Math.Sqrt(Math.Max(0.0, polynomial.MaximumValue()));
@@ -424,7 +424,7 @@ internal sealed class CurveBounds : IIndexedStore
                         // magnitude is a quadratic. The extremes of that quadratic can only lie at
                         // the two ends of the segment or at the vertex. Here the magnitude at the
                         // segment start seeds both bounds.
-                        this.minCurvatures[j] = Math.Sqrt(Math.Pow(this.axisSplines[0].Segments()[j].Bias(), 2.0) + Math.Pow(this.axisSplines[1].Segments()[j].Bias(), 2.0));
+                        this.minCurvatures[j] = Math.Sqrt(Math.Pow(this.axisSplines[0].Segments()[j].StartAcceleration(), 2.0) + Math.Pow(this.axisSplines[1].Segments()[j].StartAcceleration(), 2.0));
                         this.maxCurvatures[j] = this.minCurvatures[j];
                         if (j == 1)
                         {
@@ -432,8 +432,8 @@ internal sealed class CurveBounds : IIndexedStore
                             this.maxCurvatures[0] = this.maxCurvatures[1];
                         }
 
-                        double[] c0 = this.axisSplines[0].Segments()[j].Vector();
-                        double[] c1 = this.axisSplines[1].Segments()[j].Vector();
+                        double[] c0 = this.axisSplines[0].Segments()[j].Coefficients();
+                        double[] c1 = this.axisSplines[1].Segments()[j].Coefficients();
 
                         double linear = 24.0 * c0[2] * c0[3] + 24.0 * c1[2] * c1[3];
                         double quadratic = 36.0 * Math.Pow(c0[3], 2.0) + 36.0 * Math.Pow(c1[3], 2.0);
@@ -442,7 +442,7 @@ internal sealed class CurveBounds : IIndexedStore
                         // segment length returned by Scalar(). If C is zero the division gives an
                         // infinity or NaN instead of throwing, and the comparisons then decide
                         // whether the vertex is skipped.
-                        if (-0.5 * linear / quadratic > 0.0 && -0.5 * linear / quadratic < this.axisSplines[0].Segments()[j].Scalar())
+                        if (-0.5 * linear / quadratic > 0.0 && -0.5 * linear / quadratic < this.axisSplines[0].Segments()[j].Span())
                         {
                             // The value at the vertex is A - B²/(4C), with A = 4Σc2². Example:
                             // A=4, B=-8, C=4 gives 4 - 64/16 = 0. A negative result comes only
@@ -462,7 +462,7 @@ internal sealed class CurveBounds : IIndexedStore
 
                         // The magnitude at the segment end completes the three candidates for the
                         // extremes of this segment.
-                        double edge = Math.Sqrt(Math.Pow(this.axisSplines[0].Segments()[j].Limit(), 2.0) + Math.Pow(this.axisSplines[1].Segments()[j].Limit(), 2.0));
+                        double edge = Math.Sqrt(Math.Pow(this.axisSplines[0].Segments()[j].EndAcceleration(), 2.0) + Math.Pow(this.axisSplines[1].Segments()[j].EndAcceleration(), 2.0));
                         if (edge < this.minCurvatures[j])
                             this.minCurvatures[j] = edge;
                         if (edge > this.maxCurvatures[j])
@@ -477,7 +477,7 @@ internal sealed class CurveBounds : IIndexedStore
                 {
                     for (int j = 1; j < this.pointCount; j++)
                     {
-                        this.minCurvatures[j] = Math.Sqrt(Math.Pow(this.axisSplines[0].Segments()[j].Bias(), 2.0) + Math.Pow(this.axisSplines[1].Segments()[j].Bias(), 2.0) + Math.Pow(this.axisSplines[2].Segments()[j].Bias(), 2.0));
+                        this.minCurvatures[j] = Math.Sqrt(Math.Pow(this.axisSplines[0].Segments()[j].StartAcceleration(), 2.0) + Math.Pow(this.axisSplines[1].Segments()[j].StartAcceleration(), 2.0) + Math.Pow(this.axisSplines[2].Segments()[j].StartAcceleration(), 2.0));
                         this.maxCurvatures[j] = this.minCurvatures[j];
                         if (j == 1)
                         {
@@ -485,13 +485,13 @@ internal sealed class CurveBounds : IIndexedStore
                             this.maxCurvatures[0] = this.maxCurvatures[1];
                         }
 
-                        double[] c0 = this.axisSplines[0].Segments()[j].Vector();
-                        double[] c1 = this.axisSplines[1].Segments()[j].Vector();
-                        double[] c2 = this.axisSplines[2].Segments()[j].Vector();
+                        double[] c0 = this.axisSplines[0].Segments()[j].Coefficients();
+                        double[] c1 = this.axisSplines[1].Segments()[j].Coefficients();
+                        double[] c2 = this.axisSplines[2].Segments()[j].Coefficients();
 
                         double linear = 24.0 * c0[2] * c0[3] + 24.0 * c1[2] * c1[3] + 24.0 * c2[2] * c2[3];
                         double quadratic = 36.0 * Math.Pow(c0[3], 2.0) + 36.0 * Math.Pow(c1[3], 2.0) + 36.0 * Math.Pow(c2[3], 2.0);
-                        if (-0.5 * linear / quadratic > 0.0 && -0.5 * linear / quadratic < this.axisSplines[0].Segments()[j].Scalar())
+                        if (-0.5 * linear / quadratic > 0.0 && -0.5 * linear / quadratic < this.axisSplines[0].Segments()[j].Span())
                         {
                             double peak = -1.0 / quadratic * Math.Pow(linear, 2.0) / 4.0 + 4.0 * Math.Pow(c0[2], 2.0) + 4.0 * Math.Pow(c1[2], 2.0) + 4.0 * Math.Pow(c2[2], 2.0);
                             peak = Math.Max(0.0, peak);
@@ -506,7 +506,7 @@ internal sealed class CurveBounds : IIndexedStore
                                 this.maxCurvatures[0] = peak;
                         }
 
-                        double edge = Math.Sqrt(Math.Pow(this.axisSplines[0].Segments()[j].Limit(), 2.0) + Math.Pow(this.axisSplines[1].Segments()[j].Limit(), 2.0) + Math.Pow(this.axisSplines[2].Segments()[j].Limit(), 2.0));
+                        double edge = Math.Sqrt(Math.Pow(this.axisSplines[0].Segments()[j].EndAcceleration(), 2.0) + Math.Pow(this.axisSplines[1].Segments()[j].EndAcceleration(), 2.0) + Math.Pow(this.axisSplines[2].Segments()[j].EndAcceleration(), 2.0));
                         if (edge < this.minCurvatures[j])
                             this.minCurvatures[j] = edge;
                         if (edge > this.maxCurvatures[j])
@@ -528,7 +528,7 @@ internal sealed class CurveBounds : IIndexedStore
                 break;
 
             case SplineTypes.Quartic:
-                polynomial = SolverFactory.Create();
+                polynomial = PolynomialCurveFactory.Create();
 
                 if (this.axisCount == 2) // '2 Datensätze
                 {
@@ -540,32 +540,32 @@ internal sealed class CurveBounds : IIndexedStore
                         // place, so the segment data itself is changed and not only the expansion.
                         // With c5 set to zero, the terms at power 5 and 6 vanish and the expansion
                         // stops at power 4.
-                        this.axisSplines[0].Segments()[j].Vector()[5] = 0.0;
-                        this.axisSplines[1].Segments()[j].Vector()[5] = 0.0;
+                        this.axisSplines[0].Segments()[j].Coefficients()[5] = 0.0;
+                        this.axisSplines[1].Segments()[j].Coefficients()[5] = 0.0;
 
                         // 'Rechenstack'
-                        polynomial.LoadVector(this.axisSplines[0].Segments()[j].Vector());
-                        polynomial.LoadScalar(this.axisSplines[0].Segments()[j].Scalar());
+                        polynomial.Coefficients(this.axisSplines[0].Segments()[j].Coefficients());
+                        polynomial.Span(this.axisSplines[0].Segments()[j].Span());
 
-                        polynomial.Vector()[0] = 4.0 * Math.Pow(this.axisSplines[0].Segments()[j].Vector()[2], 2.0) + 4.0 * Math.Pow(this.axisSplines[1].Segments()[j].Vector()[2], 2.0);
-                        polynomial.Vector()[1] = 24.0 * this.axisSplines[0].Segments()[j].Vector()[2] * this.axisSplines[0].Segments()[j].Vector()[3] + 24.0 * this.axisSplines[1].Segments()[j].Vector()[2] * this.axisSplines[1].Segments()[j].Vector()[3];
-                        polynomial.Vector()[2] = 48.0 * this.axisSplines[0].Segments()[j].Vector()[2] * this.axisSplines[0].Segments()[j].Vector()[4] + 36.0 * Math.Pow(this.axisSplines[0].Segments()[j].Vector()[3], 2.0) + 48.0 * this.axisSplines[1].Segments()[j].Vector()[2] * this.axisSplines[1].Segments()[j].Vector()[4] + 36.0 * Math.Pow(this.axisSplines[1].Segments()[j].Vector()[3], 2.0);
+                        polynomial.Coefficients()[0] = 4.0 * Math.Pow(this.axisSplines[0].Segments()[j].Coefficients()[2], 2.0) + 4.0 * Math.Pow(this.axisSplines[1].Segments()[j].Coefficients()[2], 2.0);
+                        polynomial.Coefficients()[1] = 24.0 * this.axisSplines[0].Segments()[j].Coefficients()[2] * this.axisSplines[0].Segments()[j].Coefficients()[3] + 24.0 * this.axisSplines[1].Segments()[j].Coefficients()[2] * this.axisSplines[1].Segments()[j].Coefficients()[3];
+                        polynomial.Coefficients()[2] = 48.0 * this.axisSplines[0].Segments()[j].Coefficients()[2] * this.axisSplines[0].Segments()[j].Coefficients()[4] + 36.0 * Math.Pow(this.axisSplines[0].Segments()[j].Coefficients()[3], 2.0) + 48.0 * this.axisSplines[1].Segments()[j].Coefficients()[2] * this.axisSplines[1].Segments()[j].Coefficients()[4] + 36.0 * Math.Pow(this.axisSplines[1].Segments()[j].Coefficients()[3], 2.0);
                         // Compared with the quintic expansion, the 80c2c5 and 240c3c5 terms are
                         // left out because c5 is zero.
-                        polynomial.Vector()[3] = 144.0 * this.axisSplines[0].Segments()[j].Vector()[3] * this.axisSplines[0].Segments()[j].Vector()[4] + 144.0 * this.axisSplines[1].Segments()[j].Vector()[3] * this.axisSplines[1].Segments()[j].Vector()[4];
-                        polynomial.Vector()[4] = 144.0 * Math.Pow(this.axisSplines[0].Segments()[j].Vector()[4], 2.0) + 144.0 * Math.Pow(this.axisSplines[1].Segments()[j].Vector()[4], 2.0);
-                        polynomial.Vector()[5] = 0.0;
-                        polynomial.Vector()[6] = 0.0;
-                        polynomial.Vector()[7] = 0.0;
+                        polynomial.Coefficients()[3] = 144.0 * this.axisSplines[0].Segments()[j].Coefficients()[3] * this.axisSplines[0].Segments()[j].Coefficients()[4] + 144.0 * this.axisSplines[1].Segments()[j].Coefficients()[3] * this.axisSplines[1].Segments()[j].Coefficients()[4];
+                        polynomial.Coefficients()[4] = 144.0 * Math.Pow(this.axisSplines[0].Segments()[j].Coefficients()[4], 2.0) + 144.0 * Math.Pow(this.axisSplines[1].Segments()[j].Coefficients()[4], 2.0);
+                        polynomial.Coefficients()[5] = 0.0;
+                        polynomial.Coefficients()[6] = 0.0;
+                        polynomial.Coefficients()[7] = 0.0;
 
                         // 'Rechenstack'
-                        polynomial.BuildStack();
+                        polynomial.ComputeStateAtPoint();
 
                         // 'Nullstellen bestimmen
-                        polynomial.ScaleFlag(false);
+                        polynomial.AutoUpdate(false);
 
                         // 'Test-Differenz: Extremstelle ermitteln
-                        polynomial.FindExtremum();
+                        polynomial.ComputeValueRange();
 
                         this.minCurvatures[j] = Math.Sqrt(Math.Max(0.0, polynomial.MinimumValue()));
                         this.maxCurvatures[j] = Math.Sqrt(Math.Max(0.0, polynomial.MaximumValue()));
@@ -595,31 +595,31 @@ internal sealed class CurveBounds : IIndexedStore
                     {
                         double d3;
 
-                        this.axisSplines[0].Segments()[j].Vector()[5] = 0.0;
-                        this.axisSplines[1].Segments()[j].Vector()[5] = 0.0;
-                        this.axisSplines[2].Segments()[j].Vector()[5] = 0.0;
+                        this.axisSplines[0].Segments()[j].Coefficients()[5] = 0.0;
+                        this.axisSplines[1].Segments()[j].Coefficients()[5] = 0.0;
+                        this.axisSplines[2].Segments()[j].Coefficients()[5] = 0.0;
 
                         // 'Rechenstack'
-                        polynomial.LoadVector(this.axisSplines[0].Segments()[j].Vector());
-                        polynomial.LoadScalar(this.axisSplines[0].Segments()[j].Scalar());
+                        polynomial.Coefficients(this.axisSplines[0].Segments()[j].Coefficients());
+                        polynomial.Span(this.axisSplines[0].Segments()[j].Span());
 
-                        polynomial.Vector()[0] = 4.0 * Math.Pow(this.axisSplines[0].Segments()[j].Vector()[2], 2.0) + 4.0 * Math.Pow(this.axisSplines[1].Segments()[j].Vector()[2], 2.0) + 4.0 * Math.Pow(this.axisSplines[2].Segments()[j].Vector()[2], 2.0);
-                        polynomial.Vector()[1] = 24.0 * this.axisSplines[0].Segments()[j].Vector()[2] * this.axisSplines[0].Segments()[j].Vector()[3] + 24.0 * this.axisSplines[1].Segments()[j].Vector()[2] * this.axisSplines[1].Segments()[j].Vector()[3] + 24.0 * this.axisSplines[2].Segments()[j].Vector()[2] * this.axisSplines[2].Segments()[j].Vector()[3];
-                        polynomial.Vector()[2] = 48.0 * this.axisSplines[0].Segments()[j].Vector()[2] * this.axisSplines[0].Segments()[j].Vector()[4] + 36.0 * Math.Pow(this.axisSplines[0].Segments()[j].Vector()[3], 2.0) + 48.0 * this.axisSplines[1].Segments()[j].Vector()[2] * this.axisSplines[1].Segments()[j].Vector()[4] + 36.0 * Math.Pow(this.axisSplines[1].Segments()[j].Vector()[3], 2.0) + 48.0 * this.axisSplines[2].Segments()[j].Vector()[2] * this.axisSplines[2].Segments()[j].Vector()[4] + 36.0 * Math.Pow(this.axisSplines[2].Segments()[j].Vector()[3], 2.0);
-                        polynomial.Vector()[3] = 144.0 * this.axisSplines[0].Segments()[j].Vector()[3] * this.axisSplines[0].Segments()[j].Vector()[4] + 144.0 * this.axisSplines[1].Segments()[j].Vector()[3] * this.axisSplines[1].Segments()[j].Vector()[4] + 144.0 * this.axisSplines[2].Segments()[j].Vector()[3] * this.axisSplines[2].Segments()[j].Vector()[4];
-                        polynomial.Vector()[4] = 144.0 * Math.Pow(this.axisSplines[0].Segments()[j].Vector()[4], 2.0) + 144.0 * Math.Pow(this.axisSplines[1].Segments()[j].Vector()[4], 2.0) + 144.0 * Math.Pow(this.axisSplines[2].Segments()[j].Vector()[4], 2.0);
-                        polynomial.Vector()[5] = 0.0;
-                        polynomial.Vector()[6] = 0.0;
-                        polynomial.Vector()[7] = 0.0;
+                        polynomial.Coefficients()[0] = 4.0 * Math.Pow(this.axisSplines[0].Segments()[j].Coefficients()[2], 2.0) + 4.0 * Math.Pow(this.axisSplines[1].Segments()[j].Coefficients()[2], 2.0) + 4.0 * Math.Pow(this.axisSplines[2].Segments()[j].Coefficients()[2], 2.0);
+                        polynomial.Coefficients()[1] = 24.0 * this.axisSplines[0].Segments()[j].Coefficients()[2] * this.axisSplines[0].Segments()[j].Coefficients()[3] + 24.0 * this.axisSplines[1].Segments()[j].Coefficients()[2] * this.axisSplines[1].Segments()[j].Coefficients()[3] + 24.0 * this.axisSplines[2].Segments()[j].Coefficients()[2] * this.axisSplines[2].Segments()[j].Coefficients()[3];
+                        polynomial.Coefficients()[2] = 48.0 * this.axisSplines[0].Segments()[j].Coefficients()[2] * this.axisSplines[0].Segments()[j].Coefficients()[4] + 36.0 * Math.Pow(this.axisSplines[0].Segments()[j].Coefficients()[3], 2.0) + 48.0 * this.axisSplines[1].Segments()[j].Coefficients()[2] * this.axisSplines[1].Segments()[j].Coefficients()[4] + 36.0 * Math.Pow(this.axisSplines[1].Segments()[j].Coefficients()[3], 2.0) + 48.0 * this.axisSplines[2].Segments()[j].Coefficients()[2] * this.axisSplines[2].Segments()[j].Coefficients()[4] + 36.0 * Math.Pow(this.axisSplines[2].Segments()[j].Coefficients()[3], 2.0);
+                        polynomial.Coefficients()[3] = 144.0 * this.axisSplines[0].Segments()[j].Coefficients()[3] * this.axisSplines[0].Segments()[j].Coefficients()[4] + 144.0 * this.axisSplines[1].Segments()[j].Coefficients()[3] * this.axisSplines[1].Segments()[j].Coefficients()[4] + 144.0 * this.axisSplines[2].Segments()[j].Coefficients()[3] * this.axisSplines[2].Segments()[j].Coefficients()[4];
+                        polynomial.Coefficients()[4] = 144.0 * Math.Pow(this.axisSplines[0].Segments()[j].Coefficients()[4], 2.0) + 144.0 * Math.Pow(this.axisSplines[1].Segments()[j].Coefficients()[4], 2.0) + 144.0 * Math.Pow(this.axisSplines[2].Segments()[j].Coefficients()[4], 2.0);
+                        polynomial.Coefficients()[5] = 0.0;
+                        polynomial.Coefficients()[6] = 0.0;
+                        polynomial.Coefficients()[7] = 0.0;
 
                         // 'Rechenstack'
-                        polynomial.BuildStack();
+                        polynomial.ComputeStateAtPoint();
 
                         // 'Nullstellen bestimmen
-                        polynomial.ScaleFlag(false);
+                        polynomial.AutoUpdate(false);
 
                         // 'Test-Differenz: Extremstelle ermitteln
-                        polynomial.FindExtremum();
+                        polynomial.ComputeValueRange();
 
                         this.minCurvatures[j] = Math.Sqrt(Math.Max(0.0, polynomial.MinimumValue()));
                         this.maxCurvatures[j] = Math.Sqrt(Math.Max(0.0, polynomial.MaximumValue()));
@@ -652,34 +652,34 @@ internal sealed class CurveBounds : IIndexedStore
                 break;
 
             case SplineTypes.Quintic:
-                polynomial = SolverFactory.Create();
+                polynomial = PolynomialCurveFactory.Create();
 
                 if (this.axisCount == 2) // '2 Datensätze
                 {
                     for (int j = 1; j < this.pointCount; j++)
                     {
-                        double[] c0 = this.axisSplines[0].Segments()[j].Vector();
-                        double[] c1 = this.axisSplines[1].Segments()[j].Vector();
+                        double[] c0 = this.axisSplines[0].Segments()[j].Coefficients();
+                        double[] c1 = this.axisSplines[1].Segments()[j].Coefficients();
 
-                        polynomial.LoadVector(c0);
-                        polynomial.LoadScalar(this.axisSplines[0].Segments()[j].Scalar());
-                        polynomial.Vector()[0] = 4.0 * Math.Pow(c0[2], 2.0) + 4.0 * Math.Pow(c1[2], 2.0);
-                        polynomial.Vector()[1] = 24.0 * c0[2] * c0[3] + 24.0 * c1[2] * c1[3];
-                        polynomial.Vector()[2] = 48.0 * c0[2] * c0[4] + 36.0 * Math.Pow(c0[3], 2.0) + 48.0 * c1[2] * c1[4] + 36.0 * Math.Pow(c1[3], 2.0);
-                        polynomial.Vector()[3] = 80.0 * c0[2] * c0[5] + 144.0 * c0[3] * c0[4] + 80.0 * c1[2] * c1[5] + 144.0 * c1[3] * c1[4];
-                        polynomial.Vector()[4] = 240.0 * c0[3] * c0[5] + 144.0 * Math.Pow(c0[4], 2.0) + 240.0 * c1[3] * c1[5] + 144.0 * Math.Pow(c1[4], 2.0);
-                        polynomial.Vector()[5] = 480.0 * c0[4] * c0[5] + 480.0 * c1[4] * c1[5];
-                        polynomial.Vector()[6] = 400.0 * Math.Pow(c1[5], 2.0) + 400.0 * Math.Pow(c0[5], 2.0);
-                        polynomial.Vector()[7] = 0.0;
+                        polynomial.Coefficients(c0);
+                        polynomial.Span(this.axisSplines[0].Segments()[j].Span());
+                        polynomial.Coefficients()[0] = 4.0 * Math.Pow(c0[2], 2.0) + 4.0 * Math.Pow(c1[2], 2.0);
+                        polynomial.Coefficients()[1] = 24.0 * c0[2] * c0[3] + 24.0 * c1[2] * c1[3];
+                        polynomial.Coefficients()[2] = 48.0 * c0[2] * c0[4] + 36.0 * Math.Pow(c0[3], 2.0) + 48.0 * c1[2] * c1[4] + 36.0 * Math.Pow(c1[3], 2.0);
+                        polynomial.Coefficients()[3] = 80.0 * c0[2] * c0[5] + 144.0 * c0[3] * c0[4] + 80.0 * c1[2] * c1[5] + 144.0 * c1[3] * c1[4];
+                        polynomial.Coefficients()[4] = 240.0 * c0[3] * c0[5] + 144.0 * Math.Pow(c0[4], 2.0) + 240.0 * c1[3] * c1[5] + 144.0 * Math.Pow(c1[4], 2.0);
+                        polynomial.Coefficients()[5] = 480.0 * c0[4] * c0[5] + 480.0 * c1[4] * c1[5];
+                        polynomial.Coefficients()[6] = 400.0 * Math.Pow(c1[5], 2.0) + 400.0 * Math.Pow(c0[5], 2.0);
+                        polynomial.Coefficients()[7] = 0.0;
 
                         // 'Rechenstack'
-                        polynomial.BuildStack();
+                        polynomial.ComputeStateAtPoint();
 
                         // 'Nullstellen bestimmen
-                        polynomial.ScaleFlag(false);
+                        polynomial.AutoUpdate(false);
 
                         // 'Test-Differenz: Extremstelle ermitteln
-                        polynomial.FindExtremum();
+                        polynomial.ComputeValueRange();
 
                         this.minCurvatures[j] = Math.Sqrt(Math.Max(0.0, polynomial.MinimumValue()));
                         this.maxCurvatures[j] = Math.Sqrt(Math.Max(0.0, polynomial.MaximumValue()));
@@ -705,29 +705,29 @@ internal sealed class CurveBounds : IIndexedStore
                 {
                     for (int j = 1; j < this.pointCount; j++)
                     {
-                        double[] c0 = this.axisSplines[0].Segments()[j].Vector();
-                        double[] c1 = this.axisSplines[1].Segments()[j].Vector();
-                        double[] c2 = this.axisSplines[2].Segments()[j].Vector();
+                        double[] c0 = this.axisSplines[0].Segments()[j].Coefficients();
+                        double[] c1 = this.axisSplines[1].Segments()[j].Coefficients();
+                        double[] c2 = this.axisSplines[2].Segments()[j].Coefficients();
 
-                        polynomial.LoadVector(c0);
-                        polynomial.LoadScalar(this.axisSplines[0].Segments()[j].Scalar());
-                        polynomial.Vector()[0] = 4.0 * Math.Pow(c0[2], 2.0) + 4.0 * Math.Pow(c1[2], 2.0) + 4.0 * Math.Pow(c2[2], 2.0);
-                        polynomial.Vector()[1] = 24.0 * c0[2] * c0[3] + 24.0 * c1[2] * c1[3] + 24.0 * c2[2] * c2[3];
-                        polynomial.Vector()[2] = 48.0 * c0[2] * c0[4] + 36.0 * Math.Pow(c0[3], 2.0) + 48.0 * c1[2] * c1[4] + 36.0 * Math.Pow(c1[3], 2.0) + 48.0 * c2[2] * c2[4] + 36.0 * Math.Pow(c2[3], 2.0);
-                        polynomial.Vector()[3] = 80.0 * c0[2] * c0[5] + 144.0 * c0[3] * c0[4] + 80.0 * c1[2] * c1[5] + 144.0 * c1[3] * c1[4] + 80.0 * c2[2] * c2[5] + 144.0 * c2[3] * c2[4];
-                        polynomial.Vector()[4] = 240.0 * c0[3] * c0[5] + 144.0 * Math.Pow(c0[4], 2.0) + 240.0 * c1[3] * c1[5] + 144.0 * Math.Pow(c1[4], 2.0) + 240.0 * c2[3] * c2[5] + 144.0 * Math.Pow(c2[4], 2.0);
-                        polynomial.Vector()[5] = 480.0 * c0[4] * c0[5] + 480.0 * c1[4] * c1[5] + 480.0 * c2[4] * c2[5];
-                        polynomial.Vector()[6] = 400.0 * Math.Pow(c1[5], 2.0) + 400.0 * Math.Pow(c0[5], 2.0) + 400.0 * Math.Pow(c2[5], 2.0);
-                        polynomial.Vector()[7] = 0.0;
+                        polynomial.Coefficients(c0);
+                        polynomial.Span(this.axisSplines[0].Segments()[j].Span());
+                        polynomial.Coefficients()[0] = 4.0 * Math.Pow(c0[2], 2.0) + 4.0 * Math.Pow(c1[2], 2.0) + 4.0 * Math.Pow(c2[2], 2.0);
+                        polynomial.Coefficients()[1] = 24.0 * c0[2] * c0[3] + 24.0 * c1[2] * c1[3] + 24.0 * c2[2] * c2[3];
+                        polynomial.Coefficients()[2] = 48.0 * c0[2] * c0[4] + 36.0 * Math.Pow(c0[3], 2.0) + 48.0 * c1[2] * c1[4] + 36.0 * Math.Pow(c1[3], 2.0) + 48.0 * c2[2] * c2[4] + 36.0 * Math.Pow(c2[3], 2.0);
+                        polynomial.Coefficients()[3] = 80.0 * c0[2] * c0[5] + 144.0 * c0[3] * c0[4] + 80.0 * c1[2] * c1[5] + 144.0 * c1[3] * c1[4] + 80.0 * c2[2] * c2[5] + 144.0 * c2[3] * c2[4];
+                        polynomial.Coefficients()[4] = 240.0 * c0[3] * c0[5] + 144.0 * Math.Pow(c0[4], 2.0) + 240.0 * c1[3] * c1[5] + 144.0 * Math.Pow(c1[4], 2.0) + 240.0 * c2[3] * c2[5] + 144.0 * Math.Pow(c2[4], 2.0);
+                        polynomial.Coefficients()[5] = 480.0 * c0[4] * c0[5] + 480.0 * c1[4] * c1[5] + 480.0 * c2[4] * c2[5];
+                        polynomial.Coefficients()[6] = 400.0 * Math.Pow(c1[5], 2.0) + 400.0 * Math.Pow(c0[5], 2.0) + 400.0 * Math.Pow(c2[5], 2.0);
+                        polynomial.Coefficients()[7] = 0.0;
 
                         // 'Rechenstack'
-                        polynomial.BuildStack();
+                        polynomial.ComputeStateAtPoint();
 
                         // 'Nullstellen bestimmen
-                        polynomial.ScaleFlag(false);
+                        polynomial.AutoUpdate(false);
 
                         // 'Test-Differenz: Extremstelle ermitteln
-                        polynomial.FindExtremum();
+                        polynomial.ComputeValueRange();
 
                         this.minCurvatures[j] = Math.Sqrt(Math.Max(0.0, polynomial.MinimumValue()));
                         this.maxCurvatures[j] = Math.Sqrt(Math.Max(0.0, polynomial.MaximumValue()));
@@ -760,7 +760,7 @@ internal sealed class CurveBounds : IIndexedStore
 
                 break;
 
-            case SplineTypes.None: //  'none
+            case SplineTypes.PointToPoint: //  'none
 
                 for (int k = 0; k < this.pointCount; k++)
                 {
