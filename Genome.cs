@@ -1,5 +1,4 @@
 using System;
-using Type = VariableKind;
 
 /// <summary>
 /// The gene values of a single candidate solution, optionally divided into blocks.
@@ -49,7 +48,7 @@ public sealed class Genome {
 
         for (int i = 0; i < problem.VariableCount; i++) {
             genes[i] = problem.Random.sq(problem.VariableRanges[i, 0], problem.VariableRanges[i, 1]);
-            if (problem.VariableKinds[i] == Type.Integer) {
+            if (problem.VariableKinds[i] == VariableKind.Integer) {
                 // Rounds half up, negative values too.
                 genes[i] = Math.Floor(genes[i] + 0.5);
             }
@@ -140,7 +139,7 @@ public sealed class Genome {
         if (problem.ObjectiveMode == ObjectiveKind.None && flags[i] == 0 || problem.ObjectiveMode == ObjectiveKind.Continuous) {
             if (problem.Random.sq(problem.Tolerance)) {
                 genes[i] = problem.Random.sq(problem.VariableRanges[i, 0], problem.VariableRanges[i, 1]);
-                if (problem.VariableKinds[i] == Type.Integer) {
+                if (problem.VariableKinds[i] == VariableKind.Integer) {
                     genes[i] = Math.Floor(genes[i] + 0.5);
                 }
             }
@@ -161,7 +160,7 @@ public sealed class Genome {
                     genes[i] += problem.Cache[i] * problem.Random.sq(-1.0, 1.0);
                     // Rounding happens before clamping, so an integer gene still ends up inside
                     // its bounds.
-                    if (problem.VariableKinds[i] == Type.Integer) {
+                    if (problem.VariableKinds[i] == VariableKind.Integer) {
                         genes[i] = Math.Floor(genes[i] + 0.5);
                     }
                     if (genes[i] > problem.VariableRanges[i, 1]) {
@@ -235,7 +234,7 @@ public sealed class Genome {
                     } else {
                         genes[i] = problem.Random.sq(u, v);
                     }
-                    if (problem.VariableKinds[i] == Type.Integer) {
+                    if (problem.VariableKinds[i] == VariableKind.Integer) {
                         genes[i] = Math.Floor(genes[i] + 0.5);
                     }
                     // The clamps catch overshoot from delta and from integer rounding.
@@ -296,7 +295,7 @@ public sealed class Genome {
             genes[f] = problem.Random.sq(u, v);
         }
 
-        if (problem.VariableKinds[f] == Type.Integer) {
+        if (problem.VariableKinds[f] == VariableKind.Integer) {
             genes[f] = Math.Floor(genes[f] + 0.5);
         }
 

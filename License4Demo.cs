@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Threading;
-using IDriver = SiMoPO.IParameterOptimization;
-using IFullDriver = SiMoPO.HC.IHillClimbing;
-using DriverAction = SiMoPO.TargetFunctionCall;
-using SearchMode = SiMoPO.HC.SearchTypes;
+using SiMoPO;
+using SiMoPO.HC;
 
 public sealed class SearchSession
 {
@@ -573,7 +571,7 @@ public sealed class OptimizerRunner
     {
     }
 
-    public static IFullDriver CreateOptimizer(int num_optparams)
+    public static IHillClimbing CreateOptimizer(int num_optparams)
     {
         // Sizes outside 1 to 100000 give null rather than an object.
         if (num_optparams > 0 && num_optparams <= 100000)
@@ -585,18 +583,18 @@ public sealed class OptimizerRunner
             return null;
         }
     }
-    public static IFullDriver[] CreateOptimizers(int number_of_threads, int num_optparams)
+    public static IHillClimbing[] CreateOptimizers(int number_of_threads, int num_optparams)
     {
         // At least one optimizer is created. Each one gets its index as MinimumCount.
         number_of_threads = Math.Max(1, number_of_threads);
         if (num_optparams > 0 && num_optparams <= 100000)
         {
-            var optimizer = new IFullDriver[number_of_threads];
+            var optimizer = new IHillClimbing[number_of_threads];
 
             for (var i = 0; i < optimizer.Length; i++)
             {
                 optimizer[i] = new PatternSearch(num_optparams);
-                ((IDriver)optimizer[i]).MinimumCount = i;
+                optimizer[i].WorkerIndex = i;
             }
 
             return optimizer;
@@ -611,7 +609,7 @@ public sealed class OptimizerRunner
     /// One thread is started per optimizer. The value passed to the callback counts the seconds
     /// waited, one per second, so it is not bounded by 100.
     /// </summary>
-    public static int RunAll(IFullDriver[] optobjects, OptimizerProgress percentage)
+    public static int RunAll(IHillClimbing[] optobjects, OptimizerProgress percentage)
     {
         List<System.Threading.Thread> threads = new List<System.Threading.Thread>();
         var percent = 0;
@@ -660,10 +658,10 @@ public sealed class OptimizerRunner
 
     private static void RunOptimizer(Object optparameters)
     {
-        ((IDriver)((IFullDriver)optparameters)).Optimize();
+        ((IHillClimbing)optparameters).Run();
     }
 
-    public static void DisposeAll(IFullDriver[] optparameters)
+    public static void DisposeAll(IHillClimbing[] optparameters)
     {
         // The first failing Dispose stops the loop, and later entries are not disposed.
         try
@@ -686,12 +684,12 @@ public sealed class BestOfRunner
     {
     }
 
-    public static IBinaryWriter CreateSolver(int num_optparams)
+    public static IBinPacker CreateSolver(int num_optparams)
     {
         // The solver limit is 2000 parameters, lower than the 100000 used for PatternSearch.
         if (num_optparams > 0 && num_optparams <= 2000)
         {
-            return new Optimizer2(num_optparams);
+            return new BinPacker(num_optparams);
         }
         else
         {
@@ -699,16 +697,16 @@ public sealed class BestOfRunner
         }
     }
 
-    public static IBinaryWriter[] CreateSolvers(int number_of_threads, int num_optparams)
+    public static IBinPacker[] CreateSolvers(int number_of_threads, int num_optparams)
     {
         number_of_threads = Math.Max(1, number_of_threads);
         if (num_optparams > 0 && num_optparams <= 2000)
         {
-            var optimizer = new IBinaryWriter[number_of_threads];
+            var optimizer = new IBinPacker[number_of_threads];
 
             for (var i = 0; i < optimizer.Length; i++)
             {
-                optimizer[i] = new Optimizer2(num_optparams);
+                optimizer[i] = new BinPacker(num_optparams);
             }
 
             return optimizer;
@@ -719,7 +717,7 @@ public sealed class BestOfRunner
 
     public delegate void SolverProgress(int percentage_of_finished);
 
-    public static IBinaryWriter RunBest(IBinaryWriter[] optobjects, SolverProgress percentage)
+    public static IBinPacker RunBest(IBinPacker[] optobjects, SolverProgress percentage)
     {
         List<System.Threading.Thread> threads = new List<System.Threading.Thread>();
         var percent = 0;
@@ -747,12 +745,12 @@ public sealed class BestOfRunner
             }
         }
 
-        // The object with the smallest value from __ne0c45f6d6f16af666d24adab is kept. On ties the
+        // The object with the smallest Score is kept. On ties the
         // earliest in the array wins. An empty array throws here.
         var best_opt_obj = optobjects[0];
         foreach (var optimizer in optobjects)
         {
-            if (optimizer.__ne0c45f6d6f16af666d24adab() < best_opt_obj.__ne0c45f6d6f16af666d24adab())
+            if (optimizer.Score < best_opt_obj.Score)
             {
                 best_opt_obj = optimizer;
             }
@@ -775,10 +773,10 @@ public sealed class BestOfRunner
 
     private static void RunSolver(Object optparameters)
     {
-        ((IBinaryWriter)optparameters).IsRunning();
+        ((IBinPacker)optparameters).Optimize();
     }
 
-    public static void DisposeSolvers(IBinaryWriter[] optparameters)
+    public static void DisposeSolvers(IBinPacker[] optparameters)
     {
         try
         {
@@ -794,7 +792,7 @@ public sealed class BestOfRunner
 
 }
 
-internal sealed class PatternSearch : IFullDriver, IDriver, IDisposable
+internal sealed class PatternSearch : IHillClimbing, IParameterOptimization, IDisposable
 {
         public PatternSearch ( int number_of_optparams )
         {
@@ -876,7 +874,7 @@ internal sealed class PatternSearch : IFullDriver, IDriver, IDisposable
 
     private int global_optimization_loop;
 
-    public int MinimumCount
+    public int WorkerIndex
     {
         get { return global_optimization_loop; }
         set { global_optimization_loop = Math.Max(0, value); }
@@ -884,7 +882,7 @@ internal sealed class PatternSearch : IFullDriver, IDriver, IDisposable
 
     private byte opt_direction = 1;
 
-    public byte Status
+    public byte Maximize
     {
         get { return opt_direction; }
         set { opt_direction = value; }
@@ -969,7 +967,7 @@ internal sealed class PatternSearch : IFullDriver, IDriver, IDisposable
 
     private double[] recent_history;
 
-    public double[] History
+    public double[] BestValues
     {
         get { return recent_history; }
     }
@@ -990,7 +988,7 @@ internal sealed class PatternSearch : IFullDriver, IDriver, IDisposable
 
     private byte opt_reject_start;
 
-    public byte PrimaryFlag
+    public byte RejectStart
     {
         get { return opt_reject_start; }
         set { opt_reject_start = value; }
@@ -998,7 +996,7 @@ internal sealed class PatternSearch : IFullDriver, IDriver, IDisposable
 
     private byte opt_stop_requested;
 
-    public byte Select
+    public byte StopRequest
     {
         get { return opt_stop_requested; }
         set { opt_stop_requested = value; }
@@ -1006,7 +1004,7 @@ internal sealed class PatternSearch : IFullDriver, IDriver, IDisposable
 
     private byte opt_pause_requested;
 
-    public byte Reset
+    public byte PauseRequest
     {
         get { return opt_pause_requested; }
         set { opt_pause_requested = value; }
@@ -1016,9 +1014,9 @@ internal sealed class PatternSearch : IFullDriver, IDriver, IDisposable
     {
         return opt_evalobject (this);
     }
-    private DriverAction opt_evalobject;
+    private TargetFunctionCall opt_evalobject;
 
-    public DriverAction Objective
+    public TargetFunctionCall Objective
     {
         get { return opt_evalobject; }
         set { opt_evalobject = value; }
@@ -1109,9 +1107,9 @@ internal sealed class PatternSearch : IFullDriver, IDriver, IDisposable
         return true;
     }
 
-    private SearchMode opt_method;
+    private SearchTypes opt_method;
 
-    public SearchMode Mode
+    public SearchTypes Mode
     {
         get { return opt_method; }
         set { opt_method = value; }
@@ -1135,7 +1133,7 @@ internal sealed class PatternSearch : IFullDriver, IDriver, IDisposable
         
     private byte opt_exec_state;
 
-    public int Optimize()
+    public int Run()
     {
         if (!acquireSerialNumber())
         {
@@ -1211,26 +1209,7 @@ internal sealed class PatternSearch : IFullDriver, IDriver, IDisposable
         get { return opt_exec_state; }
     }
 
-    // The program's and the runners' names for the members above.
-    int IDriver.Run() { return Optimize(); }
-    void IDriver.A(byte a) { Status = a; }
-    void IDriver.A(int a) { ActiveCount = a; }
-    int IDriver.A() { return ActiveCount; }
-    void IDriver.A(DriverAction a) { Objective = a; }
-    void IDriver.B(byte a) { Select = a; }
-    byte IDriver.J() { return Select; }
-    double[] IDriver.b() { return Values; }
-    double[] IDriver.C() { return LowerBounds; }
-    double[] IDriver.c() { return UpperBounds; }
-    double[] IDriver.D() { return Steps; }
-    double[] IDriver.H() { return History; }
-    int IDriver.Start() { return Optimize(); }
-    string IDriver.k() { return Name; }
-    void IFullDriver.A(SearchMode a) { Mode = a; }
-    void IFullDriver.B(int a) { RestartCount = a; }
-    int[] IFullDriver.e() { return StepDivisions; }
-    int[] IFullDriver.F() { return StepLevels; }
-    byte[] IFullDriver.I() { return LogScaleFlags; }
+    string IParameterOptimization.k() { return Name; }
 
     /// <summary>
     /// This overload runs on the caller's arrays and sampler rather than on the instance's own
@@ -1244,7 +1223,7 @@ internal sealed class PatternSearch : IFullDriver, IDriver, IDisposable
                           ref byte stop,
                           ref byte pause,
                           Sampler ev,
-                          SearchMode method,
+                          SearchTypes method,
                           int restarts )
     {
         if ( !acquireSerialNumberMAC () && !acquireSerialNumber() )
@@ -1301,7 +1280,7 @@ internal sealed class PatternSearch : IFullDriver, IDriver, IDisposable
                               ref byte stop,
                               ref byte pause,
                               Sampler evaluate,
-                              SearchMode method,
+                              SearchTypes method,
                               int restarts )
     {
         int j;
@@ -1705,7 +1684,7 @@ internal sealed class PatternSearch : IFullDriver, IDriver, IDisposable
 
                                 #endregion
                             }
-                            else if ( method == SearchMode.Newton )
+                            else if ( method == SearchTypes.Newton )
                             {
                                 #region Newton search
 
@@ -1865,7 +1844,7 @@ internal sealed class PatternSearch : IFullDriver, IDriver, IDisposable
 
                                         // Adaptive mode takes one improving step and skips the
                                         // opposite direction for this parameter in this pass.
-                                        if ( method == SearchMode.Adaptive )
+                                        if ( method == SearchTypes.Adaptive )
                                         {
                                             search_down = false;
                                             break;
@@ -1895,7 +1874,7 @@ internal sealed class PatternSearch : IFullDriver, IDriver, IDisposable
                                             best_low = tested;
                                             best_low_param = values[j];
 
-                                            if ( method == SearchMode.Adaptive )
+                                            if ( method == SearchTypes.Adaptive )
                                             {
                                                 break;
                                             }
@@ -1944,7 +1923,7 @@ internal sealed class PatternSearch : IFullDriver, IDriver, IDisposable
                                         best_low = tested;
                                         best_low_param = values[j];
 
-                                        if ( method == SearchMode.Adaptive )
+                                        if ( method == SearchTypes.Adaptive )
                                         {
                                             search_up = false;
                                             break;
@@ -1974,7 +1953,7 @@ internal sealed class PatternSearch : IFullDriver, IDriver, IDisposable
                                             best_high = tested;
                                             best_high_param = values[j];
 
-                                            if ( method == SearchMode.Adaptive )
+                                            if ( method == SearchTypes.Adaptive )
                                             {
                                                 break;
                                             }

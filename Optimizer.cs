@@ -1,14 +1,13 @@
 using System;
 using System.Threading;
-using IDriver = SiMoPO.IParameterOptimization;
-using IAdvancedDriver = SiMoPO.GA.IGeneticAlgorithm;
-using DriverAction = SiMoPO.TargetFunctionCall;
+using SiMoPO;
+using SiMoPO.GA;
 
 /// <summary>
 /// Drives the search: each enabled variable is normalised to [0,1], the session evolves genes in
 /// that space, and the best genes are mapped back onto the caller's bounds and step grid.
 /// </summary>
-internal sealed class Optimizer : IDriver, IAdvancedDriver, IDisposable
+internal sealed class Optimizer : IParameterOptimization, IGeneticAlgorithm, IDisposable
 {
 
     /// <summary>
@@ -57,11 +56,11 @@ internal sealed class Optimizer : IDriver, IAdvancedDriver, IDisposable
 
         // These defaults are what the Parameters host starts with before a caller changes them.
         this.parameters = new Optimizer.ParameterHost(this);
-        this.parameters.Index = 5;
-        this.parameters.Flag = 0;
-        this.parameters.Time = 1E-05;
-        this.parameters.Status = 0;
-        this.parameters.Value = 1E-05;
+        this.parameters.AuxiliaryInterval = 5;
+        this.parameters.Migration = 0;
+        this.parameters.MigrationThreshold = 1E-05;
+        this.parameters.Restart = 0;
+        this.parameters.RestartThreshold = 1E-05;
     }
 
     /// <summary>
@@ -197,33 +196,33 @@ internal sealed class Optimizer : IDriver, IAdvancedDriver, IDisposable
         // One auxiliary operator per enabled option. Migration always comes before Restart, and
         // Bias[i] pairs with AuxiliaryOperators[i].
         this.problem.ParentCount = 0;
-        if (record.Flag > 0)
+        if (record.Migration > 0)
         {
             this.problem.ParentCount++;
         }
 
-        if (record.Status > 0)
+        if (record.Restart > 0)
         {
             this.problem.ParentCount++;
         }
 
         if (this.problem.ParentCount > 0)
         {
-            this.problem.ArchiveSize = record.Index;
+            this.problem.ArchiveSize = record.AuxiliaryInterval;
             this.problem.AuxiliaryOperators = new AuxiliaryOperator[this.problem.ParentCount];
             this.problem.Bias = new double[this.problem.ParentCount];
             num = 0;
-            if (record.Flag > 0)
+            if (record.Migration > 0)
             {
                 this.problem.AuxiliaryOperators[num] = AuxiliaryOperator.Migration;
-                this.problem.Bias[num] = record.Time;
+                this.problem.Bias[num] = record.MigrationThreshold;
                 num++;
             }
 
-            if (record.Status > 0)
+            if (record.Restart > 0)
             {
                 this.problem.AuxiliaryOperators[num] = AuxiliaryOperator.Restart;
-                this.problem.Bias[num] = record.Value;
+                this.problem.Bias[num] = record.RestartThreshold;
                 num++;
             }
         }
@@ -391,7 +390,7 @@ internal sealed class Optimizer : IDriver, IAdvancedDriver, IDisposable
         }
     }
 
-    public int MinimumCount
+    public int WorkerIndex
     {
         get
         {
@@ -404,7 +403,7 @@ internal sealed class Optimizer : IDriver, IAdvancedDriver, IDisposable
         }
     }
 
-    public byte Status
+    public byte Maximize
     {
         get
         {
@@ -443,7 +442,7 @@ internal sealed class Optimizer : IDriver, IAdvancedDriver, IDisposable
     /// <summary>
     /// Returns the step array; a step holding a whole number makes that variable stepped.
     /// </summary>
-    public double[] ScoreHigh
+    public double[] Steps
     {
         get
         {
@@ -459,7 +458,7 @@ internal sealed class Optimizer : IDriver, IAdvancedDriver, IDisposable
         }
     }
 
-    public double[] InitialValues
+    public double[] BestValues
     {
         get
         {
@@ -475,7 +474,7 @@ internal sealed class Optimizer : IDriver, IAdvancedDriver, IDisposable
         }
     }
 
-    public double GetGain()
+    public double GetRandomShare()
     {
         return this.gain;
     }
@@ -484,7 +483,7 @@ internal sealed class Optimizer : IDriver, IAdvancedDriver, IDisposable
     /// Clamped to [0,1]. Gain sets the Generation fraction in Optimize, (1 - gain) of the
     /// population.
     /// </summary>
-    public void SetGain(double num)
+    public void SetRandomShare(double num)
     {
         this.gain = num;
         if (this.gain < 0.0)
@@ -498,7 +497,7 @@ internal sealed class Optimizer : IDriver, IAdvancedDriver, IDisposable
         }
     }
 
-    public byte PrimaryFlag
+    public byte RejectStart
     {
         get
         {
@@ -513,7 +512,7 @@ internal sealed class Optimizer : IDriver, IAdvancedDriver, IDisposable
     /// <summary>
     /// Nonzero asks a running search to stop. Dispose also sets it.
     /// </summary>
-    public byte Select
+    public byte StopRequest
     {
         get
         {
@@ -528,7 +527,7 @@ internal sealed class Optimizer : IDriver, IAdvancedDriver, IDisposable
     /// <summary>
     /// Nonzero holds a running search in a one-second sleep loop and marks it to stop.
     /// </summary>
-    public byte Reset
+    public byte PauseRequest
     {
         get
         {
@@ -545,7 +544,7 @@ internal sealed class Optimizer : IDriver, IAdvancedDriver, IDisposable
         return this.objective.Invoke(this);
     }
 
-    public DriverAction Objective
+    public TargetFunctionCall Objective
     {
         get
         {
@@ -808,11 +807,11 @@ internal sealed class Optimizer : IDriver, IAdvancedDriver, IDisposable
         {
             return -1;
         }
-        this.record.Status = parameters.Status;
-        this.record.Flag = parameters.Flag;
-        this.record.Index = parameters.Index;
-        this.record.Value = parameters.Value;
-        this.record.Time = parameters.Time;
+        this.record.Restart = parameters.Restart;
+        this.record.Migration = parameters.Migration;
+        this.record.AuxiliaryInterval = parameters.AuxiliaryInterval;
+        this.record.RestartThreshold = parameters.RestartThreshold;
+        this.record.MigrationThreshold = parameters.MigrationThreshold;
         if (this.running == 1)
         {
             return -4;
@@ -863,11 +862,11 @@ internal sealed class Optimizer : IDriver, IAdvancedDriver, IDisposable
         {
             return -1;
         }
-        this.record.Status = parameters.Status;
-        this.record.Flag = parameters.Flag;
-        this.record.Index = parameters.Index;
-        this.record.Value = parameters.Value;
-        this.record.Time = parameters.Time;
+        this.record.Restart = parameters.Restart;
+        this.record.Migration = parameters.Migration;
+        this.record.AuxiliaryInterval = parameters.AuxiliaryInterval;
+        this.record.RestartThreshold = parameters.RestartThreshold;
+        this.record.MigrationThreshold = parameters.MigrationThreshold;
         int result;
         try
         {
@@ -951,33 +950,33 @@ internal sealed class Optimizer : IDriver, IAdvancedDriver, IDisposable
             this.problem.Comparison = BoundaryMode.None;
             this.problem.Initializer = LocalSearchKind.None;
             this.problem.ParentCount = 0;
-            if (parameters.Flag > 0)
+            if (parameters.Migration > 0)
             {
                 this.problem.ParentCount++;
             }
 
-            if (parameters.Status > 0)
+            if (parameters.Restart > 0)
             {
                 this.problem.ParentCount++;
             }
 
             if (this.problem.ParentCount > 0)
             {
-                this.problem.ArchiveSize = parameters.Index;
+                this.problem.ArchiveSize = parameters.AuxiliaryInterval;
                 this.problem.AuxiliaryOperators = new AuxiliaryOperator[this.problem.ParentCount];
                 this.problem.Bias = new double[this.problem.ParentCount];
                 num = 0;
-                if (parameters.Flag > 0)
+                if (parameters.Migration > 0)
                 {
                     this.problem.AuxiliaryOperators[num] = AuxiliaryOperator.Migration;
-                    this.problem.Bias[num] = parameters.Time;
+                    this.problem.Bias[num] = parameters.MigrationThreshold;
                     num++;
                 }
 
-                if (parameters.Status > 0)
+                if (parameters.Restart > 0)
                 {
                     this.problem.AuxiliaryOperators[num] = AuxiliaryOperator.Restart;
-                    this.problem.Bias[num] = parameters.Value;
+                    this.problem.Bias[num] = parameters.RestartThreshold;
                     num++;
                 }
             }
@@ -1156,29 +1155,7 @@ internal sealed class Optimizer : IDriver, IAdvancedDriver, IDisposable
         return result;
     }
 
-    // The program's and the runners' names for the members above.
-    int IDriver.Optimize() { return this.Run(); }
-    void IDriver.A(byte a) { this.Status = a; }
-    void IDriver.A(int a) { this.ActiveCount = a; }
-    int IDriver.A() { return this.ActiveCount; }
-    void IDriver.A(DriverAction a) { this.Objective = a; }
-    void IDriver.B(byte a) { this.Select = a; }
-    byte IDriver.J() { return this.Select; }
-    double[] IDriver.b() { return this.Values; }
-    double[] IDriver.C() { return this.LowerBounds; }
-    double[] IDriver.c() { return this.UpperBounds; }
-    double[] IDriver.D() { return this.ScoreHigh; }
-    double[] IDriver.H() { return this.InitialValues; }
-    int IDriver.Start() { return this.Run(); }
-    string IDriver.k() { return this.Name; }
-    void IAdvancedDriver.b(int a) { this.PopulationSize = a; }
-    void IAdvancedDriver.C(int a) { this.MaxIterations = a; }
-    void IAdvancedDriver.A(double a) { this.SetGain(a); }
-    void IAdvancedDriver.a(double a) { this.CrossoverRate = a; }
-    void IAdvancedDriver.B(double a) { this.MutationRate = a; }
-    IParameterSink IAdvancedDriver.Q() { return this.Parameters; }
-    void IAdvancedDriver.SetIndex(int a) { this.MinimumCount = a; }
-    int IAdvancedDriver.Simulate() { return this.Run(); }
+    string IParameterOptimization.k() { return this.Name; }
 
     private bool disposed;
 
@@ -1216,7 +1193,7 @@ internal sealed class Optimizer : IDriver, IAdvancedDriver, IDisposable
 
     private byte pauseRequested;
 
-    private DriverAction objective;
+    private TargetFunctionCall objective;
 
     private byte mode;
 
@@ -1262,13 +1239,10 @@ internal sealed class Optimizer : IDriver, IAdvancedDriver, IDisposable
         private readonly Optimizer owner;
 
         // Each setting is a field of the owner's record, which Run passes to the search.
-        public int Index { get { return this.owner.record.Index; } set { this.owner.record.Index = value; } }
-        public byte Flag { get { return this.owner.record.Flag; } set { this.owner.record.Flag = value; } }
-        public double Time { get { return this.owner.record.Time; } set { this.owner.record.Time = value; } }
-        public byte Status { get { return this.owner.record.Status; } set { this.owner.record.Status = value; } }
-        public double Value { get { return this.owner.record.Value; } set { this.owner.record.Value = value; } }
-        public void a(int a) { this.Index = a; }
-        public void a(byte a) { this.Flag = a; }
-        public void a(double a) { this.Time = a; }
+        public int AuxiliaryInterval { get { return this.owner.record.AuxiliaryInterval; } set { this.owner.record.AuxiliaryInterval = value; } }
+        public byte Migration { get { return this.owner.record.Migration; } set { this.owner.record.Migration = value; } }
+        public double MigrationThreshold { get { return this.owner.record.MigrationThreshold; } set { this.owner.record.MigrationThreshold = value; } }
+        public byte Restart { get { return this.owner.record.Restart; } set { this.owner.record.Restart = value; } }
+        public double RestartThreshold { get { return this.owner.record.RestartThreshold; } set { this.owner.record.RestartThreshold = value; } }
     }
 }

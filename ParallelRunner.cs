@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Threading;
-using IDriver = SiMoPO.IParameterOptimization;
-using IAdvancedDriver = SiMoPO.GA.IGeneticAlgorithm;
+using SiMoPO;
+using SiMoPO.GA;
 
 public sealed class ParallelRunner
 {
@@ -10,7 +10,7 @@ public sealed class ParallelRunner
     {
     }
 
-    public static IAdvancedDriver CreateWorker(int size)
+    public static IGeneticAlgorithm CreateWorker(int size)
     {
         // Size must be within 1..0x186a0; otherwise null is returned instead of throwing.
         if ((size > 0) && (size <= 0x186a0))
@@ -20,23 +20,23 @@ public sealed class ParallelRunner
         return null;
     }
 
-    public static IAdvancedDriver[] CreateWorkers(int count, int size)
+    public static IGeneticAlgorithm[] CreateWorkers(int count, int size)
     {
         count = Math.Max(1, count);
         if ((size > 0) && (size <= 0x186a0))
         {
-            IAdvancedDriver[] workers = new IAdvancedDriver[count];
+            IGeneticAlgorithm[] workers = new IGeneticAlgorithm[count];
             for (int i = 0; i < workers.Length; i++)
             {
                 workers[i] = new Optimizer(size);
-                ((IDriver)workers[i]).MinimumCount = i;
+                workers[i].WorkerIndex = i;
             }
             return workers;
         }
         return null;
     }
 
-    public static int RunAll(IAdvancedDriver[] workers, ProgressCallback progress)
+    public static int RunAll(IGeneticAlgorithm[] workers, ProgressCallback progress)
     {
         List<Thread> threads = new List<Thread>();
         int seconds = 0;
@@ -44,7 +44,7 @@ public sealed class ParallelRunner
         {
             progress(seconds);
         }
-        foreach (IAdvancedDriver worker in workers)
+        foreach (IGeneticAlgorithm worker in workers)
         {
             Thread thread = new Thread(new ParameterizedThreadStart(ParallelRunner.RunWorker));
             threads.Add(thread);
@@ -78,10 +78,10 @@ public sealed class ParallelRunner
 
     private static void RunWorker(object worker)
     {
-        ((IDriver)(IAdvancedDriver)worker).Run();
+        ((IGeneticAlgorithm)worker).Run();
     }
 
-    public static void DisposeAll(IAdvancedDriver[] workers)
+    public static void DisposeAll(IGeneticAlgorithm[] workers)
     {
         // Any exception stops disposal of the remaining workers and is swallowed.
         try

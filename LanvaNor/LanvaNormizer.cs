@@ -38,27 +38,27 @@ namespace LanvaNor
 
 		public int Dimension
 		{
-			get { return Path3DDialog.IOptimization.A(); }
+			get { return Path3DDialog.IOptimization.ActiveCount; }
 		}
 
 		public double GetOptiPara(int Id)
 		{
-			return Path3DDialog.IOptimization.b()[Id];
+			return Path3DDialog.IOptimization.Values[Id];
 		}
 
 		public void SetOptiPara(int Id, double value)
 		{
-			Path3DDialog.IOptimization.b()[Id] = value;
+			Path3DDialog.IOptimization.Values[Id] = value;
 		}
 
 		public double GetOptiParaMin(int Id)
 		{
-			return Path3DDialog.IOptimization.C()[Id];
+			return Path3DDialog.IOptimization.LowerBounds[Id];
 		}
 
 		public double GetOptiParaMax(int Id)
 		{
-			return Path3DDialog.IOptimization.c()[Id];
+			return Path3DDialog.IOptimization.UpperBounds[Id];
 		}
 
 		/// <summary>

@@ -31,13 +31,13 @@ namespace Path3D
 
                 spline1D_Y.Calculate();
                 IOptimization = HillClimbing;
-                IOptimization.A((byte)0);
+                IOptimization.Maximize = 0;
                 // Two parameters per interior point. The first and last points are left out, so 6
                 // points give 2 * (6 - 2) = 8 parameters.
-                IOptimization.A(2 * (spline1D_Y.PointCount() - 2));
-                IOptimization.B((byte)0);
-                HillClimbing.A(SearchTypes.Full);
-                HillClimbing.B(0);
+                IOptimization.ActiveCount = 2 * (spline1D_Y.PointCount() - 2);
+                IOptimization.StopRequest = 0;
+                HillClimbing.Mode = SearchTypes.Full;
+                HillClimbing.RestartCount = 0;
 
                 int paramIndex = 0;
                 // Parameters are interleaved per interior point. Even slots hold the abscissa
@@ -45,32 +45,32 @@ namespace Path3D
                 // must keep this same order.
                 for (int i = 2; i < spline1D_Y.PointCount(); i++)
                 {
-                    IOptimization.b()[paramIndex] = spline1D_Y.Knots()[i];
+                    IOptimization.Values[paramIndex] = spline1D_Y.Knots()[i];
                     if (m_FixedRangePoint >= 0)
                     {
                         // A fixed range of zero or more gives a symmetric window of plus or minus
                         // m_FixedRangePoint around the start value. A negative fixed range
                         // switches to the per-point m_RangePoint[i].
-                        IOptimization.C()[paramIndex] = IOptimization.b()[paramIndex] - m_FixedRangePoint;
-                        IOptimization.c()[paramIndex] = IOptimization.b()[paramIndex] + m_FixedRangePoint;
+                        IOptimization.LowerBounds[paramIndex] = IOptimization.Values[paramIndex] - m_FixedRangePoint;
+                        IOptimization.UpperBounds[paramIndex] = IOptimization.Values[paramIndex] + m_FixedRangePoint;
                     }
                     else
                     {
-                        IOptimization.C()[paramIndex] = IOptimization.b()[paramIndex] - m_RangePoint[i];
-                        IOptimization.c()[paramIndex] = IOptimization.b()[paramIndex] + m_RangePoint[i];
+                        IOptimization.LowerBounds[paramIndex] = IOptimization.Values[paramIndex] - m_RangePoint[i];
+                        IOptimization.UpperBounds[paramIndex] = IOptimization.Values[paramIndex] + m_RangePoint[i];
                     }
-                    IOptimization.D()[paramIndex] = 0.00000001d;
+                    IOptimization.Steps[paramIndex] = 0.00000001d;
                     if (m_FixedRangePoint < 0)
                     {
                         // With a negative fixed range, its magnitude is cast to int and used as
                         // the per-parameter setting e() in place of the default 8.
-                        HillClimbing.e()[paramIndex] = -(int)m_FixedRangePoint;
+                        HillClimbing.StepDivisions[paramIndex] = -(int)m_FixedRangePoint;
                     }
                     else
                     {
-                        HillClimbing.e()[paramIndex] = 8;
+                        HillClimbing.StepDivisions[paramIndex] = 8;
                     }
-                    HillClimbing.I()[paramIndex] = 1;
+                    HillClimbing.LogScaleFlags[paramIndex] = 1;
                     paramIndex++;
 
                     // This condition repeats the outer branch, so inside this branch the else path
@@ -88,50 +88,50 @@ namespace Path3D
                                 // After the shift the window is built around the shifted value,
                                 // not the original one. The window is then [b + r/3 - r, b + r/3 +
                                 // r].
-                                IOptimization.b()[paramIndex] = spline1D_Y.Values()[i] + m_FixedRangePoint / 3;
+                                IOptimization.Values[paramIndex] = spline1D_Y.Values()[i] + m_FixedRangePoint / 3;
                             }
                             else
                             {
-                                IOptimization.b()[paramIndex] = spline1D_Y.Values()[i] + m_RangePoint[i] / 3;
+                                IOptimization.Values[paramIndex] = spline1D_Y.Values()[i] + m_RangePoint[i] / 3;
                             }
                         }
                         else if (m_FixedRangePoint >= 0)
                         {
-                            IOptimization.b()[paramIndex] = spline1D_Y.Values()[i] - m_FixedRangePoint / 3;
+                            IOptimization.Values[paramIndex] = spline1D_Y.Values()[i] - m_FixedRangePoint / 3;
                         }
                         else
                         {
-                            IOptimization.b()[paramIndex] = spline1D_Y.Values()[i] - m_RangePoint[i] / 3;
+                            IOptimization.Values[paramIndex] = spline1D_Y.Values()[i] - m_RangePoint[i] / 3;
                         }
                     }
                     else
                     {
-                        IOptimization.b()[paramIndex] = spline1D_Y.Values()[i];
+                        IOptimization.Values[paramIndex] = spline1D_Y.Values()[i];
                     }
                     if (m_FixedRangePoint >= 0)
                     {
-                        IOptimization.C()[paramIndex] = IOptimization.b()[paramIndex] - m_FixedRangePoint;
-                        IOptimization.c()[paramIndex] = IOptimization.b()[paramIndex] + m_FixedRangePoint;
+                        IOptimization.LowerBounds[paramIndex] = IOptimization.Values[paramIndex] - m_FixedRangePoint;
+                        IOptimization.UpperBounds[paramIndex] = IOptimization.Values[paramIndex] + m_FixedRangePoint;
                     }
                     else
                     {
-                        IOptimization.C()[paramIndex] = IOptimization.b()[paramIndex] - m_RangePoint[i];
-                        IOptimization.c()[paramIndex] = IOptimization.b()[paramIndex] + m_RangePoint[i];
+                        IOptimization.LowerBounds[paramIndex] = IOptimization.Values[paramIndex] - m_RangePoint[i];
+                        IOptimization.UpperBounds[paramIndex] = IOptimization.Values[paramIndex] + m_RangePoint[i];
                     }
-                    IOptimization.D()[paramIndex] = 0.00000001d;
+                    IOptimization.Steps[paramIndex] = 0.00000001d;
                     if (m_FixedRangePoint < 0)
                     {
-                        HillClimbing.e()[paramIndex] = -(int)m_FixedRangePoint;
+                        HillClimbing.StepDivisions[paramIndex] = -(int)m_FixedRangePoint;
                     }
                     else
                     {
-                        HillClimbing.e()[paramIndex] = 8;
+                        HillClimbing.StepDivisions[paramIndex] = 8;
                     }
-                    HillClimbing.I()[paramIndex] = 1;
+                    HillClimbing.LogScaleFlags[paramIndex] = 1;
                     paramIndex++;
                 }
 
-                IOptimization.A(TargetFunctionLSFit);
+                IOptimization.Objective = TargetFunctionLSFit;
 
 
                 // These counters are reset just before Start(). The target function updates
@@ -139,16 +139,16 @@ namespace Path3D
                 // reports only this run.
                 evaluationCount = 0;
                 bestCost = double.MaxValue;
-                IOptimization.Start();
+                IOptimization.Run();
 
                 // Results are read back in the same interleaved order used to load them: even
                 // slots into B(), odd slots into b().
                 paramIndex = 0;
                 for (int i = 2; i < spline1D_Y.PointCount(); i++)
                 {
-                    spline1D_Y.Knots()[i] = IOptimization.H()[paramIndex];
+                    spline1D_Y.Knots()[i] = IOptimization.BestValues[paramIndex];
                     paramIndex++;
-                    spline1D_Y.Values()[i] = IOptimization.H()[paramIndex];
+                    spline1D_Y.Values()[i] = IOptimization.BestValues[paramIndex];
                     paramIndex++;
                 }
 
@@ -241,16 +241,16 @@ namespace Path3D
 
                 spline1D_Y.Calculate();
                 IOptimization = HillClimbing;
-                IOptimization.A((byte)0);
-                IOptimization.A(2 * (spline1D_Y.PointCount() - 2));
-                IOptimization.B((byte)0);
-                HillClimbing.A(SearchTypes.Full);
+                IOptimization.Maximize = 0;
+                IOptimization.ActiveCount = 2 * (spline1D_Y.PointCount() - 2);
+                IOptimization.StopRequest = 0;
+                HillClimbing.Mode = SearchTypes.Full;
                 j = 0;
                 // Parameters are again interleaved per interior point, but here they are the value
                 // b() and N(). The abscissas stay fixed.
                 for (int i = 2; i < spline1D_Y.PointCount(); i++)
                 {
-                    IOptimization.b()[j] = spline1D_Y.Values()[i];
+                    IOptimization.Values[j] = spline1D_Y.Values()[i];
                     double rangePoint;
                     if (m_FixedRangePoint >= 0)
                     {
@@ -266,55 +266,55 @@ namespace Path3D
                     // only fall.
                     if (isMaximum[i])
                     {
-                        IOptimization.C()[j] = IOptimization.b()[j];
-                        IOptimization.c()[j] = IOptimization.b()[j] + rangePoint;
+                        IOptimization.LowerBounds[j] = IOptimization.Values[j];
+                        IOptimization.UpperBounds[j] = IOptimization.Values[j] + rangePoint;
                     }
                     else
                     {
-                        IOptimization.C()[j] = IOptimization.b()[j] - rangePoint;
-                        IOptimization.c()[j] = IOptimization.b()[j];
+                        IOptimization.LowerBounds[j] = IOptimization.Values[j] - rangePoint;
+                        IOptimization.UpperBounds[j] = IOptimization.Values[j];
                     }
 
-                    IOptimization.D()[j] = 0.001d;
+                    IOptimization.Steps[j] = 0.001d;
                     if (m_FixedRangePoint < 0)
                     {
-                        HillClimbing.e()[j] = -(int)m_FixedRangePoint;
+                        HillClimbing.StepDivisions[j] = -(int)m_FixedRangePoint;
                     }
                     else
                     {
-                        HillClimbing.e()[j] = 3;
+                        HillClimbing.StepDivisions[j] = 3;
                     }
 
                     j++;
-                    IOptimization.b()[j] = spline1D_Y.SmoothingDistance()[i];
+                    IOptimization.Values[j] = spline1D_Y.SmoothingDistance()[i];
                     // The window for N() runs from half of N below it to four times N above it.
                     // With N = 2 the window is [1, 10]. A negative N reverses the bounds.
-                    IOptimization.C()[j] = IOptimization.b()[j] - spline1D_Y.SmoothingDistance()[i] / 2;
-                    IOptimization.c()[j] = IOptimization.b()[j] + spline1D_Y.SmoothingDistance()[i] * 4;
-                    IOptimization.D()[j] = 0.00000001d;
+                    IOptimization.LowerBounds[j] = IOptimization.Values[j] - spline1D_Y.SmoothingDistance()[i] / 2;
+                    IOptimization.UpperBounds[j] = IOptimization.Values[j] + spline1D_Y.SmoothingDistance()[i] * 4;
+                    IOptimization.Steps[j] = 0.00000001d;
                     if (m_FixedRangePoint < 0)
                     {
-                        HillClimbing.e()[j] = -(int)m_FixedRangePoint;
+                        HillClimbing.StepDivisions[j] = -(int)m_FixedRangePoint;
                     }
                     else
                     {
-                        HillClimbing.e()[j] = 3;
+                        HillClimbing.StepDivisions[j] = 3;
                     }
 
                     j++;
                 }
 
                 // TargetFunctionPTP is the cost function here.
-                IOptimization.A(TargetFunctionPTP);
+                IOptimization.Objective = TargetFunctionPTP;
                 evaluationCount = 0;
                 bestCost = double.MaxValue;
-                IOptimization.Start();
+                IOptimization.Run();
                 j = 0;
                 for (int i = 2; i < spline1D_Y.PointCount(); i++)
                 {
-                    spline1D_Y.Values()[i] = IOptimization.H()[j];
+                    spline1D_Y.Values()[i] = IOptimization.BestValues[j];
                     j++;
-                    spline1D_Y.SmoothingDistance()[i] = IOptimization.H()[j];
+                    spline1D_Y.SmoothingDistance()[i] = IOptimization.BestValues[j];
                     j++;
                 }
 
@@ -352,22 +352,22 @@ namespace Path3D
                     IOptimization = HillClimbing;
                 }
 
-                IOptimization.A((byte)0);
+                IOptimization.Maximize = 0;
                 // Here one parameter per point covers every point of spline1D_Y. The loops below
                 // also add one parameter per point of spline1D_Z, so a total of 2 * A() parameters
                 // assumes both splines have the same number of points.
-                IOptimization.A(spline1D_Y.PointCount() * 2);
-                IOptimization.B((byte)0);
+                IOptimization.ActiveCount = spline1D_Y.PointCount() * 2;
+                IOptimization.StopRequest = 0;
                 if (m_OptimizationType == OptimizationType.GeneticAlgorithms)
                 {
-                    GeneticAlgorithm.b(200);
-                    GeneticAlgorithm.C(50000);
-                    GeneticAlgorithm.a(0.8d);
-                    GeneticAlgorithm.B(0.2d);
+                    GeneticAlgorithm.PopulationSize = 200;
+                    GeneticAlgorithm.MaxIterations = 50000;
+                    GeneticAlgorithm.CrossoverRate = 0.8d;
+                    GeneticAlgorithm.MutationRate = 0.2d;
                 }
                 else
                 {
-                    HillClimbing.A(SearchTypes.Full);
+                    HillClimbing.Mode = SearchTypes.Full;
                 }
 
                 int paramIndex = 0;
@@ -377,24 +377,24 @@ namespace Path3D
                     // read-back after Start() depend on this order.
                     for (int i = 1; i <= spline1D_Y.PointCount(); i++)
                     {
-                        IOptimization.b()[paramIndex] = spline1D_Y.Values()[i];
+                        IOptimization.Values[paramIndex] = spline1D_Y.Values()[i];
                         if ((i > 1) & (i < spline1D_Y.PointCount()))
                         {
-                            IOptimization.C()[paramIndex] = IOptimization.b()[paramIndex] - m_FixedRangePoint;
-                            IOptimization.c()[paramIndex] = IOptimization.b()[paramIndex] + m_FixedRangePoint;
+                            IOptimization.LowerBounds[paramIndex] = IOptimization.Values[paramIndex] - m_FixedRangePoint;
+                            IOptimization.UpperBounds[paramIndex] = IOptimization.Values[paramIndex] + m_FixedRangePoint;
                         }
                         else
                         {
                             // The end points get a window of zero width, which pins them to their
                             // current values.
-                            IOptimization.C()[paramIndex] = IOptimization.b()[paramIndex];
-                            IOptimization.c()[paramIndex] = IOptimization.b()[paramIndex];
+                            IOptimization.LowerBounds[paramIndex] = IOptimization.Values[paramIndex];
+                            IOptimization.UpperBounds[paramIndex] = IOptimization.Values[paramIndex];
                         }
 
-                        IOptimization.D()[paramIndex] = 0.001d;
+                        IOptimization.Steps[paramIndex] = 0.001d;
                         if (m_OptimizationType != OptimizationType.GeneticAlgorithms)
                         {
-                            HillClimbing.e()[paramIndex] = 3;
+                            HillClimbing.StepDivisions[paramIndex] = 3;
                         }
 
                         paramIndex++;
@@ -402,22 +402,22 @@ namespace Path3D
 
                     for (int i = 1; i <= spline1D_Z.PointCount(); i++)
                     {
-                        IOptimization.b()[paramIndex] = spline1D_Z.Values()[i];
+                        IOptimization.Values[paramIndex] = spline1D_Z.Values()[i];
                         if ((i > 1) & (i < spline1D_Z.PointCount()))
                         {
-                            IOptimization.C()[paramIndex] = IOptimization.b()[paramIndex] - m_FixedRangePoint;
-                            IOptimization.c()[paramIndex] = IOptimization.b()[paramIndex] + m_FixedRangePoint;
+                            IOptimization.LowerBounds[paramIndex] = IOptimization.Values[paramIndex] - m_FixedRangePoint;
+                            IOptimization.UpperBounds[paramIndex] = IOptimization.Values[paramIndex] + m_FixedRangePoint;
                         }
                         else
                         {
-                            IOptimization.C()[paramIndex] = IOptimization.b()[paramIndex];
-                            IOptimization.c()[paramIndex] = IOptimization.b()[paramIndex];
+                            IOptimization.LowerBounds[paramIndex] = IOptimization.Values[paramIndex];
+                            IOptimization.UpperBounds[paramIndex] = IOptimization.Values[paramIndex];
                         }
 
-                        IOptimization.D()[paramIndex] = 0.001d;
+                        IOptimization.Steps[paramIndex] = 0.001d;
                         if (m_OptimizationType != OptimizationType.GeneticAlgorithms)
                         {
-                            HillClimbing.e()[paramIndex] = 3;
+                            HillClimbing.StepDivisions[paramIndex] = 3;
                         }
 
                         paramIndex++;
@@ -429,13 +429,13 @@ namespace Path3D
                     // from m_RangePoint just like the interior points.
                     for (int i = 1; i <= spline1D_Y.PointCount(); i++)
                     {
-                        IOptimization.b()[paramIndex] = spline1D_Y.Values()[i];
-                        IOptimization.C()[paramIndex] = IOptimization.b()[paramIndex] - m_RangePoint[i];
-                        IOptimization.c()[paramIndex] = IOptimization.b()[paramIndex] + m_RangePoint[i];
-                        IOptimization.D()[paramIndex] = 0.001d;
+                        IOptimization.Values[paramIndex] = spline1D_Y.Values()[i];
+                        IOptimization.LowerBounds[paramIndex] = IOptimization.Values[paramIndex] - m_RangePoint[i];
+                        IOptimization.UpperBounds[paramIndex] = IOptimization.Values[paramIndex] + m_RangePoint[i];
+                        IOptimization.Steps[paramIndex] = 0.001d;
                         if (m_OptimizationType != OptimizationType.GeneticAlgorithms)
                         {
-                            HillClimbing.e()[paramIndex] = 3;
+                            HillClimbing.StepDivisions[paramIndex] = 3;
                         }
 
                         paramIndex++;
@@ -443,33 +443,33 @@ namespace Path3D
 
                     for (int i = 1; i <= spline1D_Z.PointCount(); i++)
                     {
-                        IOptimization.b()[paramIndex] = spline1D_Z.Values()[i];
+                        IOptimization.Values[paramIndex] = spline1D_Z.Values()[i];
                         // The Z values use the same m_RangePoint[i] indexing as the Y values, so
                         // point i of both splines shares one range.
-                        IOptimization.C()[paramIndex] = IOptimization.b()[paramIndex] - m_RangePoint[i];
-                        IOptimization.c()[paramIndex] = IOptimization.b()[paramIndex] + m_RangePoint[i];
-                        IOptimization.D()[paramIndex] = 0.001d;
+                        IOptimization.LowerBounds[paramIndex] = IOptimization.Values[paramIndex] - m_RangePoint[i];
+                        IOptimization.UpperBounds[paramIndex] = IOptimization.Values[paramIndex] + m_RangePoint[i];
+                        IOptimization.Steps[paramIndex] = 0.001d;
                         if (m_OptimizationType != OptimizationType.GeneticAlgorithms)
                         {
-                            HillClimbing.e()[paramIndex] = 3;
+                            HillClimbing.StepDivisions[paramIndex] = 3;
                         }
 
                         paramIndex++;
                     }
                 }
 
-                IOptimization.A(TargetFunctionCAM);
-                IOptimization.Start();
+                IOptimization.Objective = TargetFunctionCAM;
+                IOptimization.Run();
                 paramIndex = 0;
                 for (int i = 1; i <= spline1D_Y.PointCount(); i++)
                 {
-                    spline1D_Y.Values()[i] = IOptimization.H()[paramIndex];
+                    spline1D_Y.Values()[i] = IOptimization.BestValues[paramIndex];
                     paramIndex++;
                 }
 
                 for (int i = 1; i <= spline1D_Z.PointCount(); i++)
                 {
-                    spline1D_Z.Values()[i] = IOptimization.H()[paramIndex];
+                    spline1D_Z.Values()[i] = IOptimization.BestValues[paramIndex];
                     paramIndex++;
                 }
 
@@ -509,9 +509,9 @@ namespace Path3D
             {
                 // When J() returns 1 the run stops. The algorithm is reset and the UI is restored
                 // before returning.
-                if (IOptimization.J() == 1)
+                if (IOptimization.StopRequest == 1)
                 {
-                    IOptimization.B((byte)0);
+                    IOptimization.StopRequest = 0;
                     SetButtonsEnabled(StringTable.StringEntry097());
                     ShowResult(StringTable.StringEntry106());
                     SetText(StringTable.StringEntry109());
@@ -545,7 +545,7 @@ namespace Path3D
                 }
                 else
                 {
-                    IOptimization.B((byte)0);
+                    IOptimization.StopRequest = 0;
                     SetButtonsEnabled(StringTable.StringEntry097());
                     ShowResult(StringTable.StringEntry106());
                     SetText(StringTable.StringEntry109());
@@ -559,9 +559,9 @@ namespace Path3D
             ButtonCAMEvaluate();
             while (WaitForResults(2, ref comment, ref maxForce, ref runTime) == 0)
             {
-                if (IOptimization.J() == 1)
+                if (IOptimization.StopRequest == 1)
                 {
-                    IOptimization.B((byte)0);
+                    IOptimization.StopRequest = 0;
                     SetButtonsEnabled(StringTable.StringEntry097());
                     ShowResult(StringTable.StringEntry106());
                     SetText(StringTable.StringEntry109());
@@ -605,7 +605,7 @@ namespace Path3D
                 SetText(StringTable.StringEntry109());
             }
 
-            IOptimization.B((byte)0);
+            IOptimization.StopRequest = 0;
             SetButtonsEnabled(StringTable.StringEntry097());
             ShowResult(StringTable.StringEntry106());
         }
@@ -620,13 +620,13 @@ namespace Path3D
             double cost;
             for (int i = 1; i <= spline1D_Y.PointCount(); i++)
             {
-                spline1D_Y.Values()[i] = optimizer.b()[paramIndex];
+                spline1D_Y.Values()[i] = optimizer.Values[paramIndex];
                 paramIndex++;
             }
 
             for (int i = 1; i <= spline1D_Z.PointCount(); i++)
             {
-                spline1D_Z.Values()[i] = optimizer.b()[paramIndex];
+                spline1D_Z.Values()[i] = optimizer.Values[paramIndex];
                 paramIndex++;
             }
 
@@ -722,7 +722,7 @@ namespace Path3D
             // evaluation.
             if (m_OptimizationStatus == OptimizationStatus.Manual)
             {
-                optimizer.B((byte)1);
+                optimizer.StopRequest = 1;
             }
 
             return cost;

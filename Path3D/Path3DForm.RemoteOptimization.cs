@@ -33,11 +33,11 @@ namespace Path3D
 			{
 				this.IOptimization = this.HillClimbing;
 			}
-			this.IOptimization.A((byte)0);
+			this.IOptimization.Maximize = 0;
 			// Each base point contributes A() position values and A() orientation values, hence
 			// the factor 2. For example 8 points and 3 axes give 48 parameters before any path
 			// extras.
-			this.IOptimization.A(this.spline.PointCount() * this.spline.AxisCount() * 2);
+			this.IOptimization.ActiveCount = this.spline.PointCount() * this.spline.AxisCount() * 2;
 			if (this.spline.InterpolationType() == SplineTypes.Quintic || this.spline.InterpolationType() == SplineTypes.Linear || this.spline.InterpolationType() == SplineTypes.Cubic)
 			{
 				if (this.m_Path)
@@ -48,38 +48,38 @@ namespace Path3D
 					// + 12a + 2 in total.
 					if (this.m_PTP_OneLeadOffset && this.m_PTP_OneSmoothingDistance)
 					{
-						this.IOptimization.A(this.IOptimization.A() + (3 + 2 * this.spline.PointCount() + 2));
+						this.IOptimization.ActiveCount = this.IOptimization.ActiveCount + (3 + 2 * this.spline.PointCount() + 2);
 					}
 					else if (!this.m_PTP_OneLeadOffset && !this.m_PTP_OneSmoothingDistance)
 					{
-						this.IOptimization.A(this.IOptimization.A() + (3 + 12 * this.spline.PointCount() + 2));
+						this.IOptimization.ActiveCount = this.IOptimization.ActiveCount + (3 + 12 * this.spline.PointCount() + 2);
 					}
 					else
 					{
-						this.IOptimization.A(this.IOptimization.A() + (3 + 7 * this.spline.PointCount() + 2));
+						this.IOptimization.ActiveCount = this.IOptimization.ActiveCount + (3 + 7 * this.spline.PointCount() + 2);
 					}
 				}
 				else
 				{
 					// Without path extras only the A() spline offsets, assumed to be three here,
 					// are appended.
-					this.IOptimization.A(this.IOptimization.A() + 3);
+					this.IOptimization.ActiveCount = this.IOptimization.ActiveCount + 3;
 				}
 			}
-			this.IOptimization.B((byte)0);
+			this.IOptimization.StopRequest = 0;
 			if (this.m_OptimizationType == OptimizationType.GeneticAlgorithms)
 			{
-				this.GeneticAlgorithm.b(10);
-				this.GeneticAlgorithm.C(1000);
-				this.GeneticAlgorithm.A(0.0);
-				this.GeneticAlgorithm.a(0.0);
-				this.GeneticAlgorithm.B(0.8);
-				this.GeneticAlgorithm.Q().a((byte)1);
-				this.GeneticAlgorithm.Q().a(0.001);
+				this.GeneticAlgorithm.PopulationSize = 10;
+				this.GeneticAlgorithm.MaxIterations = 1000;
+				this.GeneticAlgorithm.SetRandomShare(0.0);
+				this.GeneticAlgorithm.CrossoverRate = 0.0;
+				this.GeneticAlgorithm.MutationRate = 0.8;
+				this.GeneticAlgorithm.Parameters.Migration = 1;
+				this.GeneticAlgorithm.Parameters.MigrationThreshold = 0.001;
 			}
 			else
 			{
-				this.HillClimbing.A(SearchTypes.RestartN);
+				this.HillClimbing.Mode = SearchTypes.RestartN;
 			}
 			// stepLevels is written into HillClimbing.F and stepDivisions into HillClimbing.e for every parameter.
 			// pathStepDivisions replaces stepDivisions only for the smoothing, lead and ramp parameters.
@@ -88,7 +88,7 @@ namespace Path3D
 			int pathStepDivisions = 0;
 			if (this.m_Energy || this.m_PTP)
 			{
-				this.IOptimization.A(new TargetFunctionCall(this.TargetFunctionEnergy));
+				this.IOptimization.Objective = new TargetFunctionCall(this.TargetFunctionEnergy);
 				stepLevels = 6;
 				// A negative m_FixedRangePoint between -10 and 0 is truncated into stepDivisions and
 				// switches pathStepDivisions to -2 for the path extras. It also sends the position bounds
@@ -101,7 +101,7 @@ namespace Path3D
 			}
 			else
 			{
-				this.IOptimization.A(new TargetFunctionCall(this.TargetFunction));
+				this.IOptimization.Objective = new TargetFunctionCall(this.TargetFunction);
 				if (this.spline.InterpolationType() == SplineTypes.Cubic)
 				{
 					stepLevels = 0;
@@ -119,25 +119,25 @@ namespace Path3D
 				{
 					for (int j = 0; j < this.spline.AxisCount(); j++)
 					{
-						this.IOptimization.b()[paramIndex] = this.spline.AxisSplines()[j].Values()[i];
+						this.IOptimization.Values[paramIndex] = this.spline.AxisSplines()[j].Values()[i];
 						// The first two and last two points get equal lower and upper bounds,
 						// which pins them. Only interior points can move by plus or minus
 						// m_FixedRangePoint.
 						if (i > 2 && i < this.spline.PointCount() - 1)
 						{
-							this.IOptimization.C()[paramIndex] = this.IOptimization.b()[paramIndex] - this.m_FixedRangePoint;
-							this.IOptimization.c()[paramIndex] = this.IOptimization.b()[paramIndex] + this.m_FixedRangePoint;
+							this.IOptimization.LowerBounds[paramIndex] = this.IOptimization.Values[paramIndex] - this.m_FixedRangePoint;
+							this.IOptimization.UpperBounds[paramIndex] = this.IOptimization.Values[paramIndex] + this.m_FixedRangePoint;
 						}
 						else
 						{
-							this.IOptimization.C()[paramIndex] = this.IOptimization.b()[paramIndex];
-							this.IOptimization.c()[paramIndex] = this.IOptimization.b()[paramIndex];
+							this.IOptimization.LowerBounds[paramIndex] = this.IOptimization.Values[paramIndex];
+							this.IOptimization.UpperBounds[paramIndex] = this.IOptimization.Values[paramIndex];
 						}
-						this.IOptimization.D()[paramIndex] = 0.001;
+						this.IOptimization.Steps[paramIndex] = 0.001;
 						if (this.m_OptimizationType != OptimizationType.GeneticAlgorithms)
 						{
-							this.HillClimbing.F()[paramIndex] = stepLevels;
-							this.HillClimbing.e()[paramIndex] = stepDivisions;
+							this.HillClimbing.StepLevels[paramIndex] = stepLevels;
+							this.HillClimbing.StepDivisions[paramIndex] = stepDivisions;
 						}
 						paramIndex++;
 					}
@@ -146,14 +146,14 @@ namespace Path3D
 				{
 					for (int k = 0; k < this.spline.AxisCount(); k++)
 					{
-						this.IOptimization.b()[paramIndex] = this.spline.AxisSplines()[k].Values()[i];
-						this.IOptimization.C()[paramIndex] = this.IOptimization.b()[paramIndex] - this.m_RangePoint[i];
-						this.IOptimization.c()[paramIndex] = this.IOptimization.b()[paramIndex] + this.m_RangePoint[i];
-						this.IOptimization.D()[paramIndex] = 0.001;
+						this.IOptimization.Values[paramIndex] = this.spline.AxisSplines()[k].Values()[i];
+						this.IOptimization.LowerBounds[paramIndex] = this.IOptimization.Values[paramIndex] - this.m_RangePoint[i];
+						this.IOptimization.UpperBounds[paramIndex] = this.IOptimization.Values[paramIndex] + this.m_RangePoint[i];
+						this.IOptimization.Steps[paramIndex] = 0.001;
 						if (this.m_OptimizationType != OptimizationType.GeneticAlgorithms)
 						{
-							this.HillClimbing.F()[paramIndex] = stepLevels;
-							this.HillClimbing.e()[paramIndex] = stepDivisions;
+							this.HillClimbing.StepLevels[paramIndex] = stepLevels;
+							this.HillClimbing.StepDivisions[paramIndex] = stepDivisions;
 						}
 						paramIndex++;
 					}
@@ -167,30 +167,30 @@ namespace Path3D
 						switch (l)
 						{
 						case 0:
-							this.IOptimization.b()[paramIndex] = this.spline1D_ROT_X.Values()[i];
+							this.IOptimization.Values[paramIndex] = this.spline1D_ROT_X.Values()[i];
 							break;
 						case 1:
-							this.IOptimization.b()[paramIndex] = this.spline1D_ROT_Y.Values()[i];
+							this.IOptimization.Values[paramIndex] = this.spline1D_ROT_Y.Values()[i];
 							break;
 						case 2:
-							this.IOptimization.b()[paramIndex] = this.spline1D_ROT_Z.Values()[i];
+							this.IOptimization.Values[paramIndex] = this.spline1D_ROT_Z.Values()[i];
 							break;
 						}
 						if (i > 2 && i < this.spline.PointCount() - 1)
 						{
-							this.IOptimization.C()[paramIndex] = this.IOptimization.b()[paramIndex] - this.m_FixedRangeOrientation;
-							this.IOptimization.c()[paramIndex] = this.IOptimization.b()[paramIndex] + this.m_FixedRangeOrientation;
+							this.IOptimization.LowerBounds[paramIndex] = this.IOptimization.Values[paramIndex] - this.m_FixedRangeOrientation;
+							this.IOptimization.UpperBounds[paramIndex] = this.IOptimization.Values[paramIndex] + this.m_FixedRangeOrientation;
 						}
 						else
 						{
-							this.IOptimization.C()[paramIndex] = this.IOptimization.b()[paramIndex];
-							this.IOptimization.c()[paramIndex] = this.IOptimization.b()[paramIndex];
+							this.IOptimization.LowerBounds[paramIndex] = this.IOptimization.Values[paramIndex];
+							this.IOptimization.UpperBounds[paramIndex] = this.IOptimization.Values[paramIndex];
 						}
-						this.IOptimization.D()[paramIndex] = 0.001;
+						this.IOptimization.Steps[paramIndex] = 0.001;
 						if (this.m_OptimizationType != OptimizationType.GeneticAlgorithms)
 						{
-							this.HillClimbing.F()[paramIndex] = stepLevels;
-							this.HillClimbing.e()[paramIndex] = stepDivisions;
+							this.HillClimbing.StepLevels[paramIndex] = stepLevels;
+							this.HillClimbing.StepDivisions[paramIndex] = stepDivisions;
 						}
 						paramIndex++;
 					}
@@ -202,22 +202,22 @@ namespace Path3D
 						switch (m)
 						{
 						case 0:
-							this.IOptimization.b()[paramIndex] = this.spline1D_ROT_X.Values()[i];
+							this.IOptimization.Values[paramIndex] = this.spline1D_ROT_X.Values()[i];
 							break;
 						case 1:
-							this.IOptimization.b()[paramIndex] = this.spline1D_ROT_Y.Values()[i];
+							this.IOptimization.Values[paramIndex] = this.spline1D_ROT_Y.Values()[i];
 							break;
 						case 2:
-							this.IOptimization.b()[paramIndex] = this.spline1D_ROT_Z.Values()[i];
+							this.IOptimization.Values[paramIndex] = this.spline1D_ROT_Z.Values()[i];
 							break;
 						}
-						this.IOptimization.C()[paramIndex] = this.IOptimization.b()[paramIndex] - this.m_RangeOrientation[i];
-						this.IOptimization.c()[paramIndex] = this.IOptimization.b()[paramIndex] + this.m_RangeOrientation[i];
-						this.IOptimization.D()[paramIndex] = 0.001;
+						this.IOptimization.LowerBounds[paramIndex] = this.IOptimization.Values[paramIndex] - this.m_RangeOrientation[i];
+						this.IOptimization.UpperBounds[paramIndex] = this.IOptimization.Values[paramIndex] + this.m_RangeOrientation[i];
+						this.IOptimization.Steps[paramIndex] = 0.001;
 						if (this.m_OptimizationType != OptimizationType.GeneticAlgorithms)
 						{
-							this.HillClimbing.F()[paramIndex] = stepLevels;
-							this.HillClimbing.e()[paramIndex] = stepDivisions;
+							this.HillClimbing.StepLevels[paramIndex] = stepLevels;
+							this.HillClimbing.StepDivisions[paramIndex] = stepDivisions;
 						}
 						paramIndex++;
 					}
@@ -231,31 +231,31 @@ namespace Path3D
 					{
 						for (int n = 0; n < 6; n++)
 						{
-							this.IOptimization.b()[paramIndex] = this.m_PTP_SmoothingDistance[i, n];
-							this.IOptimization.C()[paramIndex] = this.m_PTP_SmoothingDistance[i, n];
+							this.IOptimization.Values[paramIndex] = this.m_PTP_SmoothingDistance[i, n];
+							this.IOptimization.LowerBounds[paramIndex] = this.m_PTP_SmoothingDistance[i, n];
 							// A value of -2.0 pins the smoothing distance at its current value.
 							// Otherwise it may grow up to six times its current value but never
 							// shrink below it.
 							if (this.m_FixedRangeOrientation == -2.0)
 							{
-								this.IOptimization.c()[paramIndex] = this.m_PTP_SmoothingDistance[i, n];
+								this.IOptimization.UpperBounds[paramIndex] = this.m_PTP_SmoothingDistance[i, n];
 							}
 							else
 							{
-								this.IOptimization.c()[paramIndex] = 6.0 * this.m_PTP_SmoothingDistance[i, n];
+								this.IOptimization.UpperBounds[paramIndex] = 6.0 * this.m_PTP_SmoothingDistance[i, n];
 							}
 							if (this.b_IsParallelRobot)
 							{
-								this.IOptimization.D()[paramIndex] = 0.001;
+								this.IOptimization.Steps[paramIndex] = 0.001;
 							}
 							else
 							{
-								this.IOptimization.D()[paramIndex] = 0.01;
+								this.IOptimization.Steps[paramIndex] = 0.01;
 							}
 							if (this.m_OptimizationType != OptimizationType.GeneticAlgorithms)
 							{
-								this.HillClimbing.F()[paramIndex] = stepLevels;
-								this.HillClimbing.e()[paramIndex] = pathStepDivisions;
+								this.HillClimbing.StepLevels[paramIndex] = stepLevels;
+								this.HillClimbing.StepDivisions[paramIndex] = pathStepDivisions;
 							}
 							paramIndex++;
 							// With a single shared smoothing distance, only the first of the six
@@ -267,31 +267,31 @@ namespace Path3D
 						}
 						for (int axis = 0; axis < 6; axis++)
 						{
-							this.IOptimization.b()[paramIndex] = this.m_PTP_LeadOffset[i, axis];
+							this.IOptimization.Values[paramIndex] = this.m_PTP_LeadOffset[i, axis];
 							// Lead offsets of interior points may shift by plus or minus 0.25.
 							// Offsets of the two end points at each side are pinned.
 							if (i > 2 && i < this.spline.PointCount() - 1)
 							{
-								this.IOptimization.C()[paramIndex] = this.m_PTP_LeadOffset[i, axis] - 0.25;
-								this.IOptimization.c()[paramIndex] = this.m_PTP_LeadOffset[i, axis] + 0.25;
+								this.IOptimization.LowerBounds[paramIndex] = this.m_PTP_LeadOffset[i, axis] - 0.25;
+								this.IOptimization.UpperBounds[paramIndex] = this.m_PTP_LeadOffset[i, axis] + 0.25;
 							}
 							else
 							{
-								this.IOptimization.C()[paramIndex] = this.m_PTP_LeadOffset[i, axis];
-								this.IOptimization.c()[paramIndex] = this.m_PTP_LeadOffset[i, axis];
+								this.IOptimization.LowerBounds[paramIndex] = this.m_PTP_LeadOffset[i, axis];
+								this.IOptimization.UpperBounds[paramIndex] = this.m_PTP_LeadOffset[i, axis];
 							}
 							if (this.b_IsParallelRobot)
 							{
-								this.IOptimization.D()[paramIndex] = 0.001;
+								this.IOptimization.Steps[paramIndex] = 0.001;
 							}
 							else
 							{
-								this.IOptimization.D()[paramIndex] = 0.01;
+								this.IOptimization.Steps[paramIndex] = 0.01;
 							}
 							if (this.m_OptimizationType != OptimizationType.GeneticAlgorithms)
 							{
-								this.HillClimbing.F()[paramIndex] = stepLevels;
-								this.HillClimbing.e()[paramIndex] = pathStepDivisions;
+								this.HillClimbing.StepLevels[paramIndex] = stepLevels;
+								this.HillClimbing.StepDivisions[paramIndex] = pathStepDivisions;
 							}
 							paramIndex++;
 							if (this.m_PTP_OneLeadOffset)
@@ -300,26 +300,26 @@ namespace Path3D
 							}
 						}
 					}
-					this.IOptimization.b()[paramIndex] = this.m_StartRamp;
+					this.IOptimization.Values[paramIndex] = this.m_StartRamp;
 					// Ramps move at most 0.12 from their current value and stay within 0.08 to
 					// 0.5. For example a start ramp of 0.15 gets the range 0.08 to 0.27.
-					this.IOptimization.C()[paramIndex] = Math.Max(0.08, this.m_StartRamp - 0.12);
-                    this.IOptimization.c()[paramIndex] = Math.Min(this.m_StartRamp + 0.12, 0.5);
-					this.IOptimization.D()[paramIndex] = 0.01;
+					this.IOptimization.LowerBounds[paramIndex] = Math.Max(0.08, this.m_StartRamp - 0.12);
+                    this.IOptimization.UpperBounds[paramIndex] = Math.Min(this.m_StartRamp + 0.12, 0.5);
+					this.IOptimization.Steps[paramIndex] = 0.01;
 					if (this.m_OptimizationType != OptimizationType.GeneticAlgorithms)
 					{
-						this.HillClimbing.F()[paramIndex] = stepLevels;
-						this.HillClimbing.e()[paramIndex] = pathStepDivisions;
+						this.HillClimbing.StepLevels[paramIndex] = stepLevels;
+						this.HillClimbing.StepDivisions[paramIndex] = pathStepDivisions;
 					}
 					paramIndex++;
-					this.IOptimization.b()[paramIndex] = this.m_StopRamp;
-                    this.IOptimization.C()[paramIndex] = Math.Max(0.08, this.m_StopRamp - 0.12);
-                    this.IOptimization.c()[paramIndex] = Math.Min(this.m_StopRamp + 0.12, 0.5);
-					this.IOptimization.D()[paramIndex] = 0.01;
+					this.IOptimization.Values[paramIndex] = this.m_StopRamp;
+                    this.IOptimization.LowerBounds[paramIndex] = Math.Max(0.08, this.m_StopRamp - 0.12);
+                    this.IOptimization.UpperBounds[paramIndex] = Math.Min(this.m_StopRamp + 0.12, 0.5);
+					this.IOptimization.Steps[paramIndex] = 0.01;
 					if (this.m_OptimizationType != OptimizationType.GeneticAlgorithms)
 					{
-						this.HillClimbing.F()[paramIndex] = stepLevels;
-						this.HillClimbing.e()[paramIndex] = pathStepDivisions;
+						this.HillClimbing.StepLevels[paramIndex] = stepLevels;
+						this.HillClimbing.StepDivisions[paramIndex] = pathStepDivisions;
 					}
 					paramIndex++;
 					// The dynamic move is rebuilt from the current ramps and smoothing values
@@ -329,14 +329,14 @@ namespace Path3D
 				// The spline offsets come last and are bounded by plus or minus spline.C().
 				for (int i2 = 0; i2 < this.spline.AxisCount(); i2++)
 				{
-					this.IOptimization.b()[paramIndex] = this.spline.StartTangent()[i2];
-					this.IOptimization.C()[paramIndex] = this.IOptimization.b()[paramIndex] - this.spline.EndTangent()[i2];
-					this.IOptimization.c()[paramIndex] = this.IOptimization.b()[paramIndex] + this.spline.EndTangent()[i2];
-					this.IOptimization.D()[paramIndex] = 0.001;
+					this.IOptimization.Values[paramIndex] = this.spline.StartTangent()[i2];
+					this.IOptimization.LowerBounds[paramIndex] = this.IOptimization.Values[paramIndex] - this.spline.EndTangent()[i2];
+					this.IOptimization.UpperBounds[paramIndex] = this.IOptimization.Values[paramIndex] + this.spline.EndTangent()[i2];
+					this.IOptimization.Steps[paramIndex] = 0.001;
 					if (this.m_OptimizationType != OptimizationType.GeneticAlgorithms)
 					{
-						this.HillClimbing.F()[paramIndex] = stepLevels;
-						this.HillClimbing.e()[paramIndex] = stepDivisions;
+						this.HillClimbing.StepLevels[paramIndex] = stepLevels;
+						this.HillClimbing.StepDivisions[paramIndex] = stepDivisions;
 					}
 					paramIndex++;
 				}
@@ -344,14 +344,14 @@ namespace Path3D
 			// paramIndex is reused here as the count of parameters whose bounds are equal, that is, the
 			// pinned ones. The message reports the total, the pinned count and the free count.
 			paramIndex = 0;
-			for (int i2 = 0; i2 < this.IOptimization.A(); i2++)
+			for (int i2 = 0; i2 < this.IOptimization.ActiveCount; i2++)
 			{
-				if (this.IOptimization.C()[i2] == this.IOptimization.c()[i2])
+				if (this.IOptimization.LowerBounds[i2] == this.IOptimization.UpperBounds[i2])
 				{
 					paramIndex++;
 				}
 			}
-			MessageBox.Show(this.IOptimization.A().ToString() + StringTable.StringEntry099() + paramIndex.ToString() + StringTable.StringEntry100() + (this.IOptimization.A() - paramIndex).ToString() + StringTable.StringEntry101());
+			MessageBox.Show(this.IOptimization.ActiveCount.ToString() + StringTable.StringEntry099() + paramIndex.ToString() + StringTable.StringEntry100() + (this.IOptimization.ActiveCount - paramIndex).ToString() + StringTable.StringEntry101());
 		}
 
 		/// <summary>
@@ -365,7 +365,7 @@ namespace Path3D
 			{
 				for (int j = 0; j < this.spline.AxisCount(); j++)
 				{
-					this.spline.AxisSplines()[j].Values()[i] = this.IOptimization.b()[paramIndex];
+					this.spline.AxisSplines()[j].Values()[i] = this.IOptimization.Values[paramIndex];
 					paramIndex++;
 				}
 				int axis = 0;
@@ -374,13 +374,13 @@ namespace Path3D
 					switch (axis)
 					{
 					case 0:
-						this.spline1D_ROT_X.Values()[i] = this.IOptimization.b()[paramIndex];
+						this.spline1D_ROT_X.Values()[i] = this.IOptimization.Values[paramIndex];
 						break;
 					case 1:
-						this.spline1D_ROT_Y.Values()[i] = this.IOptimization.b()[paramIndex];
+						this.spline1D_ROT_Y.Values()[i] = this.IOptimization.Values[paramIndex];
 						break;
 					case 2:
-						this.spline1D_ROT_Z.Values()[i] = this.IOptimization.b()[paramIndex];
+						this.spline1D_ROT_Z.Values()[i] = this.IOptimization.Values[paramIndex];
 						break;
 					}
 					axis++;
@@ -395,10 +395,10 @@ namespace Path3D
 					{
 						// E()[i] takes the first smoothing value of the point, which is read again
 						// by the following loop.
-						this.spline.SmoothingDistance()[i] = this.IOptimization.b()[paramIndex];
+						this.spline.SmoothingDistance()[i] = this.IOptimization.Values[paramIndex];
 						for (int k = 0; k < 6; k++)
 						{
-							this.m_PTP_SmoothingDistance[i, k] = this.IOptimization.b()[paramIndex];
+							this.m_PTP_SmoothingDistance[i, k] = this.IOptimization.Values[paramIndex];
 							paramIndex++;
 							if (this.m_PTP_OneSmoothingDistance)
 							{
@@ -421,7 +421,7 @@ namespace Path3D
 						}
 						for (int l = 0; l < 6; l++)
 						{
-							this.m_PTP_LeadOffset[i, l] = this.IOptimization.b()[paramIndex];
+							this.m_PTP_LeadOffset[i, l] = this.IOptimization.Values[paramIndex];
 							paramIndex++;
 							if (this.m_PTP_OneLeadOffset)
 							{
@@ -429,15 +429,15 @@ namespace Path3D
 							}
 						}
 					}
-					this.m_StartRamp = this.IOptimization.b()[paramIndex];
+					this.m_StartRamp = this.IOptimization.Values[paramIndex];
 					paramIndex++;
-					this.m_StopRamp = this.IOptimization.b()[paramIndex];
+					this.m_StopRamp = this.IOptimization.Values[paramIndex];
 					paramIndex++;
                     this.createDynamicMove(true);
                 }
 				for (int i2 = 0; i2 < this.spline.AxisCount(); i2++)
 				{
-					this.spline.StartTangent()[i2] = this.IOptimization.b()[paramIndex];
+					this.spline.StartTangent()[i2] = this.IOptimization.Values[paramIndex];
 					paramIndex++;
 				}
 				for (int i = 1; i <= this.spline.PointCount(); i++)
@@ -631,7 +631,7 @@ namespace Path3D
 			{
 				for (int j = 0; j < this.spline.AxisCount(); j++)
 				{
-					this.spline.AxisSplines()[j].Values()[i] = optimizer.b()[paramIndex];
+					this.spline.AxisSplines()[j].Values()[i] = optimizer.Values[paramIndex];
 					paramIndex++;
 				}
 				int axis = 0;
@@ -640,13 +640,13 @@ namespace Path3D
 					switch (axis)
 					{
 					case 0:
-						this.spline1D_ROT_X.Values()[i] = optimizer.b()[paramIndex];
+						this.spline1D_ROT_X.Values()[i] = optimizer.Values[paramIndex];
 						break;
 					case 1:
-						this.spline1D_ROT_Y.Values()[i] = optimizer.b()[paramIndex];
+						this.spline1D_ROT_Y.Values()[i] = optimizer.Values[paramIndex];
 						break;
 					case 2:
-						this.spline1D_ROT_Z.Values()[i] = optimizer.b()[paramIndex];
+						this.spline1D_ROT_Z.Values()[i] = optimizer.Values[paramIndex];
 						break;
 					}
 					axis++;
@@ -663,26 +663,26 @@ namespace Path3D
 						// Each point holds one or six smoothing distances and then one or six lead
 						// offsets, as optimizeSplineRemote lays them out; a single value serves all
 						// six axes.
-						this.spline.SmoothingDistance()[i] = optimizer.b()[paramIndex];
+						this.spline.SmoothingDistance()[i] = optimizer.Values[paramIndex];
 						for (int n = 0; n < 6; n++)
 						{
-							this.m_PTP_SmoothingDistance[i, n] = optimizer.b()[this.m_PTP_OneSmoothingDistance ? paramIndex : paramIndex + n];
+							this.m_PTP_SmoothingDistance[i, n] = optimizer.Values[this.m_PTP_OneSmoothingDistance ? paramIndex : paramIndex + n];
 						}
 						paramIndex += this.m_PTP_OneSmoothingDistance ? 1 : 6;
 						for (int n = 0; n < 6; n++)
 						{
-							this.m_PTP_LeadOffset[i, n] = optimizer.b()[this.m_PTP_OneLeadOffset ? paramIndex : paramIndex + n];
+							this.m_PTP_LeadOffset[i, n] = optimizer.Values[this.m_PTP_OneLeadOffset ? paramIndex : paramIndex + n];
 						}
 						paramIndex += this.m_PTP_OneLeadOffset ? 1 : 6;
 					}
-					this.m_StartRamp = optimizer.b()[paramIndex];
+					this.m_StartRamp = optimizer.Values[paramIndex];
 					paramIndex++;
-					this.m_StopRamp = optimizer.b()[paramIndex];
+					this.m_StopRamp = optimizer.Values[paramIndex];
 					paramIndex++;
 				}
 				for (int j = 0; j < this.spline.AxisCount(); j++)
 				{
-					this.spline.StartTangent()[j] = optimizer.b()[paramIndex];
+					this.spline.StartTangent()[j] = optimizer.Values[paramIndex];
 					paramIndex++;
 				}
 				for (int i = 1; i <= this.spline.PointCount(); i++)
@@ -853,7 +853,7 @@ namespace Path3D
 			if (this.m_OptimizationStatus == OptimizationStatus.Manual)
 			{
 				// Manual status signals the optimizer through B(1).
-				optimizer.B((byte)1);
+				optimizer.StopRequest = 1;
 			}
 			return cost;
 		}

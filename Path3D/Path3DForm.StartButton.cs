@@ -446,7 +446,7 @@ namespace Path3D
             {
                 // Any other caption means an optimization is running, so this asks the optimizer
                 // to stop rather than starting a new run.
-                this.IOptimization.B(1);
+                this.IOptimization.StopRequest = 1;
             }
         }
         private double TruncateToDecimals(double number, int decimals)
@@ -466,8 +466,8 @@ namespace Path3D
             double target;
             for (short i = 2; i < this.spline1D_Y.PointCount(); i++)
             {
-                this.spline1D_Y.Knots()[(int)i] = optimizer.b()[j]; j++;
-                this.spline1D_Y.Values()[(int)i] = optimizer.b()[j]; j++;
+                this.spline1D_Y.Knots()[(int)i] = optimizer.Values[j]; j++;
+                this.spline1D_Y.Values()[(int)i] = optimizer.Values[j]; j++;
             }
             this.spline1D_Y.Calculate();
             target = 0.0;
@@ -521,8 +521,8 @@ namespace Path3D
             double target;
             for (short i = 2; i < this.spline1D_Y.PointCount(); i++)
             {
-                this.spline1D_Y.Values()[(int)i] = optimizer.b()[j]; j++;
-                this.spline1D_Y.SmoothingDistance()[(int)i] = optimizer.b()[j]; j++;
+                this.spline1D_Y.Values()[(int)i] = optimizer.Values[j]; j++;
+                this.spline1D_Y.SmoothingDistance()[(int)i] = optimizer.Values[j]; j++;
             }
             this.spline1D_Y.Calculate();
             target = 0.0;

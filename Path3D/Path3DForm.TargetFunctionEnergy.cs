@@ -31,7 +31,7 @@ namespace Path3D
             {
                 for ( int axis = 0; axis < spline.AxisCount(); axis++ )
                 {
-                    spline.AxisSplines()[axis].Values()[point] = optimizer.b()[i];
+                    spline.AxisSplines()[axis].Values()[point] = optimizer.Values[i];
                     i = i + 1;
                 }
                 // The index advances in the loop header, so one value is used up per axis even
@@ -42,13 +42,13 @@ namespace Path3D
                     switch ( axis )
                     {
                         case 0:
-                            spline1D_ROT_X.Values()[point] = optimizer.b()[i];
+                            spline1D_ROT_X.Values()[point] = optimizer.Values[i];
                             break;
                         case 1:
-                            spline1D_ROT_Y.Values()[point] = optimizer.b()[i];
+                            spline1D_ROT_Y.Values()[point] = optimizer.Values[i];
                             break;
                         case 2:
-                            spline1D_ROT_Z.Values()[point] = optimizer.b()[i];
+                            spline1D_ROT_Z.Values()[point] = optimizer.Values[i];
                             break;
                     }
                 }
@@ -69,10 +69,10 @@ namespace Path3D
                     {
                         // Takes the same value as the first smoothing distance of this point,
                         // because the index is not advanced until inside the next loop.
-                        spline.SmoothingDistance()[point] = optimizer.b()[i];
+                        spline.SmoothingDistance()[point] = optimizer.Values[i];
                         for ( int axis = 0; axis < 6; axis++ )
                         {
-                            m_PTP_SmoothingDistance[point, axis] = optimizer.b()[i];
+                            m_PTP_SmoothingDistance[point, axis] = optimizer.Values[i];
                             i = i + 1;
                             // In single-value mode one entry is read and copied into every row's
                             // six columns. The break then leaves the axis loop, so only one index
@@ -94,7 +94,7 @@ namespace Path3D
                         }
                         for ( int axis = 0; axis < 6; axis++ )
                         {
-                            m_PTP_LeadOffset[point, axis] = optimizer.b()[i];
+                            m_PTP_LeadOffset[point, axis] = optimizer.Values[i];
                             i = i + 1;
                             if ( m_PTP_OneLeadOffset )
                             {
@@ -110,9 +110,9 @@ namespace Path3D
                         }
                     }
 
-                    m_StartRamp = optimizer.b()[i];
+                    m_StartRamp = optimizer.Values[i];
                     i = i + 1;
-                    m_StopRamp = optimizer.b()[i];
+                    m_StopRamp = optimizer.Values[i];
                     i = i + 1;
                 }
 
@@ -120,7 +120,7 @@ namespace Path3D
                 // every via point of each axis.
                 for ( int axis = 0; axis < spline.AxisCount(); axis++ )
                 {
-                    spline.StartTangent()[axis] = optimizer.b()[i];
+                    spline.StartTangent()[axis] = optimizer.Values[i];
                     i = i + 1;
                 }
                 for ( int point = 1; point <= spline.PointCount(); point++ )
@@ -791,9 +791,9 @@ namespace Path3D
             if ( cost < bestCost )
             {
                 bestCost = cost;
-                for ( int index = 0; index < optimizer.A(); index++ )
+                for ( int index = 0; index < optimizer.ActiveCount; index++ )
                 {
-                    SavedValues[index] = optimizer.b()[index];
+                    SavedValues[index] = optimizer.Values[index];
                 }
                 int bufferIndex;
                 // Ring of plot slots 1..1999. Slot 0 is never written here. After 1999 the next
@@ -1183,9 +1183,9 @@ namespace Path3D
                 if ( bestCandidateEnergy < BestEnergy )
                 {
                     BestEnergy = bestCandidateEnergy;
-                    for ( int index = 0; index < optimizer.A(); index++ )
+                    for ( int index = 0; index < optimizer.ActiveCount; index++ )
                     {
-                        SavedValues[index] = optimizer.b()[index];
+                        SavedValues[index] = optimizer.Values[index];
                     }
                 }
                 shownValue = BestEnergy;
@@ -1219,7 +1219,7 @@ namespace Path3D
             // In manual mode, OptimizationAlgorithm.B(1) is called after every evaluation.
             if ( m_OptimizationStatus == OptimizationStatus.Manual )
             {
-                optimizer.B(1);
+                optimizer.StopRequest = 1;
             }
             return cost;
         }

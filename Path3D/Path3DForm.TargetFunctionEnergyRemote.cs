@@ -31,7 +31,7 @@ namespace Path3D
             {
                 for (i = 0; i < spline.AxisCount(); i++)
                 {
-                    spline.AxisSplines()[i].Values()[point] = IOptimization.b()[paramIndex];
+                    spline.AxisSplines()[i].Values()[point] = IOptimization.Values[paramIndex];
                     paramIndex++;
                 }
                 // The per-axis values sit right after the spline.A() values of the same point, so
@@ -44,13 +44,13 @@ namespace Path3D
                     switch (j)
                     {
                         case 0:
-                            spline1D_ROT_X.Values()[point] = IOptimization.b()[paramIndex];
+                            spline1D_ROT_X.Values()[point] = IOptimization.Values[paramIndex];
                             break;
                         case 1:
-                            spline1D_ROT_Y.Values()[point] = IOptimization.b()[paramIndex];
+                            spline1D_ROT_Y.Values()[point] = IOptimization.Values[paramIndex];
                             break;
                         case 2:
-                            spline1D_ROT_Z.Values()[point] = IOptimization.b()[paramIndex];
+                            spline1D_ROT_Z.Values()[point] = IOptimization.Values[paramIndex];
                             break;
                     }
                 }
@@ -69,10 +69,10 @@ namespace Path3D
                     {
                         // spline.E() takes the same value as the first smoothing distance of this
                         // point, because it is read before paramIndex moves on.
-                        spline.SmoothingDistance()[point] = IOptimization.b()[paramIndex];
+                        spline.SmoothingDistance()[point] = IOptimization.Values[paramIndex];
                         for (j = 0; j < 6; j++)
                         {
-                            m_PTP_SmoothingDistance[point, j] = IOptimization.b()[paramIndex];
+                            m_PTP_SmoothingDistance[point, j] = IOptimization.Values[paramIndex];
                             paramIndex++;
                             // With one shared smoothing distance only a single value is read per
                             // point, and that value is copied into all six columns of every point;
@@ -93,7 +93,7 @@ namespace Path3D
                         }
                         for (axis = 0; axis < 6; axis++)
                         {
-                            m_PTP_LeadOffset[point, axis] = IOptimization.b()[paramIndex];
+                            m_PTP_LeadOffset[point, axis] = IOptimization.Values[paramIndex];
                             paramIndex++;
                             // Same single-value rule for lead offsets: one value per point, spread
                             // over all columns of every point.
@@ -109,16 +109,16 @@ namespace Path3D
                             }
                         }
                     }
-                    m_StartRamp = IOptimization.b()[paramIndex];
+                    m_StartRamp = IOptimization.Values[paramIndex];
                     paramIndex++;
-                    m_StopRamp = IOptimization.b()[paramIndex];
+                    m_StopRamp = IOptimization.Values[paramIndex];
                     paramIndex++;
                 }
                 // These spline.A() values are a shared offset, and they are subtracted from every
                 // point below, so the optimizer is working relative to them.
                 for (i = 0; i < spline.AxisCount(); i++)
                 {
-                    spline.StartTangent()[i] = IOptimization.b()[paramIndex];
+                    spline.StartTangent()[i] = IOptimization.Values[paramIndex];
                     paramIndex++;
                 }
                 // The subtraction has to run after every point has been written, or some points
@@ -863,7 +863,7 @@ namespace Path3D
 
             // In manual mode, IOptimization.B(1) is called after every evaluation.
             if (m_OptimizationStatus == OptimizationStatus.Manual)
-                IOptimization.B(1);
+                IOptimization.StopRequest = 1;
             
 
             return cost;

@@ -135,12 +135,12 @@ namespace Path3D
                 IOptimization = HillClimbing;
 
             // set parameters etc.
-            IOptimization.A((byte)0);
+            IOptimization.Maximize = 0;
 
 
             // A(): NumberParameter
             // allocate memory - only position and orientation and maybe ptp or path parameters
-            IOptimization.A(2 * spline.PointCount() * spline.AxisCount());
+            IOptimization.ActiveCount = 2 * spline.PointCount() * spline.AxisCount();
             if (spline.InterpolationType() == SiMoPoly.SplineTypes.Quintic ||
                 spline.InterpolationType() == SiMoPoly.SplineTypes.Linear ||
                 spline.InterpolationType() == SiMoPoly.SplineTypes.Cubic)
@@ -148,36 +148,36 @@ namespace Path3D
                 if (m_Path == true)
                 {
                     if ((m_PTP_OneLeadOffset) && (m_PTP_OneSmoothingDistance))
-                        IOptimization.A(IOptimization.A() + 3 + 2 * spline.PointCount() + 2);
+                        IOptimization.ActiveCount = IOptimization.ActiveCount + 3 + 2 * spline.PointCount() + 2;
                     else if ((!m_PTP_OneLeadOffset) && (!m_PTP_OneSmoothingDistance))
-                        IOptimization.A(IOptimization.A() + 3 + 12 * spline.PointCount() + 2);
+                        IOptimization.ActiveCount = IOptimization.ActiveCount + 3 + 12 * spline.PointCount() + 2;
                     else
-                        IOptimization.A(IOptimization.A() + 3 + 7 * spline.PointCount() + 2);
+                        IOptimization.ActiveCount = IOptimization.ActiveCount + 3 + 7 * spline.PointCount() + 2;
                 }
                 else
-                    IOptimization.A(IOptimization.A() + 3);
+                    IOptimization.ActiveCount = IOptimization.ActiveCount + 3;
             }
 
 
             
             // B(): VariableKind
-            IOptimization.B((byte)0);
+            IOptimization.StopRequest = 0;
 
             // SearchTypes S_Maximum = 0, S_Minimum = 1
             if (this.m_OptimizationType == OptimizationType.GeneticAlgorithms)
             {
                 // Number of Individuals
-                GeneticAlgorithm.b(40);
-                GeneticAlgorithm.C(1000); // Number of Generations
-                GeneticAlgorithm.A(0d); // Inversion rate
-                GeneticAlgorithm.a(0.9);// Crossover rate
-                GeneticAlgorithm.B(0.9);// Mutation rate
-                GeneticAlgorithm.Q().a(1); // Crossover Type
-                GeneticAlgorithm.Q().a(0.001); // Mutation Rate for one gene
+                GeneticAlgorithm.PopulationSize = 40;
+                GeneticAlgorithm.MaxIterations = 1000; // Number of Generations
+                GeneticAlgorithm.SetRandomShare(0d); // Share of random starts
+                GeneticAlgorithm.CrossoverRate = 0.9;// Crossover rate
+                GeneticAlgorithm.MutationRate = 0.9;// Mutation rate
+                GeneticAlgorithm.Parameters.AuxiliaryInterval = 1; // Generations between auxiliary operators
+                GeneticAlgorithm.Parameters.MigrationThreshold = 0.001; // Migration threshold
 
             }
             else
-                HillClimbing.A(SiMoPO.HC.SearchTypes.S_Minimum);
+                HillClimbing.Mode = SiMoPO.HC.SearchTypes.S_Minimum;
 
 
             // check changing position
@@ -190,7 +190,7 @@ namespace Path3D
             if (this.m_Energy == true || this.m_PTP == true)
             {
                 // 6 step levels - Energy or PTP
-                IOptimization.A(new SiMoPO.TargetFunctionCall(this.TargetFunctionEnergy));
+                IOptimization.Objective = new SiMoPO.TargetFunctionCall(this.TargetFunctionEnergy);
                 stepLevels = 6;
                 if (this.m_Path == true)
                 {
@@ -206,7 +206,7 @@ namespace Path3D
             else
             {
                 // 3 step levels - trajectory
-                IOptimization.A(new SiMoPO.TargetFunctionCall(this.TargetFunction));
+                IOptimization.Objective = new SiMoPO.TargetFunctionCall(this.TargetFunction);
 
                 if (this.spline.InterpolationType() == SiMoPoly.SplineTypes.Cubic)
                     stepLevels = 0;
@@ -222,7 +222,7 @@ namespace Path3D
             int paramIndex = 0;
             // The buffer is sized from the parameter count set above, so it must be allocated
             // after every IOptimization.A(int) call.
-            this.SavedValues = new double[this.IOptimization.A()];
+            this.SavedValues = new double[this.IOptimization.ActiveCount];
             // fill pointer array with last values
             for (int i = 1; i <= spline.PointCount(); i++) // base points
             {
@@ -231,26 +231,26 @@ namespace Path3D
                     for (int j = 0; j < spline.AxisCount(); j++)
                     {
                         // value
-                        this.IOptimization.b()[paramIndex] = this.spline.AxisSplines()[j].Values()[i];
+                        this.IOptimization.Values[paramIndex] = this.spline.AxisSplines()[j].Values()[i];
                         // The first two and last two base points have fixed bounds, so the ends of
                         // the path never move.
                         if (i > 2 && i < spline.PointCount() - 1)
                         {
-                            this.IOptimization.C()[paramIndex] = this.IOptimization.b()[paramIndex] - m_FixedRangePoint;
-                            this.IOptimization.c()[paramIndex] = this.IOptimization.b()[paramIndex] + m_FixedRangePoint;
+                            this.IOptimization.LowerBounds[paramIndex] = this.IOptimization.Values[paramIndex] - m_FixedRangePoint;
+                            this.IOptimization.UpperBounds[paramIndex] = this.IOptimization.Values[paramIndex] + m_FixedRangePoint;
                         }
                         else
                         {
-                            this.IOptimization.C()[paramIndex] = this.IOptimization.b()[paramIndex];
-                            this.IOptimization.c()[paramIndex] = this.IOptimization.b()[paramIndex];
+                            this.IOptimization.LowerBounds[paramIndex] = this.IOptimization.Values[paramIndex];
+                            this.IOptimization.UpperBounds[paramIndex] = this.IOptimization.Values[paramIndex];
                         }
-                        IOptimization.D()[paramIndex] = 0.001;
+                        IOptimization.Steps[paramIndex] = 0.001;
 
                         // check type
                         if (this.m_OptimizationType != OptimizationType.GeneticAlgorithms)
                         {
-                            this.HillClimbing.F()[paramIndex] = stepLevels; // type
-                            this.HillClimbing.e()[paramIndex] = stepDivisions; // stepsize/fixed position/range
+                            this.HillClimbing.StepLevels[paramIndex] = stepLevels; // type
+                            this.HillClimbing.StepDivisions[paramIndex] = stepDivisions; // stepsize/fixed position/range
                         }
                         paramIndex++;
                     }
@@ -260,16 +260,16 @@ namespace Path3D
                     for (int j = 0; j < spline.AxisCount(); j++)
                     {
                         // value
-                        this.IOptimization.b()[paramIndex] = this.spline.AxisSplines()[j].Values()[i];
-                        this.IOptimization.C()[paramIndex] = this.IOptimization.b()[paramIndex] - m_RangePoint[i];
-                        this.IOptimization.c()[paramIndex] = this.IOptimization.b()[paramIndex] + m_RangePoint[i];
-                        IOptimization.D()[paramIndex] = 0.001;
+                        this.IOptimization.Values[paramIndex] = this.spline.AxisSplines()[j].Values()[i];
+                        this.IOptimization.LowerBounds[paramIndex] = this.IOptimization.Values[paramIndex] - m_RangePoint[i];
+                        this.IOptimization.UpperBounds[paramIndex] = this.IOptimization.Values[paramIndex] + m_RangePoint[i];
+                        IOptimization.Steps[paramIndex] = 0.001;
 
                         // check type
                         if (this.m_OptimizationType != OptimizationType.GeneticAlgorithms)
                         {
-                            this.HillClimbing.F()[paramIndex] = stepLevels; // type
-                            this.HillClimbing.e()[paramIndex] = stepDivisions; // stepsize/fixed position/range
+                            this.HillClimbing.StepLevels[paramIndex] = stepLevels; // type
+                            this.HillClimbing.StepDivisions[paramIndex] = stepDivisions; // stepsize/fixed position/range
                         }
                         paramIndex++;
                     }
@@ -283,11 +283,11 @@ namespace Path3D
                     {
                         // value
                         if (j == 0)
-                            this.IOptimization.b()[paramIndex] = this.spline1D_ROT_X.Values()[i];
+                            this.IOptimization.Values[paramIndex] = this.spline1D_ROT_X.Values()[i];
                         else if (j == 1)
-                            this.IOptimization.b()[paramIndex] = this.spline1D_ROT_Y.Values()[i];
+                            this.IOptimization.Values[paramIndex] = this.spline1D_ROT_Y.Values()[i];
                         else if (j == 2)
-                            this.IOptimization.b()[paramIndex] = this.spline1D_ROT_Z.Values()[i];
+                            this.IOptimization.Values[paramIndex] = this.spline1D_ROT_Z.Values()[i];
 
                         if (i > 2 && i < spline.PointCount() - 1) // base points 3 and #-2 are not changable
                         {
@@ -295,26 +295,26 @@ namespace Path3D
                             // only z is free.
                             if (Robot_OffsetPivot != 0 || j == 2)// dont change [n-2]<-[n-1]->[n] of rot_x until you have a foot
                             {
-                                this.IOptimization.C()[paramIndex] = this.IOptimization.b()[paramIndex] - m_FixedRangeOrientation;
-                                this.IOptimization.c()[paramIndex] = this.IOptimization.b()[paramIndex] + m_FixedRangeOrientation;
+                                this.IOptimization.LowerBounds[paramIndex] = this.IOptimization.Values[paramIndex] - m_FixedRangeOrientation;
+                                this.IOptimization.UpperBounds[paramIndex] = this.IOptimization.Values[paramIndex] + m_FixedRangeOrientation;
                             }
                             else
                             {
-                                this.IOptimization.C()[paramIndex] = this.IOptimization.b()[paramIndex];
-                                this.IOptimization.c()[paramIndex] = this.IOptimization.b()[paramIndex];
+                                this.IOptimization.LowerBounds[paramIndex] = this.IOptimization.Values[paramIndex];
+                                this.IOptimization.UpperBounds[paramIndex] = this.IOptimization.Values[paramIndex];
                             }
                         }
                         else
                         {
-                            this.IOptimization.C()[paramIndex] = this.IOptimization.b()[paramIndex];
-                            this.IOptimization.c()[paramIndex] = this.IOptimization.b()[paramIndex];
+                            this.IOptimization.LowerBounds[paramIndex] = this.IOptimization.Values[paramIndex];
+                            this.IOptimization.UpperBounds[paramIndex] = this.IOptimization.Values[paramIndex];
                         }
-                        IOptimization.D()[paramIndex] = 0.001;
+                        IOptimization.Steps[paramIndex] = 0.001;
 
                         if (this.m_OptimizationType != OptimizationType.GeneticAlgorithms)
                         {
-                            this.HillClimbing.F()[paramIndex] = stepLevels; // type
-                            this.HillClimbing.e()[paramIndex] = stepDivisions; // stepsize/fixed position/range
+                            this.HillClimbing.StepLevels[paramIndex] = stepLevels; // type
+                            this.HillClimbing.StepDivisions[paramIndex] = stepDivisions; // stepsize/fixed position/range
                         }
 
                         paramIndex++;
@@ -326,28 +326,28 @@ namespace Path3D
                     for (int j = 0; j < spline.AxisCount(); j++)
                     {
                         if (j == 0)
-                            this.IOptimization.b()[paramIndex] = this.spline1D_ROT_X.Values()[i];
+                            this.IOptimization.Values[paramIndex] = this.spline1D_ROT_X.Values()[i];
                         else if (j == 1)
-                            this.IOptimization.b()[paramIndex] = this.spline1D_ROT_Y.Values()[i];
+                            this.IOptimization.Values[paramIndex] = this.spline1D_ROT_Y.Values()[i];
                         else if (j == 2)
-                            this.IOptimization.b()[paramIndex] = this.spline1D_ROT_Z.Values()[i];
+                            this.IOptimization.Values[paramIndex] = this.spline1D_ROT_Z.Values()[i];
                         if (Robot_OffsetPivot != 0 || j == 2)// dont change [n-2]<-[n-1]->[n] of rot_x until you have a foot
                         {
-                            this.IOptimization.C()[paramIndex] = this.IOptimization.b()[paramIndex] - m_RangeOrientation[i];
-                            this.IOptimization.c()[paramIndex] = this.IOptimization.b()[paramIndex] + m_RangeOrientation[i];
+                            this.IOptimization.LowerBounds[paramIndex] = this.IOptimization.Values[paramIndex] - m_RangeOrientation[i];
+                            this.IOptimization.UpperBounds[paramIndex] = this.IOptimization.Values[paramIndex] + m_RangeOrientation[i];
                         }
                         else
                         {
-                            this.IOptimization.C()[paramIndex] = this.IOptimization.b()[paramIndex];
-                            this.IOptimization.c()[paramIndex] = this.IOptimization.b()[paramIndex];
+                            this.IOptimization.LowerBounds[paramIndex] = this.IOptimization.Values[paramIndex];
+                            this.IOptimization.UpperBounds[paramIndex] = this.IOptimization.Values[paramIndex];
                         }
-                        IOptimization.D()[paramIndex] = 0.001;
+                        IOptimization.Steps[paramIndex] = 0.001;
 
                         // type
                         if (this.m_OptimizationType != OptimizationType.GeneticAlgorithms)
                         {
-                            this.HillClimbing.F()[paramIndex] = stepLevels; // type
-                            this.HillClimbing.e()[paramIndex] = stepDivisions; // stepsize/fixed position/range
+                            this.HillClimbing.StepLevels[paramIndex] = stepLevels; // type
+                            this.HillClimbing.StepDivisions[paramIndex] = stepDivisions; // stepsize/fixed position/range
                         }
 
                         paramIndex++;
@@ -368,30 +368,30 @@ namespace Path3D
                         for (int j = 0; j < 6; j++)
                         {
                             // Parameters: 0 Translation vector x, 1 Translation vector y, 2 Translation vector z, 3 Orientationvector x, 4 Orientationvector y, 5 Orientationvector z
-                            this.IOptimization.b()[paramIndex] = m_PTP_SmoothingDistance[i, j];
-                            this.IOptimization.C()[paramIndex] = m_PTP_SmoothingDistance[i, j];
+                            this.IOptimization.Values[paramIndex] = m_PTP_SmoothingDistance[i, j];
+                            this.IOptimization.LowerBounds[paramIndex] = m_PTP_SmoothingDistance[i, j];
                             // With code -2 the smoothing distance is fixed, because it is derived
                             // later from curvature. Otherwise it may grow up to six times its
                             // value but never shrink.
                             if (m_FixedRangeOrientation == -2)
                             {
-                                this.IOptimization.c()[paramIndex] = m_PTP_SmoothingDistance[i, j];
+                                this.IOptimization.UpperBounds[paramIndex] = m_PTP_SmoothingDistance[i, j];
                             }
 
                             else
                             {
-                                this.IOptimization.c()[paramIndex] = 6 * m_PTP_SmoothingDistance[i, j];
+                                this.IOptimization.UpperBounds[paramIndex] = 6 * m_PTP_SmoothingDistance[i, j];
                             }
                             if (b_IsParallelRobot)
-                                IOptimization.D()[paramIndex] = 0.001;
+                                IOptimization.Steps[paramIndex] = 0.001;
                             else
-                                IOptimization.D()[paramIndex] = 0.01;
+                                IOptimization.Steps[paramIndex] = 0.01;
 
                             // check type
                             if (this.m_OptimizationType != OptimizationType.GeneticAlgorithms)
                             {
-                                this.HillClimbing.e()[paramIndex] = pathStepDivisions; // stepsize/fixed position/range
-                                this.HillClimbing.F()[paramIndex] = stepLevels;
+                                this.HillClimbing.StepDivisions[paramIndex] = pathStepDivisions; // stepsize/fixed position/range
+                                this.HillClimbing.StepLevels[paramIndex] = stepLevels;
                             }
 
                             paramIndex++;
@@ -401,7 +401,7 @@ namespace Path3D
                         }
                         for (int j = 0; j < 6; j++) // 6 Joints
                         {
-                            this.IOptimization.b()[paramIndex] = m_PTP_LeadOffset[i, j];
+                            this.IOptimization.Values[paramIndex] = m_PTP_LeadOffset[i, j];
 
                             // Lead offsets at the outer two points on each side stay fixed; inner
                             // ones get a window that is ten times narrower for a parallel robot
@@ -412,45 +412,45 @@ namespace Path3D
                                 {
                                     if (b_IsParallelRobot)
                                     {
-                                        this.IOptimization.C()[paramIndex] = m_PTP_LeadOffset[i, j] - 0.05;
-                                        this.IOptimization.c()[paramIndex] = m_PTP_LeadOffset[i, j] + 0.05;
+                                        this.IOptimization.LowerBounds[paramIndex] = m_PTP_LeadOffset[i, j] - 0.05;
+                                        this.IOptimization.UpperBounds[paramIndex] = m_PTP_LeadOffset[i, j] + 0.05;
                                     }
                                     else
                                     {
-                                        this.IOptimization.C()[paramIndex] = m_PTP_LeadOffset[i, j] - 0.5;
-                                        this.IOptimization.c()[paramIndex] = m_PTP_LeadOffset[i, j] + 0.5;
+                                        this.IOptimization.LowerBounds[paramIndex] = m_PTP_LeadOffset[i, j] - 0.5;
+                                        this.IOptimization.UpperBounds[paramIndex] = m_PTP_LeadOffset[i, j] + 0.5;
                                     }
                                 }
                                 else
                                 {
                                     if (b_IsParallelRobot)
                                     {
-                                        this.IOptimization.C()[paramIndex] = m_PTP_LeadOffset[i, j] - 0.025;
-                                        this.IOptimization.c()[paramIndex] = m_PTP_LeadOffset[i, j] + 0.025;
+                                        this.IOptimization.LowerBounds[paramIndex] = m_PTP_LeadOffset[i, j] - 0.025;
+                                        this.IOptimization.UpperBounds[paramIndex] = m_PTP_LeadOffset[i, j] + 0.025;
                                     }
                                     else
                                     {
-                                        this.IOptimization.C()[paramIndex] = m_PTP_LeadOffset[i, j] - 0.25;
-                                        this.IOptimization.c()[paramIndex] = m_PTP_LeadOffset[i, j] + 0.25;
+                                        this.IOptimization.LowerBounds[paramIndex] = m_PTP_LeadOffset[i, j] - 0.25;
+                                        this.IOptimization.UpperBounds[paramIndex] = m_PTP_LeadOffset[i, j] + 0.25;
                                     }
                                     
                                 }
                             }
                             else
                             {
-                                this.IOptimization.C()[paramIndex] = m_PTP_LeadOffset[i, j];
-                                this.IOptimization.c()[paramIndex] = m_PTP_LeadOffset[i, j];
+                                this.IOptimization.LowerBounds[paramIndex] = m_PTP_LeadOffset[i, j];
+                                this.IOptimization.UpperBounds[paramIndex] = m_PTP_LeadOffset[i, j];
                             }
                             if (b_IsParallelRobot)
-                                IOptimization.D()[paramIndex] = 0.001;
+                                IOptimization.Steps[paramIndex] = 0.001;
                             else
-                                IOptimization.D()[paramIndex] = 0.01;
+                                IOptimization.Steps[paramIndex] = 0.01;
 
                             // check type
                             if (this.m_OptimizationType != OptimizationType.GeneticAlgorithms)
                             {
-                                this.HillClimbing.e()[paramIndex] = pathStepDivisions; // stepsize/fixed position/range
-                                this.HillClimbing.F()[paramIndex] = stepLevels;
+                                this.HillClimbing.StepDivisions[paramIndex] = pathStepDivisions; // stepsize/fixed position/range
+                                this.HillClimbing.StepLevels[paramIndex] = stepLevels;
 
                             }
                             paramIndex++;
@@ -460,29 +460,29 @@ namespace Path3D
 
                     }
 
-                    IOptimization.b()[paramIndex] = m_StartRamp;
+                    IOptimization.Values[paramIndex] = m_StartRamp;
                     // The start ramp may move up to 0.12 either way but stays inside 0.08 to 0.50;
                     // for example a ramp of 0.15 gets the bounds 0.08 and 0.27.
-                    IOptimization.C()[paramIndex] = Math.Max(0.08, m_StartRamp - 0.12);
-                    IOptimization.c()[paramIndex] = Math.Min(m_StartRamp + 0.12, 0.50);
-                    IOptimization.D()[paramIndex] = 0.01;
+                    IOptimization.LowerBounds[paramIndex] = Math.Max(0.08, m_StartRamp - 0.12);
+                    IOptimization.UpperBounds[paramIndex] = Math.Min(m_StartRamp + 0.12, 0.50);
+                    IOptimization.Steps[paramIndex] = 0.01;
 
                     if (this.m_OptimizationType != OptimizationType.GeneticAlgorithms)
                     {
-                        this.HillClimbing.e()[paramIndex] = pathStepDivisions; // stepsize/fixed position/range
-                        this.HillClimbing.F()[paramIndex] = stepLevels;
+                        this.HillClimbing.StepDivisions[paramIndex] = pathStepDivisions; // stepsize/fixed position/range
+                        this.HillClimbing.StepLevels[paramIndex] = stepLevels;
                     }
 
                     paramIndex++;
-                    IOptimization.b()[paramIndex] = m_StopRamp;
-                    IOptimization.C()[paramIndex] = Math.Max(0.08, m_StopRamp - 0.12);
-                    IOptimization.c()[paramIndex] = Math.Min(m_StopRamp + 0.12, 0.50);
-                    IOptimization.D()[paramIndex] = 0.01;
+                    IOptimization.Values[paramIndex] = m_StopRamp;
+                    IOptimization.LowerBounds[paramIndex] = Math.Max(0.08, m_StopRamp - 0.12);
+                    IOptimization.UpperBounds[paramIndex] = Math.Min(m_StopRamp + 0.12, 0.50);
+                    IOptimization.Steps[paramIndex] = 0.01;
 
                     if (this.m_OptimizationType != OptimizationType.GeneticAlgorithms)
                     {
-                        this.HillClimbing.e()[paramIndex] = pathStepDivisions; // stepsize/fixed position/range
-                        this.HillClimbing.F()[paramIndex] = stepLevels;
+                        this.HillClimbing.StepDivisions[paramIndex] = pathStepDivisions; // stepsize/fixed position/range
+                        this.HillClimbing.StepLevels[paramIndex] = stepLevels;
                     }
 
 
@@ -497,15 +497,15 @@ namespace Path3D
                 for (int j = 0; j < spline.AxisCount(); j++)
                 {
                     // value
-                    this.IOptimization.b()[paramIndex] = spline.StartTangent()[j];
-                    this.IOptimization.C()[paramIndex] = this.IOptimization.b()[paramIndex] - spline.EndTangent()[j];
-                    this.IOptimization.c()[paramIndex] = this.IOptimization.b()[paramIndex] + spline.EndTangent()[j];
-                    IOptimization.D()[paramIndex] = 0.001;
+                    this.IOptimization.Values[paramIndex] = spline.StartTangent()[j];
+                    this.IOptimization.LowerBounds[paramIndex] = this.IOptimization.Values[paramIndex] - spline.EndTangent()[j];
+                    this.IOptimization.UpperBounds[paramIndex] = this.IOptimization.Values[paramIndex] + spline.EndTangent()[j];
+                    IOptimization.Steps[paramIndex] = 0.001;
                     // check type
                     if (this.m_OptimizationType != OptimizationType.GeneticAlgorithms)
                     {
-                        this.HillClimbing.F()[paramIndex] = stepLevels; // type
-                        this.HillClimbing.e()[paramIndex] = stepDivisions; // stepsize/fixed position/range
+                        this.HillClimbing.StepLevels[paramIndex] = stepLevels; // type
+                        this.HillClimbing.StepDivisions[paramIndex] = stepDivisions; // stepsize/fixed position/range
                     }
                     paramIndex++;
 
@@ -520,18 +520,18 @@ namespace Path3D
                 // This reallocates the buffer so that the first pass writes its best values into a
                 // fresh array. In energy mode those values are then copied into the result and
                 // used as the start vector for the optional second pass.
-                SavedValues = new double[this.IOptimization.A()];
-                IOptimization.Start();
+                SavedValues = new double[this.IOptimization.ActiveCount];
+                IOptimization.Run();
 
                 if (this.m_Energy && this.FirstPassActive)
                 {
                     int index = 0;
 
-                    for (; index < IOptimization.A(); index++)
+                    for (; index < IOptimization.ActiveCount; index++)
                     {
-                        IOptimization.H()[index] = SavedValues[index];
+                        IOptimization.BestValues[index] = SavedValues[index];
 
-                        IOptimization.b()[index] = IOptimization.H()[index];
+                        IOptimization.Values[index] = IOptimization.BestValues[index];
 
                     }
                 }
@@ -544,12 +544,12 @@ namespace Path3D
                     this.FirstPassActive = false;
                     this.bestCost = Double.MaxValue;
                     this.BestEnergy = Double.MaxValue;
-                    IOptimization.Start();
+                    IOptimization.Run();
                 }
             }
             else
             {
-                IOptimization.Start();
+                IOptimization.Run();
             }
 
             // ergebnisse auslesen, darstellen , arrays füllen
@@ -562,22 +562,22 @@ namespace Path3D
             {
                 for (int j = 0; j < this.spline.AxisCount(); j++)   // x, y, z
                 {
-                    this.spline.AxisSplines()[j].Values()[i] = IOptimization.H()[paramIndex];
+                    this.spline.AxisSplines()[j].Values()[i] = IOptimization.BestValues[paramIndex];
                     paramIndex++;
                 }
                 for (int j = 0; j < this.spline.AxisCount(); j++, paramIndex++)
                 {
                     if (j == 0)
                     {
-                        spline1D_ROT_X.Values()[i] = IOptimization.H()[paramIndex];
+                        spline1D_ROT_X.Values()[i] = IOptimization.BestValues[paramIndex];
                     }
                     else if (j == 1)
                     {
-                        spline1D_ROT_Y.Values()[i] = IOptimization.H()[paramIndex];
+                        spline1D_ROT_Y.Values()[i] = IOptimization.BestValues[paramIndex];
                     }
                     else if (j == 2)
                     {
-                        spline1D_ROT_Z.Values()[i] = IOptimization.H()[paramIndex];
+                        spline1D_ROT_Z.Values()[i] = IOptimization.BestValues[paramIndex];
                     }
                 }
             }
@@ -594,10 +594,10 @@ namespace Path3D
                         // This reads the same slot as the first smoothing distance without
                         // advancing paraind, so the spline distance of a base point takes the
                         // value of its first smoothing parameter.
-                        spline.SmoothingDistance()[i] = IOptimization.H()[paramIndex];
+                        spline.SmoothingDistance()[i] = IOptimization.BestValues[paramIndex];
                         for (int j = 0; j < 6; j++)        // Each 6 Joints
                         {
-                            m_PTP_SmoothingDistance[i, j] = IOptimization.H()[paramIndex];
+                            m_PTP_SmoothingDistance[i, j] = IOptimization.BestValues[paramIndex];
                             paramIndex++;
                             // With one shared smoothing distance only one slot per base point was
                             // written, so component 0 is copied to all six and the joint loop
@@ -632,7 +632,7 @@ namespace Path3D
                         {
 
                             // Parameters: 0 Translation vector x, 1 Translation vector y, 2 Translation vector z, 3 Orientationvector x, 4 Orientationvector y, 5 Orientationvector z
-                            m_PTP_LeadOffset[i, j] = IOptimization.H()[paramIndex];
+                            m_PTP_LeadOffset[i, j] = IOptimization.BestValues[paramIndex];
                             paramIndex++;
 
                             if (this.m_PTP_OneLeadOffset)
@@ -652,16 +652,16 @@ namespace Path3D
                     // The ramps are read back into fields rather than into a spline because they
                     // apply to the whole move; this read order must match the fill order, ramp
                     // start first and then stop.
-                    m_StartRamp = IOptimization.H()[paramIndex]; // get ramp and set it here, because global and not in optimization
+                    m_StartRamp = IOptimization.BestValues[paramIndex]; // get ramp and set it here, because global and not in optimization
                     paramIndex++;
-                    m_StopRamp = IOptimization.H()[paramIndex];
+                    m_StopRamp = IOptimization.BestValues[paramIndex];
                     paramIndex++;
                     this.createDynamicMove(true);
                 }
                 // get values
                 for (int j = 0; j < spline.AxisCount(); j++)
                 {
-                    spline.StartTangent()[j] = IOptimization.H()[paramIndex];
+                    spline.StartTangent()[j] = IOptimization.BestValues[paramIndex];
                     paramIndex++;
                 }
 

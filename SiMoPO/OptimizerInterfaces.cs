@@ -9,24 +9,20 @@ public interface IKeyResolver
 }
 
 /// <summary>
-/// Writer for counts, thresholds, value arrays, mode bytes and labels. Callers own it and must
-/// dispose it.
+/// Groups the first ActiveCount item sizes of Values into bins of BinCapacity; Optimize runs the
+/// packing and Score is its result. Callers own it and must dispose it.
 /// </summary>
-public interface IBinaryWriter : IDisposable
+public interface IBinPacker : IDisposable
 {
     int ActiveCount { get; set; }
-    double Threshold { get; set; }
+    double BinCapacity { get; set; }
     double[] Values { get; set; }
-    byte Mode { get; set; }
-    byte Abort { get; set; }
-    byte Push { get; set; }
+    byte FinishRequest { get; set; }
+    byte StopRequest { get; set; }
+    byte PauseRequest { get; set; }
     string Label { get; set; }
     int GroupSize { get; set; }
     double RatioLimit { get; set; }
-    // The runners start a run and read its score under these names (BestOfRunner) and as
-    // Optimize and Score (SolverPool, whose ISolver is this interface).
-    double IsRunning();
-    double __ne0c45f6d6f16af666d24adab();
     double Optimize();
     double Score { get; }
 }
@@ -46,37 +42,44 @@ public interface ILinearSolver
 namespace SiMoPO
 {
 /// <summary>
-/// The optimizer as the program and its target functions see it; the library files call it IDriver.
+/// The optimizer as the program and its target functions see it.
 /// </summary>
 public partial interface IParameterOptimization : IDisposable
 {
-    byte Status { get; set; }
+    byte Maximize { get; set; }
     int ActiveCount { get; set; }
-    int MinimumCount { get; set; }
-    byte PrimaryFlag { get; set; }
-    byte Select { get; set; }
-    byte Reset { get; set; }
+    int WorkerIndex { get; set; }
+    byte RejectStart { get; set; }
+    byte StopRequest { get; set; }
+    byte PauseRequest { get; set; }
     string Name { get; set; }
     TargetFunctionCall Objective { get; set; }
-    // The runners start a run under the name each class gives it.
+    /// <summary>The start point in, the candidate during a call, the best point after a run.</summary>
+    double[] Values { get; }
+    double[] LowerBounds { get; }
+    double[] UpperBounds { get; }
+    double[] Steps { get; }
+    /// <summary>The best point of the last run.</summary>
+    double[] BestValues { get; }
     int Run();
-    int Optimize();
 }
 }
 
 namespace SiMoPO.GA
 {
 /// <summary>
-/// The genetic algorithm; the library files call it IAdvancedDriver.
+/// The genetic algorithm.
 /// </summary>
-public partial interface IGeneticAlgorithm : IParameterOptimization, IDisposable
+public interface IGeneticAlgorithm : IParameterOptimization, IDisposable
 {
     int PopulationSize { get; set; }
     int MaxIterations { get; set; }
     double CrossoverRate { get; set; }
     double MutationRate { get; set; }
-    double GetGain();
-    void SetGain(double a);
+    /// <summary>The auxiliary-operator settings.</summary>
+    IParameterSink Parameters { get; }
+    double GetRandomShare();
+    void SetRandomShare(double a);
     /// <summary>
     /// Many outputs come back through ref bytes and an int, and parameters are reported through the
     /// given sink.
@@ -86,13 +89,17 @@ public partial interface IGeneticAlgorithm : IParameterOptimization, IDisposable
 }
 }
 
-public partial interface IParameterSink
+/// <summary>
+/// The auxiliary operators of the genetic algorithm: the generations between their runs, and
+/// Migration and Restart, each switched on by a nonzero byte, with their thresholds.
+/// </summary>
+public interface IParameterSink
 {
-    int Index { get; set; }
-    byte Flag { get; set; }
-    double Time { get; set; }
-    byte Status { get; set; }
-    double Value { get; set; }
+    int AuxiliaryInterval { get; set; }
+    byte Migration { get; set; }
+    double MigrationThreshold { get; set; }
+    byte Restart { get; set; }
+    double RestartThreshold { get; set; }
 }
 
 /// <summary>
@@ -100,11 +107,11 @@ public partial interface IParameterSink
 /// </summary>
 internal struct SampleRecord
 {
-    public int Index;
-    public byte Flag;
-    public double Time;
-    public byte Status;
-    public double Value;
+    public int AuxiliaryInterval;
+    public byte Migration;
+    public double MigrationThreshold;
+    public byte Restart;
+    public double RestartThreshold;
 }
 
 public delegate double ValueFactory();
@@ -112,12 +119,17 @@ public delegate double ValueFactory();
 namespace SiMoPO.HC
 {
 /// <summary>
-/// The hill climbing; the library files call it IFullDriver.
+/// The hill climbing.
 /// </summary>
-public partial interface IHillClimbing : IParameterOptimization, IDisposable
+public interface IHillClimbing : IParameterOptimization, IDisposable
 {
     int RestartCount { get; set; }
     SearchTypes Mode { get; set; }
+    /// <summary>Per parameter: divisions of the range that give the coarsest step.</summary>
+    int[] StepDivisions { get; }
+    /// <summary>Per parameter: number of step levels when StepDivisions is not positive.</summary>
+    int[] StepLevels { get; }
+    byte[] LogScaleFlags { get; }
     int Optimize(ref byte a, ref int b, double[] c, double[] d, double[] e, double[] f, byte[] g, byte[] h, double[] i, byte[] j, ref byte k, ref byte l, ref byte m, Sampler n, SearchTypes o, int p);
     string HardwareName { get; set; }
 }
@@ -127,8 +139,7 @@ public delegate double Sampler();
 namespace SiMoPO
 {
 /// <summary>
-/// A target function computes a score from the optimizer passed to it; the library files call it
-/// DriverAction.
+/// A target function computes a score from the optimizer passed to it.
 /// </summary>
 public delegate double TargetFunctionCall(IParameterOptimization p);
 }

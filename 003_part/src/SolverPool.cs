@@ -1,5 +1,5 @@
 using System;
-using ISolver = IBinaryWriter;
+using ISolver = IBinPacker;
 
 /* This class is used for performing timeconsuming optimizations (threaded). */
 public sealed class SolverPool

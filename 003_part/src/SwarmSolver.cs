@@ -1,7 +1,7 @@
 using System;
 using System.Threading;
 using Part.Text;
-using ISolver = IBinaryWriter;
+using ISolver = IBinPacker;
 using SearchMode = ObjectiveKind;
 using SearchResult = Solution;
 using StopRule = EvaluationKind;
@@ -93,7 +93,7 @@ internal sealed class SwarmSolver : ISolver, IDisposable
         set { this.count = Math.Min(value, this.capacity); }
     }
 
-    public double Threshold
+    public double BinCapacity
     {
         get { return this.threshold; }
         set { this.threshold = value; }
@@ -545,14 +545,12 @@ internal sealed class SwarmSolver : ISolver, IDisposable
 
     /* the same settings and calls under the names of ISolver (IBinaryWriter) */
     int ISolver.ActiveCount { get { return this.Count; } set { this.Count = value; } }
-    byte ISolver.Mode { get { return this.PauseFlag; } set { this.PauseFlag = value; } }
-    byte ISolver.Abort { get { return this.AbortFlag; } set { this.AbortFlag = value; } }
-    byte ISolver.Push { get { return this.RestartFlag; } set { this.RestartFlag = value; } }
+    byte ISolver.FinishRequest { get { return this.PauseFlag; } set { this.PauseFlag = value; } }
+    byte ISolver.StopRequest { get { return this.AbortFlag; } set { this.AbortFlag = value; } }
+    byte ISolver.PauseRequest { get { return this.RestartFlag; } set { this.RestartFlag = value; } }
     string ISolver.Label { get { return this.RegisteredName; } set { this.RegisteredName = value; } }
     int ISolver.GroupSize { get { return this.Generations; } set { this.Generations = value; } }
     double ISolver.RatioLimit { get { return this.Precision; } set { this.Precision = value; } }
-    double ISolver.IsRunning() { return this.Optimize(); }
-    double ISolver.__ne0c45f6d6f16af666d24adab() { return this.Score; }
 
     /* returns state of optimization: 0 = optimization not running (ready); 1 = optimization running */
 

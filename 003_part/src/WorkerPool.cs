@@ -31,7 +31,7 @@ public sealed class WorkerPool
             for (int i = 0; i < workers.Length; i++)
             {
                 workers[i] = new Worker(populationSize);
-                ((IIndexed) workers[i]).SetIndex(i);
+                ((IIndexed) workers[i]).WorkerIndex = i;
             }
 
             return workers;
@@ -81,7 +81,7 @@ public sealed class WorkerPool
     /* a helper function which is used internally as the thread entry point running one simulation */
     private static void RunWorker(object worker)
     {
-        ((IIndexed) worker).Simulate();
+        ((IIndexed) worker).Run();
     }
 
     /* this function is called when the user doesn't need this structure anymore. This is equal to Dispose in C#. */

@@ -27,7 +27,7 @@ namespace Path3D.Tests
             double sum = 0;
             for (int i = 0; i < Minimum.Length; i++)
             {
-                sum += (p.b()[i] - Minimum[i]) * (p.b()[i] - Minimum[i]);
+                sum += (p.Values[i] - Minimum[i]) * (p.Values[i] - Minimum[i]);
             }
             return sum;
         }
@@ -36,34 +36,34 @@ namespace Path3D.Tests
         // per parameter the start value, the bounds and the step.
         static void SetUp(IParameterOptimization o, TargetFunctionCall target, int count, double step)
         {
-            o.A((byte)0);
-            o.A(count);
-            o.B((byte)0);
-            o.A(target);
+            o.Maximize = 0;
+            o.ActiveCount = count;
+            o.StopRequest = 0;
+            o.Objective = target;
             for (int i = 0; i < count; i++)
             {
-                o.b()[i] = 0;
-                o.C()[i] = -10;
-                o.c()[i] = 10;
-                o.D()[i] = step;
+                o.Values[i] = 0;
+                o.LowerBounds[i] = -10;
+                o.UpperBounds[i] = 10;
+                o.Steps[i] = step;
             }
         }
 
         static IGeneticAlgorithm GeneticAlgorithm(int generations)
         {
             IGeneticAlgorithm ga = ParallelRunner.CreateWorker(Capacity);
-            ga.b(40);
-            ga.C(generations);
-            ga.A(0d);
-            ga.a(0.9);
-            ga.B(0.9);
+            ga.PopulationSize = 40;
+            ga.MaxIterations = generations;
+            ga.SetRandomShare(0d);
+            ga.CrossoverRate = 0.9;
+            ga.MutationRate = 0.9;
             return ga;
         }
 
         static IHillClimbing HillClimbing()
         {
             IHillClimbing hc = OptimizerRunner.CreateOptimizer(Capacity);
-            hc.A(SearchTypes.Full);
+            hc.Mode = SearchTypes.Full;
             return hc;
         }
 
@@ -71,14 +71,14 @@ namespace Path3D.Tests
         {
             for (int i = 0; i < Minimum.Length; i++)
             {
-                Assert.InRange(o.H()[i], Minimum[i] - tolerance, Minimum[i] + tolerance);
+                Assert.InRange(o.BestValues[i], Minimum[i] - tolerance, Minimum[i] + tolerance);
             }
         }
 
         static void AssertFindsTheMinimum(IParameterOptimization o, double tolerance)
         {
             SetUp(o, Bowl, 3, 0.001);
-            Assert.Equal(0, o.Start());
+            Assert.Equal(0, o.Run());
             AssertAtMinimum(o, tolerance);
         }
 
@@ -88,7 +88,7 @@ namespace Path3D.Tests
             IHillClimbing hc = HillClimbing();
             for (int i = 0; i < 3; i++)
             {
-                hc.e()[i] = 8;
+                hc.StepDivisions[i] = 8;
             }
 
             AssertFindsTheMinimum(hc, 1e-9);
@@ -99,16 +99,16 @@ namespace Path3D.Tests
         {
             IHillClimbing hc = HillClimbing();
             int calls = 0;
-            SetUp(hc, p => { if (++calls == 5) p.B(1); return Bowl(p); }, 3, 0.001);
+            SetUp(hc, p => { if (++calls == 5) p.StopRequest = 1; return Bowl(p); }, 3, 0.001);
             for (int i = 0; i < 3; i++)
             {
-                hc.F()[i] = 6;
+                hc.StepLevels[i] = 6;
             }
 
-            Assert.Equal(0, hc.Start());
+            Assert.Equal(0, hc.Run());
             // The probe that asked stops the walk; only the final evaluation of the result follows.
             Assert.Equal(6, calls);
-            Assert.Equal(1, hc.J());
+            Assert.Equal(1, hc.StopRequest);
         }
 
         [Fact]
@@ -116,15 +116,15 @@ namespace Path3D.Tests
         {
             IHillClimbing hc = HillClimbing();
             IGeneticAlgorithm ga = GeneticAlgorithm(100);
-            hc.F()[0] = hc.F()[1] = hc.F()[2] = 3;
+            hc.StepLevels[0] = hc.StepLevels[1] = hc.StepLevels[2] = 3;
             foreach (IParameterOptimization o in new IParameterOptimization[] { hc, ga })
             {
                 SetUp(o, Bowl, 3, 0.001);
-                o.C()[1] = o.c()[1] = 5;
+                o.LowerBounds[1] = o.UpperBounds[1] = 5;
 
-                Assert.Equal(0, o.Start());
-                Assert.Equal(5, o.H()[1]);
-                Assert.Equal(5, o.b()[1]);
+                Assert.Equal(0, o.Run());
+                Assert.Equal(5, o.BestValues[1]);
+                Assert.Equal(5, o.Values[1]);
             }
         }
 
@@ -144,8 +144,8 @@ namespace Path3D.Tests
         {
             // optimizeSpline's settings.
             IGeneticAlgorithm ga = GeneticAlgorithm(1000);
-            ga.Q().a(1);
-            ga.Q().a(0.001);
+            ga.Parameters.AuxiliaryInterval = 1;
+            ga.Parameters.MigrationThreshold = 0.001;
 
             AssertFindsTheMinimum(ga, 0.2);
         }
@@ -155,13 +155,13 @@ namespace Path3D.Tests
         {
             IGeneticAlgorithm ga = GeneticAlgorithm(1000);
             int calls = 0;
-            SetUp(ga, p => { if (++calls == 200) p.B(1); return Bowl(p); }, 3, 0.001);
+            SetUp(ga, p => { if (++calls == 200) p.StopRequest = 1; return Bowl(p); }, 3, 0.001);
 
-            Assert.Equal(0, ga.Start());
+            Assert.Equal(0, ga.Run());
             // The generation under way is finished (40 candidates and its best), then the result
             // is evaluated once; a whole run takes some 41000 calls.
             Assert.InRange(calls, 200, 242);
-            Assert.Equal(1, ga.J());
+            Assert.Equal(1, ga.StopRequest);
         }
 
         [Fact]
@@ -171,11 +171,11 @@ namespace Path3D.Tests
             // or more away from the minimum. Restart (with Migration, as _public.cs sets it) redraws
             // it whenever the best stalls, keeping the best, which goes on to the minimum.
             IGeneticAlgorithm ga = GeneticAlgorithm(1000);
-            ga.A(1.0);
-            ga.B(0.0);
-            ga.Q().a((byte)1);
-            ga.Q().a(0.001);
-            ga.Q().Status = 1;
+            ga.SetRandomShare(1.0);
+            ga.MutationRate = 0.0;
+            ga.Parameters.Migration = 1;
+            ga.Parameters.MigrationThreshold = 0.001;
+            ga.Parameters.Restart = 1;
 
             AssertFindsTheMinimum(ga, 0.01);
         }
@@ -192,7 +192,7 @@ namespace Path3D.Tests
             // The minimum is 1, not 0: the stall test divides by the previous best.
             ValueFactory cost = () => 1 + (x[0] - 3) * (x[0] - 3) + (x[1] + 2) * (x[1] + 2) + (x[2] - 1) * (x[2] - 1);
 
-            Assert.Equal(0, ga.RunAdaptive(ref sense, ref count, x, lower, upper, step, enabled, new byte[3], positions, new byte[3], ref primary, ref stop, ref pause, cost, 20, 50, 0.9, 0.5, ga.Q()));
+            Assert.Equal(0, ga.RunAdaptive(ref sense, ref count, x, lower, upper, step, enabled, new byte[3], positions, new byte[3], ref primary, ref stop, ref pause, cost, 20, 50, 0.9, 0.5, ga.Parameters));
             for (int i = 0; i < 3; i++)
             {
                 Assert.InRange(x[i], Minimum[i] - 0.05, Minimum[i] + 0.05);
@@ -205,20 +205,20 @@ namespace Path3D.Tests
             foreach (IParameterOptimization o in new IParameterOptimization[] { GeneticAlgorithm(10), HillClimbing() })
             {
                 SetUp(o, null, 3, 0.001);
-                Assert.Equal(-2, o.Start());
+                Assert.Equal(-2, o.Run());
 
                 int inner = 0;
-                o.A(p => { if (inner == 0) inner = p.Start(); return Bowl(p); });
-                Assert.Equal(0, o.Start());
+                o.Objective = p => { if (inner == 0) inner = p.Run(); return Bowl(p); };
+                Assert.Equal(0, o.Run());
                 Assert.Equal(-4, inner);
 
-                o.A(p => 1 / (int)(p.b()[0] - p.b()[0]));
-                Assert.Equal(-101, o.Start());
-                o.A(p => { throw new InvalidOperationException(); });
-                Assert.Equal(-100, o.Start());
+                o.Objective = p => 1 / (int)(p.Values[0] - p.Values[0]);
+                Assert.Equal(-101, o.Run());
+                o.Objective = p => { throw new InvalidOperationException(); };
+                Assert.Equal(-100, o.Run());
 
-                o.A(Bowl);
-                Assert.Equal(0, o.Start());
+                o.Objective = Bowl;
+                Assert.Equal(0, o.Run());
             }
         }
 
@@ -252,11 +252,11 @@ namespace Path3D.Tests
                 new double[] { 6, 5, 3, 2, 4, 5, 7, 8, 1, 9, 4.5, 5.5 },
                 new double[] { 2, 9, 3.5, 7, 6.5, 8, 1, 3 },
             };
-            IBinaryWriter[] solvers = { BestOfRunner.CreateSolver(20), SolverPool.CreateSolver(20), BestOfRunner.CreateSolver(20) };
+            IBinPacker[] solvers = { BestOfRunner.CreateSolver(20), SolverPool.CreateSolver(20), BestOfRunner.CreateSolver(20) };
             for (int s = 0; s < solvers.Length; s++)
             {
                 solvers[s].ActiveCount = items[s].Length;
-                solvers[s].Threshold = 10;
+                solvers[s].BinCapacity = 10;
                 items[s].CopyTo(solvers[s].Values, 0);
             }
 
@@ -264,7 +264,7 @@ namespace Path3D.Tests
             Assert.True(solvers[0].Score > 0);
             Assert.Equal(0, solvers[1].Score);
             Assert.Equal(0, solvers[2].Score);
-            var packed = (Optimizer2)solvers[2];
+            var packed = (BinPacker)solvers[2];
             for (int bin = 0; bin < packed.ResultCount; bin++)
             {
                 Assert.Equal(10, Enumerable.Range(0, items[2].Length).Where(i => packed.Assignments[i] == bin).Sum(i => items[2][i]));
@@ -282,7 +282,7 @@ namespace Path3D.Tests
             foreach (SwarmSolver s in new[] { finished, paused })
             {
                 s.Count = sixes.Length;
-                s.Threshold = 10;
+                s.BinCapacity = 10;
                 sixes.CopyTo(s.Values, 0);
             }
 
@@ -311,16 +311,16 @@ namespace Path3D.Tests
         }
 
         // The bin solver's items, with bins of 10.
-        static Optimizer2 BinSolver(params double[] items)
+        static BinPacker BinSolver(params double[] items)
         {
-            var solver = new Optimizer2(20);
+            var solver = new BinPacker(20);
             solver.ActiveCount = items.Length;
-            solver.Threshold = 10;
+            solver.BinCapacity = 10;
             items.CopyTo(solver.Values, 0);
             return solver;
         }
 
-        static void AssertEveryItemInABin(Optimizer2 solver, int count)
+        static void AssertEveryItemInABin(BinPacker solver, int count)
         {
             for (int i = 0; i < count; i++)
             {
@@ -331,13 +331,13 @@ namespace Path3D.Tests
         [Fact]
         public void GroupedRunEndsWhenAskedToFinish()
         {
-            Optimizer2 solver = BinSolver(2, 9, 3.5, 7, 6.5, 8, 1, 3);
-            solver.Mode = 1;
+            BinPacker solver = BinSolver(2, 9, 3.5, 7, 6.5, 8, 1, 3);
+            solver.FinishRequest = 1;
 
             Task<double> run = Task.Run(() => solver.Solve());
             bool ended = run.Wait(TimeSpan.FromSeconds(30));
             // Ends a run that goes on, so that the test does not hang.
-            solver.Abort = 1;
+            solver.StopRequest = 1;
             run.Wait();
             Assert.True(ended);
             AssertEveryItemInABin(solver, 8);
@@ -348,9 +348,9 @@ namespace Path3D.Tests
         {
             // No bin of six 6s is full enough for an early pass; a stopped run takes them all,
             // from both chunks of three.
-            Optimizer2 solver = BinSolver(6, 6, 6, 6, 6, 6);
+            BinPacker solver = BinSolver(6, 6, 6, 6, 6, 6);
             solver.GroupSize = 3;
-            solver.Abort = 1;
+            solver.StopRequest = 1;
 
             Assert.True(solver.Solve() > 0);
             Assert.Equal(6, solver.ResultCount);
@@ -360,14 +360,14 @@ namespace Path3D.Tests
         [Fact]
         public void PausedGroupedRunGoesOnAfterThePause()
         {
-            Optimizer2 solver = BinSolver(2, 9, 3.5, 7, 6.5, 8, 1, 3);
-            solver.Push = 1;
+            BinPacker solver = BinSolver(2, 9, 3.5, 7, 6.5, 8, 1, 3);
+            solver.PauseRequest = 1;
 
             Task<double> run = Task.Run(() => solver.Solve());
             Thread.Sleep(200);
-            solver.Push = 0;
+            solver.PauseRequest = 0;
             Assert.Equal(0, run.Result);
-            Assert.Equal(0, solver.Abort);
+            Assert.Equal(0, solver.StopRequest);
             AssertEveryItemInABin(solver, 8);
         }
 
@@ -378,16 +378,16 @@ namespace Path3D.Tests
             // the start, so the result is the start value; the target function sees the
             // population's values, not the lower bound.
             IGeneticAlgorithm ga = GeneticAlgorithm(10);
-            ga.B(0.0);
+            ga.MutationRate = 0.0;
             double lowest = double.MaxValue;
-            SetUp(ga, p => { lowest = Math.Min(lowest, p.b()[0]); return Bowl(p); }, 3, 0);
+            SetUp(ga, p => { lowest = Math.Min(lowest, p.Values[0]); return Bowl(p); }, 3, 0);
 
-            Assert.Equal(0, ga.Start());
+            Assert.Equal(0, ga.Run());
             Assert.True(lowest > -10);
             for (int i = 0; i < 3; i++)
             {
-                Assert.Equal(-10, ga.C()[i]);
-                Assert.Equal(0, ga.H()[i], 9);
+                Assert.Equal(-10, ga.LowerBounds[i]);
+                Assert.Equal(0, ga.BestValues[i], 9);
             }
         }
 
@@ -399,7 +399,7 @@ namespace Path3D.Tests
             byte[] enabled = { 1, 1, 1 };
             byte primary = 0, pause = 0;
             int count = 3;
-            return ga.RunAdaptive(ref sense, ref count, x, lower, upper, step, enabled, new byte[3], new double[3], new byte[3], ref primary, ref stop, ref pause, () => cost(x), populationSize, generations, 0.9, 0.5, ga.Q());
+            return ga.RunAdaptive(ref sense, ref count, x, lower, upper, step, enabled, new byte[3], new double[3], new byte[3], ref primary, ref stop, ref pause, () => cost(x), populationSize, generations, 0.9, 0.5, ga.Parameters);
         }
 
         static double Bowl(double[] x)
@@ -438,7 +438,7 @@ namespace Path3D.Tests
         {
             // Run, unlike Solve, takes such an item; the others still pack into two full bins.
             double[] items = { 12, 6, 7, 4, 3 };
-            var solver = new Optimizer2(20);
+            var solver = new BinPacker(20);
             int count = items.Length, bins = 0;
             double capacity = 10;
             int[] assignment = new int[20];
@@ -606,34 +606,34 @@ namespace Path3D.Tests
             // A negative division on the log scale ends each ladder at 2^2 times the step, 0.004.
             // Each restart starts with an evaluation that asks for its start to be accepted.
             IHillClimbing hc = HillClimbing();
-            hc.B(3);
+            hc.RestartCount = 3;
             var finest = new List<double>();
             double last = 0;
             SetUp(hc, p =>
             {
-                if (p.PrimaryFlag == 1)
+                if (p.RejectStart == 1)
                 {
                     finest.Add(1);
-                    p.PrimaryFlag = 0;
+                    p.RejectStart = 0;
                 }
-                else if (p.b()[0] != last)
+                else if (p.Values[0] != last)
                 {
-                    finest[finest.Count - 1] = Math.Min(finest[finest.Count - 1], Math.Abs(p.b()[0] - last));
+                    finest[finest.Count - 1] = Math.Min(finest[finest.Count - 1], Math.Abs(p.Values[0] - last));
                 }
-                last = p.b()[0];
+                last = p.Values[0];
                 return Bowl(p);
             }, 3, 0.001);
             for (int i = 0; i < 3; i++)
             {
-                hc.e()[i] = -2;
-                hc.F()[i] = 6;
+                hc.StepDivisions[i] = -2;
+                hc.StepLevels[i] = 6;
                 ((PatternSearch)hc).RandomStartFlags[i] = 1;
             }
 
-            Assert.Equal(0, hc.Start());
+            Assert.Equal(0, hc.Run());
             Assert.Equal(4, finest.Count);
             Assert.All(finest, step => Assert.True(step < 0.005));
-            Assert.Equal(0.001, hc.D()[0]);
+            Assert.Equal(0.001, hc.Steps[0]);
         }
     }
 }

@@ -6,7 +6,7 @@ using System;
 /// through ref fields, so setting them from another thread stops, pauses or finishes a run in
 /// progress.
 /// </summary>
-internal sealed class Optimizer2 : IBinaryWriter, IDisposable
+internal sealed class BinPacker : IBinPacker, IDisposable
 {
     private bool disposed;
     private OptimizationProblem problem;
@@ -29,7 +29,7 @@ internal sealed class Optimizer2 : IBinaryWriter, IDisposable
     /// Capacity is at least 1; Values, Assignments and Results are all sized to it and never
     /// resized, so ActiveCount cannot exceed it.
     /// </summary>
-    public Optimizer2(int maxCount)
+    public BinPacker(int maxCount)
     {
         this.maxCount = Math.Max(1, maxCount);
         this.activeCount = this.maxCount;
@@ -50,21 +50,21 @@ internal sealed class Optimizer2 : IBinaryWriter, IDisposable
     private static string label = string.Empty;
     private static string labelKey = string.Empty;
 
-    ~Optimizer2()
+    ~BinPacker()
     {
-        this.Dispose2(false);
+        this.Dispose(false);
     }
 
     public void Dispose()
     {
-        this.Dispose2(true);
+        this.Dispose(true);
     }
 
     /// <summary>
     /// Disposal only raises the abort flag so a running search ends at its next check; nothing else
     /// is released.
     /// </summary>
-    protected void Dispose2(bool disposing)
+    protected void Dispose(bool disposing)
     {
         if (!this.disposed)
         {
@@ -80,7 +80,7 @@ internal sealed class Optimizer2 : IBinaryWriter, IDisposable
         set { this.activeCount = Math.Min(value, this.maxCount); }
     }
 
-    public double Threshold
+    public double BinCapacity
     {
         get { return this.threshold; }
         set { this.threshold = value; }
@@ -109,19 +109,19 @@ internal sealed class Optimizer2 : IBinaryWriter, IDisposable
         private set { this.results = value; }
     }
 
-    public byte Mode
+    public byte FinishRequest
     {
         get { return this.mode; }
         set { this.mode = value; }
     }
 
-    public byte Abort
+    public byte StopRequest
     {
         get { return this.abort; }
         set { this.abort = value; }
     }
 
-    public byte Push
+    public byte PauseRequest
     {
         get { return this.pause; }
         set { this.pause = value; }
@@ -481,15 +481,12 @@ internal sealed class Optimizer2 : IBinaryWriter, IDisposable
         return result;
     }
 
-    public byte IsRunning
+    public byte Running
     {
         get { return this.running; }
     }
 
-    // The runners' names for Solve and Score.
-    double IBinaryWriter.IsRunning() { return this.Solve(); }
-    double IBinaryWriter.Optimize() { return this.Solve(); }
-    double IBinaryWriter.__ne0c45f6d6f16af666d24adab() { return this.Score; }
+    double IBinPacker.Optimize() { return this.Solve(); }
 
     /// <summary>
     /// assignment and residues must hold at least the constructor's maxCount entries, since all of
