@@ -254,7 +254,7 @@ internal sealed class BinPacker : IBinPacker, IDisposable
         Solution current = new Solution(ref this.problem);
         if (this.problem.ObjectiveMode == ObjectiveKind.Single)
         {
-            bestSolution = session.vg();
+            bestSolution = session.CopyBestSolution();
             bestSolution.Evaluate(ref this.problem);
             for (i = 0; i < this.problem.VariableCount; i++)
             {
@@ -262,7 +262,7 @@ internal sealed class BinPacker : IBinPacker, IDisposable
                 used[i] = false;
             }
             best = bestSolution.GetRankValue();
-            while (session.dj())
+            while (session.NextGeneration())
             {
                 // While paused, the search waits and then goes on; only stop ends it early.
                 if (pause > 0)
@@ -272,7 +272,7 @@ internal sealed class BinPacker : IBinPacker, IDisposable
                         System.Threading.Thread.Sleep(0x3e8);
                     }
                 }
-                current = session.vg();
+                current = session.CopyBestSolution();
                 current.Evaluate(ref this.problem);
                 candidate = current.GetRankValue();
                 if (candidate > best)
@@ -322,7 +322,7 @@ internal sealed class BinPacker : IBinPacker, IDisposable
             do
             {
             }
-            while (session.dk());
+            while (session.NextParetoGeneration());
         }
         return -best;
     }

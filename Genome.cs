@@ -47,7 +47,7 @@ public sealed class Genome {
         }
 
         for (int i = 0; i < problem.VariableCount; i++) {
-            genes[i] = problem.Random.sq(problem.VariableRanges[i, 0], problem.VariableRanges[i, 1]);
+            genes[i] = problem.Random.NextRange(problem.VariableRanges[i, 0], problem.VariableRanges[i, 1]);
             if (problem.VariableKinds[i] == VariableKind.Integer) {
                 // Rounds half up, negative values too.
                 genes[i] = Math.Floor(genes[i] + 0.5);
@@ -132,13 +132,13 @@ public sealed class Genome {
     public void MutateOneGene(ref OptimizationProblem problem, int[] flags) {
         // The argument order matches the bounds-based call, so the index is expected to fall in 0
         // to VariableCount - 1.
-        int i = problem.Random.sq(0, problem.VariableCount);
+        int i = problem.Random.NextInt(0, problem.VariableCount);
 
         // && binds tighter than ||, so a gene is eligible when the mode is Continuous, or when the
         // mode is None and its flag is zero.
         if (problem.ObjectiveMode == ObjectiveKind.None && flags[i] == 0 || problem.ObjectiveMode == ObjectiveKind.Continuous) {
-            if (problem.Random.sq(problem.Tolerance)) {
-                genes[i] = problem.Random.sq(problem.VariableRanges[i, 0], problem.VariableRanges[i, 1]);
+            if (problem.Random.NextBernoulli(problem.Tolerance)) {
+                genes[i] = problem.Random.NextRange(problem.VariableRanges[i, 0], problem.VariableRanges[i, 1]);
                 if (problem.VariableKinds[i] == VariableKind.Integer) {
                     genes[i] = Math.Floor(genes[i] + 0.5);
                 }
@@ -154,10 +154,10 @@ public sealed class Genome {
     public void PerturbGenes(ref OptimizationProblem problem, int[] flags) {
         for (int i = 0; i < problem.VariableCount; i++) {
             if (problem.ObjectiveMode == ObjectiveKind.None && flags[i] == 0 || problem.ObjectiveMode == ObjectiveKind.Continuous) {
-                if (problem.Random.sq(problem.Tolerance)) {
+                if (problem.Random.NextBernoulli(problem.Tolerance)) {
                     // The step is scaled per gene by Cache[i], so Cache needs one entry per
                     // variable here, unlike the polynomial methods.
-                    genes[i] += problem.Cache[i] * problem.Random.sq(-1.0, 1.0);
+                    genes[i] += problem.Cache[i] * problem.Random.NextRange(-1.0, 1.0);
                     // Rounding happens before clamping, so an integer gene still ends up inside
                     // its bounds.
                     if (problem.VariableKinds[i] == VariableKind.Integer) {
@@ -191,7 +191,7 @@ public sealed class Genome {
 
         for (i = 0; i < problem.VariableCount; i++) {
             if (problem.ObjectiveMode == ObjectiveKind.None && flags[i] == 0 || problem.ObjectiveMode == ObjectiveKind.Continuous) {
-                if (problem.Random.sq(problem.Tolerance)) {
+                if (problem.Random.NextBernoulli(problem.Tolerance)) {
                     /*
 						u and v are the lower and upper bounds of the variable.
 						*/
@@ -209,7 +209,7 @@ public sealed class Genome {
                             // If u equals v this divides by zero; the gene is only reached when it
                             // lies above u.
                             r1 = (genes[i] - u) / (v - u);
-                            r2 = problem.Random.xo();
+                            r2 = problem.Random.NextUniform();
                             // r2 at or below 0.5 gives a negative delta and moves the gene down;
                             // above 0.5 it moves up. A larger mu keeps delta closer to zero.
                             if (r2 <= 0.5) {
@@ -221,7 +221,7 @@ public sealed class Genome {
                             }
                         } else {
                             r1 = (v - genes[i]) / (v - u);
-                            r2 = problem.Random.xo();
+                            r2 = problem.Random.NextUniform();
                             if (r2 <= 0.5) {
                                 x = 2.0 * r2 + (1.0 - 2.0 * r2) * Math.Pow(1.0 - r1, mu + 1.0);
                                 delta = Math.Pow(x, 1.0 / (mu + 1.0)) - 1.0;
@@ -232,7 +232,7 @@ public sealed class Genome {
                         }
                         genes[i] = genes[i] + delta * (v - u);
                     } else {
-                        genes[i] = problem.Random.sq(u, v);
+                        genes[i] = problem.Random.NextRange(u, v);
                     }
                     if (problem.VariableKinds[i] == VariableKind.Integer) {
                         genes[i] = Math.Floor(genes[i] + 0.5);
@@ -271,7 +271,7 @@ public sealed class Genome {
 				*/
             if (genes[f] - u < v - genes[f]) {
                 r1 = (genes[f] - u) / (v - u);
-                r2 = problem.Random.xo();
+                r2 = problem.Random.NextUniform();
                 if (r2 <= 0.5) {
                     x = 2.0 * r2 + (1.0 - 2.0 * r2) * Math.Pow(1.0 - r1, mu + 1.0);
                     delta = Math.Pow(x, 1.0 / (mu + 1.0)) - 1.0;
@@ -281,7 +281,7 @@ public sealed class Genome {
                 }
             } else {
                 r1 = (v - genes[f]) / (v - u);
-                r2 = problem.Random.xo();
+                r2 = problem.Random.NextUniform();
                 if (r2 <= 0.5) {
                     x = 2.0 * r2 + (1.0 - 2.0 * r2) * Math.Pow(1.0 - r1, mu + 1.0);
                     delta = Math.Pow(x, 1.0 / (mu + 1.0)) - 1.0;
@@ -292,7 +292,7 @@ public sealed class Genome {
             }
             genes[f] = genes[f] + delta * (v - u);
         } else {
-            genes[f] = problem.Random.sq(u, v);
+            genes[f] = problem.Random.NextRange(u, v);
         }
 
         if (problem.VariableKinds[f] == VariableKind.Integer) {
@@ -300,7 +300,7 @@ public sealed class Genome {
         }
 
         // An out-of-range result is redrawn uniformly rather than clamped to the nearest bound.
-        if (genes[f] > v || genes[f] < u) { genes[f] = problem.Random.sq(u, v); }
+        if (genes[f] > v || genes[f] < u) { genes[f] = problem.Random.NextRange(u, v); }
     }
 
     /// <summary>
@@ -313,10 +313,10 @@ public sealed class Genome {
 
         // The draw is truncated, so i lies in 0 to VariableCount - 1 as long as the upper bound is
         // exclusive.
-        i = (int)problem.Random.sq(0.0, (double)problem.VariableCount); // Random subscript from swap dimension.
+        i = (int)problem.Random.NextRange(0.0, (double)problem.VariableCount); // Random subscript from swap dimension.
 
-        temp = problem.Random.sq(0.0, 1.0);     // Random probability to choose first block.
-        temp2 = problem.Random.sq(0.0, 1.0);    // Random probability to choose second block.
+        temp = problem.Random.NextRange(0.0, 1.0);     // Random probability to choose first block.
+        temp2 = problem.Random.NextRange(0.0, 1.0);    // Random probability to choose second block.
         // blockCount works as a "not chosen" marker for j and k.
         j = blockCount;
         k = blockCount;
@@ -346,9 +346,9 @@ public sealed class Genome {
             if (j != 0) {
                 // The gene subscript runs from the first gene of block j through its last gene,
                 // blockEnd[j].
-                x = (int)problem.Random.sq(blockEnd[j - 1] + 1, blockEnd[j] + 1.0);
+                x = (int)problem.Random.NextRange(blockEnd[j - 1] + 1, blockEnd[j] + 1.0);
             } else {
-                x = (int)problem.Random.sq(0.0, blockEnd[0] + 1.0);
+                x = (int)problem.Random.NextRange(0.0, blockEnd[0] + 1.0);
             }
             temp = genes[i];
             genes[i] = genes[x];
@@ -357,9 +357,9 @@ public sealed class Genome {
 
         if (k < blockCount) {
             if (k != 0) {
-                y = (int)problem.Random.sq(blockEnd[k - 1] + 1, blockEnd[k] + 1.0);
+                y = (int)problem.Random.NextRange(blockEnd[k - 1] + 1, blockEnd[k] + 1.0);
             } else {
-                y = (int)problem.Random.sq(0.0, blockEnd[0] + 1.0);
+                y = (int)problem.Random.NextRange(0.0, blockEnd[0] + 1.0);
             }
             // The second swap uses genes[i] as already changed by the first swap, so three genes
             // can rotate.

@@ -9,49 +9,41 @@ public sealed class SearchSession
     public SearchSession ( ref OptimizationProblem opt,
                      double[] rstarts )
     {
-        if ( optvector == null )
-        {
-            optvector = new OptimizationProblem();
-            optvector = opt;
-        }
+        problem = opt;
 
-        iteration_num = 0;
-        management_step = optvector.Seed;
+        generation = 0;
+        management_step = problem.Seed;
         reset_iteration_count = 0;
 
-        if ( optvector.ObjectiveMode == 0 )
+        if ( problem.ObjectiveMode == ObjectiveKind.Single )
         {
-            optimization_object = new Population ( ref opt, rstarts );
+            population = new Population ( ref opt, rstarts );
         }
         else
         {
-            optimization_object = new RankedPopulation();
-            ( (RankedPopulation)optimization_object ).AssignDominanceRanks ( 0 );
-            ( (RankedPopulation)optimization_object ).AssignCrowdingDistances ( 0 );
+            population = new RankedPopulation();
+            ( (RankedPopulation)population ).AssignDominanceRanks ( 0 );
+            ( (RankedPopulation)population ).AssignCrowdingDistances ( 0 );
         }
     }
 
     public SearchSession ( ref OptimizationProblem opt )
     {
-        if ( optvector == null )
-        {
-            optvector = new OptimizationProblem();
-            optvector = opt;
-        }
+        problem = opt;
 
-        iteration_num = 0;
-        management_step = optvector.Seed;
+        generation = 0;
+        management_step = problem.Seed;
         reset_iteration_count = 0;
 
-        if ( optvector.ObjectiveMode == 0 )
+        if ( problem.ObjectiveMode == ObjectiveKind.Single )
         {
-            optimization_object = new Population();
+            population = new Population();
         }
         else
         {
-            optimization_object = new RankedPopulation();
-            ( (RankedPopulation)optimization_object ).AssignDominanceRanks ( 0 );
-            ( (RankedPopulation)optimization_object ).AssignCrowdingDistances ( 0 );
+            population = new RankedPopulation();
+            ( (RankedPopulation)population ).AssignDominanceRanks ( 0 );
+            ( (RankedPopulation)population ).AssignCrowdingDistances ( 0 );
         }
     }
 
@@ -60,39 +52,39 @@ public sealed class SearchSession
     /// </summary>
     internal SearchSession ( OptimizationProblem opt, Population population )
     {
-        optvector = opt;
-        iteration_num = 0;
-        management_step = optvector.Seed;
+        problem = opt;
+        generation = 0;
+        management_step = problem.Seed;
         reset_iteration_count = 0;
-        optimization_object = population;
+        this.population = population;
     }
 
     /// <summary>
     /// A copy of the best solution of the current generation, so that later generations leave it
     /// as it is.
     /// </summary>
-    public Solution vg ( )
+    public Solution CopyBestSolution ( )
     {
-        return new Solution ( ref optvector, optimization_object.GetBestSolution() );
+        return new Solution ( ref problem, population.GetBestSolution() );
     }
 
     /// <summary>
     /// Breeds one generation of the single-objective population. Returns false, and breeds
     /// nothing, once EvaluationCount generations have run.
     /// </summary>
-    public bool dj ( )
+    public bool NextGeneration ( )
     {
-        if ( iteration_num >= optvector.EvaluationCount )
+        if ( generation >= problem.EvaluationCount )
         {
             return false;
         }
 
-        Population population = optimization_object;
+        Population population = this.population;
         population.ComputeAssignments();
         // The parents are copied, so crossover and mutation leave the solutions they came from.
-        for ( int i = 0; i < optvector.Seed; i++ )
+        for ( int i = 0; i < problem.Seed; i++ )
         {
-            population.Candidates[i] = new Solution ( ref optvector, population.Solutions[population.Assignments[i]] );
+            population.Candidates[i] = new Solution ( ref problem, population.Solutions[population.Assignments[i]] );
         }
 
         population.CrossoverPairs();
@@ -102,8 +94,8 @@ public sealed class SearchSession
         population.RankCandidates();
         population.SelectSurvivors();
 
-        iteration_num++;
-        if ( optvector.ParentCount > 0 && optvector.ArchiveSize > 0 && iteration_num % optvector.ArchiveSize == 0 )
+        generation++;
+        if ( problem.ParentCount > 0 && problem.ArchiveSize > 0 && generation % problem.ArchiveSize == 0 )
         {
             ApplyAuxiliaryOperators ( population );
         }
@@ -119,30 +111,30 @@ public sealed class SearchSession
     private void ApplyAuxiliaryOperators ( Population population )
     {
         Solution best = population.GetBestSolution();
-        for ( int k = 0; k < optvector.ParentCount; k++ )
+        for ( int k = 0; k < problem.ParentCount; k++ )
         {
-            if ( optvector.AuxiliaryOperators[k] == AuxiliaryOperator.Migration )
+            if ( problem.AuxiliaryOperators[k] == AuxiliaryOperator.Migration )
             {
-                for ( int v = 0; v < optvector.VariableCount; v++ )
+                for ( int v = 0; v < problem.VariableCount; v++ )
                 {
                     int i = 0;
-                    while ( i < optvector.Seed && Math.Abs ( population.Solutions[i].GetGenePlain ( v ) - best.GetGenePlain ( v ) ) <= optvector.Bias[k] )
+                    while ( i < problem.Seed && Math.Abs ( population.Solutions[i].GetGenePlain ( v ) - best.GetGenePlain ( v ) ) <= problem.Bias[k] )
                     {
                         i++;
                     }
-                    if ( i == optvector.Seed )
+                    if ( i == problem.Seed )
                     {
                         population.FixVariable ( v );
                     }
                 }
             }
-            else if ( optvector.AuxiliaryOperators[k] == AuxiliaryOperator.Restart )
+            else if ( problem.AuxiliaryOperators[k] == AuxiliaryOperator.Restart )
             {
                 double rank = best.GetRankValue();
-                if ( rank - restart_rank <= optvector.Bias[k] )
+                if ( rank - restart_rank <= problem.Bias[k] )
                 {
-                    best = new Solution ( ref optvector, best );
-                    for ( int v = 0; v < optvector.VariableCount; v++ )
+                    best = new Solution ( ref problem, best );
+                    for ( int v = 0; v < problem.VariableCount; v++ )
                     {
                         population.UnfixVariable ( v );
                     }
@@ -161,20 +153,20 @@ public sealed class SearchSession
     /// and sorted into Pareto fronts, and whole fronts survive, the last one cut by crowding
     /// distance. Returns false, and breeds nothing, once EvaluationCount generations have run.
     /// </summary>
-    public bool dk ( )
+    public bool NextParetoGeneration ( )
     {
-        if ( iteration_num >= optvector.EvaluationCount )
+        if ( generation >= problem.EvaluationCount )
         {
             return false;
         }
 
-        RankedPopulation population = (RankedPopulation)optimization_object;
-        int size = optvector.Seed;
+        RankedPopulation population = (RankedPopulation)this.population;
+        int size = problem.Seed;
         population.ComputeAssignments();
         population.Candidates = new RankedSolution[size];
         for ( int i = 0; i < size; i++ )
         {
-            population.Candidates[i] = new RankedSolution ( ref optvector, population.Solutions[population.Assignments[i]] );
+            population.Candidates[i] = new RankedSolution ( ref problem, population.Solutions[population.Assignments[i]] );
         }
 
         population.CrossoverPairs();
@@ -204,7 +196,7 @@ public sealed class SearchSession
             population.SortIndicesByValue ( distances, members, 0, members.Length );
             for ( int k = members.Length - 1; k >= 0 && count < size; k-- )
             {
-                survivors[count++] = new RankedSolution ( ref optvector, population.CombinedSolutions[members[k]] );
+                survivors[count++] = new RankedSolution ( ref problem, population.CombinedSolutions[members[k]] );
             }
         }
         population.Solutions = survivors;
@@ -212,39 +204,39 @@ public sealed class SearchSession
         population.AssignCrowdingDistances ( 0 );
         population.ComputeValueStatistics ( 0 );
         population.ComputeMetricStatistics ( 0 );
-        iteration_num++;
+        generation++;
         return true;
     }
 
     /// <summary>
     /// The generation count; RunAdaptive reads it before a reseed and sets it back with dk(int).
     /// </summary>
-    public int vi ( )
+    public int GetGeneration ( )
     {
-        return iteration_num;
+        return generation;
     }
 
-    public void dk ( int generation )
+    public void SetGeneration ( int generation )
     {
-        iteration_num = generation;
+        this.generation = generation;
     }
 
     /// <summary>
     /// Reseeds the population from the given genes (the first Generation solutions take them) and
     /// counts the generations from 0 again.
     /// </summary>
-    public void di ( double[] genes )
+    public void Reseed ( double[] genes )
     {
-        optimization_object = new Population ( ref optvector, genes );
-        iteration_num = 0;
+        population = new Population ( ref problem, genes );
+        generation = 0;
     }
     
         private double restart_rank = double.NegativeInfinity;
-        private int iteration_num;
+        private int generation;
         private int management_step;
         private int reset_iteration_count;
-        private Population optimization_object;
-        private OptimizationProblem optvector;
+        private Population population;
+        private OptimizationProblem problem;
         private int optimization_stage;
         private int optimization_end;
         private int optimization_reset;

@@ -253,7 +253,7 @@ internal sealed class Optimizer : IParameterOptimization, IGeneticAlgorithm, IDi
         if (this.problem.ObjectiveMode == ObjectiveKind.Single)
         {
             Solution solution = new Solution(ref this.problem);
-            solution = session.vg();
+            solution = session.CopyBestSolution();
             solution.Evaluate(ref this.problem);
             double best = solution.GetRankValue();
             num = 0;
@@ -291,9 +291,9 @@ internal sealed class Optimizer : IParameterOptimization, IGeneticAlgorithm, IDi
 
             // Each further result replaces positions only when its rank value is strictly larger.
             // Ties keep the earlier positions.
-            while (session.dj())
+            while (session.NextGeneration())
             {
-                solution = session.vg();
+                solution = session.CopyBestSolution();
                 solution.Evaluate(ref this.problem);
                 double current = solution.GetRankValue();
                 if (current > best)
@@ -346,7 +346,7 @@ internal sealed class Optimizer : IParameterOptimization, IGeneticAlgorithm, IDi
         }
         else
         {
-            while (session.dk())
+            while (session.NextParetoGeneration())
             {
             }
         }
@@ -1010,7 +1010,7 @@ internal sealed class Optimizer : IParameterOptimization, IGeneticAlgorithm, IDi
                 Solution solution = new Solution(ref this.problem);
                 // Starts false; it is set after the first stalled pass.
                 bool restart = false;
-                solution = session.vg();
+                solution = session.CopyBestSolution();
                 solution.Evaluate(ref this.problem);
                 best = solution.GetRankValue();
                 previous = best;
@@ -1037,9 +1037,9 @@ internal sealed class Optimizer : IParameterOptimization, IGeneticAlgorithm, IDi
                         }
                     }
 
-                    while (session.dj())
+                    while (session.NextGeneration())
                     {
-                        solution = session.vg();
+                        solution = session.CopyBestSolution();
                         solution.Evaluate(ref this.problem);
                         current = solution.GetRankValue();
                         if (current > best)
@@ -1067,9 +1067,9 @@ internal sealed class Optimizer : IParameterOptimization, IGeneticAlgorithm, IDi
                         // keeping the session value read before the reseed.
                         if (restart)
                         {
-                            num = session.vi();
-                            session.di(positions);
-                            session.dk(num);
+                            num = session.GetGeneration();
+                            session.Reseed(positions);
+                            session.SetGeneration(num);
                         }
                     }
 
@@ -1103,7 +1103,7 @@ internal sealed class Optimizer : IParameterOptimization, IGeneticAlgorithm, IDi
 
                     previous = best;
                     // The next pass starts from the best genes so far.
-                    session.di(positions);
+                    session.Reseed(positions);
                 }
             }
 

@@ -558,7 +558,7 @@ public class Population
         // partner and is left as it is.
         for (int i = 0; i + 1 < this.Settings.Seed; i += 2)
         {
-            if (this.Settings.Random.sq(this.Settings.CrossoverRate))
+            if (this.Settings.Random.NextBernoulli(this.Settings.CrossoverRate))
             {
                 this.Crossover.Recombine(ref this.Settings, this.Candidates[i], this.Candidates[i + 1]);
             }
@@ -581,7 +581,7 @@ public class Population
             for (i = 0; i < this.Settings.Seed; i++)
             {
                 // ScaleFactor is used as the chance of applying local search to each candidate.
-                if (this.Settings.Random.sq(this.Settings.ScaleFactor))
+                if (this.Settings.Random.NextBernoulli(this.Settings.ScaleFactor))
                 {
                     improved = new Solution(ref this.Settings);
                     // Each local search returns its own evaluation count, and these are summed
@@ -590,7 +590,7 @@ public class Population
                     total += evaluations;
                     // With probability MutationRate the improved result is kept whole. Otherwise
                     // the improved rank value is kept, but the original genes are written back.
-                    if (Settings.Random.sq(Settings.MutationRate))
+                    if (Settings.Random.NextBernoulli(Settings.MutationRate))
                     {
                         this.Candidates[i] = improved;
                     }
@@ -632,7 +632,7 @@ public class Population
                 {
                     // Draws an index into the combined pool. Values below Seed refer to Solutions,
                     // and the rest refer to Candidates shifted by Seed.
-                    position = (int)Settings.Random.sq(0d, (double)(2 * Settings.Seed));
+                    position = (int)Settings.Random.NextRange(0d, (double)(2 * Settings.Seed));
                     if (position < Settings.Seed)
                     {
                         // Larger rank values are better. A draw against itself counts as a win,
@@ -659,7 +659,7 @@ public class Population
                 wins = 0;
                 for (trial = 0; trial < 10; trial++)
                 {
-                    position = (int)Settings.Random.sq(0d, (double)(2 * Settings.Seed));
+                    position = (int)Settings.Random.NextRange(0d, (double)(2 * Settings.Seed));
                     if (position < Settings.Seed)
                     {
                         if (Candidates[i].GetRankValue() >= Solutions[position].GetRankValue())
@@ -762,7 +762,7 @@ public class Population
     }
     /// <summary>
     /// Ranks the evaluated candidates before the survivors are chosen, as the constructors and
-    /// every generation (SearchSession.dj) do.
+    /// every generation (SearchSession.NextGeneration) do.
     /// </summary>
     public void RankCandidates()
     {
@@ -1239,7 +1239,7 @@ public class Population
             for (int t = 0; t < tournamentSize; t++)
             {
                 double distance = 0;
-                int pick = this.Settings.Random.sq(0, this.Settings.Seed);
+                int pick = this.Settings.Random.NextInt(0, this.Settings.Seed);
                 for (int k = 0; k < this.Settings.VariableCount; k++)
                 {
                     distance += (replacements[pick].GetGenePlain(k) - this.Candidates[i].GetGenePlain(k)) * (replacements[pick].GetGenePlain(k) - this.Candidates[i].GetGenePlain(k));

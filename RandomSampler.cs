@@ -3,7 +3,7 @@ using System;
 /// <summary>
 /// Wraps System.Random; the stored seed is kept separately and never reseeds rnd.
 /// </summary>
-public sealed class RandomSampler // RAmdom NUMber Generator for Algorithmic-use
+public sealed class RandomSampler
 {
     private int RANDOM_NUMBER_GENERATOR_SEED;
     private int randomNumberSerialNumber;
@@ -123,9 +123,4 @@ public sealed class RandomSampler // RAmdom NUMber Generator for Algorithmic-use
             shuffleStart += shuffleStep;
         }
     }
-    // The genome and population code call the draws above by these names.
-    public double sq(double a, double b) { return NextRange(a, b); }
-    public int sq(int a, int b) { return NextInt(a, b); }
-    public bool sq(double m) { return NextBernoulli(m); }
-    public double xo() { return NextUniform(); }
 }

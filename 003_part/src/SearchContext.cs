@@ -57,17 +57,17 @@ public sealed class SearchContext
 
     public SearchResult NextResult()
     {
-        return this.session.vg();
+        return this.session.CopyBestSolution();
     }
 
     public bool Advance()
     {
-        return this.session.dj();
+        return this.session.NextGeneration();
     }
 
     public bool Refine()
     {
-        return this.session.dk();
+        return this.session.NextParetoGeneration();
     }
 
     private int generation, populationSize, evaluationCount;
