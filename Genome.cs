@@ -39,7 +39,7 @@ public sealed class Genome {
 
         // Block arrays exist only for the PD encoding; block methods on other genomes hit null
         // arrays. Sizing by VariableCount covers the worst case of one gene per block.
-        if (problem.Encoding == EncodingKind.PD) {
+        if (problem.Mutation == MutationKind.Permutation) {
             blockCount = problem.VariableCount;
             blockRemaining = new double[problem.VariableCount];
             blockDensity = new double[problem.VariableCount];
@@ -64,7 +64,7 @@ public sealed class Genome {
         // Block data is copied with the genes, so the copy can be partitioned and copied into.
         genes = new double[problem.VariableCount];
         for (int i = 0; i < problem.VariableCount; i++) { genes[i] = x.GetGene(i); }
-        if (problem.Encoding == EncodingKind.PD) {
+        if (problem.Mutation == MutationKind.Permutation) {
             blockCount = x.blockCount;
             blockRemaining = (double[])x.blockRemaining.Clone();
             blockDensity = (double[])x.blockDensity.Clone();
@@ -136,8 +136,8 @@ public sealed class Genome {
 
         // && binds tighter than ||, so a gene is eligible when the mode is Continuous, or when the
         // mode is None and its flag is zero.
-        if (problem.ObjectiveMode == ObjectiveKind.None && flags[i] == 0 || problem.ObjectiveMode == ObjectiveKind.Continuous) {
-            if (problem.Random.NextBernoulli(problem.Tolerance)) {
+        if (problem.ObjectiveMode == ObjectiveKind.Single && flags[i] == 0 || problem.ObjectiveMode == ObjectiveKind.Multi) {
+            if (problem.Random.NextBernoulli(problem.MutationRate)) {
                 genes[i] = problem.Random.NextRange(problem.VariableRanges[i, 0], problem.VariableRanges[i, 1]);
                 if (problem.VariableKinds[i] == VariableKind.Integer) {
                     genes[i] = Math.Floor(genes[i] + 0.5);
@@ -153,11 +153,11 @@ public sealed class Genome {
     /// <param name="flags">A flag for each dimension of the decision space.</param>
     public void PerturbGenes(ref OptimizationProblem problem, int[] flags) {
         for (int i = 0; i < problem.VariableCount; i++) {
-            if (problem.ObjectiveMode == ObjectiveKind.None && flags[i] == 0 || problem.ObjectiveMode == ObjectiveKind.Continuous) {
-                if (problem.Random.NextBernoulli(problem.Tolerance)) {
+            if (problem.ObjectiveMode == ObjectiveKind.Single && flags[i] == 0 || problem.ObjectiveMode == ObjectiveKind.Multi) {
+                if (problem.Random.NextBernoulli(problem.MutationRate)) {
                     // The step is scaled per gene by Cache[i], so Cache needs one entry per
                     // variable here, unlike the polynomial methods.
-                    genes[i] += problem.Cache[i] * problem.Random.NextRange(-1.0, 1.0);
+                    genes[i] += problem.MutationParameters[i] * problem.Random.NextRange(-1.0, 1.0);
                     // Rounding happens before clamping, so an integer gene still ends up inside
                     // its bounds.
                     if (problem.VariableKinds[i] == VariableKind.Integer) {
@@ -186,12 +186,12 @@ public sealed class Genome {
 
         // With no cache the distribution index defaults to 20; otherwise Cache[0] is truncated to
         // an int.
-        if (problem.Cache == null) { mu = 20; }
-        else { mu = (int)problem.Cache[0]; }
+        if (problem.MutationParameters == null) { mu = 20; }
+        else { mu = (int)problem.MutationParameters[0]; }
 
         for (i = 0; i < problem.VariableCount; i++) {
-            if (problem.ObjectiveMode == ObjectiveKind.None && flags[i] == 0 || problem.ObjectiveMode == ObjectiveKind.Continuous) {
-                if (problem.Random.NextBernoulli(problem.Tolerance)) {
+            if (problem.ObjectiveMode == ObjectiveKind.Single && flags[i] == 0 || problem.ObjectiveMode == ObjectiveKind.Multi) {
+                if (problem.Random.NextBernoulli(problem.MutationRate)) {
                     /*
 						u and v are the lower and upper bounds of the variable.
 						*/
@@ -259,7 +259,7 @@ public sealed class Genome {
 
         // Unlike PolynomialMutateGenes there is no default here, so Cache must be set before
         // calling.
-        int mu = (int)problem.Cache[0];
+        int mu = (int)problem.MutationParameters[0];
         u = problem.VariableRanges[f, 0];
         v = problem.VariableRanges[f, 1];
 
@@ -386,7 +386,7 @@ public sealed class Genome {
             // Genes are summed in order until the total passes PenaltyWeight. The gene that
             // overflows is handed to the next block, which is why j is stepped back before
             // blockEnd is recorded.
-            if (d > problem.PenaltyWeight) {
+            if (d > problem.BlockCapacity) {
                 // After j-- the loop's j++ starts the next block at the gene that overflowed. A
                 // single gene larger than PenaltyWeight has no block to go back to: it forms one
                 // by itself, over-full by its excess.
@@ -398,7 +398,7 @@ public sealed class Genome {
                 blockEnd[i] = j;
                 // blockRemaining is the unused capacity. With PenaltyWeight = 10 and genes 4, 5,
                 // 3, the first block holds 4 and 5, ends at index 1 and has 10 - 9 = 1 remaining.
-                blockRemaining[i] = problem.PenaltyWeight - delta;
+                blockRemaining[i] = problem.BlockCapacity - delta;
                 i++;
                 d = 0.0;
             }
@@ -407,7 +407,7 @@ public sealed class Genome {
         // Any leftover partial sum forms a final block that ends at the last gene.
         if (d != 0.0) {
             blockEnd[i] = problem.VariableCount - 1;
-            blockRemaining[i] = problem.PenaltyWeight - d;   // Remaining distance in last block.
+            blockRemaining[i] = problem.BlockCapacity - d;   // Remaining distance in last block.
             i++;
         }
 
@@ -419,7 +419,7 @@ public sealed class Genome {
             if (blockRemaining[i] > 0.0) {
                 // Blocks with no remaining capacity add nothing to m and get zero density, so they
                 // cannot be chosen for a swap.
-                m += Math.Sqrt(blockRemaining[i] / problem.PenaltyWeight) + 1.0 / blockCount;
+                m += Math.Sqrt(blockRemaining[i] / problem.BlockCapacity) + 1.0 / blockCount;
                 // Less remaining capacity gives a higher density: 1 remaining gives 1, and 4
                 // remaining gives 0.5, before normalisation.
                 blockDensity[i] = Math.Sqrt(1.0 / blockRemaining[i]);
@@ -449,7 +449,7 @@ public sealed class Genome {
 
         // Block data is copied only for the PD encoding; this genome must have its block arrays
         // allocated, as both constructors do for it.
-        if (problem.Encoding == EncodingKind.PD) {
+        if (problem.Mutation == MutationKind.Permutation) {
             blockCount = f.blockCount;
             for (i = 0; i < blockCount; i++) {
                 blockRemaining[i] = f.blockRemaining[i];

@@ -12,7 +12,7 @@ public sealed class SearchSession
         problem = opt;
 
         generation = 0;
-        management_step = problem.Seed;
+        management_step = problem.PopulationSize;
         reset_iteration_count = 0;
 
         if ( problem.ObjectiveMode == ObjectiveKind.Single )
@@ -32,7 +32,7 @@ public sealed class SearchSession
         problem = opt;
 
         generation = 0;
-        management_step = problem.Seed;
+        management_step = problem.PopulationSize;
         reset_iteration_count = 0;
 
         if ( problem.ObjectiveMode == ObjectiveKind.Single )
@@ -54,7 +54,7 @@ public sealed class SearchSession
     {
         problem = opt;
         generation = 0;
-        management_step = problem.Seed;
+        management_step = problem.PopulationSize;
         reset_iteration_count = 0;
         this.population = population;
     }
@@ -74,7 +74,7 @@ public sealed class SearchSession
     /// </summary>
     public bool NextGeneration ( )
     {
-        if ( generation >= problem.EvaluationCount )
+        if ( generation >= problem.MaxGenerations )
         {
             return false;
         }
@@ -82,7 +82,7 @@ public sealed class SearchSession
         Population population = this.population;
         population.ComputeAssignments();
         // The parents are copied, so crossover and mutation leave the solutions they came from.
-        for ( int i = 0; i < problem.Seed; i++ )
+        for ( int i = 0; i < problem.PopulationSize; i++ )
         {
             population.Candidates[i] = new Solution ( ref problem, population.Solutions[population.Assignments[i]] );
         }
@@ -95,7 +95,7 @@ public sealed class SearchSession
         population.SelectSurvivors();
 
         generation++;
-        if ( problem.ParentCount > 0 && problem.ArchiveSize > 0 && generation % problem.ArchiveSize == 0 )
+        if ( problem.AuxiliaryOperatorCount > 0 && problem.AuxiliaryInterval > 0 && generation % problem.AuxiliaryInterval == 0 )
         {
             ApplyAuxiliaryOperators ( population );
         }
@@ -111,18 +111,18 @@ public sealed class SearchSession
     private void ApplyAuxiliaryOperators ( Population population )
     {
         Solution best = population.GetBestSolution();
-        for ( int k = 0; k < problem.ParentCount; k++ )
+        for ( int k = 0; k < problem.AuxiliaryOperatorCount; k++ )
         {
             if ( problem.AuxiliaryOperators[k] == AuxiliaryOperator.Migration )
             {
                 for ( int v = 0; v < problem.VariableCount; v++ )
                 {
                     int i = 0;
-                    while ( i < problem.Seed && Math.Abs ( population.Solutions[i].GetGenePlain ( v ) - best.GetGenePlain ( v ) ) <= problem.Bias[k] )
+                    while ( i < problem.PopulationSize && Math.Abs ( population.Solutions[i].GetGenePlain ( v ) - best.GetGenePlain ( v ) ) <= problem.AuxiliaryThresholds[k] )
                     {
                         i++;
                     }
-                    if ( i == problem.Seed )
+                    if ( i == problem.PopulationSize )
                     {
                         population.FixVariable ( v );
                     }
@@ -131,7 +131,7 @@ public sealed class SearchSession
             else if ( problem.AuxiliaryOperators[k] == AuxiliaryOperator.Restart )
             {
                 double rank = best.GetRankValue();
-                if ( rank - restart_rank <= problem.Bias[k] )
+                if ( rank - restart_rank <= problem.AuxiliaryThresholds[k] )
                 {
                     best = new Solution ( ref problem, best );
                     for ( int v = 0; v < problem.VariableCount; v++ )
@@ -155,13 +155,13 @@ public sealed class SearchSession
     /// </summary>
     public bool NextParetoGeneration ( )
     {
-        if ( generation >= problem.EvaluationCount )
+        if ( generation >= problem.MaxGenerations )
         {
             return false;
         }
 
         RankedPopulation population = (RankedPopulation)this.population;
-        int size = problem.Seed;
+        int size = problem.PopulationSize;
         population.ComputeAssignments();
         population.Candidates = new RankedSolution[size];
         for ( int i = 0; i < size; i++ )

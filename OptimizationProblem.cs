@@ -12,7 +12,7 @@ public sealed class OptimizationProblem
 
     public int ConstraintCount;
 
-    public int PopulationSize;
+    public int DeclaredObjectiveCount;
 
     public int ObjectiveCount;
 
@@ -34,63 +34,63 @@ public sealed class OptimizationProblem
 
     public ValueFactory ObjectiveFunction;
 
-    public double PenaltyWeight;
+    public double BlockCapacity;
 
     public VariableKind[] VariableKinds;
 
     public double[,] VariableRanges;
 
-    public Constraint[] OptimizationSenses;
+    public OptimizationSense[] OptimizationSenses;
 
     public ObjectiveKind ObjectiveMode;
 
-    public int Seed;
+    public int PopulationSize;
 
-    public int Generation;
+    public int SeededCount;
 
-    public int EvaluationCount;
+    public int MaxGenerations;
 
     public double CrossoverRate;
 
-    public double Tolerance;
-
     public double MutationRate;
 
-    public double ScaleFactor;
+    public double LocalSearchKeepRate;
 
-    public LocalSearchKind Initializer;
+    public double LocalSearchRate;
 
-    public ComparerKind Mutation;
+    public LocalSearchKind LocalSearch;
 
-    public BoundsMode Selection;
+    public SelectionKind Selection;
 
-    public EncodingKind Encoding;
+    public CrossoverKind Crossover;
+
+    public MutationKind Mutation;
 
     public EvaluationKind Evaluation;
 
-    public BoundaryMode Comparison;
+    public ComparisonKind Comparison;
 
-    public ReplacementOperator Replacement;
+    public FitnessScaling FitnessScaling;
 
-    public double[] Fitness;
+    public double[] ScalingParameters;
 
-    public int[] Indices;
+    public int[] SelectionParameters;
 
-    public double[] DistributionIndices;
+    public double[] CrossoverParameters;
 
-    public double[] Weights;
+    public double[] SharingParameters;
 
-    public double[] Cache;
+    public double[] MutationParameters;
 
-    public int ArchiveSize;
+    public int AuxiliaryInterval;
 
-    public int ParentCount;
+    public int AuxiliaryOperatorCount;
 
-    public double[] Bias;
+    public double[] AuxiliaryThresholds;
 
     public AuxiliaryOperator[] AuxiliaryOperators;
 
-    public double Radius;
+    public double ReplacementRate;
 
     public RandomSampler Random = new RandomSampler();
 
@@ -148,7 +148,7 @@ public sealed class OptimizationProblem
         }
 
         // Only the first objective is filled, and only in single-objective mode.
-        if (ObjectiveMode == ObjectiveKind.ObjectiveBased)
+        if (ObjectiveMode == ObjectiveKind.Single)
         {
             objectives[0] = ObjectiveFunction.Invoke();
         }
@@ -190,7 +190,7 @@ public class Solution
         }
         ViolationCount = 0;
         ConstraintViolation = 0;
-        if (problem.ObjectiveMode == ObjectiveKind.ObjectiveBased)
+        if (problem.ObjectiveMode == ObjectiveKind.Single)
         {
             RankValues = new double[1];
             RankValues[0] = 0;
@@ -215,7 +215,7 @@ public class Solution
         }
         ViolationCount = 0;
         ConstraintViolation = 0;
-        if (problem.ObjectiveMode == ObjectiveKind.ObjectiveBased)
+        if (problem.ObjectiveMode == ObjectiveKind.Single)
         {
             RankValues = new double[1];
             RankValues[0] = 0;
@@ -233,7 +233,7 @@ public class Solution
     {
         Genome = new Genome(ref problem);
         Genome.CopyFrom(ref problem, source.Genome);
-        if (problem.ObjectiveMode == ObjectiveKind.ObjectiveBased)
+        if (problem.ObjectiveMode == ObjectiveKind.Single)
         {
             RankValues = new double[1];
             // The source must have been built under the same objective mode, otherwise its
@@ -265,21 +265,21 @@ public class Solution
     /// </summary>
     public void EncodeGenes(ref OptimizationProblem problem, int[] indices)
     {
-        switch (problem.Encoding)
+        switch (problem.Mutation)
         {
-            case EncodingKind.Integer:
+            case MutationKind.Integer:
                 Genome.MutateOneGene(ref problem, indices);
                 return;
 
-            case EncodingKind.Real:
+            case MutationKind.Real:
                 Genome.PerturbGenes(ref problem, indices);
                 return;
             
-            case EncodingKind.Binary:
+            case MutationKind.Binary:
                 Genome.PolynomialMutateGenes(ref problem, indices);
                 return;
 
-            case EncodingKind.Permutation:
+            case MutationKind.Permutation:
                 Genome.SwapBlockGenes(ref problem);
                 return;
             
@@ -345,7 +345,7 @@ public class Solution
 
     public void SetObjective(ref OptimizationProblem problem, double value)
     {
-        if (problem.ObjectiveMode == ObjectiveKind.ObjectiveBased)
+        if (problem.ObjectiveMode == ObjectiveKind.Single)
         {
             Objectives[0] = value;
             return;
@@ -359,7 +359,7 @@ public class Solution
 
     public void SetRankValue(ref OptimizationProblem problem, double value)
     {
-        if (problem.ObjectiveMode == ObjectiveKind.ObjectiveBased)
+        if (problem.ObjectiveMode == ObjectiveKind.Single)
         {
             RankValues[0] = value;
             return;
@@ -412,7 +412,7 @@ public class Solution
     {
         // Permutation encoding takes its objective straight from the block partition. Other
         // encodings decode the genes through the problem.
-        if (problem.Encoding == EncodingKind.Permutation)
+        if (problem.Mutation == MutationKind.Permutation)
         {
             Objectives[0] = Genome.PartitionIntoBlocks(ref problem);
         }
@@ -427,9 +427,9 @@ public class Solution
         }
         // The rank value is stored so that larger always means better. For minimisation the
         // objective is negated, so objective 5 becomes rank -5.
-        if (problem.ObjectiveMode == ObjectiveKind.ObjectiveBased)
+        if (problem.ObjectiveMode == ObjectiveKind.Single)
         {
-            if (problem.OptimizationSenses[0] == Constraint.Maximize)
+            if (problem.OptimizationSenses[0] == OptimizationSense.Maximize)
             {
                 SetRankValue(ref problem, Objectives[0]);
             }
@@ -530,7 +530,7 @@ public class Solution
         double secondValue = 0;
         if (index == 0)
         {
-            if (problem.OptimizationSenses[0] == Constraint.Maximize)
+            if (problem.OptimizationSenses[0] == OptimizationSense.Maximize)
             {
                 firstValue = first.Objectives[0];
                 secondValue = second.Objectives[0];
@@ -573,7 +573,7 @@ public class Solution
 
     public bool IsBetterPenalized(ref OptimizationProblem problem, Solution first, Solution second)
     {
-        if (problem.OptimizationSenses[0] == Constraint.Maximize)
+        if (problem.OptimizationSenses[0] == OptimizationSense.Maximize)
         {
             // The violation acts as a penalty on the objective. For maximisation it is subtracted:
             // objective 10 with violation 3 scores 7.
@@ -599,7 +599,7 @@ public class Solution
     /// </summary>
     public bool IsBetterObjective(ref OptimizationProblem problem, Solution first, Solution second)
     {
-        if (problem.OptimizationSenses[0] == Constraint.Maximize)
+        if (problem.OptimizationSenses[0] == OptimizationSense.Maximize)
         {
             if (first.Objectives[0] > second.Objectives[0])
             {
@@ -622,15 +622,15 @@ public class Solution
         bool result = false;
         switch (problem.Comparison)
         {
-            case BoundaryMode.SoleObjective:
+            case ComparisonKind.SoleObjective:
                 result = IsBetterObjective(ref problem, first, second);
                 break;
 
-            case BoundaryMode.ObjectiveBasedPolyphony:
+            case ComparisonKind.Penalty:
                 result = IsBetterPenalized(ref problem, first, second);
                 break;
 
-            case BoundaryMode.GeneralizedObjectiveBasedPolyphony:
+            case ComparisonKind.Constraint:
                 result = IsPreferredByIndex(ref problem, first, second, 0);
                 break;
 
@@ -656,7 +656,7 @@ public class Solution
     public Solution CopyFrom(ref OptimizationProblem problem, Solution source)
     {
         Genome.CopyFrom(ref problem, source.Genome);
-        if (problem.ObjectiveMode == ObjectiveKind.ObjectiveBased)
+        if (problem.ObjectiveMode == ObjectiveKind.Single)
         {
             RankValues[0] = source.RankValues[0];
             Objectives[0] = source.Objectives[0];
@@ -921,13 +921,13 @@ public sealed class SimulatedBinaryCrossover : CrossoverOperator
         Solution secondChild = new Solution(ref problem, second);
         // Without configured indices the distribution index defaults to 10. Otherwise the second
         // entry of DistributionIndices is used.
-        if (problem.DistributionIndices == null)
+        if (problem.CrossoverParameters == null)
         {
             distributionIndex = 10;
         }
         else
         {
-            distributionIndex = problem.DistributionIndices[1];
+            distributionIndex = problem.CrossoverParameters[1];
         }
         // If the crossover draw fails, nothing is changed and both parents keep their genes.
         if (problem.Random.NextBernoulli(problem.CrossoverRate))

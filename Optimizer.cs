@@ -81,15 +81,15 @@ internal sealed class Optimizer : IParameterOptimization, IGeneticAlgorithm, IDi
         this.problem.LowerBounds = lowerBounds;
         this.problem.UpperBounds = upperBounds;
         this.problem.Steps = steps;
-        this.problem.Seed = populationSize;
+        this.problem.PopulationSize = populationSize;
         // Generation is the population scaled by (1 - gain). For example, 100 * (1 - 0.99) = 1.
         // Step alignment below runs only while Generation is above 0.
-        this.problem.Generation = (int)((double)this.problem.Seed * (1.0 - this.gain));
+        this.problem.SeededCount = (int)((double)this.problem.PopulationSize * (1.0 - this.gain));
         // Below gain 1, truncation could still give 0, so Generation is raised to at least 1. At
         // gain 1 it stays 0 and step alignment is skipped.
         if (this.gain < 1.0)
         {
-            this.problem.Generation = Math.Max(1, this.problem.Generation);
+            this.problem.SeededCount = Math.Max(1, this.problem.SeededCount);
         }
 
         int num = 0;
@@ -97,12 +97,12 @@ internal sealed class Optimizer : IParameterOptimization, IGeneticAlgorithm, IDi
         {
             if (enabled[num] > 0)
             {
-                this.problem.VariableKinds[num] = VariableKind.Active;
+                this.problem.VariableKinds[num] = VariableKind.Real;
                 this.problem.VariableRanges[num, 0] = 0.0;
                 this.problem.VariableRanges[num, 1] = 1.0;
                 // A variable is treated as stepped when its step holds a whole number other than
                 // zero; a zero step is no grid.
-                if (this.problem.Generation > 0 && steps[num] != 0.0 && (int)steps[num] == steps[num])
+                if (this.problem.SeededCount > 0 && steps[num] != 0.0 && (int)steps[num] == steps[num])
                 {
                     // Step offset of the start value from the lower bound. A fraction means the
                     // start is off the grid.
@@ -146,83 +146,83 @@ internal sealed class Optimizer : IParameterOptimization, IGeneticAlgorithm, IDi
 
         // A single objective. ObjectiveCount follows PopulationSize, so the senses array has one
         // entry.
-        this.problem.PopulationSize = 1;
-        this.problem.ObjectiveCount = this.problem.PopulationSize;
-        this.problem.OptimizationSenses = new Constraint[this.problem.ObjectiveCount];
+        this.problem.DeclaredObjectiveCount = 1;
+        this.problem.ObjectiveCount = this.problem.DeclaredObjectiveCount;
+        this.problem.OptimizationSenses = new OptimizationSense[this.problem.ObjectiveCount];
         num = 0;
         while (num < this.problem.ObjectiveCount)
         {
             // Any nonzero sense byte means maximise; zero means minimise.
             if (sense > 0)
             {
-                this.problem.OptimizationSenses[num] = Constraint.Maximize;
+                this.problem.OptimizationSenses[num] = OptimizationSense.Maximize;
             }
             else
             {
-                this.problem.OptimizationSenses[num] = Constraint.Minimize;
+                this.problem.OptimizationSenses[num] = OptimizationSense.Minimize;
             }
             num++;
         }
 
         this.problem.ConstraintCount = 0;
         this.problem.AuxiliaryCount = this.problem.ConstraintCount;
-        this.problem.EvaluationCount = maxIterations;
-        this.problem.Radius = 0.9;
-        this.problem.Evaluation = EvaluationKind.Sequential;
-        this.problem.Weights = null;
-        this.problem.Mutation = ComparerKind.Default;
-        this.problem.Indices = new int[1];
-        this.problem.Indices[0] = 2;
+        this.problem.MaxGenerations = maxIterations;
+        this.problem.ReplacementRate = 0.9;
+        this.problem.Evaluation = EvaluationKind.Standard;
+        this.problem.SharingParameters = null;
+        this.problem.Selection = SelectionKind.Tournament;
+        this.problem.SelectionParameters = new int[1];
+        this.problem.SelectionParameters[0] = 2;
         this.problem.CrossoverRate = crossoverRate;
-        this.problem.Selection = BoundsMode.Reflect;
-        this.problem.DistributionIndices = new double[2];
-        this.problem.DistributionIndices[0] = 0.5;
-        this.problem.DistributionIndices[1] = 10.0;
-        this.problem.Tolerance = mutationRate;
-        this.problem.Encoding = EncodingKind.Real;
-        this.problem.Cache = new double[this.problem.VariableCount];
+        this.problem.Crossover = CrossoverKind.SimulatedBinary;
+        this.problem.CrossoverParameters = new double[2];
+        this.problem.CrossoverParameters[0] = 0.5;
+        this.problem.CrossoverParameters[1] = 10.0;
+        this.problem.MutationRate = mutationRate;
+        this.problem.Mutation = MutationKind.Real;
+        this.problem.MutationParameters = new double[this.problem.VariableCount];
         num = 0;
         while (num < this.problem.VariableCount)
         {
             // 5% of the normalised range, so 0.05 for every variable, because all ranges are
             // [0,1].
-            this.problem.Cache[num] = 0.05 * (this.problem.VariableRanges[num, 1] - this.problem.VariableRanges[num, 0]);
+            this.problem.MutationParameters[num] = 0.05 * (this.problem.VariableRanges[num, 1] - this.problem.VariableRanges[num, 0]);
             num++;
         }
 
-        this.problem.Replacement = ReplacementOperator.Generational;
-        this.problem.Comparison = BoundaryMode.None;
-        this.problem.Initializer = LocalSearchKind.None;
+        this.problem.FitnessScaling = FitnessScaling.Generational;
+        this.problem.Comparison = ComparisonKind.SoleObjective;
+        this.problem.LocalSearch = LocalSearchKind.None;
         // One auxiliary operator per enabled option. Migration always comes before Restart, and
         // Bias[i] pairs with AuxiliaryOperators[i].
-        this.problem.ParentCount = 0;
+        this.problem.AuxiliaryOperatorCount = 0;
         if (record.Migration > 0)
         {
-            this.problem.ParentCount++;
+            this.problem.AuxiliaryOperatorCount++;
         }
 
         if (record.Restart > 0)
         {
-            this.problem.ParentCount++;
+            this.problem.AuxiliaryOperatorCount++;
         }
 
-        if (this.problem.ParentCount > 0)
+        if (this.problem.AuxiliaryOperatorCount > 0)
         {
-            this.problem.ArchiveSize = record.AuxiliaryInterval;
-            this.problem.AuxiliaryOperators = new AuxiliaryOperator[this.problem.ParentCount];
-            this.problem.Bias = new double[this.problem.ParentCount];
+            this.problem.AuxiliaryInterval = record.AuxiliaryInterval;
+            this.problem.AuxiliaryOperators = new AuxiliaryOperator[this.problem.AuxiliaryOperatorCount];
+            this.problem.AuxiliaryThresholds = new double[this.problem.AuxiliaryOperatorCount];
             num = 0;
             if (record.Migration > 0)
             {
                 this.problem.AuxiliaryOperators[num] = AuxiliaryOperator.Migration;
-                this.problem.Bias[num] = record.MigrationThreshold;
+                this.problem.AuxiliaryThresholds[num] = record.MigrationThreshold;
                 num++;
             }
 
             if (record.Restart > 0)
             {
                 this.problem.AuxiliaryOperators[num] = AuxiliaryOperator.Restart;
-                this.problem.Bias[num] = record.RestartThreshold;
+                this.problem.AuxiliaryThresholds[num] = record.RestartThreshold;
                 num++;
             }
         }
@@ -886,7 +886,7 @@ internal sealed class Optimizer : IParameterOptimization, IGeneticAlgorithm, IDi
             {
                 if (enabled[num] > 0)
                 {
-                    this.problem.VariableKinds[num] = VariableKind.Active;
+                    this.problem.VariableKinds[num] = VariableKind.Real;
                     this.problem.VariableRanges[num, 0] = 0.0;
                     this.problem.VariableRanges[num, 1] = 1.0;
                 }
@@ -902,19 +902,19 @@ internal sealed class Optimizer : IParameterOptimization, IGeneticAlgorithm, IDi
                 num++;
             }
 
-            this.problem.PopulationSize = 1;
-            this.problem.ObjectiveCount = this.problem.PopulationSize;
-            this.problem.OptimizationSenses = new Constraint[this.problem.ObjectiveCount];
+            this.problem.DeclaredObjectiveCount = 1;
+            this.problem.ObjectiveCount = this.problem.DeclaredObjectiveCount;
+            this.problem.OptimizationSenses = new OptimizationSense[this.problem.ObjectiveCount];
             num = 0;
             while (num < this.problem.ObjectiveCount)
             {
                 if (sense > 0)
                 {
-                    this.problem.OptimizationSenses[num] = Constraint.Maximize;
+                    this.problem.OptimizationSenses[num] = OptimizationSense.Maximize;
                 }
                 else
                 {
-                    this.problem.OptimizationSenses[num] = Constraint.Minimize;
+                    this.problem.OptimizationSenses[num] = OptimizationSense.Minimize;
                 }
                 num++;
             }
@@ -923,60 +923,60 @@ internal sealed class Optimizer : IParameterOptimization, IGeneticAlgorithm, IDi
             this.problem.AuxiliaryCount = this.problem.ConstraintCount;
             // The population is also used as Generation, so no step alignment happens in this
             // mode.
-            this.problem.Seed = populationSize;
-            this.problem.EvaluationCount = maxIterations;
-            this.problem.Radius = 0.9;
-            this.problem.Evaluation = EvaluationKind.Sequential;
-            this.problem.Weights = null;
-            this.problem.Mutation = ComparerKind.Crowding;
-            this.problem.Indices = new int[1];
-            this.problem.Indices[0] = 3;
+            this.problem.PopulationSize = populationSize;
+            this.problem.MaxGenerations = maxIterations;
+            this.problem.ReplacementRate = 0.9;
+            this.problem.Evaluation = EvaluationKind.Standard;
+            this.problem.SharingParameters = null;
+            this.problem.Selection = SelectionKind.RandomTournament;
+            this.problem.SelectionParameters = new int[1];
+            this.problem.SelectionParameters[0] = 3;
             this.problem.CrossoverRate = crossoverRate;
-            this.problem.Selection = BoundsMode.Clamp;
-            this.problem.DistributionIndices = new double[1];
-            this.problem.DistributionIndices[0] = 0.5;
-            this.problem.Tolerance = mutationRate;
-            this.problem.Encoding = EncodingKind.Real;
-            this.problem.Cache = new double[this.problem.VariableCount];
+            this.problem.Crossover = CrossoverKind.Uniform;
+            this.problem.CrossoverParameters = new double[1];
+            this.problem.CrossoverParameters[0] = 0.5;
+            this.problem.MutationRate = mutationRate;
+            this.problem.Mutation = MutationKind.Real;
+            this.problem.MutationParameters = new double[this.problem.VariableCount];
             num = 0;
             while (num < this.problem.VariableCount)
             {
                 // 1% of the normalised range, so 0.01 per variable: finer than in Optimize.
-                this.problem.Cache[num] = 0.01 * (this.problem.VariableRanges[num, 1] - this.problem.VariableRanges[num, 0]);
+                this.problem.MutationParameters[num] = 0.01 * (this.problem.VariableRanges[num, 1] - this.problem.VariableRanges[num, 0]);
                 num++;
             }
 
-            this.problem.Replacement = ReplacementOperator.Generational;
-            this.problem.Comparison = BoundaryMode.None;
-            this.problem.Initializer = LocalSearchKind.None;
-            this.problem.ParentCount = 0;
+            this.problem.FitnessScaling = FitnessScaling.Generational;
+            this.problem.Comparison = ComparisonKind.SoleObjective;
+            this.problem.LocalSearch = LocalSearchKind.None;
+            this.problem.AuxiliaryOperatorCount = 0;
             if (parameters.Migration > 0)
             {
-                this.problem.ParentCount++;
+                this.problem.AuxiliaryOperatorCount++;
             }
 
             if (parameters.Restart > 0)
             {
-                this.problem.ParentCount++;
+                this.problem.AuxiliaryOperatorCount++;
             }
 
-            if (this.problem.ParentCount > 0)
+            if (this.problem.AuxiliaryOperatorCount > 0)
             {
-                this.problem.ArchiveSize = parameters.AuxiliaryInterval;
-                this.problem.AuxiliaryOperators = new AuxiliaryOperator[this.problem.ParentCount];
-                this.problem.Bias = new double[this.problem.ParentCount];
+                this.problem.AuxiliaryInterval = parameters.AuxiliaryInterval;
+                this.problem.AuxiliaryOperators = new AuxiliaryOperator[this.problem.AuxiliaryOperatorCount];
+                this.problem.AuxiliaryThresholds = new double[this.problem.AuxiliaryOperatorCount];
                 num = 0;
                 if (parameters.Migration > 0)
                 {
                     this.problem.AuxiliaryOperators[num] = AuxiliaryOperator.Migration;
-                    this.problem.Bias[num] = parameters.MigrationThreshold;
+                    this.problem.AuxiliaryThresholds[num] = parameters.MigrationThreshold;
                     num++;
                 }
 
                 if (parameters.Restart > 0)
                 {
                     this.problem.AuxiliaryOperators[num] = AuxiliaryOperator.Restart;
-                    this.problem.Bias[num] = parameters.RestartThreshold;
+                    this.problem.AuxiliaryThresholds[num] = parameters.RestartThreshold;
                     num++;
                 }
             }
@@ -999,7 +999,7 @@ internal sealed class Optimizer : IParameterOptimization, IGeneticAlgorithm, IDi
                 num++;
             }
 
-            this.problem.Generation = this.problem.Seed;
+            this.problem.SeededCount = this.problem.PopulationSize;
             double best;
             double current;
             double previous;
@@ -1081,16 +1081,16 @@ internal sealed class Optimizer : IParameterOptimization, IGeneticAlgorithm, IDi
                     {
                         // Escalation. The first stall turns restart on, the next raises tolerance
                         // to 0.2, and a stall after that ends the loop.
-                        if (this.problem.Tolerance == 0.2 && restart)
+                        if (this.problem.MutationRate == 0.2 && restart)
                         {
                             break;
                         }
                         if (restart)
                         {
-                            this.problem.Tolerance = 0.2;
+                            this.problem.MutationRate = 0.2;
                             // Small problems, population at most 20 and at most 200 evaluations,
                             // turn restart back off after the tolerance rises.
-                            if (this.problem.Seed <= 20 && this.problem.EvaluationCount <= 200)
+                            if (this.problem.PopulationSize <= 20 && this.problem.MaxGenerations <= 200)
                             {
                                 restart = false;
                             }

@@ -26,10 +26,10 @@ public class Population
     public Population()
     {
         this.Settings = new OptimizationProblem();
-        this.Solutions = new Solution[this.Settings.Seed];
-        this.Candidates = new Solution[this.Settings.Seed];
+        this.Solutions = new Solution[this.Settings.PopulationSize];
+        this.Candidates = new Solution[this.Settings.PopulationSize];
 
-        if (this.Settings.ObjectiveMode == ObjectiveKind.SingleObjective)
+        if (this.Settings.ObjectiveMode == ObjectiveKind.Single)
         {
             this.BestSolution = new Solution(ref this.Settings);
             this.FixedVariables = new int[this.Settings.VariableCount];
@@ -37,7 +37,7 @@ public class Population
             {
                 this.FixedVariables[i] = 0;
             }
-            for (int i = 0; i < this.Settings.Seed; i++)
+            for (int i = 0; i < this.Settings.PopulationSize; i++)
             {
                 this.Solutions[i] = new Solution(ref this.Settings);
                 this.Candidates[i] = new Solution(ref this.Settings, this.Solutions[i]);
@@ -46,40 +46,40 @@ public class Population
         else 
         {
             // The ranked steps cast these arrays to RankedSolution[], so they are made as such.
-            this.Solutions = new RankedSolution[this.Settings.Seed];
-            this.Candidates = new RankedSolution[this.Settings.Seed];
+            this.Solutions = new RankedSolution[this.Settings.PopulationSize];
+            this.Candidates = new RankedSolution[this.Settings.PopulationSize];
             this.BestSolution = new RankedSolution(ref this.Settings);
-            for (int i = 0; i < this.Settings.Seed; i++)
+            for (int i = 0; i < this.Settings.PopulationSize; i++)
             {
                 this.Solutions[i] = (Solution)(new RankedSolution(ref this.Settings));
                 this.Candidates[i] = (Solution)(new RankedSolution(ref this.Settings, this.Solutions[i]));
             }
         }
-        this.Assignments = new int[this.Settings.Seed];
+        this.Assignments = new int[this.Settings.PopulationSize];
 
-        switch (this.Settings.Mutation)
+        switch (this.Settings.Selection)
         {
-            case ComparerKind.Tournament:
+            case SelectionKind.Tournament:
                 {
-                    this.Comparer = new TournamentSelection(this.Settings.Indices[0], this);
+                    this.Comparer = new TournamentSelection(this.Settings.SelectionParameters[0], this);
                     break;
                 }
-            case ComparerKind.Systematic:
+            case SelectionKind.Systematic:
                 {
                     this.Comparer = new SystematicSelection(this);
                     break;
                 }
-            case ComparerKind.Truncation:
+            case SelectionKind.Truncation:
                 {
-                    this.Comparer = new TruncationSelection(this.Settings.Indices[0], this);
+                    this.Comparer = new TruncationSelection(this.Settings.SelectionParameters[0], this);
                     break;
                 }
-            case ComparerKind.RandomTournament:
+            case SelectionKind.RandomTournament:
                 {
-                    this.Comparer = new RandomTournamentSelection(this.Settings.Indices[0], this);
+                    this.Comparer = new RandomTournamentSelection(this.Settings.SelectionParameters[0], this);
                     break;
                 }
-            case ComparerKind.RouletteWheel:
+            case SelectionKind.RouletteWheel:
                 {
                     this.Comparer = new RouletteWheelSelection(this);
                     break;
@@ -89,23 +89,23 @@ public class Population
                     throw new Exception(StringDecoder.LookupString(-468483957));
                 }
         }
-        switch (this.Settings.Selection)
+        switch (this.Settings.Crossover)
         {
-            case BoundsMode.OnePoint:
+            case CrossoverKind.OnePoint:
                 {
                     this.Crossover = new SegmentSwapCrossover(1);
                     break;
                 }
-            case BoundsMode.TwoPoint:
+            case CrossoverKind.TwoPoint:
                 {
                     this.Crossover = new SegmentSwapCrossover(2);
                     break;
                 }
-            case BoundsMode.Uniform:
+            case CrossoverKind.Uniform:
                 {
-                    if (this.Settings.DistributionIndices != null)
+                    if (this.Settings.CrossoverParameters != null)
                     {
-                        this.Crossover = new UniformCrossover((double)this.Settings.DistributionIndices[0]);
+                        this.Crossover = new UniformCrossover((double)this.Settings.CrossoverParameters[0]);
                     }
                     else
                     {
@@ -113,11 +113,11 @@ public class Population
                     }
                     break;
                 }
-            case BoundsMode.SimulatedBinary:
+            case CrossoverKind.SimulatedBinary:
                 {
-                    if (this.Settings.DistributionIndices != null)
+                    if (this.Settings.CrossoverParameters != null)
                     {
-                        this.Crossover = new SimulatedBinaryCrossover((double)this.Settings.DistributionIndices[0]);
+                        this.Crossover = new SimulatedBinaryCrossover((double)this.Settings.CrossoverParameters[0]);
                     }
                     else
                     {
@@ -130,7 +130,7 @@ public class Population
                     throw new Exception(StringDecoder.LookupString(-468483745));
                 }
         }
-        if (this.Settings.ObjectiveMode == ObjectiveKind.SingleObjective)
+        if (this.Settings.ObjectiveMode == ObjectiveKind.Single)
         {
             this.MinValue = new double[1];
             this.MinValue[0] = 0;
@@ -157,7 +157,7 @@ public class Population
             this.MeanValueChange = new double[1];
             this.MeanValueChange[0] = 0;
 
-            switch (this.Settings.Initializer)
+            switch (this.Settings.LocalSearch)
             {
                 case LocalSearchKind.None:
                     {
@@ -191,10 +191,10 @@ public class Population
             this.Settings = new OptimizationProblem();
             this.Settings = problem;
         }
-        this.Solutions = new Solution[this.Settings.Seed];
-        this.Candidates = new Solution[this.Settings.Seed];
+        this.Solutions = new Solution[this.Settings.PopulationSize];
+        this.Candidates = new Solution[this.Settings.PopulationSize];
 
-        if (this.Settings.ObjectiveMode == ObjectiveKind.SingleObjective)
+        if (this.Settings.ObjectiveMode == ObjectiveKind.Single)
         {
             this.FixedVariables = new int[this.Settings.VariableCount];
             for (int i = 0; i < this.Settings.VariableCount; i++)
@@ -203,14 +203,14 @@ public class Population
             }
             // The first Generation slots are seeded from initialGenes. This needs Generation <=
             // Seed, or the loop runs past the array.
-            for (int i = 0; i < this.Settings.Generation; i++)
+            for (int i = 0; i < this.Settings.SeededCount; i++)
             {
                 this.Solutions[i] = new Solution(ref this.Settings, initialGenes);
                 this.Candidates[i] = new Solution(ref this.Settings, initialGenes);
             }
             // The remaining slots are filled by the default Solution constructor, and each
             // candidate is constructed from its matching solution.
-            for (int i = this.Settings.Generation; i < this.Settings.Seed; i++)
+            for (int i = this.Settings.SeededCount; i < this.Settings.PopulationSize; i++)
             {
                 this.Solutions[i] = new Solution(ref this.Settings);
                 this.Candidates[i] = new Solution(ref this.Settings, this.Solutions[i]);
@@ -219,45 +219,45 @@ public class Population
         }
         else
         {
-            this.Solutions = new RankedSolution[this.Settings.Seed];
-            this.Candidates = new RankedSolution[this.Settings.Seed];
-            for (int i = 0; i < this.Settings.Seed; i++)
+            this.Solutions = new RankedSolution[this.Settings.PopulationSize];
+            this.Candidates = new RankedSolution[this.Settings.PopulationSize];
+            for (int i = 0; i < this.Settings.PopulationSize; i++)
             {
                 this.Solutions[i] = (Solution)(new RankedSolution(ref this.Settings));
                 this.Candidates[i] = (Solution)(new RankedSolution(ref this.Settings, this.Solutions[i]));
             }
-            for (int i = 0; i < this.Settings.Generation; i++)
+            for (int i = 0; i < this.Settings.SeededCount; i++)
             {
                 this.Solutions[i].SetGenes(ref this.Settings, initialGenes);
                 this.Candidates[i].SetGenes(ref this.Settings, initialGenes);
             }
             this.BestSolution = new RankedSolution(ref this.Settings);
         }
-        this.Assignments = new int[this.Settings.Seed];
+        this.Assignments = new int[this.Settings.PopulationSize];
 
-        switch (this.Settings.Mutation)
+        switch (this.Settings.Selection)
         {
-            case ComparerKind.Tournament:
+            case SelectionKind.Tournament:
                 {
-                    this.Comparer = new TournamentSelection(this.Settings.Indices[0], this);
+                    this.Comparer = new TournamentSelection(this.Settings.SelectionParameters[0], this);
                     break;
                 }
-            case ComparerKind.Systematic:
+            case SelectionKind.Systematic:
                 {
                     this.Comparer = new SystematicSelection(this);
                     break;
                 }
-            case ComparerKind.Truncation:
+            case SelectionKind.Truncation:
                 {
-                    this.Comparer = new TruncationSelection(this.Settings.Indices[0], this);
+                    this.Comparer = new TruncationSelection(this.Settings.SelectionParameters[0], this);
                     break;
                 }
-            case ComparerKind.RandomTournament:
+            case SelectionKind.RandomTournament:
                 {
-                    this.Comparer = new RandomTournamentSelection(this.Settings.Indices[0], this);
+                    this.Comparer = new RandomTournamentSelection(this.Settings.SelectionParameters[0], this);
                     break;
                 }
-            case ComparerKind.RouletteWheel:
+            case SelectionKind.RouletteWheel:
                 {
                     this.Comparer = new RouletteWheelSelection(this);
                     break;
@@ -267,23 +267,23 @@ public class Population
                     throw new Exception(StringDecoder.LookupString(-468483957));
                 }
         }
-        switch (this.Settings.Selection)
+        switch (this.Settings.Crossover)
         {
-            case BoundsMode.OnePoint:
+            case CrossoverKind.OnePoint:
                 {
                     this.Crossover = new SegmentSwapCrossover(1);
                     break;
                 }
-            case BoundsMode.TwoPoint:
+            case CrossoverKind.TwoPoint:
                 {
                     this.Crossover = new SegmentSwapCrossover(2);
                     break;
                 }
-            case BoundsMode.Uniform:
+            case CrossoverKind.Uniform:
                 {
-                    if (this.Settings.DistributionIndices != null)
+                    if (this.Settings.CrossoverParameters != null)
                     {
-                        this.Crossover = new UniformCrossover((double)this.Settings.DistributionIndices[0]);
+                        this.Crossover = new UniformCrossover((double)this.Settings.CrossoverParameters[0]);
                     }
                     else
                     {
@@ -291,11 +291,11 @@ public class Population
                     }
                     break;
                 }
-            case BoundsMode.SimulatedBinary:
+            case CrossoverKind.SimulatedBinary:
                 {
-                    if (this.Settings.DistributionIndices != null)
+                    if (this.Settings.CrossoverParameters != null)
                     {
-                        this.Crossover = new SimulatedBinaryCrossover((double)this.Settings.DistributionIndices[0]);
+                        this.Crossover = new SimulatedBinaryCrossover((double)this.Settings.CrossoverParameters[0]);
                     }
                     else
                     {
@@ -308,7 +308,7 @@ public class Population
                     throw new Exception(StringDecoder.LookupString(-468483745));
                 }
         }
-        if (this.Settings.ObjectiveMode == ObjectiveKind.SingleObjective)
+        if (this.Settings.ObjectiveMode == ObjectiveKind.Single)
         {
             this.MinValue = new double[1];
             this.MinValue[0] = 0;
@@ -335,7 +335,7 @@ public class Population
             this.MeanValueChange = new double[1];
             this.MeanValueChange[0] = 0;
 
-            switch (this.Settings.Initializer)
+            switch (this.Settings.LocalSearch)
             {
                 case LocalSearchKind.None:
                     {
@@ -358,7 +358,7 @@ public class Population
             this.EvaluateSolutions();
             this.ApplySenseToSolutions();
             int index;
-            for (index = 0; index < this.Settings.Seed; index++)
+            for (index = 0; index < this.Settings.PopulationSize; index++)
             {
                 this.Candidates[index] = this.Solutions[index];
             }
@@ -524,25 +524,25 @@ public class Population
     {
         // Evaluation is skipped only when Evaluation is Stochastic and Encoding is not. The
         // evaluation count Seed is returned either way.
-        if (this.Settings.Evaluation != EvaluationKind.Stochastic || (this.Settings.Encoding == EncodingKind.Stochastic))
+        if (this.Settings.Evaluation != EvaluationKind.Stochastic || (this.Settings.Mutation == MutationKind.Stochastic))
         {
-            for (int i = 0; i < this.Settings.Seed; i++)
+            for (int i = 0; i < this.Settings.PopulationSize; i++)
             {
                 this.Candidates[i].Evaluate(ref this.Settings);
             }
         }
-        return this.Settings.Seed;
+        return this.Settings.PopulationSize;
     }
     public int EvaluateSolutions()
     {
-        if (this.Settings.Evaluation != EvaluationKind.Stochastic || (this.Settings.Encoding == EncodingKind.Stochastic))
+        if (this.Settings.Evaluation != EvaluationKind.Stochastic || (this.Settings.Mutation == MutationKind.Stochastic))
         {
-            for (int i = 0; i < this.Settings.Seed; i++)
+            for (int i = 0; i < this.Settings.PopulationSize; i++)
             {
                 this.Solutions[i].Evaluate(ref this.Settings);
             }
         }
-        return this.Settings.Seed;
+        return this.Settings.PopulationSize;
     }
     public void ResetState()
     {
@@ -556,7 +556,7 @@ public class Population
     {
         // Pairs neighbours (0,1), (2,3) and so on. With an odd Seed, the last candidate has no
         // partner and is left as it is.
-        for (int i = 0; i + 1 < this.Settings.Seed; i += 2)
+        for (int i = 0; i + 1 < this.Settings.PopulationSize; i += 2)
         {
             if (this.Settings.Random.NextBernoulli(this.Settings.CrossoverRate))
             {
@@ -566,7 +566,7 @@ public class Population
     }
     public void ApplyFixedVariables()
     {
-        for (int i = 0; i < this.Settings.Seed; i++)
+        for (int i = 0; i < this.Settings.PopulationSize; i++)
         {
             this.Candidates[i].EncodeGenes(ref this.Settings, this.FixedVariables);
         }
@@ -576,12 +576,12 @@ public class Population
         int geneIndex;
         int i, total = 0;
         Solution improved = new Solution(ref this.Settings);
-        if (this.Settings.ObjectiveMode == ObjectiveKind.SingleObjective && (this.Settings.Initializer != LocalSearchKind.None))
+        if (this.Settings.ObjectiveMode == ObjectiveKind.Single && (this.Settings.LocalSearch != LocalSearchKind.None))
         {
-            for (i = 0; i < this.Settings.Seed; i++)
+            for (i = 0; i < this.Settings.PopulationSize; i++)
             {
                 // ScaleFactor is used as the chance of applying local search to each candidate.
-                if (this.Settings.Random.NextBernoulli(this.Settings.ScaleFactor))
+                if (this.Settings.Random.NextBernoulli(this.Settings.LocalSearchRate))
                 {
                     improved = new Solution(ref this.Settings);
                     // Each local search returns its own evaluation count, and these are summed
@@ -590,7 +590,7 @@ public class Population
                     total += evaluations;
                     // With probability MutationRate the improved result is kept whole. Otherwise
                     // the improved rank value is kept, but the original genes are written back.
-                    if (Settings.Random.NextBernoulli(Settings.MutationRate))
+                    if (Settings.Random.NextBernoulli(Settings.LocalSearchKeepRate))
                     {
                         this.Candidates[i] = improved;
                     }
@@ -612,28 +612,28 @@ public class Population
         int position, i, trial, wins;
         // Stochastic tournament between old and new: each individual of both sets plays 10 random
         // opponents from the combined 2*Seed pool and is bucketed by its win count.
-        if (Settings.Evaluation == EvaluationKind.Stochastic && Settings.Encoding == EncodingKind.Stochastic)
+        if (Settings.Evaluation == EvaluationKind.Stochastic && Settings.Mutation == MutationKind.Stochastic)
         {
-            Solution[] survivors = new Solution[Settings.Seed];
+            Solution[] survivors = new Solution[Settings.PopulationSize];
             // One bucket per possible nonzero win count, 1..10. An entry with zero wins is
             // dropped, so fewer than Seed survivors can be filled.
             int[] levelCounts = new int[10];
             // Each bucket can hold up to 2*Seed entries, because every solution and candidate may
             // land in the same bucket.
-            int[,] levels = new int[10, 2 * Settings.Seed];
+            int[,] levels = new int[10, 2 * Settings.PopulationSize];
             for (trial = 0; trial < 10; trial++)
             {
                 levelCounts[trial] = 0;
             }
-            for (i = 0; i < Settings.Seed; i++)
+            for (i = 0; i < Settings.PopulationSize; i++)
             {
                 wins = 0;
                 for (trial = 0; trial < 10; trial++)
                 {
                     // Draws an index into the combined pool. Values below Seed refer to Solutions,
                     // and the rest refer to Candidates shifted by Seed.
-                    position = (int)Settings.Random.NextRange(0d, (double)(2 * Settings.Seed));
-                    if (position < Settings.Seed)
+                    position = (int)Settings.Random.NextRange(0d, (double)(2 * Settings.PopulationSize));
+                    if (position < Settings.PopulationSize)
                     {
                         // Larger rank values are better. A draw against itself counts as a win,
                         // because of the >= comparison.
@@ -644,7 +644,7 @@ public class Population
                     }
                     else
                     {
-                        position = position - Settings.Seed;
+                        position = position - Settings.PopulationSize;
                         if (Solutions[i].GetRankValue() >= Candidates[position].GetRankValue())
                         {
                             wins++;
@@ -659,8 +659,8 @@ public class Population
                 wins = 0;
                 for (trial = 0; trial < 10; trial++)
                 {
-                    position = (int)Settings.Random.NextRange(0d, (double)(2 * Settings.Seed));
-                    if (position < Settings.Seed)
+                    position = (int)Settings.Random.NextRange(0d, (double)(2 * Settings.PopulationSize));
+                    if (position < Settings.PopulationSize)
                     {
                         if (Candidates[i].GetRankValue() >= Solutions[position].GetRankValue())
                         {
@@ -669,7 +669,7 @@ public class Population
                     }
                     else
                     {
-                        position = position - Settings.Seed;
+                        position = position - Settings.PopulationSize;
                         if (Candidates[i].GetRankValue() >= Candidates[position].GetRankValue())
                         {
                             wins++;
@@ -680,7 +680,7 @@ public class Population
                 {
                     // Candidates are stored with an offset of Seed so that the merge loop can tell
                     // the two sources apart.
-                    levels[wins - 1, levelCounts[wins - 1]] = Settings.Seed + i;
+                    levels[wins - 1, levelCounts[wins - 1]] = Settings.PopulationSize + i;
                     levelCounts[wins - 1]++;
                 }
             }
@@ -692,23 +692,23 @@ public class Population
             {
                 for (i = 0; i < levelCounts[trial]; i++)
                 {
-                    if (levels[trial, i] < Settings.Seed)
+                    if (levels[trial, i] < Settings.PopulationSize)
                     {
                         survivors[position] = new Solution(ref Settings, Solutions[levels[trial, i]]);
                     }
                     else
                     {
                         // Removes the Seed offset to index back into Candidates.
-                        levels[trial, i] = levels[trial, i] - Settings.Seed;
+                        levels[trial, i] = levels[trial, i] - Settings.PopulationSize;
                         survivors[position] = new Solution(ref Settings, Candidates[levels[trial, i]]);
                     }
                     position++;
-                    if (position == Settings.Seed)
+                    if (position == Settings.PopulationSize)
                     {
                         break;
                     }
                 }
-                if (position == Settings.Seed)
+                if (position == Settings.PopulationSize)
                 {
                     break;
                 }
@@ -720,7 +720,7 @@ public class Population
         {
             // Radius equal to 1 within 1e-10 means full generational replacement: the arrays are
             // swapped, with no copying.
-            if (Math.Abs(this.Settings.Radius - 1) <= 0.0000000001)
+            if (Math.Abs(this.Settings.ReplacementRate - 1) <= 0.0000000001)
             {
                 Solution[] mother_of_tutti = this.Candidates;
                 this.Candidates = this.Solutions;
@@ -729,31 +729,31 @@ public class Population
             }
             else
             {
-                int[] candidateOrder = new int[Settings.Seed];
-                int[] solutionOrder = new int[Settings.Seed];
-                for (position = 0; position < Settings.Seed; position++)
+                int[] candidateOrder = new int[Settings.PopulationSize];
+                int[] solutionOrder = new int[Settings.PopulationSize];
+                for (position = 0; position < Settings.PopulationSize; position++)
                 {
                     candidateOrder[position] = position;
                     solutionOrder[position] = position;
                 }
-                this.SortByRank(this.Candidates, candidateOrder, 0, Settings.Seed - 1);
-                this.SortByRank(this.Solutions, solutionOrder, 0, Settings.Seed - 1);
+                this.SortByRank(this.Candidates, candidateOrder, 0, Settings.PopulationSize - 1);
+                this.SortByRank(this.Solutions, solutionOrder, 0, Settings.PopulationSize - 1);
 
-                Solution[] merged = new Solution[Settings.Seed];
+                Solution[] merged = new Solution[Settings.PopulationSize];
                 // Number of current solutions kept, truncated. Example: Radius 0.3, Seed 10 gives
                 // (int)7.0 = 7 kept and 3 candidates taken in.
-                int keepCount = (int)((1 - Settings.Radius) * Settings.Seed);
+                int keepCount = (int)((1 - Settings.ReplacementRate) * Settings.PopulationSize);
                 for (position = 0; position < keepCount; position++)
                 {
                     // Orders are ascending by rank value, so reading from the end takes the
                     // highest rank values first.
-                    merged[position] = new Solution(ref Settings, Solutions[solutionOrder[Settings.Seed - 1 - position]]);
+                    merged[position] = new Solution(ref Settings, Solutions[solutionOrder[Settings.PopulationSize - 1 - position]]);
                 }
-                for (position = keepCount; position < Settings.Seed; position++)
+                for (position = keepCount; position < Settings.PopulationSize; position++)
                 {
                     // Takes the top Seed-keepCount candidates by rank value. The index runs from
                     // Seed-1 down to keepCount.
-                    merged[position] = new Solution(ref Settings, Candidates[candidateOrder[Settings.Seed - 1 - position + keepCount]]);
+                    merged[position] = new Solution(ref Settings, Candidates[candidateOrder[Settings.PopulationSize - 1 - position + keepCount]]);
                 }
                 this.Solutions = merged;
                 merged = null;
@@ -773,7 +773,7 @@ public class Population
         this.UpdateMetricStatistics();
         // Systematic and roulette selection and fitness sharing need rank values turned into
         // fitness first. Statistics are then recomputed on the rescaled values.
-        if (this.Settings.Mutation == ComparerKind.Systematic || this.Settings.Mutation == ComparerKind.RouletteWheel || this.Settings.Evaluation == EvaluationKind.Sharing)
+        if (this.Settings.Selection == SelectionKind.Systematic || this.Settings.Selection == SelectionKind.RouletteWheel || this.Settings.Evaluation == EvaluationKind.Sharing)
         {
             this.AssignFitness();
             if (this.Settings.Evaluation == EvaluationKind.Sharing)
@@ -788,21 +788,21 @@ public class Population
         int i;
         // Only the first objective's sense is used. Rank values are oriented so that a larger
         // value is always better.
-        if (this.Settings.OptimizationSenses[0] == Constraint.Maximize)
+        if (this.Settings.OptimizationSenses[0] == OptimizationSense.Maximize)
         {
             switch (this.Settings.Comparison)
             {
-                case BoundaryMode.Plain:
+                case ComparisonKind.SoleObjective:
                     {
-                        for (i = 0; i < this.Settings.Seed; i++)
+                        for (i = 0; i < this.Settings.PopulationSize; i++)
                         {
                             this.Candidates[i].SetRankValue(ref this.Settings, this.Candidates[i].GetObjective());
                         }
                         break;
                     }
-                case BoundaryMode.Penalty:
+                case ComparisonKind.Penalty:
                     {
-                        for (i = 0; i < this.Settings.Seed; i++)
+                        for (i = 0; i < this.Settings.PopulationSize; i++)
                         {
                             // Penalty mode subtracts the violation in both senses, so an
                             // infeasible solution always ranks lower.
@@ -810,9 +810,9 @@ public class Population
                         }
                         break;
                     }
-                case BoundaryMode.Scaled:
+                case ComparisonKind.Constraint:
                     {
-                        for (i = 0; i < this.Settings.Seed; i++)
+                        for (i = 0; i < this.Settings.PopulationSize; i++)
                         {
                             this.Candidates[i].SetRankValue(ref this.Settings, this.Candidates[i].GetObjective());
                         }
@@ -828,25 +828,25 @@ public class Population
         {
             switch (this.Settings.Comparison)
             {
-                case BoundaryMode.Plain:
+                case ComparisonKind.SoleObjective:
                     {
-                        for (i = 0; i < this.Settings.Seed; i++)
+                        for (i = 0; i < this.Settings.PopulationSize; i++)
                         {
                             this.Candidates[i].SetRankValue(ref this.Settings, -this.Candidates[i].GetObjective());
                         }
                         break;
                     }
-                case BoundaryMode.Penalty:
+                case ComparisonKind.Penalty:
                     {
-                        for (i = 0; i < this.Settings.Seed; i++)
+                        for (i = 0; i < this.Settings.PopulationSize; i++)
                         {
                             this.Candidates[i].SetRankValue(ref this.Settings, -this.Candidates[i].GetObjective() - this.Candidates[i].GetViolation());
                         }
                         break;
                     }
-                case BoundaryMode.Scaled:
+                case ComparisonKind.Constraint:
                     {
-                        for (i = 0; i < this.Settings.Seed; i++)
+                        for (i = 0; i < this.Settings.PopulationSize; i++)
                         {
                             this.Candidates[i].SetRankValue(ref this.Settings, -this.Candidates[i].GetObjective());
                         }
@@ -863,29 +863,29 @@ public class Population
     public void ApplySenseToSolutions()
     {
         int i;
-        if (this.Settings.OptimizationSenses[0] == Constraint.Maximize)
+        if (this.Settings.OptimizationSenses[0] == OptimizationSense.Maximize)
         {
             switch (this.Settings.Comparison)
             {
-                case BoundaryMode.Plain:
+                case ComparisonKind.SoleObjective:
                     {
-                        for (i = 0; i < this.Settings.Seed; i++)
+                        for (i = 0; i < this.Settings.PopulationSize; i++)
                         {
                             this.Solutions[i].SetRankValue(ref this.Settings, this.Solutions[i].GetObjective());
                         }
                         break;
                     }
-                case BoundaryMode.Penalty:
+                case ComparisonKind.Penalty:
                     {
-                        for (i = 0; i < this.Settings.Seed; i++)
+                        for (i = 0; i < this.Settings.PopulationSize; i++)
                         {
                             this.Solutions[i].SetRankValue(ref this.Settings, this.Solutions[i].GetObjective() - this.Solutions[i].GetViolation());
                         }
                         break;
                     }
-                case BoundaryMode.Scaled:
+                case ComparisonKind.Constraint:
                     {
-                        for (i = 0; i < this.Settings.Seed; i++)
+                        for (i = 0; i < this.Settings.PopulationSize; i++)
                         {
                             this.Solutions[i].SetRankValue(ref this.Settings, this.Solutions[i].GetObjective());
                         }
@@ -901,25 +901,25 @@ public class Population
         {
             switch (this.Settings.Comparison)
             {
-                case BoundaryMode.Plain:
+                case ComparisonKind.SoleObjective:
                     {
-                        for (i = 0; i < this.Settings.Seed; i++)
+                        for (i = 0; i < this.Settings.PopulationSize; i++)
                         {
                             this.Solutions[i].SetRankValue(ref this.Settings, -this.Solutions[i].GetObjective());
                         }
                         break;
                     }
-                case BoundaryMode.Penalty:
+                case ComparisonKind.Penalty:
                     {
-                        for (i = 0; i < this.Settings.Seed; i++)
+                        for (i = 0; i < this.Settings.PopulationSize; i++)
                         {
                             this.Solutions[i].SetRankValue(ref this.Settings, -this.Solutions[i].GetObjective() - this.Solutions[i].GetViolation());
                         }
                         break;
                     }
-                case BoundaryMode.Scaled:
+                case ComparisonKind.Constraint:
                     {
-                        for (i = 0; i < this.Settings.Seed; i++)
+                        for (i = 0; i < this.Settings.PopulationSize; i++)
                         {
                             this.Solutions[i].SetRankValue(ref this.Settings, -this.Solutions[i].GetObjective());
                         }
@@ -937,10 +937,10 @@ public class Population
         int i, best, worst;
         // Weight is 1/Seed, so the loop accumulates the mean directly. previousMin and
         // previousMean are captured before overwriting so that the change values can be formed.
-        double weight = 1 / (1.0 * this.Settings.Seed), previousMin = this.MinValue[0], previousMean = this.MeanValue[0];
+        double weight = 1 / (1.0 * this.Settings.PopulationSize), previousMin = this.MinValue[0], previousMean = this.MeanValue[0];
         best = worst = 0;
         this.MeanValue[0] = weight * this.Candidates[0].GetObjective();
-        for (i = 1; i < this.Settings.Seed; i++)
+        for (i = 1; i < this.Settings.PopulationSize; i++)
         {
             this.MeanValue[0] += weight * this.Candidates[i].GetObjective();
             // IsBetter is called on Candidates[0] but compares the two arguments; that instance
@@ -962,14 +962,14 @@ public class Population
     public void UpdateMetricStatistics()
     {
         int i, best, worst;
-        double weight = 1 / (1.0 * this.Settings.Seed), previousMin = this.MinMetric[0], previousMean, previousVariance = this.VarianceMetric[0];
+        double weight = 1 / (1.0 * this.Settings.PopulationSize), previousMin = this.MinMetric[0], previousMean, previousVariance = this.VarianceMetric[0];
         previousMean = this.MeanMetric[0];
         // Variance is E[x^2] - E[x]^2, accumulated in one pass. It can go slightly negative
         // through rounding when all values are equal.
         this.VarianceMetric[0] = weight * this.Candidates[0].GetRankValue() * this.Candidates[0].GetRankValue();
         this.MeanMetric[0] = weight * this.Candidates[0].GetRankValue();
         best = worst = 0;
-        for (i = 1; i < this.Settings.Seed; i++)
+        for (i = 1; i < this.Settings.PopulationSize; i++)
         {
             this.MeanMetric[0] += weight * this.Candidates[i].GetRankValue();
             this.VarianceMetric[0] += weight * this.Candidates[i].GetRankValue() * this.Candidates[i].GetRankValue();
@@ -996,25 +996,25 @@ public class Population
     public void AssignFitness()
     {
         double scale;
-        int[] order = new int[this.Settings.Seed];
+        int[] order = new int[this.Settings.PopulationSize];
         int i;
         double deviation;
         double fitness;
-        switch (this.Settings.Replacement)
+        switch (this.Settings.FitnessScaling)
         {
-            case ReplacementOperator.Ranking:
+            case FitnessScaling.Ranking:
                 {
-                    for (i = 0; i < this.Settings.Seed; i++)
+                    for (i = 0; i < this.Settings.PopulationSize; i++)
                     {
                         order[i] = i;
                     }
-                    this.SortByRank(this.Candidates, order, 0, this.Settings.Seed - 1);
+                    this.SortByRank(this.Candidates, order, 0, this.Settings.PopulationSize - 1);
                     // Linear ranking: the top-ranked candidate gets Seed, and each step down
                     // subtracts 1. Candidates the comparer treats as equal share a value. Example
                     // with Seed 5 and no ties: 5,4,3,2,1.
-                    fitness = 1 * this.Settings.Seed;
-                    this.Candidates[order[this.Settings.Seed - 1]].SetRankValue(ref Settings, fitness);
-                    for (i = this.Settings.Seed - 2; i >= 0; i--)
+                    fitness = 1 * this.Settings.PopulationSize;
+                    this.Candidates[order[this.Settings.PopulationSize - 1]].SetRankValue(ref Settings, fitness);
+                    for (i = this.Settings.PopulationSize - 2; i >= 0; i--)
                     {
                         if (this.Comparer.Compare(ref this.Settings, this.Candidates[order[i + 1]], this.Candidates[order[i]]) != 0)
                         {
@@ -1024,11 +1024,11 @@ public class Population
                     }
                     break;
                 }
-            case ReplacementOperator.SigmaScaling:
+            case FitnessScaling.SigmaScaling:
                 {
-                    scale = Settings.Fitness[0];
+                    scale = Settings.ScalingParameters[0];
                     deviation = Math.Sqrt(this.VarianceMetric[0]);
-                    for (i = 0; i < this.Settings.Seed; i++)
+                    for (i = 0; i < this.Settings.PopulationSize; i++)
                     {
                         // Sigma scaling: (r - mean + c*sd)/(c*sd), where c is Fitness[0]. A value
                         // at the mean maps to 1. Example: mean 10, sd 2, c 2, r 12 gives
@@ -1063,7 +1063,7 @@ public class Population
                     // becomes 0.
                     if (this.MaxMetric[0] < 0)
                     {
-                        for (i = 0; i < this.Settings.Seed; i++)
+                        for (i = 0; i < this.Settings.PopulationSize; i++)
                         {
                             fitness = this.Candidates[i].GetRankValue() - this.MaxMetric[0];
                             this.Candidates[i].SetRankValue(ref Settings, fitness);
@@ -1125,14 +1125,14 @@ public class Population
     }
     public void FixVariable(int variable)
     {
-        if ((this.Settings.ObjectiveMode == ObjectiveKind.SingleObjective) && (this.Settings.Evaluation == EvaluationKind.Standard))
+        if ((this.Settings.ObjectiveMode == ObjectiveKind.Single) && (this.Settings.Evaluation == EvaluationKind.Standard))
         {
             // Fixing is idempotent. An already-fixed variable is not overwritten with the current
             // best value.
             if (this.FixedVariables[variable] == 0)
             {
                 this.FixedVariables[variable] = 1;
-                for (int i = 0; i < this.Settings.Seed; i++)
+                for (int i = 0; i < this.Settings.PopulationSize; i++)
                 {
                     // Every solution and candidate receives the best solution's value for this
                     // variable. Fixing therefore requires BestSolution to be set.
@@ -1148,9 +1148,9 @@ public class Population
         // The flag is cleared in every mode, but genes are reset only in single-objective standard
         // evaluation.
         this.FixedVariables[variable] = 0;
-        if ((this.Settings.ObjectiveMode == ObjectiveKind.SingleObjective) && (this.Settings.Evaluation == EvaluationKind.Standard))
+        if ((this.Settings.ObjectiveMode == ObjectiveKind.Single) && (this.Settings.Evaluation == EvaluationKind.Standard))
         {
-            for (int i = 0; i < this.Settings.Seed; i++)
+            for (int i = 0; i < this.Settings.PopulationSize; i++)
             {
                 this.Solutions[i].SetGeneDistance(ref Settings, variable);
                 this.Candidates[i].SetGeneDistance(ref Settings, variable);
@@ -1163,18 +1163,18 @@ public class Population
     }
     public void ApplyFitnessSharing()
     {
-        double radius = this.Settings.Weights[0];
-        double exponent = this.Settings.Weights[1];
+        double radius = this.Settings.SharingParameters[0];
+        double exponent = this.Settings.SharingParameters[1];
         // One sharing value per unordered pair, Seed*(Seed-1)/2 slots; each pair is computed once
         // and reused for both members.
-        double[] sharing = new double[this.Settings.Seed * (this.Settings.Seed - 1) / 2];
+        double[] sharing = new double[this.Settings.PopulationSize * (this.Settings.PopulationSize - 1) / 2];
         int pairIndex = 0;
         // The last candidate (i = Seed-1) has no pairs left to compute, only stored ones to add.
-        for (int i = 0; i < this.Settings.Seed; i++)
+        for (int i = 0; i < this.Settings.PopulationSize; i++)
         {
             // Starts at 1 so that a candidate counts itself and the divisor below is never zero.
             double nicheCount = 1;
-            for (int j = i + 1; j < this.Settings.Seed; j++)
+            for (int j = i + 1; j < this.Settings.PopulationSize; j++)
             {
                 double distance = 0;
                 for (int k = 0; k < this.Settings.VariableCount; k++)
@@ -1206,7 +1206,7 @@ public class Population
                 // laid out j=0,1,... each holding pairs (j, j+1..Seed-1). Example with Seed=4:
                 // pair (1,3) gives 4*1 + (3-1-1) - 1 = 4, matching the order
                 // (0,1),(0,2),(0,3),(1,2),(1,3).
-                int index = this.Settings.Seed * j + (i - j - 1) - j * (j + 1) / 2;
+                int index = this.Settings.PopulationSize * j + (i - j - 1) - j * (j + 1) / 2;
                 nicheCount = nicheCount + sharing[index];
             }
             double sharedFitness = this.Candidates[i].GetRankValue() / nicheCount;
@@ -1218,10 +1218,10 @@ public class Population
     {
         // Weights[0] is read as the number of random probes. It is the same slot used as the
         // sharing radius.
-        int tournamentSize = (int)this.Settings.Weights[0];
+        int tournamentSize = (int)this.Settings.SharingParameters[0];
         int nearest = 0;
-        Solution[] replacements = new Solution[this.Settings.Seed];
-        for (int i = 0; i < this.Settings.Seed; i++)
+        Solution[] replacements = new Solution[this.Settings.PopulationSize];
+        for (int i = 0; i < this.Settings.PopulationSize; i++)
         {
             replacements[i] = new Solution(ref this.Settings, this.Solutions[i]);
         }
@@ -1232,14 +1232,14 @@ public class Population
         {
             maxDistance += (Settings.VariableRanges[i, 1] - Settings.VariableRanges[i, 0]) * (Settings.VariableRanges[i, 1] - Settings.VariableRanges[i, 0]);
         }
-        for (int i = 0; i < this.Settings.Seed; i++)
+        for (int i = 0; i < this.Settings.PopulationSize; i++)
         {
             // When no probe is closer, nearest keeps its value from the previous candidate.
             double bestDistance = maxDistance;
             for (int t = 0; t < tournamentSize; t++)
             {
                 double distance = 0;
-                int pick = this.Settings.Random.NextInt(0, this.Settings.Seed);
+                int pick = this.Settings.Random.NextInt(0, this.Settings.PopulationSize);
                 for (int k = 0; k < this.Settings.VariableCount; k++)
                 {
                     distance += (replacements[pick].GetGenePlain(k) - this.Candidates[i].GetGenePlain(k)) * (replacements[pick].GetGenePlain(k) - this.Candidates[i].GetGenePlain(k));
@@ -1257,7 +1257,7 @@ public class Population
                 replacements[nearest] = this.Candidates[i];
             }
         }
-        for (int i = 0; i < this.Settings.Seed; i++)
+        for (int i = 0; i < this.Settings.PopulationSize; i++)
         {
             this.Candidates[i] = replacements[i];
         }
@@ -1279,7 +1279,7 @@ public sealed class RankedPopulation : Population
         int i;
         // Combined arrays hold parents plus offspring, 2*Seed entries. The front tables are sized
         // for the worst case of one front per solution.
-        int size = 2 * this.Settings.Seed;
+        int size = 2 * this.Settings.PopulationSize;
         this.FrontCount = 0;
         this.FrontCountChange = 0;
         this.CombinedSolutions = new RankedSolution[size];
@@ -1312,11 +1312,11 @@ public sealed class RankedPopulation : Population
         int comparison, frontSize;
         if (source == 0)
         {
-            count = this.Settings.Seed;
+            count = this.Settings.PopulationSize;
         }
         else if (source == 2)
         {
-            count = 2 * this.Settings.Seed;
+            count = 2 * this.Settings.PopulationSize;
             items = this.CombinedSolutions;
         }
         int[] dominatedBy = new int[count];
@@ -1412,13 +1412,13 @@ public sealed class RankedPopulation : Population
         RankedSolution[] items = (RankedSolution[])this.Solutions;
         if (source == 0)
         {
-            count = this.Settings.Seed;
+            count = this.Settings.PopulationSize;
         }
         else
         {
             if (source == 2)
             {
-                count = 2 * this.Settings.Seed;
+                count = 2 * this.Settings.PopulationSize;
                 items = this.CombinedSolutions;
             }
         }
@@ -1550,20 +1550,20 @@ public sealed class RankedPopulation : Population
         RankedSolution[] items = (RankedSolution[])this.Solutions;
         if (source == 0)
         {
-            count = this.Settings.Seed;
+            count = this.Settings.PopulationSize;
         }
         else
         {
             if (source == 1)
             {
-                count = this.Settings.Seed;
+                count = this.Settings.PopulationSize;
                 items = (RankedSolution[])this.Candidates;
             }
             else
             {
                 if (source == 2)
                 {
-                    count = 2 * this.Settings.Seed;
+                    count = 2 * this.Settings.PopulationSize;
                     items = this.CombinedSolutions;
                 }
             }
@@ -1578,7 +1578,7 @@ public sealed class RankedPopulation : Population
             for (i = 1; i < count; i++)
             {
                 this.MeanValue[objective] += weight * items[i].GetSlack(objective);
-                if (this.Settings.OptimizationSenses[objective] == Constraint.Maximize)
+                if (this.Settings.OptimizationSenses[objective] == OptimizationSense.Maximize)
                 {
                     if (items[i].GetSlack(objective) > this.MinValue[objective])
                     {
@@ -1589,7 +1589,7 @@ public sealed class RankedPopulation : Population
                         this.MaxValue[objective] = items[i].GetSlack(objective);
                     }
                 }
-                if (this.Settings.OptimizationSenses[objective] == Constraint.Minimize)
+                if (this.Settings.OptimizationSenses[objective] == OptimizationSense.Minimize)
                 {
                     if (items[i].GetSlack(objective) < this.MinValue[objective])
                     {
@@ -1611,20 +1611,20 @@ public sealed class RankedPopulation : Population
         RankedSolution[] items = (RankedSolution[])this.Solutions;
         if (source == 0)
         {
-            count = this.Settings.Seed;
+            count = this.Settings.PopulationSize;
         }
         else
         {
             if (source == 1)
             {
-                count = this.Settings.Seed;
+                count = this.Settings.PopulationSize;
                 items = (RankedSolution[])this.Candidates;
             }
             else
             {
                 if (source == 2)
                 {
-                    count = 2 * this.Settings.Seed;
+                    count = 2 * this.Settings.PopulationSize;
                     items = this.CombinedSolutions;
                 }
             }
@@ -1660,20 +1660,20 @@ public sealed class RankedPopulation : Population
         RankedSolution[] items = (RankedSolution[])this.Solutions;
         if (source == 0)
         {
-            count = this.Settings.Seed;
+            count = this.Settings.PopulationSize;
         }
         else
         {
             if (source == 1)
             {
-                count = this.Settings.Seed;
+                count = this.Settings.PopulationSize;
                 items = (RankedSolution[])this.Candidates;
             }
             else
             {
                 if (source == 2)
                 {
-                    count = 2 * this.Settings.Seed;
+                    count = 2 * this.Settings.PopulationSize;
                     items = this.CombinedSolutions;
                 }
             }
@@ -1681,7 +1681,7 @@ public sealed class RankedPopulation : Population
         for (objective = 0; objective < this.Settings.ObjectiveCount; objective++)
         {
             // Converts every objective to "larger is better" by negating minimised slack values.
-            if (this.Settings.OptimizationSenses[objective] == Constraint.Maximize)
+            if (this.Settings.OptimizationSenses[objective] == OptimizationSense.Maximize)
             {
                 for (i = 0; i < count; i++)
                 {

@@ -13,19 +13,19 @@ public sealed class RandomTournamentSelection : SelectionOperator
     public override void Select(ref OptimizationProblem a, int[] f)
     {
         int i, j, first, second;
-        int[] winners = new int[Context.Settings.Seed];
-        for (i = 0; i < Context.Settings.Seed; i++)
+        int[] winners = new int[Context.Settings.PopulationSize];
+        for (i = 0; i < Context.Settings.PopulationSize; i++)
         {
             // Entrants are drawn with replacement across tournaments; only consecutive opponents
             // are kept distinct.
-            first = Context.Settings.Random.NextInt(0, Context.Settings.Seed);
+            first = Context.Settings.Random.NextInt(0, Context.Settings.PopulationSize);
             // A tournamentSize of 1 holds no contest, so the drawn entrant is the winner.
             winners[i] = first;
             for (j = 1; j < tournamentSize; j++)
             {
                 do
                 {
-                    second = Context.Settings.Random.NextInt(0, Context.Settings.Seed);
+                    second = Context.Settings.Random.NextInt(0, Context.Settings.PopulationSize);
                 } while (second == first);
                 if (Compare(ref a, Context.GetSolution(first), Context.GetSolution(second)) != 0)
                     winners[i] = first;
@@ -34,7 +34,7 @@ public sealed class RandomTournamentSelection : SelectionOperator
                 first = winners[i];
             }
         }
-        for (i = 0; i < Context.Settings.Seed; i++)
+        for (i = 0; i < Context.Settings.PopulationSize; i++)
         {
             f[i] = winners[i];
         }

@@ -66,7 +66,7 @@ public sealed class RankedSolution : Solution
         int A=0, B=0;
         switch(p.Comparison)
         {
-        case BoundaryMode.MIN:
+        case ComparisonKind.SoleObjective:
             for(int i=0; i<p.ObjectiveCount; i++)
             {
                 // MIN and MAX use the same test, so the sign convention of RankValues has to be
@@ -75,14 +75,14 @@ public sealed class RankedSolution : Solution
                 else if(a.RankValues[i]<b.RankValues[i]) B=1;
             }
         break;
-        case BoundaryMode.MAX:
+        case ComparisonKind.Penalty:
             for(int i=0; i<p.ObjectiveCount; i++)
             {
                 if(a.RankValues[i]>b.RankValues[i]) A=1;
                 else if(a.RankValues[i]<b.RankValues[i]) B=1;
             }
         break;
-        case BoundaryMode.Constraint:
+        case ComparisonKind.Constraint:
             // Violations up to 1e-10 count as feasible, so tiny numerical residue does not make a
             // solution infeasible.
             if(a.ConstraintViolation <= 1e-10 && b.ConstraintViolation <= 1e-10)

@@ -53,15 +53,15 @@ public abstract class SelectionOperator
         // Returns 1 only when f is strictly preferred over m, otherwise 0; ties count as 0.
         if(Context.Settings.ObjectiveMode==ObjectiveKind.Single) // Evolutionay algorithm
         {
-            BoundaryMode o = Context.Settings.Comparison;
+            ComparisonKind o = Context.Settings.Comparison;
             switch(o)
             {
-                case BoundaryMode.MIN:
-                case BoundaryMode.MAX:
+                case ComparisonKind.SoleObjective:
+                case ComparisonKind.Penalty:
                 if(f.GetRankValue() > m.GetRankValue())
                     return 1;
                 else return 0;
-                case BoundaryMode.Constraint:
+                case ComparisonKind.Constraint:
                 if(f.IsPreferredByIndex(ref p, f, m, 1) == true)
                     return 1;
                 else return 0;

@@ -10,10 +10,10 @@ public sealed class SystematicSelection : SelectionOperator
         int n;
         int fnr=0;
         // Seed is used as the population size here.
-        int[] @int = new int[Context.Settings.Seed];
+        int[] @int = new int[Context.Settings.PopulationSize];
         double q = Context.Settings.Random.NextUniform();
         double or = 0.0;
-        for (n=0; n<Context.Settings.Seed; n++)
+        for (n=0; n<Context.Settings.PopulationSize; n++)
         {
             // Expected copies equal metric divided by mean; a single random offset q in [0,1)
             // spaces all picks one unit apart.
@@ -24,7 +24,7 @@ public sealed class SystematicSelection : SelectionOperator
                 @int[fnr++]=n;
             }
         }
-        for (n=0; n<Context.Settings.Seed; n++)
+        for (n=0; n<Context.Settings.PopulationSize; n++)
         {
             m[n] = @int[n];
         }

@@ -15,9 +15,9 @@ public sealed class TournamentSelection : SelectionOperator
         int i, j, k;
         int count = 0;
         int first, second;
-        int[] order = new int[Context.Settings.Seed];
-        int[] winners = new int[Context.Settings.Seed];
-        for (i = 0; i < Context.Settings.Seed; i++)
+        int[] order = new int[Context.Settings.PopulationSize];
+        int[] winners = new int[Context.Settings.PopulationSize];
+        for (i = 0; i < Context.Settings.PopulationSize; i++)
         {
             order[i] = i;
         }
@@ -25,9 +25,9 @@ public sealed class TournamentSelection : SelectionOperator
         // Seed picks in total.
         for (i = 0; i < tournamentSize; i++)
         {
-            Context.Settings.Random.Shuffle(order, Context.Settings.Seed);
+            Context.Settings.Random.Shuffle(order, Context.Settings.PopulationSize);
             j = 0;
-            while (j < Context.Settings.Seed)
+            while (j < Context.Settings.PopulationSize)
             {
                 first = order[j];
                 for (k = 1; k < tournamentSize; k++)
@@ -46,7 +46,7 @@ public sealed class TournamentSelection : SelectionOperator
                 j += tournamentSize;
             }
         }
-        for (i = 0; i < Context.Settings.Seed; i++)
+        for (i = 0; i < Context.Settings.PopulationSize; i++)
         {
             f[i] = winners[i];
         }

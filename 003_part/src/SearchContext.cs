@@ -16,7 +16,7 @@ public sealed class SearchContext
         this.generation = 0;
         this.populationSize = this.config.PopulationSize;
         this.evaluationCount = 0;
-        if (this.config.Mode == SearchMode.Evolutionary)
+        if (this.config.Mode == SearchMode.Single)
         {
             this.sampler = new ClassicSampler();
         }
@@ -39,7 +39,7 @@ public sealed class SearchContext
         this.generation = 0;
         this.populationSize = this.config.PopulationSize;
         this.evaluationCount = 0;
-        if (this.config.Mode == SearchMode.Evolutionary)
+        if (this.config.Mode == SearchMode.Single)
         {
             this.sampler = new ClassicSampler(ref config, items);
         }
@@ -84,28 +84,28 @@ public sealed class SearchConfig
 
     public SearchMode Mode { get { return this.Problem.ObjectiveMode; } set { this.Problem.ObjectiveMode = value; } }
     public int VariableCount { get { return this.Problem.VariableCount; } set { this.Problem.VariableCount = value; } }
-    public double Limit { get { return this.Problem.PenaltyWeight; } set { this.Problem.PenaltyWeight = value; } }
+    public double Limit { get { return this.Problem.BlockCapacity; } set { this.Problem.BlockCapacity = value; } }
     public VariableKind[] VariableKinds { get { return this.Problem.VariableKinds; } set { this.Problem.VariableKinds = value; } }
     public double[,] Bounds { get { return this.Problem.VariableRanges; } set { this.Problem.VariableRanges = value; } }
-    public int ConstraintCount { get { return this.Problem.PopulationSize; } set { this.Problem.PopulationSize = value; } }
+    public int ConstraintCount { get { return this.Problem.DeclaredObjectiveCount; } set { this.Problem.DeclaredObjectiveCount = value; } }
     public int ConstraintCapacity { get { return this.Problem.ObjectiveCount; } set { this.Problem.ObjectiveCount = value; } }
-    public Constraint[] Constraints { get { return this.Problem.OptimizationSenses; } set { this.Problem.OptimizationSenses = value; } }
+    public OptimizationSense[] Constraints { get { return this.Problem.OptimizationSenses; } set { this.Problem.OptimizationSenses = value; } }
     public int EqualityCount { get { return this.Problem.ConstraintCount; } set { this.Problem.ConstraintCount = value; } }
     public int EqualityCapacity { get { return this.Problem.AuxiliaryCount; } set { this.Problem.AuxiliaryCount = value; } }
-    public int PopulationSize { get { return this.Problem.Seed; } set { this.Problem.Seed = value; } }
-    public int MaxGenerations { get { return this.Problem.EvaluationCount; } set { this.Problem.EvaluationCount = value; } }
-    public double CrossoverRate { get { return this.Problem.Radius; } set { this.Problem.Radius = value; } }
+    public int PopulationSize { get { return this.Problem.PopulationSize; } set { this.Problem.PopulationSize = value; } }
+    public int MaxGenerations { get { return this.Problem.MaxGenerations; } set { this.Problem.MaxGenerations = value; } }
+    public double CrossoverRate { get { return this.Problem.ReplacementRate; } set { this.Problem.ReplacementRate = value; } }
     public EvaluationKind Termination { get { return this.Problem.Evaluation; } set { this.Problem.Evaluation = value; } }
-    public ComparerKind Scaling { get { return this.Problem.Mutation; } set { this.Problem.Mutation = value; } }
-    public int[] StopParameters { get { return this.Problem.Indices; } set { this.Problem.Indices = value; } }
+    public SelectionKind Scaling { get { return this.Problem.Selection; } set { this.Problem.Selection = value; } }
+    public int[] StopParameters { get { return this.Problem.SelectionParameters; } set { this.Problem.SelectionParameters = value; } }
     public double Tolerance { get { return this.Problem.CrossoverRate; } set { this.Problem.CrossoverRate = value; } }
-    public BoundsMode Selection { get { return this.Problem.Selection; } set { this.Problem.Selection = value; } }
-    public double[] SelectionParameters { get { return this.Problem.DistributionIndices; } set { this.Problem.DistributionIndices = value; } }
-    public double MutationRate { get { return this.Problem.Tolerance; } set { this.Problem.Tolerance = value; } }
-    public EncodingKind Crossover { get { return this.Problem.Encoding; } set { this.Problem.Encoding = value; } }
-    public ReplacementOperator Replacement { get { return this.Problem.Replacement; } set { this.Problem.Replacement = value; } }
-    public BoundaryMode Elitism { get { return this.Problem.Comparison; } set { this.Problem.Comparison = value; } }
-    public LocalSearchKind Initialization { get { return this.Problem.Initializer; } set { this.Problem.Initializer = value; } }
-    public int Seed { get { return this.Problem.ParentCount; } set { this.Problem.ParentCount = value; } }
-    public int OffspringCount { get { return this.Problem.Generation; } set { this.Problem.Generation = value; } }
+    public CrossoverKind Selection { get { return this.Problem.Crossover; } set { this.Problem.Crossover = value; } }
+    public double[] SelectionParameters { get { return this.Problem.CrossoverParameters; } set { this.Problem.CrossoverParameters = value; } }
+    public double MutationRate { get { return this.Problem.MutationRate; } set { this.Problem.MutationRate = value; } }
+    public MutationKind Crossover { get { return this.Problem.Mutation; } set { this.Problem.Mutation = value; } }
+    public FitnessScaling Replacement { get { return this.Problem.FitnessScaling; } set { this.Problem.FitnessScaling = value; } }
+    public ComparisonKind Elitism { get { return this.Problem.Comparison; } set { this.Problem.Comparison = value; } }
+    public LocalSearchKind Initialization { get { return this.Problem.LocalSearch; } set { this.Problem.LocalSearch = value; } }
+    public int Seed { get { return this.Problem.AuxiliaryOperatorCount; } set { this.Problem.AuxiliaryOperatorCount = value; } }
+    public int OffspringCount { get { return this.Problem.SeededCount; } set { this.Problem.SeededCount = value; } }
 }

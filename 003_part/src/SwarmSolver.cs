@@ -5,11 +5,10 @@ using ISolver = IBinPacker;
 using SearchMode = ObjectiveKind;
 using SearchResult = Solution;
 using StopRule = EvaluationKind;
-using ScalingMode = ComparerKind;
-using SelectionMode = BoundsMode;
-using CrossoverKind = EncodingKind;
-using ReplaceRule = ReplacementOperator;
-using ElitismMode = BoundaryMode;
+using ScalingMode = SelectionKind;
+using SelectionMode = CrossoverKind;
+using ReplaceRule = FitnessScaling;
+using ElitismMode = ComparisonKind;
 using InitMode = LocalSearchKind;
 
 /* this class is used for parameter optimization using a simple genetical algorithm */
@@ -226,7 +225,7 @@ internal sealed class SwarmSolver : ISolver, IDisposable
         double best = 0;
 
         this.config = new SearchConfig();
-        this.config.Mode = SearchMode.Evolutionary; // hardcoded for evolutionary algorithm
+        this.config.Mode = SearchMode.Single; // hardcoded for evolutionary algorithm
         this.config.VariableCount = itemCount;
         this.config.Limit = limit;
         this.config.VariableKinds = new VariableKind[this.config.VariableCount];
@@ -237,33 +236,33 @@ internal sealed class SwarmSolver : ISolver, IDisposable
 
         for (i = 0; i < this.config.VariableCount; i++)
         {
-            this.config.VariableKinds[i] = VariableKind.Continuous;
+            this.config.VariableKinds[i] = VariableKind.Real;
             this.config.Bounds[i, 0] = 0;
             this.config.Bounds[i, 1] = 1;
         }
 
         this.config.ConstraintCount = 1;
         this.config.ConstraintCapacity = this.config.ConstraintCount;
-        this.config.Constraints = new Constraint[this.config.ConstraintCapacity];
+        this.config.Constraints = new OptimizationSense[this.config.ConstraintCapacity];
         this.config.EqualityCount = 0;
         this.config.EqualityCapacity = this.config.EqualityCount;
         this.config.PopulationSize = 300;
         this.config.MaxGenerations = 200;
         this.config.CrossoverRate = 0.9;
-        this.config.Termination = StopRule.MaxGenerations;
-        this.config.Scaling = ScalingMode.Linear;
+        this.config.Termination = StopRule.Standard;
+        this.config.Scaling = ScalingMode.Tournament;
         this.config.StopParameters = new int[1];
         this.config.StopParameters[0] = 2;
         this.config.Tolerance = 0;
-        this.config.Selection = SelectionMode.Tournament;
+        this.config.Selection = SelectionMode.SimulatedBinary;
         this.config.SelectionParameters = new double[2];
         this.config.SelectionParameters[0] = 0.5;
         this.config.SelectionParameters[1] = 10;
         this.config.MutationRate = 0.1;
-        this.config.Crossover = CrossoverKind.Uniform;
+        this.config.Crossover = MutationKind.Permutation;
         this.config.Replacement = ReplaceRule.Generational;
-        this.config.Elitism = ElitismMode.None;
-        this.config.Initialization = InitMode.Random;
+        this.config.Elitism = ElitismMode.SoleObjective;
+        this.config.Initialization = InitMode.None;
         this.config.Seed = 0;
         this.config.OffspringCount = this.config.PopulationSize;
 
@@ -271,7 +270,7 @@ internal sealed class SwarmSolver : ISolver, IDisposable
         SearchResult evbestindividual = new SearchResult(ref this.config);
         SearchResult evawindividual = new SearchResult(ref this.config);
 
-        if (this.config.Mode == SearchMode.Evolutionary)
+        if (this.config.Mode == SearchMode.Single)
         {
             evbestindividual = search.NextResult();
             evbestindividual.Decode(ref this.config);

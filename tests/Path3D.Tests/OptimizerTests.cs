@@ -457,8 +457,8 @@ namespace Path3D.Tests
             var p = new OptimizationProblem
             {
                 VariableCount = 4,
-                PenaltyWeight = 10,
-                Encoding = EncodingKind.PD,
+                BlockCapacity = 10,
+                Mutation = MutationKind.Permutation,
                 VariableKinds = new[] { VariableKind.Real, VariableKind.Real, VariableKind.Real, VariableKind.Real },
                 VariableRanges = new double[,] { { 4, 4 }, { 5, 5 }, { 3, 3 }, { 6, 6 } },
             };
@@ -489,26 +489,26 @@ namespace Path3D.Tests
                 ObjectiveFunction = () => cost(values),
                 ObjectiveMode = ObjectiveKind.Single,
                 VariableCount = 3,
-                VariableKinds = new[] { VariableKind.Active, VariableKind.Active, VariableKind.Active },
+                VariableKinds = new[] { VariableKind.Real, VariableKind.Real, VariableKind.Real },
                 VariableRanges = new double[,] { { 0, 1 }, { 0, 1 }, { 0, 1 } },
                 EnabledFlags = new byte[] { 1, 1, 1 },
                 VariableValues = values,
                 LowerBounds = new double[] { -10, -10, -10 },
                 UpperBounds = new double[] { 10, 10, 10 },
                 Steps = new double[] { 0.001, 0.001, 0.001 },
-                Seed = size,
-                Generation = size,
-                PopulationSize = 1,
+                PopulationSize = size,
+                SeededCount = size,
+                DeclaredObjectiveCount = 1,
                 ObjectiveCount = 1,
-                OptimizationSenses = new Constraint[1],
-                Radius = 0.9,
-                Indices = new[] { 2 },
+                OptimizationSenses = new OptimizationSense[1],
+                ReplacementRate = 0.9,
+                SelectionParameters = new[] { 2 },
                 CrossoverRate = 0.9,
-                Selection = BoundsMode.Reflect,
-                DistributionIndices = new[] { 0.5, 10 },
-                Tolerance = 0.1,
-                Encoding = EncodingKind.Real,
-                Cache = new[] { 0.05, 0.05, 0.05 },
+                Crossover = CrossoverKind.SimulatedBinary,
+                CrossoverParameters = new[] { 0.5, 10 },
+                MutationRate = 0.1,
+                Mutation = MutationKind.Real,
+                MutationParameters = new[] { 0.05, 0.05, 0.05 },
             };
         }
 
@@ -517,7 +517,7 @@ namespace Path3D.Tests
         {
             OptimizationProblem p = Problem(10, Bowl);
             p.Evaluation = EvaluationKind.Stochastic;
-            p.Encoding = EncodingKind.Stochastic;
+            p.Mutation = MutationKind.Stochastic;
             var population = new Population(ref p, new[] { 0.5, 0.5, 0.5 });
             // The new population's candidates are its solutions, so the solutions are copied.
             for (int i = 0; i < 10; i++)
@@ -537,7 +537,7 @@ namespace Path3D.Tests
         {
             // Four equal candidates share one niche, so each keeps a quarter of its fitness.
             OptimizationProblem p = Problem(4, Bowl);
-            p.Weights = new[] { 1.0, 1.0 };
+            p.SharingParameters = new[] { 1.0, 1.0 };
             var population = new Population(ref p, new[] { 0.5, 0.5, 0.5 });
             foreach (Solution candidate in population.Candidates)
             {
@@ -553,8 +553,8 @@ namespace Path3D.Tests
         {
             // The cost is 0 at the start, so every candidate ranks 0.
             OptimizationProblem p = Problem(4, Bowl);
-            p.Replacement = ReplacementOperator.SigmaScaling;
-            p.Fitness = new[] { 2.0 };
+            p.FitnessScaling = FitnessScaling.SigmaScaling;
+            p.ScalingParameters = new[] { 2.0 };
             var population = new Population(ref p, new[] { 0.65, 0.4, 0.55 });
 
             population.AssignFitness();
@@ -567,9 +567,9 @@ namespace Path3D.Tests
             // Every candidate is searched and keeps the result whole. The cost is 1 at the
             // minimum, so the stop test on the relative spread can be met.
             OptimizationProblem p = Problem(2, v => 1 + Bowl(v));
-            p.Initializer = LocalSearchKind.Simplex;
-            p.ScaleFactor = 1;
-            p.MutationRate = 1;
+            p.LocalSearch = LocalSearchKind.Simplex;
+            p.LocalSearchRate = 1;
+            p.LocalSearchKeepRate = 1;
             p.MaxIterations = 5000;
             p.Precision = 1e-12;
             var population = new Population(ref p, new[] { 0.5, 0.5, 0.5 });
