@@ -291,19 +291,19 @@ internal sealed class BinPacker : IBinPacker, IDisposable
             }
             // Items are matched back by equal size: each gene value claims the first unused item
             // with exactly that size, so duplicate sizes are assigned in index order.
-            groupCount = bestSolution.GetGeneCount();
+            groupCount = bestSolution.GetBlockCount();
             for (group = 0; group < groupCount; group++)
             {
-                residues[group] = bestSolution.GetGeneScaled(group);
+                residues[group] = bestSolution.GetBlockRemaining(group);
                 if (group != 0)
                 {
-                    start = bestSolution.GetGeneIndex(group - 1) + 1;
+                    start = bestSolution.GetBlockEnd(group - 1) + 1;
                 }
                 else
                 {
                     start = 0;
                 }
-                for (index = start; index <= bestSolution.GetGeneIndex(group); index++)
+                for (index = start; index <= bestSolution.GetBlockEnd(group); index++)
                 {
                     for (i = 0; i < this.problem.VariableCount; i++)
                     {

@@ -80,7 +80,7 @@ public sealed class SearchSession
         }
 
         Population population = this.population;
-        population.ComputeAssignments();
+        population.SelectParents();
         // The parents are copied, so crossover and mutation leave the solutions they came from.
         for ( int i = 0; i < problem.PopulationSize; i++ )
         {
@@ -88,7 +88,7 @@ public sealed class SearchSession
         }
 
         population.CrossoverPairs();
-        population.ApplyFixedVariables();
+        population.MutateCandidates();
         population.EvaluateCandidates();
         population.ApplyLocalSearch();
         population.RankCandidates();
@@ -118,7 +118,7 @@ public sealed class SearchSession
                 for ( int v = 0; v < problem.VariableCount; v++ )
                 {
                     int i = 0;
-                    while ( i < problem.PopulationSize && Math.Abs ( population.Solutions[i].GetGenePlain ( v ) - best.GetGenePlain ( v ) ) <= problem.AuxiliaryThresholds[k] )
+                    while ( i < problem.PopulationSize && Math.Abs ( population.Solutions[i].GetGene ( v ) - best.GetGene ( v ) ) <= problem.AuxiliaryThresholds[k] )
                     {
                         i++;
                     }
@@ -162,7 +162,7 @@ public sealed class SearchSession
 
         RankedPopulation population = (RankedPopulation)this.population;
         int size = problem.PopulationSize;
-        population.ComputeAssignments();
+        population.SelectParents();
         population.Candidates = new RankedSolution[size];
         for ( int i = 0; i < size; i++ )
         {
@@ -170,7 +170,7 @@ public sealed class SearchSession
         }
 
         population.CrossoverPairs();
-        population.ApplyFixedVariables();
+        population.MutateCandidates();
         population.EvaluateCandidates();
         population.NegateValues ( 1 );
         for ( int i = 0; i < size; i++ )

@@ -263,7 +263,7 @@ public class Solution
     /// <summary>
     /// Picks the mutation that matches the encoding. Permutation encoding ignores the indices.
     /// </summary>
-    public void EncodeGenes(ref OptimizationProblem problem, int[] indices)
+    public void Mutate(ref OptimizationProblem problem, int[] indices)
     {
         switch (problem.Mutation)
         {
@@ -288,7 +288,7 @@ public class Solution
         }
     }
 
-    public void ResizeGenome(ref OptimizationProblem problem, int index)
+    public void MutateGene(ref OptimizationProblem problem, int index)
     {
         Genome.PolynomialMutateGene(ref problem, index);
     }
@@ -375,12 +375,8 @@ public class Solution
         Genome.SetGene(index, value);
     }
 
-    public void SetGeneRaw(int index, double value)
-    {
-        Genome.SetGene(index, value);
-    }
 
-    public void SetGeneDistance(ref OptimizationProblem problem, int index)
+    public void RandomizeGene(ref OptimizationProblem problem, int index)
     {
         // The gene is drawn from the variable's own range in VariableRanges, not from the bounds
         // used by DecodeVariables.
@@ -393,17 +389,17 @@ public class Solution
         Genome.SetGene(index, value);
     }
 
-    public int GetGeneCount()
+    public int GetBlockCount()
     {
         return Genome.GetBlockCount();
     }
 
-    public double GetGeneScaled(int index)
+    public double GetBlockRemaining(int index)
     {
         return Genome.GetBlockRemaining(index);
     }
 
-    public int GetGeneIndex(int index)
+    public int GetBlockEnd(int index)
     {
         return Genome.GetBlockEnd(index);
     }
@@ -448,31 +444,6 @@ public class Solution
     public void Decode(ref SearchConfig config)
     {
         Evaluate(ref config.Problem);
-    }
-
-    public double GetValue(int index)
-    {
-        return GetGene(index);
-    }
-
-    public double GetFitness()
-    {
-        return GetRankValue();
-    }
-
-    public int GetGroupCount()
-    {
-        return GetGeneCount();
-    }
-
-    public double GetGroupFitness(int index)
-    {
-        return GetGeneScaled(index);
-    }
-
-    public int GetGroupEnd(int index)
-    {
-        return GetGeneIndex(index);
     }
 
     public void SetGenes(ref OptimizationProblem problem, double[] genes)
@@ -640,10 +611,6 @@ public class Solution
         return result;
     }
 
-    public double GetGenePlain(int index)
-    {
-        return Genome.GetGene(index);
-    }
 
     public void SetGenePlain(int index, double value)
     {
@@ -695,10 +662,10 @@ public abstract class CrossoverOperator
         int index = 0;
         while (index < problem.VariableCount)
         {
-            distances[0] = distances[0] + (first.GetGenePlain(index) - firstChild.GetGenePlain(index)) * (first.GetGenePlain(index) - firstChild.GetGenePlain(index));
-            distances[1] = distances[1] + (first.GetGenePlain(index) - secondChild.GetGenePlain(index)) * (first.GetGenePlain(index) - secondChild.GetGenePlain(index));
-            distances[2] = distances[2] + (second.GetGenePlain(index) - firstChild.GetGenePlain(index)) * (second.GetGenePlain(index) - firstChild.GetGenePlain(index));
-            distances[3] = distances[3] + (second.GetGenePlain(index) - secondChild.GetGenePlain(index)) * (second.GetGenePlain(index) - secondChild.GetGenePlain(index));
+            distances[0] = distances[0] + (first.GetGene(index) - firstChild.GetGene(index)) * (first.GetGene(index) - firstChild.GetGene(index));
+            distances[1] = distances[1] + (first.GetGene(index) - secondChild.GetGene(index)) * (first.GetGene(index) - secondChild.GetGene(index));
+            distances[2] = distances[2] + (second.GetGene(index) - firstChild.GetGene(index)) * (second.GetGene(index) - firstChild.GetGene(index));
+            distances[3] = distances[3] + (second.GetGene(index) - secondChild.GetGene(index)) * (second.GetGene(index) - secondChild.GetGene(index));
             index++;
         }
 
@@ -714,7 +681,7 @@ public abstract class CrossoverOperator
                 index = 0;
                 while (index < problem.VariableCount)
                 {
-                    first.SetGene(index, firstChild.GetGenePlain(index));
+                    first.SetGene(index, firstChild.GetGene(index));
                     index++;
                 }
             }
@@ -723,7 +690,7 @@ public abstract class CrossoverOperator
                 index = 0;
                 while (index < problem.VariableCount)
                 {
-                    second.SetGene(index, secondChild.GetGenePlain(index));
+                    second.SetGene(index, secondChild.GetGene(index));
                     index++;
                 }
             }
@@ -735,7 +702,7 @@ public abstract class CrossoverOperator
                 index = 0;
                 while (index < problem.VariableCount)
                 {
-                    first.SetGene(index, secondChild.GetGenePlain(index));
+                    first.SetGene(index, secondChild.GetGene(index));
                     index++;
                 }
             }
@@ -744,7 +711,7 @@ public abstract class CrossoverOperator
                 index = 0;
                 while (index < problem.VariableCount)
                 {
-                    second.SetGene(index, firstChild.GetGenePlain(index));
+                    second.SetGene(index, firstChild.GetGene(index));
                     index++;
                 }
             }
@@ -937,19 +904,19 @@ public sealed class SimulatedBinaryCrossover : CrossoverOperator
             {
                 // Genes that already differ by less than 1e-10 are left alone, as are genes that
                 // lose the per-variable draw.
-                if (problem.Random.NextBernoulli(variableProbability) && System.Math.Abs(firstChild.GetGenePlain(index) - secondChild.GetGenePlain(index)) >= 0.0000000001)
+                if (problem.Random.NextBernoulli(variableProbability) && System.Math.Abs(firstChild.GetGene(index) - secondChild.GetGene(index)) >= 0.0000000001)
                 {
                     lowerBound = problem.VariableRanges[index, 0];
                     upperBound = problem.VariableRanges[index, 1];
-                    if (secondChild.GetGenePlain(index) > firstChild.GetGenePlain(index))
+                    if (secondChild.GetGene(index) > firstChild.GetGene(index))
                     {
-                        smaller = firstChild.GetGenePlain(index);
-                        larger = secondChild.GetGenePlain(index);
+                        smaller = firstChild.GetGene(index);
+                        larger = secondChild.GetGene(index);
                     }
                     else
                     {
-                        smaller = secondChild.GetGenePlain(index);
-                        larger = firstChild.GetGenePlain(index);
+                        smaller = secondChild.GetGene(index);
+                        larger = firstChild.GetGene(index);
                     }
                     if (smaller - lowerBound > upperBound - larger)
                     {

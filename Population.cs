@@ -548,7 +548,7 @@ public class Population
     {
         
     }
-    public void ComputeAssignments()
+    public void SelectParents()
     {
         this.Comparer.Select(ref this.Settings, this.Assignments);
     }
@@ -564,11 +564,11 @@ public class Population
             }
         }
     }
-    public void ApplyFixedVariables()
+    public void MutateCandidates()
     {
         for (int i = 0; i < this.Settings.PopulationSize; i++)
         {
-            this.Candidates[i].EncodeGenes(ref this.Settings, this.FixedVariables);
+            this.Candidates[i].Mutate(ref this.Settings, this.FixedVariables);
         }
     }
     public int ApplyLocalSearch()
@@ -598,7 +598,7 @@ public class Population
                     {
                         for (geneIndex = 0; geneIndex < Settings.VariableCount; geneIndex++)
                         {
-                            improved.SetGene(geneIndex, Candidates[i].GetGenePlain(geneIndex));
+                            improved.SetGene(geneIndex, Candidates[i].GetGene(geneIndex));
                         }
                         this.Candidates[i] = improved;
                     }
@@ -1136,8 +1136,8 @@ public class Population
                 {
                     // Every solution and candidate receives the best solution's value for this
                     // variable. Fixing therefore requires BestSolution to be set.
-                    this.Solutions[i].SetGeneRaw(variable, this.BestSolution.GetGenePlain(variable));
-                    this.Candidates[i].SetGeneRaw(variable, this.BestSolution.GetGenePlain(variable));
+                    this.Solutions[i].SetGene(variable, this.BestSolution.GetGene(variable));
+                    this.Candidates[i].SetGene(variable, this.BestSolution.GetGene(variable));
                 }
             }
         }
@@ -1152,8 +1152,8 @@ public class Population
         {
             for (int i = 0; i < this.Settings.PopulationSize; i++)
             {
-                this.Solutions[i].SetGeneDistance(ref Settings, variable);
-                this.Candidates[i].SetGeneDistance(ref Settings, variable);
+                this.Solutions[i].RandomizeGene(ref Settings, variable);
+                this.Candidates[i].RandomizeGene(ref Settings, variable);
             }
         }
     }
@@ -1179,8 +1179,8 @@ public class Population
                 double distance = 0;
                 for (int k = 0; k < this.Settings.VariableCount; k++)
                 {
-                    double geneI = this.Candidates[i].GetGenePlain(k);
-                    double geneJ = this.Candidates[j].GetGenePlain(k);
+                    double geneI = this.Candidates[i].GetGene(k);
+                    double geneJ = this.Candidates[j].GetGene(k);
                     distance += (geneI - geneJ) * (geneI - geneJ);
                 }
                 distance = Math.Sqrt(distance);
@@ -1242,7 +1242,7 @@ public class Population
                 int pick = this.Settings.Random.NextInt(0, this.Settings.PopulationSize);
                 for (int k = 0; k < this.Settings.VariableCount; k++)
                 {
-                    distance += (replacements[pick].GetGenePlain(k) - this.Candidates[i].GetGenePlain(k)) * (replacements[pick].GetGenePlain(k) - this.Candidates[i].GetGenePlain(k));
+                    distance += (replacements[pick].GetGene(k) - this.Candidates[i].GetGene(k)) * (replacements[pick].GetGene(k) - this.Candidates[i].GetGene(k));
                 }
                 if (distance < bestDistance)
                 {
@@ -1451,8 +1451,8 @@ public sealed class RankedPopulation : Population
                     previous = members[k - 1];
                     // Each gap is divided by 1+MinMetric, which holds the maximum of the negated
                     // objective. This is zero-safe only when that value is not -1.
-                    nextValue = items[next].GetObjective(objective) / (1 + this.MinMetric[objective]);
-                    previousValue = items[previous].GetObjective(objective) / (1 + this.MinMetric[objective]);
+                    nextValue = items[next].GetRankValue(objective) / (1 + this.MinMetric[objective]);
+                    previousValue = items[previous].GetRankValue(objective) / (1 + this.MinMetric[objective]);
                     distances[current] += Math.Abs(nextValue - previousValue);
                 }
             }
@@ -1483,17 +1483,17 @@ public sealed class RankedPopulation : Population
             int left, right, temp;
             // Pivot is the last element of the half-open range [low, high). Equal values may move
             // to either side.
-            double pivot = items[order[high - 1]].GetObjective(objective);
+            double pivot = items[order[high - 1]].GetRankValue(objective);
             left = low - 1;
             right = high - 1;
             while (true)
             {
-            	while  (left < high - 1 && items[order[left = left + 1]].GetObjective(objective) < pivot)
+            	while  (left < high - 1 && items[order[left = left + 1]].GetRankValue(objective) < pivot)
                 {
                 }
             	// The lower guard is 0, not low, so scanning can cross below low. The later left
             	// >= right check stops the pass.
-            	while  (right > 0 && items[order[right = right - 1]].GetObjective(objective) > pivot)
+            	while  (right > 0 && items[order[right = right - 1]].GetRankValue(objective) > pivot)
                 {
                 }
             	if  (left >= right)
@@ -1573,31 +1573,31 @@ public sealed class RankedPopulation : Population
         {
             // "Min" tracks the best value in the objective's sense: the largest for Maximize and
             // the smallest for Minimize. "Max" tracks the worst.
-            this.MinValue[objective] = this.MaxValue[objective] = items[0].GetSlack(objective);
-            this.MeanValue[objective] = weight * items[0].GetSlack(objective);
+            this.MinValue[objective] = this.MaxValue[objective] = items[0].GetObjective(objective);
+            this.MeanValue[objective] = weight * items[0].GetObjective(objective);
             for (i = 1; i < count; i++)
             {
-                this.MeanValue[objective] += weight * items[i].GetSlack(objective);
+                this.MeanValue[objective] += weight * items[i].GetObjective(objective);
                 if (this.Settings.OptimizationSenses[objective] == OptimizationSense.Maximize)
                 {
-                    if (items[i].GetSlack(objective) > this.MinValue[objective])
+                    if (items[i].GetObjective(objective) > this.MinValue[objective])
                     {
-                        this.MinValue[objective] = items[i].GetSlack(objective);
+                        this.MinValue[objective] = items[i].GetObjective(objective);
                     }
-                    if (items[i].GetSlack(objective) < this.MaxValue[objective])
+                    if (items[i].GetObjective(objective) < this.MaxValue[objective])
                     {
-                        this.MaxValue[objective] = items[i].GetSlack(objective);
+                        this.MaxValue[objective] = items[i].GetObjective(objective);
                     }
                 }
                 if (this.Settings.OptimizationSenses[objective] == OptimizationSense.Minimize)
                 {
-                    if (items[i].GetSlack(objective) < this.MinValue[objective])
+                    if (items[i].GetObjective(objective) < this.MinValue[objective])
                     {
-                        this.MinValue[objective] = items[i].GetSlack(objective);
+                        this.MinValue[objective] = items[i].GetObjective(objective);
                     }
-                    if (items[i].GetSlack(objective) > this.MaxValue[objective])
+                    if (items[i].GetObjective(objective) > this.MaxValue[objective])
                     {
-                        this.MaxValue[objective] = items[i].GetSlack(objective);
+                        this.MaxValue[objective] = items[i].GetObjective(objective);
                     }
                 }
             }
@@ -1632,22 +1632,22 @@ public sealed class RankedPopulation : Population
         weight = 1 / (1.0 * count);
         for (objective = 0; objective < this.Settings.ObjectiveCount; objective++)
         {
-            this.MinMetric[objective] = this.MaxMetric[objective] = items[0].GetObjective(objective);
-            this.MeanMetric[objective] = weight * items[0].GetObjective(objective);
-            this.VarianceMetric[objective] = weight * items[0].GetObjective(objective) * items[0].GetObjective(objective);
+            this.MinMetric[objective] = this.MaxMetric[objective] = items[0].GetRankValue(objective);
+            this.MeanMetric[objective] = weight * items[0].GetRankValue(objective);
+            this.VarianceMetric[objective] = weight * items[0].GetRankValue(objective) * items[0].GetRankValue(objective);
             for (i = 1; i < count; i++)
             {
-                this.MeanMetric[objective] += weight * items[i].GetObjective(objective);
-                this.VarianceMetric[objective] += weight * items[i].GetObjective(objective) * items[i].GetObjective(objective);
+                this.MeanMetric[objective] += weight * items[i].GetRankValue(objective);
+                this.VarianceMetric[objective] += weight * items[i].GetRankValue(objective) * items[i].GetRankValue(objective);
                 // Values have already been negated by NegateValues, so larger is always better.
                 // MinMetric holds the maximum and MaxMetric the minimum.
-                if (items[i].GetObjective(objective) > this.MinMetric[objective])
+                if (items[i].GetRankValue(objective) > this.MinMetric[objective])
                 {
-                    this.MinMetric[objective] = items[i].GetObjective(objective);
+                    this.MinMetric[objective] = items[i].GetRankValue(objective);
                 }
-                if (items[i].GetObjective(objective) < this.MaxMetric[objective])
+                if (items[i].GetRankValue(objective) < this.MaxMetric[objective])
                 {
-                    this.MaxMetric[objective] = items[i].GetObjective(objective);
+                    this.MaxMetric[objective] = items[i].GetRankValue(objective);
                 }
             }
             this.VarianceMetric[objective] = this.VarianceMetric[objective] - this.MeanMetric[objective] * this.MeanMetric[objective];
@@ -1685,28 +1685,19 @@ public sealed class RankedPopulation : Population
             {
                 for (i = 0; i < count; i++)
                 {
-                    items[i].SetObjective(objective, items[i].GetSlack(objective));
+                    items[i].SetRankValue(objective, items[i].GetObjective(objective));
                 }
             }
             else
             {
                 for (i = 0; i < count; i++)
                 {
-                    items[i].SetObjective(objective, -items[i].GetSlack(objective));
+                    items[i].SetRankValue(objective, -items[i].GetObjective(objective));
                 }
             }
         }
     }
-    // SearchContext (003) calls the ranking and the crowding step by these names.
-    public void SetGeneration(int source)
-    {
-        this.AssignDominanceRanks(source);
-    }
-    public void SetStall(int source)
-    {
-        this.AssignCrowdingDistances(source);
-    }
-    public double GetSolutionObjective(int index)
+    public double GetCrowdingDistance(int index)
     {
         return this.CombinedSolutions[index].GetCrowdingDistance();
     }

@@ -128,19 +128,19 @@ public sealed class RankedSolution : Solution
             return false;
     }
 
-    public void SetObjective(int m, double v)
+    public void SetRankValue(int m, double v)
     {
         RankValues[m] = v;
     }
-    public void SetSlack(int m, double v)
+    public void SetObjective(int m, double v)
     {
         Objectives[m] = v;
     }
-    public double GetObjective(int m)
+    public double GetRankValue(int m)
     {
         return RankValues[m];
     }
-    public double GetSlack(int m)
+    public double GetObjective(int m)
     {
         return Objectives[m];
     }

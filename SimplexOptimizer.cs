@@ -43,7 +43,7 @@ public sealed class SimplexOptimizer : OptimizerBase
                 double sum = 0d;
                 for (i = 0; i < vertexCount; i++)
                 {
-                    sum += vertices[i].GetGenePlain(o);
+                    sum += vertices[i].GetGene(o);
                 }
                 // Sums are packed by free-variable index j, not by variable index o, which
                 // TryPoint relies on.
@@ -105,7 +105,7 @@ public sealed class SimplexOptimizer : OptimizerBase
             double val;
             if(mask[o]==0)
             {
-                val = storedVariables[j++]*s-vertices[worst].GetGenePlain(o)*r;
+                val = storedVariables[j++]*s-vertices[worst].GetGene(o)*r;
                 // Variable kind 0 is rounded half up, then clamped into its range.
                 if (Problem.VariableKinds[o]==0) val = Math.Floor(val+0.5);
                 if (val>Problem.VariableRanges[o, 1]) val = Problem.VariableRanges[o, 1];
@@ -115,7 +115,7 @@ public sealed class SimplexOptimizer : OptimizerBase
             else
             {
                 // Masked variables keep the worst vertex's value unchanged.
-                val = vertices[worst].GetGenePlain(o);
+                val = vertices[worst].GetGene(o);
                 c.SetGene(o, val);
             }
         }
@@ -162,7 +162,7 @@ public sealed class SimplexOptimizer : OptimizerBase
             vertices[j] = new Solution(ref Problem, a);
             if (mask[o] == 0)
             {
-                vertices[j].ResizeGenome(ref Problem, o);
+                vertices[j].MutateGene(ref Problem, o);
                 vertices[j++].Evaluate(ref Problem);
             }
         }
@@ -196,7 +196,7 @@ public sealed class SimplexOptimizer : OptimizerBase
                         {
                             for (j=0; j<Problem.VariableCount; j++)
                             {
-                                val = 0.5*(vertices[o].GetGenePlain(j)+vertices[best].GetGenePlain(j));
+                                val = 0.5*(vertices[o].GetGene(j)+vertices[best].GetGene(j));
                                 if (Problem.VariableKinds[j]==0) val = Math.Floor(val+0.5);
                                 if (val>Problem.VariableRanges[j, 1]) val = Problem.VariableRanges[j, 1];
                                 else if (val<Problem.VariableRanges[j, 0]) val = Problem.VariableRanges[j, 0];

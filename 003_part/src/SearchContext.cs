@@ -23,8 +23,8 @@ public sealed class SearchContext
         else
         {
             this.sampler = new ExtendedSampler();
-            ((ExtendedSampler)this.sampler).SetGeneration(0);
-            ((ExtendedSampler)this.sampler).SetStall(0);
+            ((ExtendedSampler)this.sampler).AssignDominanceRanks(0);
+            ((ExtendedSampler)this.sampler).AssignCrowdingDistances(0);
         }
         this.session = new SearchSession(this.config.Problem, this.sampler);
     }
@@ -46,8 +46,8 @@ public sealed class SearchContext
         else
         {
             this.sampler = new ExtendedSampler();
-            ((ExtendedSampler)this.sampler).SetGeneration(0);
-            ((ExtendedSampler)this.sampler).SetStall(0);
+            ((ExtendedSampler)this.sampler).AssignDominanceRanks(0);
+            ((ExtendedSampler)this.sampler).AssignCrowdingDistances(0);
         }
         this.session = new SearchSession(this.config.Problem, this.sampler);
     }

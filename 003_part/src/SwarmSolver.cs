@@ -277,11 +277,11 @@ internal sealed class SwarmSolver : ISolver, IDisposable
 
             for (i = 0; i < this.config.VariableCount; i++)
             {
-                bestValues[i] = evbestindividual.GetValue(i);
+                bestValues[i] = evbestindividual.GetGene(i);
                 assigned[i] = false;
             }
 
-            best = evbestindividual.GetFitness();
+            best = evbestindividual.GetRankValue();
 
             while (search.Advance())
             {
@@ -292,7 +292,7 @@ internal sealed class SwarmSolver : ISolver, IDisposable
 
                 evawindividual = search.NextResult();
                 evawindividual.Decode(ref this.config);
-                current = evawindividual.GetFitness();
+                current = evawindividual.GetRankValue();
 
                 if (current > best)
                 {
@@ -301,28 +301,28 @@ internal sealed class SwarmSolver : ISolver, IDisposable
 
                     for (i = 0; i < this.config.VariableCount; i++)
                     {
-                        bestValues[i] = evawindividual.GetValue(i);
+                        bestValues[i] = evawindividual.GetGene(i);
                     }
                 }
 
                 if (stopRequest > 0) break;
             }
 
-            resultCount = evbestindividual.GetGroupCount();
+            resultCount = evbestindividual.GetBlockCount();
             for (j = 0; j < resultCount; j++)
             {
-                results[j] = evbestindividual.GetGroupFitness(j);
+                results[j] = evbestindividual.GetBlockRemaining(j);
 
                 if (j != 0)
                 {
-                    l = evbestindividual.GetGroupEnd(j - 1) + 1;
+                    l = evbestindividual.GetBlockEnd(j - 1) + 1;
                 }
                 else
                 {
                     l = 0;
                 }
 
-                for (k = l; k <= evbestindividual.GetGroupEnd(j); k++)
+                for (k = l; k <= evbestindividual.GetBlockEnd(j); k++)
                 {
                     for (i = 0; i < this.config.VariableCount; i++)
                     {
