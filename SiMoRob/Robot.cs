@@ -64,15 +64,9 @@ namespace SiMoRob
             }
         }
 
-        // IRobot: the program's names for the members below. Setting q moves the links.
+        // IRobot's joint vector and key. Setting q moves the links.
         public MathNet.Numerics.LinearAlgebra.Double.DenseVector q { get { return get_q(); } set { set_q(value); } }
         public string LicenseKey { get { return GetStatus(); } set { SetKey(value); } }
-        public MathNet.Numerics.LinearAlgebra.Double.DenseVector kine(MathNet.Numerics.LinearAlgebra.Double.DenseVector q) { return ComputeTaskState(q); }
-        public int kine(MathNet.Numerics.LinearAlgebra.Double.DenseVector q, MathNet.Numerics.LinearAlgebra.Double.DenseVector qd, MathNet.Numerics.LinearAlgebra.Double.DenseVector qdd, ref MathNet.Numerics.LinearAlgebra.Double.DenseVector X, ref MathNet.Numerics.LinearAlgebra.Double.DenseVector XP, ref MathNet.Numerics.LinearAlgebra.Double.DenseVector XPP) { return ComputeTaskKinematics(q, qd, qdd, ref X, ref XP, ref XPP); }
-        public MathNet.Numerics.LinearAlgebra.Double.DenseVector inv_kine(MathNet.Numerics.LinearAlgebra.Double.DenseVector pose) { return InverseKinematics(pose); }
-        public int inv_kine(MathNet.Numerics.LinearAlgebra.Double.DenseVector pose, MathNet.Numerics.LinearAlgebra.Double.DenseVector v, MathNet.Numerics.LinearAlgebra.Double.DenseVector a, ref MathNet.Numerics.LinearAlgebra.Double.DenseVector q, ref MathNet.Numerics.LinearAlgebra.Double.DenseVector qd, ref MathNet.Numerics.LinearAlgebra.Double.DenseVector qdd) { return ResolveJointRates(pose, v, a, ref q, ref qd, ref qdd); }
-        public MathNet.Numerics.LinearAlgebra.Double.DenseVector torque(MathNet.Numerics.LinearAlgebra.Double.DenseVector q, MathNet.Numerics.LinearAlgebra.Double.DenseVector qd, MathNet.Numerics.LinearAlgebra.Double.DenseVector qdd) { return ComputeInverseDynamicsB(q, qd, qdd); }
-        public MathNet.Numerics.LinearAlgebra.Double.DenseVector power(MathNet.Numerics.LinearAlgebra.Double.DenseVector q, MathNet.Numerics.LinearAlgebra.Double.DenseVector qd, MathNet.Numerics.LinearAlgebra.Double.DenseVector qdd) { return ComputeInverseDynamics(q, qd, qdd); }
 
         public Robot(
             MathNet.Numerics.LinearAlgebra.Double.DenseMatrix L,
@@ -91,7 +85,7 @@ namespace SiMoRob
         //
         //	Cinematica directa
         //
-        public MathNet.Numerics.LinearAlgebra.Double.DenseVector ComputeTaskState(
+        public MathNet.Numerics.LinearAlgebra.Double.DenseVector kine(
             MathNet.Numerics.LinearAlgebra.Double.DenseVector br)
         {
             // Without a key the method returns a zero 6-vector instead of failing, so callers
@@ -126,12 +120,12 @@ namespace SiMoRob
             X[5] = euler[2];
 
             return X;
-        }//ComputeTaskState()
+        }//kine()
         
         //
         //  Cinematica directa
         //
-        public int ComputeTaskKinematics(
+        public int kine(
             MathNet.Numerics.LinearAlgebra.Double.DenseVector br,
             MathNet.Numerics.LinearAlgebra.Double.DenseVector brp,
             MathNet.Numerics.LinearAlgebra.Double.DenseVector brpp,
@@ -151,22 +145,22 @@ namespace SiMoRob
                     4);
 
             // The joint state is stored before the Jacobian calls so they use this configuration.
-            // ComputeTaskState assigns q = br again, which leaves it unchanged.
+            // kine(q) assigns q = br again, which leaves it unchanged.
             q = br;
             qp = brp;
             qpp = brpp;
-            X = ComputeTaskState(br);
+            X = kine(br);
             XP = this.jacobian() * brp;
             // Task acceleration is Jdot*qp + J*qpp.
             XPP = jacobian_dot() * brp + this.jacobian() * brpp; // Aceleracion
 
             return 0;
-        }//ComputeTaskKinematics()
+        }//kine()
 
         //
         //	Cinematica Inversa
         //
-        public MathNet.Numerics.LinearAlgebra.Double.DenseVector InverseKinematics(
+        public MathNet.Numerics.LinearAlgebra.Double.DenseVector inv_kine(
             MathNet.Numerics.LinearAlgebra.Double.DenseVector br)
         {
             if (!this.checkAuth())
@@ -189,7 +183,7 @@ namespace SiMoRob
             angulos[2] = br[2];
 
             // The target pose is translation, then rotation about z by br[5], y by br[4] and x by
-            // br[3]. This uses the same index layout as the output of ComputeTaskState.
+            // br[3]. This uses the same index layout as the output of kine.
             Tdes =
                 GlobalMembersHomogen.trans(angulos)
                 * GlobalMembersHomogen.rotz(br[5])
@@ -202,12 +196,12 @@ namespace SiMoRob
             q = X;
 
             return X;
-        }//InverseKinematics()
+        }//inv_kine()
 
         //
         //  Cinematica Inversa
         //
-        public int ResolveJointRates(
+        public int inv_kine(
             MathNet.Numerics.LinearAlgebra.Double.DenseVector br,
             MathNet.Numerics.LinearAlgebra.Double.DenseVector brp,
             MathNet.Numerics.LinearAlgebra.Double.DenseVector brpp,
@@ -220,8 +214,8 @@ namespace SiMoRob
                 return -1;
             }
 
-            // InverseKinematics also stores q, which the Jacobian below relies on.
-            X = InverseKinematics(br);
+            // inv_kine(pose) also stores q, which the Jacobian below relies on.
+            X = inv_kine(br);
 
             // Inverting the Jacobian requires it to be square; close to a singular pose the
             // resulting rates grow very large.
@@ -236,7 +230,7 @@ namespace SiMoRob
             XPP = J * (brpp - this.jacobian_dot() * XP);
 
             return 0;
-        }//ResolveJointRates()
+        }//inv_kine()
 
         /// <summary>
         /// Calcula las potencias en los motores (par por velocidad) con el
@@ -465,7 +459,7 @@ namespace SiMoRob
         /// <param name="qpp">vector de aceleracion (angular) [rad/s2]</param>
         /// <returns></returns>
         public MathNet.Numerics.LinearAlgebra.Double.DenseVector
-            ComputeInverseDynamics(
+            power(
             MathNet.Numerics.LinearAlgebra.Double.DenseVector q,
             MathNet.Numerics.LinearAlgebra.Double.DenseVector qp,
             MathNet.Numerics.LinearAlgebra.Double.DenseVector qpp)
@@ -486,7 +480,7 @@ namespace SiMoRob
             MathNet.Numerics.LinearAlgebra.Double.DenseVector n = zeros;
 
             return potencias_newton_euler(q, qp, qpp, f, n);
-        }//ComputeInverseDynamics()
+        }//power()
 
         /// <summary>
         /// Calcula los pares (esfuerzos) en los motores con el algoritmo
@@ -499,13 +493,13 @@ namespace SiMoRob
         /// <param name="qpp">vector de aceleracion (angular) [rad/s2]</param>
         /// <returns></returns>
         public MathNet.Numerics.LinearAlgebra.Double.DenseVector
-            ComputeInverseDynamicsB(
+            torque(
             MathNet.Numerics.LinearAlgebra.Double.DenseVector q,
             MathNet.Numerics.LinearAlgebra.Double.DenseVector qp,
             MathNet.Numerics.LinearAlgebra.Double.DenseVector qpp)
         {
             // When locked it returns a zero 6-vector. When unlocked it returns motor efforts,
-            // whereas ComputeInverseDynamics returns powers.
+            // whereas power returns powers.
             if (!this.checkAuth())
             {
                 return new MathNet.Numerics.LinearAlgebra.Double.DenseVector(6);
@@ -518,6 +512,6 @@ namespace SiMoRob
             MathNet.Numerics.LinearAlgebra.Double.DenseVector n = zeros;
 
             return pares_newton_euler(q, qp, qpp, f, n);
-        }//ComputeInverseDynamicsB()
+        }//torque()
     }
 }
