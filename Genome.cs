@@ -155,7 +155,7 @@ public sealed class Genome {
         for (int i = 0; i < problem.VariableCount; i++) {
             if (problem.ObjectiveMode == ObjectiveKind.Single && flags[i] == 0 || problem.ObjectiveMode == ObjectiveKind.Multi) {
                 if (problem.Random.NextBernoulli(problem.MutationRate)) {
-                    // The step is scaled per gene by Cache[i], so Cache needs one entry per
+                    // The step is scaled per gene by MutationParameters[i], so MutationParameters needs one entry per
                     // variable here, unlike the polynomial methods.
                     genes[i] += problem.MutationParameters[i] * problem.Random.NextRange(-1.0, 1.0);
                     // Rounding happens before clamping, so an integer gene still ends up inside
@@ -184,7 +184,7 @@ public sealed class Genome {
         double u, v, r1, r2, delta, x;
         int mu;
 
-        // With no cache the distribution index defaults to 20; otherwise Cache[0] is truncated to
+        // With no cache the distribution index defaults to 20; otherwise MutationParameters[0] is truncated to
         // an int.
         if (problem.MutationParameters == null) { mu = 20; }
         else { mu = (int)problem.MutationParameters[0]; }
@@ -257,7 +257,7 @@ public sealed class Genome {
     public void PolynomialMutateGene(ref OptimizationProblem problem, int f) {
         double u, v, r1, r2, delta, x;
 
-        // Unlike PolynomialMutateGenes there is no default here, so Cache must be set before
+        // Unlike PolynomialMutateGenes there is no default here, so MutationParameters must be set before
         // calling.
         int mu = (int)problem.MutationParameters[0];
         u = problem.VariableRanges[f, 0];
@@ -383,12 +383,12 @@ public sealed class Genome {
         for (j = 0; j < problem.VariableCount; j++) {
             delta = d;
             d += genes[j];
-            // Genes are summed in order until the total passes PenaltyWeight. The gene that
+            // Genes are summed in order until the total passes BlockCapacity. The gene that
             // overflows is handed to the next block, which is why j is stepped back before
             // blockEnd is recorded.
             if (d > problem.BlockCapacity) {
                 // After j-- the loop's j++ starts the next block at the gene that overflowed. A
-                // single gene larger than PenaltyWeight has no block to go back to: it forms one
+                // single gene larger than BlockCapacity has no block to go back to: it forms one
                 // by itself, over-full by its excess.
                 if (delta != 0.0) {
                     j--;
@@ -396,7 +396,7 @@ public sealed class Genome {
                     delta = d;
                 }
                 blockEnd[i] = j;
-                // blockRemaining is the unused capacity. With PenaltyWeight = 10 and genes 4, 5,
+                // blockRemaining is the unused capacity. With BlockCapacity = 10 and genes 4, 5,
                 // 3, the first block holds 4 and 5, ends at index 1 and has 10 - 9 = 1 remaining.
                 blockRemaining[i] = problem.BlockCapacity - delta;
                 i++;

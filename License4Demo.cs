@@ -70,7 +70,7 @@ public sealed class SearchSession
 
     /// <summary>
     /// Breeds one generation of the single-objective population. Returns false, and breeds
-    /// nothing, once EvaluationCount generations have run.
+    /// nothing, once MaxGenerations generations have run.
     /// </summary>
     public bool NextGeneration ( )
     {
@@ -103,10 +103,10 @@ public sealed class SearchSession
     }
 
     /// <summary>
-    /// Each auxiliary operator compares the population with its Bias. Migration fixes every
-    /// variable whose genes all lie within Bias of the best solution's, so that mutation moves only
+    /// Each auxiliary operator compares the population with its AuxiliaryThresholds. Migration fixes every
+    /// variable whose genes all lie within AuxiliaryThresholds of the best solution's, so that mutation moves only
     /// the others. Restart redraws every variable, keeping the best solution, when the best rank
-    /// value has risen by no more than Bias since the previous check.
+    /// value has risen by no more than AuxiliaryThresholds since the previous check.
     /// </summary>
     private void ApplyAuxiliaryOperators ( Population population )
     {
@@ -151,7 +151,7 @@ public sealed class SearchSession
     /// <summary>
     /// Breeds one generation of the multi-objective population: parents and offspring are pooled
     /// and sorted into Pareto fronts, and whole fronts survive, the last one cut by crowding
-    /// distance. Returns false, and breeds nothing, once EvaluationCount generations have run.
+    /// distance. Returns false, and breeds nothing, once MaxGenerations generations have run.
     /// </summary>
     public bool NextParetoGeneration ( )
     {
@@ -222,7 +222,7 @@ public sealed class SearchSession
     }
 
     /// <summary>
-    /// Reseeds the population from the given genes (the first Generation solutions take them) and
+    /// Reseeds the population from the given genes (the first SeededCount solutions take them) and
     /// counts the generations from 0 again.
     /// </summary>
     public void Reseed ( double[] genes )
@@ -1295,7 +1295,7 @@ internal sealed class PatternSearch : IHillClimbing, IParameterOptimization, IDi
 
         // Any method other than the default turns off grid search on active parameters. This
         // changes the caller's GridSearchFlags array in place.
-        if ( method != 0 )
+        if ( method != SearchTypes.S_Maximum )
         {
             for ( j = 0; j < count; j++ )
             {

@@ -887,7 +887,7 @@ public sealed class SimulatedBinaryCrossover : CrossoverOperator
         Solution firstChild = new Solution(ref problem, first);
         Solution secondChild = new Solution(ref problem, second);
         // Without configured indices the distribution index defaults to 10. Otherwise the second
-        // entry of DistributionIndices is used.
+        // entry of CrossoverParameters is used.
         if (problem.CrossoverParameters == null)
         {
             distributionIndex = 10;

@@ -24,13 +24,13 @@ internal sealed class Optimizer : IParameterOptimization, IGeneticAlgorithm, IDi
     }
 
     /// <summary>
-    /// Capacity is at least 1, so every per-variable array exists even when num is 0 or negative.
+    /// Capacity is at least 1, so every per-variable array exists even when capacity is 0 or negative.
     /// Every variable starts enabled, with zero value, zero bounds and zero step.
     /// </summary>
-    public Optimizer(int num)
+    public Optimizer(int capacity)
     {
-        num = Math.Max(1, num);
-        this.capacity = num;
+        capacity = Math.Max(1, capacity);
+        this.capacity = capacity;
         this.activeCount = this.capacity;
         this.values = new double[this.capacity];
         this.lowerBounds = new double[this.capacity];
@@ -82,66 +82,66 @@ internal sealed class Optimizer : IParameterOptimization, IGeneticAlgorithm, IDi
         this.problem.UpperBounds = upperBounds;
         this.problem.Steps = steps;
         this.problem.PopulationSize = populationSize;
-        // Generation is the population scaled by (1 - gain). For example, 100 * (1 - 0.99) = 1.
-        // Step alignment below runs only while Generation is above 0.
-        this.problem.SeededCount = (int)((double)this.problem.PopulationSize * (1.0 - this.gain));
-        // Below gain 1, truncation could still give 0, so Generation is raised to at least 1. At
-        // gain 1 it stays 0 and step alignment is skipped.
-        if (this.gain < 1.0)
+        // SeededCount is the population scaled by (1 - randomShare). For example, 100 * (1 - 0.99) = 1.
+        // Step alignment below runs only while SeededCount is above 0.
+        this.problem.SeededCount = (int)((double)this.problem.PopulationSize * (1.0 - this.randomShare));
+        // Below a random share of 1, truncation could still give 0, so SeededCount is raised to at least 1. At
+        // a share of 1 it stays 0 and step alignment is skipped.
+        if (this.randomShare < 1.0)
         {
             this.problem.SeededCount = Math.Max(1, this.problem.SeededCount);
         }
 
-        int num = 0;
-        while (num < this.problem.VariableCount)
+        int index = 0;
+        while (index < this.problem.VariableCount)
         {
-            if (enabled[num] > 0)
+            if (enabled[index] > 0)
             {
-                this.problem.VariableKinds[num] = VariableKind.Real;
-                this.problem.VariableRanges[num, 0] = 0.0;
-                this.problem.VariableRanges[num, 1] = 1.0;
+                this.problem.VariableKinds[index] = VariableKind.Real;
+                this.problem.VariableRanges[index, 0] = 0.0;
+                this.problem.VariableRanges[index, 1] = 1.0;
                 // A variable is treated as stepped when its step holds a whole number other than
                 // zero; a zero step is no grid.
-                if (this.problem.SeededCount > 0 && steps[num] != 0.0 && (int)steps[num] == steps[num])
+                if (this.problem.SeededCount > 0 && steps[index] != 0.0 && (int)steps[index] == steps[index])
                 {
                     // Step offset of the start value from the lower bound. A fraction means the
                     // start is off the grid.
-                    double num2 = (this.problem.VariableValues[num] - this.problem.LowerBounds[num]) / this.problem.Steps[num];
-                    if ((int)num2 != num2)
+                    double stepsFromLower = (this.problem.VariableValues[index] - this.problem.LowerBounds[index]) / this.problem.Steps[index];
+                    if ((int)stepsFromLower != stepsFromLower)
                     {
                         // The lower bound moves up by the remainder so that the start value falls
                         // on the grid. For lower 0, step 2 and value 5, the remainder is 1 and the
                         // new lower bound is 1.
-                        if (this.problem.VariableValues[num] - this.problem.LowerBounds[num] > this.problem.Steps[num])
+                        if (this.problem.VariableValues[index] - this.problem.LowerBounds[index] > this.problem.Steps[index])
                         {
-                            double num3 = this.problem.VariableValues[num] - this.problem.LowerBounds[num];
-                            double num4 = this.problem.Steps[num];
-                            // Remainder that keeps the sign of num3, matching the C# % operator on
+                            double offset = this.problem.VariableValues[index] - this.problem.LowerBounds[index];
+                            double step = this.problem.Steps[index];
+                            // Remainder that keeps the sign of offset, matching the C# % operator on
                             // doubles.
-                            double num5 = (Math.Abs(num3) - Math.Abs(num4) * Math.Floor(Math.Abs(num3) / Math.Abs(num4))) * (double)Math.Sign(num3);
-                            this.problem.LowerBounds[num] += num5;
+                            double remainder = (Math.Abs(offset) - Math.Abs(step) * Math.Floor(Math.Abs(offset) / Math.Abs(step))) * (double)Math.Sign(offset);
+                            this.problem.LowerBounds[index] += remainder;
                         }
                         else
                         {
                             // Within one step of the bound, the start value itself becomes the
                             // lower bound. Lower 0, step 3, value 2 gives lower 2.
-                            this.problem.LowerBounds[num] = this.problem.VariableValues[num];
+                            this.problem.LowerBounds[index] = this.problem.VariableValues[index];
                         }
 
                         // Writes the moved bound back to the caller's array, so the adjusted bound
                         // is visible after the run.
-                        lowerBounds[num] = this.problem.LowerBounds[num];
+                        lowerBounds[index] = this.problem.LowerBounds[index];
                     }
                 }
             }
             else
             {
-                this.problem.VariableKinds[num] = VariableKind.Fixed;
-                this.problem.VariableRanges[num, 0] = 0.0;
-                this.problem.VariableRanges[num, 1] = 1.0;
+                this.problem.VariableKinds[index] = VariableKind.Fixed;
+                this.problem.VariableRanges[index, 0] = 0.0;
+                this.problem.VariableRanges[index, 1] = 1.0;
             }
 
-            num++;
+            index++;
         }
 
         // A single objective. ObjectiveCount follows PopulationSize, so the senses array has one
@@ -149,19 +149,19 @@ internal sealed class Optimizer : IParameterOptimization, IGeneticAlgorithm, IDi
         this.problem.DeclaredObjectiveCount = 1;
         this.problem.ObjectiveCount = this.problem.DeclaredObjectiveCount;
         this.problem.OptimizationSenses = new OptimizationSense[this.problem.ObjectiveCount];
-        num = 0;
-        while (num < this.problem.ObjectiveCount)
+        index = 0;
+        while (index < this.problem.ObjectiveCount)
         {
             // Any nonzero sense byte means maximise; zero means minimise.
             if (sense > 0)
             {
-                this.problem.OptimizationSenses[num] = OptimizationSense.Maximize;
+                this.problem.OptimizationSenses[index] = OptimizationSense.Maximize;
             }
             else
             {
-                this.problem.OptimizationSenses[num] = OptimizationSense.Minimize;
+                this.problem.OptimizationSenses[index] = OptimizationSense.Minimize;
             }
-            num++;
+            index++;
         }
 
         this.problem.ConstraintCount = 0;
@@ -181,20 +181,20 @@ internal sealed class Optimizer : IParameterOptimization, IGeneticAlgorithm, IDi
         this.problem.MutationRate = mutationRate;
         this.problem.Mutation = MutationKind.Real;
         this.problem.MutationParameters = new double[this.problem.VariableCount];
-        num = 0;
-        while (num < this.problem.VariableCount)
+        index = 0;
+        while (index < this.problem.VariableCount)
         {
             // 5% of the normalised range, so 0.05 for every variable, because all ranges are
             // [0,1].
-            this.problem.MutationParameters[num] = 0.05 * (this.problem.VariableRanges[num, 1] - this.problem.VariableRanges[num, 0]);
-            num++;
+            this.problem.MutationParameters[index] = 0.05 * (this.problem.VariableRanges[index, 1] - this.problem.VariableRanges[index, 0]);
+            index++;
         }
 
         this.problem.FitnessScaling = FitnessScaling.Generational;
         this.problem.Comparison = ComparisonKind.SoleObjective;
         this.problem.LocalSearch = LocalSearchKind.None;
         // One auxiliary operator per enabled option. Migration always comes before Restart, and
-        // Bias[i] pairs with AuxiliaryOperators[i].
+        // AuxiliaryThresholds[i] pairs with AuxiliaryOperators[i].
         this.problem.AuxiliaryOperatorCount = 0;
         if (record.Migration > 0)
         {
@@ -211,40 +211,40 @@ internal sealed class Optimizer : IParameterOptimization, IGeneticAlgorithm, IDi
             this.problem.AuxiliaryInterval = record.AuxiliaryInterval;
             this.problem.AuxiliaryOperators = new AuxiliaryOperator[this.problem.AuxiliaryOperatorCount];
             this.problem.AuxiliaryThresholds = new double[this.problem.AuxiliaryOperatorCount];
-            num = 0;
+            index = 0;
             if (record.Migration > 0)
             {
-                this.problem.AuxiliaryOperators[num] = AuxiliaryOperator.Migration;
-                this.problem.AuxiliaryThresholds[num] = record.MigrationThreshold;
-                num++;
+                this.problem.AuxiliaryOperators[index] = AuxiliaryOperator.Migration;
+                this.problem.AuxiliaryThresholds[index] = record.MigrationThreshold;
+                index++;
             }
 
             if (record.Restart > 0)
             {
-                this.problem.AuxiliaryOperators[num] = AuxiliaryOperator.Restart;
-                this.problem.AuxiliaryThresholds[num] = record.RestartThreshold;
-                num++;
+                this.problem.AuxiliaryOperators[index] = AuxiliaryOperator.Restart;
+                this.problem.AuxiliaryThresholds[index] = record.RestartThreshold;
+                index++;
             }
         }
 
-        num = 0;
-        while (num < this.problem.VariableCount)
+        index = 0;
+        while (index < this.problem.VariableCount)
         {
-            if (enabled[num] > 0)
+            if (enabled[index] > 0)
             {
                 // Normalise the start position into [0,1]. Lower 10, upper 20 and position 15 give
                 // 0.5. A zero or inverted range maps to 0 instead of dividing.
-                if (this.problem.UpperBounds[num] - this.problem.LowerBounds[num] > 0.0)
+                if (this.problem.UpperBounds[index] - this.problem.LowerBounds[index] > 0.0)
                 {
-                    positions[num] = (positions[num] - this.problem.LowerBounds[num]) / (this.problem.UpperBounds[num] - this.problem.LowerBounds[num]);
+                    positions[index] = (positions[index] - this.problem.LowerBounds[index]) / (this.problem.UpperBounds[index] - this.problem.LowerBounds[index]);
                 }
                 else
                 {
-                    positions[num] = 0.0;
+                    positions[index] = 0.0;
                 }
             }
 
-            num++;
+            index++;
         }
 
         // The session starts from the normalised positions. The same array is overwritten below
@@ -256,37 +256,37 @@ internal sealed class Optimizer : IParameterOptimization, IGeneticAlgorithm, IDi
             solution = session.CopyBestSolution();
             solution.Evaluate(ref this.problem);
             double best = solution.GetRankValue();
-            num = 0;
-            while (num < this.problem.VariableCount)
+            index = 0;
+            while (index < this.problem.VariableCount)
             {
-                if (enabled[num] > 0)
+                if (enabled[index] > 0)
                 {
-                    if (this.problem.Steps[num] != 0.0 && (int)this.problem.Steps[num] == this.problem.Steps[num])
+                    if (this.problem.Steps[index] != 0.0 && (int)this.problem.Steps[index] == this.problem.Steps[index])
                     {
                         // Stepped decode. The grid has (range / step + 1) points, and the gene
                         // picks one by truncation. Lower 0, upper 10, step 2 gives 6 points: gene
                         // 0.5 maps to point 3, which is 6. Gene 1.0 maps to 12, which the clamp
                         // below brings back to 10.
-                        positions[num] = (int)(((this.problem.UpperBounds[num] - this.problem.LowerBounds[num]) / this.problem.Steps[num] + 1.0) * solution.GetGene(num)) * this.problem.Steps[num] + this.problem.LowerBounds[num];
+                        positions[index] = (int)(((this.problem.UpperBounds[index] - this.problem.LowerBounds[index]) / this.problem.Steps[index] + 1.0) * solution.GetGene(index)) * this.problem.Steps[index] + this.problem.LowerBounds[index];
                     }
                     else
                     {
-                        positions[num] = (this.problem.UpperBounds[num] - this.problem.LowerBounds[num]) * solution.GetGene(num) + this.problem.LowerBounds[num];
+                        positions[index] = (this.problem.UpperBounds[index] - this.problem.LowerBounds[index]) * solution.GetGene(index) + this.problem.LowerBounds[index];
                     }
 
                     // Clamping both ends keeps every decoded value inside the current bounds,
                     // including the grid overshoot at gene 1.0.
-                    if (positions[num] > this.problem.UpperBounds[num])
+                    if (positions[index] > this.problem.UpperBounds[index])
                     {
-                        positions[num] = this.problem.UpperBounds[num];
+                        positions[index] = this.problem.UpperBounds[index];
                     }
 
-                    if (positions[num] < this.problem.LowerBounds[num])
+                    if (positions[index] < this.problem.LowerBounds[index])
                     {
-                        positions[num] = this.problem.LowerBounds[num];
+                        positions[index] = this.problem.LowerBounds[index];
                     }
                 }
-                num++;
+                index++;
             }
 
             // Each further result replaces positions only when its rank value is strictly larger.
@@ -299,31 +299,31 @@ internal sealed class Optimizer : IParameterOptimization, IGeneticAlgorithm, IDi
                 if (current > best)
                 {
                     best = current;
-                    num = 0;
-                    while (num < this.problem.VariableCount)
+                    index = 0;
+                    while (index < this.problem.VariableCount)
                     {
-                        if (enabled[num] > 0)
+                        if (enabled[index] > 0)
                         {
-                            if (this.problem.Steps[num] != 0.0 && (int)this.problem.Steps[num] == this.problem.Steps[num])
+                            if (this.problem.Steps[index] != 0.0 && (int)this.problem.Steps[index] == this.problem.Steps[index])
                             {
-                                positions[num] = (int)(((this.problem.UpperBounds[num] - this.problem.LowerBounds[num]) / this.problem.Steps[num] + 1.0) * solution.GetGene(num)) * this.problem.Steps[num] + this.problem.LowerBounds[num];
+                                positions[index] = (int)(((this.problem.UpperBounds[index] - this.problem.LowerBounds[index]) / this.problem.Steps[index] + 1.0) * solution.GetGene(index)) * this.problem.Steps[index] + this.problem.LowerBounds[index];
                             }
                             else
                             {
-                                positions[num] = (this.problem.UpperBounds[num] - this.problem.LowerBounds[num]) * solution.GetGene(num) + this.problem.LowerBounds[num];
+                                positions[index] = (this.problem.UpperBounds[index] - this.problem.LowerBounds[index]) * solution.GetGene(index) + this.problem.LowerBounds[index];
                             }
 
-                            if (positions[num] > this.problem.UpperBounds[num])
+                            if (positions[index] > this.problem.UpperBounds[index])
                             {
-                                positions[num] = this.problem.UpperBounds[num];
+                                positions[index] = this.problem.UpperBounds[index];
                             }
 
-                            if (positions[num] < this.problem.LowerBounds[num])
+                            if (positions[index] < this.problem.LowerBounds[index])
                             {
-                                positions[num] = this.problem.LowerBounds[num];
+                                positions[index] = this.problem.LowerBounds[index];
                             }
                         }
-                        num++;
+                        index++;
                     }
                 }
 
@@ -351,14 +351,14 @@ internal sealed class Optimizer : IParameterOptimization, IGeneticAlgorithm, IDi
             }
         }
 
-        num = 0;
-        while (num < this.problem.VariableCount)
+        index = 0;
+        while (index < this.problem.VariableCount)
         {
-            if (enabled[num] > 0)
+            if (enabled[index] > 0)
             {
-                values[num] = positions[num];
+                values[index] = positions[index];
             }
-            num++;
+            index++;
         }
 
         return 0;
@@ -476,24 +476,24 @@ internal sealed class Optimizer : IParameterOptimization, IGeneticAlgorithm, IDi
 
     public double GetRandomShare()
     {
-        return this.gain;
+        return this.randomShare;
     }
 
     /// <summary>
-    /// Clamped to [0,1]. Gain sets the Generation fraction in Optimize, (1 - gain) of the
+    /// Clamped to [0,1]. The random share sets the SeededCount fraction in Optimize, (1 - randomShare) of the
     /// population.
     /// </summary>
-    public void SetRandomShare(double num)
+    public void SetRandomShare(double share)
     {
-        this.gain = num;
-        if (this.gain < 0.0)
+        this.randomShare = share;
+        if (this.randomShare < 0.0)
         {
-            this.gain = 0.0;
+            this.randomShare = 0.0;
             return;
         }
-        if (this.gain > 1.0)
+        if (this.randomShare > 1.0)
         {
-            this.gain = 1.0;
+            this.randomShare = 1.0;
         }
     }
 
@@ -748,31 +748,31 @@ internal sealed class Optimizer : IParameterOptimization, IGeneticAlgorithm, IDi
             return -4;
         }
         this.running = 1;
-        int num = 0;
-        while (num < this.capacity)
+        int index = 0;
+        while (index < this.capacity)
         {
             // Each value is clamped to the upper bound first, then the lower bound. If lower
             // exceeds upper, the lower bound wins.
-            this.values[num] = Math.Min(this.values[num], this.upperBounds[num]);
-            this.values[num] = Math.Max(this.values[num], this.lowerBounds[num]);
+            this.values[index] = Math.Min(this.values[index], this.upperBounds[index]);
+            this.values[index] = Math.Max(this.values[index], this.lowerBounds[index]);
             // initialValues is passed to Optimize as the positions array, so after the run it
             // holds the decoded result, not the start.
-            this.initialValues[num] = this.values[num];
-            num++;
+            this.initialValues[index] = this.values[index];
+            index++;
         }
 
         int result;
         try
         {
-            int num2 = this.Optimize(ref this.status, ref this.activeCount, this.values, this.lowerBounds, this.upperBounds, this.steps, this.enabled, this.markers, this.initialValues, this.changed, ref this.primaryFlag, ref this.stopRequested, ref this.pauseRequested, new ValueFactory(this.Evaluate), this.populationSize, this.maxIterations, this.crossoverRate, this.mutationRate, this.record);
-            if (num2 == 0)
+            int outcome = this.Optimize(ref this.status, ref this.activeCount, this.values, this.lowerBounds, this.upperBounds, this.steps, this.enabled, this.markers, this.initialValues, this.changed, ref this.primaryFlag, ref this.stopRequested, ref this.pauseRequested, new ValueFactory(this.Evaluate), this.populationSize, this.maxIterations, this.crossoverRate, this.mutationRate, this.record);
+            if (outcome == 0)
             {
                 // The score is taken by one more objective call on the final values, only on
                 // success.
                 this.score = this.Evaluate();
             }
             this.running = 0;
-            result = num2;
+            result = outcome;
         }
         catch (ArithmeticException arithmeticException)
         {
@@ -820,14 +820,14 @@ internal sealed class Optimizer : IParameterOptimization, IGeneticAlgorithm, IDi
         int result;
         try
         {
-            int num = this.Optimize(ref sense, ref count, values, lowerBounds, upperBounds, steps, enabled, markers, positions, changed, ref primary, ref stop, ref pause, evaluate, populationSize, maxIterations, crossoverRate, mutationRate, this.record);
-            if (num == 0)
+            int outcome = this.Optimize(ref sense, ref count, values, lowerBounds, upperBounds, steps, enabled, markers, positions, changed, ref primary, ref stop, ref pause, evaluate, populationSize, maxIterations, crossoverRate, mutationRate, this.record);
+            if (outcome == 0)
             {
                 // The score comes from the caller's callback after the final values are written.
                 this.score = evaluate.Invoke();
             }
             this.running = 0;
-            result = num;
+            result = outcome;
         }
         catch (ArithmeticException arithmeticException)
         {
@@ -881,47 +881,47 @@ internal sealed class Optimizer : IParameterOptimization, IGeneticAlgorithm, IDi
             this.problem.LowerBounds = lowerBounds;
             this.problem.UpperBounds = upperBounds;
             this.problem.Steps = steps;
-            int num = 0;
-            while (num < this.problem.VariableCount)
+            int index = 0;
+            while (index < this.problem.VariableCount)
             {
-                if (enabled[num] > 0)
+                if (enabled[index] > 0)
                 {
-                    this.problem.VariableKinds[num] = VariableKind.Real;
-                    this.problem.VariableRanges[num, 0] = 0.0;
-                    this.problem.VariableRanges[num, 1] = 1.0;
+                    this.problem.VariableKinds[index] = VariableKind.Real;
+                    this.problem.VariableRanges[index, 0] = 0.0;
+                    this.problem.VariableRanges[index, 1] = 1.0;
                 }
                 else
                 {
-                    this.problem.VariableKinds[num] = VariableKind.Fixed;
-                    this.problem.VariableRanges[num, 0] = 0.0;
+                    this.problem.VariableKinds[index] = VariableKind.Fixed;
+                    this.problem.VariableRanges[index, 0] = 0.0;
                     // Disabled variables still get the unit range so that every gene shares one
                     // scale.
-                    this.problem.VariableRanges[num, 1] = 1.0;
+                    this.problem.VariableRanges[index, 1] = 1.0;
                 }
 
-                num++;
+                index++;
             }
 
             this.problem.DeclaredObjectiveCount = 1;
             this.problem.ObjectiveCount = this.problem.DeclaredObjectiveCount;
             this.problem.OptimizationSenses = new OptimizationSense[this.problem.ObjectiveCount];
-            num = 0;
-            while (num < this.problem.ObjectiveCount)
+            index = 0;
+            while (index < this.problem.ObjectiveCount)
             {
                 if (sense > 0)
                 {
-                    this.problem.OptimizationSenses[num] = OptimizationSense.Maximize;
+                    this.problem.OptimizationSenses[index] = OptimizationSense.Maximize;
                 }
                 else
                 {
-                    this.problem.OptimizationSenses[num] = OptimizationSense.Minimize;
+                    this.problem.OptimizationSenses[index] = OptimizationSense.Minimize;
                 }
-                num++;
+                index++;
             }
 
             this.problem.ConstraintCount = 0;
             this.problem.AuxiliaryCount = this.problem.ConstraintCount;
-            // The population is also used as Generation, so no step alignment happens in this
+            // The population is also used as SeededCount, so no step alignment happens in this
             // mode.
             this.problem.PopulationSize = populationSize;
             this.problem.MaxGenerations = maxIterations;
@@ -938,12 +938,12 @@ internal sealed class Optimizer : IParameterOptimization, IGeneticAlgorithm, IDi
             this.problem.MutationRate = mutationRate;
             this.problem.Mutation = MutationKind.Real;
             this.problem.MutationParameters = new double[this.problem.VariableCount];
-            num = 0;
-            while (num < this.problem.VariableCount)
+            index = 0;
+            while (index < this.problem.VariableCount)
             {
                 // 1% of the normalised range, so 0.01 per variable: finer than in Optimize.
-                this.problem.MutationParameters[num] = 0.01 * (this.problem.VariableRanges[num, 1] - this.problem.VariableRanges[num, 0]);
-                num++;
+                this.problem.MutationParameters[index] = 0.01 * (this.problem.VariableRanges[index, 1] - this.problem.VariableRanges[index, 0]);
+                index++;
             }
 
             this.problem.FitnessScaling = FitnessScaling.Generational;
@@ -965,38 +965,38 @@ internal sealed class Optimizer : IParameterOptimization, IGeneticAlgorithm, IDi
                 this.problem.AuxiliaryInterval = parameters.AuxiliaryInterval;
                 this.problem.AuxiliaryOperators = new AuxiliaryOperator[this.problem.AuxiliaryOperatorCount];
                 this.problem.AuxiliaryThresholds = new double[this.problem.AuxiliaryOperatorCount];
-                num = 0;
+                index = 0;
                 if (parameters.Migration > 0)
                 {
-                    this.problem.AuxiliaryOperators[num] = AuxiliaryOperator.Migration;
-                    this.problem.AuxiliaryThresholds[num] = parameters.MigrationThreshold;
-                    num++;
+                    this.problem.AuxiliaryOperators[index] = AuxiliaryOperator.Migration;
+                    this.problem.AuxiliaryThresholds[index] = parameters.MigrationThreshold;
+                    index++;
                 }
 
                 if (parameters.Restart > 0)
                 {
-                    this.problem.AuxiliaryOperators[num] = AuxiliaryOperator.Restart;
-                    this.problem.AuxiliaryThresholds[num] = parameters.RestartThreshold;
-                    num++;
+                    this.problem.AuxiliaryOperators[index] = AuxiliaryOperator.Restart;
+                    this.problem.AuxiliaryThresholds[index] = parameters.RestartThreshold;
+                    index++;
                 }
             }
 
-            num = 0;
-            while (num < this.problem.VariableCount)
+            index = 0;
+            while (index < this.problem.VariableCount)
             {
-                if (enabled[num] > 0)
+                if (enabled[index] > 0)
                 {
-                    if (this.problem.UpperBounds[num] - this.problem.LowerBounds[num] > 0.0)
+                    if (this.problem.UpperBounds[index] - this.problem.LowerBounds[index] > 0.0)
                     {
-                        positions[num] = (positions[num] - this.problem.LowerBounds[num]) / (this.problem.UpperBounds[num] - this.problem.LowerBounds[num]);
+                        positions[index] = (positions[index] - this.problem.LowerBounds[index]) / (this.problem.UpperBounds[index] - this.problem.LowerBounds[index]);
                     }
                     else
                     {
-                        positions[num] = 0.0;
+                        positions[index] = 0.0;
                     }
                 }
 
-                num++;
+                index++;
             }
 
             this.problem.SeededCount = this.problem.PopulationSize;
@@ -1015,14 +1015,14 @@ internal sealed class Optimizer : IParameterOptimization, IGeneticAlgorithm, IDi
                 best = solution.GetRankValue();
                 previous = best;
                 // The first solution's genes stand until a later one beats them.
-                num = 0;
-                while (num < this.problem.VariableCount)
+                index = 0;
+                while (index < this.problem.VariableCount)
                 {
-                    if (enabled[num] > 0)
+                    if (enabled[index] > 0)
                     {
-                        positions[num] = solution.GetGene(num);
+                        positions[index] = solution.GetGene(index);
                     }
-                    num++;
+                    index++;
                 }
                 // One pass per outer iteration. A pause sets stop, so the loop leaves after the
                 // current pass.
@@ -1045,16 +1045,16 @@ internal sealed class Optimizer : IParameterOptimization, IGeneticAlgorithm, IDi
                         if (current > best)
                         {
                             best = current;
-                            num = 0;
-                            while (num < this.problem.VariableCount)
+                            index = 0;
+                            while (index < this.problem.VariableCount)
                             {
-                                if (enabled[num] > 0)
+                                if (enabled[index] > 0)
                                 {
                                     // In this loop positions hold raw genes in [0,1]; decoding
                                     // happens once at the end.
-                                    positions[num] = solution.GetGene(num);
+                                    positions[index] = solution.GetGene(index);
                                 }
-                                num++;
+                                index++;
                             }
                         }
 
@@ -1067,17 +1067,17 @@ internal sealed class Optimizer : IParameterOptimization, IGeneticAlgorithm, IDi
                         // keeping the session value read before the reseed.
                         if (restart)
                         {
-                            num = session.GetGeneration();
+                            index = session.GetGeneration();
                             session.Reseed(positions);
-                            session.SetGeneration(num);
+                            session.SetGeneration(index);
                         }
                     }
 
                     // Relative gain between passes; rank values grow as they improve. Previous -100
                     // and best -99.9 give 0.001, which counts as a stall because it is under
                     // 0.0025, as does no change from 0 (0 / 0).
-                    double num4 = (best - previous) / Math.Abs(previous);
-                    if (num4 < 0.0025 || double.IsNaN(num4))
+                    double relativeGain = (best - previous) / Math.Abs(previous);
+                    if (relativeGain < 0.0025 || double.IsNaN(relativeGain))
                     {
                         // Escalation. The first stall turns restart on, the next raises tolerance
                         // to 0.2, and a stall after that ends the loop.
@@ -1107,37 +1107,37 @@ internal sealed class Optimizer : IParameterOptimization, IGeneticAlgorithm, IDi
                 }
             }
 
-            num = 0;
-            while (num < this.problem.VariableCount)
+            index = 0;
+            while (index < this.problem.VariableCount)
             {
-                if (enabled[num] > 0)
+                if (enabled[index] > 0)
                 {
-                    if (this.problem.Steps[num] != 0.0 && (int)this.problem.Steps[num] == this.problem.Steps[num])
+                    if (this.problem.Steps[index] != 0.0 && (int)this.problem.Steps[index] == this.problem.Steps[index])
                     {
                         // The same stepped decode and clamp as in Optimize, applied once to the
                         // final genes.
-                        values[num] = (int)(((this.problem.UpperBounds[num] - this.problem.LowerBounds[num]) / this.problem.Steps[num] + 1.0) * positions[num]) * this.problem.Steps[num] + this.problem.LowerBounds[num];
+                        values[index] = (int)(((this.problem.UpperBounds[index] - this.problem.LowerBounds[index]) / this.problem.Steps[index] + 1.0) * positions[index]) * this.problem.Steps[index] + this.problem.LowerBounds[index];
                     }
                     else
                     {
-                        values[num] = (this.problem.UpperBounds[num] - this.problem.LowerBounds[num]) * positions[num] + this.problem.LowerBounds[num];
+                        values[index] = (this.problem.UpperBounds[index] - this.problem.LowerBounds[index]) * positions[index] + this.problem.LowerBounds[index];
                     }
 
-                    if (values[num] > this.problem.UpperBounds[num])
+                    if (values[index] > this.problem.UpperBounds[index])
                     {
-                        values[num] = this.problem.UpperBounds[num];
+                        values[index] = this.problem.UpperBounds[index];
                     }
 
-                    if (values[num] < this.problem.LowerBounds[num])
+                    if (values[index] < this.problem.LowerBounds[index])
                     {
-                        values[num] = this.problem.LowerBounds[num];
+                        values[index] = this.problem.LowerBounds[index];
                     }
 
                     // VariableValues is the values array, so positions end up equal to the decoded
                     // values.
-                    positions[num] = this.problem.VariableValues[num];
+                    positions[index] = this.problem.VariableValues[index];
                 }
-                num++;
+                index++;
             }
 
             result = 0;
@@ -1209,9 +1209,9 @@ internal sealed class Optimizer : IParameterOptimization, IGeneticAlgorithm, IDi
     private byte status = 1;
 
     /// <summary>
-    /// With the default population of 100, gain 0.99 gives a Generation of 1.
+    /// With the default population of 100, a random share of 0.99 gives a SeededCount of 1.
     /// </summary>
-    private double gain = 0.99;
+    private double randomShare = 0.99;
 
     private int populationSize = 100;
 

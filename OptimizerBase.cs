@@ -7,12 +7,7 @@ public class OptimizerBase
     
     public OptimizerBase(ref OptimizationProblem m)
     {
-        // Problem is always null here, so the passed problem is always stored by reference.
-        if (Problem == null)
-        {
-            Problem = new OptimizationProblem();
-            Problem = m;
-        }
+        Problem = m;
         maxEvaluations = Problem.MaxIterations;
         tolerance = Problem.Precision;
     }

@@ -51,8 +51,8 @@ public class Population
             this.BestSolution = new RankedSolution(ref this.Settings);
             for (int i = 0; i < this.Settings.PopulationSize; i++)
             {
-                this.Solutions[i] = (Solution)(new RankedSolution(ref this.Settings));
-                this.Candidates[i] = (Solution)(new RankedSolution(ref this.Settings, this.Solutions[i]));
+                this.Solutions[i] = new RankedSolution(ref this.Settings);
+                this.Candidates[i] = new RankedSolution(ref this.Settings, this.Solutions[i]);
             }
         }
         this.Assignments = new int[this.Settings.PopulationSize];
@@ -105,7 +105,7 @@ public class Population
                 {
                     if (this.Settings.CrossoverParameters != null)
                     {
-                        this.Crossover = new UniformCrossover((double)this.Settings.CrossoverParameters[0]);
+                        this.Crossover = new UniformCrossover(this.Settings.CrossoverParameters[0]);
                     }
                     else
                     {
@@ -117,7 +117,7 @@ public class Population
                 {
                     if (this.Settings.CrossoverParameters != null)
                     {
-                        this.Crossover = new SimulatedBinaryCrossover((double)this.Settings.CrossoverParameters[0]);
+                        this.Crossover = new SimulatedBinaryCrossover(this.Settings.CrossoverParameters[0]);
                     }
                     else
                     {
@@ -184,13 +184,7 @@ public class Population
     }
     public Population(ref OptimizationProblem problem, double[] initialGenes)
     {
-        // Settings is still null at this point, so the given problem is always adopted. The object
-        // created first is immediately replaced.
-        if (this.Settings == null)
-        {
-            this.Settings = new OptimizationProblem();
-            this.Settings = problem;
-        }
+        this.Settings = problem;
         this.Solutions = new Solution[this.Settings.PopulationSize];
         this.Candidates = new Solution[this.Settings.PopulationSize];
 
@@ -201,8 +195,8 @@ public class Population
             {
                 this.FixedVariables[i] = 0;
             }
-            // The first Generation slots are seeded from initialGenes. This needs Generation <=
-            // Seed, or the loop runs past the array.
+            // The first SeededCount slots are seeded from initialGenes. This needs SeededCount <=
+            // PopulationSize, or the loop runs past the array.
             for (int i = 0; i < this.Settings.SeededCount; i++)
             {
                 this.Solutions[i] = new Solution(ref this.Settings, initialGenes);
@@ -223,8 +217,8 @@ public class Population
             this.Candidates = new RankedSolution[this.Settings.PopulationSize];
             for (int i = 0; i < this.Settings.PopulationSize; i++)
             {
-                this.Solutions[i] = (Solution)(new RankedSolution(ref this.Settings));
-                this.Candidates[i] = (Solution)(new RankedSolution(ref this.Settings, this.Solutions[i]));
+                this.Solutions[i] = new RankedSolution(ref this.Settings);
+                this.Candidates[i] = new RankedSolution(ref this.Settings, this.Solutions[i]);
             }
             for (int i = 0; i < this.Settings.SeededCount; i++)
             {
@@ -283,7 +277,7 @@ public class Population
                 {
                     if (this.Settings.CrossoverParameters != null)
                     {
-                        this.Crossover = new UniformCrossover((double)this.Settings.CrossoverParameters[0]);
+                        this.Crossover = new UniformCrossover(this.Settings.CrossoverParameters[0]);
                     }
                     else
                     {
@@ -295,7 +289,7 @@ public class Population
                 {
                     if (this.Settings.CrossoverParameters != null)
                     {
-                        this.Crossover = new SimulatedBinaryCrossover((double)this.Settings.CrossoverParameters[0]);
+                        this.Crossover = new SimulatedBinaryCrossover(this.Settings.CrossoverParameters[0]);
                     }
                     else
                     {
@@ -522,8 +516,8 @@ public class Population
     }
     public int EvaluateCandidates()
     {
-        // Evaluation is skipped only when Evaluation is Stochastic and Encoding is not. The
-        // evaluation count Seed is returned either way.
+        // Evaluation is skipped only when Evaluation is Stochastic and Mutation is not. The
+        // evaluation count PopulationSize is returned either way.
         if (this.Settings.Evaluation != EvaluationKind.Stochastic || (this.Settings.Mutation == MutationKind.Stochastic))
         {
             for (int i = 0; i < this.Settings.PopulationSize; i++)
@@ -554,7 +548,7 @@ public class Population
     }
     public void CrossoverPairs()
     {
-        // Pairs neighbours (0,1), (2,3) and so on. With an odd Seed, the last candidate has no
+        // Pairs neighbours (0,1), (2,3) and so on. With an odd PopulationSize, the last candidate has no
         // partner and is left as it is.
         for (int i = 0; i + 1 < this.Settings.PopulationSize; i += 2)
         {
@@ -580,7 +574,7 @@ public class Population
         {
             for (i = 0; i < this.Settings.PopulationSize; i++)
             {
-                // ScaleFactor is used as the chance of applying local search to each candidate.
+                // LocalSearchRate is used as the chance of applying local search to each candidate.
                 if (this.Settings.Random.NextBernoulli(this.Settings.LocalSearchRate))
                 {
                     improved = new Solution(ref this.Settings);
@@ -611,14 +605,14 @@ public class Population
     {
         int position, i, trial, wins;
         // Stochastic tournament between old and new: each individual of both sets plays 10 random
-        // opponents from the combined 2*Seed pool and is bucketed by its win count.
+        // opponents from the combined 2*PopulationSize pool and is bucketed by its win count.
         if (Settings.Evaluation == EvaluationKind.Stochastic && Settings.Mutation == MutationKind.Stochastic)
         {
             Solution[] survivors = new Solution[Settings.PopulationSize];
             // One bucket per possible nonzero win count, 1..10. An entry with zero wins is
-            // dropped, so fewer than Seed survivors can be filled.
+            // dropped, so fewer than PopulationSize survivors can be filled.
             int[] levelCounts = new int[10];
-            // Each bucket can hold up to 2*Seed entries, because every solution and candidate may
+            // Each bucket can hold up to 2*PopulationSize entries, because every solution and candidate may
             // land in the same bucket.
             int[,] levels = new int[10, 2 * Settings.PopulationSize];
             for (trial = 0; trial < 10; trial++)
@@ -630,8 +624,8 @@ public class Population
                 wins = 0;
                 for (trial = 0; trial < 10; trial++)
                 {
-                    // Draws an index into the combined pool. Values below Seed refer to Solutions,
-                    // and the rest refer to Candidates shifted by Seed.
+                    // Draws an index into the combined pool. Values below PopulationSize refer to Solutions,
+                    // and the rest refer to Candidates shifted by PopulationSize.
                     position = (int)Settings.Random.NextRange(0d, (double)(2 * Settings.PopulationSize));
                     if (position < Settings.PopulationSize)
                     {
@@ -678,7 +672,7 @@ public class Population
                 }
                 if (wins != 0)
                 {
-                    // Candidates are stored with an offset of Seed so that the merge loop can tell
+                    // Candidates are stored with an offset of PopulationSize so that the merge loop can tell
                     // the two sources apart.
                     levels[wins - 1, levelCounts[wins - 1]] = Settings.PopulationSize + i;
                     levelCounts[wins - 1]++;
@@ -686,7 +680,7 @@ public class Population
             }
             position = 0;
 
-            // Fills survivors from the most wins (bucket 9, 10 wins) downward until Seed are
+            // Fills survivors from the most wins (bucket 9, 10 wins) downward until PopulationSize are
             // taken.
             for (trial = 9; trial >= 0; trial--)
             {
@@ -698,7 +692,7 @@ public class Population
                     }
                     else
                     {
-                        // Removes the Seed offset to index back into Candidates.
+                        // Removes the PopulationSize offset to index back into Candidates.
                         levels[trial, i] = levels[trial, i] - Settings.PopulationSize;
                         survivors[position] = new Solution(ref Settings, Candidates[levels[trial, i]]);
                     }
@@ -714,18 +708,16 @@ public class Population
                 }
             }
             this.Solutions = survivors;
-            survivors = null;
         }
         else
         {
-            // Radius equal to 1 within 1e-10 means full generational replacement: the arrays are
+            // ReplacementRate equal to 1 within 1e-10 means full generational replacement: the arrays are
             // swapped, with no copying.
             if (Math.Abs(this.Settings.ReplacementRate - 1) <= 0.0000000001)
             {
-                Solution[] mother_of_tutti = this.Candidates;
+                Solution[] swap = this.Candidates;
                 this.Candidates = this.Solutions;
-                this.Solutions = mother_of_tutti;
-                mother_of_tutti = null;
+                this.Solutions = swap;
             }
             else
             {
@@ -740,7 +732,7 @@ public class Population
                 this.SortByRank(this.Solutions, solutionOrder, 0, Settings.PopulationSize - 1);
 
                 Solution[] merged = new Solution[Settings.PopulationSize];
-                // Number of current solutions kept, truncated. Example: Radius 0.3, Seed 10 gives
+                // Number of current solutions kept, truncated. Example: ReplacementRate 0.3, PopulationSize 10 gives
                 // (int)7.0 = 7 kept and 3 candidates taken in.
                 int keepCount = (int)((1 - Settings.ReplacementRate) * Settings.PopulationSize);
                 for (position = 0; position < keepCount; position++)
@@ -751,12 +743,11 @@ public class Population
                 }
                 for (position = keepCount; position < Settings.PopulationSize; position++)
                 {
-                    // Takes the top Seed-keepCount candidates by rank value. The index runs from
-                    // Seed-1 down to keepCount.
+                    // Takes the top PopulationSize-keepCount candidates by rank value. The index runs
+                    // from PopulationSize-1 down to keepCount.
                     merged[position] = new Solution(ref Settings, Candidates[candidateOrder[Settings.PopulationSize - 1 - position + keepCount]]);
                 }
                 this.Solutions = merged;
-                merged = null;
             }
         }
     }
@@ -935,7 +926,7 @@ public class Population
     public void UpdateValueStatistics()
     {
         int i, best, worst;
-        // Weight is 1/Seed, so the loop accumulates the mean directly. previousMin and
+        // Weight is 1/PopulationSize, so the loop accumulates the mean directly. previousMin and
         // previousMean are captured before overwriting so that the change values can be formed.
         double weight = 1 / (1.0 * this.Settings.PopulationSize), previousMin = this.MinValue[0], previousMean = this.MeanValue[0];
         best = worst = 0;
@@ -1009,10 +1000,10 @@ public class Population
                         order[i] = i;
                     }
                     this.SortByRank(this.Candidates, order, 0, this.Settings.PopulationSize - 1);
-                    // Linear ranking: the top-ranked candidate gets Seed, and each step down
+                    // Linear ranking: the top-ranked candidate gets PopulationSize, and each step down
                     // subtracts 1. Candidates the comparer treats as equal share a value. Example
-                    // with Seed 5 and no ties: 5,4,3,2,1.
-                    fitness = 1 * this.Settings.PopulationSize;
+                    // with PopulationSize 5 and no ties: 5,4,3,2,1.
+                    fitness = this.Settings.PopulationSize;
                     this.Candidates[order[this.Settings.PopulationSize - 1]].SetRankValue(ref Settings, fitness);
                     for (i = this.Settings.PopulationSize - 2; i >= 0; i--)
                     {
@@ -1165,11 +1156,11 @@ public class Population
     {
         double radius = this.Settings.SharingParameters[0];
         double exponent = this.Settings.SharingParameters[1];
-        // One sharing value per unordered pair, Seed*(Seed-1)/2 slots; each pair is computed once
+        // One sharing value per unordered pair, PopulationSize*(PopulationSize-1)/2 slots; each pair is computed once
         // and reused for both members.
         double[] sharing = new double[this.Settings.PopulationSize * (this.Settings.PopulationSize - 1) / 2];
         int pairIndex = 0;
-        // The last candidate (i = Seed-1) has no pairs left to compute, only stored ones to add.
+        // The last candidate (i = PopulationSize-1) has no pairs left to compute, only stored ones to add.
         for (int i = 0; i < this.Settings.PopulationSize; i++)
         {
             // Starts at 1 so that a candidate counts itself and the divisor below is never zero.
@@ -1203,7 +1194,7 @@ public class Population
             for (int j = 0; j < i; j++)
             {
                 // Index of pair (j,i) with j<i in the packed upper-triangle array, where rows are
-                // laid out j=0,1,... each holding pairs (j, j+1..Seed-1). Example with Seed=4:
+                // laid out j=0,1,... each holding pairs (j, j+1..PopulationSize-1). Example with PopulationSize=4:
                 // pair (1,3) gives 4*1 + (3-1-1) - 1 = 4, matching the order
                 // (0,1),(0,2),(0,3),(1,2),(1,3).
                 int index = this.Settings.PopulationSize * j + (i - j - 1) - j * (j + 1) / 2;
@@ -1216,7 +1207,7 @@ public class Population
     }
     public void ApplyRandomReplacement()
     {
-        // Weights[0] is read as the number of random probes. It is the same slot used as the
+        // SharingParameters[0] is read as the number of random probes. It is the same slot used as the
         // sharing radius.
         int tournamentSize = (int)this.Settings.SharingParameters[0];
         int nearest = 0;
@@ -1277,7 +1268,7 @@ public sealed class RankedPopulation : Population
     public RankedPopulation()
     {
         int i;
-        // Combined arrays hold parents plus offspring, 2*Seed entries. The front tables are sized
+        // Combined arrays hold parents plus offspring, 2*PopulationSize entries. The front tables are sized
         // for the worst case of one front per solution.
         int size = 2 * this.Settings.PopulationSize;
         this.FrontCount = 0;
@@ -1305,10 +1296,10 @@ public sealed class RankedPopulation : Population
     public void AssignDominanceRanks(int source)
     {
         int i, j;
-        // source selects the set: 0 means Solutions (Seed entries) and 2 means CombinedSolutions
-        // (2*Seed entries). Any other value leaves count at 2 over Solutions.
+        // source selects the set: 0 means Solutions (PopulationSize entries) and 2 means CombinedSolutions
+        // (2*PopulationSize entries). Any other value leaves count at 2 over Solutions.
         int count = 2;
-        RankedSolution[] items = (RankedSolution[])(object)this.Solutions;
+        RankedSolution[] items = (RankedSolution[])this.Solutions;
         int comparison, frontSize;
         if (source == 0)
         {
@@ -1388,7 +1379,7 @@ public sealed class RankedPopulation : Population
         {
             for (i = 0; i < count; i++)
             {
-                this.Solutions[i] = (Solution)items[i];
+                this.Solutions[i] = items[i];
             }
         }
         else

@@ -22,27 +22,27 @@ public abstract class SelectionOperator
         // Sorts the half-open range [n, o) using the last element as the pivot.
         if(o > n)
         {
-            int r, w, @as;
-            Solution by = np.GetSolution(m[o-1]);
-            r = n-1;
-            w = o-1;
+            int left, right, swap;
+            Solution pivot = np.GetSolution(m[o-1]);
+            left = n-1;
+            right = o-1;
             while(true)
             {
-                while(Compare(ref p, np.GetSolution(m[++r]), by) == 0 && r < o-1);
-                if (r >= w) break;
-                while(Compare(ref p, np.GetSolution(m[--w]), by) != 0 && w > 0);
-                if (r >= w) break;
+                while(Compare(ref p, np.GetSolution(m[++left]), pivot) == 0 && left < o-1);
+                if (left >= right) break;
+                while(Compare(ref p, np.GetSolution(m[--right]), pivot) != 0 && right > 0);
+                if (left >= right) break;
                 // Swap
-                @as = m[r];
-                m[r] = m[w];
-                m[w] = @as;
+                swap = m[left];
+                m[left] = m[right];
+                m[right] = swap;
             }
-            @as = m[r];
-            m[r] = m[o-1];
-            m[o-1] = @as;
+            swap = m[left];
+            m[left] = m[o-1];
+            m[o-1] = swap;
             // After the final swap the pivot sits at r, and the two sides are sorted separately.
-            QuickSort(ref p, np, m, n, r);
-            QuickSort(ref p, np, m, r+1, o);
+            QuickSort(ref p, np, m, n, left);
+            QuickSort(ref p, np, m, left+1, o);
         }
     }
     /// <summary>
@@ -62,7 +62,7 @@ public abstract class SelectionOperator
                     return 1;
                 else return 0;
                 case ComparisonKind.Constraint:
-                if(f.IsPreferredByIndex(ref p, f, m, 1) == true)
+                if(f.IsPreferredByIndex(ref p, f, m, 1))
                     return 1;
                 else return 0;
                 default:
@@ -75,7 +75,7 @@ public abstract class SelectionOperator
             // casts throw.
             RankedSolution n = (RankedSolution)f;
             RankedSolution o = (RankedSolution)m;
-            if (n.IsPreferredTo(n, o) == true)
+            if (n.IsPreferredTo(n, o))
                 return 1;
             else return 0;
         }

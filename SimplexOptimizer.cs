@@ -107,7 +107,7 @@ public sealed class SimplexOptimizer : OptimizerBase
             {
                 val = storedVariables[j++]*s-vertices[worst].GetGene(o)*r;
                 // Variable kind 0 is rounded half up, then clamped into its range.
-                if (Problem.VariableKinds[o]==0) val = Math.Floor(val+0.5);
+                if (Problem.VariableKinds[o]==VariableKind.Integer) val = Math.Floor(val+0.5);
                 if (val>Problem.VariableRanges[o, 1]) val = Problem.VariableRanges[o, 1];
                 else if (val<Problem.VariableRanges[o, 0]) val = Problem.VariableRanges[o, 0];
                 c.SetGene(o, val);
@@ -197,7 +197,7 @@ public sealed class SimplexOptimizer : OptimizerBase
                             for (j=0; j<Problem.VariableCount; j++)
                             {
                                 val = 0.5*(vertices[o].GetGene(j)+vertices[best].GetGene(j));
-                                if (Problem.VariableKinds[j]==0) val = Math.Floor(val+0.5);
+                                if (Problem.VariableKinds[j]==VariableKind.Integer) val = Math.Floor(val+0.5);
                                 if (val>Problem.VariableRanges[j, 1]) val = Problem.VariableRanges[j, 1];
                                 else if (val<Problem.VariableRanges[j, 0]) val = Problem.VariableRanges[j, 0];
                                 vertices[o].SetGene(j, val);

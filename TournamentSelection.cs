@@ -21,8 +21,8 @@ public sealed class TournamentSelection : SelectionOperator
         {
             order[i] = i;
         }
-        // Runs tournamentSize rounds, each producing Seed / tournamentSize winners, giving about
-        // Seed picks in total.
+        // Runs tournamentSize rounds, each producing PopulationSize / tournamentSize winners, giving about
+        // PopulationSize picks in total.
         for (i = 0; i < tournamentSize; i++)
         {
             Context.Settings.Random.Shuffle(order, Context.Settings.PopulationSize);
@@ -32,7 +32,7 @@ public sealed class TournamentSelection : SelectionOperator
                 first = order[j];
                 for (k = 1; k < tournamentSize; k++)
                 {
-                    // Reads order[j + k], so Seed should be a multiple of tournamentSize to stay
+                    // Reads order[j + k], so PopulationSize should be a multiple of tournamentSize to stay
                     // in bounds.
                     second = order[j + k];
                     if (Compare(ref a, Context.GetSolution(first), Context.GetSolution(second)) != 0)

@@ -7,27 +7,27 @@ public sealed class TruncationSelection : SelectionOperator
     }
     public override void Select(ref OptimizationProblem a, int[] f)
     {
-        int fnr, matrix, i;
-        int[] @do = new int[Context.Settings.PopulationSize];
-        int[] r = new int[Context.Settings.PopulationSize];
-	    for (matrix = 0; matrix < Context.Settings.PopulationSize; matrix++)
+        int count, rank, i;
+        int[] order = new int[Context.Settings.PopulationSize];
+        int[] picks = new int[Context.Settings.PopulationSize];
+	    for (rank = 0; rank < Context.Settings.PopulationSize; rank++)
 	    {
-	        @do[matrix] = matrix;
+	        order[rank] = rank;
         }
         // After sorting, the preferred solutions sit at the end of the index array, so picks are
         // read backwards from there.
-        QuickSort(ref a, Context, @do, 0, Context.Settings.PopulationSize);
-        matrix = 0;
-        fnr = 0;
-        while (fnr < Context.Settings.PopulationSize)
+        QuickSort(ref a, Context, order, 0, Context.Settings.PopulationSize);
+        rank = 0;
+        count = 0;
+        while (count < Context.Settings.PopulationSize)
         {
-            // Each top solution is copied up to copies times, for example copies 2 and Seed 10
+            // Each top solution is copied up to copies times, for example copies 2 and PopulationSize 10
             // takes the best five, twice each.
-            for(i=0; i<copies && fnr<Context.Settings.PopulationSize; i++)
-                r[fnr++]=@do[Context.Settings.PopulationSize-1-matrix];
-            matrix++;
+            for(i=0; i<copies && count<Context.Settings.PopulationSize; i++)
+                picks[count++]=order[Context.Settings.PopulationSize-1-rank];
+            rank++;
         }
-        for (matrix = 0; matrix < Context.Settings.PopulationSize; matrix++)
-    	    f[matrix] = r[matrix];
+        for (rank = 0; rank < Context.Settings.PopulationSize; rank++)
+    	    f[rank] = picks[rank];
     }
 }
