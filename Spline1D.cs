@@ -86,7 +86,7 @@ internal sealed class Spline1D : IMotionSpline
     }
 
     /// <summary>
-    /// Sets the point count. The arrays keep what they held (the program reads N()[1] after a new
+    /// Sets the point count. The arrays keep what they held (the program reads SmoothingDistance()[1] after a new
     /// count) and the polynomials keep their grades and end values; new blends start quintic. The
     /// extra knots 0 and n + 1 are unset on every call, so only a caller that places them again
     /// uses them.
@@ -196,7 +196,7 @@ internal sealed class Spline1D : IMotionSpline
     /// End mode of the polygon type. true: the end blends use the spline's own boundary values, or
     /// wrap round (last segment into the first) when the first and last smoothing distances are
     /// equal and nonzero. false: an end blend runs from or to an extra knot 0 / n + 1 when the
-    /// caller has placed one, with the start values set on n()[1] and the end values on n()[n].
+    /// caller has placed one, with the start values set on Blends()[1] and the end values on Blends()[n].
     /// </summary>
     public void UseOwnEnds(bool a)
     {
@@ -272,7 +272,7 @@ internal sealed class Spline1D : IMotionSpline
     /// <summary>
     /// Straight lines between the points, each knot's corner replaced by its blend over
     /// [B - N, B + N], from the incoming line's slope to the outgoing one's. The end knots follow
-    /// the end mode (see A(bool)); without extra knots or wrapping, the start blend runs over
+    /// the end mode (see UseOwnEnds); without extra knots or wrapping, the start blend runs over
     /// [B1, B1 + N1] from the start slope, second and third derivative (unset: the line's slope
     /// and zero), and the end blend mirrors it.
     /// </summary>
@@ -539,7 +539,7 @@ internal sealed class Spline1D : IMotionSpline
     }
 
     /// <summary>
-    /// Fills L() and l() with the least and greatest second derivative of each segment 1..n-1
+    /// Fills MinSecondDerivatives() and MaxSecondDerivatives() with the least and greatest second derivative of each segment 1..n-1
     /// (a polygon's blend counts for the segments on both its sides) and index 0 with the overall
     /// ones. Returns false before a successful Calculate.
     /// </summary>

@@ -500,7 +500,7 @@ namespace Path3D
 
 		/// <summary>
 		/// Keeps a dragged knot at least minKnotSpacing from its neighbours, so knot order is kept.
-		/// Index 1 only has a right neighbour and index A() only a left one.
+		/// Index 1 only has a right neighbour and index PointCount() only a left one.
 		/// </summary>
 		private void ClampKnotPosition(int knotIndex, ref double position)
 		{
@@ -703,7 +703,7 @@ namespace Path3D
 			}
 			else
 			{
-				// In position mode the cursor is clamped to the knot span B()[1]..B()[A()]. Knot
+				// In position mode the cursor is clamped to the knot span Knots()[1]..Knots()[PointCount()]. Knot
 				// arrays are used 1-based throughout this class.
 				cursorX = Math.Min(cursorX, PathDialog.spline1D.Knots()[PathDialog.spline1D.PointCount()]);
 				cursorX = Math.Max(PathDialog.spline1D.Knots()[1], cursorX);
@@ -719,7 +719,7 @@ namespace Path3D
 				{
 					jerk = velocity * acceleration;
 				}
-				// g() is read after D(cursorX). The ratio places the evaluated abscissa within
+				// EvaluatedAt() is read after Evaluate(cursorX). The ratio places the evaluated abscissa within
 				// the knot span. A span of zero width would divide by zero.
 				chartIndex = (int)(pointCount * (PathDialog.spline1D.EvaluatedAt() - PathDialog.spline1D.Knots()[1]) / (PathDialog.spline1D.Knots()[PathDialog.spline1D.PointCount()] - PathDialog.spline1D.Knots()[1]));
 			}
@@ -874,7 +874,7 @@ namespace Path3D
 			for (int i = 0; i <= GlobalMembersPath3DForm.DIMPOINTS; i += GlobalMembersPath3DForm.DIMPOINTS / chartPointCount)
 			{
 				time = (double)i / GlobalMembersPath3DForm.DIMPOINTS * moveTime;
-				// Every branch below reads h(), I(), i() and g(), so the spline is evaluated once
+				// Every branch below reads FirstDerivative(), SecondDerivative(), ThirdDerivative() and EvaluatedAt(), so the spline is evaluated once
 				// per sample here, before any series is filled.
 				PathDialog.spline1D.Evaluate(PathDialog.NormalizedPositions[i] * PathDialog.m_ParameterLength + PathDialog.spline1D.Knots()[1]);
 				if (xAxisLabel.Text == StringTable.StringEntry028())

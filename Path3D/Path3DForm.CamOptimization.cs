@@ -21,7 +21,7 @@ namespace Path3D
             m_OptimizationStatus = OptimizationStatus.Running;
             if (spline1D_Z.InterpolationType() == SplineTypes.Linear)
             {
-                // Point tables are 1-based here. The loop runs from 1 through A(), so A() is the
+                // Point tables are 1-based here. The loop runs from 1 through PointCount(), so PointCount() is the
                 // number of points and not an upper index bound.
                 for (int i = 1; i <= spline1D_Y.PointCount(); i++)
                 {
@@ -41,7 +41,7 @@ namespace Path3D
 
                 int paramIndex = 0;
                 // Parameters are interleaved per interior point. Even slots hold the abscissa
-                // B()[i] and odd slots hold the value b()[i]. The read-back loop after Start()
+                // Knots()[i] and odd slots hold the value Values()[i]. The read-back loop after Run()
                 // must keep this same order.
                 for (int i = 2; i < spline1D_Y.PointCount(); i++)
                 {
@@ -63,7 +63,7 @@ namespace Path3D
                     if (m_FixedRangePoint < 0)
                     {
                         // With a negative fixed range, its magnitude is cast to int and used as
-                        // the per-parameter setting e() in place of the default 8.
+                        // the per-parameter setting StepDivisions in place of the default 8.
                         HillClimbing.StepDivisions[paramIndex] = -(int)m_FixedRangePoint;
                     }
                     else
@@ -142,7 +142,7 @@ namespace Path3D
                 IOptimization.Run();
 
                 // Results are read back in the same interleaved order used to load them: even
-                // slots into B(), odd slots into b().
+                // slots into Knots(), odd slots into Values().
                 paramIndex = 0;
                 for (int i = 2; i < spline1D_Y.PointCount(); i++)
                 {
@@ -188,9 +188,9 @@ namespace Path3D
                 {
                     spline1D_Z.Evaluate(i * span / GlobalMembersPath3DForm.DIMPOINTS + spline1D_Z.Knots()[1]);
                     slope = spline1D_Z.FirstDerivative();
-                    // A change in the sign of h() between samples marks an extremum. Rising
+                    // A change in the sign of FirstDerivative() between samples marks an extremum. Rising
                     // through zero stores isMaximum = false, and falling through zero stores isMaximum = true.
-                    // previousSlope starts at 0, so the first sample with a nonzero h() is always recorded,
+                    // previousSlope starts at 0, so the first sample with a nonzero FirstDerivative() is always recorded,
                     // which captures the start point.
                     if ((slope > 0d) & (previousSlope <= 0d))
                     {
@@ -229,7 +229,7 @@ namespace Path3D
                     spline1D_Y.Values()[i] = extremumValues[i];
                     if ((i > 1) & (i < spline1D_Y.PointCount()))
                     {
-                        // Every interior point copies N() from point 1, so all of them start from
+                        // Every interior point copies SmoothingDistance() from point 1, so all of them start from
                         // the same value.
                         spline1D_Y.SmoothingDistance()[i] = spline1D_Y.SmoothingDistance()[1];
                     }
@@ -247,7 +247,7 @@ namespace Path3D
                 HillClimbing.Mode = SearchTypes.Full;
                 j = 0;
                 // Parameters are again interleaved per interior point, but here they are the value
-                // b() and N(). The abscissas stay fixed.
+                // Values() and SmoothingDistance(). The abscissas stay fixed.
                 for (int i = 2; i < spline1D_Y.PointCount(); i++)
                 {
                     IOptimization.Values[j] = spline1D_Y.Values()[i];
@@ -287,7 +287,7 @@ namespace Path3D
 
                     j++;
                     IOptimization.Values[j] = spline1D_Y.SmoothingDistance()[i];
-                    // The window for N() runs from half of N below it to four times N above it.
+                    // The window for SmoothingDistance() runs from half of N below it to four times N above it.
                     // With N = 2 the window is [1, 10]. A negative N reverses the bounds.
                     IOptimization.LowerBounds[j] = IOptimization.Values[j] - spline1D_Y.SmoothingDistance()[i] / 2;
                     IOptimization.UpperBounds[j] = IOptimization.Values[j] + spline1D_Y.SmoothingDistance()[i] * 4;
@@ -354,7 +354,7 @@ namespace Path3D
 
                 IOptimization.Maximize = 0;
                 // Here one parameter per point covers every point of spline1D_Y. The loops below
-                // also add one parameter per point of spline1D_Z, so a total of 2 * A() parameters
+                // also add one parameter per point of spline1D_Z, so a total of 2 * PointCount() parameters
                 // assumes both splines have the same number of points.
                 IOptimization.ActiveCount = spline1D_Y.PointCount() * 2;
                 IOptimization.StopRequest = 0;
@@ -507,7 +507,7 @@ namespace Path3D
             // the interval [1, 2] takes 7 halvings.
             while ((upper - lower) > 0.01)
             {
-                // When J() returns 1 the run stops. The algorithm is reset and the UI is restored
+                // When StopRequest is 1 the run stops. The algorithm is reset and the UI is restored
                 // before returning.
                 if (IOptimization.StopRequest == 1)
                 {
@@ -647,8 +647,8 @@ namespace Path3D
                     cost += Math.Pow(spline1D_Z.MaxSecondDerivatives()[i] - spline1D_Z.MinSecondDerivatives()[i], 2);
                 }
 
-                // The cost is the Euclidean distance between l() and L() over all extrema of both
-                // splines, plus both l()[0] terms.
+                // The cost is the Euclidean distance between MaxSecondDerivatives() and MinSecondDerivatives() over all extrema of both
+                // splines, plus both MaxSecondDerivatives()[0] terms.
                 cost = Math.Sqrt(cost) + spline1D_Y.MaxSecondDerivatives()[0] + spline1D_Z.MaxSecondDerivatives()[0];
             }
             else
@@ -688,8 +688,8 @@ namespace Path3D
                     m_pointPairs[bufferIndex, ix, 5] = 0f;
                     m_pointPairs[bufferIndex, ix, 6] = 0f;
                     m_pointPairs[bufferIndex, ix, 7] = 0f;
-                    // The chain rule gives the second time derivative. I() is multiplied by
-                    // (v*L/T)^2, then h() is multiplied by a*L/T^2. With v = 1, L = 100 and T =
+                    // The chain rule gives the second time derivative. SecondDerivative() is multiplied by
+                    // (v*L/T)^2, then FirstDerivative() is multiplied by a*L/T^2. With v = 1, L = 100 and T =
                     // 0.5, the first factor is 200^2 = 40000.
                     scale = Velocities[ix] * m_ParameterLength / moveTime;
                     scale *= scale;
@@ -718,7 +718,7 @@ namespace Path3D
                 SetText(StringTable.StringEntry105() + bestCost.ToString() + StringTable.StringEntry095() + evaluationCount.ToString() + StringTable.StringEntry102() + cost.ToString());
             }
 
-            // The Manual status tells the running algorithm to stop, through B(1), after this
+            // The Manual status tells the running algorithm to stop, through StopRequest = 1, after this
             // evaluation.
             if (m_OptimizationStatus == OptimizationStatus.Manual)
             {
@@ -772,7 +772,7 @@ namespace Path3D
                 }
                 else if (text == StringTable.StringEntry096())
                 {
-                    // For these types the tangents are added into every point's c() values before
+                    // For these types the tangents are added into every point's Values() on each axis before
                     // the grid is filled. Each call with StringEntry096 adds them again.
                     if (spline.InterpolationType() == SplineTypes.Quintic | spline.InterpolationType() == SplineTypes.Linear | spline.InterpolationType() == SplineTypes.Cubic)
                     {

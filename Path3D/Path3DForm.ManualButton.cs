@@ -1157,7 +1157,7 @@ namespace Path3D
                 else
                 {
                     // Without energy or PTP, the result is a geometric measure: root of the
-                    // squared differences between spline d() and D() at inner points, plus d()[0]
+                    // squared differences between spline MaxCurvatures() and MinCurvatures() at inner points, plus MaxCurvatures()[0]
                     // and the parameter span. A nonzero Calculate result reports double.MaxValue.
                     if (this.spline.Calculate() == 0)
                     {

@@ -168,7 +168,7 @@ namespace Path3D
                     }
                 }
             }
-            // This first Calculate fills the Base() parameter values, which the loop below copies
+            // This first Calculate fills the Knots() parameter values, which the loop below copies
             // and shifts.
             spline.Calculate();
             #endregion initialization of fundamental splines

@@ -34,7 +34,7 @@ namespace Path3D
 				this.IOptimization = this.HillClimbing;
 			}
 			this.IOptimization.Maximize = 0;
-			// Each base point contributes A() position values and A() orientation values, hence
+			// Each base point contributes AxisCount() position values and AxisCount() orientation values, hence
 			// the factor 2. For example 8 points and 3 axes give 48 parameters before any path
 			// extras.
 			this.IOptimization.ActiveCount = this.spline.PointCount() * this.spline.AxisCount() * 2;
@@ -61,7 +61,7 @@ namespace Path3D
 				}
 				else
 				{
-					// Without path extras only the A() spline offsets, assumed to be three here,
+					// Without path extras only the AxisCount() spline offsets, assumed to be three here,
 					// are appended.
 					this.IOptimization.ActiveCount = this.IOptimization.ActiveCount + 3;
 				}
@@ -112,7 +112,7 @@ namespace Path3D
 				}
 			}
 			int paramIndex = 0;
-			// Base points are indexed from 1 to a(), so a() is the last valid index.
+			// Base points are indexed from 1 to PointCount(), so PointCount() is the last valid index.
 			for (int i = 1; i <= this.spline.PointCount(); i++)
 			{
 				if (this.m_FixedRangePoint >= 0.0)
@@ -162,7 +162,7 @@ namespace Path3D
 				{
 					for (int l = 0; l < this.spline.AxisCount(); l++)
 					{
-						// The switch fills only axes 0 to 2. If A() were larger, the extra slots
+						// The switch fills only axes 0 to 2. If AxisCount() were larger, the extra slots
 						// would keep whatever value they held before.
 						switch (l)
 						{
@@ -326,7 +326,7 @@ namespace Path3D
 					// before the optimizer starts.
 					this.createDynamicMove(true);
 				}
-				// The spline offsets come last and are bounded by plus or minus spline.C().
+				// The spline offsets come last and are bounded by plus or minus spline.EndTangent().
 				for (int i2 = 0; i2 < this.spline.AxisCount(); i2++)
 				{
 					this.IOptimization.Values[paramIndex] = this.spline.StartTangent()[i2];
@@ -393,7 +393,7 @@ namespace Path3D
 				{
 					for (int i = 1; i <= this.spline.PointCount(); i++)
 					{
-						// E()[i] takes the first smoothing value of the point, which is read again
+						// SmoothingDistance()[i] takes the first smoothing value of the point, which is read again
 						// by the following loop.
 						this.spline.SmoothingDistance()[i] = this.IOptimization.Values[paramIndex];
 						for (int k = 0; k < 6; k++)
@@ -450,7 +450,7 @@ namespace Path3D
 					}
 				}
 			}
-            // Recalculating first refreshes the B() values, which are copied to the orientation
+            // Recalculating first refreshes the Knots() values, which are copied to the orientation
             // splines before the lead offsets are added.
             this.spline.Calculate();
             for (int i = 1; i <= this.spline.PointCount(); i++)
@@ -710,8 +710,8 @@ namespace Path3D
 				{
 					cost += Math.Pow(this.spline.MaxCurvatures()[i] - this.spline.MinCurvatures()[i], 2.0);
 				}
-				// The cost is the root of the summed squared differences between d() and D() over
-				// points 1 to a()-1, plus d()[0], plus the parameter length.
+				// The cost is the root of the summed squared differences between MaxCurvatures() and MinCurvatures() over
+				// points 1 to PointCount()-1, plus MaxCurvatures()[0], plus the parameter length.
 				cost = Math.Sqrt(cost) + this.spline.MaxCurvatures()[0] + (this.spline.AxisSplines()[0].Knots()[this.spline.PointCount()] - this.spline.AxisSplines()[0].Knots()[1]);
 			}
 			else
@@ -852,7 +852,7 @@ namespace Path3D
 			}
 			if (this.m_OptimizationStatus == OptimizationStatus.Manual)
 			{
-				// Manual status signals the optimizer through B(1).
+				// Manual status signals the optimizer through StopRequest = 1.
 				optimizer.StopRequest = 1;
 			}
 			return cost;

@@ -88,7 +88,7 @@ namespace Path3D
                 this.m_RangeOrientation = new double[this.spline.PointCount() + 1];
                 for (short i = 1; i <= this.spline.PointCount(); i++)
                 {
-                    // Grid columns zero to A()-1 hold the position coordinates of each base point,
+                    // Grid columns zero to AxisCount()-1 hold the position coordinates of each base point,
                     // and grid row i-1 maps to spline index i.
                     for (int j2 = 0; j2 < this.spline.AxisCount(); j2++)
                     {
@@ -415,7 +415,7 @@ namespace Path3D
                         }
                     }
                 }
-                // Boundary values come from the first grid row for the start and from row A()-2
+                // Boundary values come from the first grid row for the start and from row PointCount()-2
                 // for the end. With five points, for example, the end values come from grid row 3,
                 // the last data row. This needs at least two points, which the row-count check
                 // ensures.
@@ -457,8 +457,8 @@ namespace Path3D
         }
         /// <summary>
         /// Cost function for fitting the Y spline to the Z spline's points. The parameter vector
-        /// holds pairs of abscissa and ordinate for the inner points 2 to A()-1, so its length must
-        /// be 2*(A()-2). The first and last points stay fixed.
+        /// holds pairs of abscissa and ordinate for the inner points 2 to PointCount()-1, so its length must
+        /// be 2*(PointCount()-2). The first and last points stay fixed.
         /// </summary>
         public double TargetFunctionLSFit(SiMoPO.IParameterOptimization optimizer)
         {
@@ -476,7 +476,7 @@ namespace Path3D
                 // Evaluate Y at Z's abscissa, so the deviation is measured at the target points.
                 this.spline1D_Y.Evaluate(this.spline1D_Z.Knots()[(int)i]);
                 // For C_POLY, large deviations are weighted with powers five and six. Otherwise
-                // the plain deviation and the square of the value from h() are used.
+                // the plain deviation and the square of the value from FirstDerivative() are used.
                 if (this.spline1D_Z.InterpolationType() == SiMoPoly.SplineTypes.Linear)
                 {
                     target += System.Math.Pow(System.Math.Abs(this.spline1D_Z.Values()[(int)i] - this.spline1D_Y.Value()), 5);
@@ -531,7 +531,7 @@ namespace Path3D
                 this.spline1D_Y.Evaluate(this.spline1D_Y.Knots()[(int)i]);
                 this.spline1D_Z.Evaluate(this.spline1D_Y.Knots()[(int)i]);
                 target += System.Math.Abs(this.spline1D_Z.Value() - this.spline1D_Y.Value());
-                // The difference in the value from I() is scaled down by 1000 so that the first
+                // The difference in the value from SecondDerivative() is scaled down by 1000 so that the first
                 // term dominates the cost.
                 target += (System.Math.Abs(this.spline1D_Z.SecondDerivative() - this.spline1D_Y.SecondDerivative()) / 1000);
             }

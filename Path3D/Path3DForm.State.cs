@@ -227,7 +227,7 @@ namespace Path3D
 		}
 
 		/// <summary>
-		/// The knot of the curve shown in Graphs nearest to x (1..A()).
+		/// The knot of the curve shown in Graphs nearest to x (1..PointCount()).
 		/// </summary>
 		public void getPointIndex(ref int index, double x)
 		{

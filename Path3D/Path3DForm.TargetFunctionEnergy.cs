@@ -19,13 +19,13 @@ namespace Path3D
         /// </summary>
         public double TargetFunctionEnergy(IParameterOptimization optimizer)
         {
-            // Running read position in OptimizationAlgorithm.b(); every block below advances it,
+            // Running read position in optimizer.Values; every block below advances it,
             // so blocks must be read in this exact order.
             int i = 0;
             bool recalculated;
             double cost;
             // Via points are numbered from 1; index 0 of these arrays is not filled from the
-            // vector. Each point takes spline.A() values, then spline.A() more for the rotation
+            // vector. Each point takes spline.AxisCount() values, then spline.AxisCount() more for the rotation
             // splines.
             for ( int point = 1; point <= spline.PointCount(); point++ )
             {
@@ -116,7 +116,7 @@ namespace Path3D
                     i = i + 1;
                 }
 
-                // spline.A() trailing values are read into spline.b() and then subtracted from
+                // spline.AxisCount() trailing values are read into spline.StartTangent() and then subtracted from
                 // every via point of each axis.
                 for ( int axis = 0; axis < spline.AxisCount(); axis++ )
                 {
@@ -193,7 +193,7 @@ namespace Path3D
                     spline1D_ROT_Z.Knots()[point] += m_PTP_LeadOffset[point, 5];
                     // && binds tighter than ||. This is true for OptimalHybrid3530, or for m_PTP
                     // together with a 3550 joint spline. Otherwise the rotation smoothing comes
-                    // from spline.E().
+                    // from spline.SmoothingDistance().
                     if ( spline.InterpolationType() == SplineTypes.Linear || m_PTP && spline_q[0].InterpolationType() == SplineTypes.Cubic )
                     {
                         spline1D_ROT_X.SmoothingDistance()[point] = m_PTP_SmoothingDistance[point, 3];
@@ -202,7 +202,7 @@ namespace Path3D
                     }
                     else
                     {
-                        // End points keep spline.E() unchanged. Inner points are clamped to at
+                        // End points keep spline.SmoothingDistance() unchanged. Inner points are clamped to at
                         // least 1.
                         if ( point == 1 || point == spline.PointCount() )
                         {
@@ -265,7 +265,7 @@ namespace Path3D
                             }
                             spline_q[axis].SmoothingDistance()[k] = m_PTP_SmoothingDistance[point, axis];
                         }
-                        // Lowercase b() values of the Cartesian and rotation splines make up the
+                        // The Values() of the Cartesian and rotation splines make up the
                         // pose that inv_kine turns into the joint values stored at knot k.
                         pose[0] = spline.AxisSplines()[0].Values()[point];
                         pose[1] = spline.AxisSplines()[1].Values()[point];
@@ -325,8 +325,8 @@ namespace Path3D
                 if ( m_PTP )
                 {
                     // Boundary conditions for the joint splines are taken from the Cartesian path
-                    // at the edges of the blended span. The start edge is at B()[2] - E()[2]; the
-                    // end edge is at B()[n-1] + E()[n-1], with n = spline.a().
+                    // at the edges of the blended span. The start edge is at Knots()[2] - SmoothingDistance()[2]; the
+                    // end edge is at Knots()[n-1] + SmoothingDistance()[n-1], with n = spline.PointCount().
                     if ( spline.PointCount() >= 4 )
                     {
                         for ( int axis = 0; axis < 6; axis++ )
@@ -380,7 +380,7 @@ namespace Path3D
                             }
                         }
                         // The end edge is seeded from the last joint knot, at index
-                        // spline_q[axis].A().
+                        // spline_q[axis].PointCount().
                         for ( int axis = 0; axis < 6; axis++ )
                         {
                             joints[axis] = spline_q[axis].Values()[spline_q[axis].PointCount()];
@@ -455,7 +455,7 @@ namespace Path3D
                                 }
                                 k = point - 1;
                             }
-                            // Only knots 3 .. spline.a()-3 are changed, so the knots k-1 and k+1
+                            // Only knots 3 .. spline.PointCount()-3 are changed, so the knots k-1 and k+1
                             // always exist.
                             if ( k > 2 && k < spline.PointCount() - 2 )
                             {
@@ -1216,7 +1216,7 @@ namespace Path3D
                     SetText(StringTable.StringEntry094() + bestCost + StringTable.StringEntry095() + evaluationCount + StringTable.StringEntry102() + cost);
                 }
             }
-            // In manual mode, OptimizationAlgorithm.B(1) is called after every evaluation.
+            // In manual mode, optimizer.StopRequest is set to 1 after every evaluation.
             if ( m_OptimizationStatus == OptimizationStatus.Manual )
             {
                 optimizer.StopRequest = 1;

@@ -8,7 +8,7 @@ namespace Path3D
     {
 
         /// <summary>
-        /// Scores the candidate now held in IOptimization.b(); the result is the cost to minimise,
+        /// Scores the candidate now held in IOptimization.Values; the result is the cost to minimise,
         /// and double.MaxValue marks a candidate that cannot be built or evaluated.
         /// </summary>
         public double TargetFunctionEnergyRemote()
@@ -34,13 +34,13 @@ namespace Path3D
                     spline.AxisSplines()[i].Values()[point] = IOptimization.Values[paramIndex];
                     paramIndex++;
                 }
-                // The per-axis values sit right after the spline.A() values of the same point, so
-                // for each point the slice holds spline.A() entries and then the same number of
+                // The per-axis values sit right after the spline.AxisCount() values of the same point, so
+                // for each point the slice holds spline.AxisCount() entries and then the same number of
                 // rotation entries.
                 for (j = 0; j < spline.AxisCount(); paramIndex++, j++)
                 {
                     // Only j = 0, 1 and 2 are stored, but paramIndex still steps once for every j, so those
-                    // slots are used up even when spline.A() is above three.
+                    // slots are used up even when spline.AxisCount() is above three.
                     switch (j)
                     {
                         case 0:
@@ -67,7 +67,7 @@ namespace Path3D
                 {
                     for (point = 1; point <= spline.PointCount(); point++)
                     {
-                        // spline.E() takes the same value as the first smoothing distance of this
+                        // spline.SmoothingDistance() takes the same value as the first smoothing distance of this
                         // point, because it is read before paramIndex moves on.
                         spline.SmoothingDistance()[point] = IOptimization.Values[paramIndex];
                         for (j = 0; j < 6; j++)
@@ -114,7 +114,7 @@ namespace Path3D
                     m_StopRamp = IOptimization.Values[paramIndex];
                     paramIndex++;
                 }
-                // These spline.A() values are a shared offset, and they are subtracted from every
+                // These spline.AxisCount() values are a shared offset, and they are subtracted from every
                 // point below, so the optimizer is working relative to them.
                 for (i = 0; i < spline.AxisCount(); i++)
                 {
@@ -186,7 +186,7 @@ namespace Path3D
                     else
                     {
                         // When the spline type is not used for per-axis smoothing, the end points
-                        // keep spline.E() as it stands, while inner points are held to at least
+                        // keep spline.SmoothingDistance() as it stands, while inner points are held to at least
                         // 1.0.
                         if (point == 1 || point == spline.PointCount())
                             spline1D_ROT_X.SmoothingDistance()[point] = spline.SmoothingDistance()[point];
@@ -213,7 +213,7 @@ namespace Path3D
                             spline_q[i].Knots()[iLin] = spline.AxisSplines()[0].Knots()[point] - m_PTP_LeadOffset[point, 0] + m_PTP_LeadOffset[point, i];
                             // Knots of a joint curve must strictly increase; if they do not, the
                             // candidate is rejected with double.MaxValue. When iLin is 0 this
-                            // reads index -1, so the B() array has to allow that index.
+                            // reads index -1, so the Knots() array has to allow that index.
                             if (spline_q[i].Knots()[iLin] <= spline_q[i].Knots()[iLin - 1])
                             {
                                 return double.MaxValue;
@@ -296,7 +296,7 @@ namespace Path3D
                     if (spline.PointCount() >= 4)
                     {
                         // The joint-space segment starts at the first inner joint knot; the
-                        // Cartesian state just before it, offset by spline.E()[2], gives the joint
+                        // Cartesian state just before it, offset by spline.SmoothingDistance()[2], gives the joint
                         // boundary values.
                         for (i = 0; i < 6; i++)
                             joints[i] = spline_q[i].Values()[1];
@@ -861,7 +861,7 @@ namespace Path3D
                 }
             }
 
-            // In manual mode, IOptimization.B(1) is called after every evaluation.
+            // In manual mode, IOptimization.StopRequest is set to 1 after every evaluation.
             if (m_OptimizationStatus == OptimizationStatus.Manual)
                 IOptimization.StopRequest = 1;
             

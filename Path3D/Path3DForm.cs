@@ -9,8 +9,8 @@ namespace Path3D
     {
         public void updateDataOnPointChanged(int selectedIndex, double xValue, double yValue)
         {
-            // The new parameter value is written to the x spline in both B() and b(), but only to
-            // B() of the y and z splines. The grid row is index-1 because spline points start at
+            // The new parameter value is written to the x spline in both Knots() and Values(), but only to
+            // Knots() of the y and z splines. The grid row is index-1 because spline points start at
             // 1.
             this.spline1D_X.Knots()[selectedIndex] = xValue;
             this.spline1D_X.Values()[selectedIndex] = xValue;
@@ -138,7 +138,7 @@ namespace Path3D
             IOptimization.Maximize = 0;
 
 
-            // A(): NumberParameter
+            // Number of parameters
             // allocate memory - only position and orientation and maybe ptp or path parameters
             IOptimization.ActiveCount = 2 * spline.PointCount() * spline.AxisCount();
             if (spline.InterpolationType() == SiMoPoly.SplineTypes.Quintic ||
@@ -160,7 +160,7 @@ namespace Path3D
 
 
             
-            // B(): VariableKind
+            // No stop request
             IOptimization.StopRequest = 0;
 
             // SearchTypes S_Maximum = 0, S_Minimum = 1
@@ -221,7 +221,7 @@ namespace Path3D
             // create variable pointer
             int paramIndex = 0;
             // The buffer is sized from the parameter count set above, so it must be allocated
-            // after every IOptimization.A(int) call.
+            // after every change of IOptimization.ActiveCount.
             this.SavedValues = new double[this.IOptimization.ActiveCount];
             // fill pointer array with last values
             for (int i = 1; i <= spline.PointCount(); i++) // base points

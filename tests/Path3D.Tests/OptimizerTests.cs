@@ -12,7 +12,7 @@ namespace Path3D.Tests
 {
     /// <summary>
     /// The optimizers as Path3DForm drives them: the short member names on IParameterOptimization,
-    /// a target function that reads b() and returns a cost, and the result read back from H().
+    /// a target function that reads Values and returns a cost, and the result read back from BestValues.
     /// </summary>
     public class OptimizerTests
     {

@@ -325,7 +325,7 @@ namespace Path3D.Tests
             AssertClose(new[] { 0.0 }, new[] { At(spline, 0.0)[1] }, 1e-9);
             AssertClose(new[] { 1.0, 1.0 }, At(spline, 7.0), 1e-9);
 
-            // Extra knots: the start blend runs from knot 0 with the values set on n()[1].
+            // Extra knots: the start blend runs from knot 0 with the values set on Blends()[1].
             spline.UseOwnEnds(false);
             spline.Knots()[0] = -1.0;
             spline.Values()[0] = 0.5;
