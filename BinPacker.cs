@@ -269,7 +269,7 @@ internal sealed class BinPacker : IBinPacker, IDisposable
                 {
                     while (pause > 0)
                     {
-                        System.Threading.Thread.Sleep(0x3e8);
+                        System.Threading.Thread.Sleep(1000);
                     }
                 }
                 current = session.CopyBestSolution();

@@ -1344,7 +1344,7 @@ internal sealed class PatternSearch : IHillClimbing, IParameterOptimization, IDi
             }
         }
 
-        // restart_limit can drop by one at 1089. The bound is inclusive, so a limit of 0 still
+        // restart_limit can drop by one below. The bound is inclusive, so a limit of 0 still
         // gives one run.
         for ( int restart = 0; restart <= restart_limit; restart++ )
         {
@@ -1454,7 +1454,7 @@ internal sealed class PatternSearch : IHillClimbing, IParameterOptimization, IDi
                 round_params[0, j] = values[j];
             }
 
-            // Only the first restart seeds the best-so-far. Later restarts must beat it at 1601 to
+            // Only the first restart seeds the best-so-far. Later restarts must beat it below to
             // replace it.
             if ( restart == 0 )
             {

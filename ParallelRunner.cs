@@ -12,8 +12,8 @@ public sealed class ParallelRunner
 
     public static IGeneticAlgorithm CreateWorker(int size)
     {
-        // Size must be within 1..0x186a0; otherwise null is returned instead of throwing.
-        if ((size > 0) && (size <= 0x186a0))
+        // Size must be within 1..100000; otherwise null is returned instead of throwing.
+        if ((size > 0) && (size <= 100000))
         {
             return new Optimizer(size);
         }
@@ -23,7 +23,7 @@ public sealed class ParallelRunner
     public static IGeneticAlgorithm[] CreateWorkers(int count, int size)
     {
         count = Math.Max(1, count);
-        if ((size > 0) && (size <= 0x186a0))
+        if ((size > 0) && (size <= 100000))
         {
             IGeneticAlgorithm[] workers = new IGeneticAlgorithm[count];
             for (int i = 0; i < workers.Length; i++)
@@ -54,7 +54,7 @@ public sealed class ParallelRunner
         // worker thread has ended.
         while (AnyAlive(threads))
         {
-            Thread.Sleep(0x3e8);
+            Thread.Sleep(1000);
             seconds++;
             if (progress != null)
             {

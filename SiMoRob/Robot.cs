@@ -475,7 +475,7 @@ namespace SiMoRob
             // routine only reads.
             MathNet.Numerics.LinearAlgebra.Double.DenseVector zeros =
                 MathNet.Numerics.LinearAlgebra.Double.DenseVector
-                .Create(3, usa => 0.0);
+                .Create(3, i => 0.0);
             MathNet.Numerics.LinearAlgebra.Double.DenseVector f = zeros;
             MathNet.Numerics.LinearAlgebra.Double.DenseVector n = zeros;
 
@@ -507,7 +507,7 @@ namespace SiMoRob
 
             MathNet.Numerics.LinearAlgebra.Double.DenseVector zeros =
                 MathNet.Numerics.LinearAlgebra.Double.DenseVector
-                .Create(3, usa => 0.0);
+                .Create(3, i => 0.0);
             MathNet.Numerics.LinearAlgebra.Double.DenseVector f = zeros;
             MathNet.Numerics.LinearAlgebra.Double.DenseVector n = zeros;
 
