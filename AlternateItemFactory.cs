@@ -1,37 +1,35 @@
 using System;
-using AlternateItem = IPathSpline;
-using AlternateStandardItem = PathSpline;
 
 /// <summary>
-/// Creates AlternateItem objects backed by AlternateStandardItem.
+/// Creates path splines (PathSpline).
 /// </summary>
 public sealed class AlternateItemFactory
 	{
 	/// <summary>
-	/// Creates a new independent AlternateItem.
+	/// Creates a new independent path spline.
 	/// </summary>
-	public static AlternateItem CreateAlternateItem()
+	public static IPathSpline CreateAlternateItem()
 		{
-		return new AlternateStandardItem();
+		return new PathSpline();
 		}
 
 	/// <summary>
-	/// Creates an array of independent AlternateItem objects, at least one.
+	/// Creates an array of independent path splines, at least one.
 	/// </summary>
-	public static AlternateItem[] CreateAlternateItems(int ClientCount)
+	public static IPathSpline[] CreateAlternateItems(int count)
 		{
 		// A count of zero or below is raised to one, so the array is never empty; for example, 0
-		// yields one AlternateItem.
-		ClientCount = Math.Max(1, ClientCount);
+		// yields one path spline.
+		count = Math.Max(1, count);
 
-		AlternateItem[] Clients = new AlternateItem[ClientCount];
+		IPathSpline[] items = new IPathSpline[count];
 
 		// Every slot is filled with a fresh instance, so the result holds no null entries.
-		for (int i = 0; i < Clients.Length; i++)
+		for (int i = 0; i < items.Length; i++)
 			{
-			Clients[i] = new AlternateStandardItem();
+			items[i] = new PathSpline();
 			}
 
-		return Clients;
+		return items;
 		}
 	}

@@ -1,37 +1,35 @@
 using System;
-using Item = IMotionSpline;
-using StandardItem = Spline1D;
 
 /// <summary>
-/// Creates Item objects backed by StandardItem.
+/// Creates 1D splines (Spline1D).
 /// </summary>
 public sealed class ItemFactory
 	{
 	/// <summary>
-	/// Creates a new independent Item.
+	/// Creates a new independent 1D spline.
 	/// </summary>
-	public static Item CreateItem()
+	public static IMotionSpline CreateItem()
 		{
-		return new StandardItem();
+		return new Spline1D();
 		}
 
 	/// <summary>
-	/// Creates an array of independent Item objects, at least one.
+	/// Creates an array of independent 1D splines, at least one.
 	/// </summary>
-	public static Item[] CreateItems(int ClientCount)
+	public static IMotionSpline[] CreateItems(int count)
 		{
 		// A count of zero or below becomes one, so callers always get a non-empty array; for
-		// example, -3 yields one Item.
-		ClientCount = Math.Max(1, ClientCount);
+		// example, -3 yields one spline.
+		count = Math.Max(1, count);
 
-		Item[] Clients = new Item[ClientCount];
+		IMotionSpline[] items = new IMotionSpline[count];
 
 		// Each slot gets its own instance, so no two entries share state.
-		for (int i = 0; i < Clients.Length; i++)
+		for (int i = 0; i < items.Length; i++)
 			{
-			Clients[i] = new StandardItem();
+			items[i] = new Spline1D();
 			}
 
-		return Clients;
+		return items;
 		}
 	}

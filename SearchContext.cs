@@ -1,8 +1,3 @@
-using SearchMode = ObjectiveKind;
-using ClassicSampler = Population;
-using ExtendedSampler = RankedPopulation;
-using SearchResult = Solution;
-
 /* this class drives a single search run */
 public sealed class SearchContext
 {
@@ -16,15 +11,15 @@ public sealed class SearchContext
         this.generation = 0;
         this.populationSize = this.config.PopulationSize;
         this.evaluationCount = 0;
-        if (this.config.Mode == SearchMode.Single)
+        if (this.config.Mode == ObjectiveKind.Single)
         {
-            this.sampler = new ClassicSampler();
+            this.sampler = new Population();
         }
         else
         {
-            this.sampler = new ExtendedSampler();
-            ((ExtendedSampler)this.sampler).AssignDominanceRanks(0);
-            ((ExtendedSampler)this.sampler).AssignCrowdingDistances(0);
+            this.sampler = new RankedPopulation();
+            ((RankedPopulation)this.sampler).AssignDominanceRanks(0);
+            ((RankedPopulation)this.sampler).AssignCrowdingDistances(0);
         }
         this.session = new SearchSession(this.config.Problem, this.sampler);
     }
@@ -39,15 +34,15 @@ public sealed class SearchContext
         this.generation = 0;
         this.populationSize = this.config.PopulationSize;
         this.evaluationCount = 0;
-        if (this.config.Mode == SearchMode.Single)
+        if (this.config.Mode == ObjectiveKind.Single)
         {
-            this.sampler = new ClassicSampler(ref config, items);
+            this.sampler = new Population(ref config, items);
         }
         else
         {
-            this.sampler = new ExtendedSampler();
-            ((ExtendedSampler)this.sampler).AssignDominanceRanks(0);
-            ((ExtendedSampler)this.sampler).AssignCrowdingDistances(0);
+            this.sampler = new RankedPopulation();
+            ((RankedPopulation)this.sampler).AssignDominanceRanks(0);
+            ((RankedPopulation)this.sampler).AssignCrowdingDistances(0);
         }
         this.session = new SearchSession(this.config.Problem, this.sampler);
     }
@@ -55,7 +50,7 @@ public sealed class SearchContext
     /* the steps of the search are those of SearchSession, run on this context's sampler */
     private SearchSession session;
 
-    public SearchResult NextResult()
+    public Solution NextResult()
     {
         return this.session.CopyBestSolution();
     }
@@ -71,7 +66,7 @@ public sealed class SearchContext
     }
 
     private int generation, populationSize, evaluationCount;
-    private ClassicSampler sampler;
+    private Population sampler;
     private SearchConfig config;
     private int bestIndex, worstIndex, parentIndex, childIndex, mutationIndex, restartIndex;
 }
@@ -82,7 +77,7 @@ public sealed class SearchConfig
 {
     public OptimizationProblem Problem = new OptimizationProblem();
 
-    public SearchMode Mode { get { return this.Problem.ObjectiveMode; } set { this.Problem.ObjectiveMode = value; } }
+    public ObjectiveKind Mode { get { return this.Problem.ObjectiveMode; } set { this.Problem.ObjectiveMode = value; } }
     public int VariableCount { get { return this.Problem.VariableCount; } set { this.Problem.VariableCount = value; } }
     public double Limit { get { return this.Problem.BlockCapacity; } set { this.Problem.BlockCapacity = value; } }
     public VariableKind[] VariableKinds { get { return this.Problem.VariableKinds; } set { this.Problem.VariableKinds = value; } }

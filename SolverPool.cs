@@ -1,5 +1,4 @@
 using System;
-using ISolver = IBinPacker;
 
 /* This class is used for performing timeconsuming optimizations (threaded). */
 public sealed class SolverPool
@@ -9,7 +8,7 @@ public sealed class SolverPool
     }
 
     /* This function returns one optimization object. */
-    public static ISolver CreateSolver(int capacity)
+    public static IBinPacker CreateSolver(int capacity)
     {
         if ((capacity > 0) && (capacity <= 2000))
         {
@@ -20,12 +19,12 @@ public sealed class SolverPool
     }
 
     /* This function returns "amount" optimization objects with "capacity" as their parameter. */
-    public static ISolver[] CreateSolvers(int amount, int capacity)
+    public static IBinPacker[] CreateSolvers(int amount, int capacity)
     {
         amount = Math.Max(1, amount);
         if ((capacity > 0) && (capacity <= 2000))
         {
-            ISolver[] solvers = new ISolver[amount];
+            IBinPacker[] solvers = new IBinPacker[amount];
             for (int i = 0; i < solvers.Length; i++)
             {
                 solvers[i] = new SwarmSolver(capacity);
@@ -40,14 +39,14 @@ public sealed class SolverPool
     /* Performs optimizations in the list of parameters. Each list item is performed on a separate thread. It shouldn't
      * break down, because there is no memory (ie. no global variables) which can be altered by more than one thread.
      * Progress can be displayed by assigning a function (backgroundworker in C#) to the progress callback. */
-    public static ISolver RunBest(ISolver[] solvers, SolverPool.ProgressNotifier progress)
+    public static IBinPacker RunBest(IBinPacker[] solvers, SolverPool.ProgressNotifier progress)
     {
         System.Collections.Generic.List<System.Threading.Thread> l = new System.Collections.Generic.List<System.Threading.Thread>();
 
         int i = 0;
         if (progress != null) progress(i);
 
-        foreach (ISolver objOptimization in solvers)
+        foreach (IBinPacker objOptimization in solvers)
         {
             System.Threading.Thread t = new System.Threading.Thread(new System.Threading.ParameterizedThreadStart(RunSolver));
             l.Add(t);
@@ -61,8 +60,8 @@ public sealed class SolverPool
             if (progress != null) progress(i);
         }
 
-        ISolver result = solvers[0];
-        foreach (ISolver objOptimization in solvers)
+        IBinPacker result = solvers[0];
+        foreach (IBinPacker objOptimization in solvers)
         {
             if (objOptimization.Score < result.Score) result = objOptimization;
         }
@@ -85,11 +84,11 @@ public sealed class SolverPool
 
     private static void RunSolver(object solver)
     {
-        ((ISolver) solver).Optimize();
+        ((IBinPacker) solver).Optimize();
     }
 
     /* this function is called when the user doesn't need this structure anymore. This is equal to Dispose in C#. */
-    public static void DisposeSolvers(ISolver[] solvers)
+    public static void DisposeSolvers(IBinPacker[] solvers)
     {
         try
         {

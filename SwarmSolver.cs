@@ -1,19 +1,10 @@
 using System;
 using System.Threading;
 using Part.Text;
-using ISolver = IBinPacker;
-using SearchMode = ObjectiveKind;
-using SearchResult = Solution;
-using StopRule = EvaluationKind;
-using ScalingMode = SelectionKind;
-using SelectionMode = CrossoverKind;
-using ReplaceRule = FitnessScaling;
-using ElitismMode = ComparisonKind;
-using InitMode = LocalSearchKind;
 
 /* this class is used for parameter optimization using a simple genetical algorithm */
 
-internal sealed class SwarmSolver : ISolver, IDisposable
+internal sealed class SwarmSolver : IBinPacker, IDisposable
 {
     public SwarmSolver(int capacity)
     {
@@ -225,7 +216,7 @@ internal sealed class SwarmSolver : ISolver, IDisposable
         double best = 0;
 
         this.config = new SearchConfig();
-        this.config.Mode = SearchMode.Single; // hardcoded for evolutionary algorithm
+        this.config.Mode = ObjectiveKind.Single; // hardcoded for evolutionary algorithm
         this.config.VariableCount = itemCount;
         this.config.Limit = limit;
         this.config.VariableKinds = new VariableKind[this.config.VariableCount];
@@ -249,28 +240,28 @@ internal sealed class SwarmSolver : ISolver, IDisposable
         this.config.PopulationSize = 300;
         this.config.MaxGenerations = 200;
         this.config.CrossoverRate = 0.9;
-        this.config.Termination = StopRule.Standard;
-        this.config.Scaling = ScalingMode.Tournament;
+        this.config.Termination = EvaluationKind.Standard;
+        this.config.Scaling = SelectionKind.Tournament;
         this.config.StopParameters = new int[1];
         this.config.StopParameters[0] = 2;
         this.config.Tolerance = 0;
-        this.config.Selection = SelectionMode.SimulatedBinary;
+        this.config.Selection = CrossoverKind.SimulatedBinary;
         this.config.SelectionParameters = new double[2];
         this.config.SelectionParameters[0] = 0.5;
         this.config.SelectionParameters[1] = 10;
         this.config.MutationRate = 0.1;
         this.config.Crossover = MutationKind.Permutation;
-        this.config.Replacement = ReplaceRule.Generational;
-        this.config.Elitism = ElitismMode.SoleObjective;
-        this.config.Initialization = InitMode.None;
+        this.config.Replacement = FitnessScaling.Generational;
+        this.config.Elitism = ComparisonKind.SoleObjective;
+        this.config.Initialization = LocalSearchKind.None;
         this.config.Seed = 0;
         this.config.OffspringCount = this.config.PopulationSize;
 
         SearchContext search = new SearchContext(ref this.config, items);
-        SearchResult evbestindividual = new SearchResult(ref this.config);
-        SearchResult evawindividual = new SearchResult(ref this.config);
+        Solution evbestindividual = new Solution(ref this.config);
+        Solution evawindividual = new Solution(ref this.config);
 
-        if (this.config.Mode == SearchMode.Single)
+        if (this.config.Mode == ObjectiveKind.Single)
         {
             evbestindividual = search.NextResult();
             evbestindividual.Decode(ref this.config);
@@ -543,13 +534,13 @@ internal sealed class SwarmSolver : ISolver, IDisposable
     }
 
     /* the same settings and calls under the names of ISolver (IBinaryWriter) */
-    int ISolver.ActiveCount { get { return this.Count; } set { this.Count = value; } }
-    byte ISolver.FinishRequest { get { return this.PauseFlag; } set { this.PauseFlag = value; } }
-    byte ISolver.StopRequest { get { return this.AbortFlag; } set { this.AbortFlag = value; } }
-    byte ISolver.PauseRequest { get { return this.RestartFlag; } set { this.RestartFlag = value; } }
-    string ISolver.Label { get { return this.RegisteredName; } set { this.RegisteredName = value; } }
-    int ISolver.GroupSize { get { return this.Generations; } set { this.Generations = value; } }
-    double ISolver.RatioLimit { get { return this.Precision; } set { this.Precision = value; } }
+    int IBinPacker.ActiveCount { get { return this.Count; } set { this.Count = value; } }
+    byte IBinPacker.FinishRequest { get { return this.PauseFlag; } set { this.PauseFlag = value; } }
+    byte IBinPacker.StopRequest { get { return this.AbortFlag; } set { this.AbortFlag = value; } }
+    byte IBinPacker.PauseRequest { get { return this.RestartFlag; } set { this.RestartFlag = value; } }
+    string IBinPacker.Label { get { return this.RegisteredName; } set { this.RegisteredName = value; } }
+    int IBinPacker.GroupSize { get { return this.Generations; } set { this.Generations = value; } }
+    double IBinPacker.RatioLimit { get { return this.Precision; } set { this.Precision = value; } }
 
     /* returns state of optimization: 0 = optimization not running (ready); 1 = optimization running */
 

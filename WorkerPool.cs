@@ -1,7 +1,5 @@
 using System;
-using IWorker = SiMoPO.GA.IGeneticAlgorithm;
-using Worker = Optimizer;
-using IIndexed = SiMoPO.GA.IGeneticAlgorithm;
+using SiMoPO.GA;
 
 /* This class is used for performing timeconsuming simulations (threaded). */
 public sealed class WorkerPool
@@ -11,27 +9,27 @@ public sealed class WorkerPool
     }
 
     /* This function returns one simulation object. */
-    public static IWorker CreateWorker(int populationSize)
+    public static IGeneticAlgorithm CreateWorker(int populationSize)
     {
         if ((populationSize > 0) && (populationSize <= 100000))
         {
-            return new Worker(populationSize);
+            return new Optimizer(populationSize);
         }
         else
             return null;
     }
 
     /* This function returns "amount" simulation objects with "populationSize" as their parameter. */
-    public static IWorker[] CreateWorkers(int amount, int populationSize)
+    public static IGeneticAlgorithm[] CreateWorkers(int amount, int populationSize)
     {
         amount = Math.Max(1, amount);
         if ((populationSize > 0) && (populationSize <= 100000))
         {
-            IWorker[] workers = new IWorker[amount];
+            IGeneticAlgorithm[] workers = new IGeneticAlgorithm[amount];
             for (int i = 0; i < workers.Length; i++)
             {
-                workers[i] = new Worker(populationSize);
-                ((IIndexed) workers[i]).WorkerIndex = i;
+                workers[i] = new Optimizer(populationSize);
+                workers[i].WorkerIndex = i;
             }
 
             return workers;
@@ -43,14 +41,14 @@ public sealed class WorkerPool
     /* Performs simulations in the list of parameters. Each list item is performed on a separate thread. It shouldn't
      * break down, because there is no memory (ie. no global variables) which can be altered by more than one thread.
      * Progress can be displayed by assigning a function (backgroundworker in C#) to the progress callback. */
-    public static int RunAll(IWorker[] workers, WorkerPool.ProgressHandler progress)
+    public static int RunAll(IGeneticAlgorithm[] workers, WorkerPool.ProgressHandler progress)
     {
         System.Collections.Generic.List<System.Threading.Thread> l = new System.Collections.Generic.List<System.Threading.Thread>();
 
         int i = 0;
         if (progress != null) progress(i);
 
-        foreach (IWorker objSimulation in workers)
+        foreach (IGeneticAlgorithm objSimulation in workers)
         {
             System.Threading.Thread t = new System.Threading.Thread(new System.Threading.ParameterizedThreadStart(RunWorker));
             l.Add(t);
@@ -81,11 +79,11 @@ public sealed class WorkerPool
     /* a helper function which is used internally as the thread entry point running one simulation */
     private static void RunWorker(object worker)
     {
-        ((IIndexed) worker).Run();
+        ((IGeneticAlgorithm) worker).Run();
     }
 
     /* this function is called when the user doesn't need this structure anymore. This is equal to Dispose in C#. */
-    public static void DisposeWorkers(IWorker[] workers)
+    public static void DisposeWorkers(IGeneticAlgorithm[] workers)
     {
         try
         {
