@@ -48,7 +48,7 @@ public sealed class SearchSession
     }
 
     /// <summary>
-    /// Runs the session on a population that is built already; SearchContext (003) passes its own.
+    /// Runs the session on a population that is built already; SearchContext passes its own.
     /// </summary>
     internal SearchSession ( OptimizationProblem opt, Population population )
     {

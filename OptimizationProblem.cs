@@ -436,16 +436,6 @@ public class Solution
         }
     }
 
-    // SwarmSolver (003) builds and reads a result under these names.
-    public Solution(ref SearchConfig config) : this(ref config.Problem)
-    {
-    }
-
-    public void Decode(ref SearchConfig config)
-    {
-        Evaluate(ref config.Problem);
-    }
-
     public void SetGenes(ref OptimizationProblem problem, double[] genes)
     {
         for (int index = 0; index < problem.VariableCount; index++)

@@ -362,12 +362,6 @@ public class Population
             this.UpdateMetricStatistics();
         }
     }
-    /// <summary>
-    /// The same population built from the problem a SearchConfig (003) holds.
-    /// </summary>
-    public Population(ref SearchConfig config, double[] initialGenes) : this(ref config.Problem, initialGenes)
-    {
-    }
     public int GetIterationCount()
     {
         return this.IterationCount;

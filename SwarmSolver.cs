@@ -10,7 +10,7 @@ internal sealed class SwarmSolver : IBinPacker, IDisposable
     {
         capacity = Math.Max(1, capacity);
         this.capacity = capacity;
-        this.count = this.capacity;
+        this.activeCount = this.capacity;
         this.Values = new double[this.capacity];
         this.SetGroups(new int[this.capacity]);
         this.SetGroupResults(new double[this.capacity]);
@@ -22,8 +22,8 @@ internal sealed class SwarmSolver : IBinPacker, IDisposable
             this.GroupResults[i] = -1;
         }
 
-        this.generations = 50;
-        this.precision = 0.01;
+        this.groupSize = 50;
+        this.ratioLimit = 0.01;
     }
 
     ~SwarmSolver()
@@ -33,11 +33,11 @@ internal sealed class SwarmSolver : IBinPacker, IDisposable
 
     private bool disposed = false;
 
-    private SearchConfig config;
+    private OptimizationProblem problem;
 
-    private int capacity, count;
+    private int capacity, activeCount;
 
-    private double threshold;
+    private double binCapacity;
 
     private double[] values;
 
@@ -47,13 +47,13 @@ internal sealed class SwarmSolver : IBinPacker, IDisposable
 
     private double[] groupResults;
 
-    private byte pauseFlag, abortFlag, restartFlag;
+    private byte finishRequest, stopRequest, pauseRequest;
 
     private double score;
 
-    private int generations;
+    private int groupSize;
 
-    private double precision;
+    private double ratioLimit;
 
     private byte state;
 
@@ -72,21 +72,21 @@ internal sealed class SwarmSolver : IBinPacker, IDisposable
     {
         if (this.disposed == false)
         {
-            this.abortFlag = 1;
+            this.stopRequest = 1;
             this.disposed = true;
         }
     }
 
-    public int Count
+    public int ActiveCount
     {
-        get { return this.count; }
-        set { this.count = Math.Min(value, this.capacity); }
+        get { return this.activeCount; }
+        set { this.activeCount = Math.Min(value, this.capacity); }
     }
 
     public double BinCapacity
     {
-        get { return this.threshold; }
-        set { this.threshold = value; }
+        get { return this.binCapacity; }
+        set { this.binCapacity = value; }
     }
 
     public double[] Values
@@ -120,22 +120,22 @@ internal sealed class SwarmSolver : IBinPacker, IDisposable
         this.groupResults = groupResults;
     }
 
-    public byte PauseFlag
+    public byte FinishRequest
     {
-        get { return this.pauseFlag; }
-        set { this.pauseFlag = value; }
+        get { return this.finishRequest; }
+        set { this.finishRequest = value; }
     }
 
-    public byte AbortFlag
+    public byte StopRequest
     {
-        get { return this.abortFlag; }
-        set { this.abortFlag = value; }
+        get { return this.stopRequest; }
+        set { this.stopRequest = value; }
     }
 
-    public byte RestartFlag
+    public byte PauseRequest
     {
-        get { return this.restartFlag; }
-        set { this.restartFlag = value; }
+        get { return this.pauseRequest; }
+        set { this.pauseRequest = value; }
     }
 
     public double Score
@@ -148,23 +148,23 @@ internal sealed class SwarmSolver : IBinPacker, IDisposable
         this.score = score;
     }
 
-    public int Generations
+    public int GroupSize
     {
-        get { return this.generations; }
+        get { return this.groupSize; }
         set
         {
-            this.generations = value;
-            if (this.generations < 0) this.generations = 0;
+            this.groupSize = value;
+            if (this.groupSize < 0) this.groupSize = 0;
         }
     }
 
-    public double Precision
+    public double RatioLimit
     {
-        get { return this.precision; }
+        get { return this.ratioLimit; }
         set
         {
-            this.precision = value;
-            if (this.precision < 0.001) this.precision = 0.001;
+            this.ratioLimit = value;
+            if (this.ratioLimit < 0.001) this.ratioLimit = 0.001;
         }
     }
 
@@ -211,111 +211,111 @@ internal sealed class SwarmSolver : IBinPacker, IDisposable
 
     private double OptimizeSubset(ref int itemCount, ref double limit, double[] items, ref int resultCount, int[] memberships, double[] results, ref byte stopRequest, ref byte holdRequest)
     {
-        int i, j, k, l;
+        int i, j, k, start;
         bool[] assigned = null;
         double best = 0;
 
-        this.config = new SearchConfig();
-        this.config.Mode = ObjectiveKind.Single; // hardcoded for evolutionary algorithm
-        this.config.VariableCount = itemCount;
-        this.config.Limit = limit;
-        this.config.VariableKinds = new VariableKind[this.config.VariableCount];
-        assigned = new bool[this.config.VariableCount];
+        this.problem = new OptimizationProblem();
+        this.problem.ObjectiveMode = ObjectiveKind.Single; // hardcoded for evolutionary algorithm
+        this.problem.VariableCount = itemCount;
+        this.problem.BlockCapacity = limit;
+        this.problem.VariableKinds = new VariableKind[this.problem.VariableCount];
+        assigned = new bool[this.problem.VariableCount];
         double current;
-        double[] bestValues = new double[this.config.VariableCount];
-        this.config.Bounds = new double[this.config.VariableCount, 2];
+        double[] bestValues = new double[this.problem.VariableCount];
+        this.problem.VariableRanges = new double[this.problem.VariableCount, 2];
 
-        for (i = 0; i < this.config.VariableCount; i++)
+        for (i = 0; i < this.problem.VariableCount; i++)
         {
-            this.config.VariableKinds[i] = VariableKind.Real;
-            this.config.Bounds[i, 0] = 0;
-            this.config.Bounds[i, 1] = 1;
+            this.problem.VariableKinds[i] = VariableKind.Real;
+            this.problem.VariableRanges[i, 0] = 0;
+            this.problem.VariableRanges[i, 1] = 1;
         }
 
-        this.config.ConstraintCount = 1;
-        this.config.ConstraintCapacity = this.config.ConstraintCount;
-        this.config.Constraints = new OptimizationSense[this.config.ConstraintCapacity];
-        this.config.EqualityCount = 0;
-        this.config.EqualityCapacity = this.config.EqualityCount;
-        this.config.PopulationSize = 300;
-        this.config.MaxGenerations = 200;
-        this.config.CrossoverRate = 0.9;
-        this.config.Termination = EvaluationKind.Standard;
-        this.config.Scaling = SelectionKind.Tournament;
-        this.config.StopParameters = new int[1];
-        this.config.StopParameters[0] = 2;
-        this.config.Tolerance = 0;
-        this.config.Selection = CrossoverKind.SimulatedBinary;
-        this.config.SelectionParameters = new double[2];
-        this.config.SelectionParameters[0] = 0.5;
-        this.config.SelectionParameters[1] = 10;
-        this.config.MutationRate = 0.1;
-        this.config.Crossover = MutationKind.Permutation;
-        this.config.Replacement = FitnessScaling.Generational;
-        this.config.Elitism = ComparisonKind.SoleObjective;
-        this.config.Initialization = LocalSearchKind.None;
-        this.config.Seed = 0;
-        this.config.OffspringCount = this.config.PopulationSize;
+        this.problem.DeclaredObjectiveCount = 1;
+        this.problem.ObjectiveCount = this.problem.DeclaredObjectiveCount;
+        this.problem.OptimizationSenses = new OptimizationSense[this.problem.ObjectiveCount];
+        this.problem.ConstraintCount = 0;
+        this.problem.AuxiliaryCount = this.problem.ConstraintCount;
+        this.problem.PopulationSize = 300;
+        this.problem.MaxGenerations = 200;
+        this.problem.ReplacementRate = 0.9;
+        this.problem.Evaluation = EvaluationKind.Standard;
+        this.problem.Selection = SelectionKind.Tournament;
+        this.problem.SelectionParameters = new int[1];
+        this.problem.SelectionParameters[0] = 2;
+        this.problem.CrossoverRate = 0;
+        this.problem.Crossover = CrossoverKind.SimulatedBinary;
+        this.problem.CrossoverParameters = new double[2];
+        this.problem.CrossoverParameters[0] = 0.5;
+        this.problem.CrossoverParameters[1] = 10;
+        this.problem.MutationRate = 0.1;
+        this.problem.Mutation = MutationKind.Permutation;
+        this.problem.FitnessScaling = FitnessScaling.Generational;
+        this.problem.Comparison = ComparisonKind.SoleObjective;
+        this.problem.LocalSearch = LocalSearchKind.None;
+        this.problem.AuxiliaryOperatorCount = 0;
+        this.problem.SeededCount = this.problem.PopulationSize;
 
-        SearchContext search = new SearchContext(ref this.config, items);
-        Solution evbestindividual = new Solution(ref this.config);
-        Solution evawindividual = new Solution(ref this.config);
+        SearchContext search = new SearchContext(ref this.problem, items);
+        Solution bestSolution = new Solution(ref this.problem);
+        Solution candidate = new Solution(ref this.problem);
 
-        if (this.config.Mode == ObjectiveKind.Single)
+        if (this.problem.ObjectiveMode == ObjectiveKind.Single)
         {
-            evbestindividual = search.NextResult();
-            evbestindividual.Decode(ref this.config);
+            bestSolution = search.CopyBestSolution();
+            bestSolution.Evaluate(ref this.problem);
 
-            for (i = 0; i < this.config.VariableCount; i++)
+            for (i = 0; i < this.problem.VariableCount; i++)
             {
-                bestValues[i] = evbestindividual.GetGene(i);
+                bestValues[i] = bestSolution.GetGene(i);
                 assigned[i] = false;
             }
 
-            best = evbestindividual.GetRankValue();
+            best = bestSolution.GetRankValue();
 
-            while (search.Advance())
+            while (search.NextGeneration())
             {
                 if (holdRequest > 0)
                 {
                     while (holdRequest > 0) Thread.Sleep(1000);
                 }
 
-                evawindividual = search.NextResult();
-                evawindividual.Decode(ref this.config);
-                current = evawindividual.GetRankValue();
+                candidate = search.CopyBestSolution();
+                candidate.Evaluate(ref this.problem);
+                current = candidate.GetRankValue();
 
                 if (current > best)
                 {
                     best = current;
-                    evbestindividual = evawindividual;
+                    bestSolution = candidate;
 
-                    for (i = 0; i < this.config.VariableCount; i++)
+                    for (i = 0; i < this.problem.VariableCount; i++)
                     {
-                        bestValues[i] = evawindividual.GetGene(i);
+                        bestValues[i] = candidate.GetGene(i);
                     }
                 }
 
                 if (stopRequest > 0) break;
             }
 
-            resultCount = evbestindividual.GetBlockCount();
+            resultCount = bestSolution.GetBlockCount();
             for (j = 0; j < resultCount; j++)
             {
-                results[j] = evbestindividual.GetBlockRemaining(j);
+                results[j] = bestSolution.GetBlockRemaining(j);
 
                 if (j != 0)
                 {
-                    l = evbestindividual.GetBlockEnd(j - 1) + 1;
+                    start = bestSolution.GetBlockEnd(j - 1) + 1;
                 }
                 else
                 {
-                    l = 0;
+                    start = 0;
                 }
 
-                for (k = l; k <= evbestindividual.GetBlockEnd(j); k++)
+                for (k = start; k <= bestSolution.GetBlockEnd(j); k++)
                 {
-                    for (i = 0; i < this.config.VariableCount; i++)
+                    for (i = 0; i < this.problem.VariableCount; i++)
                     {
                         if (assigned[i] == false && bestValues[k] == items[i])
                         {
@@ -331,7 +331,7 @@ internal sealed class SwarmSolver : IBinPacker, IDisposable
         {
             do
             {
-            } while (search.Refine()); // perform optimization until no better result appears
+            } while (search.NextParetoGeneration()); // perform optimization until no better result appears
         }
 
         return -best;
@@ -355,7 +355,7 @@ internal sealed class SwarmSolver : IBinPacker, IDisposable
         bool[] done = new bool[remaining];
         int acceptedTotal = 0;
         int finalPasses = 2;
-        int subsetSize = this.generations;
+        int subsetSize = this.groupSize;
 
         if (this.CheckRegistration() == false) return -1;
 
@@ -411,10 +411,9 @@ internal sealed class SwarmSolver : IBinPacker, IDisposable
 
                 /* overtake good results to target population and extract individuals which were not optimized enough */
                 accepted = 0;
-                k = 0;
                 for (k = 0; k < groupOffset; k++)
                 {
-                    if (groupValues[k]/limit <= this.precision || finalPasses == 0)
+                    if (groupValues[k]/limit <= this.ratioLimit || finalPasses == 0)
                     {
                         results[acceptedTotal + accepted] = groupValues[k];
 
@@ -500,14 +499,14 @@ internal sealed class SwarmSolver : IBinPacker, IDisposable
             this.GroupResults[i] = -1;
         }
 
-        if (this.count < 1 || this.count > this.capacity || this.threshold <= 0)
+        if (this.activeCount < 1 || this.activeCount > this.capacity || this.binCapacity <= 0)
         {
             this.state = 0;
             return -2;
         }
-        for (i = 0; i < this.count; i++)
+        for (i = 0; i < this.activeCount; i++)
         {
-            if (this.Values[i] > this.threshold)
+            if (this.Values[i] > this.binCapacity)
             {
                 this.state = 0;
                 return -3;
@@ -516,9 +515,9 @@ internal sealed class SwarmSolver : IBinPacker, IDisposable
 
         try
         {
-            this.SetScore(this.OptimizeGrouped(ref this.count, ref this.threshold, this.Values, ref this.groupCount,
-                            this.Groups, this.GroupResults, ref this.pauseFlag, ref this.abortFlag,
-                            ref this.restartFlag));
+            this.SetScore(this.OptimizeGrouped(ref this.activeCount, ref this.binCapacity, this.Values, ref this.groupCount,
+                            this.Groups, this.GroupResults, ref this.finishRequest, ref this.stopRequest,
+                            ref this.pauseRequest));
 
             this.state = 0;
             return this.Score;
@@ -533,14 +532,8 @@ internal sealed class SwarmSolver : IBinPacker, IDisposable
         }
     }
 
-    /* the same settings and calls under the names of ISolver (IBinaryWriter) */
-    int IBinPacker.ActiveCount { get { return this.Count; } set { this.Count = value; } }
-    byte IBinPacker.FinishRequest { get { return this.PauseFlag; } set { this.PauseFlag = value; } }
-    byte IBinPacker.StopRequest { get { return this.AbortFlag; } set { this.AbortFlag = value; } }
-    byte IBinPacker.PauseRequest { get { return this.RestartFlag; } set { this.RestartFlag = value; } }
+    /* IBinPacker's label is the registered name */
     string IBinPacker.Label { get { return this.RegisteredName; } set { this.RegisteredName = value; } }
-    int IBinPacker.GroupSize { get { return this.Generations; } set { this.Generations = value; } }
-    double IBinPacker.RatioLimit { get { return this.Precision; } set { this.Precision = value; } }
 
     /* returns state of optimization: 0 = optimization not running (ready); 1 = optimization running */
 

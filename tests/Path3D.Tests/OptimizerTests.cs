@@ -281,23 +281,23 @@ namespace Path3D.Tests
             var paused = (SwarmSolver)SolverPool.CreateSolver(20);
             foreach (SwarmSolver s in new[] { finished, paused })
             {
-                s.Count = sixes.Length;
+                s.ActiveCount = sixes.Length;
                 s.BinCapacity = 10;
                 sixes.CopyTo(s.Values, 0);
             }
 
-            finished.PauseFlag = 1;
+            finished.FinishRequest = 1;
             Task<double> run = Task.Run(() => finished.Optimize());
             bool ended = run.Wait(TimeSpan.FromSeconds(60));
-            finished.AbortFlag = 1;
+            finished.StopRequest = 1;
             Assert.True(ended);
 
-            paused.RestartFlag = 1;
+            paused.PauseRequest = 1;
             run = Task.Run(() => paused.Optimize());
             Thread.Sleep(1500);
-            paused.RestartFlag = 0;
+            paused.PauseRequest = 0;
             run.Wait();
-            Assert.Equal(0, paused.AbortFlag);
+            Assert.Equal(0, paused.StopRequest);
             Assert.Equal(sixes.Length, paused.GroupCount);
             Assert.All(paused.Groups.Take(sixes.Length), g => Assert.InRange(g, 0, sixes.Length - 1));
 
