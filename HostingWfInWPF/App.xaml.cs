@@ -26,7 +26,7 @@ namespace HostingWfInWPF
 
         void Application_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
-            ((DX12GameProgramming.D3DApp)mainWindow.app).Close();
+            mainWindow.app.Close();
         }
     }
 }

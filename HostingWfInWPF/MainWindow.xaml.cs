@@ -16,15 +16,15 @@ namespace HostingWfInWPF
     {
         private string sFilename = StringTable.GetText0();
         public LanvaNor.BoxApp app;
-        private LanvaNor.LanvaNormizer mainForm;
+        private LanvaNor.LanvaNormizer document;
         private System.Windows.Forms.Integration.WindowsFormsHost host;
         private System.Windows.Threading.DispatcherTimer dispatcherTimer;
-        private Boolean win = true;
-        public MainWindow(String Args)
+        private Boolean viewDocked = true;
+        public MainWindow(String fileName)
         {
-            if (Args != StringTable.GetText0())
+            if (fileName != StringTable.GetText0())
             {
-                sFilename = Args;
+                sFilename = fileName;
             }
             this.InitializeComponent();
         }
@@ -32,23 +32,23 @@ namespace HostingWfInWPF
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
             app = new LanvaNor.BoxApp(System.Diagnostics.Process.GetCurrentProcess().Handle);
-            mainForm = app.Document;
+            document = app.Document;
 
             // Set the dialog as the content of the Windows Forms host control.
-            System.Windows.Forms.Integration.WindowsFormsHost host1 = new System.Windows.Forms.Integration.WindowsFormsHost();
-            mainForm.Path3DDialog.FormBorderStyle = System.Windows.Forms.FormBorderStyle.None;
-            mainForm.Path3DDialog.TopLevel = false;
-            host1.Child = mainForm.Path3DDialog;
-            leftPanel.Children.Add(host1);
+            System.Windows.Forms.Integration.WindowsFormsHost dialogHost = new System.Windows.Forms.Integration.WindowsFormsHost();
+            document.Path3DDialog.FormBorderStyle = System.Windows.Forms.FormBorderStyle.None;
+            document.Path3DDialog.TopLevel = false;
+            dialogHost.Child = document.Path3DDialog;
+            leftPanel.Children.Add(dialogHost);
 
 
-            System.Windows.Forms.Integration.WindowsFormsHost host2 = new System.Windows.Forms.Integration.WindowsFormsHost();
-            mainForm.Path3DDialog.Graphs.FormBorderStyle = System.Windows.Forms.FormBorderStyle.None;
-            mainForm.Path3DDialog.Graphs.TopLevel = false;
-            host2.Child = mainForm.Path3DDialog.Graphs;
-            bottomPanel.Children.Add(host2);
+            System.Windows.Forms.Integration.WindowsFormsHost graphsHost = new System.Windows.Forms.Integration.WindowsFormsHost();
+            document.Path3DDialog.Graphs.FormBorderStyle = System.Windows.Forms.FormBorderStyle.None;
+            document.Path3DDialog.Graphs.TopLevel = false;
+            graphsHost.Child = document.Path3DDialog.Graphs;
+            graphsPanel.Children.Add(graphsHost);
 
-            mainForm.Path3DDialog.dataGridViewBasePoints.Size = new System.Drawing.Size(448, 150);
+            document.Path3DDialog.dataGridViewBasePoints.Size = new System.Drawing.Size(448, 150);
 
             // Splitter min size
             topRow.MinHeight = 24;
@@ -78,14 +78,14 @@ namespace HostingWfInWPF
             // Open the file given at startup
             if (sFilename != StringTable.GetText0())
             {
-                mainForm.StartupFileName = sFilename;
-                mainForm.FileOpenWithFileName(mainForm.StartupFileName);
-                Title = mainForm.Path3DDialog.Text;
-                if (mainForm.Path3DDialog.IsRobotic())
+                document.StartupFileName = sFilename;
+                document.FileOpenWithFileName(document.StartupFileName);
+                Title = document.Path3DDialog.Text;
+                if (document.Path3DDialog.IsRobotic())
                 {
                     app.loadRobot();
                 }
-                mainForm.Path3DDialog.SetDisplayMode();
+                document.Path3DDialog.SetDisplayMode();
                 if (sFilename.EndsWith(StringTable.GetText1()))
                 {
                     topRow.Height = new GridLength(24);
@@ -102,9 +102,9 @@ namespace HostingWfInWPF
         private void dispatcherTimer_Tick(object sender, EventArgs e)
         {
             dispatcherTimer.Stop();
-            RunOpengl();
+            RunRenderLoop();
         }
-        private void RunOpengl()
+        private void RunRenderLoop()
         {
             // Application event loop
             try
@@ -116,10 +116,10 @@ namespace HostingWfInWPF
                 MessageBox.Show(ex.Message);
             }
         }
-        private void New(object sender, RoutedEventArgs e)
+        private void NewRobotic(object sender, RoutedEventArgs e)
         {
             app.TopMost(false);
-            if (mainForm.Path3DDialog.DirtyBit)
+            if (document.Path3DDialog.DirtyBit)
             {
                 switch (MessageBox.Show(StringTable.GetText2(), StringTable.GetText3(), MessageBoxButton.YesNoCancel))
                 {
@@ -133,15 +133,15 @@ namespace HostingWfInWPF
                         return;
                 }
             }
-            mainForm.FileNewRobotic();
-            Title = mainForm.Path3DDialog.Text;
+            document.FileNewRobotic();
+            Title = document.Path3DDialog.Text;
             app.TopMost(true);
         }
 
         private void NewCam(object sender, RoutedEventArgs e)
         {
             app.TopMost(false);
-            if (mainForm.Path3DDialog.DirtyBit)
+            if (document.Path3DDialog.DirtyBit)
             {
                 switch (MessageBox.Show(StringTable.GetText2(), StringTable.GetText3(), MessageBoxButton.YesNoCancel))
                 {
@@ -155,21 +155,21 @@ namespace HostingWfInWPF
                         return;
                 }
             }
-            mainForm.FileNewCAM();
-            Title = mainForm.Path3DDialog.Text;
+            document.FileNewCAM();
+            Title = document.Path3DDialog.Text;
             app.TopMost(true);
         }
 
         private void OpenRobotCam(object sender, RoutedEventArgs e)
         {
             app.TopMost(false);
-            mainForm.FileOpenRobotCam();
+            document.FileOpenRobotCam();
             app.TopMost(true);
         }
         private void OpenRobotConfig(object sender, RoutedEventArgs e)
         {
             app.TopMost(false);
-            if (mainForm.FileOpenRobotConfig())
+            if (document.FileOpenRobotConfig())
             {
                 app.loadRobot();
             }
@@ -179,13 +179,13 @@ namespace HostingWfInWPF
         private void OpenJetControlMCConfig(object sender, RoutedEventArgs e)
         {
             app.TopMost(false);
-            mainForm.FileOpenJetControlMCConfig();
+            document.FileOpenJetControlMCConfig();
             app.TopMost(true);
         }
-        private void Change(object sender, RoutedEventArgs e)
+        private void ToggleViewDocking(object sender, RoutedEventArgs e)
         {
             app.Close();
-            if (!win)
+            if (!viewDocked)
             {
                 try
                 {
@@ -197,8 +197,8 @@ namespace HostingWfInWPF
                     host = new System.Windows.Forms.Integration.WindowsFormsHost();
                     host.Child = app._window;
                     hostPanel.Children.Add(host);
-                    win = true;
-                    RunOpengl(); // Start again event loop
+                    viewDocked = true;
+                    RunRenderLoop(); // Start again event loop
                 }
                 catch (Exception)
                 {
@@ -224,8 +224,8 @@ namespace HostingWfInWPF
                     app._window.Show();
                     app._window.Update();
                     app.TopMost(true);
-                    win = false;
-                    RunOpengl(); // Start again event loop
+                    viewDocked = false;
+                    RunRenderLoop(); // Start again event loop
                 }
                 catch (Exception)
                 {
@@ -236,7 +236,7 @@ namespace HostingWfInWPF
         private void Open(object sender, RoutedEventArgs e)
         {
             app.TopMost(false);
-            if (mainForm.Path3DDialog.DirtyBit)
+            if (document.Path3DDialog.DirtyBit)
             {
                 switch (MessageBox.Show(StringTable.GetText2(), StringTable.GetText3(), MessageBoxButton.YesNoCancel))
                 {
@@ -250,18 +250,18 @@ namespace HostingWfInWPF
                         return;
                 }
             }
-            mainForm.FileOpen();
-            Title = mainForm.Path3DDialog.Text;
-            if (mainForm.Path3DDialog.IsRobotic())
+            document.FileOpen();
+            Title = document.Path3DDialog.Text;
+            if (document.Path3DDialog.IsRobotic())
             {
                 app.loadRobot();
             }
             app.TopMost(true);
         }
-        private void OpenRecentFile(object sender, RoutedEventArgs e)
+        private void OpenSample(object sender, RoutedEventArgs e)
         {
             app.TopMost(false);
-            if (mainForm.Path3DDialog.DirtyBit)
+            if (document.Path3DDialog.DirtyBit)
             {
                 switch (MessageBox.Show(StringTable.GetText2(), StringTable.GetText3(), MessageBoxButton.YesNoCancel))
                 {
@@ -275,9 +275,9 @@ namespace HostingWfInWPF
                         return;
                 }
             }
-            mainForm.FileOpenWithFileName(StringTable.GetText4());
-            Title = mainForm.Path3DDialog.Text;
-            if (mainForm.Path3DDialog.IsRobotic())
+            document.FileOpenWithFileName(StringTable.GetText4());
+            Title = document.Path3DDialog.Text;
+            if (document.Path3DDialog.IsRobotic())
             {
                 app.loadRobot();
             }
@@ -288,22 +288,22 @@ namespace HostingWfInWPF
         private void Save(object sender, RoutedEventArgs e)
         {
             app.TopMost(false);
-            mainForm.FileSave();
-            Title = mainForm.Path3DDialog.Text;
+            document.FileSave();
+            Title = document.Path3DDialog.Text;
             app.TopMost(true);
         }
         private void SaveAs(object sender, RoutedEventArgs e)
         {
             app.TopMost(false);
-            mainForm.FileSaveAs();
-            Title = mainForm.Path3DDialog.Text;
+            document.FileSaveAs();
+            Title = document.Path3DDialog.Text;
             app.TopMost(true);
         }
 
         private void ExportCAM(object sender, RoutedEventArgs e)
         {
             app.TopMost(false);
-            mainForm.FileExportCAM();
+            document.FileExportCAM();
             app.TopMost(true);
         }
 
@@ -327,13 +327,13 @@ namespace HostingWfInWPF
         private void UpdateSplitter()
         {
             // Splitter grid
-            bottomPanel.Width = Math.Min(ActualWidth - 10, Math.Max(ActualWidth - leftColumn.Width.Value - 18, 0));
+            graphsPanel.Width = Math.Min(ActualWidth - 10, Math.Max(ActualWidth - leftColumn.Width.Value - 18, 0));
             leftPanel.Height = Math.Min(Math.Max(topRow.Height.Value - 2, 10), topRow.MaxHeight);
             leftPanel.Width = Math.Max(leftColumn.Width.Value - 2, 10);
             hostPanel.Width = leftPanel.Width;
             try
             {
-                mainForm.Path3DDialog.dataGridViewBasePoints.Size = new System.Drawing.Size((int)Math.Max(leftColumn.Width.Value - 20, 10), (int)Math.Max((topRow.Height.Value), 10) - 318 + 31 + 136 - 47);
+                document.Path3DDialog.dataGridViewBasePoints.Size = new System.Drawing.Size((int)Math.Max(leftColumn.Width.Value - 20, 10), (int)Math.Max((topRow.Height.Value), 10) - 318 + 31 + 136 - 47);
             }
             catch (Exception)
             {
@@ -351,49 +351,49 @@ namespace HostingWfInWPF
         private void HTMLHelp(object sender, RoutedEventArgs e)
         {
             app.TopMost(false);
-            mainForm.HTMLHelp_Click();
+            document.HTMLHelp_Click();
             app.TopMost(true);
         }
         private void License_Base(object sender, RoutedEventArgs e)
         {
             app.TopMost(false);
-            mainForm.License_Base_Click();
+            document.License_Base_Click();
             app.TopMost(true);
         }
         private void License_Optimize_Curves(object sender, RoutedEventArgs e)
         {
             app.TopMost(false);
-            mainForm.License_Optimize_Curves_Click();
+            document.License_Optimize_Curves_Click();
             app.TopMost(true);
         }
         private void License_3D_Viewer(object sender, RoutedEventArgs e)
         {
             app.TopMost(false);
-            mainForm.License_3D_Viewer_Click();
+            document.License_3D_Viewer_Click();
             app.TopMost(true);
         }
         private void License_Robotics(object sender, RoutedEventArgs e)
         {
             app.TopMost(false);
-            mainForm.License_Robotics_Click();
+            document.License_Robotics_Click();
             app.TopMost(true);
         }
         private void License_HC(object sender, RoutedEventArgs e)
         {
             app.TopMost(false);
-            mainForm.License_HC_Click();
+            document.License_HC_Click();
             app.TopMost(true);
         }
         private void License_GA(object sender, RoutedEventArgs e)
         {
             app.TopMost(false);
-            mainForm.License_GA_Click();
+            document.License_GA_Click();
             app.TopMost(true);
         }
         private void About(object sender, RoutedEventArgs e)
         {
             app.TopMost(false);
-            mainForm.About_Click();
+            document.About_Click();
             app.TopMost(true);
         }
 
@@ -409,10 +409,10 @@ namespace HostingWfInWPF
             }
         }
 
-        private void Window_Activated(object sender, RoutedEventArgs e)
+        private void RetryButton_Click(object sender, RoutedEventArgs e)
         {
             app.Close();
-            if (!win)
+            if (!viewDocked)
             {
                 try
                 {
@@ -424,8 +424,8 @@ namespace HostingWfInWPF
                     host = new System.Windows.Forms.Integration.WindowsFormsHost();
                     host.Child = app._window;
                     hostPanel.Children.Add(host);
-                    win = true;
-                    RunOpengl(); // Start again event loop
+                    viewDocked = true;
+                    RunRenderLoop(); // Start again event loop
                 }
                 catch (Exception)
                 {
@@ -438,7 +438,7 @@ namespace HostingWfInWPF
             {
                 case System.Windows.Input.Key.Escape:
                     app.KeyUp(System.Windows.Forms.Keys.Escape);
-                    mainForm.Path3DDialog._appPaused = ((DX12GameProgramming.D3DApp)app)._appPaused;
+                    document.Path3DDialog._appPaused = app._appPaused;
                     break;
                 case System.Windows.Input.Key.D1:
                     app.KeyUp(System.Windows.Forms.Keys.D1);
@@ -458,7 +458,7 @@ namespace HostingWfInWPF
         protected override void OnClosing(System.ComponentModel.CancelEventArgs e)
         {
             app.TopMost(false);
-            if (mainForm.Path3DDialog.DirtyBit)
+            if (document.Path3DDialog.DirtyBit)
             {
                 switch (MessageBox.Show(StringTable.GetText2(), StringTable.GetText3(), MessageBoxButton.YesNoCancel))
                 {
@@ -466,7 +466,7 @@ namespace HostingWfInWPF
                         break;
                     case MessageBoxResult.Yes:
                         app.TopMost(false);
-                        mainForm.FileSave();
+                        document.FileSave();
                         app.TopMost(true);
                         break;
                     case MessageBoxResult.Cancel:
