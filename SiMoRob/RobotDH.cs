@@ -84,9 +84,7 @@ namespace SiMoRob
         public override DenseVector inv_kin_PUMA(DenseMatrix Tobj, ref bool converge)
         {
             DenseVector inv_q = new DenseVector(6);
-            DenseVector q_orig = new DenseVector(6);
-
-            q_orig=get_q();
+            DenseVector q_orig = get_q();
 
             try
             {
@@ -97,7 +95,7 @@ namespace SiMoRob
                 double TMP1 = 0;
                 double TMP2 = 0;
 
-                double d4, theata1, theata2;
+                double sinOffset;
                 double z_d3;
                 double x_pow, y_pow;
                 double A_temp;
@@ -119,14 +117,12 @@ namespace SiMoRob
                 }
                 x_pow = Tobj[1, 3] * Tobj[1, 3] + Tobj[0, 3] * Tobj[0, 3];
                 TMP2 = Math.Sqrt(x_pow);
-                d4 = (links[1].d + links[2].d) / (TMP2); //d4= (d2+d3)/sqrt(px*px+py*py)
+                sinOffset = (links[1].d + links[2].d) / (TMP2); //sinOffset= (d2+d3)/sqrt(px*px+py*py)
                 // Negative when the shoulder offset d2+d3 exceeds the radial distance of the wrist
                 // centre. Sqrt then gives NaN.
-                y_pow = 1 - d4 * d4;
-                theata1 = Math.Atan2(Tobj[1, 3], Tobj[0, 3]) + Math.Atan2(d4, Math.Sqrt(y_pow));  //Point-up solution
-                q[0] = theata1;
-                theata2 = Math.Atan2(Tobj[1, 3], Tobj[0, 3]) + Math.Atan2(d4, -Math.Sqrt(y_pow));  //Point-down solution
-                q[1] = theata2;
+                y_pow = 1 - sinOffset * sinOffset;
+                q[0] = Math.Atan2(Tobj[1, 3], Tobj[0, 3]) + Math.Atan2(sinOffset, Math.Sqrt(y_pow));  //Point-up solution
+                q[1] = Math.Atan2(Tobj[1, 3], Tobj[0, 3]) + Math.Atan2(sinOffset, -Math.Sqrt(y_pow));  //Point-down solution
 
                 // Angular distance folded into [0, π]. Example: current 3.0 and candidate -3.0
                 // give |6.0|, folded to 2π-6.0 ≈ 0.283, so that candidate counts as near.
@@ -248,9 +244,7 @@ namespace SiMoRob
         public override DenseVector inv_kin_KUKA(DenseMatrix Tobj, ref bool converge)
         {
             DenseVector inv_q = new DenseVector(6);
-            DenseVector q_orig = new DenseVector(6);
-
-            q_orig = get_q();
+            DenseVector q_orig = get_q();
 
             double d1 = links[0].d;
             double a1 = links[0].a;
@@ -265,8 +259,7 @@ namespace SiMoRob
             wcsOrigin[1] = Tobj[1, 3];
             wcsOrigin[2] = Tobj[2, 3];
 
-            DenseMatrix Rend = new DenseMatrix(3, 3);
-            Rend = (DenseMatrix)Tobj.SubMatrix(0, 3, 0, 3);
+            DenseMatrix Rend = (DenseMatrix)Tobj.SubMatrix(0, 3, 0, 3);
 
             try
             {
@@ -288,48 +281,47 @@ namespace SiMoRob
                     double L = vec.L2Norm();
 
                     double z = Math.Sqrt(L * L - d23 * d23);
-                    double cosVecAngle = d23 / L;
+                    double sinRotation = d23 / L;
 
                     DenseMatrix rVec = new DenseMatrix(2, 2);
-                    rVec[0, 0] = Math.Sqrt(1 - cosVecAngle * cosVecAngle);
+                    rVec[0, 0] = Math.Sqrt(1 - sinRotation * sinRotation);
                     rVec[1, 1] = rVec[0, 0];
-                    rVec[0, 1] = -cosVecAngle;
-                    rVec[1, 0] = cosVecAngle;
-                    DenseVector rzn = new DenseVector(2);
-                    rzn = z * (DenseVector)(rVec * vec).Normalize(2.0);
+                    rVec[0, 1] = -sinRotation;
+                    rVec[1, 0] = sinRotation;
+                    DenseVector rzn = z * (DenseVector)(rVec * vec).Normalize(2.0);
                     wcsOrigin[0] = rzn[0];
                     wcsOrigin[1] = rzn[1];
                 }
 
                 // Flags hold the signs of the wrist centre's x and y, the point joint 1 turns to:
                 // 1 for non-negative, 0 for negative.
-                double flipThetaOne = 1, flipThetaTwo = 1;
+                double xNonNegative = 1, yNonNegative = 1;
                 if (wcsOrigin[0] < 0)
                 {
-                    flipThetaOne = 0;
+                    xNonNegative = 0;
                 }
                 if (wcsOrigin[1] < 0)
                 {
-                    flipThetaTwo = 0;
+                    yNonNegative = 0;
                 }
 
                 // A wrist centre on the base z axis gives 0/0 = NaN, which triggers the fallback.
                 q[1] = Math.Asin(wcsOrigin[1] / Math.Sqrt(wcsOrigin[1] * wcsOrigin[1] + wcsOrigin[0] * wcsOrigin[0]));
                 // Picks the quadrant from the flags. x≥0 keeps asin. x<0, y≥0 gives π-asin; x<0,
                 // y<0 gives -π-asin. Example: (-1, 1) gives asin = π/4, so joint 1 = 3π/4.
-                q[1] = ((1 - flipThetaOne) * (Math.PI - q[1]) + q[1] * flipThetaOne) * flipThetaTwo + ((1 - flipThetaOne) * (-Math.PI - q[1]) + q[1] * flipThetaOne) * (1 - flipThetaTwo);
+                q[1] = ((1 - xNonNegative) * (Math.PI - q[1]) + q[1] * xNonNegative) * yNonNegative + ((1 - xNonNegative) * (-Math.PI - q[1]) + q[1] * xNonNegative) * (1 - yNonNegative);
 
                 // The second square root is just |a1|, because sin²+cos² = 1. The horizontal reach
                 // is measured from the shoulder.
-                double wristOrigin = Math.Atan((wcsOrigin[2] - d1) / (Math.Sqrt(wcsOrigin[0] * wcsOrigin[0] + wcsOrigin[1] * wcsOrigin[1]) - Math.Sqrt(a1 * Math.Sin(q[1]) * (a1 * Math.Sin(q[1])) + a1 * Math.Cos(q[1]) * (a1 * Math.Cos(q[1]))))); //计算第三轴与第二轴xy平面的夹角
+                double elevation = Math.Atan((wcsOrigin[2] - d1) / (Math.Sqrt(wcsOrigin[0] * wcsOrigin[0] + wcsOrigin[1] * wcsOrigin[1]) - Math.Sqrt(a1 * Math.Sin(q[1]) * (a1 * Math.Sin(q[1])) + a1 * Math.Cos(q[1]) * (a1 * Math.Cos(q[1]))))); //计算第三轴与第二轴xy平面的夹角
                 double armLength = Math.Sqrt((wcsOrigin[2] - d1) * (wcsOrigin[2] - d1) + Math.Pow((Math.Sqrt(wcsOrigin[0] * wcsOrigin[0] + wcsOrigin[1] * wcsOrigin[1]) - Math.Sqrt(a1 * Math.Sin(q[1]) * (a1 * Math.Sin(q[1])) + a1 * Math.Cos(q[1]) * (a1 * Math.Cos(q[1])))), 2)); //计算原点到0123联动的那个点的长度
                 // Law of cosines at the shoulder between a2 and the shoulder-to-wrist line. The
                 // forearm length is √(a3²+d4²). Out-of-reach targets make the argument leave [-1,
                 // 1] and produce NaN.
-                double d3_homogenX = Math.Acos((a3 * a3 + d4 * d4 - a2 * a2 - armLength * armLength) / (-2 * a2 * armLength));
-                double armLengthFromHip = Math.Acos((a2 * a2 - (a3 * a3 + d4 * d4) - armLength * armLength) / (-2 * Math.Sqrt(a3 * a3 + d4 * d4) * armLength));
-                q[2] = d3_homogenX + wristOrigin;
-                q[3] = (Math.PI / 2) - (armLengthFromHip + d3_homogenX) - Math.Atan(a3 / d4);
+                double shoulderAngle = Math.Acos((a3 * a3 + d4 * d4 - a2 * a2 - armLength * armLength) / (-2 * a2 * armLength));
+                double forearmAngle = Math.Acos((a2 * a2 - (a3 * a3 + d4 * d4) - armLength * armLength) / (-2 * Math.Sqrt(a3 * a3 + d4 * d4) * armLength));
+                q[2] = shoulderAngle + elevation;
+                q[3] = (Math.PI / 2) - (forearmAngle + shoulderAngle) - Math.Atan(a3 / d4);
 
 
 
@@ -349,11 +341,11 @@ namespace SiMoRob
                 // kine() reads the joint values just set. The rotation left after joint 3,
                 // R3⁻¹·Rend, is split by ieulzxz into the three wrist angles.
                 DenseMatrix kine_rot=(DenseMatrix)kine().SubMatrix(0, 3, 0, 3);
-                DenseVector edo = GlobalMembersHomogen.ieulzxz((DenseMatrix)kine_rot.Inverse() * Rend);
+                DenseVector wristEuler = GlobalMembersHomogen.ieulzxz((DenseMatrix)kine_rot.Inverse() * Rend);
 
-                // Joint 4 = -π/2 - edo[0], wrapped into [-2π, 2π]. Unlike the PUMA path, no
+                // Joint 4 = -π/2 - wristEuler[0], wrapped into [-2π, 2π]. Unlike the PUMA path, no
                 // candidate is chosen by nearness to the current pose.
-                inv_q[3] = (Math.PI / 2) - (edo[0]);
+                inv_q[3] = (Math.PI / 2) - (wristEuler[0]);
                 inv_q[3] = inv_q[3] - (Math.PI);
 
 
@@ -366,9 +358,9 @@ namespace SiMoRob
                 {
                     inv_q[3] = inv_q[3] - 2 * Math.PI;
                 }
-                inv_q[4] = -edo[1];
+                inv_q[4] = -wristEuler[1];
 
-                // Equals 2π + edo[1]. The loops below bring it into [0, 2π].
+                // Equals 2π + wristEuler[1]. The loops below bring it into [0, 2π].
                 inv_q[4] = Math.PI + (Math.PI - inv_q[4]);
 
 
@@ -382,8 +374,8 @@ namespace SiMoRob
                     inv_q[4] = inv_q[4] - 2 * Math.PI;
                 }
 
-                // Joint 6 = edo[2] + 3π/2, wrapped into [-2π, 2π].
-                inv_q[5] = (Math.PI / 2) + (edo[2]);
+                // Joint 6 = wristEuler[2] + 3π/2, wrapped into [-2π, 2π].
+                inv_q[5] = (Math.PI / 2) + (wristEuler[2]);
                 inv_q[5] = inv_q[5] + (Math.PI);
 
                 while (inv_q[5] < -2 * Math.PI)
@@ -416,10 +408,9 @@ namespace SiMoRob
         public override DenseVector inv_kin_BuS_Scara(DenseMatrix Tobj, ref bool converge)
         {
             DenseVector inv_q = new DenseVector(6);
-            DenseVector q_orig = new DenseVector(6);
-            q_orig=get_q();
+            DenseVector q_orig = get_q();
 
-            double dOffset = links[0].get_joint_offset();
+            double dOffset = links[0].joint_offset;
             double A1 = links[1].a;
             double A2 = links[2].a;
 
@@ -428,8 +419,7 @@ namespace SiMoRob
             pos[1] = Tobj[1, 3];
             pos[2] = Tobj[2, 3];
 
-            DenseMatrix R_03 = new DenseMatrix(3, 3);
-            R_03 = (DenseMatrix)Tobj.SubMatrix(0, 3, 0, 3);
+            DenseMatrix R_03 = (DenseMatrix)Tobj.SubMatrix(0, 3, 0, 3);
             double fRz = Math.Atan2(R_03[1, 0], R_03[0, 0]);
 
             try
@@ -437,57 +427,57 @@ namespace SiMoRob
                 double nx = pos[0];
                 double ny = pos[1];
 
-                double L = nx * nx + ny * ny;
-                double nL = Math.Sqrt(L);
+                double reachSquared = nx * nx + ny * ny;
+                double reach = Math.Sqrt(reachSquared);
 
                 double l1squared = A1 * A1;
                 double l2squared = A2 * A2;
-                double m = (l1squared + l2squared - L) / (2 * A1 * A2); //Cosine Law
+                double m = (l1squared + l2squared - reachSquared) / (2 * A1 * A2); //Cosine Law
                 // Clamping turns out-of-reach targets into a fully stretched or folded arm instead
-                // of NaN. A target on the base axis still gives NaN through ny/nL.
+                // of NaN. A target on the base axis still gives NaN through ny/reach.
                 if (m > 1)
                     m = 1;
                 else if (m < -1)
                     m = -1;
                 double gamma = Math.Acos(m);
 
-                m = (l1squared - l2squared + L) / (2 * A1 * nL);
+                m = (l1squared - l2squared + reachSquared) / (2 * A1 * reach);
                 if (m > 1)
                     m = 1;
                 else if (m < -1)
                     m = -1;
                 double alpha = Math.Acos(m);
 
-                DenseVector tempQ = new DenseVector(2);
+                DenseVector elbowCandidates = new DenseVector(2);
                 // Two mirror elbow solutions, π-γ and π+γ. The one nearer the current joint 3
-                // wins, and ties go to tempQ[0].
-                tempQ[0] = Math.PI - gamma;
-                tempQ[1] = 2 * Math.PI - tempQ[0];
+                // wins, and ties go to elbowCandidates[0].
+                elbowCandidates[0] = Math.PI - gamma;
+                elbowCandidates[1] = 2 * Math.PI - elbowCandidates[0];
 
-                double pos1 = Math.Abs(tempQ[0] - q_orig[2]);
-                if (pos1 > Math.PI)
+                double gap1 = Math.Abs(elbowCandidates[0] - q_orig[2]);
+                if (gap1 > Math.PI)
                 {
-                    pos1 = 2 * Math.PI - pos1;
+                    gap1 = 2 * Math.PI - gap1;
                 }
 
-                double pos2 = Math.Abs(tempQ[1] - q_orig[2]);
-                if (pos2 > Math.PI)
+                double gap2 = Math.Abs(elbowCandidates[1] - q_orig[2]);
+                if (gap2 > Math.PI)
                 {
-                    pos2 = 2 * Math.PI - pos2;
+                    gap2 = 2 * Math.PI - gap2;
 
                 }
 
                 double q1, q2;
-                if (pos1 <= pos2)
+                if (gap1 <= gap2)
                 {
-                    q2 = tempQ[0];
+                    q2 = elbowCandidates[0];
 
                     // Quadrant-aware base direction built from Asin. Example: nx = -1, ny = 1
                     // gives angle π/4 and direction 3π/4. Alpha is subtracted for one elbow and
                     // added for the other.
                     if (ny >= 0)
                     {
-                        double angle = Math.Asin(ny / nL);
+                        double angle = Math.Asin(ny / reach);
                         if (nx >= 0)
                         {
                             q1 = angle - alpha;
@@ -499,7 +489,7 @@ namespace SiMoRob
                     }
                     else
                     {
-                        double angle = -Math.Asin(ny / nL);
+                        double angle = -Math.Asin(ny / reach);
                         if (nx <= 0)
                         {
                             q1 = Math.PI + angle - alpha;
@@ -512,11 +502,11 @@ namespace SiMoRob
                 }
                 else
                 {
-                    q2 = tempQ[1];
+                    q2 = elbowCandidates[1];
 
                     if (ny >= 0)
                     {
-                        double angle = Math.Asin(ny / nL);
+                        double angle = Math.Asin(ny / reach);
                         if (nx >= 0)
                         {
                             q1 = angle + alpha;
@@ -528,7 +518,7 @@ namespace SiMoRob
                     }
                     else
                     {
-                        double angle = -Math.Asin(ny / nL);
+                        double angle = -Math.Asin(ny / reach);
                         if (nx <= 0)
                         {
                             q1 = Math.PI + angle + alpha;
@@ -604,7 +594,7 @@ namespace SiMoRob
             #endregion
 
             #region i很小的部分
-            if (links[i - 1].get_immobile()) //不动的部分 dRot和dp都是0，在转之前而已
+            if (links[i - 1].immobile) //不动的部分 dRot和dp都是0，在转之前而已
             {
                 dRot = DenseMatrix.Create(3, 3, (int r, int c) => { return 0; });
                 dp = DenseVector.Create(3, (int x) => { return 0; });
@@ -612,7 +602,7 @@ namespace SiMoRob
             #endregion
 
             #region 没问题的执行下面部分
-            else if (links[i - 1].get_joint_type() == 0) //RZ(theta)
+            else if (links[i - 1].joint_type == 0) //RZ(theta)
             {
                 // d/dθ Rz(θ) = S·Rz(θ), with S the z-axis skew matrix. The chain derivative is
                 // therefore R(0,i-1)·S·R(i-1,n).
@@ -730,12 +720,12 @@ namespace SiMoRob
             jj = 0; //0-indexed
             while (jj < dof)
             {
-                if (links[ii].get_immobile()) //在活动范围内的，在移动之前的永远不会动
+                if (links[ii].immobile) //在活动范围内的，在移动之前的永远不会动
                 {
                     J[0, ii] = J[1, ii] = J[2, ii] = J[3, ii] = J[4, ii] = J[5, ii] = 0;
                     J[ii, ii] = 1; //该处为保证indexed的是（i，i）恒为1，+增加其他比如刀具库坐标等
                 }
-                else if (links[ii].get_joint_type() == 0) //R type joint
+                else if (links[ii].joint_type == 0) //R type joint
                 {
                     z[0] = R[ii][0, 2];
                     z[1] = R[ii][1, 2];
@@ -808,7 +798,7 @@ namespace SiMoRob
                 // qp这一维度是空间旋转角速度
                 // R_(i,i-1) = T_i*z , T_i =[0,0,1].転置
                 // p_(i,i) = 0，原点坐标
-                if (links[ii - 1].get_joint_type() == 0)
+                if (links[ii - 1].joint_type == 0)
                 {
                     // w[ii] is the angular velocity expressed in frame ii. Only revolute joints
                     // add their rate.
@@ -827,7 +817,7 @@ namespace SiMoRob
                 // pp多维一致，旋转向量的叉乘等于线速度
                 pp[ii] = pp[ii - 1] + CrossProduct(R[ii] * w[ii], R[ii - 1] * links[ii - 1].p);      /* d(p_i)/dt = d(p_i-1)/dt + omega_i */
                                                                                                       // 相当于对向量p_i求微分
-                if (links[ii - 1].get_joint_type() != 0)
+                if (links[ii - 1].joint_type != 0)
                 {
                     // A sliding joint adds its own rate along its axis.
                     pp[ii] += R[ii - 1] * z0 * qp[ii - 1];
@@ -839,13 +829,13 @@ namespace SiMoRob
             jj = 1; //1-indexed
             while (jj <= dof)
             {
-                if (links[ii - 1].get_immobile())
+                if (links[ii - 1].immobile)
                 {
                     // Zero here even where jacobian() puts a 1, since a constant entry has zero
                     // derivative.
                     J[0, ii - 1] = J[1, ii - 1] = J[2, ii - 1] = J[3, ii - 1] = J[4, ii - 1] = J[5, ii - 1] = 0;
                 }
-                else if (links[ii - 1].get_joint_type() == 0)
+                else if (links[ii - 1].joint_type == 0)
                 {
                     rt = p[dof] - p[ii - 1];
                     p_rt = pp[dof] - pp[ii - 1];

@@ -61,20 +61,8 @@ namespace SiMoRob
             transform();
         }
 
-        public bool get_immobile()
-        {
-            return immobile;
-        }
 
-        public int get_joint_type()
-        {
-            return joint_type;
-        }
 
-        public double get_joint_offset()
-        {
-            return joint_offset;
-        }
 
         /// <summary>
         /// Joint value: theta (revolute) or d (prismatic) less the joint offset.
