@@ -577,7 +577,7 @@ public sealed class OptimizerRunner
     }
     public static IHillClimbing[] CreateOptimizers(int number_of_threads, int num_optparams)
     {
-        // At least one optimizer is created. Each one gets its index as MinimumCount.
+        // At least one optimizer is created. Each one gets its index as WorkerIndex.
         number_of_threads = Math.Max(1, number_of_threads);
         if (num_optparams > 0 && num_optparams <= 100000)
         {
@@ -797,7 +797,7 @@ internal sealed class PatternSearch : IHillClimbing, IParameterOptimization, IDi
             param_minbounds = new double[created_number_of_maximum_parameters];
             param_maxbounds = new double[created_number_of_maximum_parameters];
             param_steps = new double[created_number_of_maximum_parameters];
-            recent_history = new double[created_number_of_maximum_parameters];
+            best_values = new double[created_number_of_maximum_parameters];
 
             use_log_scale = new byte[created_number_of_maximum_parameters];
             param_bases = new double[created_number_of_maximum_parameters];
@@ -823,7 +823,7 @@ internal sealed class PatternSearch : IHillClimbing, IParameterOptimization, IDi
                 step_history[i] = 1;
                 is_var_on[i] = 1;
                 use_gridsearch[i] = 0;
-                recent_history[i] = 0;
+                best_values[i] = 0;
                 use_random_start[i] = 0;
             }
             return;    
@@ -957,11 +957,11 @@ internal sealed class PatternSearch : IHillClimbing, IParameterOptimization, IDi
         get { return use_gridsearch; }
     }
 
-    private double[] recent_history;
+    private double[] best_values;
 
     public double[] BestValues
     {
-        get { return recent_history; }
+        get { return best_values; }
     }
 
     private double final_value;
@@ -1150,14 +1150,14 @@ internal sealed class PatternSearch : IHillClimbing, IParameterOptimization, IDi
         }
         opt_exec_state = 1;
 
-        // Every slot up to capacity is clamped into its bounds and copied into History before the
+        // Every slot up to capacity is clamped into its bounds and copied into BestValues before the
         // search. When upper is below lower, the lower bound wins.
         for (int i = 0; i < created_number_of_maximum_parameters; i++)
         {
             param_values[i] = Math.Min ( param_values[i], param_maxbounds[i] );
             param_values[i] = Math.Max ( param_values[i], param_minbounds[i] );
 
-            recent_history[i] = param_values[i];
+            best_values[i] = param_values[i];
         }
 
         try
@@ -1165,7 +1165,7 @@ internal sealed class PatternSearch : IHillClimbing, IParameterOptimization, IDi
             int result = optVAR_core ( ref opt_direction,
                                        ref number_of_optimizing_parameters,
                                        param_values, param_minbounds, param_maxbounds, param_steps,
-                                       is_var_on, use_gridsearch, recent_history, use_random_start,
+                                       is_var_on, use_gridsearch, best_values, use_random_start,
                                        ref opt_reject_start, ref opt_stop_requested, ref opt_pause_requested,
                                        new Sampler ( evaluateEval ),
                                        opt_method, opt_maxloop );

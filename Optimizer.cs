@@ -38,7 +38,7 @@ internal sealed class Optimizer : IParameterOptimization, IGeneticAlgorithm, IDi
         this.steps = new double[this.capacity];
         this.enabled = new byte[this.capacity];
         this.markers = new byte[this.capacity];
-        this.initialValues = new double[this.capacity];
+        this.bestValues = new double[this.capacity];
         this.changed = new byte[this.capacity];
         int i = 0;
         while (i < this.capacity)
@@ -49,7 +49,7 @@ internal sealed class Optimizer : IParameterOptimization, IGeneticAlgorithm, IDi
             this.steps[i] = 0.0;
             this.enabled[i] = 1;
             this.markers[i] = 0;
-            this.initialValues[i] = 0.0;
+            this.bestValues[i] = 0.0;
             this.changed[i] = 0;
             i++;
         }
@@ -462,7 +462,7 @@ internal sealed class Optimizer : IParameterOptimization, IGeneticAlgorithm, IDi
     {
         get
         {
-            return this.initialValues;
+            return this.bestValues;
         }
     }
 
@@ -755,16 +755,16 @@ internal sealed class Optimizer : IParameterOptimization, IGeneticAlgorithm, IDi
             // exceeds upper, the lower bound wins.
             this.values[index] = Math.Min(this.values[index], this.upperBounds[index]);
             this.values[index] = Math.Max(this.values[index], this.lowerBounds[index]);
-            // initialValues is passed to Optimize as the positions array, so after the run it
+            // bestValues is passed to Optimize as the positions array, so after the run it
             // holds the decoded result, not the start.
-            this.initialValues[index] = this.values[index];
+            this.bestValues[index] = this.values[index];
             index++;
         }
 
         int result;
         try
         {
-            int outcome = this.Optimize(ref this.status, ref this.activeCount, this.values, this.lowerBounds, this.upperBounds, this.steps, this.enabled, this.markers, this.initialValues, this.changed, ref this.primaryFlag, ref this.stopRequested, ref this.pauseRequested, new ValueFactory(this.Evaluate), this.populationSize, this.maxIterations, this.crossoverRate, this.mutationRate, this.record);
+            int outcome = this.Optimize(ref this.status, ref this.activeCount, this.values, this.lowerBounds, this.upperBounds, this.steps, this.enabled, this.markers, this.bestValues, this.changed, ref this.primaryFlag, ref this.stopRequested, ref this.pauseRequested, new ValueFactory(this.Evaluate), this.populationSize, this.maxIterations, this.crossoverRate, this.mutationRate, this.record);
             if (outcome == 0)
             {
                 // The score is taken by one more objective call on the final values, only on
@@ -1181,7 +1181,7 @@ internal sealed class Optimizer : IParameterOptimization, IGeneticAlgorithm, IDi
 
     private byte[] markers;
 
-    private double[] initialValues;
+    private double[] bestValues;
 
     private double score;
 
