@@ -394,12 +394,12 @@ internal sealed class Optimizer : IParameterOptimization, IGeneticAlgorithm, IDi
     {
         get
         {
-            return this.minimumCount;
+            return this.workerIndex;
         }
         set
         {
             // Negative values become 0.
-            this.minimumCount = Math.Max(0, value);
+            this.workerIndex = Math.Max(0, value);
         }
     }
 
@@ -407,11 +407,11 @@ internal sealed class Optimizer : IParameterOptimization, IGeneticAlgorithm, IDi
     {
         get
         {
-            return this.status;
+            return this.maximize;
         }
         set
         {
-            this.status = value;
+            this.maximize = value;
         }
     }
 
@@ -501,11 +501,11 @@ internal sealed class Optimizer : IParameterOptimization, IGeneticAlgorithm, IDi
     {
         get
         {
-            return this.primaryFlag;
+            return this.rejectStart;
         }
         set
         {
-            this.primaryFlag = value;
+            this.rejectStart = value;
         }
     }
 
@@ -764,7 +764,7 @@ internal sealed class Optimizer : IParameterOptimization, IGeneticAlgorithm, IDi
         int result;
         try
         {
-            int outcome = this.Optimize(ref this.status, ref this.activeCount, this.values, this.lowerBounds, this.upperBounds, this.steps, this.enabled, this.markers, this.bestValues, this.changed, ref this.primaryFlag, ref this.stopRequested, ref this.pauseRequested, new ValueFactory(this.Evaluate), this.populationSize, this.maxIterations, this.crossoverRate, this.mutationRate, this.record);
+            int outcome = this.Optimize(ref this.maximize, ref this.activeCount, this.values, this.lowerBounds, this.upperBounds, this.steps, this.enabled, this.markers, this.bestValues, this.changed, ref this.rejectStart, ref this.stopRequested, ref this.pauseRequested, new ValueFactory(this.Evaluate), this.populationSize, this.maxIterations, this.crossoverRate, this.mutationRate, this.record);
             if (outcome == 0)
             {
                 // The score is taken by one more objective call on the final values, only on
@@ -1167,7 +1167,7 @@ internal sealed class Optimizer : IParameterOptimization, IGeneticAlgorithm, IDi
 
     private int activeCount;
 
-    private int minimumCount;
+    private int workerIndex;
 
     private double[] values;
 
@@ -1187,7 +1187,7 @@ internal sealed class Optimizer : IParameterOptimization, IGeneticAlgorithm, IDi
 
     private byte[] changed;
 
-    private byte primaryFlag;
+    private byte rejectStart;
 
     private byte stopRequested;
 
@@ -1206,7 +1206,7 @@ internal sealed class Optimizer : IParameterOptimization, IGeneticAlgorithm, IDi
     /// <summary>
     /// Nonzero means maximise; it is passed to Optimize as the sense.
     /// </summary>
-    private byte status = 1;
+    private byte maximize = 1;
 
     /// <summary>
     /// With the default population of 100, a random share of 0.99 gives a SeededCount of 1.
